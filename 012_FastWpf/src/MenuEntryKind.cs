@@ -1,0 +1,5 @@
+namespace Fast.Wpf
+{
+    /// <summary>Kind of a menu entry.</summary>
+    public enum MenuEntryKind { Command, Check, Radio, Separator, Header }
+}

@@ -1,0 +1,113 @@
+namespace GrapeCity.Wpf.SpreadSheet
+{
+    /// <summary>
+    /// Alternating row and column styles of a sheet. The styles inherit this object's sheet, so it
+    /// must be set before they are attached.
+    /// </summary>
+    public sealed class SheetStyles
+    {
+        private SheetInfo _sheet;
+        private AlternatingStyles _alternatingColumns;
+        private AlternatingStyles _alternatingRows;
+
+        public SheetStyles()
+        {
+        }
+
+        internal SheetStyles(SheetInfo sheet)
+        {
+            _sheet = sheet;
+        }
+
+        /// <summary>
+        /// Changing the owner passes it on to both alternating style sets already created.
+        /// </summary>
+        internal SheetInfo Sheet
+        {
+            get
+            {
+                return _sheet;
+            }
+            set
+            {
+                _sheet = value;
+
+                if (_alternatingColumns != null)
+                {
+                    _alternatingColumns.Sheet = value;
+                }
+
+                if (_alternatingRows != null)
+                {
+                    _alternatingRows.Sheet = value;
+                }
+            }
+        }
+
+        public AlternatingStyles AlternatingColumns
+        {
+            get
+            {
+                if (_alternatingColumns == null)
+                {
+                    // Created lazily with the current sheet, which is null for an instance made
+                    // with the public constructor.
+                    _alternatingColumns = new AlternatingStyles(_sheet, true);
+                }
+
+                return _alternatingColumns;
+            }
+            set
+            {
+                // The setter reads _sheet.IsAttached, so it needs an owning sheet; a null value
+                // clears the live alternating columns.
+                if (_sheet.IsAttached)
+                {
+                    if (value == null)
+                    {
+                        ((GrapeCity.Spreadsheet.IWorksheet)_sheet.Worksheet).Styles.AlternatingColumns.Count = 0;
+                    }
+                    else
+                    {
+                        value.Attach(_sheet, _sheet.Worksheet);
+                        value.Sheet = _sheet;
+                        value.IsAlternatingColumns = true;
+                    }
+                }
+
+                _alternatingColumns = value;
+            }
+        }
+
+        public AlternatingStyles AlternatingRows
+        {
+            get
+            {
+                if (_alternatingRows == null)
+                {
+                    _alternatingRows = new AlternatingStyles(_sheet, false);
+                }
+
+                return _alternatingRows;
+            }
+            set
+            {
+                if (_sheet.IsAttached)
+                {
+                    if (value == null)
+                    {
+                        ((GrapeCity.Spreadsheet.IWorksheet)_sheet.Worksheet).Styles.AlternatingRows.Count = 0;
+                    }
+                    else
+                    {
+                        value.Attach(_sheet, _sheet.Worksheet);
+                        value.Sheet = _sheet;
+                        value.IsAlternatingColumns = false;
+                    }
+                }
+
+                _alternatingRows = value;
+            }
+        }
+    }
+}

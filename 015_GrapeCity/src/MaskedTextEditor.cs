@@ -1,0 +1,5503 @@
+using GrapeCity.Windows.Views;
+using GrapeCity.Windows.Views.Documents;
+using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Security;
+using System.Windows;
+using System.Windows.Input;
+
+internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
+{
+    private char _promptChar;
+    private const int NonEditableIndex = -2147483647;
+    private int _editableCount;
+    private int _anchor;
+    private int _caret;
+    private string _rawValue = string.Empty;
+    private string _value = string.Empty;
+    private string _textSnapshot;
+    private bool _insertMode = true;
+    private bool _isLocked;
+    private bool _isTextChanging;
+    private bool _needRaiseTextChanging;
+    private bool _suppressDrag;
+    private bool _syncWithHost = true;
+    private bool _raiseChangeEvents;
+    private bool _selectionBatch;
+    private bool _inputEnabled = true;
+    private bool _selectionChangedPending;
+    private bool _contentVisible;
+    private Rect _viewOffset;
+    private static List<Type> _registeredTypes = new List<Type>();
+    private GrapeCity.Windows.Views.Documents.Undo _undo;
+    private EditMode _editMode;
+    private GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask _owner;
+    private ValidatedTextFilter _filter;
+    private CharMaskInputDirection _inputDirection;
+    private static RoutedUICommand _tabNavigationCommand;
+    private bool _mouseDown;
+    private Point _mouseDownPoint = new Point(0.0, 0.0);
+    private bool _controlClicked;
+    private bool _outsideClick;
+    private bool _focusInDropDown;
+
+    public MaskedTextEditor(GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask uiScope) : base(uiScope)
+    {
+        this._owner = uiScope;
+    }
+
+    internal static string RemoveChars(string s, char[] cList)
+    {
+        foreach (char c in cList)
+        {
+            s = RemoveChars(s, c);
+        }
+
+        return s;
+    }
+
+    private static string RemoveChars(string s, char c)
+    {
+        if (s == null)
+        {
+            return string.Empty;
+        }
+
+        if (s.IndexOf(c) != -1)
+        {
+            return RemoveChars(s.Remove(s.IndexOf(c), 1), c);
+        }
+
+        return s;
+    }
+
+    [SecuritySafeCritical]
+    [SecurityCritical]
+    public static void RegisterCommandBindings(System.Type ownerType)
+    {
+        lock (_registeredTypes)
+        {
+            for (int i = 0; i < _registeredTypes.Count; i++)
+            {
+                if (_registeredTypes[i].IsAssignableFrom(ownerType))
+                {
+                    return;
+                }
+
+                if (ownerType.IsAssignableFrom(_registeredTypes[i]))
+                {
+                    throw new InvalidOperationException(SR.GetString("CanNotRegisterCommandHandler", _registeredTypes[i].Name, ownerType.Name));
+                }
+            }
+
+            _registeredTypes.Add(ownerType);
+        }
+
+        CommandBindingHelper.m_brd(ownerType, ApplicationCommands.SelectAll, new ExecutedRoutedEventHandler(OnSelectAllExecuted), new CanExecuteRoutedEventHandler(OnSelectAllCanExecute), new InputGesture[1]{CommandBindingHelper.m_bre(SR.GetString("KeySelectAll"), SR.GetString("KeySelectAllDisplayString"))});
+        CommandBindingHelper.m_brd(ownerType, System.Windows.Documents.EditingCommands.Backspace, Key.Back, new ExecutedRoutedEventHandler(OnDeleteExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
+        CommandBindingHelper.m_brd(ownerType, System.Windows.Documents.EditingCommands.Delete, Key.Delete, new ExecutedRoutedEventHandler(OnDeleteExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
+        CommandBindingHelper.m_brd(ownerType, GcCharMask.p_gdd, Key.F2, ModifierKeys.None, new ExecutedRoutedEventHandler(OnClearExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
+        CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Copy, new ExecutedRoutedEventHandler(OnCopyExecuted)));
+        CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Cut, new ExecutedRoutedEventHandler(OnCutExecuted)));
+        CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(OnPasteExecuted)));
+        CommandBindingHelper.m_brd(ownerType, GcTextBox.ApplyRecommendedValueCommand, new ExecutedRoutedEventHandler(OnApplyValueExecuted), new CanExecuteRoutedEventHandler(OnApplyValueCanExecute), Array.Empty<InputGesture>());
+        CommandBindingHelper.m_brd(ownerType, TabNavigationCommand, new ExecutedRoutedEventHandler(OnTabNavigationExecuted), new InputGesture[2]{new KeyGesture(Key.Tab), new KeyGesture(Key.Tab, ModifierKeys.Shift)});
+        CommandBindingHelper.m_brd(ownerType, GcCharMask.p_gdc, new ExecutedRoutedEventHandler(OnApplyValueExecuted), new CanExecuteRoutedEventHandler(OnApplyValueCanExecute), new InputGesture[1]{CommandBindingHelper.m_brf(Key.Enter, ModifierKeys.Control)});
+        CommandBindingHelper.m_brd(ownerType, ControlNavigationCommands.NextControl, new ExecutedRoutedEventHandler(OnNextControlExecuted), new CanExecuteRoutedEventHandler(OnNavigateCanExecute), Array.Empty<InputGesture>());
+        CommandBindingHelper.m_brd(ownerType, ControlNavigationCommands.PreviousControl, new ExecutedRoutedEventHandler(OnPreviousControlExecuted), new CanExecuteRoutedEventHandler(OnNavigateCanExecute), Array.Empty<InputGesture>());
+        MaskedTextEditor.MouseEventRouter.RegisterMouseHandlers(ownerType, true);
+    }
+
+    public static void RegisterClipboardBindings(System.Type ownerType)
+    {
+        CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Copy, new ExecutedRoutedEventHandler(OnCopyExecuted)));
+        CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Cut, new ExecutedRoutedEventHandler(OnCutExecuted)));
+        CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(OnPasteExecuted)));
+    }
+
+    /// <summary>
+    /// Created lazily on first use.
+    /// </summary>
+    internal static RoutedUICommand TabNavigationCommand
+    {
+        get
+        {
+            if (_tabNavigationCommand == null)
+            {
+                return CommandBindingHelper.m_bqz(ref _tabNavigationCommand, "TabNavigationCommand", "TabNavigationCommand", typeof(MaskedTextEditor));
+            }
+            return _tabNavigationCommand;
+        }
+    }
+
+    /// <summary>
+    /// Only an editor set locally on the element counts. Inherited or styled values are ignored.
+    /// </summary>
+    private static MaskedTextEditor GetEditor(FrameworkElement element) => (element != null) ? element.ReadLocalValue(TextEditorBase.InstanceProperty) as MaskedTextEditor : null;
+
+    internal static void OnSelectAllExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && textEditor.IsInputEnabled && textEditor.IsSourceInScope(e.Source))
+        {
+            e.Handled = true;
+            if (e.Command == ApplicationCommands.SelectAll)
+            {
+                textEditor.SelectAll();
+            }
+        }
+    }
+
+    internal static void OnTabNavigationExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && textEditor.IsInputEnabled)
+        {
+            textEditor.ProcessTabKey();
+        }
+    }
+
+    internal static void OnSelectAllCanExecute(object sender, CanExecuteRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && textEditor.IsInputEnabled)
+        {
+            e.CanExecute = true;
+            e.Handled = true;
+        }
+    }
+
+    internal static void OnEditCanExecute(object sender, CanExecuteRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && !textEditor.ReadOnly && textEditor.IsInputEnabled)
+        {
+            e.CanExecute = true;
+            e.Handled = true;
+        }
+    }
+
+    internal static void OnDeleteExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && !textEditor.ReadOnly && textEditor.IsInputEnabled && textEditor.IsSourceInScope(e.Source))
+        {
+            e.Handled = true;
+            if (e.Command == System.Windows.Documents.EditingCommands.Backspace)
+            {
+                BackspaceCommand command = new BackspaceCommand(ModifierKeys.None);
+                command.Execute(textEditor);
+            }
+            else if (e.Command == System.Windows.Documents.EditingCommands.Delete)
+            {
+                DeleteCommand command2 = new DeleteCommand(ModifierKeys.None);
+                command2.Execute(textEditor);
+            }
+        }
+    }
+
+    internal static void OnClearExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && !textEditor.ReadOnly && textEditor.IsSourceInScope(e.Source) && textEditor.IsInputEnabled)
+        {
+            textEditor.Clear();
+            e.Handled = true;
+        }
+    }
+
+    internal static void OnApplyValueCanExecute(object sender, CanExecuteRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && !textEditor.ReadOnly && textEditor.IsInputEnabled && textEditor.ContentVisible)
+        {
+            e.CanExecute = true;
+            e.Handled = true;
+        }
+    }
+
+    internal static void OnApplyValueExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && !textEditor.ReadOnly && textEditor.IsInputEnabled)
+        {
+            textEditor.ApplyRecommendedValue();
+            e.Handled = true;
+        }
+    }
+
+    private static void OnNavigateCanExecute(object sender, CanExecuteRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null)
+        {
+            e.CanExecute = textEditor.Enabled;
+        }
+        else
+        {
+            e.CanExecute = false;
+        }
+    }
+
+    private static void OnNextControlExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null)
+        {
+            textEditor.OnKeyExit(new KeyExitEventArgs(ExitKey.NextControl));
+        }
+    }
+
+    private static void OnPreviousControlExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null)
+        {
+            textEditor.OnKeyExit(new KeyExitEventArgs(ExitKey.PreviousControl));
+        }
+    }
+
+    /// <summary>
+    /// Clipboard failures are swallowed and the command is still marked handled, so the shortcut
+    /// never falls through to another handler.
+    /// </summary>
+    internal static void OnCutExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && !textEditor.ReadOnly && textEditor.IsSourceInScope(e.Source))
+        {
+            try
+            {
+                textEditor.Cut();
+            }
+            catch
+            {
+            }
+
+            e.Handled = true;
+        }
+    }
+
+    internal static void OnPasteExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && !textEditor.ReadOnly && textEditor.IsSourceInScope(e.Source))
+        {
+            try
+            {
+                textEditor.Paste();
+            }
+            catch
+            {
+            }
+
+            e.Handled = true;
+        }
+    }
+
+    internal static void OnCopyExecuted(object sender, ExecutedRoutedEventArgs e)
+    {
+        MaskedTextEditor textEditor = GetEditor(sender as FrameworkElement);
+        if (textEditor != null && textEditor.Enabled && textEditor.IsSourceInScope(e.Source))
+        {
+            try
+            {
+                textEditor.Copy();
+            }
+            catch
+            {
+            }
+
+            e.Handled = true;
+        }
+    }
+
+    public bool AutoConvert
+    {
+        get
+        {
+            return Filter.AutoConvert;
+        }
+        set
+        {
+            if (AutoConvert != value)
+            {
+                Filter.AutoConvert = value;
+                if (this._owner.p_gda != null)
+                {
+                    this._owner.p_gda.SyncCharBox();
+                }
+            }
+        }
+    }
+
+    public override bool CanUndo
+    {
+        get
+        {
+            if (this._undo != null)
+            {
+                return this._undo.CanUndo;
+            }
+
+            return false;
+        }
+    }
+
+    public bool IsLocked
+    {
+        get
+        {
+            return this._isLocked;
+        }
+        set
+        {
+            if (this._isLocked != value)
+            {
+                this._isLocked = value;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Insert and FixedInsert imply insert mode; the other modes imply overwrite. The edit status
+    /// event fires only when the effective mode changes.
+    /// </summary>
+    public override EditMode EditMode
+    {
+        get
+        {
+            return this._editMode;
+        }
+        set
+        {
+            if (!Enum.IsDefined(typeof(EditMode), value))
+            {
+                throw new InvalidEnumArgumentException("value", (int)value, typeof(EditMode));
+            }
+
+            if (this._editMode != value)
+            {
+                this._editMode = value;
+                bool flag = InsertMode;
+                if (this._editMode == EditMode.FixedInsert || this._editMode == EditMode.Insert)
+                {
+                    InsertMode = true;
+                }
+                else
+                {
+                    InsertMode = false;
+                }
+
+                if (flag != InsertMode)
+                {
+                    base.ChangeEditStatus(!OverWrite);
+                }
+            }
+        }
+    }
+
+    public ClipContent ClipContent
+    {
+        get
+        {
+            return this._owner.ClipContent;
+        }
+    }
+
+    public Rect ViewOffset
+    {
+        get
+        {
+            return this._viewOffset;
+        }
+        set
+        {
+            this._viewOffset = value;
+        }
+    }
+
+    internal bool SyncWithHost
+    {
+        get
+        {
+            return this._syncWithHost;
+        }
+        set
+        {
+            this._syncWithHost = value;
+        }
+    }
+
+    internal bool RaiseChangeEvents
+    {
+        get
+        {
+            return this._raiseChangeEvents;
+        }
+        set
+        {
+            this._raiseChangeEvents = value;
+        }
+    }
+
+    /// <summary>
+    /// Switching direction can change which boxes show the value. The old text is captured first so
+    /// TextChanging and TextChanged fire only if the display really differs.
+    /// </summary>
+    public CharMaskInputDirection InputDirection
+    {
+        get
+        {
+            return this._inputDirection;
+        }
+        set
+        {
+            if (this._inputDirection != value)
+            {
+                string text = Text;
+                this._textSnapshot = Text;
+                this._inputDirection = value;
+                string text2 = GetDisplayedSubstring(0, this._owner.p_gj.Count);
+                if (text2 != text)
+                {
+                    OnTextChanging(new TextChangingEventArgs(false, text2));
+                    RaiseTextChanged(EventArgs.Empty);
+                }
+
+                NotifyPropertyChanged(new PropertyChangedEventArgs("InputDirection"));
+            }
+        }
+    }
+
+    public char PromptChar
+    {
+        get
+        {
+            return this._promptChar;
+        }
+        set
+        {
+            if (value != this._promptChar)
+            {
+                this._promptChar = value;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Changing the format re-filters the current value under the new rules. Undo is cleared first
+    /// because stored positions may no longer be valid.
+    /// </summary>
+    public string Format
+    {
+        get
+        {
+            return Filter.Format;
+        }
+        set
+        {
+            if (Format != value)
+            {
+                ClearUndo();
+                Filter.Format = value;
+                string arg = this._value;
+                string text = string.Empty;
+                int index = 0;
+                // Check may consume several characters. i jumps to index - 1 so the loop resumes
+                // just after them; rejected characters are skipped.
+                for (int i = 0; i < arg.Length; i++)
+                {
+                    index = i;
+                    string text2 = Filter.Check(arg, ref index);
+                    if (text2 != null && text2.Length != 0)
+                    {
+                        text += text2;
+                        i = index - 1;
+                    }
+                }
+
+                if ((arg.Length != text.Length || !arg.Equals(text)) && SetValue(text, apply: false, editting: false))
+                {
+                    NotifyPropertyChanged(new PropertyChangedEventArgs("Format"));
+                }
+
+                if (this._owner.p_gda != null)
+                {
+                    this._owner.p_gda.SyncCharBox();
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Text is the displayed string with literals. During TextChanging it is frozen to the
+    /// snapshot, so handlers read the pre-edit text.
+    /// </summary>
+    public override string Text
+    {
+        get
+        {
+            if (this._isTextChanging)
+            {
+                return this._textSnapshot;
+            }
+
+            return GetDisplayedSubstring(0, this._owner.p_gj.Count);
+        }
+        set
+        {
+            bool flag = false;
+            string text = Text;
+            // Setting null or empty clears the value. A cancelled TextChanging pushes the old text
+            // back to the owner instead.
+            if (string.IsNullOrEmpty(value))
+            {
+                if (!string.IsNullOrEmpty(text) && IsChangeNotifying)
+                {
+                    TextChangingEventArgs textChangingEventArgs = new TextChangingEventArgs(false, string.Empty);
+                    OnTextChanging(textChangingEventArgs);
+                    if (textChangingEventArgs.Cancel)
+                    {
+                        this._owner.m_hfe(text);
+                        return;
+                    }
+                }
+
+                this._value = string.Empty;
+                flag = true;
+            }
+            else
+            {
+                string value2 = string.Empty;
+                // Carriage returns, line feeds and tabs are stripped before any matching. None of
+                // them can occupy a slot.
+                value2 = RemoveChars(value, new char[3]
+                {
+                '\r',
+                '\n',
+                '\t'
+                });
+                string text2 = value2;
+                if (Filter.Format == null || Filter.Format.Length == 0)
+                {
+                    text2 = value2;
+                }
+                else
+                {
+                    text2 = ApplyFormat(value2);
+                }
+
+                // When the formatted text already equals the display, nothing is stored. Only the
+                // owner's copy is corrected if the raw input differed.
+                if (text2 != Text)
+                {
+                    if (IsChangeNotifying)
+                    {
+                        // Previews the result with TryInsertRange so handlers see the actual new
+                        // text, not the raw input.
+                        bool num = TryInsertRange(0, Text.Length, value2, out string newText);
+                        if (num && newText != text)
+                        {
+                            TextChangingEventArgs textChangingEventArgs2 = new TextChangingEventArgs(false, newText);
+                            OnTextChanging(textChangingEventArgs2);
+                            if (textChangingEventArgs2.Cancel)
+                            {
+                                this._owner.m_hfe(text);
+                                return;
+                            }
+                        }
+                    }
+
+                    flag = InsertMaskedText(0, this._owner.p_gj.Count, value2);
+                }
+                else
+                {
+                    if (value2 != Text)
+                    {
+                        this._owner.m_hfe(Text);
+                    }
+
+                    return;
+                }
+            }
+
+            // Keeps the owner's Text in step. A null owner text and an empty editor text count as
+            // equal.
+            if (this._owner.Text != Text && (this._owner.Text != null || !(Text == string.Empty)))
+            {
+                this._owner.m_hfe(Text);
+            }
+
+            if (flag && text != Text)
+            {
+                NotifyPropertyChanged(new PropertyChangedEventArgs("Text"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Value is the bare slot content without literals. If SetValue rejects or cancels, the owner
+    /// is reset to the current value.
+    /// </summary>
+    public string Value
+    {
+        get
+        {
+            return GetMaskedSubstring(0, MaskedLength);
+        }
+        set
+        {
+            if (SetValue(value, apply: true, editting: false))
+            {
+                NotifyPropertyChanged(new PropertyChangedEventArgs("Value"));
+            }
+            else if (value != Value)
+            {
+                this._owner.m_dzl(Value);
+            }
+        }
+    }
+
+    public bool IsAtMaxLength
+    {
+        get
+        {
+            return MaskedLength >= EditableCount;
+        }
+    }
+
+    public int MaskedLength
+    {
+        get
+        {
+            return this._value.Length;
+        }
+    }
+
+    public override bool NeedRaiseTextChangingEvent
+    {
+        get
+        {
+            return this._needRaiseTextChanging;
+        }
+        set
+        {
+            this._needRaiseTextChanging = value;
+        }
+    }
+
+    public override int TextLength
+    {
+        get
+        {
+            if (!string.IsNullOrEmpty(Text))
+            {
+                return Text.Length;
+            }
+
+            return 0;
+        }
+    }
+
+    public override int SelectionStart
+    {
+        get
+        {
+            return ComputeSelectionStart();
+        }
+        set
+        {
+            if (value < 0)
+            {
+                throw new ArgumentOutOfRangeException("SelectionStart", GrapeCity.Wpf.SpreadSheet.CellType.Editors.SR.GetString("ArgumentOutOfRangeException.InvalidLowBoundArgument", "SelectionStart", value.ToString(), 0));
+            }
+
+            MoveSelectionStart(value);
+        }
+    }
+
+    public int CaretPosition
+    {
+        get
+        {
+            return this._caret;
+        }
+    }
+
+    public override int SelectionLength
+    {
+        get
+        {
+            return GetDisplayedSubstring(AnchorPosition, CaretPosition).Length;
+        }
+        set
+        {
+            if (value < 0)
+            {
+                throw new ArgumentOutOfRangeException("SelectionLength", GrapeCity.Wpf.SpreadSheet.CellType.Editors.SR.GetString("ArgumentOutOfRangeException.InvalidLowBoundArgument", "SelectionLength", value.ToString(), 0));
+            }
+
+            int num = ComputeSelectionStart();
+            MoveSelectionStart(num);
+            MoveSelectionEnd(num + value);
+        }
+    }
+
+    /// <summary>
+    /// Reading gives the display text with literals when ClipContent is Value, otherwise the bare
+    /// slot text of the selection.
+    /// </summary>
+    public override string SelectedText
+    {
+        get
+        {
+            if (ClipContent == ClipContent.Value)
+            {
+                return GetDisplayedSubstring(AnchorPosition, CaretPosition);
+            }
+
+            int count = MoveCaretCommand.ToDisplayIndex(this, AnchorPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+            int count2 = MoveCaretCommand.ToDisplayIndex(this, CaretPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+            return GetMaskedSubstring(count, count2);
+        }
+        set
+        {
+            string input = string.Empty;
+            // The raw assignment is also handed to the owner while p_dxy is set, before any
+            // filtering.
+            if (this._owner.p_dxy)
+            {
+                this._owner.p_gcf = value;
+            }
+
+            input = RemoveChars(value, new char[3]
+            {
+                '\r',
+                '\n',
+                '\t'
+            });
+            // Formatting is skipped when the value already equals the current display, so literal
+            // characters in it are not filtered out.
+            if (Filter.Format != null && Filter.Format.Length != 0 && value != null && (MaskedLength != value.Length || Text != value))
+            {
+                input = ApplyFormat(input);
+            }
+
+            if (SelectedContent != input)
+            {
+                CaretBias command = new CaretBias(AnchorPosition, CaretPosition, input);
+                command.Execute(this);
+            }
+        }
+    }
+
+    public string SelectedContent
+    {
+        get
+        {
+            if (ClipContent == ClipContent.Value)
+            {
+                return GetDisplayedSubstring(AnchorPosition, CaretPosition);
+            }
+
+            int count = MoveCaretCommand.ToDisplayIndex(this, AnchorPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+            int count2 = MoveCaretCommand.ToDisplayIndex(this, CaretPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+            return GetMaskedSubstring(count, count2);
+        }
+        set
+        {
+            string input = string.Empty;
+            input = RemoveChars(value, new char[3]
+            {
+                '\r',
+                '\n',
+                '\t'
+            });
+            if (Filter.Format != null && Filter.Format.Length != 0 && value != null && (MaskedLength != value.Length || Text != value))
+            {
+                input = ApplyFormat(input);
+            }
+
+            if (SelectedContent != input)
+            {
+                CaretBias command = new CaretBias(AnchorPosition, CaretPosition, input);
+                command.Execute(this);
+            }
+        }
+    }
+
+    public bool ContentVisible
+    {
+        get
+        {
+            return this._contentVisible;
+        }
+        set
+        {
+            if (this._contentVisible != value)
+            {
+                this._contentVisible = value;
+                UpdateContents();
+            }
+        }
+    }
+
+    public string RawValue
+    {
+        get
+        {
+            return this._rawValue;
+        }
+        set
+        {
+            SetRawValue(value);
+            if (ContentVisible)
+            {
+                UpdateContents();
+            }
+        }
+    }
+
+    internal int EditableCount
+    {
+        get
+        {
+            return this._editableCount;
+        }
+    }
+
+    internal bool IsChangeNotifying
+    {
+        get
+        {
+            return !this._isTextChanging && this._needRaiseTextChanging;
+        }
+    }
+
+    internal bool IsInputEnabled
+    {
+        get
+        {
+            return this._inputEnabled;
+        }
+        set
+        {
+            this._inputEnabled = value;
+        }
+    }
+
+    internal override bool IsIMEProcessing
+    {
+        get
+        {
+            return !IsInputEnabled;
+        }
+    }
+
+    private int AnchorPosition
+    {
+        get
+        {
+            return this._anchor;
+        }
+    }
+
+    internal bool InsertMode
+    {
+        get
+        {
+            return this._insertMode;
+        }
+        set
+        {
+            if (this._insertMode != value)
+            {
+                this._insertMode = value;
+                NotifyPropertyChanged(new PropertyChangedEventArgs("InsertMode"));
+            }
+        }
+    }
+
+    private bool HighlightText
+    {
+        get
+        {
+            return this._owner.HighlightText;
+        }
+    }
+
+    private bool ControlClicked
+    {
+        get
+        {
+            return this._controlClicked;
+        }
+        set
+        {
+            this._controlClicked = value;
+        }
+    }
+
+    private ValidatedTextFilter Filter
+    {
+        get
+        {
+            if (this._filter == null)
+            {
+                this._filter = new ValidatedTextFilter();
+            }
+
+            return this._filter;
+        }
+    }
+
+    private CharBoxCollection CharBoxes
+    {
+        get
+        {
+            return this._owner.p_gj;
+        }
+    }
+
+    private GrapeCity.Windows.Views.Documents.Undo UndoBuffer
+    {
+        get
+        {
+            if (this._undo == null)
+            {
+                this._undo = new GrapeCity.Windows.Views.Documents.Undo();
+            }
+
+            return this._undo;
+        }
+    }
+
+    public override void ClearUndo()
+    {
+        if (this._undo != null)
+        {
+            this._undo.m_vh();
+        }
+    }
+
+    public override void Undo()
+    {
+        UndoCommand command = new UndoCommand();
+        command.Execute(this);
+    }
+
+    public override void Copy()
+    {
+        CopyCommand command = new CopyCommand();
+        command.Execute(this);
+    }
+
+    public override void Cut()
+    {
+        CutCommand command = new CutCommand();
+        command.Execute(this);
+    }
+
+    public override void Paste()
+    {
+        PasteCommand command = new PasteCommand();
+        command.Execute(this);
+    }
+
+    /// <summary>
+    /// A negative length selects backwards. For example, Select(5, -3) selects 2..5. The start is
+    /// floored at 0, and a single SelectionChanged is raised once both ends are set.
+    /// </summary>
+    public override void Select(int start, int length)
+    {
+        int num = start + length;
+        if (num < start)
+        {
+            int num2 = num;
+            num = start;
+            start = num2;
+        }
+
+        if (start < 0)
+        {
+            start = 0;
+        }
+
+        try
+        {
+            BeginSelectionBatch();
+            MoveSelectionStart(start);
+            MoveSelectionEnd(num);
+        }
+        finally
+        {
+            EndSelectionBatch();
+        }
+    }
+
+    /// <summary>
+    /// Sets anchor and caret directly in box positions. An out-of-range request is ignored
+    /// silently. Box visuals are redrawn only if either the old or new selection is non-empty.
+    /// </summary>
+    public void SetSelectionRange(int anchorPosition, int activePosition)
+    {
+        int num = Math.Min(anchorPosition, activePosition);
+        int num2 = Math.Max(anchorPosition, activePosition);
+        if (num < 0 || num2 > this._owner.p_gj.Count)
+        {
+            return;
+        }
+
+        if (num > num2)
+        {
+            return;
+        }
+
+        int oldAnchor = this._anchor;
+        int oldCaret = this._caret;
+        // The anchor keeps its side: a backwards request leaves the caret at the smaller position.
+        if (anchorPosition <= activePosition)
+        {
+            this._anchor = num;
+            this._caret = num2;
+        }
+        else
+        {
+            this._anchor = num2;
+            this._caret = num;
+        }
+
+        UpdateCaret();
+        if (oldAnchor != this._anchor || oldCaret != this._caret)
+        {
+            NotifySelectionChanged();
+        }
+
+        if (oldAnchor == oldCaret && this._anchor == this._caret)
+        {
+            return;
+        }
+
+        UpdateSelectionState(num, num2);
+    }
+
+    /// <summary>
+    /// Puts the caret at the head of the typed value: the left end for left-to-right, the right end
+    /// for right-to-left. Without slots it goes to the first or last text box.
+    /// </summary>
+    public virtual void EnsureCaretValid()
+    {
+        if (EditableCount > 0)
+        {
+            int position = MoveCaretCommand.ToCaretIndex(this, InputDirection == CharMaskInputDirection.LeftToRight ? 0 : MaskedLength, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+            SetSelectionRange(position, position);
+            ScrollToCaret();
+        }
+        else
+        {
+            int num = (InputDirection == CharMaskInputDirection.LeftToRight) ? int.MinValue : int.MaxValue;
+            new ExtendSelectionCommand(num, num).Execute(this);
+        }
+    }
+
+    public virtual void ReselectRange()
+    {
+        new ExtendSelectionCommand(AnchorPosition, CaretPosition).Execute(this);
+    }
+
+    public override void SelectAll()
+    {
+        new ExtendSelectionCommand(int.MinValue, int.MaxValue).Execute(this);
+    }
+
+    /// <summary>
+    /// Uses a midpoint rule: a point left of a box's horizontal middle means the boundary before
+    /// that box. A point past every midpoint gives the end position.
+    /// </summary>
+    public int GetCharIndexFromPoint(Point p)
+    {
+        for (int i = 0; i < this._owner.p_gj.Count; i++)
+        {
+            Rect rectangle = GetCharBounds(i);
+            if (p.X < rectangle.Left + rectangle.Width / 2.0)
+            {
+                return i;
+            }
+        }
+
+        return this._owner.p_gj.Count;
+    }
+
+    /// <summary>
+    /// Returns the box whose left edge is at or before the point. A point before the second box
+    /// gives 0.
+    /// </summary>
+    public int GetCharIndexAtLeft(Point p)
+    {
+        for (int i = 1; i < this._owner.p_gj.Count; i++)
+        {
+            Rect rectangle = GetCharBounds(i);
+            if (p.X < rectangle.Left)
+            {
+                return i - 1;
+            }
+        }
+
+        return this._owner.p_gj.Count - 1;
+    }
+
+    /// <summary>
+    /// Turns a caret boundary into the box index on one side of it. _hw selects the box to the left
+    /// of the boundary (position - 1). Results below 0 or at or above the box count collapse to the
+    /// int.MinValue or int.MaxValue sentinels, which pass through unchanged.
+    /// </summary>
+    public int NormalizeIndex(int position, global::_v affinity)
+    {
+        if (position != int.MinValue && position != int.MaxValue && affinity == global::_v._hw)
+        {
+            position--;
+        }
+
+        if (position < 0)
+        {
+            return int.MinValue;
+        }
+
+        if (position >= this._owner.p_gj.Count)
+        {
+            return int.MaxValue;
+        }
+
+        return position;
+    }
+
+    /// <summary>
+    /// Maps a box index to its ordinal among editable slots. Out-of-range indexes return the
+    /// int.MinValue or int.MaxValue sentinels. A box without p_hhs returns NonEditableIndex, which
+    /// differs from both sentinels so callers can tell "not a slot" from "off either end".
+    /// </summary>
+    public int GetEditableOffset(int charIndex)
+    {
+        if (charIndex < 0)
+        {
+            return int.MinValue;
+        }
+
+        if (charIndex >= this._owner.p_gj.Count)
+        {
+            return int.MaxValue;
+        }
+
+        CharBoxBase charBox = this._owner.p_gj[charIndex];
+        if (!charBox.p_hhs)
+        {
+            return NonEditableIndex;
+        }
+
+        int num = (InputDirection == CharMaskInputDirection.RightToLeft) ? charIndex : 0;
+        int num2 = (InputDirection == CharMaskInputDirection.RightToLeft) ? (this._owner.p_gj.Count - 1) : charIndex;
+        if (num < 0)
+        {
+            num = 0;
+        }
+
+        if (num2 >= this._owner.p_gj.Count)
+        {
+            num2 = this._owner.p_gj.Count - 1;
+        }
+
+        int num3 = 0;
+        for (int j = num; j <= num2; j++)
+        {
+            if (this._owner.p_gj[j].p_hhs)
+            {
+                num3++;
+            }
+        }
+
+        // Left-to-right counts editable boxes from 0 through charIndex, giving a zero-based
+        // ordinal. For example, the third slot gives 2.
+        if (InputDirection != CharMaskInputDirection.RightToLeft)
+        {
+            return num3 - 1;
+        }
+
+        // Right-to-left counts slots from charIndex to the end and measures from MaskedLength. For
+        // example, with MaskedLength 3, the second slot from the right gives 3 - 2 = 1. Unfilled
+        // leading slots give negative offsets.
+        return MaskedLength - num3;
+    }
+
+    /// <summary>
+    /// Converts a slot ordinal to a boundary in _value. _hw moves one past the slot. Anything
+    /// outside 0..MaskedLength becomes a sentinel.
+    /// </summary>
+    public int ToBoundaryIndex(int index, global::_v affinity)
+    {
+        if (affinity == global::_v._hw)
+        {
+            index++;
+        }
+
+        if (index < 0)
+        {
+            return int.MinValue;
+        }
+
+        if (index > MaskedLength)
+        {
+            return int.MaxValue;
+        }
+
+        return index;
+    }
+
+    /// <summary>
+    /// Clamps a boundary to a slot ordinal. The boundary just past the last slot maps back onto the
+    /// last slot, so a full mask still resolves to a real box.
+    /// </summary>
+    public int ResolveEditableIndex(int charIndex, global::_v affinity)
+    {
+        if (charIndex < 0)
+        {
+            return int.MinValue;
+        }
+
+        if (charIndex > MaskedLength)
+        {
+            return int.MaxValue;
+        }
+
+        if (affinity == global::_v._hw)
+        {
+            charIndex--;
+        }
+
+        if (charIndex == EditableCount)
+        {
+            return EditableCount - 1;
+        }
+
+        return charIndex;
+    }
+
+    /// <summary>
+    /// Inverse of GetEditableOffset. It returns the box index holding the ordinal index, or a
+    /// sentinel if the ordinal lies outside the valid window.
+    /// </summary>
+    public int FindCharIndexAt(int index)
+    {
+        // Right-to-left ordinals start at MaskedLength - EditableCount, so they may be negative.
+        // For example, with 5 slots and 3 filled, ordinals -2..2 map to the five slots from the
+        // left.
+        int num = (InputDirection != CharMaskInputDirection.RightToLeft) ? 0 : (MaskedLength - EditableCount);
+        int num2 = (InputDirection != CharMaskInputDirection.RightToLeft) ? (EditableCount - 1) : (MaskedLength - 1);
+        if (index < num)
+        {
+            return int.MinValue;
+        }
+
+        if (index > num2)
+        {
+            return int.MaxValue;
+        }
+
+        int num3 = num;
+        for (int i = 0; i < this._owner.p_gj.Count; i++)
+        {
+            if (this._owner.p_gj[i].p_hhs)
+            {
+                if (num3 == index)
+                {
+                    return i;
+                }
+
+                num3++;
+            }
+        }
+
+        return int.MaxValue;
+    }
+
+    /// <summary>
+    /// Converts a box index to the caret boundary on one side. _hw gives the boundary after the
+    /// box. Out-of-range input returns sentinels.
+    /// </summary>
+    public int AdvanceIndex(int charIndex, global::_v affinity)
+    {
+        if (charIndex < 0)
+        {
+            return int.MinValue;
+        }
+
+        if (charIndex >= this._owner.p_gj.Count)
+        {
+            return int.MaxValue;
+        }
+
+        if (affinity == global::_v._hw)
+        {
+            charIndex++;
+        }
+
+        if (charIndex < 0)
+        {
+            charIndex = int.MinValue;
+        }
+
+        if (charIndex > this._owner.p_gj.Count)
+        {
+            charIndex = int.MaxValue;
+        }
+
+        return charIndex;
+    }
+
+    /// <summary>
+    /// Returns the part of _value between two indexes in either order, clipped to the value. Any
+    /// sentinel end gives an empty string.
+    /// </summary>
+    public virtual string GetMaskedSubstring(int start, int end)
+    {
+        if (end == int.MaxValue || end == int.MinValue || start == int.MaxValue || start == int.MinValue)
+        {
+            return string.Empty;
+        }
+
+        int num = (start > end) ? end : start;
+        int num2 = (start > end) ? (start - end) : (end - start);
+        if (this._value.Length == 0 || this._value == null || num < 0 || num >= this._value.Length)
+        {
+            return string.Empty;
+        }
+
+        return this._value.Substring(num, (num + num2 >= this._value.Length) ? (this._value.Length - num) : num2);
+    }
+
+    /// <summary>
+    /// Trial run: applies the edit, reads the resulting Text, then restores _value. The caller can
+    /// show handlers the would-be text before committing.
+    /// </summary>
+    public virtual bool TryReplaceRange(int start, int end, string value, out string newText)
+    {
+        string saved = this._value;
+        bool flag = ReplaceMaskedRange(start, end, value);
+        newText = Text;
+        this._value = saved;
+        return flag;
+    }
+
+    /// <summary>
+    /// Replaces _value[start..end) with value, clamping both ends into 0.._value.Length and
+    /// swapping them if reversed. Returns true only if something was removed or the whole of value
+    /// fit.
+    /// </summary>
+    public virtual bool ReplaceMaskedRange(int start, int end, string value)
+    {
+        if (value == null)
+        {
+            value = string.Empty;
+        }
+
+        if (this._value == null)
+        {
+            this._value = string.Empty;
+        }
+
+        if (start > end)
+        {
+            int num = end;
+            end = start;
+            start = num;
+        }
+
+        if (start < 0)
+        {
+            start = 0;
+        }
+
+        if (start > this._value.Length)
+        {
+            start = this._value.Length;
+        }
+
+        if (end < 0)
+        {
+            end = 0;
+        }
+
+        if (end > this._value.Length)
+        {
+            end = this._value.Length;
+        }
+
+        bool result = false;
+        if (start != end)
+        {
+            result = true;
+            this._value = this._value.Remove(start, end - start);
+        }
+        else if (value == string.Empty)
+        {
+            return false;
+        }
+
+        if (value != string.Empty)
+        {
+            // The insert is cut to the free room. For example, with EditableCount 5 and _value
+            // "ab", inserting "wxyz" at 1 has room for 3 and gives "awxyb". The result is false
+            // because only 3 of 4 characters went in.
+            result = (EditableCount - this._value.Length >= value.Length);
+            this._value = this._value.Insert(start, (EditableCount - this._value.Length > value.Length) ? value : value.Substring(0, EditableCount - this._value.Length));
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Builds the display string between two caret positions: slot contents plus literals, stopping
+    /// where the typed value ends. Positions are clamped and swapped if reversed.
+    /// </summary>
+    public virtual string GetDisplayedSubstring(int start, int end)
+    {
+        if (start < 0)
+        {
+            start = 0;
+        }
+
+        if (end > this._owner.p_gj.Count)
+        {
+            end = this._owner.p_gj.Count;
+        }
+
+        if (start == end)
+        {
+            return string.Empty;
+        }
+
+        if (start > end)
+        {
+            int num3 = start;
+            start = end;
+            end = num3;
+        }
+
+        int first = NormalizeIndex(start, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+        int last = NormalizeIndex(end, InputDirection == CharMaskInputDirection.LeftToRight ? global::_v._hw : global::_v._hv);
+        string value = string.Empty;
+        if (InputDirection == CharMaskInputDirection.LeftToRight)
+        {
+            int index = 0;
+            int count = 0;
+            // Left-to-right walks from box 0, counting filled slots. Literals after the last
+            // filled slot are still shown until the next slot.
+            while (count < MaskedLength && index <= last)
+            {
+                CharBoxBase charBox = CharBoxes[index];
+                if (charBox.p_hhs)
+                {
+                    if (index >= first)
+                    {
+                        value += charBox.p_afa;
+                    }
+
+                    count++;
+                }
+                else if (charBox.p_hht && index >= first)
+                {
+                    value += charBox.kgful;
+                }
+
+                index++;
+            }
+
+            while (count <= EditableCount && index < CharBoxes.Count && index <= last && !CharBoxes[index].p_hhs)
+            {
+                CharBoxBase charBox2 = CharBoxes[index];
+                if (charBox2.p_hht && index >= first)
+                {
+                    value += charBox2.kgful;
+                }
+
+                index++;
+            }
+        }
+        else
+        {
+            int index = CharBoxes.Count - 1;
+            int position = EditableCount - 1;
+            // Right-to-left walks from the last box, counting slots downward. position starts at
+            // EditableCount - 1 and stops below EditableCount - MaskedLength, where the unfilled
+            // head begins.
+            while (position >= EditableCount - MaskedLength && index > first)
+            {
+                CharBoxBase charBox = CharBoxes[index];
+                if (charBox.p_hhs)
+                {
+                    if (index < last)
+                    {
+                        value = charBox.p_afa + value;
+                    }
+
+                    position--;
+                }
+                else if (charBox.p_hht && index < last)
+                {
+                    value = charBox.kgful + value;
+                }
+
+                index--;
+            }
+
+            while (position >= -1 && index >= 0 && index > first && !CharBoxes[index].p_hhs)
+            {
+                CharBoxBase charBox2 = CharBoxes[index];
+                if (charBox2.p_hht && index < last)
+                {
+                    value = charBox2.kgful + value;
+                }
+
+                index--;
+            }
+        }
+
+        return value;
+    }
+
+    /// <summary>
+    /// Same trial-and-restore pattern as TryReplaceRange, but through the literal-matching insert
+    /// path.
+    /// </summary>
+    public virtual bool TryInsertRange(int start, int end, string value, out string newText)
+    {
+        string saved = this._value;
+        bool flag = InsertMaskedText(start, end, value);
+        newText = Text;
+        this._value = saved;
+        return flag;
+    }
+
+    /// <summary>
+    /// Writes value into the mask starting at caret positions start..end. Literal separators in
+    /// value must match the mask's literals exactly; on the first mismatch or rejected character,
+    /// _value is put back to its saved copy and false is returned. The edit is never left half
+    /// applied.
+    /// </summary>
+    public virtual bool InsertMaskedText(int start, int end, string value)
+    {
+        // With no editable slots nothing can change. The call only reports whether value already
+        // matches the end of the displayed text that the input direction fills from: the leading
+        // part for left-to-right, the trailing part for right-to-left.
+        if (EditableCount <= 0)
+        {
+            string text = Text;
+            if (!string.IsNullOrEmpty(text))
+            {
+                string value2 = text.Substring((InputDirection != CharMaskInputDirection.RightToLeft) ? 0 : (text.Length - value.Length), value.Length);
+                if (value2 != value)
+                {
+                    return false;
+                }
+            }
+        }
+        else
+        {
+            int num = start < end ? start : end;
+            int num2 = start < end ? end : start;
+            if (num < 0 || num2 > this._owner.p_gj.Count)
+            {
+                return false;
+            }
+
+            string saved = this._value;
+            // The start uses _hw affinity and the end uses _hv. A range lying wholly inside a run
+            // of literals maps to an empty span in _value, so nothing is removed.
+            int num3 = MoveCaretCommand.ToDisplayIndex(this, num, global::_v._hw);
+            int num4 = MoveCaretCommand.ToDisplayIndex(this, num2, global::_v._hv);
+            int index = num3 > 0 ? num3 : 0;
+            if (num3 < num4 && num4 > 0)
+            {
+                this._value = this._value.Remove(index, (num4 - index > this._value.Length) ? (this._value.Length - index) : (num4 - index));
+            }
+
+            global::_v affinity = (InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            int num6 = MoveCaretCommand.ToCaretIndex(this, index, affinity);
+            int begin = NormalizeIndex((InputDirection != CharMaskInputDirection.RightToLeft) ? num : num2, affinity);
+            int num7 = NormalizeIndex(num6, affinity);
+            int num8 = 0;
+            int position;
+            if (InputDirection != CharMaskInputDirection.RightToLeft)
+            {
+                // The caret may sit before a run of literals that precedes the first free slot.
+                // Those literals must appear at the head of value before any character is placed.
+                if (num6 != num)
+                {
+                    for (int i = begin; i < num7; i++)
+                    {
+                        if (!this._owner.p_gj[i].p_hhs && this._owner.p_gj[i].p_hht)
+                        {
+                            string literal = this._owner.p_gj[i].kgful;
+                            if (num8 + literal.Length > value.Length || value.Substring(num8, literal.Length) != literal)
+                            {
+                                this._value = saved;
+                                return false;
+                            }
+
+                            num8 += literal.Length;
+                        }
+                    }
+                }
+
+                position = MaskedLength;
+                int j = num7;
+                // Characters are placed one box at a time. position counts filled slots and stops
+                // the loop once it passes EditableCount.
+                while (num8 < value.Length && position <= EditableCount && j < this._owner.p_gj.Count)
+                {
+                    if (this._owner.p_gj[j].p_hhs)
+                    {
+                        string text2 = value.Substring(num8, 1);
+                        if (Filter.Format != null && Filter.Format.Length != 0)
+                        {
+                            // A character the filter drops becomes empty. The j-- then keeps the
+                            // same box for the next input character, so rejected characters are
+                            // skipped rather than leaving a gap.
+                            text2 = ApplyFormat(text2);
+                        }
+
+                        if (text2.Length > 0)
+                        {
+                            // Each accepted character is inserted at num8 + index. num8 also
+                            // counts literal characters already consumed, so it is the offset into
+                            // value, not the slot count.
+                            if (!ReplaceMaskedRange(num8 + index, num8 + index, text2))
+                            {
+                                this._value = saved;
+                                return false;
+                            }
+
+                            position++;
+                        }
+                        else
+                        {
+                            j--;
+                        }
+
+                        num8++;
+                    }
+                    else if (this._owner.p_gj[j].p_hht)
+                    {
+                        string literal2 = this._owner.p_gj[j].kgful;
+                        if (num8 + literal2.Length <= value.Length)
+                        {
+                            if (value.Substring(num8, literal2.Length) == literal2)
+                            {
+                                num8 += literal2.Length;
+                            }
+                            else
+                            {
+                                this._value = saved;
+                                return false;
+                            }
+                        }
+                        else if (literal2.StartsWith(value.Substring(num8, value.Length - num8)))
+                        {
+                            num8 += literal2.Length;
+                        }
+                        else
+                        {
+                            this._value = saved;
+                            return false;
+                        }
+                    }
+
+                    j++;
+                }
+            }
+            else
+            {
+                // Right-to-left input is matched from the end of value backwards. num9 counts
+                // characters consumed from the right.
+                int num9 = 0;
+                int num10 = 0;
+                foreach (CharBoxBase item in this._owner.p_gj)
+                {
+                    if (item is CharBoxLiteral)
+                    {
+                        num10 += item.kgful.Length;
+                    }
+                }
+
+                // The most text that can fit is every literal's length plus every editable slot.
+                // For example, two one-character literals and six slots allow eight characters;
+                // the rest is cut from the end.
+                num10 += EditableCount;
+                if (value.Length > num10)
+                {
+                    value = value.Substring(0, num10);
+                }
+
+                if (num6 != num2)
+                {
+                    for (int num11 = begin; num11 > num7; num11--)
+                    {
+                        if (!this._owner.p_gj[num11].p_hhs && this._owner.p_gj[num11].p_hht)
+                        {
+                            string literal3 = this._owner.p_gj[num11].kgful;
+                            if (num9 + literal3.Length > value.Length || value.Substring(value.Length - num9 - literal3.Length, literal3.Length) != literal3)
+                            {
+                                this._value = saved;
+                                return false;
+                            }
+
+                            num9 += literal3.Length;
+                        }
+                    }
+                }
+
+                for (int num12 = num7; num9 < value.Length; num12--)
+                {
+                    if (this._owner.p_gj[num12].p_hhs)
+                    {
+                        string text3 = value.Substring(value.Length - num9 - 1, 1);
+                        if (Filter.Format != null && Filter.Format.Length != 0)
+                        {
+                            text3 = ApplyFormat(text3);
+                        }
+
+                        if (text3.Length > 0)
+                        {
+                            // Each character is inserted at the same index. Because the walk runs
+                            // from the end of value, earlier characters push later ones right and
+                            // the original order is kept.
+                            if (!ReplaceMaskedRange(index, index, text3))
+                            {
+                                this._value = saved;
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            // A filtered-out character leaves num12 on the same box for the next
+                            // character. This mirrors the left-to-right branch.
+                            num12++;
+                        }
+
+                        num9++;
+                    }
+                    else if (this._owner.p_gj[num12].p_hht)
+                    {
+                        string literal4 = this._owner.p_gj[num12].kgful;
+                        if (num9 + literal4.Length <= value.Length)
+                        {
+                            if (value.Substring(value.Length - num9 - literal4.Length, literal4.Length) == literal4)
+                            {
+                                num9 += literal4.Length;
+                            }
+                            else
+                            {
+                                this._value = saved;
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            // Input that runs out partway through a literal is accepted if it is a
+                            // suffix of that literal, the right-to-left counterpart of the prefix
+                            // rule above.
+                            string text4 = value.Substring(0, value.Length - num9);
+                            if (text4 == literal4.Substring(literal4.Length - text4.Length, text4.Length))
+                            {
+                                num9 += literal4.Length;
+                            }
+                            else
+                            {
+                                this._value = saved;
+                                return false;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        return true;
+    }
+
+    public Rect GetEditorBounds()
+    {
+        Rect result = new Rect(0.0, 0.0, this._owner.p_gda.ActualWidth, this._owner.p_gda.ActualHeight);
+        result.X = 0.0;
+        result.Y = 0.0;
+        result.Width = Math.Max(0.0, result.Width);
+        result.Height = Math.Max(0.0, result.Height);
+        return result;
+    }
+
+    public override void AppendText(string text)
+    {
+        Text += text;
+        SelectionStart = Text.Length;
+        SelectionLength = 0;
+    }
+
+    protected override void ProcessTextInputCore(string input)
+    {
+        base.ProcessTextInputCore(input);
+        ProcessInput(input, Keyboard.Modifiers);
+    }
+
+    /// <summary>
+    /// Scrolls so the caret's box and caret strip are both visible. The offset moves by the amount
+    /// the box overhangs the editor, aligning the box edge for the input direction. Masks without
+    /// text boxes are left alone.
+    /// </summary>
+    public override void ScrollToCaret()
+    {
+        bool flag = false;
+        for (int i = 0; i < this._owner.p_gj.Count; i++)
+        {
+            if (this._owner.p_gj[i].p_hht)
+            {
+                flag = true;
+                break;
+            }
+        }
+
+        if (flag)
+        {
+            global::_v val = (InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            // Same right-to-left overwrite rule as CaretBias: at or past the end of the value the
+            // caret refers to the box after it.
+            if (InputDirection == CharMaskInputDirection.RightToLeft && !InsertMode)
+            {
+                if (CaretPosition >= MoveCaretCommand.ToCaretIndex(this, MaskedLength, global::_v._hw))
+                {
+                    val = global::_v._hv;
+                }
+                else
+                {
+                    val = global::_v._hw;
+                }
+            }
+
+            int num = NormalizeIndex(CaretPosition, val);
+            if (num == int.MaxValue || num >= this._owner.p_gj.Count)
+            {
+                num = this._owner.p_gj.Count - 1;
+            }
+            else if (num == int.MinValue || num < 0)
+            {
+                num = 0;
+            }
+
+            Rect rect = GetCharBounds(num);
+            if (!(rect.Width == 0.0) && !(rect.Height == 0.0))
+            {
+                Rect rect2 = GetEditorBounds();
+                Rect rect3 = GetCaretRect();
+                if (!(rect2.Width == 0.0) && !(rect2.Height == 0.0) && (!rect2.Contains(rect) || !rect2.Contains(rect3)))
+                {
+                    double num2 = 0.0 - this._owner.p_gda.RealLayoutOffset;
+                    if (rect3.Left > rect2.Right || ((rect3.Right > rect2.Right || (rect.Right > rect2.Right && rect.Width < rect2.Width)) && CaretPosition != MoveCaretCommand.FindFirstCharStart(this)))
+                    {
+                        if (InputDirection == CharMaskInputDirection.RightToLeft)
+                        {
+                            num2 -= rect.Right - rect2.Right;
+                        }
+                        else if (CaretPosition != MoveCaretCommand.FindLastCharEnd(this))
+                        {
+                            if (rect.Width >= rect2.Width)
+                            {
+                                num2 -= rect.Left - rect2.Left;
+                            }
+                            else
+                            {
+                                num2 -= rect.Right - rect2.Right;
+                            }
+                        }
+                        else
+                        {
+                            num2 -= rect.Right - rect2.Right;
+                        }
+                    }
+                    else if (rect3.Right < rect2.Left || rect3.Left < rect2.Left || (rect.Left < rect2.Left && rect.Width < rect2.Width && CaretPosition != MoveCaretCommand.FindFirstCharStart(this)))
+                    {
+                        if (InputDirection == CharMaskInputDirection.LeftToRight)
+                        {
+                            num2 += rect2.Left - rect.Left;
+                        }
+                        else if (CaretPosition != MoveCaretCommand.FindFirstCharStart(this))
+                        {
+                            if (rect.Width >= rect2.Width)
+                            {
+                                num2 += rect2.Right - rect.Right;
+                            }
+                            else
+                            {
+                                num2 += rect2.Left - rect.Left;
+                            }
+                        }
+                        else
+                        {
+                            num2 += rect2.Left - rect.Left;
+                        }
+                    }
+
+                    double num3 = 0.0 - this._viewOffset.Y;
+                    // The horizontal offset is never negative, so the view cannot scroll past the
+                    // left edge.
+                    this._viewOffset.X = Math.Max(0.0 - num2, 0.0);
+                    this._viewOffset.Y = 0.0 - num3;
+                    this._owner.p_gda.InvalidateArrange();
+                }
+            }
+        }
+    }
+
+    public override void Clear()
+    {
+        ClearCommand command = new ClearCommand();
+        command.Execute(this);
+    }
+
+    /// <summary>
+    /// Runs s through the filter, keeping only accepted output. Check can consume more than one
+    /// input character per call. Null gives an empty string.
+    /// </summary>
+    internal string ApplyFormat(string s)
+    {
+        if (s == null)
+        {
+            return "";
+        }
+
+        System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+        int length = s.Length;
+        string text;
+        int index;
+        ExclusionFilter filter = Filter;
+        for (int i = 0; i < length; i++)
+        {
+            index = i;
+            text = filter.Check(s, ref index);
+            if (text != null && text.Length != 0)
+            {
+                stringBuilder.Append(text);
+                i = index - 1;
+            }
+        }
+
+        return stringBuilder.ToString();
+    }
+
+    internal void SetInsertModeFlag(bool overWriteValue)
+    {
+        this._insertMode = overWriteValue;
+    }
+
+    /// <summary>
+    /// Sets the selection start from a character offset into Text. It walks boxes in input
+    /// direction, summing each box's text length until the offset is reached, then extends over the
+    /// same amount of text that was selected before.
+    /// </summary>
+    internal void MoveSelectionStart(int position)
+    {
+        bool leftToRight = InputDirection == CharMaskInputDirection.LeftToRight;
+        int num = leftToRight ? 0 : this._owner.p_gj.Count;
+        int num2 = leftToRight ? this._owner.p_gj.Count : 0;
+        int num3 = num;
+        int num4 = num3;
+        int num5 = leftToRight ? 1 : (-1);
+        int num6 = 0;
+        int length = Text.Length;
+        if (length > 0)
+        {
+            int i = num;
+            while (leftToRight ? (i <= num2) : (i >= num2))
+            {
+                if (leftToRight)
+                {
+                    if (!(num6 < position && num6 < length))
+                    {
+                        num3 = i;
+                        num4 = num6;
+                        break;
+                    }
+                }
+                else if (num6 >= length || length - num6 <= position)
+                {
+                    num3 = i;
+                    num4 = length - num6;
+                    break;
+                }
+
+                num6 += this._owner.p_gj[NormalizeIndex(i, leftToRight ? global::_v._hv : global::_v._hw)].kgful.Length;
+                i += num5;
+            }
+
+            int length2 = SelectedContent.Length;
+            int num7 = num3;
+            int num8 = 0;
+            for (int j = num3; j <= this._owner.p_gj.Count; j++)
+            {
+                if (num4 + num8 >= length || num8 >= length2)
+                {
+                    num7 = j;
+                    break;
+                }
+
+                num8 += this._owner.p_gj[NormalizeIndex(j, global::_v._hw)].kgful.Length;
+            }
+
+            new ExtendSelectionCommand(num3, num7).Execute(this);
+        }
+    }
+
+    /// <summary>
+    /// Keeps the anchor and extends the caret until the text length from the selection start
+    /// reaches position or the end of Text.
+    /// </summary>
+    internal void MoveSelectionEnd(int position)
+    {
+        int position2 = this.ComputeSelectionStart();
+        int num = this.AnchorPosition;
+        int num2 = num;
+        int length = this.Text.Length;
+        int num3 = 0;
+        for (int i = num; i <= this._owner.p_gj.Count; i++)
+        {
+            if (position2 + num3 >= length || position2 + num3 >= position)
+            {
+                num2 = i;
+                break;
+            }
+
+            num3 += this._owner.p_gj[this.NormalizeIndex(i, global::_v._hw)].kgful.Length;
+        }
+
+        new ExtendSelectionCommand(num, num2).Execute(this);
+    }
+
+    /// <summary>
+    /// Selection start as a character offset into Text. It sums the text length of boxes from the
+    /// head of the value, including any literals before it, up to the selection's left end. With no
+    /// text boxes it is 0.
+    /// </summary>
+    internal int ComputeSelectionStart()
+    {
+        int num = 0;
+        foreach (CharBoxBase charBox in this._owner.p_gj)
+        {
+            if (charBox.p_hht)
+            {
+                num++;
+                break;
+            }
+        }
+
+        if (num <= 0)
+        {
+            return 0;
+        }
+
+        global::_v val = (this.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+        int num2 = MoveCaretCommand.ToCaretIndex(this, int.MinValue, val);
+        if (this.IsAtMaxLength && this.InputDirection == CharMaskInputDirection.RightToLeft)
+        {
+            num2 = MoveCaretCommand.FindFirstCharStart(this);
+        }
+
+        int num3 = this.NormalizeIndex(num2, global::_v._hw);
+        if (num3 == int.MinValue || num3 == int.MaxValue)
+        {
+            num3 = 0;
+        }
+
+        // Steps back over literals before the first slot so their text counts toward the offset.
+        while (num3 - 1 >= 0 && !this._owner.p_gj[num3 - 1].p_hhs)
+        {
+            num3--;
+        }
+
+        int num4 = num3;
+        int num5 = Math.Min(this.AnchorPosition, this.CaretPosition);
+        int num6 = 0;
+        int length = this.Text.Length;
+        for (int i = num4; i < num5; i++)
+        {
+            int num7 = this.NormalizeIndex(i, global::_v._hw);
+            CharBoxBase charBox2 = this._owner.p_gj[num7];
+            num6 += charBox2.kgful.Length;
+            if (num6 >= length)
+            {
+                break;
+            }
+        }
+
+        return num6;
+    }
+
+    private void BeginSelectionBatch()
+    {
+        this._selectionBatch = true;
+    }
+
+    private void EndSelectionBatch()
+    {
+        this._selectionBatch = false;
+        if (this._selectionChangedPending)
+        {
+            this._selectionChangedPending = false;
+            this.OnSelectionChanged(new EventArgs());
+        }
+    }
+
+    /// <summary>
+    /// Ctrl+click selects all. Odd repeat counts from 3 up select all, and a double click places
+    /// the caret via CaretClickCommand. A plain press inside starts a drag with the insert flag
+    /// forced on, and the mouse is captured until release.
+    /// </summary>
+    internal void OnMouseDown(MouseButtonEventArgs e, ModifierKeys stateKeys)
+    {
+        bool flag = (stateKeys & ModifierKeys.Shift) == ModifierKeys.Shift;
+        bool flag2 = (stateKeys & ModifierKeys.Control) == ModifierKeys.Control;
+        this._mouseDownPoint = e.GetPosition(this._owner.p_gda);
+        this._outsideClick = this.IsOutsideEditor(this._mouseDownPoint);
+        if (e.ChangedButton == MouseButton.Left)
+        {
+            this._mouseDown = true;
+        }
+
+        if ((e.ChangedButton & MouseButton.Left) == MouseButton.Left)
+        {
+            if (!flag2)
+            {
+                if (!flag && e.ClickCount > 1 && !this._outsideClick)
+                {
+                    // ClickCount 2 gives 1 and places the caret; ClickCount 3 gives 2 and selects
+                    // all.
+                    int num = e.ClickCount - 1;
+                    if (num % 2 == 0)
+                    {
+                        this.OnDoubleClick(EventArgs.Empty);
+                    }
+                    else
+                    {
+                        this._mouseDown = false;
+                        CaretClickCommand command = new CaretClickCommand(this._mouseDownPoint);
+                        command.Execute(this);
+                    }
+
+                    return;
+                }
+            }
+            else
+            {
+                this._controlClicked = true;
+            }
+
+            if (this._mouseDown)
+            {
+                if (!this._outsideClick)
+                {
+                    // overWriteValue holds the previous insert flag despite its name.
+                    bool overWriteValue = InsertMode;
+                    SetInsertModeFlag(overWriteValue: true);
+                    MouseDragCommand command2 = new MouseDragCommand(stateKeys, _mouseDownPoint);
+                    command2.Execute(this);
+                    // Restored through the property, so InsertMode change notification fires if
+                    // the drag command altered the flag.
+                    InsertMode = overWriteValue;
+                }
+                else
+                {
+                    FocusInput();
+                }
+
+                this._owner.p_gda.CaptureMouse();
+            }
+        }
+    }
+
+    private bool IsOutsideEditor(Point currentPoint)
+    {
+        if (!(currentPoint.X < 0.0) && !(currentPoint.X > this._owner.p_gda.ActualWidth) && !(currentPoint.Y < 0.0) && !(currentPoint.Y > this._owner.p_gda.ActualHeight))
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    internal void OnMouseMove(MouseEventArgs e, ModifierKeys stateKeys)
+    {
+        // Dragging is ignored after a press outside the editor and right after HighlightText
+        // selected everything, so the initial select-all is not undone by the first move.
+        if (this._mouseDown && Mouse.LeftButton == MouseButtonState.Pressed && !this._outsideClick && !this._suppressDrag)
+        {
+            if (this._controlClicked)
+            {
+                if (AnchorPosition != MoveCaretCommand.FindFirstCharStart(this) || CaretPosition != MoveCaretCommand.FindLastCharEnd(this))
+                {
+                    new ExtendSelectionCommand(int.MinValue, int.MaxValue).Execute(this);
+                }
+            }
+            else
+            {
+                Point position = e.GetPosition(this._owner.p_gda);
+                int num = this.GetCharIndexFromPoint(position);
+                if (num != CaretPosition)
+                {
+                    SelectRangeCommand command = new SelectRangeCommand(AnchorPosition, num);
+                    command.Execute(this);
+                }
+            }
+        }
+    }
+
+    private void OnLostMouseCapture(object sender, MouseEventArgs e)
+    {
+        this._controlClicked = false;
+        this._mouseDown = false;
+        this._suppressDrag = false;
+    }
+
+    protected virtual void OnDoubleClick(EventArgs e)
+    {
+        SelectAllCommand command = new SelectAllCommand();
+        command.Execute(this);
+        RaiseDoubleClick(e);
+    }
+
+    /// <summary>
+    /// Keys are ignored while a left-button drag is in progress or while input is disabled.
+    /// Shift+Delete with a selection cuts. Keys not handled here are left unhandled for other
+    /// bindings.
+    /// </summary>
+    internal void OnKeyDown(KeyEventArgs e, ModifierKeys stateKeys)
+    {
+        if (Mouse.LeftButton == MouseButtonState.Pressed && this._mouseDown)
+        {
+            return;
+        }
+
+        if (IsIMEProcessing)
+        {
+            return;
+        }
+
+        bool flag = (stateKeys & ModifierKeys.Shift) == ModifierKeys.Shift;
+        e.Handled = true;
+        if (e.Key == Key.Back)
+        {
+            BackspaceCommand command = new BackspaceCommand(stateKeys);
+            command.Execute(this);
+        }
+        else if (e.Key == Key.Delete)
+        {
+            if (flag && CaretPosition - AnchorPosition != 0)
+            {
+                this.Cut();
+                return;
+            }
+
+            DeleteCommand command2 = new DeleteCommand(stateKeys);
+            command2.Execute(this);
+        }
+        else if (e.Key == Key.Left)
+        {
+            LeftArrowCommand command3 = new LeftArrowCommand(stateKeys);
+            command3.Execute(this);
+        }
+        else if (e.Key == Key.Right)
+        {
+            RightArrowCommand command4 = new RightArrowCommand(stateKeys);
+            command4.Execute(this);
+        }
+        else if (e.Key == Key.Home)
+        {
+            HomeCommand command5 = new HomeCommand(stateKeys);
+            command5.Execute(this);
+        }
+        else if (e.Key == Key.End)
+        {
+            EndCommand command6 = new EndCommand(stateKeys);
+            command6.Execute(this);
+        }
+        else if (e.Key == Key.Space)
+        {
+            ProcessInput(" ", stateKeys);
+        }
+        else
+        {
+            e.Handled = false;
+        }
+    }
+
+    /// <summary>
+    /// Control characters are dropped. When a command consumes the following character as part of a
+    /// pair, that character is skipped.
+    /// </summary>
+    private void ProcessInput(string text, ModifierKeys stateKeys)
+    {
+        string text2 = text;
+        for (int i = 0; i < text2.Length; i++)
+        {
+            if (!char.IsControl(text2[i]))
+            {
+                char? c = null;
+                if (i + 1 < text2.Length)
+                {
+                    c = text2[i + 1];
+                }
+
+                CharInputCommand command = new CharInputCommand(stateKeys, text2[i], c);
+                command.Execute(this);
+                if (command.SecondConsumed)
+                {
+                    i++;
+                }
+            }
+        }
+    }
+
+    internal void OnTextComposition(TextCompositionEventArgs e, ModifierKeys stateKeys)
+    {
+        if (Mouse.LeftButton == MouseButtonState.Pressed && this._mouseDown)
+        {
+            return;
+        }
+
+        ProcessInput(e.Text, stateKeys);
+        e.Handled = true;
+    }
+
+    internal void InsertText(string inputString, ModifierKeys stateKeys)
+    {
+        ProcessInput(inputString, stateKeys);
+    }
+
+    protected internal override void ProcessBackSpaceKey()
+    {
+        BackspaceCommand command = new BackspaceCommand(Keyboard.Modifiers);
+        command.Execute(this);
+    }
+
+    protected internal override void ProcessDeleteKey()
+    {
+        DeleteCommand command = new DeleteCommand(Keyboard.Modifiers);
+        command.Execute(this);
+    }
+
+    protected internal override void ProcessTabKey()
+    {
+        if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
+        {
+            base.OnKeyExit(new KeyExitEventArgs(ExitKey.ShiftTab));
+        }
+        else
+        {
+            base.OnKeyExit(new KeyExitEventArgs(ExitKey.Tab));
+        }
+    }
+
+    protected internal override void OnTextInput(TextCompositionEventArgs e)
+    {
+    }
+
+    /// <summary>
+    /// A 4-unit-wide strip at the left edge of the caret's box, or at its right edge when the caret
+    /// sits after the box.
+    /// </summary>
+    private Rect GetCaretRect()
+    {
+        int position = -1;
+        bool flag = true;
+        GetCaretPosition(ref position, ref flag);
+        Rect result = GetCharBounds(position);
+        if (flag)
+        {
+            result.Width = 4.0;
+        }
+        else
+        {
+            result.X += result.Width - 4.0;
+            result.Width = 4.0;
+        }
+
+        return result;
+    }
+
+    protected override void OnEnabledChanged(EventArgs e)
+    {
+        UpdateCaret();
+        base.OnEnabledChanged(e);
+    }
+
+    protected override void OnHideSelectionChanged(EventArgs e)
+    {
+        int num = Math.Min(AnchorPosition, CaretPosition);
+        int num2 = Math.Max(AnchorPosition, CaretPosition);
+        UpdateSelectionState(num, num2);
+    }
+
+    internal void OnLostFocus(RoutedEventArgs e, ModifierKeys stateKeys)
+    {
+        this._mouseDown = false;
+        this.HideSelectionVisual();
+    }
+
+    internal override void UpdateSelectionVisual()
+    {
+        if (this._owner.IsKeyboardFocusWithin)
+        {
+            ShowSelectionVisual();
+        }
+    }
+
+    /// <summary>
+    /// Selection highlighting stays when focus moves into the editor's own drop-down, and is hidden
+    /// on any other focus loss.
+    /// </summary>
+    internal override void OnKeyboardFocusChanged(KeyboardFocusChangedEventArgs e)
+    {
+        base.OnKeyboardFocusChanged(e);
+        if (e.RoutedEvent == Keyboard.LostKeyboardFocusEvent)
+        {
+            UIElement val = Keyboard.FocusedElement as UIElement;
+            this._focusInDropDown = (val != null && DropDownWindow.m_dkh(base.UiScope, val));
+        }
+
+        if (!this._focusInDropDown)
+        {
+            HideSelectionVisual();
+        }
+    }
+
+    private void HideSelectionVisual()
+    {
+        if (this._owner.HideSelection)
+        {
+            foreach (CharBoxBase charBox in this._owner.p_gj)
+            {
+                if (charBox is CharBoxEditable)
+                {
+                    (charBox as CharBoxEditable).m_flc();
+                }
+                else if (charBox is CharBoxLiteral)
+                {
+                    (charBox as CharBoxLiteral).m_flc();
+                }
+            }
+        }
+    }
+
+    private void ShowSelectionVisual()
+    {
+        foreach (CharBoxBase charBox in this._owner.p_gj)
+        {
+            if (charBox is CharBoxEditable)
+            {
+                (charBox as CharBoxEditable).m_flb();
+            }
+            else if (charBox is CharBoxLiteral)
+            {
+                (charBox as CharBoxLiteral).m_flb();
+            }
+        }
+    }
+
+    internal void OnFocusVisualUpdate(RoutedEventArgs e, ModifierKeys stateKeys)
+    {
+        this.ShowSelectionVisual();
+    }
+
+    internal void UpdateCaret()
+    {
+        int position = -1;
+        bool needUpdate = true;
+        this.GetCaretPosition(ref position, ref needUpdate);
+        if (this._owner.p_gda != null)
+        {
+            this._owner.p_gda.UpdateCaret(position, needUpdate);
+        }
+    }
+
+    /// <summary>
+    /// Finds the box the caret is drawn against. needUpdate true means the left edge of that box
+    /// and false means the right edge, which is used at the end of the mask, after a forward
+    /// selection, and in certain right-to-left cases.
+    /// </summary>
+    private void GetCaretPosition(ref int position, ref bool needUpdate)
+    {
+        position = -1;
+        needUpdate = true;
+        int num = 0;
+        foreach (CharBoxBase charBox in this.CharBoxes)
+        {
+            if (charBox.p_hht)
+            {
+                num++;
+                break;
+            }
+        }
+
+        if (num != 0)
+        {
+            int anchor = this.AnchorPosition;
+            int caret = this.CaretPosition;
+            if (anchor == caret)
+            {
+                if (caret == MoveCaretCommand.FindLastCharEnd(this))
+                {
+                    needUpdate = false;
+                }
+
+                if (this.InputDirection == CharMaskInputDirection.RightToLeft)
+                {
+                    if (this.InsertMode && caret != MoveCaretCommand.FindFirstCharStart(this))
+                    {
+                        needUpdate = false;
+                    }
+
+                    if (!this.InsertMode && caret == MoveCaretCommand.ToCaretIndex(this, this.MaskedLength, global::_v._hv))
+                    {
+                        needUpdate = false;
+                    }
+                }
+            }
+            else if (caret > anchor)
+            {
+                needUpdate = false;
+            }
+
+            position = this.NormalizeIndex(caret > this.CharBoxes.Count ? this.CharBoxes.Count : caret, needUpdate ? global::_v._hv : global::_v._hw);
+        }
+    }
+
+    /// <summary>
+    /// Returns the suggested character for an empty slot at index, taken from the formatted raw
+    /// value. Filled slots, literals and out-of-range indexes give an empty string.
+    /// </summary>
+    public string GetCharAt(int index)
+    {
+        string result = string.Empty;
+        if (index < 0 || index >= this._owner.p_gj.Count)
+        {
+            return result;
+        }
+
+        if (string.IsNullOrEmpty(this._rawValue))
+        {
+            return string.Empty;
+        }
+
+        CharBoxEditable val = this._owner.p_gj[index] as CharBoxEditable;
+        if (val == null || !string.IsNullOrEmpty(val.p_afa))
+        {
+            return string.Empty;
+        }
+
+        string text = this._rawValue;
+        if (Filter.Format != null && Filter.Format.Length > 0)
+        {
+            text = ApplyFormat(this._rawValue);
+        }
+
+        if (InputDirection == CharMaskInputDirection.LeftToRight)
+        {
+            int num = 0;
+            for (int i = 0; i <= index; i++)
+            {
+                if (this._owner.p_gj[i].p_hhs)
+                {
+                    num++;
+                }
+            }
+
+            if (text.Length < num)
+            {
+                return string.Empty;
+            }
+
+            // Left-to-right: the Nth slot takes the Nth raw character. Right-to-left below takes
+            // the Nth from the right.
+            return text.Substring(num - 1, 1);
+        }
+
+        int num2 = 0;
+        for (int num3 = this._owner.p_gj.Count - 1; num3 >= index; num3--)
+        {
+            if (this._owner.p_gj[num3].p_hhs)
+            {
+                num2++;
+            }
+        }
+
+        if (text.Length > this._owner.p_gj.Count)
+        {
+            text = text.Substring(0, this._owner.p_gj.Count);
+        }
+
+        if (text.Length < num2)
+        {
+            return string.Empty;
+        }
+
+        return text.Substring(text.Length - num2, 1);
+    }
+
+    /// <summary>
+    /// Replaces Value with the suggestion and records one undo entry: Paste when there was a value,
+    /// Insert when there was none. It then moves the caret to the end and may leave the cell if the
+    /// mask is now full.
+    /// </summary>
+    public void ApplyRecommendedValue()
+    {
+        if (CanApplyRecommendation)
+        {
+            string value = Value;
+            Value = RecommendedValue;
+            int length = value.Length;
+            int length2 = RecommendedValue.Length;
+            if (length > 0 && length2 > 0)
+            {
+                this.UndoBuffer.m_vi(EditAction.Paste, 0, length2, value);
+            }
+            else if (length2 > 0)
+            {
+                this.UndoBuffer.m_vi(EditAction.Insert, 0, length2, string.Empty);
+            }
+
+            int num = MoveCaretCommand.FindLastCharEnd(this);
+            MoveCaretCommand command = new MoveCaretCommand(num, num);
+            command.Execute(this);
+            if (ExitOnLastChar && IsAtMaxLength)
+            {
+                RaiseKeyExit(new KeyExitEventArgs(ExitKey.CharInput));
+            }
+        }
+    }
+
+    private void SetRawValue(string value)
+    {
+        if (value == null)
+        {
+            value = string.Empty;
+        }
+
+        this._rawValue = value;
+    }
+
+    /// <summary>
+    /// Suggestions apply only while contents are visible, input is not locked, no prompt character
+    /// is set, and the mask has boxes.
+    /// </summary>
+    private bool CanApplyRecommendation
+    {
+        get
+        {
+            if (ContentVisible && !IsInputRestricted() && this._owner.p_gj.Count > 0)
+            {
+                return true;
+            }
+
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Suggested value: the typed value completed with the tail (left-to-right) or head
+    /// (right-to-left) of the formatted raw value. It falls back to the typed value when the raw
+    /// value is empty, no longer, or the mask is already full.
+    /// </summary>
+    private string RecommendedValue
+    {
+        get
+        {
+            string text = string.Empty;
+            text = ((Filter.Format == null || Filter.Format.Length == 0) ? this._rawValue : ApplyFormat(this._rawValue));
+            if (string.IsNullOrEmpty(text))
+            {
+                return this._value;
+            }
+
+            if (string.IsNullOrEmpty(this._value))
+            {
+                return text;
+            }
+
+            int num = this.CountEditableChars();
+            if (this._value.Length >= text.Length || this._value.Length >= num)
+            {
+                return this._value;
+            }
+
+            if (InputDirection == CharMaskInputDirection.LeftToRight)
+            {
+                if (text.Length > num)
+                {
+                    text = text.Substring(0, num);
+                }
+
+                // Left-to-right example: 5 slots, typed "ab", raw "12345" gives "ab345".
+                return this._value + text.Substring(this._value.Length);
+            }
+
+            if (text.Length > num)
+            {
+                text = text.Substring(text.Length - num);
+            }
+
+            // Right-to-left example: 5 slots, typed "ab", raw "12345" gives "123ab". The raw value
+            // is first cut to its last num characters.
+            return text.Substring(0, text.Length - this._value.Length) + this._value;
+        }
+    }
+
+    internal void SaveTextSnapshot()
+    {
+        this._textSnapshot = Text;
+    }
+
+    /// <summary>
+    /// Re-syncs after the mask layout changed. It recounts slots, trims _value to fit, raises
+    /// TextChanging and TextChanged against the snapshot taken by SaveTextSnapshot, raises
+    /// ValueChanged if trimming happened, and finally resets caret and undo.
+    /// </summary>
+    internal void CommitChanges()
+    {
+        this._editableCount = this.CountEditableChars();
+        string saved = this._value;
+        bool flag = false;
+        if (this._value.Length > this.EditableCount)
+        {
+            this._value = this._value.Substring(0, this.EditableCount);
+            flag = true;
+        }
+
+        if (this.IsChangeNotifying && this._textSnapshot != Text)
+        {
+            string text = Text;
+            // The trimmed value is held aside and the old one restored while handlers run, so
+            // Value still reads the pre-trim state during TextChanging.
+            string current = this._value;
+            TextChangingEventArgs e = new TextChangingEventArgs(false, text);
+            this._value = saved;
+            this.OnTextChanging(e);
+            this._value = current;
+        }
+
+        // A selection beyond the new box count is collapsed to 0 before EnsureCaretValid
+        // repositions it.
+        if (this._anchor > this.CharBoxes.Count || this._caret > this.CharBoxes.Count)
+        {
+            this._anchor = (this._caret = 0);
+        }
+
+        if (this._textSnapshot == null || this._textSnapshot != Text)
+        {
+            this.RaiseTextChanged(EventArgs.Empty);
+        }
+
+        if (flag)
+        {
+            this.RaiseValueChanged(EventArgs.Empty);
+        }
+
+        this.EnsureCaretValid();
+        // Undo positions refer to the old layout, so the buffer is emptied.
+        this.ClearUndo();
+        this.UpdateCaret();
+    }
+
+    /// <summary>
+    /// Value, Text and Format changes raise both change events and reset undo and the caret.
+    /// InputDirection only repositions and redraws. Nothing is raised while the owner's p_dxy is
+    /// set.
+    /// </summary>
+    protected virtual void NotifyPropertyChanged(PropertyChangedEventArgs e)
+    {
+        if (this._owner.p_dxy)
+        {
+            return;
+        }
+
+        string propertyName = e.PropertyName;
+        if (propertyName == "Value" || propertyName == "Text" || propertyName == "Format")
+        {
+            this.RaiseTextChanged(EventArgs.Empty);
+            this.RaiseValueChanged(EventArgs.Empty);
+            this.ClearUndo();
+            this.EnsureCaretValid();
+            this.UpdateCaret();
+            return;
+        }
+
+        if (!(propertyName == "InputDirection"))
+        {
+            return;
+        }
+
+        this.EnsureCaretValid();
+        this.UpdateCaret();
+        this.UpdateContents();
+    }
+
+    protected internal override void ProcessInsertKey()
+    {
+        if (Keyboard.Modifiers == ModifierKeys.None && EditMode != EditMode.FixedInsert && EditMode != EditMode.FixedOverwrite)
+        {
+            InsertToggleCommand command = new InsertToggleCommand(Keyboard.Modifiers);
+            command.Execute(this);
+            this.ChangeEditStatus(!OverWrite);
+        }
+    }
+
+    /// <summary>
+    /// With HighlightText, editing starts with everything selected, and the first drag is
+    /// suppressed until release.
+    /// </summary>
+    protected internal override void OnBeforeEditing()
+    {
+        if (this.HighlightText)
+        {
+            this.SelectAll();
+            this._suppressDrag = true;
+        }
+
+        base.OnBeforeEditing();
+    }
+
+    internal void OnQueryCursor(QueryCursorEventArgs e)
+    {
+        if (this._owner == null || this._owner.p_gda == null)
+        {
+            return;
+        }
+
+        Point position = e.GetPosition(this._owner.p_gda);
+        if (!this.IsOutsideEditor(position))
+        {
+            this._owner.p_gda.Cursor = System.Windows.Input.Cursors.IBeam;
+        }
+        else
+        {
+            this._owner.p_gda.Cursor = null;
+        }
+    }
+
+    /// <summary>
+    /// While handlers run, _isTextChanging makes Text return _textSnapshot and turns off
+    /// IsChangeNotifying. This keeps handlers from seeing partly applied text or triggering nested
+    /// TextChanging.
+    /// </summary>
+    protected override void OnTextChanging(TextChangingEventArgs e)
+    {
+        if (RaiseChangeEvents)
+        {
+            this._isTextChanging = true;
+            base.OnTextChanging(e);
+            this._isTextChanging = false;
+        }
+    }
+
+    /// <summary>
+    /// Marks boxes in start..end as selected and all others normal. When the scope is inactive and
+    /// HideSelection is set, the selected ones are hidden at once.
+    /// </summary>
+    private void UpdateSelectionState(int start, int end)
+    {
+        for (int i = 0; i < start; i++)
+        {
+            this.CharBoxes[i].m_fiv(CharBoxMode.Normal);
+        }
+
+        for (int j = start; j < end; j++)
+        {
+            this.CharBoxes[j].m_fiv(CharBoxMode.p_eyu);
+            if (!base.UiScope.IsActive && this._owner.HideSelection)
+            {
+                if (this.CharBoxes[j] is CharBoxEditable)
+                {
+                    (this.CharBoxes[j] as CharBoxEditable).m_flc();
+                }
+                else if (this.CharBoxes[j] is CharBoxLiteral)
+                {
+                    (this.CharBoxes[j] as CharBoxLiteral).m_flc();
+                }
+            }
+        }
+
+        for (int k = end; k < this.CharBoxes.Count; k++)
+        {
+            this.CharBoxes[k].m_fiv(CharBoxMode.Normal);
+        }
+
+        this._owner.m_gcy();
+    }
+
+    /// <summary>
+    /// Stores value as the new slot content. It runs value through the filter unless editting is
+    /// set, no format is defined, or value already equals the display. It returns true only when
+    /// _value changed. The apply flag decides whether a TextChanging cancel is honoured.
+    /// </summary>
+    private bool SetValue(string value, bool apply, bool editting)
+    {
+        string empty = string.Empty;
+        string value2 = Value;
+        if (editting)
+        {
+            empty = value;
+        }
+        else if (Filter.Format == null || Filter.Format.Length == 0 || value == null)
+        {
+            empty = value;
+        }
+        else if (MaskedLength != value.Length || Text != value)
+        {
+            empty = ApplyFormat(value);
+        }
+        else
+        {
+            empty = value;
+        }
+
+        empty = RemoveChars(empty, new char[3]
+        {
+            '\r',
+            '\n',
+            '\t'
+        });
+        if (empty != Value)
+        {
+            if (IsChangeNotifying)
+            {
+                bool num = TryReplaceRange(0, MaskedLength, empty, out string newText);
+                if (num)
+                {
+                    TextChangingEventArgs textChangingEventArgs = new TextChangingEventArgs(false, newText);
+                    OnTextChanging(textChangingEventArgs);
+                    // The non-short-circuit & is used, so a cancel is ignored when apply is false,
+                    // as in the Format setter.
+                    if (textChangingEventArgs.Cancel & apply)
+                    {
+                        this._owner.m_dzl(value2);
+                        return false;
+                    }
+                }
+            }
+
+            ReplaceMaskedRange(0, MaskedLength, empty);
+            return true;
+        }
+
+        return false;
+    }
+
+    private int CountEditableChars()
+    {
+        int num = 0;
+        foreach (CharBoxBase charBox in this.CharBoxes)
+        {
+            if (charBox.p_hhs)
+            {
+                num++;
+            }
+        }
+
+        return num;
+    }
+
+    /// <summary>
+    /// A lock or any non-zero prompt character restricts suggestions, cut and copy.
+    /// </summary>
+    internal bool IsInputRestricted()
+    {
+        if (IsLocked || PromptChar != 0)
+        {
+            return true;
+        }
+
+        return false;
+    }
+
+    private void FocusInput()
+    {
+        this._owner.p_gsa.Focus();
+    }
+
+    public virtual void RaiseTextChanging(TextChangingEventArgs e)
+    {
+        OnTextChanging(e);
+    }
+
+    internal void AttachHostEvents()
+    {
+        this._owner.p_gda.SyncCharBox();
+        this._owner.p_gdb.UpdateCaret();
+        this._owner.p_gda.LostMouseCapture += new MouseEventHandler(OnLostMouseCapture);
+        this._owner.p_gda.MouseMove += new MouseEventHandler(this.OnHostMouseMove);
+    }
+
+    private void OnHostMouseMove(object sender, MouseEventArgs e)
+    {
+        this.OnMouseMove(e, Keyboard.Modifiers);
+    }
+
+    internal void OnHostMouseUp(MouseButtonEventArgs e, ModifierKeys stateKeys)
+    {
+        if (e.ChangedButton == MouseButton.Left)
+        {
+            this._owner.p_gda.ReleaseMouseCapture();
+            this._mouseDown = false;
+            this._suppressDrag = false;
+        }
+    }
+
+    private Rect GetCharBounds(int index)
+    {
+        return this._owner.p_gj[index].p_fkj;
+    }
+
+    private Size GetLogicSize()
+    {
+        return this._owner.p_gda.GetLogicSize();
+    }
+
+    private void UpdateContents()
+    {
+        foreach (CharBoxBase charBox in this.CharBoxes)
+        {
+            if (charBox is CharBoxEditable)
+            {
+                (charBox as CharBoxEditable).UpdateContent();
+            }
+        }
+    }
+
+    internal void RaiseDoubleClick(EventArgs e)
+    {
+        if (this.DoubleClicked != null)
+        {
+            this.DoubleClicked(this, e);
+        }
+    }
+
+    public event EventHandler DoubleClicked;
+
+    internal void RaiseInvalidInput(ContextEventArgs e)
+    {
+        OnInvalidInput(e);
+    }
+
+    internal void RaiseKeyExit(KeyExitEventArgs args)
+    {
+        OnKeyExit(args);
+    }
+
+    public event EventHandler ValueChanged;
+
+    /// <summary>
+    /// The host value is pushed before handlers run, so they see both sides in sync. Handlers are
+    /// skipped unless RaiseChangeEvents is set.
+    /// </summary>
+    internal void RaiseValueChanged(EventArgs e)
+    {
+        this.UpdateContents();
+        if (this.SyncWithHost && !this.StringEquals(this._owner.Value, this.Value))
+        {
+            this._owner.m_dzl(this.Value);
+        }
+
+        if (this.ValueChanged != null && this.RaiseChangeEvents)
+        {
+            this.ValueChanged(this, e);
+        }
+    }
+
+    internal void RaiseTextChanged(EventArgs e)
+    {
+        this.UpdateContents();
+        if (this.SyncWithHost && !this.StringEquals(this._owner.Text, this.Text))
+        {
+            this._owner.m_hfe(this.Text);
+        }
+
+        if (this.RaiseChangeEvents)
+        {
+            this.OnTextChanged(e);
+        }
+    }
+
+    /// <summary>
+    /// Null and empty compare equal.
+    /// </summary>
+    private bool StringEquals(string s1, string s2)
+    {
+        if (s1 == null)
+        {
+            s1 = string.Empty;
+        }
+
+        if (s2 == null)
+        {
+            s2 = string.Empty;
+        }
+
+        return s1 == s2;
+    }
+
+    internal void RaiseEditStatusChanged(FlagEventArgs e)
+    {
+        OnEditStatusChanged(e);
+    }
+
+    internal void RaiseModifiedChanged(EventArgs e)
+    {
+        OnModifiedChanged(e);
+    }
+
+    internal void RaiseReadOnlyChanged(EventArgs e)
+    {
+        OnReadOnlyChanged(e);
+    }
+
+    /// <summary>
+    /// Inside Select, the event is deferred and raised once at the end.
+    /// </summary>
+    private void NotifySelectionChanged()
+    {
+        if (this._selectionBatch)
+        {
+            this._selectionChangedPending = true;
+        }
+        else
+        {
+            this.OnSelectionChanged(new EventArgs());
+        }
+    }
+
+    public CrLfMode LineBreakMode
+    {
+        get
+        {
+            return this._owner.AcceptsCrLf;
+        }
+    }
+
+    protected virtual string GetSelectedClipText()
+    {
+        string s = this.SelectedContent;
+        return FilterCrLf(s, this.LineBreakMode);
+    }
+
+    protected virtual string ConvertClipObject(object value)
+    {
+        return FilterCrLf(value.ToString(), this.LineBreakMode);
+    }
+
+    /// <summary>
+    /// Filter removes every CR and LF. Cut keeps only the text before the first CR or LF; for
+    /// example, "ab\r\ncd" gives "ab". Other modes return s unchanged.
+    /// </summary>
+    private static string FilterCrLf(string s, CrLfMode acceptsCrLf_o)
+    {
+        if (string.IsNullOrEmpty(s))
+        {
+            return s;
+        }
+
+        switch (acceptsCrLf_o)
+        {
+            case CrLfMode.Filter:
+                s = s.Replace("\r", string.Empty);
+                s = s.Replace("\n", string.Empty);
+                break;
+            case CrLfMode.Cut:
+                {
+                    string value2 = "\r\n";
+                    string[] array = s.Split(value2.ToCharArray());
+                    s = ((array.Length != 0) ? array[0] : string.Empty);
+                    break;
+                }
+        }
+
+        return s;
+    }
+
+    private abstract class ModifiedKeyCommand : MaskedTextEditor.IEditorCommand
+    {
+        private ModifierKeys _modifiers;
+
+        public ModifierKeys Modifiers
+        {
+            get
+            {
+                return this._modifiers;
+            }
+            set
+            {
+                this._modifiers = value;
+            }
+        }
+
+        public ModifiedKeyCommand(ModifierKeys stateKeys)
+        {
+            this.Modifiers = stateKeys;
+        }
+
+        public abstract bool Execute(MaskedTextEditor editor);
+    }
+
+    private class CharInputCommand : MaskedTextEditor.ModifiedKeyCommand
+    {
+        private char _character;
+        private char? _nextCharacter;
+        private bool _secondConsumed;
+
+        public char Character2
+        {
+            get
+            {
+                return this._character;
+            }
+        }
+
+        public bool SecondConsumed
+        {
+            get
+            {
+                return this._secondConsumed;
+            }
+        }
+
+        public CharInputCommand(ModifierKeys stateKeys, char ch, char? nextCh) : base(stateKeys)
+        {
+            this._character = ch;
+            if (nextCh.HasValue)
+            {
+                this._nextCharacter = nextCh.Value;
+            }
+        }
+
+        /// <summary>
+        /// Filters one typed character and writes it at the caret or over the selection. It may
+        /// leave the cell when the mask becomes full and ExitOnLastChar is set.
+        /// </summary>
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            ContextEventArgs e = new ContextEventArgs();
+            // Any Alt combination except exactly Ctrl+Alt is ignored, as is Ctrl+Shift. Ctrl+Alt
+            // is left through because Windows reports AltGr that way.
+            if (((this.Modifiers & ModifierKeys.Alt) != 0 && this.Modifiers != (ModifierKeys.Alt | ModifierKeys.Control)) || this.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift))
+            {
+                return false;
+            }
+
+            if (editor.ReadOnly)
+            {
+                return false;
+            }
+
+            string text = string.Empty;
+            text = new string(this.Character2, 1);
+            if (editor.AutoConvert && CharClassifier.m_aom(this.Character2) && !CharClassifier.m_bmp(this.Character2))
+            {
+                if (this._nextCharacter.HasValue)
+                {
+                    char value = this._nextCharacter.Value;
+                    // A following halfwidth voiced or semi-voiced sound mark is taken together
+                    // with this character so the filter can convert the pair. ProcessInput then
+                    // skips it.
+                    if (value == '\uFF9E' || value == '\uFF9F')
+                    {
+                        text += new string(value, 1);
+                        this._secondConsumed = true;
+                    }
+                }
+
+                System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+                for (int i = 0; i < text.Length; i++)
+                {
+                    int position = i;
+                    string text2 = editor.Filter.Check(text, ref position);
+                    if (text2 == null || text2.Length == 0)
+                    {
+                        e.Context |= EditOptions.Second;
+                        this.OnInvalidInput2(editor, e);
+                        // A rejected character ends input only if the filter consumed the rest of
+                        // the string. Otherwise filtering continues with the next character.
+                        if (position >= text.Length)
+                        {
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        stringBuilder.Append(text2);
+                        i = position - 1;
+                    }
+                }
+
+                text = stringBuilder.ToString();
+            }
+            else
+            {
+                int position2 = 0;
+                text = editor.Filter.Check(text, ref position2);
+                if (text == null || text.Length == 0)
+                {
+                    e.Context |= EditOptions.Second;
+                    this.OnInvalidInput2(editor, e);
+                    return false;
+                }
+            }
+
+            int num = (editor.AnchorPosition > editor.CaretPosition) ? editor.CaretPosition : editor.AnchorPosition;
+            int num2 = (editor.AnchorPosition > editor.CaretPosition) ? editor.AnchorPosition : editor.CaretPosition;
+            // In overwrite mode with no selection over existing text, the range is widened to one
+            // slot at the caret so the typed character replaces that slot.
+            if (!editor.InsertMode)
+            {
+                global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
+                {
+                    if (editor.CaretPosition > MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hw))
+                    {
+                        val = global::_v._hv;
+                    }
+                    else
+                    {
+                        val = global::_v._hw;
+                    }
+                }
+
+                int num6 = MoveCaretCommand.ToDisplayIndex(editor, num, val);
+                // In right-to-left input, a caret at or before the first text box targets the head
+                // of the value.
+                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && num <= MoveCaretCommand.FindFirstCharStart(editor))
+                {
+                    num6 = 0;
+                }
+
+                string text3 = editor.GetMaskedSubstring(num6, MoveCaretCommand.ToDisplayIndex(editor, num2, val));
+                if (num6 < 0 || num6 > editor.EditableCount)
+                {
+                    return false;
+                }
+
+                int num7 = MoveCaretCommand.ToCaretIndex(editor, num6, val);
+                if (text3.Length == 0)
+                {
+                    num = num7;
+                    num2 = num + 1;
+                }
+            }
+
+            CaretBias command = new CaretBias(num, num2, text);
+            bool result = command.Execute(editor);
+            int num8 = FindLastEditableIndex(editor) + 1;
+            if (editor.ExitOnLastChar)
+            {
+                // The cell is left only when the mask is full, the caret ended past the last slot,
+                // and the selection was not just that final slot.
+                if (editor.IsAtMaxLength && editor.CaretPosition >= num8 && editor.AnchorPosition != num8 - 1)
+                {
+                    if (editor.InputDirection == CharMaskInputDirection.RightToLeft)
+                    {
+                        if (result || editor.GetDisplayedSubstring(num, num2).Length > 0 && num - 1 < num8)
+                        {
+                            editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.CharInput));
+                        }
+                    }
+                    else if (num < num8)
+                    {
+                        editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.CharInput));
+                    }
+                }
+
+                return result;
+            }
+
+            return false;
+        }
+
+        private int FindLastEditableIndex(MaskedTextEditor editor)
+        {
+            int result = 0;
+            for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
+            {
+                if (editor.CharBoxes[num].p_hhs)
+                {
+                    result = num;
+                    break;
+                }
+            }
+
+            return result;
+        }
+
+        protected virtual void OnInvalidInput2(MaskedTextEditor editor, ContextEventArgs e)
+        {
+            editor.RaiseInvalidInput(new ContextEventArgs(e.Context));
+        }
+    }
+
+    private class PasteCommand : MaskedTextEditor.IEditorCommand
+    {
+        private object _value;
+
+        public object Value
+        {
+            get
+            {
+                return this._value;
+            }
+        }
+
+        public PasteCommand()
+            : this((object)Clipboard.GetText())
+        {
+        }
+
+        public PasteCommand(object value)
+        {
+            this._value = value;
+        }
+
+        /// <summary>
+        /// Pasted text goes through the line-break rule, then the filter, then has remaining
+        /// control characters removed. Nothing left means invalid input.
+        /// </summary>
+        public virtual bool Execute(MaskedTextEditor editor)
+        {
+            if (Value != null)
+            {
+                string text = editor.ConvertClipObject(Value);
+                text = MaskedTextEditor.RemoveChars(editor.ApplyFormat(text), new char[3]
+                {
+                    '\r',
+                    '\n',
+                    '\t'
+                });
+                if (text.Length > 0)
+                {
+                    CaretBias command = new CaretBias(editor.AnchorPosition, editor.CaretPosition, text);
+                    // Counts characters that survive outside the selection. If these plus the
+                    // paste reach EditableCount, the cell is left once the paste succeeds.
+                    int num = editor.MaskedLength - editor.GetDisplayedSubstring(editor.AnchorPosition, editor.CaretPosition).Length;
+                    bool result = command.Execute(editor);
+                    if (editor.ExitOnLastChar && result && (num > 0 ? num : 0) + text.Length >= editor.EditableCount)
+                    {
+                        editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.CharInput));
+                    }
+
+                    return result;
+                }
+
+                editor.RaiseInvalidInput(new ContextEventArgs(EditOptions.Second));
+            }
+
+            return false;
+        }
+
+        private int FindLastEditableIndex(MaskedTextEditor editor)
+        {
+            int result = 0;
+            for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
+            {
+                if (editor.CharBoxes[num].p_hhs)
+                {
+                    result = num;
+                    break;
+                }
+            }
+
+            return result;
+        }
+    }
+
+    private class DeleteCommand : MaskedTextEditor.ModifiedKeyCommand
+    {
+        public DeleteCommand(ModifierKeys stateKeys) : base(stateKeys)
+        {
+        }
+
+        /// <summary>
+        /// Delete with a selection removes the selected slots. With no selection: Shift acts as
+        /// Backspace, Ctrl deletes to the end of the value, and plain Delete removes the slot after
+        /// the caret.
+        /// </summary>
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            if (!editor.ReadOnly)
+            {
+                global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+                if (editor.CaretPosition - editor.AnchorPosition != 0)
+                {
+                    if (Modifiers == ModifierKeys.None || Modifiers == ModifierKeys.Control || Modifiers == ModifierKeys.Shift)
+                    {
+                        int num2 = editor.AnchorPosition;
+                        int num3 = editor.CaretPosition;
+                        if (num2 > num3)
+                        {
+                            int num4 = num2;
+                            num2 = num3;
+                            num3 = num4;
+                        }
+
+                        // A selection covering only literals deletes nothing and returns false.
+                        int num5 = num2;
+                        int num6 = num3 - 1;
+                        while (num5 <= num6 && num5 < editor.CharBoxes.Count && !editor.CharBoxes[num5].p_hhs)
+                        {
+                            num5++;
+                        }
+
+                        if (num5 > num6)
+                        {
+                            return false;
+                        }
+
+                        CaretBias command = new CaretBias(num2, num3, string.Empty);
+                        if (command.Execute(editor))
+                        {
+                            // After deleting up to the last slot in right-to-left overwrite, the
+                            // caret is re-seated at the head of the value.
+                            if (val == global::_v._hw && !editor.InsertMode && num3 == MoveCaretCommand.FindLastEditableEnd(editor))
+                            {
+                                editor.EnsureCaretValid();
+                            }
+
+                            return true;
+                        }
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    if (Modifiers == ModifierKeys.Shift)
+                    {
+                        return new BackspaceCommand(ModifierKeys.Shift).Execute(editor);
+                    }
+
+                    if (Modifiers == ModifierKeys.Control)
+                    {
+                        int num9 = MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, val);
+                        if (editor.CaretPosition <= num9)
+                        {
+                            CaretBias command4 = new CaretBias(editor.CaretPosition, num9, string.Empty);
+                            if (command4.Execute(editor))
+                            {
+                                return true;
+                            }
+                        }
+                    }
+                    else if (editor.CaretPosition < MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, val))
+                    {
+                        // num10 is the caret boundary of the slot at the anchor. Deleting num10 +
+                        // 1 .. num10 removes exactly that one slot.
+                        int num10 = MoveCaretCommand.ToCaretIndex(editor, MoveCaretCommand.ToDisplayIndex(editor, editor.AnchorPosition, global::_v._hw), global::_v._hw);
+                        CaretBias command5 = new CaretBias(num10 + 1, num10, string.Empty);
+                        if (command5.Execute(editor))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+
+            return false;
+        }
+    }
+
+    private class BackspaceCommand : MaskedTextEditor.ModifiedKeyCommand
+    {
+        public BackspaceCommand(ModifierKeys stateKeys) : base(stateKeys)
+        {
+        }
+
+        /// <summary>
+        /// Backspace: Alt alone undoes, other Alt or Ctrl+Shift combinations do nothing, and Ctrl
+        /// deletes from the first text box to the caret. Otherwise it removes the selection or the
+        /// slot before the caret.
+        /// </summary>
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            if (editor.ReadOnly)
+            {
+                return false;
+            }
+
+            if (Modifiers == ModifierKeys.Alt)
+            {
+                return new UndoCommand().Execute(editor);
+            }
+
+            if ((Modifiers & ModifierKeys.Alt) != 0)
+            {
+                return false;
+            }
+
+            if (Modifiers == (ModifierKeys.Control | ModifierKeys.Shift))
+            {
+                return false;
+            }
+
+            if (editor.CaretPosition - editor.AnchorPosition != 0)
+            {
+                int num = editor.AnchorPosition;
+                int num2 = editor.CaretPosition;
+                if (num > num2)
+                {
+                    int num3 = num2;
+                    num2 = num;
+                    num = num3;
+                }
+
+                int num4 = num;
+                int num5 = num2 - 1;
+                while (num4 <= num5 && num4 < editor.CharBoxes.Count && !editor.CharBoxes[num4].p_hhs)
+                {
+                    num4++;
+                }
+
+                if (num4 > num5)
+                {
+                    return false;
+                }
+
+                CaretBias command = new CaretBias(editor.AnchorPosition, editor.CaretPosition, string.Empty);
+                if (command.Execute(editor))
+                {
+                    if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num2 == MoveCaretCommand.FindLastEditableEnd(editor))
+                    {
+                        editor.EnsureCaretValid();
+                    }
+
+                    return true;
+                }
+            }
+            else if (Modifiers == ModifierKeys.Control)
+            {
+                int num6 = MoveCaretCommand.FindFirstCharStart(editor);
+                if (editor.CaretPosition >= num6)
+                {
+                    CaretBias command2 = new CaretBias(num6, editor.CaretPosition, string.Empty);
+                    if (command2.Execute(editor))
+                    {
+                        return true;
+                    }
+                }
+            }
+            else
+            {
+                global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+                int num8 = MoveCaretCommand.ToDisplayIndex(editor, editor.AnchorPosition, affinity);
+                // At value index 0 there is nothing before the caret to delete.
+                if (num8 > 0)
+                {
+                    int begin = MoveCaretCommand.ToCaretIndex(editor, num8, affinity);
+                    int end = MoveCaretCommand.ToCaretIndex(editor, num8 - 1, affinity);
+                    CaretBias command3 = new CaretBias(begin, end, string.Empty);
+                    if (command3.Execute(editor))
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+    }
+
+    private class UndoCommand : MaskedTextEditor.IEditorCommand
+    {
+        /// <summary>
+        /// Replays the last undo record as a reverse edit. Delete reinserts the saved text, Insert
+        /// removes the inserted span, and Replace/Paste put the saved text back over the span. The
+        /// reverse edit goes through CaretBias and so records its own undo entry.
+        /// </summary>
+        public bool Execute(MaskedTextEditor editor)
+        {
+            if (editor.CanUndo)
+            {
+                UndoAction undoAction = editor.UndoBuffer.m_vj();
+                int position = undoAction.p_vm;
+                global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+                int position2 = MoveCaretCommand.ToCaretIndex(editor, position, affinity);
+                int end = MoveCaretCommand.ToCaretIndex(editor, position + undoAction.p_ts, affinity);
+                MaskedTextEditor.CaretBias command = null;
+                switch (undoAction.p_vb)
+                {
+                    case EditAction.Delete:
+                        command = new MaskedTextEditor.CaretBias(position2, position2, undoAction.Text);
+                        break;
+                    case EditAction.Insert:
+                        command = new MaskedTextEditor.CaretBias(position2, end, string.Empty);
+                        break;
+                    case EditAction.Replace:
+                    case EditAction.Paste:
+                        command = new MaskedTextEditor.CaretBias(position2, end, undoAction.Text);
+                        break;
+                }
+
+                if (command.Execute(editor))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+    }
+
+    private class CutCommand : MaskedTextEditor.IEditorCommand
+    {
+        private KeyEventArgs _keyArgs;
+
+        public CutCommand()
+        {
+        }
+
+        public CutCommand(KeyEventArgs e)
+        {
+            this._keyArgs = e;
+        }
+
+        /// <summary>
+        /// Cut copies before deleting, so the clipboard holds the text even if the delete is
+        /// refused. With ClipContent.Value it copies the display string with literals; otherwise it
+        /// copies the bare slot text.
+        /// </summary>
+        public virtual bool Execute(MaskedTextEditor editor)
+        {
+            // Locked input or a set prompt character blocks cut and copy entirely.
+            if (editor.IsInputRestricted())
+            {
+                return false;
+            }
+
+            if (editor.CaretPosition - editor.AnchorPosition != 0)
+            {
+                int num = editor.AnchorPosition;
+                int num2 = editor.CaretPosition;
+                if (num > num2)
+                {
+                    int num3 = num;
+                    num = num2;
+                    num2 = num3;
+                }
+
+                if (editor.ClipContent == ClipContent.Value)
+                {
+                    CopyToClipboard(editor, editor.GetDisplayedSubstring(num, num2));
+                }
+                else
+                {
+                    global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+                    int start = MoveCaretCommand.ToDisplayIndex(editor, num, affinity);
+                    int end = MoveCaretCommand.ToDisplayIndex(editor, num2, affinity);
+                    CopyToClipboard(editor, editor.GetMaskedSubstring(start, end));
+                }
+
+                int num5 = num;
+                int num6 = num2 - 1;
+                while (num5 <= num6 && num5 < editor.CharBoxes.Count && !editor.CharBoxes[num5].p_hhs)
+                {
+                    num5++;
+                }
+
+                if (num5 > num6)
+                {
+                    return false;
+                }
+
+                CaretBias command = new CaretBias(num, num2, string.Empty);
+                if (command.Execute(editor))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        [SecuritySafeCritical]
+        private void CopyToClipboard(MaskedTextEditor editor, string data)
+        {
+            ClipboardHelper.m_bqw(data, true, 10u, 100);
+        }
+    }
+
+    private class LeftArrowCommand : MaskedTextEditor.ModifiedKeyCommand
+    {
+        public LeftArrowCommand(ModifierKeys stateKeys) : base(stateKeys)
+        {
+        }
+
+        /// <summary>
+        /// Moves left over literals to the next slot, or extends the selection with Shift. When no
+        /// move is possible at the edge it may leave the cell. The insert flag is forced true
+        /// during the computation so positions are resolved as in insert mode.
+        /// </summary>
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            if ((Modifiers & ModifierKeys.Alt) == 0)
+            {
+                bool flag = false;
+                int num = editor.CaretPosition - 1;
+                int num2 = 0;
+                bool insertMode = editor.InsertMode;
+                editor.SetInsertModeFlag(overWriteValue: true);
+                global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode) ? global::_v._hw : global::_v._hv;
+                while (true)
+                {
+                    int num3 = editor.NormalizeIndex(num + num2, val);
+                    if (num3 < 0 || num3 >= editor.CharBoxes.Count)
+                    {
+                        break;
+                    }
+
+                    if ((Modifiers & ModifierKeys.Shift) != 0)
+                    {
+                        if (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode && num3 < editor.CharBoxes.Count - 1)
+                        {
+                            num3++;
+                        }
+
+                        if (editor.CharBoxes[num3].p_hht)
+                        {
+                            break;
+                        }
+                    }
+                    else if (editor.CharBoxes[num3].p_hhs || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num >= MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv) && num3 - 1 > 0 && editor.CharBoxes[num3 - 1].p_hhs))
+                    {
+                        break;
+                    }
+
+                    num2--;
+                }
+
+                num += num2;
+                // num4 is the leftmost caret boundary; num5 below is the first text box. Positions
+                // left of these are clamped, and the edge flag records that the caret was already
+                // there.
+                int num4 = MoveCaretCommand.ToCaretIndex(editor, int.MinValue, global::_v._hw);
+                bool flag2 = true;
+                for (int i = 0; i < editor.CharBoxes.Count; i++)
+                {
+                    if (editor.CharBoxes[i].p_hht)
+                    {
+                        flag2 = false;
+                        break;
+                    }
+                }
+
+                if (flag2)
+                {
+                    return false;
+                }
+
+                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num == num4 && editor.MaskedLength == 0)
+                {
+                    if (editor.AnchorPosition == editor.CaretPosition)
+                    {
+                        this.ExitAtEdge(editor, true);
+                        return false;
+                    }
+                    num = editor.CaretPosition;
+                }
+
+                // In right-to-left insert mode, an empty slot to the right of the caret means the
+                // value cannot grow left, so the key leaves the cell instead of moving.
+                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode && num <= num4 && num != -1 && editor.AnchorPosition == editor.CaretPosition && (Modifiers & ModifierKeys.Shift) == 0)
+                {
+                    for (int j = editor.NormalizeIndex(num, global::_v._hw); j < editor.CharBoxes.Count; j++)
+                    {
+                        CharBoxBase charBox = editor.CharBoxes[j];
+                        if (charBox is CharBoxEditable && charBox.kgful == string.Empty)
+                        {
+                            this.ExitAtEdge(editor, true);
+                            return false;
+                        }
+                    }
+                }
+
+                if (num < num4 || num4 == int.MinValue)
+                {
+                    int num5 = MoveCaretCommand.FindFirstCharStart(editor);
+                    if (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.IsAtMaxLength && editor.CaretPosition == num5)
+                    {
+                        flag = true;
+                    }
+
+                    if (num < num5 && editor.AnchorPosition == editor.CaretPosition && editor.CaretPosition == num5)
+                    {
+                        flag = true;
+                    }
+
+                    if (editor.InputDirection == CharMaskInputDirection.LeftToRight || (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.IsAtMaxLength))
+                    {
+                        if ((Modifiers & ModifierKeys.Shift) == 0)
+                        {
+                            num = num5;
+                        }
+                    }
+                    else if ((Modifiers & ModifierKeys.Shift) == 0)
+                    {
+                        num = num4;
+                    }
+                }
+
+                if ((Modifiers & ModifierKeys.Shift) != 0)
+                {
+                    if (num != editor.CaretPosition && num >= MoveCaretCommand.FindFirstCharStart(editor))
+                    {
+                        new ExtendSelectionCommand(editor.AnchorPosition, num).Execute(editor);
+                    }
+                }
+                else if (editor.CaretPosition - editor.AnchorPosition != 0)
+                {
+                    int position = Math.Min(editor.AnchorPosition, editor.CaretPosition);
+                    new ExtendSelectionCommand(position, position).Execute(editor);
+                }
+                else
+                {
+                    if (num == MoveCaretCommand.FindFirstCharStart(editor))
+                    {
+                        editor.SetSelectionRange(num, num);
+                    }
+                    else
+                    {
+                        new MoveCaretCommand(num, num).Execute(editor);
+                    }
+
+                    this.ExitAtEdge(editor, flag);
+                }
+
+                editor.ScrollToCaret();
+                editor.UpdateCaret();
+                editor.SetInsertModeFlag(insertMode);
+                return true;
+            }
+
+            return false;
+        }
+
+        private void ExitAtEdge(MaskedTextEditor editor, bool edge)
+        {
+            if (editor.ExitOnLeftRightKey == ExitOnLeftRightKey.Both || editor.ExitOnLeftRightKey == ExitOnLeftRightKey.Left)
+            {
+                if (edge)
+                {
+                    if ((Modifiers & ModifierKeys.Control) == 0)
+                    {
+                        editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.Left));
+                    }
+                    else
+                    {
+                        editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.CtrlLeft));
+                    }
+                }
+            }
+        }
+    }
+
+    private class RightArrowCommand : MaskedTextEditor.ModifiedKeyCommand
+    {
+        public RightArrowCommand(ModifierKeys stateKeys) : base(stateKeys)
+        {
+        }
+
+        /// <summary>
+        /// Mirror of the left arrow. A positive result past the last text box is clamped, and at
+        /// the right edge with no selection it may leave the cell.
+        /// </summary>
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            if ((Modifiers & ModifierKeys.Alt) == 0)
+            {
+                bool flag = false;
+                int num = editor.CaretPosition + 1;
+                int num2 = MoveCaretCommand.FindLastCharEnd(editor);
+                if (num2 < 0)
+                {
+                    return false;
+                }
+
+                bool insertMode = editor.InsertMode;
+                editor.SetInsertModeFlag(overWriteValue: true);
+                int num3 = 0;
+                while (true)
+                {
+                    int num4 = editor.NormalizeIndex(num + num3, (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode) ? global::_v._hw : global::_v._hv);
+                    if (num4 < 0 || num4 >= editor.CharBoxes.Count)
+                    {
+                        break;
+                    }
+
+                    if ((Modifiers & ModifierKeys.Shift) != 0)
+                    {
+                        if (editor.InputDirection == CharMaskInputDirection.LeftToRight || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode))
+                        {
+                            if (num4 > 0)
+                            {
+                                num4--;
+                            }
+                        }
+
+                        if (editor.CharBoxes[num4].p_hht || num == num2)
+                        {
+                            break;
+                        }
+
+                        if (num > num2)
+                        {
+                            return false;
+                        }
+                    }
+                    else if (editor.CharBoxes[num4].p_hhs || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num == MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv)))
+                    {
+                        break;
+                    }
+
+                    num3++;
+                }
+
+                num += num3;
+                int num5 = MoveCaretCommand.ToCaretIndex(editor, int.MaxValue, (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv);
+                if (num > num5 || num == int.MaxValue)
+                {
+                    // Left-to-right input that is not yet full treats the end of the typed value
+                    // as the edge, so Right leaves the cell there.
+                    if (editor.InputDirection == CharMaskInputDirection.LeftToRight && !editor.IsAtMaxLength)
+                    {
+                        flag = true;
+                    }
+
+                    if (num > num2 && editor.AnchorPosition == editor.CaretPosition && editor.CaretPosition == num2)
+                    {
+                        flag = true;
+                    }
+
+                    if (editor.InputDirection == CharMaskInputDirection.RightToLeft || (editor.InputDirection == CharMaskInputDirection.LeftToRight && editor.IsAtMaxLength))
+                    {
+                        if ((Modifiers & ModifierKeys.Shift) != ModifierKeys.Shift)
+                        {
+                            num = num2;
+                        }
+                    }
+                    else
+                    {
+                        num = num5;
+                    }
+                }
+
+                if ((Modifiers & ModifierKeys.Shift) != 0)
+                {
+                    if (num != editor.CaretPosition && num <= num2 && num >= MoveCaretCommand.FindFirstCharStart(editor))
+                    {
+                        new ExtendSelectionCommand(editor.AnchorPosition, num).Execute(editor);
+                    }
+                }
+                else if (editor.CaretPosition - editor.AnchorPosition != 0)
+                {
+                    int position = Math.Max(editor.AnchorPosition, editor.CaretPosition);
+                    new ExtendSelectionCommand(position, position).Execute(editor);
+                }
+                else
+                {
+                    if (num != editor.CaretPosition)
+                    {
+                        editor.SetSelectionRange(num, num);
+                    }
+
+                    this.ExitAtEdge(editor, flag);
+                }
+
+                editor.ScrollToCaret();
+                editor.UpdateCaret();
+                editor.SetInsertModeFlag(insertMode);
+                return true;
+            }
+
+            return false;
+        }
+
+        private void ExitAtEdge(MaskedTextEditor editor, bool edge)
+        {
+            if (editor.ExitOnLeftRightKey == ExitOnLeftRightKey.Both || editor.ExitOnLeftRightKey == ExitOnLeftRightKey.Right)
+            {
+                if (edge)
+                {
+                    if ((Modifiers & ModifierKeys.Control) == 0)
+                    {
+                        editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.Right));
+                    }
+                    else
+                    {
+                        editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.CtrlRight));
+                    }
+                }
+            }
+        }
+    }
+
+    private class HomeCommand : MaskedTextEditor.ModifiedKeyCommand
+    {
+        public HomeCommand(ModifierKeys stateKeys) : base(stateKeys)
+        {
+        }
+
+        /// <summary>
+        /// Home goes to the head of the typed value when right-to-left and not full, otherwise to
+        /// the first text box. A caret already left of the target stays put.
+        /// </summary>
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            if ((Modifiers & ModifierKeys.Alt) == 0)
+            {
+                int position = editor.CaretPosition;
+                int target = 0;
+                if (!editor.IsAtMaxLength && editor.InputDirection == CharMaskInputDirection.RightToLeft)
+                {
+                    target = MoveCaretCommand.ToCaretIndex(editor, 0, (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv);
+                }
+                else
+                {
+                    target = MoveCaretCommand.FindFirstCharStart(editor);
+                }
+
+                if (target < 0)
+                {
+                    return false;
+                }
+
+                if (position > target)
+                {
+                    position = target;
+                }
+
+                bool flag = false;
+                if ((Modifiers & ModifierKeys.Shift) != 0)
+                {
+                    if (position != editor.CaretPosition)
+                    {
+                        editor.SetSelectionRange(editor.AnchorPosition, position);
+                        flag = true;
+                    }
+                }
+                else if (position != editor.CaretPosition || editor.AnchorPosition != editor.CaretPosition)
+                {
+                    editor.SetSelectionRange(position, position);
+                    flag = true;
+                }
+
+                if (flag)
+                {
+                    editor.ScrollToCaret();
+                    editor.UpdateCaret();
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+    }
+
+    private class EndCommand : MaskedTextEditor.ModifiedKeyCommand
+    {
+        public EndCommand(ModifierKeys stateKeys) : base(stateKeys)
+        {
+        }
+
+        /// <summary>
+        /// End goes to the last text box when full or right-to-left, otherwise to the end of the
+        /// typed value. A caret already right of the target stays put.
+        /// </summary>
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            if ((Modifiers & ModifierKeys.Alt) == 0)
+            {
+                int position = editor.CaretPosition;
+                int target = 0;
+                if (editor.IsAtMaxLength || editor.InputDirection == CharMaskInputDirection.RightToLeft)
+                {
+                    target = MoveCaretCommand.FindLastCharEnd(editor);
+                }
+                else
+                {
+                    target = MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv);
+                }
+
+                if (target < 0)
+                {
+                    return false;
+                }
+
+                if (position < target)
+                {
+                    position = target;
+                }
+
+                bool flag = false;
+                if ((Modifiers & ModifierKeys.Shift) != 0)
+                {
+                    if (position != editor.CaretPosition)
+                    {
+                        editor.SetSelectionRange(editor.AnchorPosition, position);
+                        flag = true;
+                    }
+                }
+                else if (position != editor.CaretPosition || editor.AnchorPosition != editor.CaretPosition)
+                {
+                    editor.SetSelectionRange(position, position);
+                    flag = true;
+                }
+
+                if (flag)
+                {
+                    editor.ScrollToCaret();
+                    editor.UpdateCaret();
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+    }
+
+    private class CopyCommand : MaskedTextEditor.IEditorCommand
+    {
+        private KeyEventArgs _keyArgs;
+
+        public CopyCommand()
+        {
+        }
+
+        public CopyCommand(KeyEventArgs e)
+        {
+            this._keyArgs = e;
+        }
+
+        public virtual bool Execute(MaskedTextEditor editor)
+        {
+            if (editor.IsInputRestricted())
+            {
+                return false;
+            }
+
+            if (editor.CaretPosition - editor.AnchorPosition != 0)
+            {
+                string text = editor.GetSelectedClipText();
+                if (string.IsNullOrEmpty(text))
+                {
+                    return false;
+                }
+
+                CopyToClipboard(editor, text);
+                return true;
+            }
+
+            return false;
+        }
+
+        [SecuritySafeCritical]
+        private void CopyToClipboard(MaskedTextEditor editor, string data)
+        {
+            ClipboardHelper.m_bqw(data, true, 10u, 100);
+        }
+    }
+
+    private class InsertToggleCommand : MaskedTextEditor.ModifiedKeyCommand
+    {
+        public InsertToggleCommand(ModifierKeys stateKeys) : base(stateKeys)
+        {
+        }
+
+        /// <summary>
+        /// The Insert key toggles the mode only outside the Fixed edit modes. Right-to-left
+        /// reapplies the selection because caret placement differs between the modes.
+        /// </summary>
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            if (Modifiers == ModifierKeys.None)
+            {
+                if (editor.EditMode != EditMode.FixedInsert && editor.EditMode != EditMode.FixedOverwrite)
+                {
+                    editor.InsertMode = !editor.InsertMode;
+                }
+
+                if (editor.InputDirection == CharMaskInputDirection.RightToLeft)
+                {
+                    new ExtendSelectionCommand(editor.AnchorPosition, editor.CaretPosition).Execute(editor);
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+    }
+
+    private class CaretClickCommand : MaskedTextEditor.IEditorCommand
+    {
+        private Point _point;
+
+        public CaretClickCommand(Point position)
+        {
+            this._point = position;
+        }
+
+        /// <summary>
+        /// Caret placement for a repeated click. It finds the nearest text box to the clicked point
+        /// and snaps to the end of the typed value when the mask is not full.
+        /// </summary>
+        public virtual bool Execute(MaskedTextEditor editor)
+        {
+            int num = 0;
+            foreach (CharBoxBase charBox in editor.CharBoxes)
+            {
+                if (charBox.p_hht)
+                {
+                    num++;
+                    break;
+                }
+            }
+
+            if (num <= 0)
+            {
+                return false;
+            }
+
+            int num2 = editor.GetCharIndexAtLeft(this._point);
+            global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            int num4 = editor.AdvanceIndex(num2, val);
+            if (editor.EditableCount > 0 && editor.CharBoxes[num2].p_hht)
+            {
+                int end = MoveCaretCommand.ToCaretIndex(editor, (editor.InputDirection == CharMaskInputDirection.LeftToRight) ? editor.MaskedLength : 0, val);
+                if (val == global::_v._hw)
+                {
+                    if (end < num4 && !editor.IsAtMaxLength)
+                    {
+                        num4 = end;
+                    }
+                }
+                else if (end > num4 && !editor.IsAtMaxLength)
+                {
+                    num4 = end;
+                }
+
+                num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (num4 - 1) : num4);
+            }
+            else if (!editor.CharBoxes[num2].p_hht)
+            {
+                int num5 = (val == global::_v._hw) ? 1 : (-1);
+                bool flag = false;
+                bool flag2 = false;
+                // Scans outward in one direction, bouncing once at each end. It stops when both
+                // ends have been reached with no text box found.
+                while (!(flag && flag2))
+                {
+                    num2 += num5;
+                    if (num2 >= editor.CharBoxes.Count)
+                    {
+                        flag2 = true;
+                        num5 = -num5;
+                        num2 = editor.CharBoxes.Count - 1;
+                    }
+
+                    if (num2 < 0)
+                    {
+                        flag = true;
+                        num5 = -num5;
+                        num2 = 0;
+                    }
+
+                    if (editor.CharBoxes[num2].p_hht)
+                    {
+                        if (!flag2)
+                        {
+                            val = (val == global::_v._hw) ? global::_v._hv : global::_v._hw;
+                        }
+
+                        if (editor.EditableCount == 0)
+                        {
+                            num4 = editor.AdvanceIndex(num2, val);
+                            break;
+                        }
+
+                        global::_v val2 = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+                        int num8 = MoveCaretCommand.ToCaretIndex(editor, MoveCaretCommand.ToDisplayIndex(editor, num4, val2), val2);
+                        int num9 = num4;
+                        if (!editor.IsAtMaxLength && ((editor.InputDirection == CharMaskInputDirection.LeftToRight && num8 < num9) || (editor.InputDirection == CharMaskInputDirection.RightToLeft && num8 > num9)))
+                        {
+                            num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (num8 - 1) : num8);
+                            break;
+                        }
+
+                        int num10 = ((num9 > num8) ? (-1) : 1);
+                        bool flag3 = true;
+                        val2 = (num9 > num8) ? global::_v._hw : global::_v._hv;
+                        int num12 = num9;
+                        while (flag3)
+                        {
+                            CharBoxBase charBox = editor.CharBoxes[editor.NormalizeIndex(num12, val2)];
+                            if (num12 == num8 || charBox.p_hhs)
+                            {
+                                num4 = num8;
+                                flag3 = false;
+                            }
+
+                            if (charBox.p_hht)
+                            {
+                                num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight && num12 != MoveCaretCommand.FindLastCharEnd(editor)) || (editor.InputDirection == CharMaskInputDirection.RightToLeft && num12 != MoveCaretCommand.FindLastCharEnd(editor))) ? num12 : (num12 - 1);
+                                break;
+                            }
+
+                            num12 += num10;
+                        }
+
+                        break;
+                    }
+                }
+            }
+            else
+            {
+                num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (num4 - 1) : num4);
+            }
+
+            // A valid position selects one box from it.
+            if (num4 > -1 && num4 <= editor.CharBoxes.Count)
+            {
+                // The selection spans one box from the computed position.
+                new ExtendSelectionCommand(num4, num4 + 1).Execute(editor);
+                editor.ScrollToCaret();
+                editor.UpdateCaret();
+                return true;
+            }
+
+            ExtendSelectionCommand command = new ExtendSelectionCommand(num4, num4);
+            command.Execute(editor);
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// When the mask is not full, selection starts at the head of the value rather than at the
+    /// leading literals.
+    /// </summary>
+    private class SelectAllCommand : MaskedTextEditor.IEditorCommand
+    {
+        public virtual bool Execute(MaskedTextEditor editor)
+        {
+            ExtendSelectionCommand command = new ExtendSelectionCommand(editor.IsAtMaxLength ? int.MinValue : 0, int.MaxValue);
+            return command.Execute(editor);
+        }
+    }
+
+    private class MouseDragCommand : MaskedTextEditor.ModifiedKeyCommand
+    {
+        private Point _point;
+
+        public MouseDragCommand(ModifierKeys stateKeys, Point position) : base(stateKeys)
+        {
+            this._point = position;
+        }
+
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            if ((Modifiers & ModifierKeys.Control) != 0)
+            {
+                editor.SelectAll();
+                editor.FocusInput();
+                return true;
+            }
+
+            int num = editor.GetCharIndexFromPoint(this._point);
+            ExtendSelectionCommand command = ((Modifiers & ModifierKeys.Shift) == 0) ? new ExtendSelectionCommand(num, num) : new ExtendSelectionCommand(editor.AnchorPosition, num);
+            bool result = command.Execute(editor);
+            editor.FocusInput();
+            return result;
+        }
+    }
+
+    private class SelectRangeCommand : MaskedTextEditor.IEditorCommand
+    {
+        private int _anchorPosition;
+        private int _activePosition;
+
+        public SelectRangeCommand()
+        {
+        }
+
+        public SelectRangeCommand(int anchorPosition, int activePosition)
+        {
+            this._anchorPosition = anchorPosition;
+            this._activePosition = activePosition;
+        }
+
+        public virtual bool Execute(MaskedTextEditor editor)
+        {
+            ExtendSelectionCommand command = new ExtendSelectionCommand(this._anchorPosition, this._activePosition);
+            command.Execute(editor);
+            return true;
+        }
+    }
+
+    private class ClearCommand : MaskedTextEditor.IEditorCommand
+    {
+        public ClearCommand()
+        {
+        }
+
+        public virtual bool Execute(MaskedTextEditor editor)
+        {
+            return new CaretBias(int.MinValue, int.MaxValue, string.Empty, isClear: true).Execute(editor);
+        }
+    }
+
+    private class MoveCaretCommand : MaskedTextEditor.IEditorCommand
+    {
+        private int _anchorIndex;
+        private int _caretIndex;
+
+        internal int AnchorIndex
+        {
+            get
+            {
+                return this._anchorIndex;
+            }
+        }
+
+        internal int CaretIndex
+        {
+            get
+            {
+                return this._caretIndex;
+            }
+        }
+
+        public MoveCaretCommand(int anchorPosition, int activePosition)
+        {
+            this._anchorIndex = anchorPosition;
+            this._caretIndex = activePosition;
+        }
+
+        /// <summary>
+        /// Moves the caret after snapping both positions through the value, so they land on slot
+        /// boundaries.
+        /// </summary>
+        public virtual bool Execute(MaskedTextEditor editor)
+        {
+            if (editor.EditableCount == 0)
+            {
+                return false;
+            }
+
+            global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
+            {
+                if (this.CaretIndex >= ToCaretIndex(editor, editor.MaskedLength, global::_v._hw))
+                {
+                    val = global::_v._hv;
+                }
+                else
+                {
+                    val = global::_v._hw;
+                }
+            }
+
+            int begin = ToCaretIndex(editor, ToDisplayIndex(editor, AnchorIndex, val), val);
+            int end = ToCaretIndex(editor, ToDisplayIndex(editor, this.CaretIndex, val), val);
+            // Right-to-left overwrite keeps the caret on a filled slot. Positions before the end
+            // of the value are pushed right past literals onto the next slot.
+            if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
+            {
+                int num = editor.CaretPosition;
+                if (num < editor.AnchorPosition)
+                {
+                    num = editor.AnchorPosition;
+                }
+
+                int num2 = ToCaretIndex(editor, editor.MaskedLength, global::_v._hv);
+                if (num != num2)
+                {
+                    if (begin < ToCaretIndex(editor, editor.MaskedLength, global::_v._hv))
+                    {
+                        int num3 = editor.NormalizeIndex(begin, global::_v._hw);
+                        while (!editor.CharBoxes[num3].p_hhs && num3 < editor.CharBoxes.Count)
+                        {
+                            num3++;
+                        }
+
+                        begin = editor.AdvanceIndex(num3, global::_v._hv);
+                    }
+
+                    if (end < ToCaretIndex(editor, editor.MaskedLength, global::_v._hv))
+                    {
+                        int num4 = editor.NormalizeIndex(end, global::_v._hw);
+                        while (!editor.CharBoxes[num4].p_hhs && num4 < editor.CharBoxes.Count)
+                        {
+                            num4++;
+                        }
+
+                        end = editor.AdvanceIndex(num4, global::_v._hv);
+                    }
+                }
+                else if (this.CaretIndex == num)
+                {
+                    end = (begin = num);
+                }
+                else
+                {
+                    int num5 = editor.NormalizeIndex(this.CaretIndex, global::_v._hw);
+                    if (num5 >= editor.CharBoxes.Count || num5 < 0)
+                    {
+                        begin = num;
+                    }
+                    else
+                    {
+                        bool flag = true;
+                        // Searches right for a slot and, on running past the end, turns back left.
+                        // The mask is assumed to contain at least one slot, which the
+                        // EditableCount check above ensures.
+                        while (!editor.CharBoxes[num5].p_hhs)
+                        {
+                            num5 += (flag ? 1 : (-1));
+                            if (num5 >= editor.CharBoxes.Count)
+                            {
+                                flag = false;
+                            }
+
+                            if (num5 < 0)
+                            {
+                                flag = true;
+                            }
+                        }
+
+                        begin = (end = editor.AdvanceIndex(num5, global::_v._hv));
+                    }
+                }
+            }
+
+            editor.SetSelectionRange(begin, end);
+            editor.ScrollToCaret();
+            editor.UpdateCaret();
+            return true;
+        }
+
+        /// <summary>
+        /// Boundary just after the last text box, or -1 when there is none. FindLastEditableEnd and
+        /// FindFirstCharStart follow the same -1 rule.
+        /// </summary>
+        internal static int FindLastCharEnd(MaskedTextEditor editor)
+        {
+            for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
+            {
+                if (editor.CharBoxes[num].p_hht)
+                {
+                    return num + 1;
+                }
+            }
+
+            return -1;
+        }
+
+        internal static int FindLastEditableEnd(MaskedTextEditor editor)
+        {
+            for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
+            {
+                if (editor.CharBoxes[num].p_hhs)
+                {
+                    return num + 1;
+                }
+            }
+
+            return -1;
+        }
+
+        internal static int FindFirstCharStart(MaskedTextEditor editor)
+        {
+            for (int i = 0; i < editor.CharBoxes.Count; i++)
+            {
+                if (editor.CharBoxes[i].p_hht)
+                {
+                    return i;
+                }
+            }
+
+            return -1;
+        }
+
+        /// <summary>
+        /// Converts a caret position to an index into _value. When the position lands on a literal,
+        /// it steps over literals in the affinity's direction until it meets a slot or runs off an
+        /// end. Running off returns 0 or MaskedLength.
+        /// </summary>
+        public static int ToDisplayIndex(MaskedTextEditor editor, int position, global::_v affinity)
+        {
+            int position2 = editor.NormalizeIndex(position, affinity);
+            int item = position2;
+            int num = editor.GetEditableOffset(position2);
+            if (num == int.MinValue)
+            {
+                return 0;
+            }
+
+            if (num == int.MaxValue)
+            {
+                return editor.MaskedLength;
+            }
+
+            if (num == MaskedTextEditor.NonEditableIndex)
+            {
+                global::_v val = affinity;
+                // item may briefly equal CharBoxes.Count. GetEditableOffset turns that into
+                // int.MaxValue, which ends the walk.
+                while (item >= 0 && item <= editor.CharBoxes.Count)
+                {
+                    if (num == int.MinValue)
+                    {
+                        return 0;
+                    }
+
+                    if (num == int.MaxValue)
+                    {
+                        return editor.MaskedLength;
+                    }
+
+                    if (num != MaskedTextEditor.NonEditableIndex)
+                    {
+                        break;
+                    }
+
+                    if (val == global::_v._hw)
+                    {
+                        item++;
+                    }
+                    else
+                    {
+                        item--;
+                    }
+
+                    num = editor.GetEditableOffset(item);
+                }
+            }
+
+            return editor.ToBoundaryIndex(num, affinity);
+        }
+
+        /// <summary>
+        /// Converts an index into _value back to a caret position. Sentinel inputs are first
+        /// treated as the ends of the value.
+        /// </summary>
+        public static int ToCaretIndex(MaskedTextEditor editor, int charIndex, global::_v affinity)
+        {
+            int num = charIndex;
+            if (num == int.MaxValue)
+            {
+                num = editor.MaskedLength;
+            }
+
+            if (num == int.MinValue)
+            {
+                num = 0;
+            }
+
+            int num2 = editor.FindCharIndexAt(editor.ResolveEditableIndex(num, affinity));
+            int num3 = 0;
+            int i = num2;
+            if (i == int.MinValue)
+            {
+                i = 0;
+            }
+            else if (i == int.MaxValue)
+            {
+                i = editor.CharBoxes.Count - 1;
+            }
+
+            if (editor.EditableCount > 0)
+            {
+                // Walks from the resolved box across literals in the affinity's direction. num3
+                // counts how many were crossed so the left-to-right result can be pulled back over
+                // them.
+                while (i >= 0 && i < editor.CharBoxes.Count)
+                {
+                    if (!editor.CharBoxes[i].p_hhs)
+                    {
+                        num3++;
+                        i = ((affinity == global::_v._hw) ? (i - 1) : (i + 1));
+                        continue;
+                    }
+
+                    num2 = i;
+                    break;
+                }
+
+                // The _hw affinity is dropped for positions inside the filled part, except at
+                // index 0 of a full mask. There the leading edge must stay before the first slot.
+                bool keepAffinity = affinity == global::_v._hw && (i != 0 || !editor.IsAtMaxLength || charIndex != 0);
+                if (!keepAffinity && num < editor.EditableCount)
+                {
+                    affinity = global::_v._hw;
+                }
+            }
+
+            int num5 = editor.AdvanceIndex(num2, affinity);
+            if (editor.InputDirection == CharMaskInputDirection.LeftToRight)
+            {
+                return num5 - num3;
+            }
+
+            // In a full right-to-left mask, index 0 maps no further right than the first slot, so
+            // the caret cannot land after leading literals.
+            if (editor.IsAtMaxLength && charIndex == 0)
+            {
+                int num6 = 0;
+                while (num6 < editor.CharBoxes.Count && !editor.CharBoxes[num6].p_hhs)
+                {
+                    num6++;
+                }
+
+                if (num5 <= num6)
+                {
+                    return num5;
+                }
+
+                return num6;
+            }
+
+            return num5;
+        }
+    }
+
+    private class ExtendSelectionCommand : MaskedTextEditor.MoveCaretCommand
+    {
+        public ExtendSelectionCommand(int anchorPosition, int activePosition) : base(anchorPosition, activePosition)
+        {
+        }
+
+        /// <summary>
+        /// Sets the selection after snapping both ends to usable boundaries. A range that contains
+        /// no text collapses to a single caret. It returns false if nothing changed or the ends
+        /// cross.
+        /// </summary>
+        public override bool Execute(MaskedTextEditor editor)
+        {
+            int num = 0;
+            foreach (CharBoxBase charBox in editor.CharBoxes)
+            {
+                if (charBox.p_hht)
+                {
+                    num++;
+                    break;
+                }
+            }
+
+            if (num <= 0)
+            {
+                return false;
+            }
+
+            int start = AnchorIndex;
+            int end = CaretIndex;
+            bool forward = true;
+            if (start > end)
+            {
+                forward = false;
+                int swap = end;
+                end = start;
+                start = swap;
+            }
+
+            bool containsText = RangeContainsText(editor, start, end);
+            int begin = FindBoundary(editor, start, forward, containsText, true);
+            int first = FindFirstCharStart(editor);
+            // In a full mask the start can never lie before the first text box.
+            if (editor.IsAtMaxLength)
+            {
+                if (begin < first || start <= first || start == int.MinValue)
+                {
+                    begin = first;
+                }
+            }
+
+            int finish = containsText ? FindBoundary(editor, end, forward, containsText, false) : begin;
+            int last = FindLastCharEnd(editor);
+            if (finish > last || end > last)
+            {
+                if (editor.InputDirection == CharMaskInputDirection.RightToLeft || (editor.InputDirection == CharMaskInputDirection.LeftToRight && editor.IsAtMaxLength))
+                {
+                    finish = last;
+                }
+            }
+
+            // A range without text must collapse to a single point; otherwise the request is
+            // refused.
+            if (begin > finish || !containsText && begin != finish)
+            {
+                return false;
+            }
+
+            // The original direction is restored so the caret stays at the end the caller moved.
+            if (AnchorIndex > CaretIndex)
+            {
+                int swap = finish;
+                finish = begin;
+                begin = swap;
+            }
+
+            if (editor.CaretPosition != finish || editor.AnchorPosition != begin)
+            {
+                editor.SetSelectionRange(begin, finish);
+                editor.ScrollToCaret();
+                editor.UpdateCaret();
+                return true;
+            }
+
+            return false;
+        }
+
+        private bool RangeContainsText(MaskedTextEditor editor, int start, int end)
+        {
+            int first = editor.NormalizeIndex(start, global::_v._hw);
+            int last = editor.NormalizeIndex(end, global::_v._hv);
+            if (first > last)
+            {
+                return false;
+            }
+
+            if (first >= editor.CharBoxes.Count)
+            {
+                first = editor.CharBoxes.Count - 1;
+            }
+            else if (first < 0)
+            {
+                first = 0;
+            }
+
+            if (last < 0)
+            {
+                last = 0;
+            }
+
+            if (last >= editor.CharBoxes.Count)
+            {
+                last = editor.CharBoxes.Count - 1;
+            }
+
+            for (; first <= last; first++)
+            {
+                if (editor.CharBoxes[first].p_hht && editor.CharBoxes[first].kgful != string.Empty)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Snaps one end of a selection to a caret boundary. Which side of a literal or empty slot
+        /// it lands on depends on direction, insert mode, whether the range holds text, and whether
+        /// this is the start or the end.
+        /// </summary>
+        private int FindBoundary(MaskedTextEditor editor, int index, bool forward, bool containsText, bool isStart)
+        {
+            bool rightToLeft = editor.InputDirection == CharMaskInputDirection.RightToLeft;
+            bool leftToRight = editor.InputDirection == CharMaskInputDirection.LeftToRight;
+            int position = index;
+            if (position == int.MaxValue)
+            {
+                position = editor.CharBoxes.Count;
+            }
+            else if (position == int.MinValue)
+            {
+                position = 0;
+            }
+
+            int result = position;
+            // Masks with no slots only need the nearest text box. The walk bounces once at each
+            // end, and the result is a sentinel if no text box exists.
+            if (editor.EditableCount <= 0)
+            {
+                bool reachedStart = false;
+                bool reachedEnd = false;
+                global::_v bias = rightToLeft ? global::_v._hw : global::_v._hv;
+                int step = (bias == global::_v._hw) ? -1 : 1;
+                while (!(reachedStart && reachedEnd))
+                {
+                    int charIndex = editor.NormalizeIndex(position, bias);
+                    if (charIndex < 0)
+                    {
+                        charIndex = 0;
+                        reachedStart = true;
+                        step = -step;
+                    }
+
+                    if (charIndex >= editor.CharBoxes.Count)
+                    {
+                        charIndex = editor.CharBoxes.Count - 1;
+                        reachedEnd = true;
+                        step = -step;
+                    }
+
+                    if (editor.CharBoxes[charIndex].p_hht)
+                    {
+                        if (index == FindFirstCharStart(editor))
+                        {
+                            bias = global::_v._hv;
+                        }
+                        else if (!reachedEnd)
+                        {
+                            bias = (bias == global::_v._hw) ? global::_v._hv : global::_v._hw;
+                        }
+
+                        return editor.AdvanceIndex(charIndex, bias);
+                    }
+
+                    position += step;
+                }
+
+                if (bias != global::_v._hw)
+                {
+                    return int.MaxValue;
+                }
+
+                return int.MinValue;
+            }
+
+            result = ToCaretIndex(editor, ToDisplayIndex(editor, position, global::_v._hw), rightToLeft ? global::_v._hw : global::_v._hv);
+            bool searchForward = true;
+            bool insert = editor.InsertMode;
+            // These cases scan backward for the nearest text box; all others scan forward.
+            if ((isStart && !containsText && rightToLeft && insert)
+                || (!isStart && !forward && leftToRight)
+                || (!isStart && containsText && leftToRight)
+                || (!isStart && containsText && rightToLeft && insert)
+                || (!isStart && AnchorIndex == CaretIndex && !containsText && rightToLeft && insert)
+                || (!isStart && containsText && rightToLeft && !insert))
+            {
+                searchForward = false;
+            }
+
+            global::_v affinity = (rightToLeft && insert) ? global::_v._hw : global::_v._hv;
+            for (int i = result; i != position; i = (result > position) ? (i - 1) : (i + 1))
+            {
+                if (i == result && (leftToRight ? result > position : result < position))
+                {
+                    continue;
+                }
+
+                int charIndex = editor.NormalizeIndex(i, affinity);
+                if (charIndex == int.MaxValue || charIndex == int.MinValue)
+                {
+                    return result;
+                }
+
+                if (editor.CharBoxes[charIndex].p_hhs)
+                {
+                    // An empty slot inside a range with text pulls the end back to the last text
+                    // box before it, so the selection does not reach into unfilled slots.
+                    if (editor.CharBoxes[charIndex].kgful == string.Empty)
+                    {
+                        if (containsText)
+                        {
+                            int step = leftToRight ? -1 : 1;
+                            charIndex += step;
+                            while (charIndex > 0 && charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].p_hht)
+                            {
+                                charIndex += step;
+                            }
+
+                            return editor.AdvanceIndex(charIndex, (!insert && rightToLeft) ? global::_v._hv : affinity);
+                        }
+
+                        if (rightToLeft && !insert)
+                        {
+                            charIndex++;
+                            while (charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].p_hht)
+                            {
+                                charIndex++;
+                            }
+
+                            return editor.AdvanceIndex(charIndex, global::_v._hv);
+                        }
+                    }
+
+                    return result;
+                }
+            }
+
+            if ((!forward && !isStart && leftToRight) || (isStart && containsText && rightToLeft && insert))
+            {
+                affinity = (affinity == global::_v._hw) ? global::_v._hv : global::_v._hw;
+            }
+
+            bool atStart = false;
+            bool atEnd = false;
+            int direction = searchForward ? 1 : -1;
+            while (!atStart && !atEnd)
+            {
+                global::_v lookup = (position == editor.CharBoxes.Count) ? global::_v._hw : global::_v._hv;
+                lookup = (position == 0) ? global::_v._hw : lookup;
+                if ((!isStart && containsText && rightToLeft && !insert)
+                    || (((!isStart && containsText) || (isStart && !containsText)) && rightToLeft && insert)
+                    || (!isStart && leftToRight))
+                {
+                    lookup = global::_v._hv;
+                }
+
+                int charIndex = editor.NormalizeIndex(position, lookup);
+                if (charIndex < 0)
+                {
+                    charIndex = 0;
+                    atStart = true;
+                    direction = -direction;
+                }
+
+                if (charIndex >= editor.CharBoxes.Count)
+                {
+                    charIndex = editor.CharBoxes.Count - 1;
+                    atEnd = true;
+                    direction = -direction;
+                }
+
+                if (editor.CharBoxes[charIndex].p_hht)
+                {
+                    if (rightToLeft && !insert && editor.CharBoxes[charIndex].p_hhs && editor.CharBoxes[charIndex].kgful == string.Empty)
+                    {
+                        charIndex++;
+                        while (charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].p_hht)
+                        {
+                            charIndex++;
+                        }
+
+                        return editor.AdvanceIndex(charIndex, global::_v._hv);
+                    }
+
+                    if ((!containsText && index == editor.CharBoxes.Count && leftToRight)
+                        || (!isStart && containsText && leftToRight)
+                        || (!containsText && index > FindFirstCharStart(editor) && rightToLeft && insert)
+                        || (index == editor.CharBoxes.Count && rightToLeft && !insert)
+                        || (!isStart && containsText && !insert && rightToLeft))
+                    {
+                        affinity = global::_v._hw;
+                    }
+                    else if ((isStart && containsText && rightToLeft) || (!isStart && AnchorIndex != CaretIndex && !containsText && rightToLeft && insert))
+                    {
+                        affinity = global::_v._hv;
+                    }
+                    else if (position == FindFirstCharStart(editor))
+                    {
+                        affinity = global::_v._hv;
+                    }
+                    else if (!atEnd)
+                    {
+                        affinity = (affinity == global::_v._hw) ? global::_v._hv : global::_v._hw;
+                    }
+
+                    return editor.AdvanceIndex(charIndex, affinity);
+                }
+
+                position += direction;
+            }
+
+            return result;
+        }
+    }
+
+    /// <summary>
+    /// The one command that changes _value through the caret. It maps caret positions to a range in
+    /// _value, trims the text to the free room, lets TextChanging handlers cancel, then replaces
+    /// the range, records undo, raises change events and places the caret after the new text.
+    /// </summary>
+    private class CaretBias : MaskedTextEditor.IEditorCommand
+    {
+        private int _start;
+        private int _end;
+        private string _text = string.Empty;
+        public bool CanCancel = true;
+        private bool _isClear;
+
+        public CaretBias(int start, int end, string value, bool isClear)
+        {
+            this._start = start;
+            this._end = end;
+            this._isClear = isClear;
+            if (value == null)
+            {
+                value = string.Empty;
+            }
+
+            this._text = value;
+        }
+
+        public CaretBias(int start, int end, string value)
+            : this(start, end, value, isClear: false)
+        {
+        }
+
+        public virtual bool Execute(MaskedTextEditor editor)
+        {
+            ContextEventArgs e = new ContextEventArgs();
+            // A mask with no editable slots rejects every edit and reports invalid input.
+            if (editor.EditableCount == 0)
+            {
+                e.Context |= EditOptions.First;
+                this.OnInvalidInput(editor, e);
+                return false;
+            }
+
+            global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            // Right-to-left overwrite uses _hv once the caret is at or past the end of the value,
+            // and _hw before it. This picks which neighbouring slot the position refers to.
+            if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
+            {
+                if (editor.CaretPosition >= MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hw))
+                {
+                    val = global::_v._hv;
+                }
+                else
+                {
+                    val = global::_v._hw;
+                }
+            }
+
+            int num = MoveCaretCommand.ToDisplayIndex(editor, this._start, val);
+            // In right-to-left input, a start at or before the first text box always means the
+            // head of the value.
+            if (editor.InputDirection == CharMaskInputDirection.RightToLeft && this._start <= MoveCaretCommand.FindFirstCharStart(editor))
+            {
+                num = 0;
+            }
+
+            int num2 = MoveCaretCommand.ToDisplayIndex(editor, this._end, val);
+            int num3 = (num > num2) ? num2 : num;
+            int num4 = (num > num2) ? num : num2;
+            if (num3 == int.MaxValue)
+            {
+                num3 = editor.MaskedLength;
+            }
+            else if (num3 == int.MinValue)
+            {
+                num3 = 0;
+            }
+
+            if (num4 == int.MaxValue)
+            {
+                num4 = editor.MaskedLength;
+            }
+            else if (num4 == int.MinValue)
+            {
+                num4 = 0;
+            }
+
+            string value = editor.Value;
+            string text = editor.GetMaskedSubstring(num3, num4);
+            int num5 = int.MaxValue;
+            bool flag = false;
+            // The text is cut so the final length stays within EditableCount. For example, with 5
+            // slots, 4 filled, 1 being replaced and "xyz" typed, 4 - 1 + 3 = 6 > 5, so only "xy"
+            // goes in and num5 is num3 + 2.
+            if (editor.MaskedLength - text.Length + this._text.Length > editor.EditableCount)
+            {
+                num5 = num3 + editor.EditableCount - editor.MaskedLength + text.Length;
+                this._text = this._text.Substring(0, editor.EditableCount - editor.MaskedLength + text.Length);
+                flag = true;
+            }
+            else
+            {
+                num5 = num3 + this._text.Length;
+            }
+
+            // Handlers see the would-be text before the change. A cancel stops the edit only while
+            // CanCancel is set.
+            if (editor.IsChangeNotifying)
+            {
+                bool num6 = editor.TryReplaceRange(num3, num4, this._text, out string newText);
+                if (num6 && value != newText)
+                {
+                    TextChangingEventArgs textChangingEventArgs = new TextChangingEventArgs(false, newText);
+                    this.RaiseTextChangingCore(editor, textChangingEventArgs);
+                    if (textChangingEventArgs.Cancel & this.CanCancel)
+                    {
+                        return false;
+                    }
+                }
+            }
+
+            bool num7 = editor.ReplaceMaskedRange(num3, num4, this._text);
+            // A truncated edit that also changed nothing is reported as invalid input and not
+            // applied.
+            if (flag && !num7)
+            {
+                e.Context |= EditOptions.First;
+                this.OnInvalidInput(editor, e);
+                return false;
+            }
+
+            global::_v val2 = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
+            {
+                if (editor.CaretPosition >= MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hw))
+                {
+                    val2 = global::_v._hv;
+                }
+                else if (editor.Text.Length != 0)
+                {
+                    val2 = global::_v._hw;
+                }
+                else
+                {
+                    val2 = global::_v._hv;
+                }
+            }
+
+            int num8 = MoveCaretCommand.ToCaretIndex(editor, num5, val2);
+            // Undo, the Modified flag and the change events fire only when Value actually changed.
+            // Clear does not set Modified.
+            if (value != editor.Value)
+            {
+                this.AddUndo(num3, text, editor.UndoBuffer);
+                if (!this._isClear)
+                {
+                    editor.Modified = true;
+                }
+
+                if (flag)
+                {
+                    e.Context |= EditOptions.First;
+                    this.OnInvalidInput(editor, e);
+                }
+
+                this.RaiseTextChanged(editor);
+                this.RaiseValueChanged(editor);
+            }
+            else if (flag)
+            {
+                e.Context |= EditOptions.First;
+                this.OnInvalidInput(editor, e);
+            }
+
+            // A left-to-right edit that fills exactly up to the last slot puts the caret after the
+            // last text box. Any other edit moves it to num8, just after the inserted text.
+            if (editor.EditableCount != num5 || editor.InputDirection != CharMaskInputDirection.LeftToRight)
+            {
+                new MoveCaretCommand(num8, num8).Execute(editor);
+            }
+            else if (!flag | num7)
+            {
+                int num9 = MoveCaretCommand.FindLastCharEnd(editor);
+                editor.SetSelectionRange(num9, num9);
+            }
+
+            editor.ScrollToCaret();
+            editor.UpdateCaret();
+            return true;
+        }
+
+        protected virtual void OnInvalidInput(MaskedTextEditor editor, ContextEventArgs e)
+        {
+            editor.RaiseInvalidInput(e);
+        }
+
+        protected virtual void RaiseTextChangingCore(MaskedTextEditor editor, TextChangingEventArgs e)
+        {
+            editor.RaiseTextChanging(e);
+        }
+
+        protected virtual void RaiseTextChanged(MaskedTextEditor editor)
+        {
+            editor.RaiseTextChanged(EventArgs.Empty);
+        }
+
+        private void RaiseValueChanged(MaskedTextEditor editor)
+        {
+            editor.RaiseValueChanged(EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Records the inverse-ready action. Replacing something with something is Paste, removing
+        /// only is Delete, and adding only is Insert with no saved text. An edit that removes and
+        /// adds nothing records nothing.
+        /// </summary>
+        private void AddUndo(int position, string text, GrapeCity.Windows.Views.Documents.Undo undo)
+        {
+            int length = text.Length;
+            int length2 = this._text.Length;
+            if (length > 0 && length2 > 0)
+            {
+                undo.m_vi(EditAction.Paste, position, length2, text);
+            }
+            else if (length > 0)
+            {
+                undo.m_vi(EditAction.Delete, position, length, text);
+            }
+            else if (length2 > 0)
+            {
+                undo.m_vi(EditAction.Insert, position, length2, string.Empty);
+            }
+        }
+    }
+
+    private static class MouseEventRouter
+    {
+        [SecuritySafeCritical]
+        [SecurityCritical]
+        public static void RegisterMouseHandlers(System.Type ownerType, bool flag)
+        {
+            if (flag)
+            {
+                EventManager.RegisterClassHandler(ownerType, Mouse.MouseDownEvent, new MouseButtonEventHandler(OnMouseDownClass));
+                EventManager.RegisterClassHandler(ownerType, Mouse.MouseUpEvent, new MouseButtonEventHandler(OnMouseUpClass));
+            }
+        }
+
+        internal static void OnMouseDownClass(object sender, MouseButtonEventArgs e)
+        {
+            GcCharMask charMask = sender as GcCharMask;
+            charMask.p_gdb.OnMouseDown(e, Keyboard.Modifiers);
+        }
+
+        internal static void OnMouseUpClass(object sender, MouseButtonEventArgs e)
+        {
+            GcCharMask charMask = sender as GcCharMask;
+            charMask.p_gdb.OnHostMouseUp(e, Keyboard.Modifiers);
+        }
+
+        private static CharBoxBase HitTestCharBox(MouseButtonEventArgs e, MaskedTextEditor editor)
+        {
+            CharBoxCollection charBoxes = editor._owner.p_gj;
+            CharBoxBase result = null;
+            for (int i = 0; i < charBoxes.Count; i++)
+            {
+                Point position = e.GetPosition(editor._owner.p_gda);
+                if (charBoxes[i].p_fkj.Contains(position))
+                {
+                    result = charBoxes[i];
+                    break;
+                }
+            }
+
+            return result;
+        }
+    }
+
+    private interface IEditorCommand
+    {
+        bool Execute(MaskedTextEditor editor);
+    }
+}

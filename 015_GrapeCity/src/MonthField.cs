@@ -1,0 +1,150 @@
+using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+
+/// <summary>
+/// The month segment. In DataSource mode under the Japanese calendar, the boundary years of the
+/// supported range narrow the allowed months.
+/// </summary>
+internal class MonthField : JapaneseEraCalendarAdapter
+{
+	private MonthPattern _Pattern = MonthPattern.Number;
+
+	public static int _TypeId = 20;
+
+	public MonthField(DateTimeSpinModel manager, MonthPattern pattern) : base(manager)
+	{
+		this._Pattern = pattern;
+
+		Attach();
+	}
+
+	public MonthPattern Pattern
+	{
+		get { return _Pattern; }
+		set
+		{
+			if (_Pattern != value)
+			{
+				ModifyBegin();
+
+				_Pattern = value;
+
+				ModifyEnd();
+			}
+		}
+	}
+
+	public override int TypeId
+	{
+		get { return _TypeId; }
+	}
+
+	internal override DateTimeSegment Target
+	{
+		get { return Owner.Engine.Month; }
+	}
+
+	internal override CalendarHostBase ParentField
+	{
+		get
+		{
+			if (Owner.GetField(TwoDigitYearField._TypeId) != null)
+			{
+				return Owner.GetField(TwoDigitYearField._TypeId);
+			}
+			else
+			{
+				return Owner.GetField(YearField._TypeId);
+			}
+		}
+	}
+
+	internal override int ConvertFromRecord(int recordValue)
+	{
+		if (recordValue == DateTimeSegment.Invalid)
+			return Value;
+
+		if (recordValue == DateTimeSegment.Empty)
+			return CalendarHostBase.Empty;
+
+		return recordValue;
+	}
+
+	internal override int ConvertToRecord(int displayValue)
+	{
+		if (displayValue == CalendarHostBase.Empty)
+			return DateTimeSegment.Empty;
+
+		if (displayValue == CalendarHostBase.Invalid)
+			return DateTimeSegment.Invalid;
+
+		return displayValue;
+	}
+
+	public override int GetMaximum(FieldKind mode)
+	{
+		if (this.ValidateMode == FieldKind.DataSource && Owner.CalendarType == typeof(JapaneseEraCalendar))
+		{
+			if (Owner.MaxValue.Year == Owner.Engine.Year.Value)
+			{
+				return Owner.MaxValue.Month;
+			}
+		}
+
+		// Patterns other than Number take their bounds from EraSettings instead of the base
+		// calendar.
+		if (this.Pattern != MonthPattern.Number)
+		{
+			return EraSettings.AbsoluteMaximum;
+		}
+
+		return base.GetMaximum(mode);
+	}
+
+	public override int GetMinimum(FieldKind mode)
+	{
+		if (this.ValidateMode == FieldKind.DataSource && Owner.CalendarType == typeof(JapaneseEraCalendar))
+		{
+			if (Owner.MinValue.Year == Owner.Engine.Year.Value)
+			{
+				return Owner.MinValue.Month;
+			}
+		}
+
+		if (this.Pattern != MonthPattern.Number)
+		{
+			return EraSettings.AbsoluteMinimum;
+		}
+
+		return base.GetMinimum(mode);
+	}
+
+	/// <summary>
+	/// An invalid target is rebuilt from the displayed value, then in DataSource mode clamped into
+	/// the target's range before being written back.
+	/// </summary>
+	protected override void SyncTarget(object sender, System.EventArgs e)
+	{
+		int value = Target.Value;
+		if (value == DateTimeSegment.Invalid)
+		{
+			value = ConvertToRecord();
+		}
+
+		if (this.ValidateMode == FieldKind.DataSource && value != DateTimeSegment.Empty && value != DateTimeSegment.Invalid)
+		{
+			if (value > Target.MaxValue)
+			{
+				value = Target.MaxValue;
+			}
+			else if (value < Target.MinValue)
+			{
+				value = Target.MinValue;
+			}
+		}
+
+		if (value != Target.Value)
+		{
+			Target.Assign(value, false);
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Agilent.MassSpectrometry.MSDChem
+{
+   public interface IChemStationDataFile
+   {
+      String InstrumentName
+      {
+         get;
+      }
+   }
+}

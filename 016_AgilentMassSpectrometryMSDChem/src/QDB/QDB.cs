@@ -1,0 +1,98 @@
+using System.Text;
+using System.IO;
+
+namespace Agilent.MassSpectrometry.MSDChem.QDB
+{
+    /// <summary>
+    /// The role is stored as a signed number, so the target compound is -1 and not the next number
+    /// after the others.
+    /// </summary>
+    public enum QuantDatabaseCompoundRoles
+    {
+        QUANT_ROLE_TARGET_COMPOUND = -1,
+        QUANT_ROLE_ISTD = 1,
+        QUANT_ROLE_SEMIQUANT = 0
+    }
+
+    public class QDB
+    {
+        /// <summary>
+        /// The format version codes are compared with the short read at offset 0x26 in Load to
+        /// choose a reader. Any code not listed here falls through to the current format.
+        /// </summary>
+        internal static short QUANT_DB_3_7_VERSION_CODE = 3;
+        internal static short QUANT_DB_3_75_VERSION_CODE = 4;
+        internal static short QUANT_DB_4_VERSION_CODE = 5;
+        internal static short QUANT_DB_2009_VERSION_CODE = 2009;
+        internal static short QUANT_INT_PARAM_FILE_LENGTH = 12;
+        internal static short QUANT_USER_STRING_MAX = 20;
+        /// <summary>
+        /// This number is written as the version word ahead of the class name on Save.
+        /// </summary>
+        internal static short QDB_CURRENT_VERSION_NUMBER = 2009;
+
+        // Writes a string as a wide character string preceded by a byte order mark
+        // and a length prefix.
+        internal static void WriteCStringW(BinaryWriter bw, string stringToWrite)
+        {
+            int i;
+            // The mark is written as a ushort, so it goes out in the writer's little-endian byte
+            // order.
+            ushort byteOrderMark = 0xFEFF;
+            bw.Write(byteOrderMark);
+            // A null string and an empty string both give a length of zero, so only the mark and a
+            // zero length byte are written.
+            int length = string.IsNullOrEmpty(stringToWrite) ? 0 : stringToWrite.Length;
+            bw.Write((byte)0xFF);
+            // Lengths under 256 fit in one byte after a single 0xFF. Longer ones get a second 0xFF
+            // and then a 16-bit length.
+            if (256 > length)
+            {
+                bw.Write((byte)length);
+            }
+            else if (65536 > length)
+            {
+                bw.Write((byte)0xFF);
+                bw.Write((ushort)length);
+            }
+            for (i = 0; i < length; i++)
+            {
+                // Each char goes through the writer's encoding, which Save sets to Unicode.
+                bw.Write(stringToWrite[i]);
+            }
+        }
+
+        // Reads a wide character string written by WriteCStringW.
+        internal static string ReadCStringW(BinaryReader br)
+        {
+            // The byte order mark is skipped without checking it.
+            br.ReadUInt16();
+            int i;
+            byte lengthByte;
+            int length = 0;
+            StringBuilder sb = new StringBuilder();
+            short markerCount = 0;
+            // The number of 0xFF bytes before the first other byte decides the length form. The
+            // first byte that is not 0xFF is kept as the short length or the high byte.
+            while (0xFF == (lengthByte = br.ReadByte()))
+            {
+                markerCount++;
+            }
+            if (1 == markerCount)
+            {
+                length = lengthByte;
+            }
+            else if (2 == markerCount)
+            {
+                // Example: bytes 0x01 then 0x2C give 256 * 1 + 44 = 300.
+                length = 256 * lengthByte + br.ReadByte();
+            }
+            // Any other marker count leaves the length at zero, so an empty string is returned.
+            for (i = 0; i < length; i++)
+            {
+                sb.Append(br.ReadChar());
+            }
+            return sb.ToString();
+        }
+    }
+}

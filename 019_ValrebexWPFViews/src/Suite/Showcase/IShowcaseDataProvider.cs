@@ -1,0 +1,14 @@
+using Valrebex.Core.Models.Batch;
+using Valrebex.Core.Models.Sample;
+using Valrebex.WPF.Views.Utilities.Configuration;
+
+namespace Valrebex.WPF.Views.Suite.Showcase
+{
+    /// <summary>
+    /// Builds a showcase dataset from the given options.
+    /// </summary>
+    public interface IShowcaseDataProvider
+    {
+        ShowcaseDataset Build( ShowcaseOptions options );
+    }
+}

@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace Valrebex.WPF.Views.Utilities;
+
+/// <summary>Canonical header, short header, tool tip and text alignment for each field key.</summary>
+internal static class FieldRegistrationCanonicalDefaults
+{
+    /// <summary>
+    /// The comparer is OrdinalIgnoreCase, so "sample.file" and "Sample.File" find the same entry,
+    /// and two keys that differ only in case count as one key. Entries use indexer syntax rather
+    /// than Add, so a repeated key does not throw at type initialization. The later entry replaces
+    /// the earlier one without warning, so check that a key is not already present before adding
+    /// it. The indexer on ByKey throws KeyNotFoundException for an unregistered key; use
+    /// TryGetValue where a field may have no canonical default. The element names Header,
+    /// ShortHeader, ToolTip and TextAlignment come from the declared interface type and not from
+    /// the unnamed tuples in the initializer. Element order inside each tuple is therefore what
+    /// counts: header, short header, tool tip, alignment. Swapping two strings compiles and shows
+    /// the wrong text. The map is built once, when the class is first touched.
+    /// </summary>
+    internal static readonly IReadOnlyDictionary<string, (string Header, string ShortHeader, string ToolTip, TextAlignment TextAlignment)> ByKey =
+        new Dictionary<string, (string, string, string, TextAlignment)>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["Analyte.Name"] = ("Analyte", "AN", "Analyte name", TextAlignment.Left),
+            ["Signal.Title"] = ("Title", "", "Signal title: transition masses, polarity (P/N/M), collision energy (C), and fragmentor (F).", TextAlignment.Left),
+
+            ["Compound.Peak.ActRt"] = ("ActRT", "RT", "Actual retention time", TextAlignment.Right),
+            ["Result.Response"] = ("Rsp", "R", "Response", TextAlignment.Right),
+            ["Result.Concentration"] = ("Conc", "C", "Calculated concentration", TextAlignment.Right),
+            ["Result.FinalConcentration"] = ("FConc", "F", "Final concentration = CalculatedConcentration x Dilution", TextAlignment.Right),
+            ["Result.Accuracy"] = ("Acc", "%A", "Accuracy 100 + (Conc - Dose) / Dose x 100", TextAlignment.Right),
+
+            ["Qualified.ActualPercent"] = ("Q1Act", "Q1A", "Qualifier actual percent", TextAlignment.Right),
+            ["Qualified.PercentDeviation"] = ("Q1Diff", "%D", "Qualifier percent difference", TextAlignment.Right),
+            ["Qualified.ReviewPercent"] = ("Q1Rev", "Q1R", "Qualifier review flag", TextAlignment.Center),
+            ["Qualified.CoelutionScore"] = ("Q1Coe", "Co", "Qualifier co-elution score", TextAlignment.Right),
+
+            ["Analyte.AcqKey"] = ("AcqKey", "ACQ", "Acquisition set; analytes apply to samples with the same AcqKey", TextAlignment.Center),
+            ["Analyte.AvgRt"] = ("Avg RT", "ART", "Average actual RT for this analyte across the currently selected samples", TextAlignment.Right),
+            ["Analyte.BeginOffset"] = ("BegOff", "BOff", "Extract signal begin time offset (usually a negative value)", TextAlignment.Right),
+            ["Analyte.Comment"] = ("AC", "AC", "Analyte comment", TextAlignment.Left),
+            ["Analyte.CorrWindow"] = ("CorrWin", "Cwin", "Correlation window, match qualifier with quant", TextAlignment.Right),
+            ["Analyte.EndOffset"] = ("EndOff", "EOff", "Extract signal end time offset (usually a positive value)", TextAlignment.Right),
+            ["AnalyteName.Groups"] = ("Groups", "AG", "Analyte groups, comma separated. Distinct from Sum group.", TextAlignment.Left),
+            ["Analyte.MthRt"] = ("MRT", "MRT", "Method expected RT (analyte description). Editing updates the shared method analyte for this row; other samples using the same method description see the same value.", TextAlignment.Right),
+            ["Analyte.QuantCount"] = ("Quants", "Qs", "Number of quants for this analyte", TextAlignment.Center),
+            ["Analyte.TimeRef"] = ("TimeRef", "TR", "Time reference analyte", TextAlignment.Center),
+            ["Analyte.TimeWindow"] = ("TimeWin", "TW", "Identification time window", TextAlignment.Right),
+            ["Analyte.Type"] = ("Type", "AT", "Analyte type", TextAlignment.Center),
+            ["Analyte.Units"] = ("Units", "", "Concentration units", TextAlignment.Left),
+            ["Analyte.UseHeight"] = ("UseHght", "UH", "Quantitate by height", TextAlignment.Center),
+            ["Analyte.CarryOverFactor"] = ("COFactor", "COF", "Carry-over factor (default 10). Flag the result when the previous sample's response for the same Quant is above this factor × the current response. 0 or empty = do not flag.", TextAlignment.Right),
+            ["Analyte.UseHighestCalUnexpectedQuantY"] = ("Max cal Y", "MaxCal", "When checked, analyze uses the highest calibration response as the unexpected Quant Y limit if calibration exists. Uncheck to use Unexp Y lim instead.", TextAlignment.Center),
+
+            ["CalBracket.Coeff0"] = ("Coeff0", "C0", "Curve coefficient 0", TextAlignment.Right),
+            ["CalBracket.Coeff1"] = ("Coeff1", "C1", "Curve coefficient 1", TextAlignment.Right),
+            ["CalBracket.Coeff2"] = ("Coeff2", "C2", "Curve coefficient 2", TextAlignment.Right),
+            ["CalBracket.CurveYMaximum"] = ("YMax", "YMax", "Maximum Y of the fitted curve (ISTD-normalized response). Infinite for linear / unbounded fits", TextAlignment.Right),
+            ["CalBracket.Formula"] = ("Formula", "", "Curve formula", TextAlignment.Left),
+            ["CalBracket.MaxRelResidual"] = ("%MRR", "%R", "Maximum relative residual, %", TextAlignment.Right),
+            ["CalBracket.MaxRelResidualDose"] = ("MRRD", "MRRD", "Dose at maximum relative residual", TextAlignment.Left),
+            ["CalBracket.R"] = ("R", "R", "Curve fit R", TextAlignment.Right),
+            ["CalBracket.R2"] = ("R²", "R2", "Curve fit R2", TextAlignment.Right),
+
+            ["Candidate.AbsDeltaTime"] = ("|dRT|", "|dRT|", "Absolute delta retention time", TextAlignment.Right),
+            ["Candidate.DeltaTime"] = ("dRT", "dRT", "Delta retention time", TextAlignment.Right),
+
+            ["Compound.Peak.Area"] = ("Area", "A", "Area", TextAlignment.Right),
+            ["Compound.Peak.BegB"] = ("BegB", "BB", "Y at integration begin", TextAlignment.Right),
+            ["Compound.Peak.BegR"] = ("BegS", "BS", "Signal at integration begin", TextAlignment.Right),
+            ["Compound.Peak.BegX"] = ("BegX", "BT", "X at integration begin", TextAlignment.Right),
+            ["Compound.Peak.EndB"] = ("EndB", "EB", "Y at integration end", TextAlignment.Right),
+            ["Compound.Peak.EndR"] = ("EndS", "ES", "Signal at integration end", TextAlignment.Right),
+            ["Compound.Peak.EndX"] = ("EndX", "ET", "X at integration end", TextAlignment.Right),
+            ["Compound.Peak.FwAt5"] = ("FW5", "FW5", "Full width at 5% of max height", TextAlignment.Right),
+            ["Compound.Peak.FwAt50"] = ("FW50", "FW50", "Full width at 50% of max height", TextAlignment.Right),
+            ["Compound.Peak.Height"] = ("Height", "H", "Height", TextAlignment.Right),
+            ["Compound.Peak.IsManualIntegrated"] = ("MI", "MI", "Whether the peak was manually integrated", TextAlignment.Center),
+            ["Compound.Peak.PeakSelected"] = ("Peak sel", "PkS", "This peak/candidate is the effective selection for the compound", TextAlignment.Center),
+            ["Compound.Peak.PeakRejected"] = ("Peak rej", "PkR", "Exclude this peak/candidate from automatic peak selection", TextAlignment.Center),
+            ["Compound.Peak.PeakSource"] = ("Peak src", "PkA", "How the peak was selected: A = auto, M = manual", TextAlignment.Center),
+            ["Compound.Peak.MaxSignal"] = ("MaxS", "MXS", "Maximum signal value in peak", TextAlignment.Right),
+            ["Compound.Peak.Symmetry"] = ("Sym", "Sym", "Peak symmetry", TextAlignment.Right),
+
+            ["Result.ResultSelected"] = ("Result sel", "RSel", "This quant result is the effective selection for the candidate", TextAlignment.Center),
+            ["Result.ResultRejected"] = ("Result rej", "RRej", "Exclude this quant result from automatic result selection", TextAlignment.Center),
+            ["Result.ResultApproved"] = ("Result app", "RApp", "Review flag: this quant result is approved", TextAlignment.Center),
+            ["Result.ResultReinject"] = ("Result inj", "RInj", "Review flag: this quant result should be reinjected", TextAlignment.Center),
+            ["Result.ResultRejectReason"] = ("R rej rsn", "RRsn", "Free-text reason for rejecting this quant result", TextAlignment.Left),
+            ["Result.ResultReinjectDilution"] = ("R inj dil", "RDil", "Dilution factor to use when this quant result is reinjected", TextAlignment.Right),
+            ["Result.ResultSource"] = ("Result src", "RSrc", "How the quant result was selected: A = auto, M = manual", TextAlignment.Center),
+            ["Result.KeySelected"] = ("Key sel", "KSel", "Reported result for this analyte within the sample-key group", TextAlignment.Center),
+            ["Result.KeyRejected"] = ("Key rej", "KRej", "Exclude this sample from automatic sample-key reporting for this analyte", TextAlignment.Center),
+            ["Result.KeySource"] = ("Key src", "KSrc", "How the sample-key choice was selected: A = auto, M = manual", TextAlignment.Center),
+
+            ["Compound.CorrectedExpectedRetentionTime"] = ("Exp RT", "ERT", "Corrected expected retention time", TextAlignment.Right),
+
+            ["Istd.AcqKey"] = ("ISTD AcqKey", "ACQ", "ISTD analyte: Acquisition set; analytes apply to samples with the same AcqKey", TextAlignment.Center),
+            ["Istd.AvgRt"] = ("ISTD Avg RT", "ART", "ISTD analyte: Average actual RT for this analyte across the currently selected samples", TextAlignment.Right),
+            ["Istd.BeginOffset"] = ("ISTD BegOff", "BOff", "ISTD analyte: Extract signal begin time offset (usually a negative value)", TextAlignment.Right),
+            ["Istd.Comment"] = ("ISTD AC", "AC", "ISTD analyte: Analyte comment", TextAlignment.Left),
+            ["Istd.CorrWindow"] = ("ISTD CorrWin", "Cwin", "ISTD analyte: Correlation window, match qualifier with quant", TextAlignment.Right),
+            ["Istd.EndOffset"] = ("ISTD EndOff", "EOff", "ISTD analyte: Extract signal end time offset (usually a positive value)", TextAlignment.Right),
+            ["Istd.Groups"] = ("ISTD Groups", "AG", "ISTD analyte: Analyte groups, comma separated", TextAlignment.Left),
+            ["Istd.MthRt"] = ("ISTD Method RT", "MRT", "ISTD analyte: Method expected RT (analyte description). Editing updates the shared method analyte for this row; other samples using the same method description see the same value.", TextAlignment.Right),
+            ["Istd.Name"] = ("ISTD", "IS", "ISTD analyte: Analyte name", TextAlignment.Left),
+            ["Istd.QuantCount"] = ("ISTD Quants", "Qs", "ISTD analyte: Number of quants for this analyte", TextAlignment.Center),
+            ["Istd.TimeRef"] = ("ISTD TimeRef", "TR", "ISTD analyte: Time reference analyte", TextAlignment.Center),
+            ["Istd.TimeWindow"] = ("ISTD TimeWin", "TW", "ISTD analyte: Identification time window", TextAlignment.Right),
+            ["Istd.Type"] = ("ISTD Type", "AT", "ISTD analyte: Analyte type", TextAlignment.Center),
+            ["Istd.Units"] = ("ISTD Units", "", "ISTD analyte: Concentration units", TextAlignment.Left),
+            ["Istd.UseHeight"] = ("ISTD UseHeight", "UH", "ISTD analyte: Quantitate by height", TextAlignment.Center),
+            ["Istd.CarryOverFactor"] = ("ISTD COFactor", "COF", "ISTD analyte: Carry-over factor (default 10). Flag the result when the previous sample's response for the same Quant is above this factor × the current response. 0 or empty = do not flag.", TextAlignment.Right),
+            ["Istd.UseHighestCalUnexpectedQuantY"] = ("ISTD Max cal Y", "MaxCal", "ISTD analyte: When checked, analyze uses the highest calibration response as the unexpected Quant Y limit if calibration exists. Uncheck to use Unexp Y lim instead.", TextAlignment.Center),
+
+            ["Qualifier.Percent"] = ("Q1Exp", "Q1E", "Expected percent", TextAlignment.Right),
+            ["Qualifier.Signal"] = ("Signal", "Signal", "Signal name", TextAlignment.Left),
+            ["Qualifier.UseGeneralTolerance"] = ("General", "Gen", "When checked (default), use the method general expected-percent table instead of this qualifier's Tolerance", TextAlignment.Center),
+            ["Qualifier.Tolerance"] = ("Tolerance", "Tolerance", "Tolerance on percent deviation when General is unchecked", TextAlignment.Right),
+            ["Qualifier.EffectiveTolerance"] = ("Eff tol", "ETol", "Tolerance actually applied: general table band for the expected percent, or this qualifier's Tolerance", TextAlignment.Right),
+
+            ["MethodQualifierTolerance.Range"] = ("Range", "Range", "Expected qualifier percent band this row applies to", TextAlignment.Left),
+            ["MethodQualifierTolerance.GreaterThan"] = (">", ">", "Exclusive lower bound of expected qualifier percent. First matching row (highest > that still applies) wins. Empty = remaining values", TextAlignment.Right),
+            ["MethodQualifierTolerance.Tolerance"] = ("Tolerance", "Tol", "Allowed percent deviation when the expected qualifier percent falls in this band", TextAlignment.Right),
+
+            ["QuantChannel.UseGeneralTolerance"] = ("General", "Gen", "When checked (default), use the method general expected-percent table instead of Tol", TextAlignment.Center),
+
+            ["IstdResult.ISConcentration"] = ("ISConc", "ISConc", "ISTD Conc", TextAlignment.Right),
+            ["IstdResult.ISResp"] = ("ISResp", "ISResp", "ISTD Response", TextAlignment.Right),
+
+            ["Quant.ConcAboveCurve"] = ("Conc Above", "ConcHH", "Concentration above curve", TextAlignment.Right),
+            ["Quant.ConcHigh"] = ("Conc High", "ConcH", "Concentration high limit", TextAlignment.Right),
+            ["Quant.ConcLow"] = ("Conc Low", "ConcL", "Concentration low limit", TextAlignment.Right),
+            ["Quant.ConcLower"] = ("Conc Lower", "ConcLL", "Concentration lower limit", TextAlignment.Right),
+            ["Quant.CurveFit"] = ("Fit", "Fit", "Curve fit type", TextAlignment.Left),
+            ["Quant.CurveOrigin"] = ("Origin", "O", "Curve origin type", TextAlignment.Left),
+            ["Quant.CurveWeight"] = ("Weight", "W", "Curve weight type", TextAlignment.Left),
+            ["Quant.QntKey"] = ("Quant", "Q", "Quant name", TextAlignment.Center),
+            ["Quant.OutlierUnexpectedQuantY"] = ("Unexp Y lim", "UYlim", "Warn during analyze when a Y value on the extracted Quant signal is outside the accepted peak and higher than this limit. Paste a calibration response here. Empty or ≤ 0 turns the check off.", TextAlignment.Right),
+
+            ["Channel.CollisionEnergy"] = ("CE", "C", "Collision energy (V). Empty = wildcard (no CE filter).", TextAlignment.Right),
+            ["Channel.FragmentorVoltage"] = ("FV", "F", "Fragmentor voltage (V). Empty = wildcard (no fragmentor filter).", TextAlignment.Right),
+            ["Channel.IonPolarity"] = ("Pol", "P", "Ion polarity. Empty, Unassigned, or Mixed = wildcard (no polarity filter).", TextAlignment.Left),
+            ["Channel.Mass1"] = ("Mass1", "M1", "Precursor mass (mass 1)", TextAlignment.Right),
+            ["Channel.Mass2"] = ("Mass2", "M2", "Fragment mass (mass 2)", TextAlignment.Right),
+            ["Channel.UseGeneralAreaThreshold"] = ("Gen area", "GenA", "When checked (default), use the method general area threshold (percent of the selected or lowest calibration point). Uncheck to set an absolute area threshold on this channel.", TextAlignment.Center),
+            ["Channel.AreaThreshold"] = ("Area thr", "AThr", "Absolute area (or height when the analyte quantitates by height) used when Gen area is unchecked.", TextAlignment.Right),
+            ["Channel.EffectiveAreaThreshold"] = ("Eff area", "EAThr", "Area threshold actually applied: method general percent of the calibration point, or this channel's Area thr.", TextAlignment.Right),
+            ["QuantChannel.UseGeneralAreaThreshold"] = ("Gen area", "GenA", "When checked (default), use the method general area threshold. Uncheck to set Area thr on this channel.", TextAlignment.Center),
+            ["QuantChannel.AreaThreshold"] = ("Area thr", "AThr", "Absolute area (or height) used when Gen area is unchecked.", TextAlignment.Right),
+            ["QuantChannel.EffectiveAreaThreshold"] = ("Eff area", "EAThr", "Area threshold actually applied for this channel.", TextAlignment.Right),
+
+            ["MethodAreaThreshold.Percent"] = ("Area %", "A%", "General area threshold as a percent of the selected calibration point. Default 30. Used when a channel's Gen area checkbox is on.", TextAlignment.Right),
+            ["MethodAreaThreshold.Dose"] = ("Area dose", "ADose", "Calibration dose used as the general area-threshold reference. Lowest = the lowest calibration concentration.", TextAlignment.Left),
+            ["MethodAreaThreshold.QConfirm"] = ("Q confirm", "QCnf", "General Q-value confirmation threshold (0–100). Default 90. Used when an analyte's Gen Q checkbox is on.", TextAlignment.Right),
+            ["Analyte.UseGeneralQValueThreshold"] = ("Gen Q", "GenQ", "When checked (default), identity confirmation uses the method general Q-value threshold. Uncheck to set Q confirm on this analyte.", TextAlignment.Center),
+            ["Analyte.QValueConfirmationThreshold"] = ("Q confirm", "QCnf", "Q-value (0–100) at or above which identity is confirmed even if a qualifier ratio fails. Empty or 0 = do not confirm from Q. Used when Gen Q is unchecked.", TextAlignment.Right),
+            ["Analyte.EffectiveQValueConfirmationThreshold"] = ("Eff Q", "EQCnf", "Q-value confirmation threshold actually applied: method general, or this analyte's Q confirm.", TextAlignment.Right),
+
+            ["Channel.Name"] = ("Channel", "C", "Channel name", TextAlignment.Left),
+            ["Channel.Title"] = ("Title", "CT", "Channel title (custom name, or transition masses with polarity P/N/M, collision energy C, and fragmentor F).", TextAlignment.Left),
+            ["Channel.SigName"] = ("SigName", "", "Signal name from Mass 1 and Mass 2 formats.", TextAlignment.Left),
+            ["Result.Signal.Channel.SigName"] = ("SigName", "", "Signal name from Mass 1 and Mass 2 formats.", TextAlignment.Left),
+
+            ["Result.AbsRelDev"] = ("|%Dev|", "|%D|", "Absolute Relative Deviation", TextAlignment.Right),
+            ["Result.CompoundSummary"] = ("Analyte", "Analyte", "Analyte summary", TextAlignment.Left),
+            ["Result.ConcentrationFlag"] = ("CFlag", "CF", "Concentration flag vs method limits: TooLow (|____) below lower; Low (_|___) ≥ lower; None (__|__) in range; High (___|_) ≥ low; TooHigh (____|) ≥ high, above highest curve response, or above curve YMax", TextAlignment.Center),
+            ["Result.UnexpectedQuantYFlag"] = ("UYFlag", "UYF", "Warning when the extracted Quant signal has a Y value outside the accepted peak that is higher than the method Quant Unexp Y limit", TextAlignment.Center),
+            ["Result.UnexpectedQuantY"] = ("Unexp Y", "UY", "Highest Y on the extracted Quant signal that is not part of the accepted peak", TextAlignment.Right),
+            ["Result.UnexpectedQuantYTime"] = ("Unexp RT", "URT", "Retention time of the highest Quant-signal Y that is not part of the accepted peak", TextAlignment.Right),
+            ["Result.PreviousResponse"] = ("Prev Rsp", "PR", "Response of the same Quant on the previous sample (by acquisition time)", TextAlignment.Right),
+            ["Result.CarryOverFlag"] = ("COFlag", "COF", "TooHigh when the previous sample's response for this Quant is above analyte COFactor × this response", TextAlignment.Center),
+            ["Result.ConcPos"] = ("ConcPos", "CP", "Concentration positive flag", TextAlignment.Center),
+            ["Result.Curve"] = ("Cal Curve", "C", "Calibration curve", TextAlignment.Left),
+            ["Result.Dose"] = ("Dose", "D", "Dose", TextAlignment.Right),
+            ["Result.IstdRespDevPct"] = ("ISResp d%", "I%", "ISTD response deviation from the mean of enabled calibration standards in the active bracket (linked ISTD for analytes; compound response for ISTD rows), %", TextAlignment.Right),
+            ["Result.IstdSignal"] = ("ISTD Chrom", "IS", "ISTD chromatogram", TextAlignment.Left),
+            ["Result.IstdSummary"] = ("ISTD", "ISTD", "ISTD analyte summary (the ISTD bound to this analyte's quant)", TextAlignment.Left),
+            ["Result.QC"] = ("QC", "QC", "QC (qualifier count)", TextAlignment.Right),
+            ["Result.QF"] = ("QF", "QF", "QF (qualifiers failed)", TextAlignment.Right),
+            ["Result.QP"] = ("QP", "QP", "QP (qualifiers passed)", TextAlignment.Right),
+            ["Result.QualifierSignal"] = ("Qualifier Chrom", "Qual", "Qualifier chromatogram", TextAlignment.Left),
+            ["Result.RelDev"] = ("%Dev", "%", "Relative Deviation", TextAlignment.Right),
+            ["Result.ResultSignal"] = ("Quant Chrom", "QSig", "Quant chromatogram", TextAlignment.Left),
+            ["Result.Selected"] = ("SelQt", "SR", "Selected quant", TextAlignment.Center),
+
+            ["Sample.AcqMethod"] = ("AcqMeth", "AM", "Instrument acquisition method", TextAlignment.Left),
+            ["Sample.AcqKey"] = ("AcqKey", "AS", "Acquisition set assigned to the sample", TextAlignment.Center),
+            ["Sample.Bkt"] = ("Bracket", "Bk", "Bracket index for current analyte selection (same bracket for leading/trailing non-bracketed sample blocks).", TextAlignment.Center),
+            ["Sample.Comment"] = ("Comment", "SC", "Sample comment", TextAlignment.Left),
+            ["Sample.Compounds"] = ("Analytes", "As", "Number of analytes in the sample", TextAlignment.Right),
+            ["Sample.DataProvider"] = ("DataProvider", "DP", "Data provider add-in name", TextAlignment.Left),
+            ["Sample.Dil"] = ("Dilution", "D", "Sample dilution", TextAlignment.Right),
+            ["Sample.DilutionExponent"] = ("Dilution exponent", "DE", "log10 banding of Dilution (1→0, 10→1, 100→2)", TextAlignment.Right),
+            ["Sample.DoseName"] = ("Dose", "SD", "Dose name (edit sets ManualDoseName; clear to use auto dose from data file / type default)", TextAlignment.Center),
+            ["Sample.Error"] = ("Error", "E", "Error message if the sample could not be read", TextAlignment.Left),
+            ["Sample.File"] = ("File", "F", "Data file name", TextAlignment.Left),
+            ["Sample.Folder"] = ("Folder", "F", "Data file folder name", TextAlignment.Left),
+            ["Sample.Groups"] = ("Groups", "G", "Sample groups, comma separated", TextAlignment.Left),
+            ["Sample.Instrument"] = ("Instrument", "I", "Instrument name", TextAlignment.Left),
+            ["Sample.Serial"] = ("Serial", "SN", "Mass-spectrometer serial number", TextAlignment.Left),
+            ["Sample.Matrix"] = ("Matrix", "Mx", "Matrix name", TextAlignment.Center),
+            ["Sample.Peaks"] = ("Peaks", "Ps", "Total number of peaks across all signals", TextAlignment.Right),
+            ["Sample.Position"] = ("Position", "SP", "Sample position", TextAlignment.Left),
+            ["Sample.RelativePath"] = ("Rel Path", "RP", "Relative file path", TextAlignment.Left),
+            ["Sample.Results"] = ("Results", "Rs", "Total number of results across all analytes", TextAlignment.Right),
+            ["Sample.SampleAmount"] = ("Amount", "A", "Sample amount", TextAlignment.Right),
+            ["Sample.SmpKey"] = ("SmpKey", "SK", "Sample key", TextAlignment.Center),
+            ["Sample.SampleRejected"] = ("Sample rej", "SRej", "Reject entire sample for sample-key reporting (no auto-selected results)", TextAlignment.Center),
+            ["Sample.SampleApproved"] = ("Sample app", "SApp", "Review flag: this sample is approved", TextAlignment.Center),
+            ["Sample.SampleReinject"] = ("Sample inj", "SInj", "Review flag: this sample should be reinjected", TextAlignment.Center),
+            ["Sample.SampleRejectReason"] = ("S rej rsn", "SRsn", "Free-text reason for rejecting this sample", TextAlignment.Left),
+            ["Sample.SampleReinjectReason"] = ("S inj rsn", "IRsn", "Free-text reason for requesting a reinjection of this sample", TextAlignment.Left),
+            ["Sample.SampleReinjectDilution"] = ("S inj dil", "SDil", "Dilution factor to use when this sample is reinjected", TextAlignment.Right),
+            ["Sample.SampleName"] = ("Sample", "S", "Sample name", TextAlignment.Left),
+            ["Sample.SampleSummary"] = ("Summary", "Sample", "Sample summary", TextAlignment.Left),
+            ["Sample.Signals"] = ("Signals", "Ss", "Total number of signals across all analytes", TextAlignment.Right),
+            ["Sample.Acquired"] = ("Acquired", "SA", "Sample acquisition date and time", TextAlignment.Left),
+            ["Sample.PrevSample"] = ("Prev", "Prev", "Previous sample in acquisition-time order on this method", TextAlignment.Left),
+            ["Sample.TotalSignal"] = ("Total Signal", "ST", "Sample total signal chromatogram", TextAlignment.Left),
+            ["Sample.Type"] = ("Type", "ST", "Sample type", TextAlignment.Center),
+
+            ["Signal.CollisionEnergy"] = ("CE", "C", "Collision energy used to extract the signal chromatogram.", TextAlignment.Right),
+            ["Signal.FragmentorVoltage"] = ("Frag V", "F", "Fragmentor voltage used to extract the signal chromatogram.", TextAlignment.Right),
+            ["Signal.IonPolarity"] = ("Polarity", "P", "Ion polarity used to extract the signal chromatogram.", TextAlignment.Center),
+            ["Signal.Mass1"] = ("Mass 1", "M1", "Precursor mass used to extract the signal chromatogram.", TextAlignment.Right),
+            ["Signal.Mass2"] = ("Mass 2", "M2", "Fragment mass used to extract the signal chromatogram.", TextAlignment.Right),
+            ["Signal.SigName"] = ("SigName", "", "Signal name from Mass 1 and Mass 2 formats.", TextAlignment.Center),
+        };
+}

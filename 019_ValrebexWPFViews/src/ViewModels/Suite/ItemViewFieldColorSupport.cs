@@ -1,0 +1,14 @@
+using Valrebex.Core.Models.Method;
+
+namespace Valrebex.WPF.Views.ViewModels.Suite;
+
+internal static class ItemViewFieldColorSupport
+{
+    /// <summary>
+    /// Delegates the choice of the next unused catalog colour to CatalogColors.PickNext.
+    /// </summary>
+    public static string PickNextCatalogColor(IEnumerable<string> usedColors)
+    {
+        return CatalogColors.PickNext(usedColors);
+    }
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace DevComponents.WpfEditors
+{
+    [DefaultEvent("ValueChanged"), DesignTimeVisible(false)]
+    public class IntegerInput : InputNumericControl
+    {
+        /// <summary>
+        /// The nullable value allows an empty state.
+        /// </summary>
+        internal byte? Value { get; set; }
+    }
+}

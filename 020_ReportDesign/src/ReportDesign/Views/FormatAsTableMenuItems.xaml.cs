@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace ReportDesign.Views
+{
+    /// <summary>
+    /// Interaction logic for FormatAsTableMenuItems.xaml
+    /// </summary>
+    internal partial class FormatAsTableMenuItems : UserControl
+    {
+        public FormatAsTableMenuItems()
+        {
+            InitializeComponent();
+
+        }
+    }
+}

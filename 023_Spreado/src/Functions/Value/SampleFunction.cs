@@ -1,0 +1,96 @@
+using GrapeCity.CalcEngine;
+using Spreado.Data;
+using Spreado.Functions.Abstractions;
+using Spreado.Navigation;
+
+namespace Spreado.Functions.Value;
+
+/// <summary>
+/// Spills sample fields for each field × sample combination. A missing sample argument uses the
+/// last clicked sample's path.
+/// </summary>
+public sealed class SampleFunction : ValrebexFunctionBase
+{
+    public const string FunctionName = "Q.Sample";
+
+    public SampleFunction()
+        : base("_Q.Sample", 1, 2, FunctionAttributes.VolatileFunction)
+    {
+    }
+
+    protected override void EvaluateCore(IArguments arguments, IValue result)
+    {
+        var evaluationContext = arguments.EvaluationContext;
+        // A blank scalar field name gives a 0×0 table, so the result is an empty array.
+        ObjectTable fieldTable = arguments[0].ValueType switch // メインカラムはフィールド名（スカラーは1行1列に包む）
+        {
+            ValueType.Array or ValueType.LinkedDynamicArray or ValueType.LinkedArray or ValueType.DynamicArray
+                => arguments[0].ToObjectTable(evaluationContext),
+            _ => ConvertScalarToTable(((IReadonlyPrimitiveValue)arguments[0]).GetText(evaluationContext, true).Trim()),
+        };
+
+        var valueTable = arguments.Count > 1
+            ? arguments[1].ToObjectTable(evaluationContext) // サンプル表（引数省略なら規定値1×1）
+            : CreateDefaultSampleTable();
+        // An Empty sample argument is replaced with the current sample path, or an empty string
+        // when none is set.
+        if (arguments.Count > 1 && arguments[1].ValueType == ValueType.Empty)
+        {
+            valueTable.Objects[0, 0] = SelectionContext.CurrentSampleRelativePath ?? string.Empty;
+        }
+
+        var smpKeyIsDynamicArray = arguments.Count > 1 && (arguments[1].ValueType == ValueType.Array || arguments[1].ValueType == ValueType.LinkedArray || arguments[1].ValueType == ValueType.DynamicArray || arguments[1].ValueType == ValueType.LinkedDynamicArray);
+
+        var rowCount = fieldTable.RowCount * valueTable.RowCount;
+        var colCount = fieldTable.ColCount * valueTable.ColCount;
+        var spillArray = result.CreateValuesArray(rowCount, colCount);
+
+        for (var fieldRow = 0; fieldRow < fieldTable.RowCount; fieldRow++)
+        {
+            for (var valueRow = 0; valueRow < valueTable.RowCount; valueRow++)
+            {
+                // Rows group by field first. With 4 samples, fieldRow 1 and valueRow 2 give row 6.
+                var arrayRow = fieldRow * valueTable.RowCount + valueRow;
+
+                for (var fieldCol = 0; fieldCol < fieldTable.ColCount; fieldCol++)
+                {
+                    for (var valueCol = 0; valueCol < valueTable.ColCount; valueCol++)
+                    {
+                        var arrayCol = fieldCol * valueTable.ColCount + valueCol;
+                        var fieldName = fieldTable.GetString(fieldRow, fieldCol);
+                        var samplePathArg = valueTable.GetString(valueRow, valueCol);
+                        var samplePath = smpKeyIsDynamicArray
+                            ? SelectionContext.ResolveSamplePathFromArray(samplePathArg)
+                            : SelectionContext.ResolveSamplePath(samplePathArg);
+                        var sample = BatchAccess.FindSample(samplePath);
+                        var value = FieldResolver.GetSampleValue(sample, fieldName);
+                        ValueWriter.SetCellValue(spillArray[arrayRow, arrayCol], value);
+                        // Sample cells register no compound, so navigation opens the sample only.
+                        CellNavigation.Register(evaluationContext, arrayRow, arrayCol, samplePath, null);
+                    }
+                }
+            }
+        }
+
+        result.SetValue(spillArray);
+    }
+
+    private static ObjectTable ConvertScalarToTable(string scalar)
+    {
+        if (string.IsNullOrWhiteSpace(scalar))
+        {
+            return new ObjectTable(0, 0);
+        }
+
+        var singleCell = new ObjectTable(1, 1);
+        singleCell.Objects[0, 0] = scalar;
+        return singleCell;
+    }
+
+    private static ObjectTable CreateDefaultSampleTable() // 直前にクリックしたサンプルの相対ファイルパス
+    {
+        var table = new ObjectTable(1, 1);
+        table.Objects[0, 0] = SelectionContext.CurrentSampleRelativePath ?? string.Empty;
+        return table;
+    }
+}

@@ -1,0 +1,12 @@
+namespace Spreado.Functions.Visual;
+
+/// <summary>
+/// Selects which kind of plot a plot builder produces.
+/// </summary>
+internal enum PlotKind
+{
+    Sample,
+    Compound,
+    Calibration,
+    Qualifier,
+}
