@@ -12,7 +12,7 @@ public static class CaptionKeys
 	/// theme language can change (user switch, theme swap) after load. Columns without a key
 	/// keep their literal caption.
 	/// </summary>
-	public static void Apply(Theming.ILanguageProvider language, IEnumerable<ColumnDef> columns)
+	public static void Apply(ILanguageProvider language, IEnumerable<ColumnDef> columns)
 	{
 		ArgumentNullException.ThrowIfNull(language);
 		foreach (var column in columns)

@@ -31,6 +31,9 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
         /// </summary>
         internal static short QDB_CURRENT_VERSION_NUMBER = 2009;
 
+        // Bytes taken by a fixed-length wide character field of the given number of characters.
+        internal static int GetConstantSizeUnicodeUInt16(int characters) => characters * sizeof(UInt16);
+
         // Writes a string as a wide character string preceded by a byte order mark
         // and a length prefix.
         internal static void WriteCStringW(BinaryWriter bw, string stringToWrite)

@@ -984,13 +984,13 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
                     istd_peak_ = QUANT_IST_PEAK;
                     fTimeReference = true;
                     break;
-                case QuantDatabaseCompoundRoles.IsIstd:
+                case QuantDatabaseCompoundRoles.QUANT_ROLE_ISTD:
                     istd_peak_ = QUANT_IST_PEAK;
                     break;
-                case QuantDatabaseCompoundRoles.IsTarget:
+                case QuantDatabaseCompoundRoles.QUANT_ROLE_TARGET_COMPOUND:
                     istd_peak_ = QUANT_TARGET_PEAK;
                     break;
-                case QuantDatabaseCompoundRoles.IsSemiquant:
+                case QuantDatabaseCompoundRoles.QUANT_ROLE_SEMIQUANT:
                     istd_peak_ = QUANT_SEMI_TARGET_PEAK;
                     break;
             }
