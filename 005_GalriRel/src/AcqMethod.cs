@@ -101,6 +101,7 @@ public sealed class AcqMethod
             // ignored.
             if (sub.NodeType != XmlNodeType.Element || sub.Depth != 1) continue;
             string k = sub.LocalName;
+            if (k is not ("compoundName" or "compoundGroup" or "ms1LowMz" or "ms2LowMz" or "retTime" or "leftRTDelta" or "rightRTDelta" or "collisionEnergy" or "fragmentor" or "isISTD" or "isPrimary" or "isPrimaryMRM")) continue;
             string v = ReadText(sub, ref more);
             switch (k)
             {

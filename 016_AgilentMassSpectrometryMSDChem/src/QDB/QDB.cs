@@ -76,7 +76,7 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             StringBuilder sb = new StringBuilder();
             short markerCount = 0;
             // The number of 0xFF bytes before the first other byte decides the length form. The
-            // first byte that is not 0xFF is kept as the short length or the high byte.
+            // first byte that is not 0xFF is kept as the short length or the low byte.
             while (0xFF == (lengthByte = br.ReadByte()))
             {
                 markerCount++;
@@ -87,8 +87,9 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             }
             else if (2 == markerCount)
             {
-                // Example: bytes 0x01 then 0x2C give 256 * 1 + 44 = 300.
-                length = 256 * lengthByte + br.ReadByte();
+                // The 16-bit length follows little-endian, as WriteCStringW writes it: bytes 0x2C
+                // then 0x01 give 44 + 256 * 1 = 300.
+                length = lengthByte + 256 * br.ReadByte();
             }
             // Any other marker count leaves the length at zero, so an empty string is returned.
             for (i = 0; i < length; i++)
