@@ -9,20 +9,6 @@ using SkiaSharp;
 
 namespace Fast.Chart;
 
-public enum CursorReadoutCorner
-{
-    TopLeft,    
-    TopRight,    
-    BottomLeft,
-    BottomRight,
-}
-
-public enum TooltipPlacement
-{
-    NearPointer,
-    Fixed,
-}
-
 /// <summary>
 /// Lays out title, axes and plot area every frame, then draws subclass content and overlays on top.
 /// Data and pixel conversion use the current viewport.

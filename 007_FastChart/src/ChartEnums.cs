@@ -26,12 +26,15 @@ public enum IndicatorTone
     WithinLimits = 0,
     PositiveError = 1,
     NegativeError = 2,
+    Positive = WithinLimits,
+    Negative = 3,
 }
 
 public enum IntegrationKind
 {
     Auto = 0,
     Manual = 1,
+    Automatic = Auto,
 }
 
 public enum PeakFillKind
@@ -40,6 +43,8 @@ public enum PeakFillKind
     SelectedRt = 1,
     Accepted = 2,
     Alternate = 3,
+    SelectedPeak = SelectedRt,
+    Manual = 4,
 }
 
 /// <summary>

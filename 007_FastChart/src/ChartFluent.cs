@@ -166,10 +166,4 @@ public static class ChartFluent
         chart.SampleGuideColor = color;
         return chart;
     }
-
-    /// <summary>Reusable host (spec §5): standalone preview, table cell
-    /// renderer, and grid embedding all get the same screen. The chart's
-    /// <see cref="ChartBase.Preset"/> drives tight/centered margins and the
-    /// measured preset height.</summary>
-    public static ChartControl CreateHost(this IChart chart) => new() { Chart = chart };
 }

@@ -1,5 +1,4 @@
 using System.Globalization;
-using Fast.Config.Localization;
 
 namespace Fast.Chart;
 
@@ -53,7 +52,7 @@ public sealed class ChartLocalization
 
     public CultureInfo Culture => _culture;
 
-    public string Translate(string key, LocalizedField field = LocalizedField.Default) =>
+    public string Translate(string key, LocalizedField field = LocalizedField.Title) =>
         _provider.Translate(key, field);
 
     public string Number(double value, int decimals) =>

@@ -21,6 +21,13 @@ internal static class SkiaNativeBootstrap
             return;
         }
 
+        // Only the win-<arch> layout is searched; elsewhere SkiaSharp's own resolution loads its
+        // native asset, and a Windows DLL found in runtimes/win-*/native must not be loaded.
+        if (!OperatingSystem.IsWindows())
+        {
+            return;
+        }
+
         var path = FindNativeLibrary();
         if (path is null)
         {

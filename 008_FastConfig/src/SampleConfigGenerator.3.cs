@@ -1,4 +1,3 @@
-using Fast.Core;
 using System;
 using System.IO;
 using System.Linq;

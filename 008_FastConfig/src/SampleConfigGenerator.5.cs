@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
 using ClosedXML.Excel;
-using Fast.Core;
 
 namespace Fast.Config;
 

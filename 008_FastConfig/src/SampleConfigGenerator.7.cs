@@ -6,7 +6,7 @@ namespace Fast.Config;
 /// </summary>
 public static partial class SampleConfigGenerator
 {
-    private static (string, string, string, string, string, string, string)[] GridHeaderRows()
+    private static (string Key, string TitleEn, string TitleNl, string ShortEn, string ShortNl, string TipEn, string TipNl)[] GridHeaderRows()
     {
         // The capacity of 400 is only a sizing hint. With about 330 fixed calls plus 96
         // per-qualifier calls the list can outgrow it, and List simply grows when that happens.

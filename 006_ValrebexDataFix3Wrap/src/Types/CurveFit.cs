@@ -955,18 +955,8 @@ namespace Valrebex.DataFix3Wrap.Types
             DataFitX3.DataCollection collection = new DataFitX3.DataCollection();
             DataFitX3.DataSeries sd = null;
             DataFitX3.DataSeries amounts, responses;
-            if (CurveFitOrigin.Include == _fitOrigin)
-            {
-                // Passes one more slot than _nPoints, although _nPoints already includes the
-                // origin point.
-                amounts = collection.AddSeries("Amount", _nPoints + 1);
-                responses = collection.AddSeries("Response", _nPoints + 1);
-            }
-            else
-            {
-                amounts = collection.AddSeries("Amount", _nPoints);
-                responses = collection.AddSeries("Response", _nPoints);
-            }
+            amounts = collection.AddSeries("Amount", _nPoints);
+            responses = collection.AddSeries("Response", _nPoints);
             if (CurveFitWeighting.Equal != _fitWeighting)
             {
                 sd = collection.AddSeries("Standard Deviation", amounts.NumObservations);
@@ -975,15 +965,6 @@ namespace Valrebex.DataFix3Wrap.Types
 
             amounts.RegressionKey = "X";
             responses.RegressionKey = "Y";
-            if (CurveFitOrigin.Include == _fitOrigin)
-            {
-                amounts.AddObservation(0.0);
-                responses.AddObservation(0.0);
-                if (CurveFitWeighting.Equal != _fitWeighting)
-                {
-                    sd.AddObservation(0.0);
-                }
-            }
 
             for (int i = 0; i < _responses.Length; ++i)
             {
@@ -1147,9 +1128,7 @@ namespace Valrebex.DataFix3Wrap.Types
                         }
                         else if (CurveFitOrigin.BlankOffset == _fitOrigin)
                         {
-                            // The offset is written into the model text with the current culture;
-                            // the model is parsed as invariant culture.
-                            _nlr.DefineUserModel("a*x+" + _blankOffset.ToString(), DataFitX3.InputLocaleEnum.InvariantCulture, "Linear, force through a given y-intercept");
+                            _nlr.DefineUserModel("a*x+" + _blankOffset.ToString(System.Globalization.CultureInfo.InvariantCulture), DataFitX3.InputLocaleEnum.InvariantCulture, "Linear, force through a given y-intercept");
                         }
                         else
                         {
@@ -1165,7 +1144,7 @@ namespace Valrebex.DataFix3Wrap.Types
                         }
                         else if (CurveFitOrigin.BlankOffset == _fitOrigin)
                         {
-                            _nlr.DefineUserModel("a*x^2+b*x+" + _blankOffset.ToString(), DataFitX3.InputLocaleEnum.InvariantCulture, "Quadratic, force through a given y-intercept");
+                            _nlr.DefineUserModel("a*x^2+b*x+" + _blankOffset.ToString(System.Globalization.CultureInfo.InvariantCulture), DataFitX3.InputLocaleEnum.InvariantCulture, "Quadratic, force through a given y-intercept");
                         }
                         else
                         {
@@ -1177,7 +1156,7 @@ namespace Valrebex.DataFix3Wrap.Types
                     {
                         if (CurveFitOrigin.BlankOffset == _fitOrigin)
                         {
-                            _nlr.DefineUserModel("a*x^b+" + _blankOffset.ToString(), DataFitX3.InputLocaleEnum.InvariantCulture, "Power law, force through a given y-intercept");
+                            _nlr.DefineUserModel("a*x^b+" + _blankOffset.ToString(System.Globalization.CultureInfo.InvariantCulture), DataFitX3.InputLocaleEnum.InvariantCulture, "Power law, force through a given y-intercept");
                         }
                         else
                         {
@@ -1455,9 +1434,8 @@ namespace Valrebex.DataFix3Wrap.Types
                     }
                 case CurveFitType.Power:
                     {
-                        // The test uses response - c but the power uses response / a, so c does
-                        // not enter the result. A non-positive ratio returns 0.
-                        amount = (((response - c) / a) > 0 ? System.Math.Pow(response / a, 1 / b) : 0);
+                        // A non-positive ratio returns 0.
+                        amount = (((response - c) / a) > 0 ? System.Math.Pow((response - c) / a, 1 / b) : 0);
                         break;
                     }
                 case CurveFitType.OrderLog:

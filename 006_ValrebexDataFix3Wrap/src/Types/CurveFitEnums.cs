@@ -34,7 +34,13 @@ namespace Valrebex.DataFix3Wrap.Types
         [DisplayTextResource("ResponseOutOfRange")] 
         ResponseOutOfRange,     // given response is out of the range of the fit
         [DisplayTextResource("UnknownError")] 
-        UnknownError
+        UnknownError,
+        [DisplayTextResource("InsufficientData")]
+        InsufficientData,       // too few points for the fit
+        [DisplayTextResource("PoorFit")]
+        PoorFit,                // the solver found no acceptable solution
+        [DisplayTextResource("ArithmeticError")]
+        ArithmeticError         // singular system or a non-finite coefficient
     }
 
     [DisplayTextResourceAssembly("Valrebex.DataFix3Wrap.CurveFitStrings")]

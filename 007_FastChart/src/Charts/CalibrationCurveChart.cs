@@ -361,7 +361,7 @@ public sealed class CalibrationCurveChart : ChartBase
     }
 
     // Includes points and the sample guide so the plot is always centered and never clips.
-    protected override (double x0, double x1, double y0, double y1) ComputeFullRange()
+    protected override (double xMin, double xMax, double yMin, double yMax) ComputeFullRange()
     {
         bool pts = Points.Count > 0;
         bool guide = HasSampleGuideResponse;
@@ -400,9 +400,9 @@ public sealed class CalibrationCurveChart : ChartBase
         double padY = Math.Max((y1 - y0) * 0.08, 1e-9);
         // Fixed ranges replace the computed ones entirely. The lower bound is otherwise pulled to
         // include 0, so the origin is always visible.
-        if (FixedXRange is { } xr) { x0 = xr.Min; x1 = xr.Max; }
+        if (FixedXRange is { } xr) { x0 = xr.xMin; x1 = xr.xMax; }
         else { x0 = Math.Min(0, x0) - padX * 0.2; x1 += padX; }
-        if (FixedYRange is { } yr) { y0 = yr.Min; y1 = yr.Max; }
+        if (FixedYRange is { } yr) { y0 = yr.yMin; y1 = yr.yMax; }
         else { y0 = Math.Min(0, y0) - padY * 0.2; y1 += padY; }
 
         if (ShowPointLabels)

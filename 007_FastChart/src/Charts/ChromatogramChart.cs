@@ -1,6 +1,5 @@
 using Fast.Chart.Core;
 using SkiaSharp;
-using Fast.Core.MathHelpers;
 
 namespace Fast.Chart.Charts
 {
@@ -195,12 +194,10 @@ namespace Fast.Chart.Charts
                 // The accepted-peak zoom is used only when a peak qualifies, its doubled range is
                 // valid, and some other signal would rise above it. Otherwise the normal fit
                 // already shows the peak well.
-                bool acceptedPeakZoom = ZoomAcceptedPeak
+                if (ZoomAcceptedPeak
                     && TryGetAcceptedPeakYWindow(xMin, xMax, out var acceptedPeak, out double acceptedLowestY, out double acceptedTopY)
                     && TryAcceptedPeakYRange(acceptedLowestY, acceptedTopY, out double acceptedYMin, out double acceptedYMax)
-                    && HasOtherSignalYAbove(acceptedPeak, xMin, xMax, acceptedYMax);
-
-                if (acceptedPeakZoom)
+                    && HasOtherSignalYAbove(acceptedPeak, xMin, xMax, acceptedYMax))
                 {
                     // The accepted-peak window takes 95 % of the view, with 5 % padding below;
                     // other traces may exceed this range.

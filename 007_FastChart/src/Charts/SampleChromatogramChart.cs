@@ -67,7 +67,7 @@ public sealed class SampleChromatogramChart : ChromatogramChart
         return base.PlotCursorHint(p);
     }
 
-    protected override (double XMin, double XMax, double YMin, double YMax) ComputeFullRange()
+    protected override (double xMin, double xMax, double yMin, double yMax) ComputeFullRange()
     {
         var (xMin, xMax, yMin, yMax) = base.ComputeFullRange();
         // With the flag off or a fixed X range set, the base range is kept unchanged.

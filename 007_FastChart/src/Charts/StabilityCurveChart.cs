@@ -52,7 +52,7 @@ public sealed class StabilityCurveChart : ChartBase
         return (mean, std);
     }
 
-    protected override (double XMin, double XMax, double YMin, double YMax) ComputeFullRange()
+    protected override (double xMin, double xMax, double yMin, double yMax) ComputeFullRange()
     {
         var (xMin, xMax, yMin, yMax) = base.ComputeFullRange();
 
@@ -154,7 +154,7 @@ public sealed class StabilityCurveChart : ChartBase
             {
                 var (mean, std) = Stats();
                 var z = std > 0 ? (s.Y[i] - mean) / std : 0;
-                return $"{Localization.Translate("Injection", LocalizedField.Injection)} {Localization.Number(s.X[i], 0)}\nY: {Localization.AxisNumber(s.Y[i], 2)}\n{Localization.Number(z, 2)} σ";
+                return $"{Localization.Translate("Injection", LocalizedField.Title)} {Localization.Number(s.X[i], 0)}\nY: {Localization.AxisNumber(s.Y[i], 2)}\n{Localization.Number(z, 2)} σ";
             }
         }
 
