@@ -163,20 +163,20 @@ internal static class AgilentIndexedDataCache
     internal static bool TryGetCachedTotalSignal(
         string dataFilePath,
         AgilentAcquisitionMode mode,
-        bool useMrmWildcard,
+        bool restrictToFileKind,
         out SignalPoints points)
     {
-        var key = new TotalSignalKey(NormalizePath(dataFilePath), mode, useMrmWildcard);
+        var key = new TotalSignalKey(NormalizePath(dataFilePath), mode, restrictToFileKind);
         return TotalSignals.TryGetValue(key, out points);
     }
 
     internal static SignalPoints CacheTotalSignal(
         string dataFilePath,
         AgilentAcquisitionMode mode,
-        bool useMrmWildcard,
+        bool restrictToFileKind,
         SignalPoints points)
     {
-        var key = new TotalSignalKey(NormalizePath(dataFilePath), mode, useMrmWildcard);
+        var key = new TotalSignalKey(NormalizePath(dataFilePath), mode, restrictToFileKind);
         // Overwrites any trace already stored for the same path, mode and wildcard flag.
         TotalSignals[key] = points;
         return points;

@@ -168,7 +168,7 @@ namespace AgilentMHData
             SampleIndex dataAccess)
         {
             double[]? ions;
-            try { ions = dataAccess.IonsOfInterest(ScanTypeId.Sim); }
+            try { ions = dataAccess.IonsOfInterest(ScanType.Sim); }
             catch { yield break; }
             if (ions == null) yield break;
             if (ions.Length == 0) yield break;
@@ -485,7 +485,7 @@ namespace AgilentMHData
                 intensity[i] = raw.Y[i];
 
             dest.Add(new CachedSeries(
-                IsSim: raw.ScanType == GalriRel.ScanTypeId.Sim,
+                IsSim: raw.ScanType == GalriRel.ScanType.Sim,
                 Polarity: raw.Polarity,
                 Precursor: raw.PrecursorMz,
                 Product: raw.ProductMz,
@@ -501,7 +501,7 @@ namespace AgilentMHData
         /// </summary>
         private static void AddFromTree(List<CachedSeries> dest, GalriRel.SampleIndex dataAccess)
         {
-            if (dataAccess.Has(GalriRel.ScanTypeId.Mrm))
+            if (dataAccess.Has(GalriRel.ScanType.Mrm))
             {
                 foreach (var transition in dataAccess.MrmTransitions())
                 {
@@ -510,10 +510,10 @@ namespace AgilentMHData
                 }
             }
 
-            if (dataAccess.Has(GalriRel.ScanTypeId.Sim))
+            if (dataAccess.Has(GalriRel.ScanType.Sim))
             {
-                foreach (var polarity in dataAccess.Polarities(GalriRel.ScanTypeId.Sim))
-                    foreach (var mz in dataAccess.Masses(GalriRel.ScanTypeId.Sim, polarity, 0d))
+                foreach (var polarity in dataAccess.Polarities(GalriRel.ScanType.Sim))
+                    foreach (var mz in dataAccess.Masses(GalriRel.ScanType.Sim, polarity, 0d))
                         if (mz > 0 && TryExtract(dataAccess, AgilentAcquisitionMode.Sim, 0d, mz, polarity, out var series))
                             dest.Add(series);
             }

@@ -6,7 +6,7 @@ using System.Reflection;
 using Valrebex.Shared.Core.Enums;
 using Valrebex.Shared.Core.Interfaces;
 using Valrebex.Shared.Core.Types;
-using static QuantitationDataSet;
+using static TallaNor.QuantitationDataSet;
 
 namespace TallaNor
 {

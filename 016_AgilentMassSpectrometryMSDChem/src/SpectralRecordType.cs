@@ -14,6 +14,15 @@ namespace Agilent.MassSpectrometry.MSDChem
       Rawscan               = 0x0006,
 	  SimRamp               = 0x0007,
       SIMPlusScan_Scan      = 0x0101,
-      SIMPlusScan_SIM       = 0x0203
+      SIMPlusScan_SIM       = 0x0203,
+      // Names by acquisition kind, as readers classify a spectrum. The Alt scan names and
+      // SimCentroid are the SIM+Scan codes (a high byte over the base type, as above).
+      ScanCentroid          = NormalScanSpectrum,
+      ScanProfile           = ProfileScanSpectrum,
+      ScanCentroidAlt       = SIMPlusScan_Scan,
+      ScanProfileAlt        = 0x0102,
+      Sim                   = SIMspectrum,
+      SimCentroid           = SIMPlusScan_SIM,
+      SimProfile            = SimRamp
    }
 }
