@@ -102,5 +102,11 @@ namespace Fast.Flow
         /// Cells automatically size to content.
         /// </summary>
         AutoSize,
+
+        /// <summary>The name check-box flows use for <see cref="FixedViewport"/>: every cell as wide as the widest.</summary>
+        FixedCell = FixedViewport,
+
+        /// <summary>The name check-box flows use for <see cref="AutoSize"/>: each cell as wide as its label.</summary>
+        AdaptiveToContent = AutoSize,
     }
 }

@@ -26,16 +26,16 @@ public static class ContextMenuFactory
 
         return PopupMenu.Build(b =>
         {
-            b.Add("Cut",            () => AfterMenu(grid, () => ClipboardService.Cut(grid)), "Cut", icon: "\uE8C6",       shortcut: "Ctrl+X", iconColor: Color.FromRgb(245, 158, 11));
-            b.Add("Copy",           () => AfterMenu(grid, () => ClipboardService.Copy(grid, withHeaders: false)), "Copy", icon: "\uE8C8",      shortcut: "Ctrl+C", iconColor: Color.FromRgb(59, 130, 246));
-            b.Add("Copy headers",   () => AfterMenu(grid, () => ClipboardService.Copy(grid, withHeaders: true)), "CopyWithHeaders", icon: "\uE8C8", shortcut: "Ctrl+Shift+C");
-            b.Add("Copy image",     () => AfterMenu(grid, () => ClipboardService.CopyAsImage(grid)), "CopyAsImage", icon: "\uE91B", iconColor: Color.FromRgb(14, 165, 233));
-            b.Add("Paste",          () => AfterMenu(grid, () => ClipboardService.Paste(grid)), "Paste", icon: "\uE77F",     shortcut: "Ctrl+V", iconColor: Color.FromRgb(34, 197, 94));
+            b.Add("Cut",            () => AfterMenu(grid, () => ClipboardService.Cut(grid)), "Cut", glyph: "\uE8C6",       gesture: "Ctrl+X", iconForeground: Color.FromRgb(245, 158, 11));
+            b.Add("Copy",           () => AfterMenu(grid, () => ClipboardService.Copy(grid, withHeaders: false)), "Copy", glyph: "\uE8C8",      gesture: "Ctrl+C", iconForeground: Color.FromRgb(59, 130, 246));
+            b.Add("Copy headers",   () => AfterMenu(grid, () => ClipboardService.Copy(grid, withHeaders: true)), "CopyWithHeaders", glyph: "\uE8C8", gesture: "Ctrl+Shift+C");
+            b.Add("Copy image",     () => AfterMenu(grid, () => ClipboardService.CopyAsImage(grid)), "CopyAsImage", glyph: "\uE91B", iconForeground: Color.FromRgb(14, 165, 233));
+            b.Add("Paste",          () => AfterMenu(grid, () => ClipboardService.Paste(grid)), "Paste", glyph: "\uE77F",     gesture: "Ctrl+V", iconForeground: Color.FromRgb(34, 197, 94));
             // Runs at once, without the idle deferral used by the clipboard and fill items.
-            b.Add("Select all",     grid.Selection.SelectAll, "SelectAll", icon: "\uE8B3", shortcut: "Ctrl+A", iconColor: Color.FromRgb(139, 92, 246));
+            b.Add("Select all",     grid.Selection.SelectAll, "SelectAll", glyph: "\uE8B3", gesture: "Ctrl+A", iconForeground: Color.FromRgb(139, 92, 246));
             b.AddSeparator();
-            b.Add("Fill down",      () => AfterMenu(grid, () => FillService.FillDown(grid)), "FillDown", icon: "\uE74B",   shortcut: "Ctrl+D", iconColor: Color.FromRgb(20, 184, 166));
-            b.Add("Increment down", () => AfterMenu(grid, () => FillService.IncrementDown(grid)), "IncrementDown", icon: "\uE8EF", shortcut: "Ctrl+I", iconColor: Color.FromRgb(249, 115, 22));
+            b.Add("Fill down",      () => AfterMenu(grid, () => FillService.FillDown(grid)), "FillDown", glyph: "\uE74B",   gesture: "Ctrl+D", iconForeground: Color.FromRgb(20, 184, 166));
+            b.Add("Increment down", () => AfterMenu(grid, () => FillService.IncrementDown(grid)), "IncrementDown", glyph: "\uE8EF", gesture: "Ctrl+I", iconForeground: Color.FromRgb(249, 115, 22));
             // Custom items land after the fill items and before the row and column section.
             grid.AugmentContextMenu?.Invoke(b, grid);
             if (grid.Model.Config.ContextMenuRowColumnManipulation)
@@ -43,15 +43,15 @@ public static class ContextMenuFactory
                 b.AddSeparator();
                 // current.Row is a view row, so it is mapped to a model row before inserting.
                 // Columns are passed through unmapped.
-                b.Add("Insert row above", () => model.InsertRow(model.ViewToModelRow(current.Row)), "InsertRowAbove", icon: "\uE710");
+                b.Add("Insert row above", () => model.InsertRow(model.ViewToModelRow(current.Row)), "InsertRowAbove", glyph: "\uE710");
                 // Inserts at the mapped model index plus one, which may not sit directly below the
                 // current row in a sorted view.
-                b.Add("Insert row below", () => model.InsertRow(model.ViewToModelRow(current.Row) + 1), "InsertRowBelow", icon: "\uE710");
-                b.Add("Insert column left", () => model.InsertColumn(current.Column), "InsertColumnLeft", icon: "\uE710");
-                b.Add("Insert column right", () => model.InsertColumn(current.Column + 1), "InsertColumnRight", icon: "\uE710");
+                b.Add("Insert row below", () => model.InsertRow(model.ViewToModelRow(current.Row) + 1), "InsertRowBelow", glyph: "\uE710");
+                b.Add("Insert column left", () => model.InsertColumn(current.Column), "InsertColumnLeft", glyph: "\uE710");
+                b.Add("Insert column right", () => model.InsertColumn(current.Column + 1), "InsertColumnRight", glyph: "\uE710");
                 b.AddSeparator();
-                b.Add("Delete row", () => model.DeleteRow(model.ViewToModelRow(current.Row)), "DeleteRow", icon: "\uE74D", iconColor: Color.FromRgb(239, 68, 68));
-                b.Add("Delete column", () => model.DeleteColumn(current.Column), "DeleteColumn", icon: "\uE74D", iconColor: Color.FromRgb(239, 68, 68));
+                b.Add("Delete row", () => model.DeleteRow(model.ViewToModelRow(current.Row)), "DeleteRow", glyph: "\uE74D", iconForeground: Color.FromRgb(239, 68, 68));
+                b.Add("Delete column", () => model.DeleteColumn(current.Column), "DeleteColumn", glyph: "\uE74D", iconForeground: Color.FromRgb(239, 68, 68));
             }
         });
     }

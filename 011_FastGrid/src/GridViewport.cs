@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using Fast.Formatting;
 using Fast.Grid.Viewers;
 using Fast.Model;
 using Fast.Wpf;
@@ -271,7 +270,7 @@ public sealed class GridViewport : FrameworkElement
                 }
 
                 GridModel.CellLook look = model.Look(viewR, viewC);
-                SolidColorBrush? paint = IdentityColorPaint.FillBrush(look.Style, palette, look.ValueType, look.Value);
+                Brush? paint = IdentityColorPaint.FillBrush(look.Style, palette, look.ValueType, look.Value);
                 // Stripe parity uses the view row, so the stripes stay alternating after sorting
                 // or reordering. An identity colour from the cell style overrides the stripes.
                 Brush fill = paint ?? ((viewRow & 1) == 0 ? bgBrush : altBrush);
@@ -439,7 +438,7 @@ public sealed class GridViewport : FrameworkElement
         ThemePalette palette = _grid.Palette;
         FastColor sel = _grid.Palette.GridColorOf("SelectionColor");
         // An alpha of 120 keeps the highlighted text readable under the highlight.
-        sel.A = 120;
+        sel = sel with { A = 120 };
         SolidColorBrush brush = palette.BrushOf(sel);
         int firstViewRow = Math.Max(text.TopRow, firstRow);
         int lastViewRow = Math.Min(text.BottomRow, lastRow);

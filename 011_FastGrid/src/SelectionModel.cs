@@ -210,7 +210,7 @@ public sealed class SelectionModel
         SelectionChanged?.Invoke();
     }
 
-    public void SelectRow( int viewRow, bool extend )
+    public void SelectRow( int viewRow, bool extend = false )
     {
         viewRow = Math.Clamp( viewRow, 0, Math.Max( 0, _model.RowCount - 1 ) );
         // Shift+click only extends when the selection is already rows; otherwise a header click

@@ -33,7 +33,7 @@ public static class AutoCompleteHighlight
 	/// Clears DisplayMemberPath first because WPF does not allow both DisplayMemberPath and
 	/// ItemTemplate to be set.
 	/// </summary>
-	public static void ApplyItemTemplate(ComboBox combo, string? textPath = null)
+	public static void ApplyItemTemplate(System.Windows.Controls.ComboBox combo, string? textPath = null)
 	{
 		combo.DisplayMemberPath = null;
 		combo.ItemTemplate = CreateItemTemplate(textPath);
@@ -65,7 +65,7 @@ public static class AutoCompleteHighlight
 		var foreground = new PriorityBinding();
 		foreground.Bindings.Add(AncestorForeground(typeof(ComboBoxItem)));
 		foreground.Bindings.Add(AncestorForeground(typeof(ListBoxItem)));
-		foreground.Bindings.Add(AncestorForeground(typeof(ComboBox)));
+		foreground.Bindings.Add(AncestorForeground(typeof(System.Windows.Controls.ComboBox)));
 		text.SetBinding(TextBlock.ForegroundProperty, foreground);
 		if (string.IsNullOrEmpty(textPath))
 		{

@@ -205,7 +205,7 @@ public static class AutoCompleteCaretGuard
         textBox.Select(textBox.Text.Length, 0);
     }
 
-    public static TextBox? FindEditableTextBox(DotNetKit.Windows.Controls.AutoCompleteComboBox combo)
+    public static System.Windows.Controls.TextBox? FindEditableTextBox(DotNetKit.Windows.Controls.AutoCompleteComboBox combo)
     {
         // The template parts exist only after ApplyTemplate, so the lookups below would otherwise
         // find nothing on a combo that has not been laid out yet.
@@ -213,7 +213,7 @@ public static class AutoCompleteCaretGuard
 
         // Three lookups in order: the named template part, the library's EditableTextBox property,
         // then a search of the visual tree. Returns null if none finds it.
-        if (combo.Template?.FindName("PART_EditableTextBox", combo) is TextBox named)
+        if (combo.Template?.FindName("PART_EditableTextBox", combo) is System.Windows.Controls.TextBox named)
         {
             return named;
         }
@@ -226,7 +226,7 @@ public static class AutoCompleteCaretGuard
         return FindDescendant(combo, "PART_EditableTextBox");
     }
 
-    private static TextBox? FindDescendant(DependencyObject root, string name)
+    private static System.Windows.Controls.TextBox? FindDescendant(DependencyObject root, string name)
     {
         var count = VisualTreeHelper.GetChildrenCount(root);
         for (var i = 0; i < count; i++)
@@ -234,7 +234,7 @@ public static class AutoCompleteCaretGuard
             var child = VisualTreeHelper.GetChild(root, i);
             // Only a TextBox with the exact name counts. The search is depth-first and the first
             // match wins.
-            if (child is FrameworkElement element && element.Name == name && child is TextBox found)
+            if (child is FrameworkElement element && element.Name == name && child is System.Windows.Controls.TextBox found)
             {
                 return found;
             }

@@ -15,7 +15,7 @@ namespace Fast.Wpf;
 public sealed class AutoCompleteComboBox : ChromeControl
 {
     private readonly DotNetKit.Windows.Controls.AutoCompleteComboBox _inner;
-    private TextBox? _hookedTextBox;
+    private System.Windows.Controls.TextBox? _hookedTextBox;
     private string? _displayMemberPath;
 
     public AutoCompleteComboBox()
@@ -241,7 +241,7 @@ public sealed class AutoCompleteComboBox : ChromeControl
             selectionHighlightText);
     }
 
-    private void HookTextBox(TextBox textBox)
+    private void HookTextBox(System.Windows.Controls.TextBox textBox)
     {
         // The editor can be replaced when the template is rebuilt. Handlers move to the new
         // TextBox, and each TextBox is subscribed at most once.

@@ -26,7 +26,7 @@ public sealed class AutoCompleteMatchTextBlock : TextBlock
 	/// The combo found at Attach. Its handlers are removed on Unload so the combo does not keep
 	/// unloaded items alive.
 	/// </summary>
-	private ComboBox? _combo;
+	private System.Windows.Controls.ComboBox? _combo;
 	/// <summary>
 	/// Stops handlers from being added twice when Loaded fires again without an Unloaded between.
 	/// </summary>
@@ -57,7 +57,7 @@ public sealed class AutoCompleteMatchTextBlock : TextBlock
 		_hooked = true;
 		// AddHandler catches TextChanged bubbling up from the combo's inner editable TextBox, so
 		// each keystroke redraws the highlight.
-		_combo.AddHandler(TextBox.TextChangedEvent, new TextChangedEventHandler(OnComboTextChanged));
+		_combo.AddHandler(System.Windows.Controls.TextBox.TextChangedEvent, new TextChangedEventHandler(OnComboTextChanged));
 		_combo.SelectionChanged += OnSelectionChanged;
 		if (_combo is AutoCompleteComboBox)
 			_combo.DropDownOpened += OnDropDownOpened;
@@ -68,7 +68,7 @@ public sealed class AutoCompleteMatchTextBlock : TextBlock
 	{
 		if (!_hooked || _combo == null)
 			return;
-		_combo.RemoveHandler(TextBox.TextChangedEvent, new TextChangedEventHandler(OnComboTextChanged));
+		_combo.RemoveHandler(System.Windows.Controls.TextBox.TextChangedEvent, new TextChangedEventHandler(OnComboTextChanged));
 		_combo.SelectionChanged -= OnSelectionChanged;
 		_combo.DropDownOpened -= OnDropDownOpened;
 		_combo = null;
@@ -175,7 +175,7 @@ public sealed class AutoCompleteMatchTextBlock : TextBlock
 		// The semibold weight alone marks the match; the item's own foreground is kept.
 		null;
 
-	private static string ResolveSourceText(object data, ComboBox? combo) =>
+	private static string ResolveSourceText(object data, System.Windows.Controls.ComboBox? combo) =>
 		data switch
 		{
 			string s => s,
@@ -198,11 +198,11 @@ public sealed class AutoCompleteMatchTextBlock : TextBlock
 		return false;
 	}
 
-	private static ComboBox? FindAncestorCombo(DependencyObject current)
+	private static System.Windows.Controls.ComboBox? FindAncestorCombo(DependencyObject current)
 	{
 		while (current != null)
 		{
-			if (current is ComboBox combo)
+			if (current is System.Windows.Controls.ComboBox combo)
 				return combo;
 			current = VisualTreeHelper.GetParent(current) ?? (current as FrameworkElement)?.Parent;
 		}

@@ -41,7 +41,7 @@ public sealed class BoolCheckElement : FrameworkElement
 		nameof(HAlign),
 		typeof(HAlign),
 		typeof(BoolCheckElement),
-		new FrameworkPropertyMetadata(HAlign.Middle, FrameworkPropertyMetadataOptions.AffectsRender));
+		new FrameworkPropertyMetadata(HAlign.Center, FrameworkPropertyMetadataOptions.AffectsRender));
 
 	public static readonly DependencyProperty PaddingXProperty = DependencyProperty.Register(
 		nameof(PaddingX),

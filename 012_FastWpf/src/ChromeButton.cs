@@ -93,10 +93,10 @@ internal static class ChromeButton
     /// Default buttons are styled as accent buttons, and isLast drops the right margin so a row of
     /// buttons ends flush with its container.
     /// </summary>
-    public static Button Create(string content, ThemePalette palette, bool isAccent = false,
+    public static System.Windows.Controls.Button Create(string content, ThemePalette palette, bool isAccent = false,
         bool isDefault = false, bool isCancel = false, bool isLast = false)
     {
-        Button button = new()
+        System.Windows.Controls.Button button = new()
         {
             Content = content,
             IsDefault = isDefault,
@@ -121,7 +121,7 @@ internal static class ChromeButton
     /// Can be called again on an existing button when the theme changes; it rewrites every
     /// theme-dependent property and replaces both overlay brushes.
     /// </summary>
-    public static void Apply(Button button, ThemePalette palette, bool isAccent)
+    public static void Apply(System.Windows.Controls.Button button, ThemePalette palette, bool isAccent)
     {
         button.FontSize = palette.FontSize;
         // Height follows the font but stays within 24..36: FontSize 12 gives 26, 9 gives 24
@@ -190,7 +190,7 @@ internal static class ChromeButton
     // Set-based fallback, used only if the XAML above fails to load.
     private static ControlTemplate FallbackTemplate()
     {
-        ControlTemplate template = new(typeof(Button));
+        ControlTemplate template = new(typeof(System.Windows.Controls.Button));
         FrameworkElementFactory chrome = new(typeof(Border)) { Name = "Chrome" };
         chrome.SetValue(Border.CornerRadiusProperty, new CornerRadius(4));
         chrome.SetValue(UIElement.SnapsToDevicePixelsProperty, true);
@@ -214,7 +214,7 @@ internal static class ChromeButton
         template.Triggers.Add(OpacityTrigger(UIElement.IsMouseOverProperty, "Hover"));
         // Unlike the visual-state version, hover is not forced on while pressed here, so only the
         // pressed overlay fades in.
-        template.Triggers.Add(OpacityTrigger(Button.IsPressedProperty, "Pressed"));
+        template.Triggers.Add(OpacityTrigger(System.Windows.Controls.Button.IsPressedProperty, "Pressed"));
         Trigger disabled = new() { Property = UIElement.IsEnabledProperty, Value = false };
         disabled.Setters.Add(new Setter(UIElement.OpacityProperty, 0.5) { TargetName = "Chrome" });
         template.Triggers.Add(disabled);

@@ -44,7 +44,7 @@ public static class ChromeComboBox
     /// </summary>
     private static ControlTemplate Build(bool editable)
     {
-        ControlTemplate template = new(typeof(ComboBox));
+        ControlTemplate template = new(typeof(System.Windows.Controls.ComboBox));
         FrameworkElementFactory grid = new(typeof(Grid));
 
         FrameworkElementFactory face = new(typeof(Border)) { Name = "Face" };
@@ -66,7 +66,7 @@ public static class ChromeComboBox
         {
             // ComboBox looks up the text box by the PART_EditableTextBox name; renaming it turns
             // off typing in the editable box.
-            FrameworkElementFactory editableText = new(typeof(TextBox)) { Name = "PART_EditableTextBox" };
+            FrameworkElementFactory editableText = new(typeof(System.Windows.Controls.TextBox)) { Name = "PART_EditableTextBox" };
             editableText.SetValue(Grid.ColumnProperty, 0);
             editableText.SetValue(Control.BackgroundProperty, Brushes.Transparent);
             editableText.SetValue(Control.BorderThicknessProperty, new Thickness(0));

@@ -234,7 +234,7 @@ public abstract class ChromeControl : UserControl, IFastAttachable<ChromeControl
         var languages = _hooks.Languages ?? Languages;
         if (languages is null)
             return fallback;
-        var translated = languages.Translate(key, LocalizedField.Text);
+        var translated = languages.Translate(key, LocalizedField.Title);
         // An empty result or one equal to the key is treated as untranslated, so the caller's
         // fallback text is shown instead of a raw key.
         return !string.IsNullOrEmpty(translated)

@@ -9,7 +9,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Fast.Config;
-using Fast.Core;
 
 namespace Fast.Wpf;
 

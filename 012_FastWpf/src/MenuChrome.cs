@@ -208,7 +208,7 @@ public static class MenuChrome
     {
         if (languages is null || string.IsNullOrWhiteSpace(key))
             return fallback;
-        var translated = languages.Translate(key, LocalizedField.Label);
+        var translated = languages.Translate(key, LocalizedField.Title);
         return !string.IsNullOrEmpty(translated) && !string.Equals(translated, key, StringComparison.Ordinal)
             ? translated
             : fallback;

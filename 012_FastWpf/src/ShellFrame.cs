@@ -53,11 +53,11 @@ namespace Fast.Wpf
         private readonly TextBlock _title;
         private readonly Border _titleMenuSeparator;
         private readonly StackPanel _captionButtons;
-        private readonly List<Button> _captionActions;
+        private readonly List<System.Windows.Controls.Button> _captionActions;
         private readonly ContentPresenter _body;
-        private readonly Button _minButton;
-        private readonly Button _maxButton;
-        private readonly Button _closeButton;
+        private readonly System.Windows.Controls.Button _minButton;
+        private readonly System.Windows.Controls.Button _maxButton;
+        private readonly System.Windows.Controls.Button _closeButton;
         private Window? _host;
 
         public ShellFrame()
@@ -73,7 +73,7 @@ namespace Fast.Wpf
             _title = new TextBlock { VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis, FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 0, 8, 0) };
             _titleMenuSeparator = new Border { Width = 1, Margin = new Thickness(4, 4, 8, 4), VerticalAlignment = VerticalAlignment.Stretch, MinHeight = 12, Visibility = Visibility.Collapsed };
             _captionButtons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            _captionActions = new List<Button>();
+            _captionActions = new List<System.Windows.Controls.Button>();
             _body = new ContentPresenter();
 
             Focusable = false;
@@ -220,7 +220,7 @@ namespace Fast.Wpf
             _root.Children.Add(overlay);
         }
 
-        public Button AddCaptionAction(string glyph, string toolTip, Action? click = null)
+        public System.Windows.Controls.Button AddCaptionAction(string glyph, string toolTip, Action? click = null)
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(glyph);
             var button = CreateCaptionButton(glyph, toolTip ?? "");
@@ -627,9 +627,9 @@ namespace Fast.Wpf
             return false;
         }
 
-        private static Button CreateCaptionButton(string glyph, string tip)
+        private static System.Windows.Controls.Button CreateCaptionButton(string glyph, string tip)
         {
-            var button = new Button
+            var button = new System.Windows.Controls.Button
             {
                 Content = glyph,
                 Width = BaseCaptionButtonWidth,
@@ -652,7 +652,7 @@ namespace Fast.Wpf
         }
 
         private static void ApplyCaptionButtonChrome(
-            Button button,
+            System.Windows.Controls.Button button,
             Brush background,
             Brush foreground,
             Brush border,
@@ -679,7 +679,7 @@ namespace Fast.Wpf
 
         private static ControlTemplate CaptionButtonTemplate(bool isClose, Brush hoverOverlay, Brush closeBackground, Brush closeForeground)
         {
-            var template = new ControlTemplate(typeof(Button));
+            var template = new ControlTemplate(typeof(System.Windows.Controls.Button));
             var visualTree = new FrameworkElementFactory(typeof(Border));
             visualTree.Name = "Bd";
             visualTree.SetValue(Border.BackgroundProperty, Brushes.Transparent);

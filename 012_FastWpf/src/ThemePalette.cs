@@ -113,7 +113,7 @@ namespace Fast.Wpf
             {
                 var c = GridColorOf("SelectionColor");
                 // Alpha 75 of 255 gives about 29% opacity over the cell.
-                c.A = 75;
+                c = c with { A = 75 };
                 return BrushOf(c);
             }
         }
@@ -125,7 +125,7 @@ namespace Fast.Wpf
                 // The colour is lightened by 0.55 and then set to alpha 45, about 18% opacity, so
                 // it is fainter than the anchor.
                 var c = GridColorOf("SelectionColor").Lighten(0.55);
-                c.A = 45;
+                c = c with { A = 45 };
                 return BrushOf(c);
             }
         }

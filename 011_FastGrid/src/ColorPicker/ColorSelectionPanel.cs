@@ -11,7 +11,7 @@ using TabItem = Fast.Wpf.TabItem;
 namespace Fast.Grid.ColorPicker;
 
 /// <summary>Color picker body: preview + HEX + known colors + extended wheel / ARGB tabs.</summary>
-public sealed class ColorSelectionPanel : UserControl
+public sealed partial class ColorSelectionPanel : UserControl
 {
     private readonly Border _footerBar;
     private readonly ButtonBar _buttons;

@@ -19,23 +19,23 @@ namespace Fast.Grid.Editors
         private readonly Popup _popup;
         private readonly Border _popupChrome;
         private readonly Border _buttonBar;
-        private readonly Button _allButton;
-        private readonly Button _noneButton;
+        private readonly System.Windows.Controls.Button _allButton;
+        private readonly System.Windows.Controls.Button _noneButton;
         /// <summary>
         /// Set while one side writes to the other, so a checkbox change doesn't rewrite the text
         /// and a text change doesn't re-toggle the checkboxes in a loop.
         /// </summary>
         private bool _sync;        // re-entrancy guard between text box and checkboxes
         private System.Type _targetType;
-        private readonly TextBox _box = new TextBox();
+        private readonly System.Windows.Controls.TextBox _box = new System.Windows.Controls.TextBox();
         private readonly StackPanel _list = new StackPanel();
         private readonly List<LabeledBoolCheck> _checks = new List<LabeledBoolCheck>();
 
         public CsvCheckListEditor()
         {
             // "Check all" / "Clear" buttons (styled to the doc theme in Begin).
-            _allButton = new Button { Content = "Check all", MinWidth = 72, Margin = new Thickness(0, 0, 6, 0), Padding = new Thickness(8, 2, 8, 2) };
-            _noneButton = new Button { Content = "Clear", MinWidth = 56, Padding = new Thickness(8, 2, 8, 2) };
+            _allButton = new System.Windows.Controls.Button { Content = "Check all", MinWidth = 72, Margin = new Thickness(0, 0, 6, 0), Padding = new Thickness(8, 2, 8, 2) };
+            _noneButton = new System.Windows.Controls.Button { Content = "Clear", MinWidth = 56, Padding = new Thickness(8, 2, 8, 2) };
             _allButton.Click += delegate { SetAll(true); };
             _noneButton.Click += delegate { SetAll(false); };
             _buttonBar = new Border

@@ -31,11 +31,11 @@ namespace Fast.Grid.Editors
         /// <summary>First-class HAlign for text editors (TextBox has no
         /// ContentControl.HorizontalContentAlignment, so it rides both the TextAlignment
         /// and the content-host alignment).</summary>
-        public static void ApplyHorizontalAlignment(Control control, FastFolder.Model.DocumentFormat.HAlign hAlign)
+        public static void ApplyHorizontalAlignment(Control control, HAlign hAlign)
         {
             // TextBox aligns its text through TextAlignment, so both that and the content
             // alignment are set.
-            if (control is TextBox tb)
+            if (control is System.Windows.Controls.TextBox tb)
             {
                 tb.TextAlignment = ToTextAlignment(hAlign);
                 tb.HorizontalContentAlignment = ToHorizontalAlignment(hAlign);
@@ -47,17 +47,17 @@ namespace Fast.Grid.Editors
         /// <summary>
         /// Any other HAlign value, including Left, maps to Left.
         /// </summary>
-        private static System.Windows.TextAlignment ToTextAlignment(FastFolder.Model.DocumentFormat.HAlign hAlign) => hAlign switch
+        private static System.Windows.TextAlignment ToTextAlignment(HAlign hAlign) => hAlign switch
         {
-            FastFolder.Model.DocumentFormat.HAlign.Center => System.Windows.TextAlignment.Center,
-            FastFolder.Model.DocumentFormat.HAlign.Right => System.Windows.TextAlignment.Right,
+            HAlign.Center => System.Windows.TextAlignment.Center,
+            HAlign.Right => System.Windows.TextAlignment.Right,
             _ => System.Windows.TextAlignment.Left,
         };
 
-        private static System.Windows.HorizontalAlignment ToHorizontalAlignment(FastFolder.Model.DocumentFormat.HAlign hAlign) => hAlign switch
+        private static System.Windows.HorizontalAlignment ToHorizontalAlignment(HAlign hAlign) => hAlign switch
         {
-            FastFolder.Model.DocumentFormat.HAlign.Center => System.Windows.HorizontalAlignment.Center,
-            FastFolder.Model.DocumentFormat.HAlign.Right => System.Windows.HorizontalAlignment.Right,
+            HAlign.Center => System.Windows.HorizontalAlignment.Center,
+            HAlign.Right => System.Windows.HorizontalAlignment.Right,
             _ => System.Windows.HorizontalAlignment.Left,
         };
     }

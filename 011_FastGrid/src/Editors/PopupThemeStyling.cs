@@ -41,7 +41,7 @@ namespace Fast.Grid.Editors
             list.ItemContainerStyle = ChromeSystemColors.CreateListBoxItemStyle(background, foreground, ctx.Palette.Brush("SelectionColor"), ChromeSystemColors.ContrastOf(ctx.Palette, "SelectionColor"));
         }
 
-        public static void ApplyComboDropdown(ComboBox combo, CellEditContext ctx)
+        public static void ApplyComboDropdown(System.Windows.Controls.ComboBox combo, CellEditContext ctx)
         {
             // The dropdown surface uses the palette background rather than the cell's own
             // background.
@@ -54,7 +54,7 @@ namespace Fast.Grid.Editors
             ComboDropDownSizer.ApplyDropDownSurface(combo, background, foreground);
         }
 
-        public static void ApplyButton(Button button, ThemePalette palette)
+        public static void ApplyButton(System.Windows.Controls.Button button, ThemePalette palette)
         {
             button.Background = palette.Brush("Background");
             button.Foreground = palette.Brush("Foreground");

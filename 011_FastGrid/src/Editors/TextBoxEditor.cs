@@ -11,7 +11,7 @@ namespace Fast.Grid.Editors
     public sealed class TextBoxEditor : ICellEditor
     {
         private Type _targetType;
-        private readonly TextBox _box = new TextBox();
+        private readonly System.Windows.Controls.TextBox _box = new System.Windows.Controls.TextBox();
 
         public FrameworkElement Element => _box;
 

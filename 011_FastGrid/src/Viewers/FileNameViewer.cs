@@ -112,11 +112,11 @@ public sealed class FileNameViewer : ICellViewer
         if (pinWidth <= 0) return;
         var pinBounds = new Rect(bounds.Right - pinWidth, bounds.Y, pinWidth, bounds.Height);
         var pinSpec = ctx.TextSpec(PinGlyph);
-        pinSpec.Typeface = pinTypeface;
-        pinSpec.FontSize = pinSize;
-        pinSpec.HAlign = HAlign.Right;
+        pinSpec = pinSpec with { Typeface = pinTypeface };
+        pinSpec = pinSpec with { FontSize = pinSize };
+        pinSpec = pinSpec with { HAlign = HAlign.Right };
         // Pin padding is half the cell padding but never under 2.
-        pinSpec.PaddingX = System.Math.Max(2, ctx.PaddingX * 0.5);
+        pinSpec = pinSpec with { PaddingX = System.Math.Max(2, ctx.PaddingX * 0.5) };
         ctx.TextCache.Draw(dc, pinBounds, pinSpec);
     }
 
@@ -152,7 +152,7 @@ public sealed class FileNameViewer : ICellViewer
         if (ctx.Value is not global::Fast.Model.FileName fn || !fn.IsPinned)
             return (0, ctx.Typeface, ctx.FontSize);
 
-        var tf = ctx.Palette.GetTypeface(PinFont);
+        var tf = ctx.Palette.GetTypeface(PinFont, false, false);
         // Pin font is one point smaller than the text but never below 10.
         double s = System.Math.Max(10, ctx.FontSize - 1);
         // 6 extra units give breathing room between the text and the glyph.

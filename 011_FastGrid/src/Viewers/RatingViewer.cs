@@ -18,7 +18,7 @@ public sealed class RatingViewer : ICellViewer
         var brush = ctx.Palette.Brush("RatingColor");
         var spec = ctx.TextSpec(text);
         // Only the brush is replaced; other text settings stay from the context.
-        spec.Brush = brush; 
+        spec = spec with { Brush = brush };
         ctx.TextCache.Draw(dc, bounds, spec);
     }
 

@@ -73,7 +73,7 @@ public sealed class UrlViewer : ICellViewer
         string text = ctx.Value?.ToString() ?? string.Empty;
         var brush = ctx.Palette.Brush("LinkColor");
         var spec = ctx.TextSpec(text, true);
-        spec.Brush = brush; 
+        spec = spec with { Brush = brush };
         ctx.TextCache.Draw(dc, bounds, spec);
     }
 
