@@ -1,6 +1,9 @@
 using System.IO;
 using System.Windows;
+using Valrebex.Core.Infrastructure;
+using Valrebex.Core.Models;
 using Valrebex.Services;
+using Valrebex.WPF.Views.Suite;
 
 namespace Valrebex.App;
 
@@ -11,6 +14,10 @@ public partial class App : Application
     {
         base.OnStartup(e);
         ServiceProvider.Initialize(Path.Combine(AppContext.BaseDirectory, ServiceProvider.AddInsFolderName));
+        FastAppServices.Initialize();
+        // The panels follow the open batch from their construction on, so there is always one: an
+        // empty batch until one is created or opened.
+        ApplicationContext.SetBatch(new Batch());
         MainWindow = new MainWindow();
         MainWindow.Show();
     }

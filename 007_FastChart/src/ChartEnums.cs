@@ -45,6 +45,8 @@ public enum PeakFillKind
     Alternate = 3,
     SelectedPeak = SelectedRt,
     Manual = 4,
+    /// <summary>A peak marked in its FillColor under another series' trace (for example a compound on a TIC).</summary>
+    Underline = 5,
 }
 
 /// <summary>
@@ -78,6 +80,10 @@ public enum SignalRole
     /// SampleChromatogramChart takes its full X range from a Total series.
     /// </summary>
     Total = 3,
+    /// <summary>A main trace drawn in its own colour (or the palette colour of its CycleIndex).</summary>
+    Primary = 4,
+    /// <summary>A reference trace drawn in the palette colour of its CycleIndex.</summary>
+    BaselineReference = 5,
 }
 
 public enum TooltipPlacement

@@ -28,9 +28,17 @@ public sealed partial class GridControl
     /// <summary>Drops a context menu that a right click queued but has not shown yet.</summary>
     public void CancelPendingContextMenu() => _contextMenuPending = false;
 
-    /// <summary>The cursor for a device point over the grid: resize arrows on a header edge, else none.</summary>
-    public Cursor? ResolveBodyCellCursor(Point devicePoint) =>
-        HitTest(devicePoint, out _, out _, out var edge) == HitArea.ColumnHeader && edge >= 0 ? Cursors.SizeWE : null;
+    /// <summary>Cursor for the body cell under the pointer (view row, column, viewport point); null keeps the default.</summary>
+    public Func<int, int, Point, Cursor?>? ResolveBodyCellCursor { get; set; }
+
+    /// <summary>The cursor for a device point over the grid: resize arrows on a header edge, the body hook over a cell, else none.</summary>
+    private Cursor? ResolveCursor(Point devicePoint)
+    {
+        var area = HitTest(devicePoint, out var row, out var col, out var edge);
+        if (area == HitArea.ColumnHeader && edge >= 0)
+            return Cursors.SizeWE;
+        return area == HitArea.Body ? ResolveBodyCellCursor?.Invoke(row, col, devicePoint) : null;
+    }
 
     protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
     {
@@ -118,7 +126,7 @@ public sealed partial class GridControl
 
         if (!_selecting || e.LeftButton != MouseButtonState.Pressed)
         {
-            Cursor = ResolveBodyCellCursor(point);
+            Cursor = ResolveCursor(point);
             return;
         }
 

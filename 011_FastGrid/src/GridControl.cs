@@ -98,6 +98,9 @@ public sealed partial class GridControl : ChromeControl, IFluentGrid<GridControl
 
     public GridViewport Viewport { get; }
 
+    /// <summary>The grid's parts: viewport, editor layer and the two scroll bars.</summary>
+    public UIElementCollection Children => _root.Children;
+
     public new ThemePalette Palette => base.Palette;
 
     /// <summary>The grid's own zoom (Ctrl+wheel), kept in the model config.</summary>

@@ -108,8 +108,12 @@ public sealed class ToolBarStrip : UserControl, IFastAttachable<ToolBarStrip>
         return label;
     }
 
-    /// <summary>Adds a check built by <see cref="CheckFactory"/>; <paramref name="changed"/> gets every new state.</summary>
-    public FrameworkElement AddCheck(string textKey, string text, bool isChecked, Action<bool>? changed)
+    /// <summary>
+    /// Adds a check built by <see cref="CheckFactory"/>; <paramref name="changed"/> gets every new state.
+    /// A <paramref name="toolTip"/> (localized by <paramref name="toolTipKey"/>) is shown on hover.
+    /// </summary>
+    public FrameworkElement AddCheck(string textKey, string text, bool isChecked, Action<bool>? changed,
+        string? toolTipKey = null, string? toolTip = null)
     {
         var caption = Translate(textKey, text);
         FrameworkElement check;
@@ -127,6 +131,8 @@ public sealed class ToolBarStrip : UserControl, IFastAttachable<ToolBarStrip>
 
         check.Margin = new Thickness(4, 0, 4, 0);
         check.VerticalAlignment = VerticalAlignment.Center;
+        if (toolTip is not null)
+            check.ToolTip = Translate(toolTipKey ?? string.Empty, toolTip);
         _row.Children.Add(check);
         return check;
     }
@@ -206,11 +212,15 @@ public sealed class ToolBarStripHost : UserControl
     /// <summary>Shows or hides the strip as <see cref="ShowToolBar"/> says.</summary>
     public void UpdateStripVisibility() => Strip.Visibility = ShowToolBar ? Visibility.Visible : Visibility.Collapsed;
 
-    /// <summary>Binds the host to a view's settings (user name of the view, else its class) and restores <see cref="ShowToolBar"/>.</summary>
-    public void Initialize(string settingsPrefix, string viewClassName)
+    /// <summary>
+    /// Binds the host to a view's settings (user name of the view, else its class) and restores
+    /// <see cref="ShowToolBar"/>; with nothing stored it is <paramref name="defaultShowToolBar"/> (null: shown).
+    /// </summary>
+    public void Initialize(string settingsPrefix, string viewClassName, bool? defaultShowToolBar = null)
     {
         _settingsKey = $"ToolBar.{(string.IsNullOrWhiteSpace(settingsPrefix) ? viewClassName : settingsPrefix)}.Visible";
-        ShowToolBar = Settings?.GetString(_settingsKey) != "false";
+        string? stored = Settings?.GetString(_settingsKey);
+        ShowToolBar = string.IsNullOrEmpty(stored) ? defaultShowToolBar ?? true : stored != "false";
         UpdateStripVisibility();
     }
 

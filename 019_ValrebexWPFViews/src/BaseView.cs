@@ -50,7 +50,7 @@ namespace Valrebex.WPF.Views
             AppSettings.Settings.SettingsChanged += OnAppSettingsChanged;
         }
 
-        public static void RebindAppSettings(Core.Configuration.Settings previous)
+        public static void RebindAppSettings(Core.Infrastructure.Settings previous)
         {
             var current = AppSettings.Settings;
             // Handlers are attached to a specific settings instance, so a new instance needs every

@@ -16,8 +16,6 @@ using Valrebex.Shared.Core.Enums;
 using Valrebex.Shared.Core.Interfaces;
 using Valrebex.Shared.Core.Types;
 using Valrebex.WPF.Views.Suite;
-using Valrebex.WPF.Views.Suite.Commands;
-using Valrebex.WPF.Views.Suite.Runtime;
 using Valrebex.WPF.Views.Suite.Catalogs;
 using Valrebex.WPF.Views.Dialog;
 

@@ -7,7 +7,6 @@ using Valrebex.Core.Infrastructure;
 using Valrebex.Core.MethodMatching;
 using Valrebex.Core.Models.Method;
 using Valrebex.Services;
-using Valrebex.Views.Base;
 using Valrebex.WPF.Views.Suite;
 using Valrebex.WPF.Views.Suite.Catalogs;
 using Valrebex.WPF.Views.Utilities;
@@ -36,8 +35,8 @@ public partial class DoseGridView : BaseView
             GridControl,
             "DoseGridView",
             FastDoseCatalog.Create(
-                ownerWindowProvider: () => Window.GetWindow(this),
-                reloadRecords: () => Dispatcher.BeginInvoke((System.Action)ReloadRecords)),
+                owner: () => Window.GetWindow(this),
+                onNameEditRejected: () => Dispatcher.BeginInvoke((System.Action)ReloadRecords)),
             () => Window.GetWindow(this),
             title);
         FastAppServices.Attach(ToolBarHost.Strip);

@@ -25,7 +25,7 @@ namespace Valrebex.WPF.Views
         /// <summary>
         /// Created in code, not in XAML, because it is hosted inside the toolbar strip.
         /// </summary>
-        private readonly TextBox SearchBox = new()
+        private readonly Fast.Wpf.TextBox SearchBox = new()
         {
             MinWidth = 140,
             ToolTip = "Search sample paths and compound names"

@@ -13,6 +13,6 @@ namespace Valrebex.WPF.Views
         /// <summary>
         /// Takes either a preset file path or a marker string in the same parameter.
         /// </summary>
-        void LoadLayoutPreset( string presetFilePathOrMarker, bool preferAutoSaved );
+        void LoadLayoutPreset( string presetFilePathOrMarker, bool useAutoSnapshotIfExists );
     }
 }

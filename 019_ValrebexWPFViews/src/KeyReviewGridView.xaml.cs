@@ -15,6 +15,7 @@ using Valrebex.Core.Models.Run;
 using Valrebex.GridViewModels.Views.Method;
 using Valrebex.GridViewModels.Views.Run;
 using Valrebex.WPF.Views.Suite;
+using Valrebex.WPF.Views.Suite.Chromatogram;
 using Valrebex.WPF.Views.Suite.KeyReview;
 using Valrebex.Core.Configuration;
 using Valrebex.Core.Infrastructure;
@@ -2033,7 +2034,7 @@ namespace Valrebex.WPF.Views
                     if (_amountHost.Rows[modelRow] is KeyReviewAmountView amount
                         && string.Equals(amount.Compound, sumGroup, StringComparison.OrdinalIgnoreCase))
                     {
-                        FastGridRowMap.SelectModelRows(AmountGrid, modelRow);
+                        FastGridRowMap.SelectModelRows(AmountGrid, [modelRow]);
                         FastGridRowMap.SetCurrentModelRow(AmountGrid, modelRow, 0);
                         return;
                     }

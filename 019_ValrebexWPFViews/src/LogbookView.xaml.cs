@@ -28,10 +28,10 @@ namespace Valrebex.WPF.Views
 
             _host = new FastGridHost(
                 GridControl,
-                viewUserName: nameof(LogbookView),
+                viewClassName: nameof(LogbookView),
                 catalog: FastLogCatalog.Create(),
-                getOwner: () => Window.GetWindow(this),
-                title: title);
+                resolveOwner: () => Window.GetWindow(this),
+                initialUserName: title);
 
             FastAppServices.Attach(ToolBarHost.Strip);
             ToolBarHost.Strip.AddIcon("\uE8C8", "ToolBar.CopyAll", "Copy all to clipboard", CopyToClipboard);

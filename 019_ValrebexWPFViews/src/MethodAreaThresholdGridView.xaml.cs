@@ -5,7 +5,6 @@ using Valrebex.Core.BatchOperations;
 using Valrebex.Core.Infrastructure;
 using Valrebex.Core.Models.Method;
 using Valrebex.Services;
-using Valrebex.Views.Base;
 using Valrebex.WPF.Views.Suite;
 using Valrebex.WPF.Views.Suite.Catalogs;
 using Valrebex.WPF.Views.Utilities;

@@ -22,10 +22,10 @@ namespace Valrebex.WPF.Views
 
             _host = new FastGridHost(
                 GridControl,
-                viewUserName: nameof(ResponseGridView),
+                viewClassName: nameof(ResponseGridView),
                 catalog: FastResponseCatalog.Create(),
-                getOwner: () => System.Windows.Window.GetWindow(this),
-                title: title);
+                resolveOwner: () => System.Windows.Window.GetWindow(this),
+                initialUserName: title);
         }
 
         public override void LoadViewSettings(string settingsPrefix)

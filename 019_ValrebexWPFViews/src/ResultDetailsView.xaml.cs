@@ -1,7 +1,5 @@
 using Fast.Grid;
 using Fast;
-using Valrebex.Core.Calculations;
-using Valrebex.Core.Calculations.Processors;
 using Valrebex.Core.Enums;
 using Valrebex.Core.Infrastructure;
 using Valrebex.Core.Models;
@@ -73,7 +71,7 @@ namespace Valrebex.WPF.Views
             GridControl.Registry.RegisterEditor(_istdEditorFactory);
             GridControl.Registry.RegisterEditor(_qualifierEditorFactory);
             GridControl.Registry.RegisterEditor(_curveEditorFactory);
-            GridControl.Model.Config.RowHeightMode = Fast.RowHeightMode.AutoFit;
+            GridControl.Model.Config.RowHeightMode = Fast.RowHeightMode.MaxRowsInViewport;
             // Auto-fit row heights, with at most 5 rows shown.
             GridControl.Model.Config.MaxVisibleRows = 5;
             Valrebex.WPF.Views.Suite.FastChartCellEditTriggers.Attach(
@@ -267,7 +265,7 @@ namespace Valrebex.WPF.Views
 
                     if (GridControl.IsEditing)
                     {
-                        _host.RefreshValues(markDirty: true);
+                        _host.RefreshValues(commitEditor: false);
                         GridControl.InvalidateVisual();
                         return;
                     }
@@ -603,7 +601,7 @@ namespace Valrebex.WPF.Views
             if (_overlay.Selection)
             {
                 var selected = AnalyteQuantSelectionCoordinator.Current.SelectedCompoundNames
-                    .Select(x => x.AnalyteName)
+                    .Select(x => x.CompoundName)
                     .Where(n => !string.IsNullOrWhiteSpace(n))
                     .ToHashSet(StringComparer.OrdinalIgnoreCase);
                 // When there is no selected analyte name, the navigator's current analyte is used.
@@ -718,8 +716,8 @@ namespace Valrebex.WPF.Views
         {
             var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             var cur = AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName;
-            var analyteName = cur?.AnalyteName;
-            var samplePath = SampleSelectionCoordinator.Current.CurrentRelativePath ?? cur?.SamplePath;
+            var analyteName = cur?.CompoundName;
+            var samplePath = SampleSelectionCoordinator.Current.CurrentRelativePath ?? cur?.SampleRelativeFilePath;
             var resolved = ResultGridNavigationSupport.ResolveAnalyteNameInSample(samplePath, analyteName);
             if (string.IsNullOrWhiteSpace(resolved))
             {
@@ -882,7 +880,7 @@ namespace Valrebex.WPF.Views
             if (cur is not null)
             {
                 return ApplicationContext.Batch.Samples.FirstOrDefault(s =>
-                    string.Equals(s.RelativeFilePath, cur.Value.SamplePath, StringComparison.OrdinalIgnoreCase));
+                    string.Equals(s.RelativeFilePath, cur.Value.SampleRelativeFilePath, StringComparison.OrdinalIgnoreCase));
             }
 
             return null;
@@ -897,7 +895,7 @@ namespace Valrebex.WPF.Views
         /// </summary>
         private void RestoreSelectionAndItems(List<Compound> orderedList, List<object> displayRecords)
         {
-            var preservedAnalyteName = AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName?.AnalyteName;
+            var preservedAnalyteName = AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName?.CompoundName;
             // Clamped to the current column range. Example: with 12 columns a saved column of 15
             // becomes 11, and with 0 columns it becomes 0.
             var preservedColumn = Math.Clamp(GridControl.Selection.Current.Column, 0, Math.Max(0, GridControl.Model.ColumnCount - 1));
@@ -961,7 +959,7 @@ namespace Valrebex.WPF.Views
             }
 
             var samplePath = SampleSelectionCoordinator.Current.CurrentRelativePath
-                ?? AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName?.SamplePath;
+                ?? AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName?.SampleRelativeFilePath;
             if (string.IsNullOrWhiteSpace(samplePath))
             {
                 return -1;
@@ -1276,8 +1274,8 @@ namespace Valrebex.WPF.Views
                     navigatorDataSource,
                     orderedSamples,
                     currentSample,
-                    lowerSide: true,
-                    doseNames: doseFilter);
+                    lowest: true,
+                    doseFilter: doseFilter);
                 if (lowCal is not null)
                 {
                     includedSamples.Add(lowCal);
@@ -1290,8 +1288,8 @@ namespace Valrebex.WPF.Views
                     navigatorDataSource,
                     orderedSamples,
                     currentSample,
-                    lowerSide: false,
-                    doseNames: doseFilter);
+                    lowest: false,
+                    doseFilter: doseFilter);
                 if (highCal is not null)
                 {
                     includedSamples.Add(highCal);

@@ -330,7 +330,7 @@ public partial class ResultsGridView : BaseView
         // Non-chart changes also update the values shown in an open editor.
         if (GridControl.IsEditing)
         {
-            _host.RefreshValues(updateEditorValues: true);
+            _host.RefreshValues(commitEditor: false);
             GridControl.InvalidateVisual();
             return;
         }

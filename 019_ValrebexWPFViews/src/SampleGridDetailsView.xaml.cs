@@ -37,7 +37,7 @@ namespace Valrebex.WPF.Views
                 FastSampleDetailsCatalog.Create(), () => Window.GetWindow(this), title);
             GridControl.Registry.RegisterViewer(new SampleTicCellViewer());
             GridControl.Registry.RegisterEditor(_ticEditorFactory);
-            GridControl.Model.Config.RowHeightMode = RowHeightMode.Fixed;
+            GridControl.Model.Config.RowHeightMode = RowHeightMode.MaxRowsInViewport;
             GridControl.Model.Config.MaxVisibleRows = 10;
             AttachTicEditTriggers();
             FastAppServices.Attach(ToolBarHost.Strip);
@@ -472,7 +472,7 @@ namespace Valrebex.WPF.Views
                     if (_overlay.LowCal)
                     {
                         Sample? low = ResultCalibrationRows.FindCurveFittingCalibrationSample(compound, orderedSamples,
-                            primary, lower: true, doseFilter);
+                            primary, lowest: true, doseFilter);
                         if (low is not null)
                             extra.Add(low);
                     }
@@ -480,7 +480,7 @@ namespace Valrebex.WPF.Views
                     if (_overlay.HighCal)
                     {
                         Sample? high = ResultCalibrationRows.FindCurveFittingCalibrationSample(compound, orderedSamples,
-                            primary, lower: false, doseFilter);
+                            primary, lowest: false, doseFilter);
                         if (high is not null)
                             extra.Add(high);
                     }

@@ -20,7 +20,10 @@ namespace Valrebex.WPF.Views
         public string CurrentRelativePath { get; private set; }
 
         private SampleSelectionCoordinator()
-        { }
+        {
+            // The average retention time runs over the selected samples, or all when none is selected.
+            CompoundAverageRetentionTimeCalculator.SelectedSamples = () => BatchSampleSelection.ResolveFromCoordinator(fallbackToAll: true);
+        }
 
         public event EventHandler SelectionChanged;
 

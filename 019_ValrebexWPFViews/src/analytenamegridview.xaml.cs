@@ -151,7 +151,7 @@ public partial class AnalyteNameGridView: BaseView
          }
 
          FastAnalyteNameCatalog.RefreshMethodSourceLists(_host.Catalog);
-         _host.RefreshValues(suppressTypingInvalidateForGrid: true);
+         _host.RefreshValues(commitEditor: false);
          return;
       }
 

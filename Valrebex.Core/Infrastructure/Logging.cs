@@ -107,7 +107,7 @@ public static class Logging
     public static void Exception(Exception exception) =>
         Add(Severity.Error, exception.ToString(), exception.TargetSite?.Name ?? string.Empty, string.Empty, 0);
 
-    public static void Exception(Exception exception, string text) =>
+    public static void Exception(this Exception exception, string text) =>
         Add(Severity.Error, $"{text}: {exception}", exception.TargetSite?.Name ?? string.Empty, string.Empty, 0);
 
     /// <summary>Times the operation until the returned scope is disposed, and logs it when it took long.</summary>

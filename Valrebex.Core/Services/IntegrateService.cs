@@ -145,7 +145,7 @@ public sealed class IntegrateService(ServiceProvider services) : IIntegrateServi
     /// of the quant peak's against the expected percent and its tolerance, and how closely the two
     /// peaks co-elute. The Q value is 100 less the mean relative deviation of the ratios.
     /// </summary>
-    internal void UpdateQualifieds(Candidate candidate)
+    public void UpdateQualifieds(Candidate candidate)
     {
         foreach (Result result in candidate.ResultList.Where(r => !r.IsDeleted && r.Quant is not null))
         {

@@ -1,3 +1,6 @@
+using Fast.Wpf;
+using System.Windows.Controls;
+using System.Windows.Media;
 using Valrebex.WPF.Views.Utilities;
 
 namespace Valrebex.WPF.Views.Controls;

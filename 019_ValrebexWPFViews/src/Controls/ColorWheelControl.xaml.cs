@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Fast.Grid.ColorPicker;
 using Valrebex.WPF.Views.Utilities;
 
 namespace Valrebex.WPF.Views.Controls

@@ -1,3 +1,5 @@
+using System.Windows.Media;
+
 namespace Valrebex.WPF.Views.Dialog;
 
 /// <summary>

@@ -58,7 +58,7 @@ internal static partial class AnalyteChromChartHost
         var appearance = stripTinyChrome
             ? FastCompactChartSupport.ResolveOptionsForSize(opts, cellLogicalWidth, cellLogicalHeight, fontSize)
             : opts;
-        FastCompactChartSupport.ApplyCompactLayout(chart, cellLogicalHeight, padX, padY, fontOverride: FastChartFont.ResolveOptional(), cellLogicalWidth: cellLogicalWidth);
+        FastCompactChartSupport.ApplyCompactLayout(chart, cellLogicalHeight, padX, padY, fontSize: FastChartFont.ResolveOptional(), cellLogicalWidth: cellLogicalWidth);
 
         var tinyCell = FastCompactChartSupport.IsTinyCell(cellLogicalWidth, cellLogicalHeight, fontSize);
         chart.AllowManualIntegration     = true;
@@ -215,17 +215,17 @@ public sealed class AnalyteChromCellEditor : ICellEditor, IFastChartCellEditor
 
     public void ForwardMouseDown(MouseButtonEventArgs e)
     {
-        // Right button is mapped to the chart's Middle button; left and any other button map to
+        // Right button is mapped to the chart's Right button; left and any other button map to
         // Left.
         var button = e.ChangedButton == MouseButton.Right
-            ? ChartPointerButton.Middle
+            ? ChartPointerButton.Right
             : ChartPointerButton.Left;
 
         if (e.ClickCount >= 2)
         {
             // A right double-click also forgets the remembered zoom for this compound, so a reset
             // is not restored on the next bind.
-            if (button == ChartPointerButton.Middle)
+            if (button == ChartPointerButton.Right)
             {
                 // "T" must match the key suffix used in OnViewportChanged.
                 FastChartViewportMemory.ForgetChartZoom(FastChartViewportMemory.CompoundKey(_cell?.Result), "T");
@@ -245,7 +245,7 @@ public sealed class AnalyteChromCellEditor : ICellEditor, IFastChartCellEditor
     public void ForwardMouseButtonUp(MouseButtonEventArgs e)
     {
         var button = e.ChangedButton == MouseButton.Right
-            ? ChartPointerButton.Middle
+            ? ChartPointerButton.Right
             : ChartPointerButton.Left;
         _host.InjectPointerUp(e.GetPosition(_host), button);
     }

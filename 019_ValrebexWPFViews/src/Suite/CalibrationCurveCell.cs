@@ -64,7 +64,7 @@ internal static class CalibrationCurveChartHost
             : opts;
         FastCompactChartSupport.ApplyCompactLayout(
             chart, cellLogicalHeight, padX, padY,
-            fontOverride: FastChartFont.ResolveOptional(), cellLogicalWidth: cellLogicalWidth);
+            fontSize: FastChartFont.ResolveOptional(), cellLogicalWidth: cellLogicalWidth);
         BindResult(chart, cell, appearance);
         if (!stripTinyChrome || !FastCompactChartSupport.IsTinyCell(cellLogicalWidth, cellLogicalHeight, fontSize))
         {
@@ -196,7 +196,7 @@ internal static class CalibrationCurveChartHost
 
         // The compact surface sizes axes by measurement; hiding axes also zeroes their reserved
         // space so the plot fills the cell.
-        if (chart.Surface == ChartSurfaceMode.FastnetCompact)
+        if (chart.Surface == ChartSurfaceMode.CompactCell)
         {
             if (!opts.ShowAxes)
             {

@@ -2,7 +2,6 @@ using Fast.Chart;
 using Fast.Chart.Charts;
 using Fast.Chart.Core;
 using Fast.Grid;
-using Valrebex.Core.Utilities;
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -55,9 +54,7 @@ namespace Valrebex.WPF.Views.Suite
 
             CalibrationCurveChartHost.ConfigureCompact(
                 chart, _cell, _layoutHeight, _padX, _padY,
-                allowCellChartInteraction: null,
-                width:                     _layoutWidth,
-                renderVerticalNumbers:     true);
+                cellLogicalWidth: _layoutWidth);
 
             _chart = chart;
 
@@ -97,9 +94,7 @@ namespace Valrebex.WPF.Views.Suite
                 CalibrationCurveChartHost.ConfigureCompact(
                     live, _cell,
                     _layoutHeight, _padX, _padY,
-                    allowCellChartInteraction: null,
-                    width:  _layoutWidth,
-                    renderVerticalNumbers: true);
+                    cellLogicalWidth: _layoutWidth);
 
                 _host.InvalidateVisual();
             }
@@ -166,9 +161,7 @@ namespace Valrebex.WPF.Views.Suite
             CalibrationCurveChartHost.ConfigureCompact(
                 _chart, _cell,
                 _layoutHeight, _padX, _padY,
-                allowCellChartInteraction: null,
-                width:                     _layoutWidth,
-                renderVerticalNumbers:     true);
+                cellLogicalWidth: _layoutWidth);
 
             _host.InvalidateVisual();
         }
@@ -201,9 +194,7 @@ namespace Valrebex.WPF.Views.Suite
                 CalibrationCurveChartHost.ConfigureCompact(
                     _chart!, cell,
                     _layoutHeight, _padX, _padY,
-                    allowCellChartInteraction: null,
-                    width:                     _layoutWidth,
-                    renderVerticalNumbers:     true);
+                    cellLogicalWidth: _layoutWidth);
 
                 _host.InvalidateVisual();
             }

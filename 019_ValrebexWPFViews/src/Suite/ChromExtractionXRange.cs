@@ -47,8 +47,8 @@ namespace Valrebex.WPF.Views.Suite
             // gives 4.5 to 5.5.
             if (bAbs <= 0 && eAbs <= 0)
             {
-                double d = analyte.TimeWindow > 0 && double.IsFinite(analyte.TimeWindow)
-                    ? analyte.TimeWindow * 0.5
+                double d = analyte.TimeWindow is { } timeWindow && timeWindow > 0 && double.IsFinite(timeWindow)
+                    ? timeWindow * 0.5
                     : 0.3;
                 eAbs = bAbs = d;
             }

@@ -149,8 +149,7 @@ public sealed class ChromatogramFlowServices : IFlowCellServices
                     padX,
                     padY,
                     OverlayFlowOptions(chrom, options),
-                    overlayLogicalWidth: 0,
-                    applyChartSurfaceClip: false);
+                    cellLogicalWidth: 0);
                 ApplyFlowChrome(analyte, showcase, options);
                 break;
             }
@@ -162,8 +161,7 @@ public sealed class ChromatogramFlowServices : IFlowCellServices
                     padX,
                     padY,
                     OverlayFlowOptions(curve, options),
-                    overlayLogicalWidth: 0,
-                    applyChartSurfaceClip: false);
+                    cellLogicalWidth: 0);
                 ApplyFlowChrome(calibration, showcase, options);
                 break;
         }
@@ -207,8 +205,7 @@ public sealed class ChromatogramFlowServices : IFlowCellServices
                         padX,
                         padY,
                         OverlayFlowOptions(chrom, options),
-                        overlayLogicalWidth: oldScaleTileOverlayLogicalWidth,
-                        applyChartSurfaceClip: false);
+                        cellLogicalWidth: oldScaleTileOverlayLogicalWidth);
                     ApplyFlowChrome(chart, showcase, options);
                     return FastCompactChartSupport.RenderBitmap(chart, width, height, rasterScale, uiZoom);
                 }
@@ -222,8 +219,7 @@ public sealed class ChromatogramFlowServices : IFlowCellServices
                         padX,
                         padY,
                         OverlayFlowOptions(curve, options),
-                        overlayLogicalWidth: oldScaleTileOverlayLogicalWidth,
-                        applyChartSurfaceClip: false);
+                        cellLogicalWidth: oldScaleTileOverlayLogicalWidth);
                     ApplyFlowChrome(chart, showcase, options);
                     return FastCompactChartSupport.RenderBitmap(chart, width, height, rasterScale, uiZoom);
                 }
@@ -278,7 +274,7 @@ public sealed class ChromatogramFlowServices : IFlowCellServices
 
     private static void ApplyFlowChrome(Fast.Chart.ChartBase chart, ShowcaseDatasetItem item, FlowCellOptions flow)
     {
-        if (chart.Surface == ChartSurfaceMode.VectorCanvas)
+        if (chart.Surface == ChartSurfaceMode.CompactCell)
         {
             if (!flow.ShowAxes)
             {

@@ -84,8 +84,8 @@ namespace Valrebex.WPF.Views.Suite
             Layouts!.SetLayout(FastDefaults.Resolve(null, Layouts.LayoutNames, new[] { "Compact" }));
             Languages!.SetLanguage(FastDefaults.Resolve(null, Languages.LanguageCodes, FastDefaults.LanguageCandidates));
             Zoom!.Set(1.0);
-            IdentityColorDisplay.Current.Set(IdentityColorMode.Classic);
-            IdentityColorDisplay.Current.SetCheckbox(CheckboxIdentityMode.Column);
+            IdentityColorDisplay.Current.Set(IdentityColorMode.Swatch);
+            IdentityColorDisplay.Current.SetCheckbox(CheckboxIdentityMode.Swatch);
             FastChartFont.Set(10);
             PersistFactoryDefaults();
             // Saving always happens here, even when PersistFactoryDefaults found nothing to

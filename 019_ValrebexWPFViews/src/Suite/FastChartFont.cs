@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Fast.Core;
 
 namespace Valrebex.WPF.Views.Suite;
 

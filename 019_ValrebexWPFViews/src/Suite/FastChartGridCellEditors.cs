@@ -1,6 +1,4 @@
-using Fast.Core;
 using Fast.Wpf;
-using Valrebex.Core.Models.Result;
 using Valrebex.Core.Models.Run;
 using Valrebex.WPF.Views.Utilities;
 using System.Runtime.CompilerServices;
@@ -10,7 +8,6 @@ using File = System.IO.File;
 using Path = System.IO.Path;
 using Directory = System.IO.Directory;
 using SearchOption = System.IO.SearchOption;
-using Structure = Valrebex.Core.Models.Structure.QuantStructure;
 
 namespace Valrebex.WPF.Views.Suite
 {

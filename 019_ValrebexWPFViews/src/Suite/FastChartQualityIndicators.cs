@@ -31,7 +31,7 @@ namespace Valrebex.WPF.Views.Suite
                 return;
             }
 
-            var kind = qualifierSlot.HasValue ? FastChartFieldKind.Qualifier : FastChartFieldKind.Chromatogram;
+            var kind = qualifierSlot.HasValue ? FastChartFieldKind.QualifierQn : FastChartFieldKind.AnalyteT;
             // The segment set depends on whether this chart is a qualifier trace or the main
             // chromatogram.
             opts.EnsureIndicatorSegments(kind);
@@ -193,7 +193,7 @@ namespace Valrebex.WPF.Views.Suite
                 ? tv.ToString("G4", System.Globalization.CultureInfo.InvariantCulture)
                 : "?";
 
-            chart.AddIndicator($"Extra Y {yTxt}", IndicatorTone.Warning,
+            chart.AddIndicator($"Extra Y {yTxt}", IndicatorTone.PositiveError,
                 $"Quant signal Y {yTxt} at RT {tTxt} is outside the accepted peak and higher than the method Quant limit");
         }
 
@@ -211,7 +211,7 @@ namespace Valrebex.WPF.Views.Suite
                 ? pv.ToString("G4", System.Globalization.CultureInfo.InvariantCulture)
                 : "?";
 
-            chart.AddIndicator("COFactor", IndicatorTone.Warning,
+            chart.AddIndicator("COFactor", IndicatorTone.PositiveError,
                 $"Previous-sample response {prevTxt} is above analyte COFactor × this response");
         }
 
@@ -337,8 +337,8 @@ namespace Valrebex.WPF.Views.Suite
             // window never shows an early or late tone.
             var inWindow = !double.IsFinite(maxOk) || Math.Abs(v) <= maxOk;
             var tone = inWindow
-                ? IndicatorTone.Ok
-                : (v < 0 ? IndicatorTone.Conservative : IndicatorTone.Warning);
+                ? IndicatorTone.WithinLimits
+                : (v < 0 ? IndicatorTone.NegativeError : IndicatorTone.PositiveError);
             var label = $"dRT {FormatRt(v)}";
 
             chart.AddIndicator(label, tone,
@@ -358,20 +358,20 @@ namespace Valrebex.WPF.Views.Suite
             if (quant?.ConcentrationAboveCurve is { } above
                 && double.IsFinite(conc) && double.IsFinite(above) && conc >= above)
             {
-                chart.AddIndicator("Above curve", IndicatorTone.Warning,
+                chart.AddIndicator("Above curve", IndicatorTone.PositiveError,
                     "Concentration ≥ method above-curve limit");
                 return;
             }
 
             var (label, tone, tooltip) = flag switch
             {
-                ReviewFlag.Below => ("Below", IndicatorTone.Conservative, "Concentration below lower limit"),
-                ReviewFlag.PreLow => ("Low lim", IndicatorTone.Conservative, "Concentration at/near lower limit"),
-                ReviewFlag.Ok => ("In range", IndicatorTone.Ok, "Concentration within limits"),
-                ReviewFlag.PreHigh => ("High lim", IndicatorTone.Warning, "Concentration at/near high limit"),
-                ReviewFlag.Above => ("Above", IndicatorTone.Warning,
+                ReviewFlag.Below => ("Below", IndicatorTone.NegativeError, "Concentration below lower limit"),
+                ReviewFlag.PreLow => ("Low lim", IndicatorTone.NegativeError, "Concentration at/near lower limit"),
+                ReviewFlag.Ok => ("In range", IndicatorTone.WithinLimits, "Concentration within limits"),
+                ReviewFlag.PreHigh => ("High lim", IndicatorTone.PositiveError, "Concentration at/near high limit"),
+                ReviewFlag.Above => ("Above", IndicatorTone.PositiveError,
                     "Concentration above high limit, above the highest curve response, or above curve YMax"),
-                _ => ("Conc", IndicatorTone.Ok, "Concentration flag")
+                _ => ("Conc", IndicatorTone.WithinLimits, "Concentration flag")
             };
 
             chart.AddIndicator(label, tone, tooltip);
@@ -425,7 +425,7 @@ namespace Valrebex.WPF.Views.Suite
                 return;
             }
 
-            chart.AddIndicator("Man-int", IndicatorTone.Warning,
+            chart.AddIndicator("Man-int", IndicatorTone.PositiveError,
                 "Selected peak uses manual integration");
         }
 
@@ -439,7 +439,7 @@ namespace Valrebex.WPF.Views.Suite
                 return;
             }
 
-            var tone = failed > 0 ? IndicatorTone.Warning : IndicatorTone.Ok;
+            var tone = failed > 0 ? IndicatorTone.PositiveError : IndicatorTone.WithinLimits;
             chart.AddIndicator($"Q {passed}/{passed + failed}", tone,
                 failed > 0
                     ? $"{failed} qualifier(s) failed, {passed} passed"
@@ -509,10 +509,10 @@ namespace Valrebex.WPF.Views.Suite
 
             // R² of 0.99 or more is Ok, 0.95 up to 0.99 is Conservative, below that is Warning.
             var tone = r2 >= 0.99
-                ? IndicatorTone.Ok
+                ? IndicatorTone.WithinLimits
                 : r2 >= 0.95
-                    ? IndicatorTone.Conservative
-                    : IndicatorTone.Warning;
+                    ? IndicatorTone.NegativeError
+                    : IndicatorTone.PositiveError;
             chart.AddIndicator($"R² {r2.ToString(Valrebex.Core.Configuration.AppSettings.Formats.CurveR2, CultureInfo.InvariantCulture)}",
                 tone, "Calibration curve coefficient of determination");
         }
@@ -542,12 +542,12 @@ namespace Valrebex.WPF.Views.Suite
         private static IndicatorTone ToneFor(ReviewFlag flag, double? signedError = null) =>
             flag switch
             {
-                ReviewFlag.Ok => IndicatorTone.Ok,
-                ReviewFlag.Below or ReviewFlag.PreLow => IndicatorTone.Conservative,
-                ReviewFlag.PreHigh or ReviewFlag.Above => IndicatorTone.Warning,
-                _ => signedError is < 0 ? IndicatorTone.Conservative
-                    : signedError is > 0 ? IndicatorTone.Warning
-                    : IndicatorTone.Ok
+                ReviewFlag.Ok => IndicatorTone.WithinLimits,
+                ReviewFlag.Below or ReviewFlag.PreLow => IndicatorTone.NegativeError,
+                ReviewFlag.PreHigh or ReviewFlag.Above => IndicatorTone.PositiveError,
+                _ => signedError is < 0 ? IndicatorTone.NegativeError
+                    : signedError is > 0 ? IndicatorTone.PositiveError
+                    : IndicatorTone.WithinLimits
             };
 
         /// <summary>
@@ -555,10 +555,10 @@ namespace Valrebex.WPF.Views.Suite
         /// exactly 0 is Ok.
         /// </summary>
         private static IndicatorTone ToneSigned(double value, double okAbs = 0) =>
-            okAbs > 0 && Math.Abs(value) <= okAbs ? IndicatorTone.Ok
-            : value < 0 ? IndicatorTone.Conservative
-            : value > 0 ? IndicatorTone.Warning
-            : IndicatorTone.Ok;
+            okAbs > 0 && Math.Abs(value) <= okAbs ? IndicatorTone.WithinLimits
+            : value < 0 ? IndicatorTone.NegativeError
+            : value > 0 ? IndicatorTone.PositiveError
+            : IndicatorTone.WithinLimits;
 
         private static string FormatRt(double v) =>
             v.ToString(Valrebex.Core.Configuration.AppSettings.Formats.RetentionTime, CultureInfo.InvariantCulture);

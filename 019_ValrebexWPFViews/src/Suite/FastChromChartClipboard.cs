@@ -199,28 +199,28 @@ internal static class FastChromChartClipboard
     private static ChartBase? CreateIstd(IstdChromCell cell, double layoutH)
     {
         var chart = IstdChromChartHost.CreateChart();
-        IstdChromChartHost.ConfigureCompact(chart, cell, layoutH, 4, 4, layoutFrameHeight: null, zoom: 0);
+        IstdChromChartHost.ConfigureCompact(chart, cell, layoutH, 4, 4);
         return chart;
     }
 
     private static ChartBase? CreateQualifier(QualifierChromCell cell, double layoutH)
     {
         var chart = QualifierChromChartHost.CreateChart();
-        QualifierChromChartHost.ConfigureCompact(chart, cell, layoutH, 4, 4, layoutFrameHeight: null, zoom: 0);
+        QualifierChromChartHost.ConfigureCompact(chart, cell, layoutH, 4, 4);
         return chart;
     }
 
     private static ChartBase? CreateTic(SampleTicCell cell, double layoutH)
     {
-        var chart = SampleTicChartHost.CreateChart(preferGpu: true);
-        SampleTicChartHost.ConfigureCompact(chart, cell, layoutH, 4, 4, zoom: 0);
+        var chart = SampleTicChartHost.CreateChart(compactCell: true);
+        SampleTicChartHost.ConfigureCompact(chart, cell, layoutH, 4, 4);
         return chart;
     }
 
     private static ChartBase? CreateCurve(CalibrationCurveCell cell, double layoutH)
     {
         var chart = CalibrationCurveChartHost.CreateChart();
-        CalibrationCurveChartHost.ConfigureCompact(chart, cell, layoutH, 4, 4, layoutFrameHeight: null, zoom: 0, keepVectorForSnapshot: true);
+        CalibrationCurveChartHost.ConfigureCompact(chart, cell, layoutH, 4, 4);
         return chart;
     }
 

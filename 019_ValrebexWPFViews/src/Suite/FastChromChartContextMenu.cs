@@ -60,8 +60,8 @@ namespace Valrebex.WPF.Views.Suite
                     () => g.Dispatcher.BeginInvoke(new Action(() =>
                         FastChromChartDataExport.TryCopyFromGrid(g)), DispatcherPriority.ApplicationIdle),
                     "CopyData",
-                    icon: "\uE8C8",
-                    accent: System.Windows.Media.Color.FromRgb(0x06, 0xB6, 0xD4));
+                    glyph: "\uE8C8",
+                    iconBackground: System.Windows.Media.Color.FromRgb(0x06, 0xB6, 0xD4));
 
                 // A sample trace cell gets only the TIC entries and returns early. It never sees
                 // the compound zoom entries or "Reset all zooms".
@@ -71,34 +71,34 @@ namespace Valrebex.WPF.Views.Suite
                         "Apply X zoom",
                         () => g.Dispatcher.BeginInvoke(new Action(() => ApplySampleXZoom(g)), DispatcherPriority.ApplicationIdle),
                         "ApplyTicXZoom",
-                        icon: "\uE8A7",
-                        accent: System.Windows.Media.Color.FromRgb(0x0E, 0xA5, 0xE9));
+                        glyph: "\uE8A7",
+                        iconBackground: System.Windows.Media.Color.FromRgb(0x0E, 0xA5, 0xE9));
                     builder.Add(
                         "Apply Y zoom",
                         () => g.Dispatcher.BeginInvoke(new Action(() => ApplySampleYZoom(g)), DispatcherPriority.ApplicationIdle),
                         "ApplyTicYZoom",
-                        icon: "\uE8A7",
-                        accent: System.Windows.Media.Color.FromRgb(0x63, 0x66, 0xF1));
+                        glyph: "\uE8A7",
+                        iconBackground: System.Windows.Media.Color.FromRgb(0x63, 0x66, 0xF1));
                     builder.AddCheck(
                         "Link X zoom",
                         on => g.Dispatcher.BeginInvoke(new Action(() => SetLinkSampleX(g, on)), DispatcherPriority.ApplicationIdle),
                         FastChartViewportMemory.LinkTicX,
                         "LinkTicXZoom",
-                        icon: "\uE71B",
-                        isChecked: () => FastChartViewportMemory.LinkTicX);
+                        glyph: "\uE71B",
+                        isCheckedLive: () => FastChartViewportMemory.LinkTicX);
                     builder.AddCheck(
                         "Link Y zoom",
                         on => g.Dispatcher.BeginInvoke(new Action(() => SetLinkSampleY(g, on)), DispatcherPriority.ApplicationIdle),
                         FastChartViewportMemory.LinkTicY,
                         "LinkTicYZoom",
-                        icon: "\uE71B",
-                        isChecked: () => FastChartViewportMemory.LinkTicY);
+                        glyph: "\uE71B",
+                        isCheckedLive: () => FastChartViewportMemory.LinkTicY);
                     builder.Add(
                         "Reset zoom",
                         () => g.Dispatcher.BeginInvoke(new Action(() => ResetSampleZooms(g)), DispatcherPriority.ApplicationIdle),
                         "ResetTicZooms",
-                        icon: "\uE72C",
-                        accent: System.Windows.Media.Color.FromRgb(0xF5, 0x9E, 0x0B));
+                        glyph: "\uE72C",
+                        iconBackground: System.Windows.Media.Color.FromRgb(0xF5, 0x9E, 0x0B));
                     return;
                 }
 
@@ -110,22 +110,22 @@ namespace Valrebex.WPF.Views.Suite
                         "Apply zoom to all charts of same compound",
                         () => g.Dispatcher.BeginInvoke(new Action(() => ApplyZoomToSameCompound(g)), DispatcherPriority.ApplicationIdle),
                         "ApplyZoomSameCompound",
-                        icon: "\uE8A7",
-                        accent: System.Windows.Media.Color.FromRgb(0x0E, 0xA5, 0xE9));
+                        glyph: "\uE8A7",
+                        iconBackground: System.Windows.Media.Color.FromRgb(0x0E, 0xA5, 0xE9));
                     builder.Add(
                         "Apply zoom to all charts of same Analyte",
                         () => g.Dispatcher.BeginInvoke(new Action(() => ApplyZoomToSameAnalyte(g)), DispatcherPriority.ApplicationIdle),
                         "ApplyZoomSameAnalyte",
-                        icon: "\uE8A7",
-                        accent: System.Windows.Media.Color.FromRgb(0x63, 0x66, 0xF1));
+                        glyph: "\uE8A7",
+                        iconBackground: System.Windows.Media.Color.FromRgb(0x63, 0x66, 0xF1));
                 }
 
                 builder.Add(
                     "Reset all zooms",
                     () => g.Dispatcher.BeginInvoke(new Action(() => ResetAllZooms(g)), DispatcherPriority.ApplicationIdle),
                     "ResetAllZooms",
-                    icon: "\uE72C",
-                    accent: System.Windows.Media.Color.FromRgb(0xF5, 0x9E, 0x0B));
+                    glyph: "\uE72C",
+                    iconBackground: System.Windows.Media.Color.FromRgb(0xF5, 0x9E, 0x0B));
             };
         }
 

@@ -6,16 +6,11 @@ using System.Text.Json.Serialization;
 using System.Windows;
 using Fast.Chart;
 using Fast.Chart.Charts;
-using Fast.Chart.Series;
 using Fast.Grid;
 using Valrebex.Core.Calibration;
 using Valrebex.Core.Enums;
 using Valrebex.Core.Models.Run;
 using Valrebex.Shared.Core.Types;
-using Valrebex.WPF.Views.Calibration;
-using Valrebex.WPF.Views.Expressions;
-using Valrebex.WPF.Views.Popups;
-using Valrebex.WPF.Views.Reports;
 using Valrebex.WPF.Views.Utilities;
 using Spreado.Plots;
 
@@ -402,8 +397,8 @@ namespace Valrebex.WPF.Views.Suite
             }
 
             // Reported as through-origin if the fit ended through origin, if it was forced, or if
-            // the fit type is Linear0.
-            bool throughOrigin = chart.LastFitThroughOrigin || chart.ForceThroughOrigin || chart.Fit == Fast.Chart.Charts.CalibrationFit.Linear0;
+            // the fit type is AverageResponseFactors.
+            bool throughOrigin = chart.LastFitThroughOrigin || chart.ForceThroughOrigin || chart.Fit == Fast.Chart.Charts.CalibrationFit.AverageResponseFactors;
 
             dto.Calibration = new CalibrationExportDto
             {

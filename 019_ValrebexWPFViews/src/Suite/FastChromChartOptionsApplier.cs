@@ -78,7 +78,7 @@ namespace Valrebex.WPF.Views.Suite
         public static void ApplyAxes(Fast.Chart.ChartBase chart, FastFieldChartOptions opts)
         {
             bool showLabels = opts.ShowAxisTitles;
-            if (chart.Surface == ChartSurfaceMode.Compact)
+            if (chart.Surface == ChartSurfaceMode.CompactCell)
             {
                 if (!opts.ShowAxes)
                 {

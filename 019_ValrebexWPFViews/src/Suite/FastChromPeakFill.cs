@@ -16,31 +16,31 @@ internal static class FastChromPeakFill
 	public static PeakFillKind Resolve(Peak peak, Compound compound, Result? contextResult = null, bool highlightAsSelectedResult = false)
 	{
 		Candidate? current = compound?.SelectedCandidate;
-		// A null compound or no selected candidate gives NotQuantPeak, and so does a peak that
+		// A null compound or no selected candidate gives Alternate, and so does a peak that
 		// belongs to some other candidate.
 		if (current == null || peak.Candidate != current)
-			return PeakFillKind.NotQuantPeak;
+			return PeakFillKind.Alternate;
 
 		if (!IsActiveQuantContext(current, contextResult))
-			return PeakFillKind.QuantPeakNotSelected;
+			return PeakFillKind.Accepted;
 
 		// When highlightAsSelectedResult is set, the per-peak test is skipped, but the SMP key
 		// must still be satisfied.
 		if (!highlightAsSelectedResult && !IsSelectedPeakForActiveQuant(peak, current, contextResult))
-			return PeakFillKind.QuantPeakNotSelected;
+			return PeakFillKind.Accepted;
 
 		if (!IsSmpKeySatisfied(current, contextResult))
-			return PeakFillKind.QuantPeakNotSelected;
+			return PeakFillKind.Accepted;
 
-		return PeakFillKind.QuantPeakSelected;
+		return PeakFillKind.SelectedRt;
 	}
 
 	public static PeakFillKind ApplyOptions(PeakFillKind fill, FastFieldChartOptions? opts)
 	{
 		// A null options object keeps the resolved fill, and the option can only downgrade
 		// Selected, never promote a fill.
-		if (opts != null && !opts.UseSelectionPeakFill && fill == PeakFillKind.QuantPeakSelected)
-			return PeakFillKind.QuantPeakNotSelected;
+		if (opts != null && !opts.UseSelectionPeakFill && fill == PeakFillKind.SelectedRt)
+			return PeakFillKind.Accepted;
 		return fill;
 	}
 

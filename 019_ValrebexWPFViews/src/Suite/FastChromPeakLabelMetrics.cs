@@ -1,6 +1,7 @@
 using Fast.Chart;
 using Valrebex.Core.Models.Run;
 using Valrebex.Shared.Core.PeakCalculations;
+using PeakMetrics = Valrebex.Shared.Core.PeakCalculations.PeakMetrics;
 
 namespace Valrebex.WPF.Views.Suite;
 
@@ -73,7 +74,7 @@ internal static class FastChromPeakLabelMetrics
 			return null;
 		// Original-auto overlays still get a label when only the selected peak is labelled, so
 		// both integrations can be compared.
-		if (labelSelectedOnly && peak.Fill != PeakFillKind.QuantPeakSelected && !peak.IsOriginalAutoOverlay)
+		if (labelSelectedOnly && peak.Fill != PeakFillKind.SelectedRt && !peak.IsOriginalAutoOverlay)
 			return null;
 		// A series index out of range yields no label rather than throwing.
 		if (peak.SeriesIndex < 0 || peak.SeriesIndex >= seriesList.Count)

@@ -32,7 +32,7 @@ internal static class FastChromPeakOverlay
 			EndX = auto.EndX,
 			BegBaseline = begB,
 			EndBaseline = endB,
-			Kind = IntegrationKind.Regular,
+			Kind = IntegrationKind.Auto,
 			Fill = default,
 			IsOriginalAutoOverlay = true,
 			SeriesIndex = seriesIndex,

@@ -116,7 +116,7 @@ internal static class FastCompactChartSupport
 	/// </summary>
 	public static void ApplyCompactLayout(ChartBase chart, double cellLogicalHeight, double padX, double padY, float? fontSize = null, double cellLogicalWidth = 0)
 	{
-		chart.Surface = ChartSurfaceMode.FastGridCell;
+		chart.Surface = ChartSurfaceMode.CompactCell;
 		chart.Compact.ContentPadX = 0f;
 		chart.Compact.ContentPadY = 0f;
 		chart.Compact.PlotTopInset = 0f;

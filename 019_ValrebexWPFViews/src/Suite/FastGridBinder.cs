@@ -130,8 +130,7 @@ public static class FastGridBinder
                 {
                     var key2 = builder.Key(key.Identity);
                     var cap = col.Caption;
-                    cap.Title = col.Title ?? GridMetadata.TitleFor(header);
-                    cap.ShortTitle = header;
+                    cap = cap with { Title = col.Title ?? GridMetadata.TitleFor(header), ShortTitle = header };
                     key2.Caption(cap);
                     var sharedKey = RepeatingFieldExpansion.SharedSizeGroupKey(key);
                     if (sharedKey != null)
@@ -575,7 +574,7 @@ public static class FastGridBinder
                 foreach (var resolved in RepeatingFieldExpansion.ExpandLayoutKey(
                              new FastFieldKey(column.SourceObjectName, column.PropertyName),
                              catalog,
-                             maxRepeatingInstances: effectiveMax))
+                             maxRepeatingColumns: effectiveMax))
                 {
                     if (!seen.Add(resolved))
                         continue;
@@ -614,7 +613,7 @@ public static class FastGridBinder
 
         foreach (var key in essentials)
         {
-            foreach (var resolved in RepeatingFieldExpansion.ExpandLayoutKey(key, catalog, maxRepeatingInstances: maxInstances))
+            foreach (var resolved in RepeatingFieldExpansion.ExpandLayoutKey(key, catalog, maxRepeatingColumns: maxInstances))
             {
                 if (seen.Add(resolved))
                     list.Add(resolved);

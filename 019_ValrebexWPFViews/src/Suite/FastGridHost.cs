@@ -5,7 +5,6 @@ using Fast;
 using Fast.Dock.Host;
 using Fast.Dock.Layout;
 using Fast.Grid;
-using Fast.Surfaces;
 
 namespace Valrebex.WPF.Views.Suite;
 
@@ -446,7 +445,7 @@ public sealed class FastGridHost
         // are dropped, and duplicates are kept once, in first-seen order.
         foreach (FastFieldKey visibleKey in _visibleKeys)
         foreach (FastFieldKey expanded in RepeatingFieldExpansion.ExpandLayoutKey(
-                     visibleKey, _catalog, maxInstancesPerDataProperty: maxRepeating))
+                     visibleKey, _catalog, maxRepeatingColumns: maxRepeating))
         {
             if (allSet.Contains(expanded) && resolvedSet.Add(expanded))
                 resolved.Add(expanded);
@@ -556,8 +555,8 @@ public sealed class FastGridHost
                 _visibleKeys = FastGridBinder.ExpandEssentialKeys(
                     FastEssentials.ForView(_viewClassName, _viewUserName),
                     _catalog,
-                    groupMode: ResolveRepeatingColumnGroupMode(),
-                    maxInstancesPerDataProperty: ResolveMaxRepeatingColumns());
+                    repeatingColumnGroupMode: ResolveRepeatingColumnGroupMode(),
+                    maxRepeatingColumns: ResolveMaxRepeatingColumns());
                 _layoutColumns = BuildFallbackLayoutColumns();
                 // An empty preset expansion falls back to the whole catalog.
                 if (_visibleKeys.Count == 0)
@@ -767,7 +766,7 @@ public sealed class FastGridHost
             return;
 
         // Sorts on the title column ascending, which is then the only sort descriptor.
-        _grid.Model.SetSort(new[] { new SortDescriptor(titleColumnIndex, ascending: true) });
+        _grid.Model.SetSort(new[] { new SortDescriptor(titleColumnIndex, Ascending: true) });
     }
 
     /// <summary>"Reset to essentials": the section-named preset, falling back
@@ -784,8 +783,8 @@ public sealed class FastGridHost
         _visibleKeys = FastGridBinder.ExpandEssentialKeys(
             resolved,
             _catalog,
-            groupMode: ResolveRepeatingColumnGroupMode(),
-            maxInstancesPerDataProperty: ResolveMaxRepeatingColumns());
+            repeatingColumnGroupMode: ResolveRepeatingColumnGroupMode(),
+            maxRepeatingColumns: ResolveMaxRepeatingColumns());
 
         Rebind();
         // The preset name is passed through, so the saved document records which preset was
@@ -799,8 +798,8 @@ public sealed class FastGridHost
         _visibleKeys = FastGridBinder.ExpandEssentialKeys(
             keys,
             _catalog,
-            groupMode: ResolveRepeatingColumnGroupMode(),
-            maxInstancesPerDataProperty: ResolveMaxRepeatingColumns());
+            repeatingColumnGroupMode: ResolveRepeatingColumnGroupMode(),
+            maxRepeatingColumns: ResolveMaxRepeatingColumns());
         Rebind();
         SaveLayout(preset);
     }
@@ -819,8 +818,8 @@ public sealed class FastGridHost
         foreach (FastFieldKey essential in FastGridBinder.ExpandEssentialKeys(
                      essentials,
                      _catalog,
-                     groupMode: ResolveRepeatingColumnGroupMode(),
-                     maxInstancesPerDataProperty: ResolveMaxRepeatingColumns()))
+                     repeatingColumnGroupMode: ResolveRepeatingColumnGroupMode(),
+                     maxRepeatingColumns: ResolveMaxRepeatingColumns()))
         {
             // An essential is skipped when it is already visible or the catalog lacks it, so
             // repeated calls add nothing new.

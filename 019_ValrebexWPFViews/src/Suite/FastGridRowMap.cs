@@ -199,7 +199,7 @@ internal static class FastGridRowMap
 	/// <summary>
 	/// A negative model row leaves the selection unchanged.
 	/// </summary>
-	public static void SetCurrentModelRow(GridControl grid, int modelRow, int column)
+	public static void SetCurrentModelRow(GridControl grid, int modelRow, int column = 0)
 	{
 		if (modelRow >= 0)
 		{

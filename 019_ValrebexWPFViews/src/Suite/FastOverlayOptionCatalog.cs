@@ -6,10 +6,7 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Windows;
 using Fast.Chart;
-using Fast.Core;
 using Valrebex.Core;
-using Valrebex.Data.Entities;
-using Valrebex.Data.Entities.Keys;
 using Valrebex.WPF.Views.Utilities;
 
 namespace Valrebex.WPF.Views.Suite

@@ -1,5 +1,4 @@
 using Fast.Model;
-using Fast.Wpf.WpfDesigner;
 using Valrebex.Core.Configuration;
 using Valrebex.Core.DataTypes;
 using Valrebex.Core.Enums;
@@ -7,6 +6,7 @@ using Valrebex.Core.MethodMatching;
 using Valrebex.Core.Models.Method;
 using Valrebex.Core.Models.Run;
 using Valrebex.GridViewModels;
+using Valrebex.GridViewModels.Views.Run;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -239,7 +239,7 @@ namespace Valrebex.WPF.Views.Suite
             }
 
             if (property.Equals(nameof(ResponseView.CalType), StringComparison.OrdinalIgnoreCase))
-                return view?.CalType;
+                return view?.CalType?.ToString();
 
             if (property.Equals(nameof(ResponseView.File), StringComparison.OrdinalIgnoreCase))
                 return view?.File;

@@ -1,21 +1,11 @@
-using Fast.Wpf.Views.Settings;
 
 using Microsoft.Win32;
 
 using Valrebex.Data;
 using Valrebex.Shared.Core;
-using Valrebex.WPF.Views.Dialogs;
-using Valrebex.WPF.Views.EditorTypes;
-using Valrebex.WPF.Views.ImportExport;
-using Valrebex.WPF.Views.Presets;
-using Valrebex.WPF.Views.Styling;
 using Fast.Flow;
 using Fast.Grid;
 using Fast.Tree;
-using Fast.Wpf.Charts;
-using Fast.Wpf.Grid;
-using Fast.Wpf.ItemSelector;
-using Fast.Wpf.Variables;
 
 using System;
 using System.Collections.Generic;

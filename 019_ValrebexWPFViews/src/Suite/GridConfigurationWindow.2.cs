@@ -13,7 +13,6 @@ using Fast.Chart;
 using Fast.Dock.Layout;
 using Fast.Grid;
 using Fast.Wpf;
-using Spreado;
 using Valrebex.Data;
 using Valrebex.WPF.Views.Utilities;
 using TabControl = Fast.Wpf.TabControl;
@@ -548,7 +547,7 @@ namespace Valrebex.WPF.Views.Suite
             // null test applies only to the chart clause.
             return field.Html != null ||
                    field.SuperCell != null ||
-                   field != null && field.ChartKind != FastChartKind.None && field.Chart != null;
+                   field != null && field.ChartKind != FastChartFieldKind.None && field.Chart != null;
         }
 
         private void SelectEditorTabForActiveField(bool deferChartFields = false)
@@ -559,7 +558,7 @@ namespace Valrebex.WPF.Views.Suite
             // Chart fields can defer their tab switch so a double-click can finish first; when
             // their options are already shown, nothing needs to be scheduled.
             if (deferChartFields && _activeField is FieldRow chartDeferField &&
-                chartDeferField.ChartKind != FastChartKind.None)
+                chartDeferField.ChartKind != FastChartFieldKind.None)
             {
                 if (IsAlreadyShowingFieldOptions(_activeField))
                     return;
@@ -661,7 +660,7 @@ namespace Valrebex.WPF.Views.Suite
             SelectActiveFieldFromSurfaceQuiet();
             // If the field options for this same chart are already on screen, rebuilding them
             // would only discard the current panel.
-            if (_activeField is FieldRow done && done.ChartKind != FastChartKind.None &&
+            if (_activeField is FieldRow done && done.ChartKind != FastChartFieldKind.None &&
                 IsAlreadyShowingFieldOptions(_activeField))
                 return;
 

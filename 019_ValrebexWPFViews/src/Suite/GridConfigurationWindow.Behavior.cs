@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Fast.Dock.Host;
 using Fast.Wpf;
-using Valrebex.WPF.Views.Suite.Panels;
 using Valrebex.WPF.Views.Utilities;
 
 #pragma warning disable CA1416

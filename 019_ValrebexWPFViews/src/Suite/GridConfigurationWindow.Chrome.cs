@@ -4,7 +4,6 @@ using Fast.Chart;
 using Fast.Dock;
 using Fast.Dock.Host;
 using Fast.Dock.Layout;
-using Valrebex.WPF.Views.Suite.Panels;
 using Valrebex.WPF.Views.Utilities;
 
 #pragma warning disable CA1416

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using Fast.Chart;
 using Fast.Flow;
-using Valrebex.WPF.Views.Suite.Panels;
 
 namespace Valrebex.WPF.Views.Suite;
 

@@ -1,6 +1,5 @@
 using Valrebex.WPF.Views.Utilities;
 using Valrebex.WPF.Views.Utilities.Configuration;
-using Valrebex.WPF.Views.Utilities.Theme;
 using Fast.Wpf;
 using System;
 using System.Collections.Generic;

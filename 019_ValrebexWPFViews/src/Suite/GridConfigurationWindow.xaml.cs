@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Valrebex.WPF.Views.Suite.Panels;
 
 #pragma warning disable CA1416
 namespace Valrebex.WPF.Views.Suite;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Fast;
 using Fast.Grid;
 using Fast.Model;
-using Fast.Services;
 using Valrebex.Core.Configuration;
 using Valrebex.Core.MethodMatching;
 using Valrebex.GridViewModels.Views.Method;

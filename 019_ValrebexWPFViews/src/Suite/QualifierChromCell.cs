@@ -3,7 +3,6 @@ using Fast.Chart.Charts;
 using Fast.Chart.Core;
 using Fast.Grid;
 using Valrebex.WPF.Views.Grids;
-using Valrebex.WPF.Views.Icons;
 using Valrebex.Core;
 using static Valrebex.Core.Infrastructure.Logging;
 using Valrebex.Core.MethodMatching;
@@ -132,7 +131,7 @@ internal static partial class QualifierChromChartHost
       var (xs, traceYsRaw) = FastCompactChartSupport.ToArrays(tPts);
       var traceYs = traceYsRaw;
       yScale = ResolveTOverlayYScale(scale, traceYs, qualifierY, expectedPercent);
-      // The 1e-12 tolerance skips the pass when the scale is effectively 1, as in Actual mode or
+      // The 1e-12 tolerance skips the pass when the scale is effectively 1, as in SameScale mode or
       // when a fallback returned 1. The multiply works in place on the array from ToArrays, so the
       // stored series holds scaled values.
       if (Math.Abs(yScale - 1.0) > 1e-12)
@@ -146,7 +145,7 @@ internal static partial class QualifierChromChartHost
          Name = scale == TOverlayScaleMode.Expected ? "T expected" : "T",
          X = xs,
          Y = traceYs,
-         Role = SignalRole.QuantTrace,
+         Role = SignalRole.Overlay,
          StrokeWidth = drawTrace ? 1.0f : 0f,
          Dashed = true,
          Color = chart.Theme.QuantTrace.WithAlpha(drawTrace ? (byte)110 : (byte)0),
@@ -192,7 +191,7 @@ internal static partial class QualifierChromChartHost
                return pct / 100.0;
             return 1.0;
          }
-         case TOverlayScaleMode.Actual:
+         case TOverlayScaleMode.SameScale:
          default:
             return 1.0;
       }
@@ -307,7 +306,7 @@ internal static partial class QualifierChromChartHost
          BegBaseline = begB * yScale + yOffset,
          EndBaseline = endB * yScale + yOffset,
          Kind = ii.IsManualIntegration ? IntegrationKind.Manual : IntegrationKind.Auto,
-         Fill = fillVisible ? PeakFillKind.Tinted : PeakFillKind.None,
+         Fill = fillVisible ? PeakFillKind.Alternate : PeakFillKind.None,
          SeriesIndex = tSeriesIndex,
          Label = bandLabel,
       });
@@ -490,13 +489,13 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
    {
       // A right click is mapped to the chart's middle-button gesture.
       var button = e.ChangedButton == MouseButton.Right
-         ? ChartPointerButton.Middle
-         : ChartPointerButton.Primary;
+         ? ChartPointerButton.Right
+         : ChartPointerButton.Left;
       if (e.ClickCount >= 2)
       {
          // A right double click clears the remembered zoom for this compound and qualifier slot
          // before the chart handles the double click, so the reset is not restored from memory.
-         if (button == ChartPointerButton.Middle && _cell is { } dblCell)
+         if (button == ChartPointerButton.Right && _cell is { } dblCell)
          {
             FastChartViewportMemory.ForgetChartZoom(
                FastChartViewportMemory.CompoundKey(dblCell.Result),
@@ -514,8 +513,8 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
    public void ForwardMouseButtonUp(MouseButtonEventArgs e)
    {
       var button = e.ChangedButton == MouseButton.Right
-         ? ChartPointerButton.Middle
-         : ChartPointerButton.Primary;
+         ? ChartPointerButton.Right
+         : ChartPointerButton.Left;
       _host.InjectPointerUp(e.GetPosition(_host), button);
    }
 
@@ -567,7 +566,7 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
       var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot) as Signal;
       // The chart is rebound only when the commit reports a change, so a rejected edit keeps the
       // current view.
-      if (FastChromIntegrationCommit.CommitManual(c.Result, signal, region, bumpXDataView: true))
+      if (FastChromIntegrationCommit.CommitManual(c.Result, signal, region))
          RebindEditorChart();
    }
 
@@ -576,7 +575,7 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
       var c = _cell;
       if (c is null) return;
       var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot) as Signal;
-      if (FastChromIntegrationCommit.CommitSplit(c.Result, signal, splitX, bumpXDataView: true))
+      if (FastChromIntegrationCommit.CommitSplit(c.Result, signal, splitX))
          RebindEditorChart();
    }
 
@@ -594,7 +593,7 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
       var c = _cell;
       if (c is null) return;
       var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot) as Signal;
-      if (FastChromIntegrationCommit.CommitSelectPeak(c.Result, signal, x, bumpXDataView: true))
+      if (FastChromIntegrationCommit.CommitSelectPeak(c.Result, signal, x))
          RebindEditorChart();
    }
 

@@ -8,9 +8,6 @@ using Fast.Chart;
 using Fast.Chart.Charts;
 using Fast.Chart.Core;
 using Fast.Grid;
-using Fast.Grid.Layout;
-using Valrebex.Core.BusinessLogic;
-using Valrebex.Core.Models.Results;
 using Valrebex.Core.Models.Run;
 
 namespace Valrebex.WPF.Views.Suite
@@ -38,7 +35,7 @@ namespace Valrebex.WPF.Views.Suite
             DetachSelectionWatch();
 
             _cell = ctx.Value as SampleTicCell;
-            var chart = SampleTicChartHost.CreateChart(axisChrome: true);
+            var chart = SampleTicChartHost.CreateChart(compactCell: true);
             double userZoom = ctx.Zoom > 0 ? ctx.Zoom : 1.0;
             // The 2-pixel border is in device terms, so its logical width shrinks as grid zoom
             // grows; e.g. zoom 2 gives 1.

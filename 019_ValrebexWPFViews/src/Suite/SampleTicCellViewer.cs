@@ -10,9 +10,7 @@ using Fast.Chart;
 using Fast.Chart.Charts;
 using Fast.Chart.Core;
 using Fast.Grid;
-using Valrebex.Core.BusinessLogic;
 using Valrebex.Core.Infrastructure;
-using Valrebex.Core.Models.Results;
 using Valrebex.Core.Models.Run;
 
 namespace Valrebex.WPF.Views.Suite
@@ -103,7 +101,7 @@ namespace Valrebex.WPF.Views.Suite
 
             try
             {
-                var chart = SampleTicChartHost.CreateChart(axisChrome: true);
+                var chart = SampleTicChartHost.CreateChart(compactCell: true);
                 SampleTicChartHost.ConfigureCompact(chart, cell, layoutHeight, padX, padY, layoutWidth);
 
                 var info = new SKImageInfo(pixelWidth, pixelHeight, SKColorType.Bgra8888, SKAlphaType.Premul);

@@ -8,7 +8,6 @@ using Valrebex.Core.MethodMatching;
 using Valrebex.Core.Models;
 using Valrebex.Core.Models.Method;
 using Valrebex.Core.Models.Run;
-using Valrebex.Core.Models.Run.Imaging;
 using Fast.Chart;
 using Fast.Chart.Charts;
 using Fast.Chart.Core;
@@ -381,7 +380,7 @@ public static class SampleTicChartHost
                     EndBaseline = integration.EndB,
                     Kind = integration.IsManualIntegration
                         ? IntegrationKind.Manual
-                        : IntegrationKind.Derived,
+                        : IntegrationKind.Auto,
                     Fill = PeakFillKind.Underline,
                     FillColor = new SKColor(r, g, b),
                     SeriesIndex = seriesIndex,

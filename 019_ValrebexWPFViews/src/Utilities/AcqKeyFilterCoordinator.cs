@@ -1,7 +1,6 @@
 using Valrebex.Core.BatchOperations;
 using Valrebex.Core.Infrastructure;
 using Valrebex.Core.MethodMatching;
-using Valrebex.Core.Models.Items;
 using Valrebex.Core.Models.Method;
 using Valrebex.Core.Models.Run;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Valrebex.Core.Models.Items;
 using Valrebex.Core.Models.Method;
 using Valrebex.Core.Models.Run;
 

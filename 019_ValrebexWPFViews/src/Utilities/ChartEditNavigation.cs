@@ -119,7 +119,7 @@ internal static class ChartEditNavigation
             // If the current compound is still on the starting sample, it is kept even if it is a
             // different compound, so edits on the same sample keep their row.
             if (currentDuringPreserve is { } before
-                && string.Equals(before.SamplePath, startedCompound.SamplePath, StringComparison.OrdinalIgnoreCase))
+                && string.Equals(before.SampleRelativeFilePath, startedCompound.SamplePath, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }

@@ -91,7 +91,7 @@ namespace Valrebex.WPF.Views.Utilities
                 // sort last, ordered by key ignoring case, with a null key treated as empty.
                 foreach (var quant in quants.OrderBy(q => QuantSortKey(compound, q)).ThenBy(q => q.QntKey ?? "", StringComparer.OrdinalIgnoreCase))
                 {
-                    var result = ResultGridDisplayResult.ResolveForQuant(compound, quant, forSummary: true);
+                    var result = ResultGridDisplayResult.ResolveForQuant(compound, quant);
                     if (result == null)
                     {
                         // A quant with no resolvable result still takes a row, so each quant keeps

@@ -248,7 +248,7 @@ public static class DialogChrome
         {
             switch (child)
             {
-                case Button button:
+                case System.Windows.Controls.Button button:
                     LocalizeButton(button);
                     break;
                 case TextBlock textBlock:
@@ -295,7 +295,7 @@ public static class DialogChrome
         window.Title = T(key, fallback);
     }
 
-    private static void LocalizeButton(Button button)
+    private static void LocalizeButton(System.Windows.Controls.Button button)
     {
         if (button.GetValue(ButtonKeyProperty) is not string key)
         {

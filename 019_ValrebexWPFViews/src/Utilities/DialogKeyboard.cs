@@ -1,4 +1,3 @@
-using Valrebex.Core.Utilities;
 using Valrebex.WPF.Views.Extensions;
 using System;
 using System.Collections.Generic;

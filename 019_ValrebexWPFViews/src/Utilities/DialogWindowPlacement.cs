@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Fast.Wpf;
 using Valrebex.Core.Configuration;
-using Valrebex.Core.Utilities;
 using Valrebex.WPF.Views.Suite;
 
 namespace Valrebex.WPF.Views.Utilities;

@@ -20,7 +20,7 @@ internal static class FieldRegistrationCanonicalDefaults
     /// counts: header, short header, tool tip, alignment. Swapping two strings compiles and shows
     /// the wrong text. The map is built once, when the class is first touched.
     /// </summary>
-    internal static readonly IReadOnlyDictionary<string, (string Header, string ShortHeader, string ToolTip, TextAlignment TextAlignment)> ByKey =
+    internal static readonly IReadOnlyDictionary<string, (string LongHeader, string ShortHeader, string Tooltip, TextAlignment Alignment)> ByKey =
         new Dictionary<string, (string, string, string, TextAlignment)>(StringComparer.OrdinalIgnoreCase)
         {
             ["Analyte.Name"] = ("Analyte", "AN", "Analyte name", TextAlignment.Left),

@@ -90,7 +90,7 @@ internal static class MethodUpdateCommands
         MethodReferenceUpdateScope scope,
         out string? errorMessage)
     {
-        // Without a preview selection, SelectedAnalytesOnly falls back to the context's preview
+        // Without a preview selection, SelectedAnalytes falls back to the context's preview
         // analytes or the active window's selection.
         return ApplyUpdate(context, scope, selectedAnalytesFromPreview: null, out errorMessage);
     }
@@ -342,14 +342,14 @@ internal static class MethodUpdateCommands
 
         // Selected scope takes samples from the active dock window, such as Key Review cells.
         // All-analytes scope takes them from the Samples pane.
-        samples = scope == MethodReferenceUpdateScope.SelectedAnalytesOnly
+        samples = scope == MethodReferenceUpdateScope.SelectedAnalytes
             ? ActiveDockAnalyteSelection.ResolveSamples(activeDockContent)
             : BatchSampleSelection.ResolveFromCoordinator(includeDefaultWhenEmpty: true);
         if (samples.Count == 0)
         {
             // The Key Review hint is shown only for selected scope while Key Review is the active
             // window.
-            errorMessage = scope == MethodReferenceUpdateScope.SelectedAnalytesOnly
+            errorMessage = scope == MethodReferenceUpdateScope.SelectedAnalytes
                 && ActiveDockAnalyteSelection.IsKeyReviewActive(activeDockContent)
                 ? "Select one or more SuperCells in the Key Review matrix, or samples in the Samples pane."
                 : "Select one or more samples in the Samples pane.";

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Valrebex.Core.Models.Run;
 using Valrebex.Core.Services;
-using Valrebex.WPF.Views.Shared;
 using Valrebex.WPF.Views.Suite;
 
 namespace Valrebex.WPF.Views.Utilities

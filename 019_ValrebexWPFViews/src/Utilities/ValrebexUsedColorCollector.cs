@@ -7,8 +7,6 @@ using Valrebex.Core.Configuration.Settings;
 using Valrebex.Core.Infrastructure;
 using Valrebex.Core.Models;
 using Valrebex.Core.Models.Method;
-using Valrebex.WPF.Views.ViewModels;
-using Valrebex.WPF.Views.WindowManagement;
 
 namespace Valrebex.WPF.Views.Utilities;
 

@@ -111,7 +111,7 @@ internal static class WorkspaceWindowNavigatorSupport
 
 		if (tool.Content is DependencyObject view)
 		{
-			view.SetGridFocusNow(focusFiltersPresenter: false);
+			view.SetGridFocusNow();
 		}
 
 		ScheduleRefresh();

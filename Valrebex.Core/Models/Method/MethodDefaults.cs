@@ -171,7 +171,7 @@ public static class MethodParameterValues
 }
 
 /// <summary>Labels of quants as internal standards are listed and chosen.</summary>
-public static class QuantView
+public static class QuantLabels
 {
     /// <summary>"Analyte" for the T quant, "Analyte QntKey" for others.</summary>
     public static string FormatQuantLabel(Quant quant)

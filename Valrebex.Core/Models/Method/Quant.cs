@@ -39,15 +39,15 @@ public sealed class Quant : Item
     /// <summary>The internal standard the quant's responses are divided by.</summary>
     public Quant? IstdQuant { get; set; }
 
-    /// <summary>The internal standard as its label (see <c>QuantView.FormatIstdLabel</c>); setting it looks the label up.</summary>
+    /// <summary>The internal standard as its label (see <c>QuantLabels.FormatIstdLabel</c>); setting it looks the label up.</summary>
     [JsonIgnore]
     public string Istd
     {
-        get => IstdQuant is null ? string.Empty : QuantView.FormatQuantLabel(IstdQuant);
+        get => IstdQuant is null ? string.Empty : QuantLabels.FormatQuantLabel(IstdQuant);
         set => IstdQuant = string.IsNullOrWhiteSpace(value)
             ? null
             : Analyte?.Method?.AnalyteList.Where(a => !a.IsDeleted).SelectMany(a => a.QuantList)
-                .FirstOrDefault(q => !q.IsDeleted && string.Equals(QuantView.FormatQuantLabel(q), value.Trim(), StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(q => !q.IsDeleted && string.Equals(QuantLabels.FormatQuantLabel(q), value.Trim(), StringComparison.OrdinalIgnoreCase));
     }
 
     public double ConcentrationLowerLimit { get; set; } = double.NaN;

@@ -1,6 +1,4 @@
-using Valrebex.Core.Interfaces.Services;
 using Valrebex.Core.Models.Method;
-using Valrebex.Core.Models.Report;
 using Valrebex.WPF.Views.Report.Designer;
 using System.IO.Compression;
 using System.Text.Json;

@@ -1,7 +1,6 @@
 using Valrebex.Core.Infrastructure;
 using Valrebex.Core.Models.Run;
 using Valrebex.Core.Models.Method;
-using Valrebex.GridViewModels.Results.Services.SelectionCoordinators;
 
 namespace Valrebex.WPF.Views.Report.Services;
 

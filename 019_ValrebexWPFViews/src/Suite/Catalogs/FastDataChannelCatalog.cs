@@ -48,7 +48,7 @@ internal sealed class DataChannelSignalRow
             ExpectedRt = t.ExpectedRt,
             CollisionEnergy = t.CollisionEnergy,
             FragmentorVoltage = t.FragmentorVoltage,
-            IonPolarity = t.IonPolarity,
+            IonPolarity = t.IonPolarity ?? IonPolarity.Unassigned,
             Detector = detector
         };
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Valrebex.Core.CommonTypes.Extensions;
 using Valrebex.Core.Enums;
 using Valrebex.Core.Infrastructure;
 using Valrebex.GridViewModels.Metadata;

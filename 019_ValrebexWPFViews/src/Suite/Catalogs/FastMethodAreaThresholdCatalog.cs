@@ -21,9 +21,9 @@ internal static class FastMethodAreaThresholdCatalog
         catalog.AddRange(ViewFieldCatalogBuilder.FromView<MethodView>(
             nameof(Method),
             r => r as Method,
-            p => p.Name == nameof(Method.Name)
+            p => !(p.Name == nameof(Method.Name)
                  || p.Name == nameof(Method.Path)
-                 || p.Name == nameof(Method.PathAndName)));
+                 || p.Name == nameof(Method.PathAndName))));
 
         RefreshDoseSourceList(catalog);
         return catalog;

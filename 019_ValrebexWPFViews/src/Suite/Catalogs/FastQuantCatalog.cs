@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Valrebex.Core.Infrastructure;
 using Valrebex.Core.Models.Method;
-using Valrebex.GridViewModels.Constants;
 using Valrebex.GridViewModels.Views.Method;
 using Valrebex.WPF.Views.Utilities;
 

@@ -235,7 +235,7 @@ namespace Valrebex.WPF.Views.Suite.Catalogs
             // quant's primary bracket, not each band's bracket.
             cols.AddRange(ViewFieldCatalogBuilder.FromView<QuantView>("Quant", r => ((QuantResponseRow)r).Quant));
             cols.AddRange(ViewFieldCatalogBuilder.FromView<AnalyteView>(
-                "Analyte", r => ((QuantResponseRow)r).Quant.Analyte, p => p.Name != nameof(AnalyteView.UseHighestCalUnexpectedQuantY)));
+                "Analyte", r => ((QuantResponseRow)r).Quant.Analyte, p => p.Name == nameof(AnalyteView.UseHighestCalUnexpectedQuantY)));
             cols.AddRange(ViewFieldCatalogBuilder.FromView<CalBracketView>(
                 "CalBracket", r => ((QuantResponseRow)r).Quant.GetPrimaryCalBracket()));
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Valrebex.Core.DataTypes;
 using Valrebex.Core.MethodMatching;
 using Valrebex.Core.Models.Method;
 using Valrebex.Core.Models.Run;

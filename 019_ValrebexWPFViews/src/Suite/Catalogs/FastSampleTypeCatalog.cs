@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Valrebex.Core.Models.Method;
 using Valrebex.GridViewModels.Views.Method;
-using Valrebex.GridViewModels.Utilities;
 using Valrebex.WPF.Views.Utilities;
 
 namespace Valrebex.WPF.Views.Suite.Catalogs;

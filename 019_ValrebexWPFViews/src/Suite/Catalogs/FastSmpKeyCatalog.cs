@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Valrebex.GridViewModels.Views.Run;
-using Valrebex.GridViewModels.Utilities;
 using Valrebex.WPF.Views.Utilities;
 
 namespace Valrebex.WPF.Views.Suite.Catalogs;

@@ -7,7 +7,6 @@ using Valrebex.Core.Enums;
 using Valrebex.Core.Infrastructure;
 using Valrebex.Core.Models;
 using Valrebex.Core.Models.Method;
-using Valrebex.GridViewModels.Utilities;
 
 namespace Valrebex.WPF.Views.Suite.Catalogs;
 

@@ -399,7 +399,7 @@ namespace Valrebex.WPF.Views.Suite.Catalogs
             }
 
             // Append polarity if not default.
-            if (channel.IonPolarity is { } pol && pol != IonPolarity.Undefined && pol != IonPolarity.Unassigned)
+            if (channel.IonPolarity is { } pol && pol != Valrebex.Shared.Core.Enums.IonPolarity.Undefined && pol != Valrebex.Shared.Core.Enums.IonPolarity.Unassigned)
             {
                 result += $" {pol}";
             }

@@ -1,7 +1,7 @@
 using Valrebex.Core.Models.Method;
 using Valrebex.Core.Models.Run;
 using Valrebex.WPF.Views.Dialog;
-using Valrebex.WPF.Views.Shared;
+using Valrebex.WPF.Views.Utilities;
 using Valrebex.WPF.Views.Suite;
 
 namespace Valrebex.WPF.Views.Suite.Chromatogram;

@@ -1,5 +1,3 @@
-using Valrebex.Core.Models.Batch;
-using Valrebex.Core.Models.Sample;
 using Valrebex.WPF.Views.Utilities.Configuration;
 
 namespace Valrebex.WPF.Views.Suite.Showcase

@@ -6,11 +6,6 @@ using Fast.Grid;
 using Fast.Model;
 using Fast.Wpf;
 using Valrebex.Core.Models.Run;
-using Valrebex.WPF.Views.Suite.Fast.Charts;
-using Valrebex.WPF.Views.Suite.Fast.Charts.Analyte;
-using Valrebex.WPF.Views.Suite.Fast.Charts.Calibration;
-using Valrebex.WPF.Views.Suite.Fast.Charts.Istd;
-using Valrebex.WPF.Views.Suite.Fast.Charts.Qualifier;
 
 namespace Valrebex.WPF.Views.Suite.Showcase
 {
@@ -77,7 +72,7 @@ namespace Valrebex.WPF.Views.Suite.Showcase
                 () => _curveEditorFactory.LastCreated);
             FastChromChartContextMenu.Attach(_grid);
             _grid.Options(cfg => cfg
-                .RowHeightMode(RowHeightMode.Fixed)
+                .RowHeightMode(RowHeightMode.MaxRowsInViewport)
                 .MaxVisibleRows(_options.VisibleRows)
                 .FixedColumns(1));
             // Column widths depend on the viewport, so every viewport change re-runs the tiling.
@@ -241,7 +236,7 @@ namespace Valrebex.WPF.Views.Suite.Showcase
             _options.VisibleCols = vc;
 
             var cfg = _grid.Model.Config;
-            cfg.RowHeightMode = RowHeightMode.Fixed;
+            cfg.RowHeightMode = RowHeightMode.MaxRowsInViewport;
             cfg.MaxVisibleRows = vr;
             cfg.FixedColumns = _grid.Model.ColumnCount > 0 ? 1 : 0;
 

@@ -65,13 +65,13 @@ namespace Valrebex.WPF.Views.Suite.Showcase
             AcqKeyFilterCoordinator.EnsureInitialized();
             // The current analyte name, used both for Current and as the fallback of an empty
             // Selected.
-            var preferred = AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName?.analyteName;
+            var preferred = AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName?.CompoundName;
             System.Collections.Generic.HashSet<string> selectedKeys = selection switch
             {
                 ShowcaseSelection.Selected =>
                     new System.Collections.Generic.HashSet<string>(
                         AnalyteQuantSelectionCoordinator.Current.SelectedCompoundNames
-                            .Select(k => k.analyteName)
+                            .Select(k => k.CompoundName)
                             .Where(n => !string.IsNullOrWhiteSpace(n)),
                         StringComparer.OrdinalIgnoreCase),
 
@@ -159,7 +159,7 @@ namespace Valrebex.WPF.Views.Suite.Showcase
             if (SampleBracketIndex.TryGetZeroBasedIndex(sample, out var index))
                 return index;
 
-            var preferred = AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName?.analyteName;
+            var preferred = AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName?.CompoundName;
             // With a current analyte, only its compound is tried; the break stops after the first
             // matching compound even when it has no bracket.
             foreach (var compound in sample.CompoundList)

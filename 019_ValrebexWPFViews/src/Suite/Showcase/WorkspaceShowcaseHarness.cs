@@ -1,11 +1,7 @@
 using Fast.Dock;
 using Fast.Flow;
-using Valrebex.Core.Models.Batch;
-using Valrebex.Core.Models.Sample;
-using Valrebex.Core.Models.Survey;
 using Valrebex.WPF.Views.Utilities.Configuration;
 using System.Windows;
-using Qs = Valrebex.Core.Models.Survey.QuantSurvey;
 
 namespace Valrebex.WPF.Views.Suite.Showcase
 {
@@ -26,5 +22,28 @@ namespace Valrebex.WPF.Views.Suite.Showcase
         Current,
         Selected,
         All
+    }
+
+    /// <summary>
+    /// Opens the showcase galleries from the workspace: analyte chromatograms or calibration curves,
+    /// as a matrix or as a flow, each in its own window owned by the workspace window.
+    /// </summary>
+    public static class WorkspaceShowcaseHarness
+    {
+        public static Window Open(ShowcaseKind kind, bool flow, Window? owner)
+        {
+            Window window = (kind, flow) switch
+            {
+                (ShowcaseKind.Signal, false) => new AnalyteIntegrationMatrixWindow(),
+                (ShowcaseKind.Signal, true) => new AnalyteFlowCellsWindow(),
+                (_, false) => new CalibrationShowcaseWindow("Calibration curves (matrix)", new ShowcaseMatrixView(ShowcaseKind.Calibration)),
+                _ => new CalibrationShowcaseWindow("Calibration curves (flow)", new ShowcaseFlowView(ShowcaseKind.Calibration)),
+            };
+            window.Owner = owner;
+            window.Show();
+            return window;
+        }
+
+        private sealed class CalibrationShowcaseWindow(string title, FrameworkElement content) : ShowcaseWindowBase(title, content);
     }
 }

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 
-namespace Valrebex.WPF.Views.ViewModels.Navigation;
+namespace Valrebex.WPF.Views.Utilities;
 
 /// <summary>
 /// Stores per-grid automatic navigation settings so menu toggles update live without

@@ -1,6 +1,6 @@
 using Valrebex.Core.Models.Method;
 
-namespace Valrebex.WPF.Views.ViewModels.Suite;
+namespace Valrebex.WPF.Views.Utilities;
 
 internal static class ItemViewFieldColorSupport
 {

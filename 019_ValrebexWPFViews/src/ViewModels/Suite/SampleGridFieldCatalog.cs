@@ -2,7 +2,6 @@ using Fast.Grid;
 
 using Valrebex.Core.Models.Run;
 using Valrebex.Core.Models.Method;
-using Valrebex.WPF.Views.ViewModels.Navigation;
 using Valrebex.WPF.Views.Suite;
 
 namespace Valrebex.WPF.Views.ViewModels.Suite;

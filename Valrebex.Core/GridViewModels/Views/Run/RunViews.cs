@@ -221,6 +221,7 @@ public sealed class ResponseView : ItemViewBase<Response>
     [Column("Cal type")] public CalibrationType? CalType => Item?.CalibrationType;
     [Column("Instrument")] public string Instrument => Item?.InstrumentName ?? string.Empty;
     [Column("Resid %"), Format("MaxRelativeResidual")] public double? ResidualPercent => Item is null ? null : Finite(Item.RelativeResidual);
+    [Column("Acc %"), Format("Accuracy")] public double? AccuracyPercent => Item is null ? null : Finite(Item.BackCalculatedConcentration / Item.Concentration * 100);
     [Column("Act conc"), Format("Concentration")] public double? ActualConcentration => Item is null ? null : Finite(Item.BackCalculatedConcentration);
     [Column("Dil"), Format("Dilution")] public double? Dilution => Item?.Dilution;
     [Column("Conc"), Format("Concentration")] public double? Concentration => Item is null ? null : Finite(Item.Concentration);
