@@ -30,7 +30,7 @@ internal sealed class AutoScrollManager
 
   public bool IsAutoScrolling => this._timer.IsEnabled;
 
-  public void Start(Viewport viewport, ConsumerInfo info, Action<ConsumerInfo> onAutoScrolled, bool triggerImmediately)
+  public void Start(Viewport viewport, ConsumerInfo info, Action<ConsumerInfo> onAutoScrolled, bool triggerImmediately = false)
   {
     DispatcherTimer timer = this._timer;
     if (timer.IsEnabled)

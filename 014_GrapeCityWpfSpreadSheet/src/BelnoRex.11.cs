@@ -255,7 +255,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             }
         }
 
-        internal void RefreshDataValidationLayer(bool tooltipOnly)
+        internal void RefreshDataValidationLayer(bool tooltipOnly = false)
         {
             if (ControlsCreated)
             {

@@ -299,7 +299,7 @@ namespace GrapeCity.Wpf.SpreadSheet
         /// </summary>
         internal void MoveNewRowAnchorColumn(Direction direction)
         {
-            var modelIndexModel = LayoutData.GetColumnLayoutModel(Spreadsheet.ViewportType.Cell);
+            var modelIndexModel = LayoutData.GetColumnLayoutModel(Views.Spreadsheet.ViewportType.Cell);
             int column = this._newRowAnchorColumn;
             int viewIndex;
             int row;
@@ -378,7 +378,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             {
                 newRowAnchorColumn--;
             }
-            var modelIndexModel = LayoutData.GetColumnLayoutModel(Spreadsheet.ViewportType.Cell);
+            var modelIndexModel = LayoutData.GetColumnLayoutModel(Views.Spreadsheet.ViewportType.Cell);
             var viewIndex = modelIndexModel.GetViewIndex(newRowAnchorColumn);
             // For a column with no view index, take the nearest visible column before it; if that
             // falls before the selection, wrap to Column2 or the visible column before it.

@@ -158,14 +158,9 @@ namespace GrapeCity.Wpf.SpreadSheet
 
         private ProcessingAction _processingAction;
         private bool _postponeShowActiveSheet;
-        private bool _allowModelessSelecting;
-        private Views.Spreadsheet.Adapters.SelectionAdapterBase _modelessAdapter;
-        private Dialogs.ModelessWindow _modelessWindow;
 
         internal bool? _formulaBarEnabled;
         private Views.Spreadsheet.FormulaSelectionFeature _formulaSelectionFeature;
-        private GrapeCity.Spreadsheet.Reference _tableResizingRange;
-        private GrapeCity.Spreadsheet.Table _resizingTable;
         private ShowScrollTip showScrollTip;
         private SpreadSkin _spreadSkin;
 
@@ -572,7 +567,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             return false;
         }
 
-        internal CellData GetNewRowCellData(int column, bool create)
+        internal CellData GetNewRowCellData(int column, bool create = false)
         {
             var worksheet = LayoutData.Worksheet;
             return GetNewRowCellData(column, create, ref _newRowData, worksheet);

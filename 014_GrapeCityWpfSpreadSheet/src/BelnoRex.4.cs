@@ -13,7 +13,6 @@ using GrapeCity.Spreadsheet.Chart.Series;
 using GrapeCity.Spreadsheet.Comments;
 using GrapeCity.Spreadsheet.Data;
 using GrapeCity.Spreadsheet.DocumentModel;
-using GrapeCity.Spreadsheet.DrawingObject;
 using GrapeCity.Spreadsheet.Ribbon;
 using GrapeCity.Wpf.SpreadSheet.Calc;
 using GrapeCity.Wpf.SpreadSheet.CellType;
@@ -21,7 +20,6 @@ using GrapeCity.Wpf.SpreadSheet.Commands;
 using GrapeCity.Wpf.SpreadSheet.Contextmenu;
 using GrapeCity.Wpf.SpreadSheet.Controls;
 using GrapeCity.Wpf.SpreadSheet.Events;
-using GrapeCity.Wpf.SpreadSheet.Fill;
 using GrapeCity.Wpf.SpreadSheet.Helpers;
 using GrapeCity.Wpf.SpreadSheet.Internal;
 using GrapeCity.Wpf.SpreadSheet.Interop;
@@ -30,17 +28,14 @@ using GrapeCity.Wpf.SpreadSheet.Ribbon;
 using GrapeCity.Wpf.SpreadSheet.Rules;
 using GrapeCity.Wpf.SpreadSheet.ShortcutKeys;
 using GrapeCity.Wpf.SpreadSheet.Slicer;
-using GrapeCity.Wpf.SpreadSheet.Style;
 using GrapeCity.Wpf.SpreadSheet.Undo;
 using GrapeCity.Wpf.SpreadSheet.Util;
 using GrapeCity.Wpf.SpreadSheet.ViewModel;
 using GrapeCity.Wpf.SpreadSheet.Views;
-using GrapeCity.Wpf.SpreadSheet.Views.Drawing;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet.Widgets;
 using GrapeCity.Util;
 using GrapeCity.Wpf.SpreadSheet.ClipboardCs;
-using GrapeCity.Wpf.SpreadSheet.Adorner;
 using GrapeCity.Wpf.SpreadSheet.UI;
 using GrapeCity.Spreadsheet.Data.ExternalCvs;
 using GrapeCity.Spreadsheet.PivotTables;
@@ -702,7 +697,7 @@ namespace GrapeCity.Wpf.SpreadSheet
     //モデル上の列を取得します
     internal int ModelEditingColumn { get; private set; }
 
-    internal void SetEditingControl(int viewRow, int viewColumn, CellTypeBase cellType, FrameworkElement editingControl)
+    internal void SetEditingControl(int viewRow, int viewColumn, CellTypeBase cellType, FrameworkElement editingControl = null)
     {
       if (editingControl != null)
       {
@@ -976,7 +971,7 @@ namespace GrapeCity.Wpf.SpreadSheet
       worksheet.LayoutManager.GetActivePane(out paneRow, out paneColumn);
     }
 
-    internal bool StartCellEditing(object parameter, Point? mousePos)
+    internal bool StartCellEditing(object parameter, Point? mousePos = null)
     {
       Worksheet sheet = this.ActiveSheet;
 

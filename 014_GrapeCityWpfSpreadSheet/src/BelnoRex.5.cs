@@ -16,8 +16,6 @@ using System.Windows.Media;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {
-    [DisplayName("Spreadsheet")]
-    [LicenseProvider(typeof(SpreadLicenseProvider))]
     public partial class BelnoRex : Control, GenericAdorner<ResizingLine>.IAdornerLayout, IBackgroundHoverManager
     {
         #region Methods
@@ -208,7 +206,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                     var columnLayoutModel = LayoutData.GetColumnLayoutModel(ViewportType.Cell);
                     var viewIndex = columnLayoutModel.GetViewIndex(activeSheetLayoutManager.GetPaneColumn(paneIndex));
                     var offsetPixel = activeSheetLayoutManager.GetScaledPaneOffsetX(paneIndex);
-                    var offset = offsetPixel;
+                    double offset = offsetPixel;
                     // viewIndex + 1 may equal Count. That index is passed on unchecked.
                     if (offsetPixel > columnLayoutModel.GetSize(viewIndex) / 2d && viewIndex < columnLayoutModel.Count)
                     {
@@ -249,7 +247,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                     var rowLayoutModel = LayoutData.GetRowLayoutModel(ViewportType.Cell);
                     var viewIndex = rowLayoutModel.GetViewIndex(activeSheetLayoutManager.GetPaneRow(paneIndex));
                     var offsetPixel = activeSheetLayoutManager.GetScaledPaneOffsetY(paneIndex);
-                    var offset = offsetPixel;
+                    double offset = offsetPixel;
                     if (offsetPixel > rowLayoutModel.GetSize(viewIndex) / 2d && viewIndex < rowLayoutModel.Count)
                     {
                         activeSheetLayoutManager.SetPaneRow(paneIndex, rowLayoutModel.GetModelIndex(viewIndex + 1));

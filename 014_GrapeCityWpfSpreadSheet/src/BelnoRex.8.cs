@@ -37,7 +37,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 		/// true if scrolled; otherwise false.
 		/// </returns>
         [EditorBrowsable(EditorBrowsableState.Never)]
-		public bool ScrollToCell(int paneRow, int paneColumn, int modelRow, int modelColumn, ScrollMode mode, bool keepOffsetX = false, bool keepOffsetY = false)
+		public bool ScrollToCell(int paneRow, int paneColumn, int modelRow, int modelColumn, ScrollMode mode = ScrollMode.Nearest, bool keepOffsetX = false, bool keepOffsetY = false)
 		{
 			var worksheet = ActiveSheet;
 			var isBindingData = worksheet.IsBindingData() && worksheet.DataManager.DataAllowAddNew &&

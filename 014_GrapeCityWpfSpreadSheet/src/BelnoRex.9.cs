@@ -58,6 +58,8 @@ using GrapeCity.Wpf.SpreadSheet.UI.Commands.FormulaCommands;
 using GrapeCity.Wpf.SpreadSheet.UI.Commands.SparkName;
 using GrapeCity.Wpf.SpreadSheet.UI.WpfCommands;
 using GrapeCity.CalcEngine;
+using CellReference = GrapeCity.Spreadsheet.CellReference;
+using Reference = GrapeCity.Spreadsheet.Reference;
 
 namespace GrapeCity.Wpf.SpreadSheet;
 

@@ -7,7 +7,8 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using GrapeCity.CalcEngine;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using Expression = GrapeCity.CalcEngine.Expression;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {

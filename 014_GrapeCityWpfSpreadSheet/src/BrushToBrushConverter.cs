@@ -42,6 +42,7 @@ using GrapeCity.Windows.DataVisualization;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation;
 using GrapeCity.Windows.Interactions;
+using GradientStop = System.Windows.Media.GradientStop;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {

@@ -15,16 +15,13 @@ using GrapeCity.Spreadsheet.Drawing;
 using GrapeCity.Spreadsheet.Number;
 using GrapeCity.Spreadsheet.PivotTables;
 using GrapeCity.Wpf.SpreadSheet.Dialogs;
-using GrapeCity.Wpf.SpreadSheet.Drawing;
-using GrapeCity.Wpf.SpreadSheet.Drawing.ShapeNodes;
-using GrapeCity.Wpf.SpreadSheet.Drawing.ShapeNodes.Picture;
-using GrapeCity.Wpf.SpreadSheet.Drawing.ShapeTypes;
 using GrapeCity.Wpf.SpreadSheet.UI;
 using GrapeCity.Wpf.SpreadSheet.UI.Commands;
 using GrapeCity.Wpf.SpreadSheet.UI.Events;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet;
 using SpreadCommand = GrapeCity.Wpf.SpreadSheet.UI.Commands.SpreadCommand;
+using Constants = GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.Constants;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {
@@ -290,19 +287,19 @@ namespace GrapeCity.Wpf.SpreadSheet
                     {
                         case SortOn.CellColor:
                             if (sort != null)
-                                cmd = new RangeSortCommand(sort, sortRelativeColumnIndex, format.Fill, sortCellColor: true);
+                                cmd = new RangeSortCommand(sort, sortRelativeColumnIndex, format.Fill);
                             else
                                 cmd = new RangeSortCommand(worksheet, range, sortRelativeColumnIndex, format.Fill);
                             break;
                         case SortOn.FontColor:
                             if (sort != null)
-                                cmd = new RangeSortCommand(sort, sortRelativeColumnIndex, format.Font.Color, sortCellColor: true);
+                                cmd = new RangeSortCommand(sort, sortRelativeColumnIndex, format.Font.Color);
                             else
                                 cmd = new RangeSortCommand(worksheet, range, sortRelativeColumnIndex, format.Font.Color);
                             break;
                         case SortOn.CellIcon:
                             if (sort != null)
-                                cmd = new RangeSortCommand(sort, sortRelativeColumnIndex, activeCellformat.Icon, sortCellColor: true);
+                                cmd = new RangeSortCommand(sort, sortRelativeColumnIndex, activeCellformat.Icon);
                             else
                                 cmd = new RangeSortCommand(worksheet, range, sortRelativeColumnIndex, activeCellformat.Icon);
                             break;
@@ -379,8 +376,8 @@ namespace GrapeCity.Wpf.SpreadSheet
                     : col - range.Column;
                 command = new RangeFilterCommand(autoFilter, sheet, range,
                     field,
-                    condition: val,
-                    op: op);
+                    criteria1: val,
+                    autoFilterOperator: op, criteria2: null);
             }
             else
             {

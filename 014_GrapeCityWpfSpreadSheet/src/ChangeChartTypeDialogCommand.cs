@@ -6,7 +6,6 @@ using GrapeCity.Spreadsheet.Chart;
 using GrapeCity.Spreadsheet.Data;
 using GrapeCity.Spreadsheet.Drawing;
 using GrapeCity.Wpf.SpreadSheet.Commands;
-using GrapeCity.Wpf.SpreadSheet.Drawing;
 using GrapeCity.Wpf.SpreadSheet.UI.Commands;
 using GrapeCity.Wpf.SpreadSheet.UI.Commands.SpreadFormulaCommands;
 using GrapeCity.Wpf.SpreadSheet.MessageSet;

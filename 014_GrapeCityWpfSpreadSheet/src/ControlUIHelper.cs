@@ -11,6 +11,7 @@ using GrapeCity.Windows.Interactions.Interactors;
 using GrapeCity.Windows.Interaction;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Windows.Media.TextFormatting;
+using Style = System.Windows.Style;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {
@@ -135,7 +136,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             }
         }
 
-        internal static void SetEditorSettings(PaintingContext paintingContext, RichTextEditor rtb, ref StyleFormat styleFormat, bool scaleFont, DisplayValueStyle displayValueStyle)
+        internal static void SetEditorSettings(PaintingContext paintingContext, RichTextEditor rtb, ref StyleFormat styleFormat, bool scaleFont = false, DisplayValueStyle displayStyle = default)
         {
             var fontInfo = styleFormat.Font;
             rtb.Underline = fontInfo.Underline;
@@ -154,11 +155,11 @@ namespace GrapeCity.Wpf.SpreadSheet
                 // are right-aligned, and everything else is left-aligned.
                 case GrapeCity.Spreadsheet.HorizontalAlignment.General:
                     {
-                        if (displayValueStyle == DisplayValueStyle.LogicalValue)
+                        if (displayStyle == DisplayValueStyle.LogicalValue)
                         {
                             rtb.Document.TextAlignment = TextAlignment.Center;
                         }
-                        else if (displayValueStyle == DisplayValueStyle.GeneralNumeric)
+                        else if (displayStyle == DisplayValueStyle.GeneralNumeric)
                         {
                             rtb.Document.TextAlignment = TextAlignment.Right;
                         }

@@ -9,9 +9,10 @@ using GrapeCity.Spreadsheet.Commands;
 using GrapeCity.Spreadsheet.Localization;
 using GrapeCity.Wpf.SpreadSheet;
 using GrapeCity.Wpf.SpreadSheet.Controls;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 using GrapeCity.Wpf.SpreadSheet.Views;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet;
+using Constants = GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.Constants;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {

@@ -4,6 +4,7 @@ using System.Windows.Media;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet.Core;
 using Color = System.Windows.Media.Color;
+using GradientStop = System.Windows.Media.GradientStop;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {

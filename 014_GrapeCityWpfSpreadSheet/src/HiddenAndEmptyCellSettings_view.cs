@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GrapeCity.Wpf.SpreadSheet.UI;
 using GrapeCity.Wpf.SpreadSheet.Dialogs;
-using GrapeCity.Wpf.SpreadSheet.Command;
 
 using GrapeCity.Spreadsheet.Charts;
 using GrapeCity.Spreadsheet;

@@ -57,7 +57,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             this.sortOrientation = sortOrientation;
         }
 
-        public RangeSortCommand(Sort sort, int sortIndex, Fill fill, SortOrder sortOrder, bool replace = true, SortOrientation sortOrientation = SortOrientation.Row)
+        public RangeSortCommand(Sort sort, int sortIndex, Fill fill, SortOrder sortOrder = SortOrder.Ascending, bool replace = true, SortOrientation sortOrientation = SortOrientation.Row)
             : this()
         {
             _worksheet = sort.Worksheet;
@@ -71,7 +71,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             this.sortOrientation = sortOrientation;
         }
 
-        public RangeSortCommand(Sort sort, int sortIndex, Color color, SortOrder sortOrder, bool replace = true, SortOrientation sortOrientation = SortOrientation.Row)
+        public RangeSortCommand(Sort sort, int sortIndex, Color color, SortOrder sortOrder = SortOrder.Ascending, bool replace = true, SortOrientation sortOrientation = SortOrientation.Row)
             : this()
         {
             _worksheet = sort.Worksheet;
@@ -85,7 +85,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             this.sortOrientation = sortOrientation;
         }
 
-        public RangeSortCommand(Sort sort, int sortIndex, CfIcon cfIcon, SortOrder sortOrder, bool replace = true, SortOrientation sortOrientation = SortOrientation.Row)
+        public RangeSortCommand(Sort sort, int sortIndex, CfIcon cfIcon, SortOrder sortOrder = SortOrder.Ascending, bool replace = true, SortOrientation sortOrientation = SortOrientation.Row)
             : this()
         {
             _worksheet = sort.Worksheet;
@@ -115,7 +115,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             this.sortOrientation = sortOrientation;
         }
 
-        public RangeSortCommand(Worksheet worksheet, Reference range, int sortIndex, Fill fill, SortOrder sortOrder, SortOrientation sortOrientation = SortOrientation.Row)
+        public RangeSortCommand(Worksheet worksheet, Reference range, int sortIndex, Fill fill, SortOrder sortOrder = SortOrder.Ascending, SortOrientation sortOrientation = SortOrientation.Row)
             : this()
         {
             _worksheet = worksheet;
@@ -128,7 +128,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             this.sortOrientation = sortOrientation;
         }
 
-        public RangeSortCommand(Worksheet worksheet, Reference range, int sortIndex, Color color, SortOrder sortOrder, SortOrientation sortOrientation = SortOrientation.Row)
+        public RangeSortCommand(Worksheet worksheet, Reference range, int sortIndex, Color color, SortOrder sortOrder = SortOrder.Ascending, SortOrientation sortOrientation = SortOrientation.Row)
             : this()
         {
             _worksheet = worksheet;
@@ -141,7 +141,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             this.sortOrientation = sortOrientation;
         }
 
-        public RangeSortCommand(Worksheet worksheet, Reference range, int sortIndex, CfIcon cfIcon, SortOrder sortOrder, SortOrientation sortOrientation = SortOrientation.Row)
+        public RangeSortCommand(Worksheet worksheet, Reference range, int sortIndex, CfIcon cfIcon, SortOrder sortOrder = SortOrder.Ascending, SortOrientation sortOrientation = SortOrientation.Row)
             : this()
         {
             _worksheet = worksheet;

@@ -5,6 +5,8 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Markup;
 using Color = System.Windows.Media.Color;
+using GradientStop = System.Windows.Media.GradientStop;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 
 namespace GrapeCity.Wpf.SpreadSheet

@@ -122,7 +122,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             get
             {
                 if (IsAttached)
-                    return _sortField.Key;
+                    return _worksheet.Sort.Orientation == SortOrientation.TopToBottom ? _sortField.Key.Column - _worksheet.Sort.Range.Column : _sortField.Key.Row - _worksheet.Sort.Range.Row;
                 return _key;
             }
             set

@@ -10,6 +10,7 @@ using GrapeCity.Spreadsheet.Drawing;
 using GrapeCity.Spreadsheet.UI;
 using GrapeCity.Wpf.SpreadSheet.Controls;
 using GrapeCity.Wpf.SpreadSheet.Utilities;
+using Style = System.Windows.Style;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {

@@ -10,6 +10,7 @@ using System.Diagnostics.CodeAnalysis;
 using GrapeCity.Wpf.SpreadSheet.Controls.Layout;
 using GrapeCity.Wpf.SpreadSheet.Data;
 using GrapeCity.Wpf.SpreadSheet.Calculation.Evaluator.Excel;
+using Color = System.Windows.Media.Color;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {

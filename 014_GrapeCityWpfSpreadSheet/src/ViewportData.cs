@@ -8,6 +8,7 @@ using GrapeCity.Spreadsheet.UI;
 using GrapeCity.Wpf.SpreadSheet.UI;
 using GrapeCity.Wpf.SpreadSheet.Views;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet;
+using ViewportType = GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.ViewportType;
 #endregion
 
 namespace GrapeCity.Wpf.SpreadSheet

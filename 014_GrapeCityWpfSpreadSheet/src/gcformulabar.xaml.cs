@@ -5,7 +5,7 @@ using GrapeCity.Spreadsheet.UI;
 using GrapeCity.Wpf.SpreadSheet.CellType;
 using GrapeCity.Wpf.SpreadSheet.UI;
 using GrapeCity.Wpf.SpreadSheet.UI.Commands;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 using GrapeCity.Wpf.SpreadSheet.Views;
 using System;
 using System.ComponentModel;
@@ -17,6 +17,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
+using Border = System.Windows.Controls.Border;
+using Color = System.Windows.Media.Color;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {

@@ -17,7 +17,8 @@ using GrapeCity.Spreadsheet.IO.Exchangeable;
 using GrapeCity.Spreadsheet.IO.OpenXml;
 using GrapeCity.Spreadsheet.CalcEngine;
 using GrapeCity.Wpf.SpreadSheet.UI;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using IFormatter = GrapeCity.Spreadsheet.IFormatter;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType
 {

@@ -53,7 +53,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
             return format.GetFormatter(owner, culture);
         }
 
-        protected internal override Commands.Command GetEditingCommand(Worksheet worksheet, int row, int column, bool arrayFormula, CellData cellData, FrameworkElement editor)
+        protected internal override Spreadsheet.Commands.Command GetEditingCommand(Worksheet worksheet, int row, int column, bool arrayFormula, CellData cellData, FrameworkElement editor)
         {
             var result = base.GetEditingCommand(worksheet, row, column, arrayFormula, cellData, editor);
             return result;

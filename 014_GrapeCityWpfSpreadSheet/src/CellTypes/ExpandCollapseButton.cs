@@ -5,6 +5,7 @@ using System.Windows.Media;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.PivotTables;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters;
+using Color = System.Windows.Media.Color;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellTypes
 {

@@ -19,6 +19,9 @@ using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet;
 using Font = GrapeCity.Spreadsheet.Font;
 using PivotCellType = GrapeCity.Spreadsheet.API.PivotTables.PivotCellType;
 using PivotTableHelper = GrapeCity.Spreadsheet.PivotTables.PivotTableHelper;
+using Style = System.Windows.Style;
+using Color = System.Windows.Media.Color;
+using Border = System.Windows.Controls.Border;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellTypes
 {

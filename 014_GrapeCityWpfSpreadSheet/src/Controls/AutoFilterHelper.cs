@@ -10,6 +10,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using UI = GrapeCity.Wpf.SpreadSheet.UI;
 using Color = GrapeCity.Spreadsheet.Color;
+using Border = System.Windows.Controls.Border;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
 
 namespace GrapeCity.Wpf.SpreadSheet.Controls
 {

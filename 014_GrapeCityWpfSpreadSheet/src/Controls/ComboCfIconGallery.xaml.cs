@@ -1,13 +1,14 @@
 using GrapeCity.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet.Dialogs;
 using GrapeCity.Wpf.SpreadSheet.UI;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Color = System.Windows.Media.Color;
+using ConditionalFormatting = GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.ConditionalFormatting;
 
 namespace GrapeCity.Wpf.SpreadSheet.Controls
 {

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
+using Color = System.Windows.Media.Color;
 
 namespace GrapeCity.Wpf.SpreadSheet.Controls;
 

@@ -6,6 +6,7 @@ using System.Windows.Shapes;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters;
+using Color = System.Windows.Media.Color;
 
 namespace GrapeCity.Wpf.SpreadSheet.Controls
 {

@@ -3,6 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GrapeCity.Spreadsheet;
+using HorizontalAlignment = GrapeCity.Spreadsheet.HorizontalAlignment;
+using VerticalAlignment = GrapeCity.Spreadsheet.VerticalAlignment;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {
@@ -77,14 +79,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             // alignment, and with a horizontal alignment other than fill, justify or distributed.
             // A mixed wrap state (null) counts as not wrapped.
             bool isAblestatus = (!isChkWrap &&
-                (v == VerticalAlignment.Top || v == VerticalAlignment.Center ||
-                    v == VerticalAlignment.Bottom) &&
+                (v == Spreadsheet.VerticalAlignment.Top || v == Spreadsheet.VerticalAlignment.Center ||
+                    v == Spreadsheet.VerticalAlignment.Bottom) &&
                     (
-                        h == HorizontalAlignment.General ||
-                        h == HorizontalAlignment.Left ||
-                        h == HorizontalAlignment.Center ||
-                        h == HorizontalAlignment.Right ||
-                        h == HorizontalAlignment.CenterAcrossSelection)
+                        h == Spreadsheet.HorizontalAlignment.General ||
+                        h == Spreadsheet.HorizontalAlignment.Left ||
+                        h == Spreadsheet.HorizontalAlignment.Center ||
+                        h == Spreadsheet.HorizontalAlignment.Right ||
+                        h == Spreadsheet.HorizontalAlignment.CenterAcrossSelection)
                     );
             chkShrikToFit.IsEnabled = isAblestatus;
         }
@@ -97,8 +99,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             // vertical alignment; otherwise it needs left, right or distributed horizontal
             // alignment. Any other combination clears the indent in the box and in the style.
             bool isTextrotation = textRotationControl.Value == 0 ?
-                        (textRotationControl.IsVIndent && (v == VerticalAlignment.Top || v == VerticalAlignment.Bottom || v == VerticalAlignment.Distributed)) ||
-                         (!textRotationControl.IsVIndent && (h == HorizontalAlignment.Left || h == HorizontalAlignment.Right || h == HorizontalAlignment.Distributed)) : false;
+                        (textRotationControl.IsVIndent && (v == Spreadsheet.VerticalAlignment.Top || v == Spreadsheet.VerticalAlignment.Bottom || v == Spreadsheet.VerticalAlignment.Distributed)) ||
+                         (!textRotationControl.IsVIndent && (h == Spreadsheet.HorizontalAlignment.Left || h == Spreadsheet.HorizontalAlignment.Right || h == Spreadsheet.HorizontalAlignment.Distributed)) : false;
             // With no horizontal choice loaded (index -1) the indent box keeps its unset value, so
             // a mixed selection is not turned into an explicit indent of 0.
             if (!isTextrotation && hAlignComboBox.SelectedIndex != -1)
@@ -309,29 +311,29 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         {
             switch (index)
             {
-                case 0: return HorizontalAlignment.General;
-                case 1: return HorizontalAlignment.Left;
-                case 2: return HorizontalAlignment.Center;
-                case 3: return HorizontalAlignment.Right;
-                case 4: return HorizontalAlignment.Fill;
-                case 5: return HorizontalAlignment.Justify;
-                case 6: return HorizontalAlignment.CenterAcrossSelection;
-                case 7: return HorizontalAlignment.Distributed;
-                default: return HorizontalAlignment.General;
+                case 0: return Spreadsheet.HorizontalAlignment.General;
+                case 1: return Spreadsheet.HorizontalAlignment.Left;
+                case 2: return Spreadsheet.HorizontalAlignment.Center;
+                case 3: return Spreadsheet.HorizontalAlignment.Right;
+                case 4: return Spreadsheet.HorizontalAlignment.Fill;
+                case 5: return Spreadsheet.HorizontalAlignment.Justify;
+                case 6: return Spreadsheet.HorizontalAlignment.CenterAcrossSelection;
+                case 7: return Spreadsheet.HorizontalAlignment.Distributed;
+                default: return Spreadsheet.HorizontalAlignment.General;
             }
         }
         private int HorizontalAlignment2Int(HorizontalAlignment horizontalAlignment)
         {
             switch (horizontalAlignment)
             {
-                case HorizontalAlignment.General: return 0;
-                case HorizontalAlignment.Left: return 1;
-                case HorizontalAlignment.Center: return 2;
-                case HorizontalAlignment.Right: return 3;
-                case HorizontalAlignment.Fill: return 4;
-                case HorizontalAlignment.Justify: return 5;
-                case HorizontalAlignment.CenterAcrossSelection: return 6;
-                case HorizontalAlignment.Distributed: return 7; default: return 0;
+                case Spreadsheet.HorizontalAlignment.General: return 0;
+                case Spreadsheet.HorizontalAlignment.Left: return 1;
+                case Spreadsheet.HorizontalAlignment.Center: return 2;
+                case Spreadsheet.HorizontalAlignment.Right: return 3;
+                case Spreadsheet.HorizontalAlignment.Fill: return 4;
+                case Spreadsheet.HorizontalAlignment.Justify: return 5;
+                case Spreadsheet.HorizontalAlignment.CenterAcrossSelection: return 6;
+                case Spreadsheet.HorizontalAlignment.Distributed: return 7; default: return 0;
             }
         }
 
@@ -343,12 +345,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         {
             switch (index)
             {
-                case 0: return VerticalAlignment.Top;
-                case 1: return VerticalAlignment.Center;
-                case 2: return VerticalAlignment.Bottom;
-                case 3: return VerticalAlignment.Justify;
-                case 4: return VerticalAlignment.Distributed;
-                default: return VerticalAlignment.Bottom;
+                case 0: return Spreadsheet.VerticalAlignment.Top;
+                case 1: return Spreadsheet.VerticalAlignment.Center;
+                case 2: return Spreadsheet.VerticalAlignment.Bottom;
+                case 3: return Spreadsheet.VerticalAlignment.Justify;
+                case 4: return Spreadsheet.VerticalAlignment.Distributed;
+                default: return Spreadsheet.VerticalAlignment.Bottom;
             }
         }
 
@@ -356,11 +358,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         {
             switch (verticalAlignment)
             {
-                case VerticalAlignment.Top: return 0;
-                case VerticalAlignment.Center: return 1;
-                case VerticalAlignment.Bottom: return 2;
-                case VerticalAlignment.Justify: return 3;
-                case VerticalAlignment.Distributed: return 4;
+                case Spreadsheet.VerticalAlignment.Top: return 0;
+                case Spreadsheet.VerticalAlignment.Center: return 1;
+                case Spreadsheet.VerticalAlignment.Bottom: return 2;
+                case Spreadsheet.VerticalAlignment.Justify: return 3;
+                case Spreadsheet.VerticalAlignment.Distributed: return 4;
                 default: return 0;
             }
         }
@@ -377,11 +379,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             {
                 switch (halign)
                 {
-                    case HorizontalAlignment.Center:
-                    case HorizontalAlignment.CenterAcrossSelection:
-                    case HorizontalAlignment.Fill:
-                    case HorizontalAlignment.General:
-                    case HorizontalAlignment.Justify:
+                    case Spreadsheet.HorizontalAlignment.Center:
+                    case Spreadsheet.HorizontalAlignment.CenterAcrossSelection:
+                    case Spreadsheet.HorizontalAlignment.Fill:
+                    case Spreadsheet.HorizontalAlignment.General:
+                    case Spreadsheet.HorizontalAlignment.Justify:
                         {
                             if (hAlignComboBox.SelectedIndex != -1)
                             {
@@ -395,7 +397,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 
             // Fill and center across selection take no rotation, so stacked text is switched off,
             // the dial is disabled, and the angle is reset to 0 in both the control and the style.
-            if (halign == HorizontalAlignment.CenterAcrossSelection || halign == HorizontalAlignment.Fill)
+            if (halign == Spreadsheet.HorizontalAlignment.CenterAcrossSelection || halign == Spreadsheet.HorizontalAlignment.Fill)
             {
                 textRotationControl.IsVIndent = false;
                 textRotationControl.IsEnabled = false;
@@ -598,7 +600,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 this.CellStyleInfo.TextIndent = (int)(indentBox.Value??0);
 
             var hal = ToHorizontalAlignment(hAlignComboBox.SelectedIndex);
-            if (hal == HorizontalAlignment.CenterAcrossSelection || hal == HorizontalAlignment.Fill)
+            if (hal == Spreadsheet.HorizontalAlignment.CenterAcrossSelection || hal == Spreadsheet.HorizontalAlignment.Fill)
             {
                 textRotationControl.IsEnabled = false;
             }

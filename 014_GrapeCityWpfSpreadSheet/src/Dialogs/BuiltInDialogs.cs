@@ -21,6 +21,7 @@ using System.Printing;
 using GrapeCity.Wpf.SpreadSheet.UI.SparklineImpl;
 using GrapeCity.Wpf.SpreadSheet.UI.Localizations;
 using GrapeCity.Spreadsheet.Drawing;
+using PivotTableHelper = GrapeCity.Spreadsheet.PivotTables.PivotTableHelper;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {

@@ -140,7 +140,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                             // applies is carried in textOperator, not in the condition type.
                             var ruledata = new CellValueRuleData(FormatConditionType.CellValue_text)
                             {
-                                textOperator = cfRule.Operator,
+                                textOperator = (ContainsOperator)cfRule.Operator,
                                 _value1 = FormatConditionalHelper.GetFormula(worksheet, referenes, cfRule, 0),
                             };
                             ruledata.Format = GetStyleFormat(cfRule.Formatting);

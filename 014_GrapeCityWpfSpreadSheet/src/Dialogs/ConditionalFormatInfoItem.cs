@@ -1,10 +1,10 @@
 using GrapeCity.CalcEngine;
 using GrapeCity.Spreadsheet;
-using GrapeCity.Spreadsheet.CalculationEngine;
 using GrapeCity.Spreadsheet.IO.OpenXml;
 using System;
 using System.Linq;
 using System.Text;
+using CellReference = GrapeCity.CalcEngine.CellReference;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {

@@ -3,6 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 using GrapeCity.Spreadsheet;
+using Color = System.Windows.Media.Color;
+using GradientStop = System.Windows.Media.GradientStop;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {

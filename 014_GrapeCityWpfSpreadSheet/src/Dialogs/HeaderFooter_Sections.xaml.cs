@@ -16,6 +16,7 @@ using GrapeCity.Spreadsheet.IO.OpenXml;
 using GrapeCity.Spreadsheet.Localization;
 using GrapeCity.Spreadsheet.Printing;
 using GrapeCity.Wpf.SpreadSheet.UI;
+using FontStyle = System.Windows.FontStyle;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {
@@ -1451,7 +1452,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                     string.IsNullOrEmpty(rcode) ? null : "&R", rcode) : null;
                 // The parser turns the codes into paragraphs of formatted runs, one for each
                 // section.
-                EditHeaderFooterParser editHeaderFooterParser = new EditHeaderFooterParser(_spread.Workbook, expresion);
+                EditHeaderFooterParser editHeaderFooterParser = new EditHeaderFooterParser((Workbook)_spread.Workbook, expresion);
                 editHeaderFooterParser.ParseSection(HeaderFooterParser.Section.All);
 
                 Paragraph leftRenderPara = editHeaderFooterParser.LeftRenderElement;

@@ -11,6 +11,8 @@ using System.Windows.Media.Animation;
 using GrapeCity.Spreadsheet.Commands;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet;
+using VerticalAlignment = System.Windows.VerticalAlignment;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {

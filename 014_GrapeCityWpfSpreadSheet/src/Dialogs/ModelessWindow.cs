@@ -8,7 +8,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using GrapeCity.Wpf.SpreadSheet.Controls;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 using GrapeCity.Wpf.SpreadSheet.UI;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters;
@@ -800,7 +800,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 
         internal override void AttachFormulaControlEvents()
         {
-            this.AttachFormulaControlEvents(this.DialogControl);
+            this.AttachFormulaControlEvents((DependencyObject)this.DialogControl);
             // While no box is attached, the spreadsheet's window is disabled and any activation of
             // it brings this dialog forward.
             if(this._window!=null && this.attachModless == false)

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows;
 using GrapeCity.Spreadsheet;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 
 using Color = GrapeCity.Spreadsheet.Color;
 using Colors = System.Windows.Media.Colors;

@@ -11,6 +11,9 @@ using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.Printing;
 using GrapeCity.Wpf.SpreadSheet.Printing;
 using GrapeCity.Wpf.SpreadSheet.UI;
+using Border = System.Windows.Controls.Border;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {
@@ -310,7 +313,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             var cboItem = new ComboBoxItem();
             var code = "&L&D,&T,&F,&A,&Z";
             PrintPage sheet = new PrintPage(0, spread.ActiveSheet.PageSetup);
-            DisplayHeaderFooterParser display = new DisplayHeaderFooterParser(_spread.Workbook, code, true, sheet);
+            DisplayHeaderFooterParser display = new DisplayHeaderFooterParser((Workbook)_spread.Workbook, code, true, sheet);
             display.ParseSection(HeaderFooterParser.Section.Left);
             if (display.LeftRenderElement != null && (display.LeftRenderElement.Inlines.Count > 0))
             {
@@ -461,14 +464,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 
                         var code = GetFormatCode(leftText, centerText, rightText);
 
-                        RenderHeaderFooter(_spread.Workbook, code, isHeader, out var leftTextBlock, out var centerTextBlock, out var rightTextBlock, _loadDate, _loadTime);
+                        RenderHeaderFooter((Workbook)_spread.Workbook, code, isHeader, out var leftTextBlock, out var centerTextBlock, out var rightTextBlock, _loadDate, _loadTime);
                         AddPreviewTextBlocks(leftTextBlock, centerTextBlock, rightTextBlock, isHeader);
                         return;
                     }
                     else
                     {
                         var headerCode = comboItem.ContentStringFormat;
-                        RenderHeaderFooter(_spread.Workbook, headerCode, isHeader, out var leftTextBlock, out var centerTextBlock, out var rightTextBlock, _loadDate, _loadTime);
+                        RenderHeaderFooter((Workbook)_spread.Workbook, headerCode, isHeader, out var leftTextBlock, out var centerTextBlock, out var rightTextBlock, _loadDate, _loadTime);
                         AddPreviewTextBlocks(leftTextBlock, centerTextBlock, rightTextBlock, isHeader);
                     }
                 }
@@ -680,7 +683,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 
             // This first render, without the pages mark, produces the blocks that go into the
             // preview panels.
-            RenderHeaderFooter(_spread.Workbook, code, isHeader, out var leftTextBlock, out var centerTextBlock, out var rightTextBlock, date, time);
+            RenderHeaderFooter((Workbook)_spread.Workbook, code, isHeader, out var leftTextBlock, out var centerTextBlock, out var rightTextBlock, date, time);
             leftText = centerText = rightText = string.Empty;
             AddPreviewTextBlocks(leftTextBlock, centerTextBlock, rightTextBlock, isHeader);
 
@@ -688,7 +691,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             // flattened into combo text. The preview blocks cannot be reused for this, because
             // AddPreviewTextBlocks has already parented them in a panel, and a custom item's Tag
             // keeps the first set.
-            RenderHeaderFooter(_spread.Workbook, code, isHeader, out var leftTextBlock1, out var centerTextBlock1, out var rightTextBlock1, date, time, true);
+            RenderHeaderFooter((Workbook)_spread.Workbook, code, isHeader, out var leftTextBlock1, out var centerTextBlock1, out var rightTextBlock1, date, time, true);
             if (leftTextBlock1 != null)
             {
                 leftText = GetHeaderFooterComboText(leftTextBlock1);

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using GrapeCity.Spreadsheet.Printing;
 using GrapeCity.Wpf.SpreadSheet.Controls;
 using GrapeCity.Wpf.SpreadSheet.UI;
+using PageOrientation = GrapeCity.Spreadsheet.Printing.PageOrientation;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {

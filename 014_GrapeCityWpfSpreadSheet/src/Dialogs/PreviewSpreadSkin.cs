@@ -10,7 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using GrapeCity.Spreadsheet;
-using GrapeCity.Spreadsheet.Charts.ChartCommand;
+using static GrapeCity.Spreadsheet.Charts.ChartCommand;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {

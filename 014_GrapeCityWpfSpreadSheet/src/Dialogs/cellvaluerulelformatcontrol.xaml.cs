@@ -17,7 +17,7 @@ using WpfComboBox = System.Windows.Controls.ComboBox;
 using WpfDataGrid = System.Windows.Controls.DataGrid;
 
 using ResourceManager = GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.ConditionalFormatting;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 {

@@ -151,7 +151,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Helpers
             return result;
         }
 
-        public static BitmapSource GetGrayscaleImage(BitmapSource bitmap, bool monochrome)
+        public static BitmapSource GetGrayscaleImage(BitmapSource bitmap, bool monochrome = false)
         {
             var image = new FormatConvertedBitmap();
             image.BeginInit();

@@ -14,6 +14,9 @@ using System.Windows.Media;
 using GrapeCity.Wpf.SpreadSheet.Interaction.Hyperlinks;
 using GrapeCity.Wpf.SpreadSheet.Actions;
 using GrapeCity.Wpf.SpreadSheet.Interaction;
+using ViewportType = GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.ViewportType;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 
 namespace GrapeCity.Wpf.SpreadSheet.Printing

@@ -16,6 +16,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Printing
     using HorizontalAlignment = GrapeCity.Spreadsheet.HorizontalAlignment;
     using GrapeCity.Wpf.SpreadSheet.UI;
     using GrapeCity.Wpf.SpreadSheet.Controls.Sheet;
+    using ViewportType = GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.ViewportType;
 
     internal sealed class WorksheetPaginator
     {

@@ -7,6 +7,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using GrapeCity.Drawing;
 using GrapeCity.Wpf.SpreadSheet.UI;
+using Rect = System.Windows.Rect;
 
 namespace GrapeCity.Wpf.SpreadSheet.Shapes
 {

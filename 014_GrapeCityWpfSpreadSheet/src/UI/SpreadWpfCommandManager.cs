@@ -47,7 +47,7 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
 				{
 					// With no selection to restore, only a change to cell properties needs the
 					// data validation layer redrawn.
-					if (0 != (ret.ActionCategory & ActionCategory.CellProperty))
+					if (0 != (ret.ActionCategory & GrapeCity.Spreadsheet.UI.ActionCategory.CellProperty))
 						spread.RefreshDataValidationLayer(false);
 				}
 			}

@@ -109,7 +109,7 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
 					{
 						// Only icon sets before Inds_3TrafficLights2_2 get extra width for the
 						// icon, scaled back from the zoom.
-						if (cfResult.Icon.IconSet < IconSet.Inds_3TrafficLights2_2)
+						if ((IconSet)cfResult.Icon.IconSet < IconSet.Inds_3TrafficLights2_2)
 						{
 							var size = _fittingContext.Spread.SharedObjects.GetCfIconWidth(_fittingContext, cfResult.Format.Font.Size, true) / _fittingContext.ZoomScale;
 							px += (int)Math.Ceiling(size);

@@ -17,6 +17,8 @@ using System.Windows.Media.TextFormatting;
 using CellOverflow = GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.CellOverflow;
 using HorizontalAlignment = GrapeCity.Spreadsheet.HorizontalAlignment;
 using VerticalAlignment = GrapeCity.Spreadsheet.VerticalAlignment;
+using Color = GrapeCity.Spreadsheet.Color;
+using Border = GrapeCity.Spreadsheet.Border;
 
 namespace GrapeCity.Wpf.SpreadSheet.Controls.Sheet
 {

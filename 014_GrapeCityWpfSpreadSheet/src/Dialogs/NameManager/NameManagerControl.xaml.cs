@@ -26,6 +26,7 @@ using IName = GrapeCity.Spreadsheet.IName;
 using ReferenceStyle = GrapeCity.Spreadsheet.ReferenceStyle;
 using FilterOptions = GrapeCity.Spreadsheet.FilterOptions;
 using FilterScopes = GrapeCity.Spreadsheet.FilterScopes;
+using Expression = GrapeCity.CalcEngine.Expression;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs.NameManager
 {

@@ -10,6 +10,8 @@ using GrapeCity.Spreadsheet.UI;
 using GrapeCity.Wpf.SpreadSheet.Controls;
 using GrapeCity.Wpf.SpreadSheet.UI;
 using ValueType = GrapeCity.CalcEngine.ValueType;
+using Expression = GrapeCity.CalcEngine.Expression;
+using CellReference = GrapeCity.Spreadsheet.CellReference;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
 {

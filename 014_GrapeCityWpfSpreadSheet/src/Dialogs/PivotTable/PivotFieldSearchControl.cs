@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GrapeCity.Wpf.SpreadSheet.Controls;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
 {
@@ -207,10 +207,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
             base.OnApplyTemplate();
             _searchTextBox = GetTemplateChild("SearchTextBox") as SearchTextBox;
             _searchTextBox.SearchTypeVisibility = Visibility.Collapsed;
-            _searchTextBox.WatermarkText = FilterContextMenu.GetString("ContextMenuTree.Search");
+            _searchTextBox.WatermarkText = UI.ResourceManagers.FilterContextMenu.GetString("ContextMenuTree.Search");
             _notMatchControl = GetTemplateChild("NotMatchControl") as Border;
             _txtNotMatch = GetTemplateChild("NotMatch") as Label;
-            _txtNotMatch.Content = FilterContextMenu.GetString("ContextMenuTree.NoMatches");
+            _txtNotMatch.Content = UI.ResourceManagers.FilterContextMenu.GetString("ContextMenuTree.NoMatches");
             _notMatchControl.Visibility = Visibility.Collapsed;
             ListFields = GetTemplateChild("ListFields") as ListBox;
         }

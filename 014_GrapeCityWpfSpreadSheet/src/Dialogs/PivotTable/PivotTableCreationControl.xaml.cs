@@ -4,7 +4,7 @@ using GrapeCity.Spreadsheet.Commands.PivotTables;
 using GrapeCity.Spreadsheet.Localization;
 using GrapeCity.Spreadsheet.PivotTables;
 using GrapeCity.Wpf.SpreadSheet.Controls;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 using System;
 using System.Resources;
 using System.Text;
@@ -14,6 +14,7 @@ using System.Windows.Input;
 
 using Constants = GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.Constants;
 using ValueType = GrapeCity.CalcEngine.ValueType;
+using Expression = GrapeCity.CalcEngine.Expression;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
 {

@@ -11,7 +11,6 @@ using GrapeCity.Spreadsheet.Commands.PivotTables;
 using GrapeCity.Wpf.SpreadSheet.UI;
 using GrapeCity.Spreadsheet.PivotTables;
 using System.Windows.Input;
-using GrapeCity.Spreadsheet.PivotTables.Style;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
 {

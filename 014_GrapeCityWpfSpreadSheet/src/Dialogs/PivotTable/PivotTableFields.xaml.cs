@@ -35,7 +35,7 @@ using PivotTableCommand = GrapeCity.Spreadsheet.Commands.PivotTables.PivotTableC
 using IPivotFormulas = GrapeCity.Spreadsheet.PivotTables.IPivotFormulas;
 using System.Collections;
 using GrapeCity.Wpf.SpreadSheet.CellTypes;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 using Common = GrapeCity.Spreadsheet.UI;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable

@@ -2,13 +2,14 @@ using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.Commands;
 using GrapeCity.Spreadsheet.Commands.PivotTables;
 using GrapeCity.Spreadsheet.PivotTables;
-using GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
+using static GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers;
 using System;
 using System.Collections.Generic;
 using System.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
 {

@@ -1,5 +1,5 @@
 using GrapeCity.Wpf.SpreadSheet.CellType;
-using GrapeCity.Wpf.SpreadSheet.CellType.HeaderCellType;
+using static GrapeCity.Wpf.SpreadSheet.CellType.HeaderCellType;
 using GrapeCity.Wpf.SpreadSheet.Controls.Sheet;
 using GrapeCity.Spreadsheet;
 using System;
@@ -128,7 +128,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     {
                         // An icon-set rule with no icon chosen for this value draws no visual. The
                         // text is still painted.
-                        if (databarRule != null || cellData.CellFormatInternal.Icon.IconSet > IconSet.None)
+                        if (databarRule != null || (IconSet)cellData.CellFormatInternal.Icon.IconSet > IconSet.None)
                         {
                             if (!drawTextOnly)
                             {

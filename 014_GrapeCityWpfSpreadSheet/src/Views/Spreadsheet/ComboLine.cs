@@ -8,6 +8,8 @@ using System.Windows.Shapes;
 using System.Runtime.CompilerServices;
 using GrapeCity.Spreadsheet.Printing;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 {

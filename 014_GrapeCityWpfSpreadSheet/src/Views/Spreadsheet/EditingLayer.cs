@@ -18,9 +18,7 @@ using GrapeCity.Spreadsheet.Data;
 using GrapeCity.Spreadsheet.Calc;
 using System.Xaml;
 using GrapeCity.Wpf.SpreadSheet.Designer;
-using GrapeCity.Wpf.SpreadSheet.Selector;
 
-using GrapeCity.Spreadsheet.Style;
 using GrapeCity.Wpf.SpreadSheet.Collections;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet

@@ -16,6 +16,7 @@ using ReferenceStyle = GrapeCity.Spreadsheet.ReferenceStyle;
 using Table = GrapeCity.Spreadsheet.Table;
 using Workbook = GrapeCity.Spreadsheet.Workbook;
 using Worksheet = GrapeCity.Spreadsheet.Worksheet;
+using Expression = GrapeCity.CalcEngine.Expression;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 {
@@ -2001,7 +2002,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             {
                 // For a working sheet that is not the active one, the new-row state is read from
                 // that sheet's UI data, which is created if missing.
-                WorksheetUIData uiData = WorksheetUIData.Get(spread, workingSheet, createIfMissing: true);
+                WorksheetUIData uiData = WorksheetUIData.Get(spread, workingSheet, create: true);
                 if (uiData.IsNewRowSelected)
                 {
                     activeRow = workingSheet.DataManager.NewRowPosition ==

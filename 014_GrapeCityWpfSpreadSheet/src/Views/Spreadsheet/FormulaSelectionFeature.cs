@@ -17,6 +17,8 @@ using AData = GrapeCity.Wpf.SpreadSheet.UI.ActiveSheetCellData;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using GrapeCity.Wpf.SpreadSheet.Provider.Selection;
+using Color = System.Windows.Media.Color;
+using CellReference = GrapeCity.CalcEngine.CellReference;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 {

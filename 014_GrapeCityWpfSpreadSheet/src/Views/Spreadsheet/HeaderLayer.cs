@@ -1,6 +1,5 @@
-using GrapeCity.Wpf.SpreadSheet.CellType.HeaderCellType;
+using static GrapeCity.Wpf.SpreadSheet.CellType.HeaderCellType;
 using GrapeCity.Wpf.SpreadSheet.Controls.Sheet;
-using GrapeCity.Wpf.SpreadSheet.Utils;
 using GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters;
 using GrapeCity.Spreadsheet;
 using System;
@@ -8,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using static GrapeCity.Wpf.SpreadSheet.CellType.HeaderCellType.RowHeaderCellType;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 {

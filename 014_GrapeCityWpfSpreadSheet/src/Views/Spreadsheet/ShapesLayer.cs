@@ -31,6 +31,7 @@ using WpfSolidColorBrush = System.Windows.Media.SolidColorBrush;
 using WpfTransform = System.Windows.Media.Transform;
 using DrawingRect = GrapeCity.Drawing.Rectangle;
 using DrawingPoint = GrapeCity.Drawing.Point;
+using LineCap = GrapeCity.Drawing.LineCap;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 {
@@ -176,7 +177,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         /// <summary>
         /// Runs on every pane, because each pane has its own ShapesLayer with its own adorners.
         /// </summary>
-        internal void HideAdorners(bool clearElement)
+        internal void HideAdorners(bool clearElement = false)
         {
             var obsaTor = Viewport.Spread;
 
@@ -990,7 +991,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         internal void ProcessResizing(GrapeCity.Spreadsheet.Drawing.Shape shape, WpfRect shapeRect,
             ResizeAnchor resizeAnchor,
-            double horizontal, double vertical, bool isFinish)
+            double horizontal, double vertical, bool isFinish = false)
         {
             const System.Windows.Input.ModifierKeys ctrlKeyConst = System.Windows.Input.ModifierKeys.Control;
 
@@ -1361,7 +1362,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         #region ProcessConnecting
         internal void ProcessConnecting(GrapeCity.Spreadsheet.Drawing.ConnectionShape connectionShape, ConnectionSiteAdorner targetAdornerShape,
             GrapeCity.Spreadsheet.Drawing.Shape targetConnectingShape,
-            ConnectorDirection connectorDirection, double horizontal, double vertical, bool completed)
+            ConnectorDirection connectorDirection, double horizontal, double vertical, bool completed = false)
         {
             GrapeCity.Spreadsheet.Drawing.IShape shape = connectionShape;
             var connector = shape.ConnectorFormat;

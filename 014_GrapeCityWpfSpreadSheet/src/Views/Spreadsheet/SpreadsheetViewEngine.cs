@@ -23,8 +23,6 @@ using System.Windows;
 using Point = System.Windows.Point;
 using Thickness = System.Windows.Thickness;
 using WindowsRectangle = System.Windows.Shapes.Rectangle;
-using Menu = GrapeCity.Wpf.SpreadSheet.Controls.Menu;
-using MenuItem = GrapeCity.Wpf.SpreadSheet.Controls.MenuItem;
 using GrapeCity.Spreadsheet.Data.Validation;
 using GrapeCity.Spreadsheet.Message;
 using GrapeCity.Spreadsheet.Wpf.Accessibility;

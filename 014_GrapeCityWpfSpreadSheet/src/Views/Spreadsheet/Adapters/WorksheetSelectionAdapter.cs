@@ -58,7 +58,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
             return range;
         }
 
-        protected override void OnAfterStartCellSelecting(UI.ConsumerInfo info)
+        protected override void OnAfterStartCellSelecting(ConsumerInfo info)
         {
             var viewport = GetViewport(info);
             var worksheet = this.Worksheet;

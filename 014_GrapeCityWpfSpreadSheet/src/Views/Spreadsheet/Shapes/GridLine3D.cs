@@ -6,6 +6,7 @@ using WpfColor = System.Windows.Media.Color;
 using WpfBrushes = System.Windows.Media.Brushes;
 using WpfSolidColorBrush = System.Windows.Media.SolidColorBrush;
 using GrapeCity.Spreadsheet.Drawing;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes;
 

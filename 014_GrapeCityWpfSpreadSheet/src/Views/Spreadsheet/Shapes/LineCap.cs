@@ -2,6 +2,8 @@ using GrapeCity.Drawing;
 using System;
 using System.Windows;
 using System.Windows.Media;
+using Rect = System.Windows.Rect;
+using Point = System.Windows.Point;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
 {

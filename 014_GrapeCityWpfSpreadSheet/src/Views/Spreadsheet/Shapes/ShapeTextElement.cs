@@ -15,6 +15,7 @@ using ReachableRect = GrapeCity.Drawing.Rectangle;
 using WinRect = System.Windows.Rect;
 using WinPoint = System.Windows.Point;
 using WinSize = System.Windows.Size;
+using Rect = System.Windows.Rect;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
 {

@@ -8,6 +8,8 @@ using GrapeCity.Drawing;
 using GrapeCity.Spreadsheet.Drawing;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
+using Rect = System.Windows.Rect;
+using SolidColorBrush = System.Windows.Media.SolidColorBrush;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
 {

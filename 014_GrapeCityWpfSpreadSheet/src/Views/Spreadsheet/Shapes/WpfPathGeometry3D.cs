@@ -13,6 +13,7 @@ using WpfGeometry3D = System.Windows.Media.Media3D.Geometry3D;
 using WpfColor = System.Windows.Media.Color;
 using WpfShape = System.Windows.Shapes.Shape;
 using WpfPoint = System.Windows.Point;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
 {

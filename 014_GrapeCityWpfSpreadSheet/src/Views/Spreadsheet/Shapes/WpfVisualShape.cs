@@ -18,6 +18,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
     using Pen = System.Windows.Media.Pen;
     using Effect = GrapeCity.Drawing.Effects.Effect;
     using Size = System.Windows.Size;
+    using Point3D = GrapeCity.Spreadsheet.Drawing.Point3D;
+    using Rect = System.Windows.Rect;
 
     /// <summary>
     /// 绘制shape使用的元素
@@ -1013,11 +1015,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
             return _geometry;
         }
 
-        public void DrawLineCap(DrawingContext dc, Drawing.Pen gcPen, Pen pen)
+        public void DrawLineCap(DrawingContext dc, GrapeCity.Drawing.Pen gcPen, Pen pen)
         {
         }
 
-        public PathGeometry[] GetLineCompound(Drawing.Pen pen, out double[] thicknessScale)
+        public PathGeometry[] GetLineCompound(GrapeCity.Drawing.Pen pen, out double[] thicknessScale)
         {
             thicknessScale = null;
             return null;

@@ -20,6 +20,8 @@ using Point = System.Windows.Point;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 using Rectangle = GrapeCity.Drawing.Rectangle;
 using Size = System.Windows.Size;
+using SolidColorBrush = System.Windows.Media.SolidColorBrush;
+using Rect = System.Windows.Rect;
 
 namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
 {

@@ -11,6 +11,11 @@ namespace GrapeCity.Windows.Media.TextFormatting
     using System.Windows.Media.TextFormatting;
     using System.Windows.Threading;
     using System.Runtime.CompilerServices;
+    using Brush = System.Windows.Media.Brush;
+    using Pen = System.Windows.Media.Pen;
+    using Rect = System.Windows.Rect;
+    using Point = System.Windows.Point;
+    using Size = System.Windows.Size;
 
     /// <summary>
     /// Run properties built from one cell TextFormat. Sizes are in device-independent pixels (DIPs)
@@ -342,7 +347,7 @@ namespace GrapeCity.Windows.Media.TextFormatting
             int len = text.Length;
             if (textSourceCharacterIndex < len)
             {
-                bool isEaVertical = txDoc.BodyProperties != null && txDoc.BodyProperties.VerticalText == VerticalTextType.EAVertical;
+                bool isEaVertical = txDoc.BodyProperties != null && (VerticalTextType)txDoc.BodyProperties.VerticalText == VerticalTextType.EAVertical;
                 for (int i = 0, count = txDoc.ParagraphCount; i < count; i++)
                 {
                     var para = txDoc[i];

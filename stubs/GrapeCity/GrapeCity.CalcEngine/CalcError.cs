@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.CalcEngine.CalcError (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.CalcEngine
+{
+    public class CalcError
+    {
+        public static object NotAvailable { get; set; }
+        public static global::GrapeCity.CalcEngine.CalcError MissingRangeReference { get; set; }
+        public static object Name { get; set; }
+        public static global::GrapeCity.CalcEngine.IError None { get; set; }
+    }
+}

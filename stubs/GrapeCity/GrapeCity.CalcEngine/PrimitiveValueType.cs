@@ -1,0 +1,16 @@
+// Stand-in for GrapeCity.CalcEngine.PrimitiveValueType (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.CalcEngine
+{
+    public enum PrimitiveValueType
+    {
+        Number,
+        Error,
+        Blank,
+        Text,
+        Logical,
+        Date,
+        String,
+        Empty,
+        Time,
+    }
+}

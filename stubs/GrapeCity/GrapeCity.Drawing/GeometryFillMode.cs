@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.Drawing.GeometryFillMode (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Drawing
+{
+    public enum GeometryFillMode
+    {
+        Alternate,
+        FillStroke,
+        None,
+        NoFill,
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Drawing.IIntersectionVector (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Drawing
+{
+    public interface IIntersectionVector
+    {
+        double X { get; }
+        double Y { get; }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for GrapeCity.Spreadsheet.Commands.AutoFilterActions (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet.Commands
+{
+    public enum AutoFilterActions
+    {
+        ReApply,
+        Clear,
+        Toggle,
+        ApplyAndReplace,
+        ApplyFilter,
+        None,
+        UpdateFilter,
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Spreadsheet.Drawing.IBounds (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet.Drawing
+{
+    public interface IBounds
+    {
+        double Width { get; }
+        double Height { get; }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for GrapeCity.Spreadsheet.Drawing.IFindChartShape (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet.Drawing
+{
+    public interface IFindChartShape
+    {
+        string GetToolTip(global::GrapeCity.Spreadsheet.Drawing.HitTestResult hitTestResult);
+    }
+}

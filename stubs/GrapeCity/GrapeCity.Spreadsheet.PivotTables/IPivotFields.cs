@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.Spreadsheet.PivotTables.IPivotFields (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet.PivotTables
+{
+    public interface IPivotFields
+    {
+        int Count { get; }
+        global::GrapeCity.Spreadsheet.PivotTables.IPivotField this[int i] { get; set; }
+        global::GrapeCity.Spreadsheet.PivotTables.IPivotField this[string i] { get; set; }
+        global::GrapeCity.Spreadsheet.PivotTables.IPivotField this[object i] { get; set; }
+    }
+}

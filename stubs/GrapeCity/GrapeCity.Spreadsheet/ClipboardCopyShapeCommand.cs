@@ -1,0 +1,7 @@
+// Stand-in for GrapeCity.Spreadsheet.ClipboardCopyShapeCommand (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public class ClipboardCopyShapeCommand : global::GrapeCity.Spreadsheet.Commands.Command
+    {
+    }
+}

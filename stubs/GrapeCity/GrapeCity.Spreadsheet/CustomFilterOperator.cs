@@ -1,0 +1,17 @@
+// Stand-in for GrapeCity.Spreadsheet.CustomFilterOperator (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum CustomFilterOperator
+    {
+        NoneOp,
+        GreaterThanOrEqual,
+        LessThanOrEqual,
+        Equal,
+        GreaterThan,
+        LessThan,
+        NotEqual,
+        NotUsed,
+        Contains,
+        None,
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for GrapeCity.Spreadsheet.DateTimeGrouping (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum DateTimeGrouping
+    {
+        Year,
+        Month,
+        Day,
+        Hour,
+        Minute,
+        Second,
+    }
+}

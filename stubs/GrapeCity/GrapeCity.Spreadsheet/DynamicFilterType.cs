@@ -1,0 +1,41 @@
+// Stand-in for GrapeCity.Spreadsheet.DynamicFilterType (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum DynamicFilterType
+    {
+        AboveAverage,
+        BelowAverage,
+        Tomorrow,
+        Today,
+        Yesterday,
+        NextWeek,
+        ThisWeek,
+        LastWeek,
+        NextMonth,
+        ThisMonth,
+        LastMonth,
+        NextQuarter,
+        ThisQuarter,
+        LastQuarter,
+        NextYear,
+        ThisYear,
+        LastYear,
+        YearToDate,
+        Quarter1,
+        Quarter2,
+        Quarter3,
+        Quarter4,
+        January,
+        February,
+        March,
+        April,
+        May,
+        June,
+        July,
+        August,
+        September,
+        October,
+        November,
+        December,
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for GrapeCity.Spreadsheet.Font (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public class Font
+    {
+        public double Size { get; set; }
+        public string Name { get; set; }
+        public bool Bold { get; set; }
+        public bool Italic { get; set; }
+        public global::GrapeCity.Spreadsheet.Color Color { get; set; }
+        public static global::GrapeCity.Spreadsheet.Font Empty { get; set; }
+        public bool Strikethrough { get; set; }
+        public global::GrapeCity.Spreadsheet.UnderlineStyle Underline { get; set; }
+        public global::GrapeCity.Spreadsheet.ThemeFont ThemeFont { get; set; }
+        public global::GrapeCity.Spreadsheet.VerticalTextAlignment VerticalAlign { get; set; }
+        public bool IsEmpty() => default!;
+        public void ApplyFont(global::GrapeCity.Spreadsheet.Font font) { }
+        public bool IsSet(global::GrapeCity.Spreadsheet.FontAttributes underline) => default!;
+        public void Reset(global::GrapeCity.Spreadsheet.FontAttributes underline) { }
+        public Font(global::GrapeCity.Spreadsheet.Color fromArgb) { }
+        public Font(string arg0, int arg1, object none, global::GrapeCity.Spreadsheet.Color fromArgb, global::GrapeCity.Spreadsheet.UnderlineStyle unknown, global::GrapeCity.Spreadsheet.VerticalTextAlignment unknown2, global::GrapeCity.Spreadsheet.ThemeFont unknown3) { }
+        public global::GrapeCity.Spreadsheet.Font Fallback() => default!;
+        public Font() { }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for GrapeCity.Spreadsheet.GrayscaleEffect (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public class GrayscaleEffect : global::System.Windows.Media.Effects.Effect
+    {
+        protected override global::System.Windows.Freezable CreateInstanceCore() => default!;
+    }
+}

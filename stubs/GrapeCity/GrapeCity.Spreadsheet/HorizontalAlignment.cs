@@ -1,0 +1,15 @@
+// Stand-in for GrapeCity.Spreadsheet.HorizontalAlignment (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum HorizontalAlignment
+    {
+        General,
+        Left,
+        Fill,
+        Justify,
+        Right,
+        Center,
+        CenterAcrossSelection,
+        Distributed,
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for GrapeCity.Spreadsheet.IP258Item (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public interface IP258Item
+    {
+        global::GrapeCity.Spreadsheet.Worksheet Worksheet { get; }
+    }
+}

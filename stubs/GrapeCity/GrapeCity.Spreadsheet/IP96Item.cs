@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Spreadsheet.IP96Item (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public interface IP96Item
+    {
+        bool Selected { get; }
+        global::GrapeCity.Spreadsheet.Drawing.ShapeType Type { get; }
+    }
+}

@@ -1,0 +1,54 @@
+// Stand-in for GrapeCity.Spreadsheet.IRange (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public interface IRange
+    {
+        global::GrapeCity.Spreadsheet.IBorders Borders { get; }
+        global::GrapeCity.Spreadsheet.Worksheet Worksheet { get; }
+        int Row { get; }
+        int Column { get; }
+        bool Hidden { get; set; }
+        bool WrapText { get; set; }
+        global::GrapeCity.Spreadsheet.VerticalAlignment VerticalAlignment { get; set; }
+        global::GrapeCity.Spreadsheet.IIRangeStyle Style { get; }
+        void ApplyStyle(string value);
+        bool ShrinkToFit { get; set; }
+        int Orientation { get; set; }
+        string NumberFormat { get; set; }
+        bool Locked { get; set; }
+        global::GrapeCity.Spreadsheet.IInterior Interior { get; }
+        global::GrapeCity.Spreadsheet.IFont Font { get; }
+        int IndentLevel { get; set; }
+        global::GrapeCity.Spreadsheet.HorizontalAlignment HorizontalAlignment { get; set; }
+        global::GrapeCity.Spreadsheet.ICellType CellType { get; set; }
+        global::GrapeCity.Spreadsheet.IIRangeItem this[int num, int i] { get; set; }
+        global::GrapeCity.Spreadsheet.IPivotCell PivotCell { get; }
+        object Formula { get; }
+        int Row2 { get; }
+        int Column2 { get; }
+        int RowCount { get; }
+        int ColumnCount { get; }
+        bool MergeCells { get; }
+        global::GrapeCity.Spreadsheet.IAreas Areas { get; }
+        global::GrapeCity.Spreadsheet.PivotTables.IPivotTable PivotTable { get; }
+        object Value { get; set; }
+        string Address(bool arg0, bool arg1, global::GrapeCity.Spreadsheet.ReferenceStyle refRstyle, bool arg3, global::GrapeCity.Spreadsheet.CellReference contextCell, bool arg5);
+        global::GrapeCity.Spreadsheet.Cells Cells { get; }
+        global::GrapeCity.Spreadsheet.IDisplayFormat DisplayFormat { get; }
+        void Clear(object style);
+        global::GrapeCity.Spreadsheet.IPivotItem PivotItem { get; }
+        global::GrapeCity.Spreadsheet.PivotTables.IPivotField PivotField { get; }
+        void ApplyNumberFormat(global::GrapeCity.Spreadsheet.NumberFormat numberFormat);
+        object Text { get; }
+        bool IsOverlapped(int row, int column, int row2, int column2);
+        bool IsIntersected(int row, int column, int row2, int column2);
+        int Count { get; }
+        global::GrapeCity.Spreadsheet.IRange this[int i] { get; set; }
+        bool Contains(int row, int col);
+        void ApplyStyle(global::GrapeCity.Spreadsheet.BuiltInStyle value);
+        global::GrapeCity.Spreadsheet.MergePolicy MergePolicy { get; set; }
+        global::GrapeCity.Spreadsheet.PageBreak PageBreak { get; set; }
+        bool Resizable { get; set; }
+        int ColumnWidth { get; set; }
+    }
+}

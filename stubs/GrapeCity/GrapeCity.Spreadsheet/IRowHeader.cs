@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Spreadsheet.IRowHeader (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public interface IRowHeader
+    {
+        int ColumnCount { get; set; }
+        bool Visible { get; set; }
+    }
+}

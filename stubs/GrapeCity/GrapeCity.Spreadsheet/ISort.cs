@@ -1,0 +1,15 @@
+// Stand-in for GrapeCity.Spreadsheet.ISort (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public interface ISort
+    {
+        global::GrapeCity.Spreadsheet.ISortFields SortFields { get; }
+        global::GrapeCity.Spreadsheet.SortOrientation Orientation { get; set; }
+        global::GrapeCity.Spreadsheet.SortMethod SortMethod { get; }
+        void Clear();
+        global::GrapeCity.Spreadsheet.Reference Range { get; set; }
+        bool MatchCase { get; }
+        global::GrapeCity.Spreadsheet.YesNoGuess Header { get; }
+        int Count { get; }
+    }
+}

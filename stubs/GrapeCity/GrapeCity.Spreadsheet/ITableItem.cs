@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Spreadsheet.ITableItem (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public interface ITableItem
+    {
+        string Name { get; }
+        global::GrapeCity.Spreadsheet.TotalsCalculation TotalsRowFunction { get; }
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for GrapeCity.Spreadsheet.IWorkbook (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public interface IWorkbook
+    {
+        global::GrapeCity.Spreadsheet.WorkbookSet WorkbookSet { get; }
+        global::GrapeCity.Core.Theme Theme { get; set; }
+        global::GrapeCity.Spreadsheet.Worksheet ActiveSheet { get; }
+        global::GrapeCity.Spreadsheet.IFeatures Features { get; }
+        bool Date1904 { get; }
+        bool ProtectStructure { get; }
+        global::GrapeCity.Spreadsheet.IWorksheets Worksheets { get; }
+        global::GrapeCity.Spreadsheet.Charts.IChart ActiveChart { get; }
+        global::GrapeCity.Spreadsheet.ISheets Sheets { get; }
+        global::GrapeCity.Spreadsheet.IDefaultPivotTableStyle DefaultPivotTableStyle { get; }
+        global::GrapeCity.Spreadsheet.IDefaultTableStyle DefaultTableStyle { get; }
+        global::GrapeCity.Spreadsheet.Styles Styles { get; }
+        global::GrapeCity.Spreadsheet.ITableStyles TableStyles { get; }
+        bool ShowHorizontalScroll { get; set; }
+        bool ShowVerticalScroll { get; set; }
+        bool ShowSheetTabs { get; set; }
+        global::GrapeCity.Spreadsheet.FormatOptions FormatOptions { get; }
+        global::GrapeCity.Spreadsheet.IColorPalette Colors { get; set; }
+        void ApplyTheme(global::GrapeCity.Core.Theme theme);
+        object PivotCaches { get; }
+        global::GrapeCity.CalcEngine.FormulaEngine FormulaEngine { get; }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for GrapeCity.Spreadsheet.IconFilter (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public class IconFilter : global::GrapeCity.Spreadsheet.Filter
+    {
+        public global::GrapeCity.Spreadsheet.CfIcon Icon { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for GrapeCity.Spreadsheet.ProtectionMode (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum ProtectionMode
+    {
+        AutoFilters,
+        Disabled,
+        Chart,
+        None,
+        LockedCellsOnly,
+        FullyProtect,
+        AllowAllEditableRange,
+    }
+}

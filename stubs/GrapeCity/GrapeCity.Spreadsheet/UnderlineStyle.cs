@@ -1,0 +1,15 @@
+// Stand-in for GrapeCity.Spreadsheet.UnderlineStyle (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum UnderlineStyle
+    {
+        None,
+        SingleUnderscore,
+        DoubleUnderscore,
+        Single,
+        DoubleAccounting,
+        SingleAccounting,
+        Unknown,
+        Double,
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for GrapeCity.Spreadsheet.WorksheetLocks (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum WorksheetLocks
+    {
+        UsePivotTableReports,
+        ResizeShapes,
+        SelectProtection,
+    }
+}

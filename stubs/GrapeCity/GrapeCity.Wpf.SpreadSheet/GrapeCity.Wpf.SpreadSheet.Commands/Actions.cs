@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.Commands.Actions, a static class that WrapperCommand.cs imports with "using static"
+// (none of its members are used by 014).
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.Commands
+{
+    internal static class Actions
+    {
+    }
+}

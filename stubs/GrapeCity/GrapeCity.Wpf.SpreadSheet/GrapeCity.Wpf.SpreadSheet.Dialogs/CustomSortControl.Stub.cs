@@ -1,0 +1,9 @@
+// Stand-in for the missing members of GrapeCity.Wpf.SpreadSheet.Dialogs.CustomSortControl, a partial class of GrapeCity.Wpf.SpreadSheet: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.Dialogs
+{
+    partial class CustomSortControl
+    {
+        public T GetParentOrSelf<T>() => default!;
+    }
+}

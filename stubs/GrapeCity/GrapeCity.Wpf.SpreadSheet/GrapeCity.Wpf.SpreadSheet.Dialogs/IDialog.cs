@@ -1,0 +1,13 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.Dialogs.IDialog (interface), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.Dialogs
+{
+    public interface IDialog
+    {
+        object Value { get; set; }
+        global::System.Windows.Window Owner { get; set; }
+        bool ShowDialog(double x = default, double y = default);
+        void Show(double x, double y);
+        void Close();
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.Dialogs.ISpread (interface), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.Dialogs
+{
+    public interface ISpread
+    {
+        global::GrapeCity.Spreadsheet.Workbook Workbook { get; }
+        double Width { get; set; }
+        double Height { get; set; }
+        global::System.Windows.Thickness Margin { get; set; }
+        global::GrapeCity.Wpf.SpreadSheet.Dialogs.IActiveSheet ActiveSheet { get; }
+        object ViewMode { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.Dialogs.TextHeaderFooterParser (class), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.Dialogs
+{
+    public class TextHeaderFooterParser : global::GrapeCity.Spreadsheet.HeaderFooterParser
+    {
+        public TextHeaderFooterParser(global::GrapeCity.Spreadsheet.IWorkbook workbook, string expresion, bool arg2) { }
+        public string LeftCode { get; set; }
+        public string CenterCode { get; set; }
+        public string RightCode { get; set; }
+        public static void AppendColorFormatCode(ref global::GrapeCity.Spreadsheet.Color temp, ref global::System.Text.StringBuilder sb) { }
+        public TextHeaderFooterParser() { }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.UI.IDynamicArrayRange (interface), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.UI
+{
+    public interface IDynamicArrayRange
+    {
+        bool IsEmpty();
+        int Column { get; }
+        object Row { get; }
+        object Row2 { get; }
+        object Column2 { get; }
+    }
+}

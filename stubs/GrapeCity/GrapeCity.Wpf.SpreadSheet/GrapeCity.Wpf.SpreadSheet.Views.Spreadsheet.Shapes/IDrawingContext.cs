@@ -1,0 +1,12 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes.IDrawingContext (interface), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
+{
+    public interface IDrawingContext
+    {
+        double DpiX { get; }
+        double ZoomScale { get; }
+        void DrawBorder(global::GrapeCity.Spreadsheet.BorderLine borderLine, double x, double y, double x2, double y2);
+        global::GrapeCity.Spreadsheet.IWorkbook Workbook { get; }
+    }
+}

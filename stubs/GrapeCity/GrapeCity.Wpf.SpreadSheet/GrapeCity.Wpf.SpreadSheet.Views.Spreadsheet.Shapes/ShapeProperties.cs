@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes.ShapeProperties (class), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
+{
+    public class ShapeProperties
+    {
+        internal static global::GrapeCity.Drawing.TextFormat GetDefaultFont(global::GrapeCity.Wpf.SpreadSheet.UI.WpfWorkbook workbookInternal, object shapeProperties) => default!;
+    }
+}

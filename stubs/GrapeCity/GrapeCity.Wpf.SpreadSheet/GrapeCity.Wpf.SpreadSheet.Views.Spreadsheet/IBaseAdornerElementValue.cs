@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.IBaseAdornerElementValue (interface), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
+{
+    public interface IBaseAdornerElementValue
+    {
+        bool IsHitTestVisible { get; set; }
+        global::GrapeCity.Spreadsheet.VisualShape VisualShape { get; }
+        global::System.Windows.Controls.UIElementCollection Children { get; }
+    }
+}

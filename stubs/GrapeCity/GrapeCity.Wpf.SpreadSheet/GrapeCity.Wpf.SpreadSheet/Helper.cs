@@ -1,0 +1,10 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.Helper (class), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet
+{
+    public class Helper
+    {
+        public static global::GrapeCity.Wpf.SpreadSheet.Helper SpreadsheetHelper { get; set; }
+        public T FindFirstVisualParent<T>(global::System.Windows.DependencyObject originalSource) => default!;
+    }
+}

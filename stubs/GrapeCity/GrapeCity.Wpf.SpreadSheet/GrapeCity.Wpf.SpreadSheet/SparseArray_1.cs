@@ -1,0 +1,13 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.SparseArray (class), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet
+{
+    public class SparseArray<T>
+    {
+        public SparseArray(int length) { }
+        public T this[int column] { get => default!; set { } }
+        public int DataLength { get; set; }
+        public global::GrapeCity.Spreadsheet.HorizontalAlignment HorizontalAlignment { get; set; }
+        public SparseArray() { }
+    }
+}

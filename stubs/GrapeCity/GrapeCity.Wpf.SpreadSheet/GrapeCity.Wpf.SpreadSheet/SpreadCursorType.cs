@@ -1,0 +1,23 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.SpreadCursorType (enum), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet
+{
+    public enum SpreadCursorType
+    {
+        ExcelSelection,
+        SelectRow,
+        SelectColumn,
+        Duplicate,
+        Move,
+        None,
+        HResizeSplit,
+        Moving,
+        DragFill,
+        DragFillSeries,
+        DuplicateRange,
+        AdjustArrow,
+        Rotate,
+        Rotating,
+        TableSelectAll,
+    }
+}
