@@ -7,11 +7,8 @@ using Valrebex.Core.Models.Method;
 using Valrebex.Core.Models.Run;
 using Valrebex.Core.BatchOperations;
 using Valrebex.Core.MethodMatching;
-using Valrebex.Core.Samples;
 using Valrebex.Core.DataTypes;
-using Valrebex.Core.Compounds;
 using Spreado.Infrastructure;
-using ISample = Valrebex.Core.Interfaces.ISample;
 
 namespace Spreado.Data;
 

@@ -1,4 +1,5 @@
 using GrapeCity.CalcEngine;
+using ValueType = GrapeCity.CalcEngine.ValueType;
 
 namespace Spreado.Data;
 

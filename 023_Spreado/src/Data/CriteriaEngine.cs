@@ -9,16 +9,16 @@ namespace Spreado.Data;
 /// </summary>
 internal static class CriteriaEngine
 {
-    public static void SortBy<T>(List<T> rows, IArguments arguments, int sortArgumentIndex, Func<T, string, object?> valueSelector)
+    public static void SortBy<T>(List<T> rows, IArguments arguments, int startIdx, Func<T, string, object?> resolver)
     {
         // Sort arguments are optional, and one row or fewer needs no ordering.
-        if (rows.Count <= 1 || sortArgumentIndex >= arguments.Count)
+        if (rows.Count <= 1 || startIdx >= arguments.Count)
         {
             return;
         }
 
         IEvaluationContext ctx = arguments.EvaluationContext;
-        string sortParam = arguments[sortArgumentIndex].GetScalarString(ctx);
+        string sortParam = arguments[startIdx].GetScalarString(ctx);
 
         if (string.IsNullOrWhiteSpace(sortParam))
         {
@@ -42,13 +42,13 @@ internal static class CriteriaEngine
             return;
         }
 
-        rows.Sort(new SortColumnComparer<T>(columns, valueSelector));
+        rows.Sort(new SortColumnComparer<T>(columns, resolver));
     }
 
-    public static void FilterBy<T>(List<T> rows, IArguments arguments, int criteriaStartIndex, Func<T, string, object?> valueSelector)
+    public static void FilterBy<T>(List<T> rows, IArguments arguments, int startIdx, Func<T, string, object?> resolver)
     {
         IEvaluationContext ctx = arguments.EvaluationContext;
-        int remaining = arguments.Count - criteriaStartIndex;
+        int remaining = arguments.Count - startIdx;
         // Criteria come in triples of field, operator and reference value. An incomplete triple
         // disables all filtering rather than applying only part of it.
         if (remaining % 3 > 0)
@@ -57,9 +57,9 @@ internal static class CriteriaEngine
         }
 
         // Each triple narrows the rows left by the one before, so the triples combine with AND.
-        for (int index = criteriaStartIndex; index < arguments.Count; index += 3)
+        for (int index = startIdx; index < arguments.Count; index += 3)
         {
-            FilterByArgument(rows, arguments, index, valueSelector, ctx);
+            FilterByArgument(rows, arguments, index, resolver, ctx);
         }
     }
 

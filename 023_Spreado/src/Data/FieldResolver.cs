@@ -709,11 +709,11 @@ internal static class FieldResolver
         Sample sample,
         Compound? compoundContext)
     {
-        // Without a compound context, a sample, or a file path to key the lookup on, the caller's
-        // compound is kept unchanged.
+        // Without a related sample there is no compound to read; without a compound context or a
+        // file path to key the lookup on, the caller's compound is kept unchanged.
         if (compoundContext == null || sample == null || string.IsNullOrWhiteSpace(sample.RelativeFilePath))
         {
-            return compoundContext;
+            return sample == null ? null : compoundContext;
         }
 
         // The compound is matched by the sample's relative file path and the anchor analyte's

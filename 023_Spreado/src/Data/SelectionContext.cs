@@ -6,7 +6,7 @@ namespace Spreado.Data;
 /// <summary>
 /// Holds the currently selected sample and analyte for the report template.
 /// </summary>
-internal static class SelectionContext
+internal static partial class SelectionContext
 {
     // Report refreshes evaluate formulas on a background thread, so a selection
     // change on the UI thread (switching sample or analyte) can overwrite the
@@ -168,25 +168,6 @@ internal static class SelectionContext
 
         var normalized = AnalyteMatching.NormalizeAnalyteName(trimmed);
         return normalized.Length == 0 ? null : normalized;
-    }
-
-    public static string? ResolveSampleArgument(GrapeCity.CalcEngine.IArguments arguments, int index)
-    {
-        // A missing optional argument falls back to the active sample.
-        if (index >= arguments.Count)
-            return ResolveSamplePath(null);
-
-        var ctx = arguments.EvaluationContext;
-        return ResolveSamplePath(arguments[index].GetScalarString(ctx));
-    }
-
-    public static string? ResolveCompoundArgument(GrapeCity.CalcEngine.IArguments arguments, int index)
-    {
-        if (index >= arguments.Count)
-            return ResolveCompoundName(null);
-
-        var ctx = arguments.EvaluationContext;
-        return ResolveCompoundName(arguments[index].GetScalarString(ctx));
     }
 
     public static string? ResolveSmpKey(string? key)

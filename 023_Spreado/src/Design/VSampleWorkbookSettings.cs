@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using GrapeCity.CalcEngine;
 using GrapeCity.Spreadsheet;
+using CellReference = GrapeCity.Spreadsheet.CellReference;
 using Spreado.Data;
 using Spreado.Plots;
 using Spreado.Workbooks;

@@ -11,11 +11,11 @@ public static class CalibrationChartFit
 {
     public static CalibrationFit MapFit(bool isIstd, CurveFit? quantFit)
     {
-        // The persisted fit is resolved first, and any result other than Point or Quadratic is
-        // drawn as Linear.
+        // The persisted fit is resolved first, and any result other than Quadratic is drawn as
+        // Linear; a Point fit is the Linear one that MapForceOrigin forces through the origin.
         return OfficialCalibrationCurve.ResolvePlotFit(isIstd, quantFit) switch
         {
-            CurveFit.Point => CalibrationFit.Point,
+            CurveFit.Point => CalibrationFit.Linear,
             CurveFit.Quadratic => CalibrationFit.Quadratic,
             _ => CalibrationFit.Linear
         };
@@ -28,7 +28,7 @@ public static class CalibrationChartFit
         return isIstd || quant is { CurveFit: CurveFit.Point } || quant?.CurveOrigin == CurveOrigin.Zero;
     }
 
-    public static bool TryApplyOfficial(CalibrationCurveChart chart, DataTypes.CalBracket bracket, CurveFit curveFit)
+    public static bool TryApplyOfficial(CalibrationCurveChart chart, Valrebex.Core.DataTypes.CalBracket bracket, CurveFit curveFit)
     {
         // When no official curve can be built, the chart is left untouched and the caller gets
         // false.

@@ -8,6 +8,7 @@ using Valrebex.Core.Calibration;
 using Valrebex.Core.DataTypes;
 using Valrebex.Core.Enums;
 using Valrebex.Core.Infrastructure;
+using Valrebex.Core.Models;
 using Valrebex.Core.Models.Method;
 using Valrebex.Core.Models.Run;
 using Valrebex.Shared.Core.Types;
@@ -134,7 +135,7 @@ internal static class PlotData
                     seriesIndex: 0,
                     highlightSelected: true,
                     correlatePrimaryOverlayWithQuantSignal: null)
-                .Where(p => p.Fill is PeakFillKind.Quantification or PeakFillKind.NonQuantification)
+                .Where(p => p.Fill is PeakFillKind.SelectedRt or PeakFillKind.Accepted)
                 .ToList();
 
             if (refQuantPeaks.Count > 0)
@@ -218,10 +219,10 @@ internal static class PlotData
         Candidate? selected = compound?.SelectedCandidate;
 
         if (selected is null || !ReferenceEquals(peak.Candidate, selected))
-            return PeakFillKind.Shadow;
+            return PeakFillKind.Alternate;
 
         if (!highlightAsSelectedResult && !peak.IsSelected)
-            return PeakFillKind.NonQuantification;
+            return PeakFillKind.Accepted;
 
         Sample? sample = compound!.Sample;
         // With a sample key set, the selected result must also be flagged for that key before it
@@ -230,10 +231,10 @@ internal static class PlotData
         {
             Result? result = selected.SelectedResult;
             if (result is null || !result.IsSelectedForSmpKey)
-                return PeakFillKind.NonQuantification;
+                return PeakFillKind.Accepted;
         }
 
-        return PeakFillKind.Quantification;
+        return PeakFillKind.SelectedRt;
     }
 
     /// <summary>
@@ -264,7 +265,7 @@ internal static class PlotData
                     seriesIndex: 0,
                     highlightSelected: true,
                     correlatePrimaryOverlayWithQuantSignal: quantifierSignal)
-                    .Where(p => p.Fill == PeakFillKind.Quantification));
+                    .Where(p => p.Fill == PeakFillKind.SelectedRt));
             }
         }
 
@@ -320,7 +321,7 @@ internal static class PlotData
             X = x,
             Y = y,
             Name = signal?.Channel?.ToString() ?? "Quant",
-            Role = SignalRole.Chromatogram,
+            Role = SignalRole.Quant,
             StrokeWidth = 1.4f,
         });
 

@@ -291,8 +291,8 @@ namespace Spreado.Plots
             {
                 case 0:
                     analyte = PlotData.FindResultChromatogramSignal(compound);
-                    peaks = PlotData.BuildPeaks(analyte, useOriginalIntegration: false, missingChartFallbackArea: 0,
-                        resolveQualifierPeakArea: true, resultAnalyteForQualifierArea: null);
+                    peaks = PlotData.BuildPeaks(analyte, useOriginalIntegration: false, seriesIndex: 0,
+                        highlightSelected: true, correlatePrimaryOverlayWithQuantSignal: null);
                     break;
                 case 1:
                     analyte = PlotData.FindResultChromatogramSignal(compound);
@@ -306,8 +306,8 @@ namespace Spreado.Plots
                     // The result signal is passed so qualifier peak areas can be resolved against
                     // the analyte they belong to.
                     Signal? resultAnalyte = PlotData.FindResultChromatogramSignal(compound);
-                    peaks = PlotData.BuildPeaks(analyte, useOriginalIntegration: false, missingChartFallbackArea: 0,
-                        resolveQualifierPeakArea: true, resultAnalyteForQualifierArea: resultAnalyte);
+                    peaks = PlotData.BuildPeaks(analyte, useOriginalIntegration: false, seriesIndex: 0,
+                        highlightSelected: true, correlatePrimaryOverlayWithQuantSignal: resultAnalyte);
                     break;
             }
 
@@ -343,7 +343,7 @@ namespace Spreado.Plots
 
             Signal? analyte = PlotData.FindResultChromatogramSignal(compound);
             IReadOnlyList<PeakIntegration> peaks = PlotData.BuildPeaks(analyte, useOriginalIntegration,
-                missingChartFallbackArea: 0, resolveQualifierPeakArea: true, resultAnalyteForQualifierArea: null);
+                seriesIndex: 0, highlightSelected: true, correlatePrimaryOverlayWithQuantSignal: null);
 
             PlotData.ConfigureChromatogram(chart, analyte, peaks, options, compound);
 

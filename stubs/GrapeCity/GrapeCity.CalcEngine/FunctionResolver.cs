@@ -3,10 +3,10 @@ namespace GrapeCity.CalcEngine
 {
     public class FunctionResolver
     {
-        public void AddFunction(global::GrapeCity.Spreadsheet.Function function) { }
+        public void AddFunction(global::GrapeCity.CalcEngine.Function function) { }
         public void RemoveFunction(string name) { }
         public void ClearFunctions() { }
-        public global::GrapeCity.Spreadsheet.Function GetFunction(string name) => default!;
-        public global::System.Collections.Generic.IEnumerator<global::GrapeCity.Spreadsheet.Function> GetFunctionEnumerator() => default!;
+        public global::GrapeCity.CalcEngine.Function GetFunction(string name) => default!;
+        public global::System.Collections.Generic.IEnumerator<global::GrapeCity.CalcEngine.Function> GetFunctionEnumerator() => default!;
     }
 }

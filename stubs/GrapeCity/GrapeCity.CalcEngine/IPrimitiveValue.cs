@@ -1,16 +1,17 @@
-// Stand-in for GrapeCity.CalcEngine.IPrimitiveValue (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.CalcEngine.IPrimitiveValue (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.CalcEngine
 {
-    public interface IPrimitiveValue
+    public interface IPrimitiveValue : global::GrapeCity.CalcEngine.IReadonlyPrimitiveValue
     {
-        void SetValue(string originalString, bool arg1);
+        void SetValue(double value, bool calculateOnlyIfDirty);
+        void SetValue(object value, bool calculateOnlyIfDirty);
+        void SetValue(bool value);
+        void SetValue(global::System.DateTime value);
+        void SetValue(global::System.TimeSpan value);
+        void SetValue(global::GrapeCity.CalcEngine.CalcError error);
+        void SetValue(global::GrapeCity.CalcEngine.IEvaluationContext context, double value);
+        void SetValue(global::GrapeCity.CalcEngine.IEvaluationContext context, string value);
+        void SetValue(string value, bool calculateOnlyIfDirty);
         object GetValue(object arg0 = default, bool arg1 = default);
-        string GetText(object arg0, bool arg1);
-        global::GrapeCity.CalcEngine.PrimitiveValueType ValueType { get; }
-        object GetDate(object arg0, bool arg1);
-        object GetError(object arg0);
-        object GetLogical(object arg0, bool arg1);
-        double GetNumber(object arg0, bool arg1);
-        object GetTime(object arg0, bool arg1);
     }
 }

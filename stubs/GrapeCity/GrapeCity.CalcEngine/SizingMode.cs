@@ -1,4 +1,4 @@
-// Stand-in for GrapeCity.CalcEngine.SizingMode (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.CalcEngine.SizingMode (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.CalcEngine
 {
     public enum SizingMode
@@ -6,5 +6,6 @@ namespace GrapeCity.CalcEngine
         Custom,
         Clip,
         Stretch,
+        DontMoveOrSize,
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for GrapeCity.CalcEngine.ValueType (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.CalcEngine.ValueType (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.CalcEngine
 {
     public enum ValueType
@@ -18,5 +18,18 @@ namespace GrapeCity.CalcEngine
         RangeReference,
         ExternalArea,
         MultipleArea,
+        Blank,
+        Scalar,
+        ArrayConstant,
+        ReferenceArea,
+        SpecialReferenceArea,
+        ReferenceArray,
+        ValidReference,
+        ValuesArray,
+        DynamicArray,
+        LinkedArray,
+        LinkedDynamicArray,
+        IntersectionReference,
+        Function,
     }
 }

@@ -8,5 +8,6 @@ namespace GrapeCity.Core
         Control,
         Red,
         System_Window,
+        WindowText,
     }
 }

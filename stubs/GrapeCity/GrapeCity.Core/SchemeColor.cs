@@ -9,5 +9,6 @@ namespace GrapeCity.Core
         public void Import(global::System.Xml.XmlReader reader) { }
         public static object CreateArgbColor(int fOCUS_COLOR_INIT_VALUE) => default!;
         public static global::GrapeCity.Core.SchemeColor CreateThemeColor(global::GrapeCity.Spreadsheet.SchemeThemeColors background1) => default!;
+        public double? GetColorTransform(global::GrapeCity.Core.ColorTransformType type) => default!;
     }
 }

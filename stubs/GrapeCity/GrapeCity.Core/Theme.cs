@@ -6,5 +6,6 @@ namespace GrapeCity.Core
         public static void SetDefaultFontSize(double arg0) { }
         public void GetRenderFont(global::GrapeCity.Spreadsheet.IWorkbook workbook, ref global::GrapeCity.Spreadsheet.Font t) { }
         public global::GrapeCity.Core.IFontScheme FontScheme { get; set; }
+        public string Name { get; set; }
     }
 }

@@ -21,5 +21,18 @@ namespace GrapeCity.Spreadsheet.Charts
             public global::GrapeCity.Spreadsheet.Charts.ChartType Type { get; set; }
             public bool IsSecondaryAxis { get; set; }
         }
+        public static global::GrapeCity.Spreadsheet.Commands.Command AddChartElementChartTitle(global::GrapeCity.Spreadsheet.Charts.IChart chart, bool? overlay) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command AddChartElementDataLabel(global::GrapeCity.Spreadsheet.Charts.IChart chart, global::GrapeCity.Spreadsheet.Charts.DataLabelPosition position, global::GrapeCity.Spreadsheet.Drawing.AutoShapeType shape) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command AddChartElementErrorBar(global::GrapeCity.Spreadsheet.Charts.IChart chart, global::GrapeCity.Spreadsheet.Charts.ErrorBarType type, int seriesIndex) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command AddChartElementLegend(global::GrapeCity.Spreadsheet.Charts.IChart chart, global::GrapeCity.Spreadsheet.Charts.Position position) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command AddChartElementLines(global::GrapeCity.Spreadsheet.Charts.IChart chart, bool showSeriesLines, bool showDropLine, bool showHighLowLines) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command AddCombo(global::GrapeCity.Spreadsheet.Charts.ChartCommand.ComboChartType chartType, global::GrapeCity.Drawing.Rectangle bounds) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command AddGridlinesCommand(global::GrapeCity.Spreadsheet.Charts.IChart chart, bool isPrimary, bool isMajor, global::GrapeCity.Spreadsheet.Charts.AxisType axisType) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command ApplyChartStyle(global::GrapeCity.Spreadsheet.Charts.IChart chart, int arg1) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command ApplyLayout(global::GrapeCity.Spreadsheet.Charts.IChart chart, int cmdParam) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command ColorStyle(global::GrapeCity.Spreadsheet.Charts.IChart chart, int arg1) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command DeleteChartDataLabel(global::GrapeCity.Spreadsheet.Charts.IChart chart) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.Command ToggleAxisTitleElement(global::GrapeCity.Spreadsheet.Charts.IChart chart, global::GrapeCity.Spreadsheet.Charts.AxisType axisType, global::GrapeCity.Spreadsheet.Charts.AxisGroup axisGroup) => default!;
+        public enum ComboChartType { ClusteredColumnLine, ClusteredColumnLineSecondaryAxis, StackedAreaClusteredColumn }
     }
 }

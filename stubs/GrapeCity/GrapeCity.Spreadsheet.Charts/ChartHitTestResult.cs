@@ -6,5 +6,7 @@ namespace GrapeCity.Spreadsheet.Charts
         public static global::GrapeCity.Spreadsheet.Charts.ChartHitTestResult FromElement(global::GrapeCity.Spreadsheet.Drawing.Shape shape) => default!;
         public global::GrapeCity.Spreadsheet.Charts.ChartHitTestType Type { get; set; }
         public static global::GrapeCity.Spreadsheet.Charts.ChartHitTestResult FromElement(global::GrapeCity.Spreadsheet.Charts.ChartObject shape) => default!;
+        public global::GrapeCity.Spreadsheet.Charts.ChartType GetSelectedChartType() => default!;
+        public int DataPointIndex { get; set; }
     }
 }

@@ -8,5 +8,6 @@ namespace GrapeCity.Spreadsheet.Charts
         DataLabel,
         SeriesLines,
         Legend,
+        Axes,
     }
 }

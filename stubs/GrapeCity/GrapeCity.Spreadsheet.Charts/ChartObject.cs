@@ -11,5 +11,6 @@ namespace GrapeCity.Spreadsheet.Charts
         public global::GrapeCity.Spreadsheet.Drawing.WorksheetDrawing WorksheetDrawing { get; set; }
         public void OnBeforeRightClick(global::System.Windows.Controls.Panel arg0, global::System.ComponentModel.CancelEventArgs beforeRightOpenArgs) { }
         public void Select(global::GrapeCity.Spreadsheet.Charts.ChartHitTestResult hitTest, bool arg1) { }
+        public int ID { get; set; }
     }
 }

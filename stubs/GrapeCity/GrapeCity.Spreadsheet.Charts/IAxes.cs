@@ -3,6 +3,7 @@ namespace GrapeCity.Spreadsheet.Charts
 {
     public interface IAxes
     {
-        global::GrapeCity.Spreadsheet.IAxis this[global::GrapeCity.Spreadsheet.AxisType category, global::GrapeCity.Spreadsheet.AxisGroup axisGroup] { get; set; }
+        global::GrapeCity.Spreadsheet.IAxis this[global::GrapeCity.Spreadsheet.Charts.AxisType category, global::GrapeCity.Spreadsheet.Charts.AxisGroup axisGroup] { get; set; }
+        int Count { get; set; }
     }
 }

@@ -15,5 +15,11 @@ namespace GrapeCity.Spreadsheet.Charts
         global::GrapeCity.Spreadsheet.Charts.IAxes Axes { get; }
         void SetSourceData(string text, global::GrapeCity.Spreadsheet.RowCol? arg1);
         global::GrapeCity.Spreadsheet.Charts.IChartArea ChartArea { get; }
+        int ChartColor { get; set; }
+        int ChartStyle { get; set; }
+        global::GrapeCity.Spreadsheet.Charts.IChartTitle ChartTitle { get; set; }
+        global::GrapeCity.Spreadsheet.Charts.IDataTable DataTable { get; set; }
+        global::GrapeCity.Spreadsheet.Charts.ILegend Legend { get; set; }
+        object Shapes { get; set; }
     }
 }

@@ -4,5 +4,6 @@ namespace GrapeCity.Spreadsheet.Charts
     public interface IPoints
     {
         int Count { get; }
+        global::GrapeCity.Spreadsheet.Charts.IPoint this[int index] { get; }
     }
 }

@@ -12,16 +12,18 @@ namespace GrapeCity.Spreadsheet.Charts
         string XValuesFormulaR1C1 { get; set; }
         string BubbleSizesFormula { get; set; }
         string BubbleSizesFormulaR1C1 { get; set; }
-        global::GrapeCity.Spreadsheet.IValuesArray BubbleSizes { get; }
+        global::GrapeCity.CalcEngine.IValuesArray BubbleSizes { get; }
         string Name { get; }
         int PlotOrder { get; set; }
         global::GrapeCity.Spreadsheet.Charts.ChartType ChartType { get; }
         bool Visible { get; }
-        global::GrapeCity.Spreadsheet.AxisGroup AxisGroup { get; }
+        global::GrapeCity.Spreadsheet.Charts.AxisGroup AxisGroup { get; }
         double[] Values { get; }
         global::GrapeCity.Spreadsheet.Charts.ISeries NewSeries();
         int Count { get; }
         global::GrapeCity.Spreadsheet.Charts.ISeries this[int j] { get; set; }
         global::GrapeCity.Spreadsheet.Charts.IPoints Points { get; }
+        global::GrapeCity.Spreadsheet.Charts.IDataLabels DataLabels { get; set; }
+        bool ShowDataLabels { get; set; }
     }
 }

@@ -25,5 +25,15 @@ namespace GrapeCity.Spreadsheet.Commands.PivotTables
         public string Summary { get; set; }
         public string AlternativeText { get; set; }
         public global::GrapeCity.Spreadsheet.Commands.CommandResult BeforeExecute() => new global::GrapeCity.Spreadsheet.Commands.CommandResult();
+        public bool HideSubtotals { get; set; }
+        public bool InsertBlankLine { get; set; }
+        public bool RepeatAllLabels { get; set; }
+        public global::GrapeCity.Spreadsheet.PivotTables.LayoutRowType RowAxisLayout { get; set; }
+        public bool RowsColumnsGrand { get; set; }
+        public bool ShowSubtotalsAtTop { get; set; }
+        public static global::GrapeCity.Spreadsheet.Commands.PivotTables.PivotTableOptionsCommand ToggleTableStyleBannedColumn(global::GrapeCity.Spreadsheet.PivotTables.IPivotTable pivotTable) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.PivotTables.PivotTableOptionsCommand ToggleTableStyleBannedRow(global::GrapeCity.Spreadsheet.PivotTables.IPivotTable pivotTable) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.PivotTables.PivotTableOptionsCommand ToggleTableStyleColumnHeaders(global::GrapeCity.Spreadsheet.PivotTables.IPivotTable pivotTable) => default!;
+        public static global::GrapeCity.Spreadsheet.Commands.PivotTables.PivotTableOptionsCommand ToggleTableStyleRowHeaders(global::GrapeCity.Spreadsheet.PivotTables.IPivotTable pivotTable) => default!;
     }
 }

@@ -9,7 +9,7 @@ namespace GrapeCity.Spreadsheet.Commands
         public virtual global::GrapeCity.Spreadsheet.UndoSupport UndoSupport { get; set; }
         public virtual global::GrapeCity.Spreadsheet.Commands.CommandResult Undo(bool fireEvent) => default!;
         public global::GrapeCity.Spreadsheet.Worksheet Worksheet { get; set; }
-        public void Execute(global::GrapeCity.Spreadsheet.IWorkbook workbook) { }
+        public global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(global::GrapeCity.Spreadsheet.IWorkbook workbook) => default!;
         public void Redo(global::GrapeCity.Spreadsheet.Workbook workbook) { }
         public bool IsUIAction { get; set; }
         protected virtual void ExecuteCore(ref global::GrapeCity.Spreadsheet.Commands.CommandResult commandResult, bool redo) { }

@@ -10,6 +10,6 @@ namespace GrapeCity.Spreadsheet.Commands
         public global::GrapeCity.Spreadsheet.Commands.ISelection GetSelection(int i) => default!;
         public global::GrapeCity.Spreadsheet.UI.ActionCategory ActionCategory { get; set; }
         public global::GrapeCity.Spreadsheet.CommandActions CommandAction { get; set; }
-        public global::GrapeCity.Spreadsheet.IValue Value { get; set; }
+        public global::GrapeCity.CalcEngine.IValue Value { get; set; }
     }
 }

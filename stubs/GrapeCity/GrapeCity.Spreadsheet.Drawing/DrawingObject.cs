@@ -18,9 +18,9 @@ namespace GrapeCity.Spreadsheet.Drawing
         global::GrapeCity.Spreadsheet.Drawing.ITextFrame global::GrapeCity.Spreadsheet.Drawing.IShape.TextFrame { get => default!; }
         void global::GrapeCity.Spreadsheet.Drawing.IShape.SetShapesDefaultProperties() { }
         void global::GrapeCity.Spreadsheet.Drawing.IShape.Unselect() { }
-        int global::GrapeCity.Spreadsheet.Drawing.IShape.Left { get => default!; set { } }
+        double global::GrapeCity.Spreadsheet.Drawing.IShape.Left { get => default!; set { } }
         double global::GrapeCity.Spreadsheet.Drawing.IShape.Height { get => default!; set { } }
         double global::GrapeCity.Spreadsheet.Drawing.IShape.Width { get => default!; set { } }
-        int global::GrapeCity.Spreadsheet.Drawing.IShape.Top { get => default!; set { } }
+        double global::GrapeCity.Spreadsheet.Drawing.IShape.Top { get => default!; set { } }
     }
 }

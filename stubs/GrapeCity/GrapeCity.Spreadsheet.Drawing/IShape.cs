@@ -11,9 +11,9 @@ namespace GrapeCity.Spreadsheet.Drawing
         void SetShapesDefaultProperties();
         global::GrapeCity.Spreadsheet.Drawing.Placement Placement { get; set; }
         void Unselect();
-        int Left { get; set; }
+        double Left { get; set; }
         double Height { get; set; }
         double Width { get; set; }
-        int Top { get; set; }
+        double Top { get; set; }
     }
 }

@@ -7,5 +7,6 @@ namespace GrapeCity.Spreadsheet.Drawing
         MoveOnly,
         Absolute,
         FreeFloating,
+        Move,
     }
 }

@@ -6,5 +6,7 @@ namespace GrapeCity.Spreadsheet.Drawing
         None,
         Add,
         Remove,
+        Move,
+        Rotate,
     }
 }

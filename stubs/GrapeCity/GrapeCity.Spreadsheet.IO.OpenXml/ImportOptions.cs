@@ -5,5 +5,6 @@ namespace GrapeCity.Spreadsheet.IO.OpenXml
     {
         NONE,
         DoNotCompress,
+        TruncateEmptyRowsAndColumns,
     }
 }

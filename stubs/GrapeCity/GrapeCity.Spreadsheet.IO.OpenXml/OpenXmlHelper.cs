@@ -3,7 +3,7 @@ namespace GrapeCity.Spreadsheet.IO.OpenXml
 {
     public class OpenXmlHelper
     {
-        public static bool? ReadAttributeAsBoolean(global::System.Xml.XmlReader reader) => default!;
+        public static bool ReadAttributeAsBoolean(global::System.Xml.XmlReader reader) => default!;
         public static void IgnoreReadingElement(global::System.Xml.XmlReader reader) { }
         public static global::GrapeCity.Spreadsheet.Reference[] ParseSequenceReferences(string strValue, char arg1, bool arg2, bool arg3) => default!;
     }

@@ -13,5 +13,6 @@ namespace GrapeCity.Spreadsheet.IO.OpenXml
         public static int InchsToCentimeters(double topMargin) => default!;
         public static double CentimetersToInchs(double value) => default!;
         public UnitConverter() { }
+        public static double InchesToPixels(double inches, double dpi) => inches * dpi;
     }
 }

@@ -5,8 +5,8 @@ namespace GrapeCity.Spreadsheet.PivotTables
     {
         global::GrapeCity.Spreadsheet.PivotTables.PivotFilterType FilterType { get; }
         global::GrapeCity.Spreadsheet.PivotTables.IDataField DataField { get; }
-        global::GrapeCity.Spreadsheet.IReadonlyPrimitiveValue Value1 { get; }
-        global::GrapeCity.Spreadsheet.IReadonlyPrimitiveValue Value2 { get; }
+        global::GrapeCity.CalcEngine.IReadonlyPrimitiveValue Value1 { get; }
+        global::GrapeCity.CalcEngine.IReadonlyPrimitiveValue Value2 { get; }
         bool? WholeDayFilter { get; }
         global::GrapeCity.Spreadsheet.AutoFilter AutoFilter { get; }
     }

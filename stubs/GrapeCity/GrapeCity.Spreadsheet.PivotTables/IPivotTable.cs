@@ -37,5 +37,9 @@ namespace GrapeCity.Spreadsheet.PivotTables
         global::GrapeCity.Spreadsheet.Printing.Order PageFieldOrder { get; }
         int PageFieldWrapCount { get; }
         global::GrapeCity.Spreadsheet.ITableStyle TableStyle { get; }
+        bool? ShowTableStyleColumnHeaders { get; set; }
+        bool? ShowTableStyleColumnStripes { get; set; }
+        bool? ShowTableStyleRowHeaders { get; set; }
+        bool? ShowTableStyleRowStripes { get; set; }
     }
 }

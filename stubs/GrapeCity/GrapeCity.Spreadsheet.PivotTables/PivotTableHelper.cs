@@ -25,5 +25,7 @@ namespace GrapeCity.Spreadsheet.PivotTables
         public static global::GrapeCity.Spreadsheet.PivotTables.IPivotField[] GetFilterPivotFields(global::GrapeCity.Spreadsheet.Worksheet activeSheet, int row, int column) => default!;
         public static bool BelongToSubtotal(global::GrapeCity.Spreadsheet.PivotTables.IPivotTable pivotTable, int row) => default!;
         public static bool GetSortData(global::GrapeCity.Spreadsheet.PivotTables.IPivotTable pivotTable, global::GrapeCity.Spreadsheet.IPivotCell pivotCell, global::GrapeCity.Spreadsheet.SortOrientation arg2, out int fieldIndex, out int itemIndex, out global::GrapeCity.Spreadsheet.SortType sortType, out bool clockwise) { fieldIndex = default!; itemIndex = default!; sortType = default!; clockwise = default!; return default!; }
+        public static bool IsPivotTableAvailable(global::GrapeCity.Spreadsheet.IWorksheet worksheet, int row, int column, int row2, int column2) => default!;
+        public static bool CanGroup(global::GrapeCity.Spreadsheet.IPivotCell pivotCell) => default!;
     }
 }

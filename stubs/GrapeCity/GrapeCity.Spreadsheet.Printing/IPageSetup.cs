@@ -43,7 +43,7 @@ namespace GrapeCity.Spreadsheet.Printing
         global::GrapeCity.Spreadsheet.IGraphic CenterFooterPicture { get; }
         global::GrapeCity.Spreadsheet.IGraphic RightFooterPicture { get; }
         global::GrapeCity.Spreadsheet.Printing.Order Order { get; set; }
-        global::GrapeCity.Spreadsheet.Printing.PageOrientation Orientation { get; }
+        global::GrapeCity.Spreadsheet.Printing.PageOrientation Orientation { get; set; }
         int FirstPageNumber { get; }
         bool? ScaleWithDocHeaderFooter { get; set; }
     }

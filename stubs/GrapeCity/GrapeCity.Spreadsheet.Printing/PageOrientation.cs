@@ -6,5 +6,6 @@ namespace GrapeCity.Spreadsheet.Printing
         Landscape,
         Portrait,
         UserDefined,
+        Automatic,
     }
 }

@@ -19,5 +19,8 @@ namespace GrapeCity.Spreadsheet.UI
         Print,
         Data,
         CellProperty,
+        Filter,
+        SelectionChanged,
+        StylesName,
     }
 }

@@ -3,5 +3,6 @@ namespace GrapeCity.Spreadsheet.UI
 {
     public class StateEventArgs : global::System.EventArgs
     {
+        public global::GrapeCity.Spreadsheet.UI.StateType Type { get; set; }
     }
 }

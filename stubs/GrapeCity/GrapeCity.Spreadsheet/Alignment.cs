@@ -11,5 +11,6 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.VerticalAlignment VAlignment { get; set; }
         public void Reset(global::GrapeCity.Spreadsheet.AlignmentAttributes wrapText) { }
         public bool IsSet(global::GrapeCity.Spreadsheet.AlignmentAttributes alignmentOrientation) => default!;
+        public bool IsEmpty() => default!;
     }
 }

@@ -9,5 +9,8 @@ namespace GrapeCity.Spreadsheet
         HorizontalAlignment,
         VerticalAlignment,
         Indent,
+        HAlignment,
+        TextRotation,
+        VAlignment,
     }
 }

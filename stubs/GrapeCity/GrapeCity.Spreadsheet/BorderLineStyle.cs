@@ -20,5 +20,6 @@ namespace GrapeCity.Spreadsheet
         Medium,
         Thick,
         Continuous,
+        Unspecified,
     }
 }

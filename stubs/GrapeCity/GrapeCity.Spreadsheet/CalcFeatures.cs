@@ -4,5 +4,8 @@ namespace GrapeCity.Spreadsheet
     public enum CalcFeatures
     {
         Recalc,
+        DynamicArray,
+        DynamicArrayFormula,
+        None,
     }
 }

@@ -6,5 +6,6 @@ namespace GrapeCity.Spreadsheet
         public bool Locked { get; set; }
         public void Reset(global::GrapeCity.Spreadsheet.CellProtectionAttributes locked) { }
         public bool IsSet(global::GrapeCity.Spreadsheet.CellProtectionAttributes locked) => default!;
+        public bool IsEmpty() => default!;
     }
 }

@@ -9,6 +9,6 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.IIconSetRule IconSetRule { get; set; }
         public global::GrapeCity.Spreadsheet.CfIcon Icon { get; set; }
         public static global::GrapeCity.Spreadsheet.CfExecutedResult Empty { get; set; }
-        public global::GrapeCity.Spreadsheet.IFunctionVisualizer FunctionVisualizer { get; set; }
+        public global::GrapeCity.CalcEngine.IFunctionVisualizer FunctionVisualizer { get; set; }
     }
 }

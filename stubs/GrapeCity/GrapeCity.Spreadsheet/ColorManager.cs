@@ -5,5 +5,6 @@ namespace GrapeCity.Spreadsheet
     {
         public global::GrapeCity.Spreadsheet.Color ToArgbColor(global::GrapeCity.Spreadsheet.IWorkbook workbookInternal, global::GrapeCity.Spreadsheet.Color colorGC) => default!;
         public object ToArgb(global::GrapeCity.Spreadsheet.Workbook workbook, ref global::GrapeCity.Spreadsheet.Fill sortFill) => default!;
+        public global::GrapeCity.Spreadsheet.Color ToArgbColor(global::GrapeCity.Spreadsheet.IWorkbook workbook, global::GrapeCity.Core.SchemeColor schemeColor) => default!;
     }
 }

@@ -8,5 +8,6 @@ namespace GrapeCity.Spreadsheet
         Indexed,
         Argb,
         RGB,
+        UnSet,
     }
 }

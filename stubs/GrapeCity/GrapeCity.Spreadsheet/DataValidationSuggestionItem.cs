@@ -3,6 +3,6 @@ namespace GrapeCity.Spreadsheet
 {
     public class DataValidationSuggestionItem
     {
-        public global::GrapeCity.Spreadsheet.IValue Value { get; set; }
+        public global::GrapeCity.CalcEngine.IValue Value { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace GrapeCity.Spreadsheet
     {
         public int Row { get; set; }
         public int Column { get; set; }
-        public int Match(global::GrapeCity.Spreadsheet.IValue val) => default!;
+        public int Match(global::GrapeCity.CalcEngine.IValue val) => default!;
         global::System.Collections.IEnumerator global::System.Collections.IEnumerable.GetEnumerator() => default!;
     }
 }

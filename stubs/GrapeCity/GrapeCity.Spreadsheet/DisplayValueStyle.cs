@@ -8,5 +8,7 @@ namespace GrapeCity.Spreadsheet
         Accounting,
         Fraction,
         Custom,
+        General,
+        Value,
     }
 }

@@ -1,8 +1,11 @@
-// Stand-in for GrapeCity.Spreadsheet.FileFormat (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Spreadsheet.FileFormat (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.Spreadsheet
 {
     public enum FileFormat
     {
         OpenXMLWorkbook,
+        CSV,
+        OpenXMLWorkbookMacroEnabled,
+        Pdf,
     }
 }

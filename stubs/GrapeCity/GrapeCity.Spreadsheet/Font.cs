@@ -18,8 +18,9 @@ namespace GrapeCity.Spreadsheet
         public bool IsSet(global::GrapeCity.Spreadsheet.FontAttributes underline) => default!;
         public void Reset(global::GrapeCity.Spreadsheet.FontAttributes underline) { }
         public Font(global::GrapeCity.Spreadsheet.Color fromArgb) { }
-        public Font(string arg0, int arg1, object none, global::GrapeCity.Spreadsheet.Color fromArgb, global::GrapeCity.Spreadsheet.UnderlineStyle unknown, global::GrapeCity.Spreadsheet.VerticalTextAlignment unknown2, global::GrapeCity.Spreadsheet.ThemeFont unknown3) { }
         public global::GrapeCity.Spreadsheet.Font Fallback() => default!;
         public Font() { }
+        public global::GrapeCity.Spreadsheet.FontStyle Style { get; set; }
+        public Font(string name, double size, global::GrapeCity.Spreadsheet.FontStyle style, global::GrapeCity.Spreadsheet.Color color, global::GrapeCity.Spreadsheet.UnderlineStyle underline, global::GrapeCity.Spreadsheet.VerticalTextAlignment verticalAlignment, global::GrapeCity.Spreadsheet.ThemeFont themeFont) { }
     }
 }

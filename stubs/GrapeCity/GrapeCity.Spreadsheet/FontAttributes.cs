@@ -12,5 +12,6 @@ namespace GrapeCity.Spreadsheet
         AllAttributes,
         Name,
         Size,
+        VerticalAlignVal,
     }
 }

@@ -27,5 +27,11 @@ namespace GrapeCity.Spreadsheet
         ContainsErrors,
         NotContainsErrors,
         Expression,
+        Cell,
+        Date,
+        ExpressionCondition,
+        Text,
+        Top10,
+        TopBottomRule,
     }
 }

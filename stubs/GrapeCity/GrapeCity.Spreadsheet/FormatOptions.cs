@@ -13,5 +13,6 @@ namespace GrapeCity.Spreadsheet
         CheckRawText,
         FormatDateTime,
         NoColor,
+        MayUseOriginValueForEditing,
     }
 }

@@ -12,5 +12,7 @@ namespace GrapeCity.Spreadsheet
         public string UnformattedText { get; set; }
         public char RepeatChar { get; set; }
         public int[] GetDynamicSpacePositions() => default!;
+        public static global::GrapeCity.Spreadsheet.FormatResult Create(string text, global::GrapeCity.Spreadsheet.DisplayValueStyle displayStyle = default, global::GrapeCity.Spreadsheet.FormatColorEnum color = default)
+            => new global::GrapeCity.Spreadsheet.FormatResult { Success = true, Text = text, UnformattedText = text, DisplayStyle = displayStyle, Color = color };
     }
 }

@@ -5,5 +5,8 @@ namespace GrapeCity.Spreadsheet
     {
         string CategoryNamesFormula { get; set; }
         string CategoryNamesFormulaR1C1 { get; set; }
+        bool HasMajorGridlines { get; set; }
+        bool HasMinorGridlines { get; set; }
+        bool HasTitle { get; set; }
     }
 }

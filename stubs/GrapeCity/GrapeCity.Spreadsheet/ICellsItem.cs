@@ -1,7 +1,7 @@
 // Stand-in for GrapeCity.Spreadsheet.ICellsItem (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
 namespace GrapeCity.Spreadsheet
 {
-    public interface ICellsItem : global::GrapeCity.Spreadsheet.IRange
+    public interface ICellsItem : global::GrapeCity.Spreadsheet.IRange, global::GrapeCity.Spreadsheet.ICell
     {
         string Text { get; set; }
         bool Locked { get; }
@@ -21,11 +21,14 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.IBorders Borders { get; }
         global::GrapeCity.Spreadsheet.Font Font { get; }
         int Orientation { get; set; }
-        int RowHeight { get; set; }
-        int ColumnWidth { get; set; }
+        double RowHeight { get; set; }
+        double ColumnWidth { get; set; }
         global::GrapeCity.Spreadsheet.VerticalAlignment VerticalAlignment { get; set; }
         global::GrapeCity.Spreadsheet.HorizontalAlignment HorizontalAlignment { get; set; }
         global::GrapeCity.Spreadsheet.ITable CreateTable();
         void Activate();
+        void Merge();
+        void Merge(bool arg0, bool arg1, bool arg2);
+        global::GrapeCity.Spreadsheet.ITable CreateTable(bool hasHeaders, string tableName, string tableStyleName);
     }
 }

@@ -7,7 +7,7 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.HorizontalAlignment HorizontalAlignment { get; set; }
         string Value { get; set; }
         void Activate();
-        int ColumnWidth { get; set; }
-        int RowHeight { get; set; }
+        double ColumnWidth { get; set; }
+        double RowHeight { get; set; }
     }
 }

@@ -4,5 +4,6 @@ namespace GrapeCity.Spreadsheet
     public interface IChartObjects
     {
         global::GrapeCity.Spreadsheet.IP882Item this[int arg0] { get; set; }
+        int Count { get; set; }
     }
 }

@@ -4,5 +4,7 @@ namespace GrapeCity.Spreadsheet
     public interface IColorStops
     {
         void Clear();
+        int Count { get; set; }
+        global::GrapeCity.Spreadsheet.IColorStop this[int index] { get; }
     }
 }

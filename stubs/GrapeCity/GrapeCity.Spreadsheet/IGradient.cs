@@ -4,5 +4,6 @@ namespace GrapeCity.Spreadsheet
     public interface IGradient
     {
         global::GrapeCity.Spreadsheet.IColorStops ColorStops { get; }
+        float Degree { get; set; }
     }
 }

@@ -5,5 +5,6 @@ namespace GrapeCity.Spreadsheet
     {
         object ParentGroup { get; }
         global::GrapeCity.Spreadsheet.Drawing.ShapeType Type { get; }
+        bool Selected { get; set; }
     }
 }

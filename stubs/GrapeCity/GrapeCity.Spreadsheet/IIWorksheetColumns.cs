@@ -4,5 +4,6 @@ namespace GrapeCity.Spreadsheet
     public interface IIWorksheetColumns
     {
         global::GrapeCity.Spreadsheet.IP461Item this[int arg0] { get; set; }
+        global::GrapeCity.Spreadsheet.IP461Item this[int row, int column, int row2, int column2] { get; }
     }
 }

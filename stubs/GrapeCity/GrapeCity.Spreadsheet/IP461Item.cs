@@ -1,8 +1,9 @@
-// Stand-in for GrapeCity.Spreadsheet.IP461Item (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Spreadsheet.IP461Item (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.Spreadsheet
 {
-    public interface IP461Item
+    public interface IP461Item : global::GrapeCity.Spreadsheet.IRange
     {
-        int ColumnWidth { get; set; }
+        double Width { get; }
+        double ColumnWidth { get; set; }
     }
 }

@@ -4,5 +4,6 @@ namespace GrapeCity.Spreadsheet
     public interface IP882Item
     {
         global::GrapeCity.Spreadsheet.Charts.IChart Chart { get; }
+        bool PrintObject { get; set; }
     }
 }

@@ -1,8 +1,19 @@
-// Stand-in for GrapeCity.Spreadsheet.IRange (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Spreadsheet.IRange (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.Spreadsheet
 {
     public interface IRange
     {
+        bool HasArray { get; }
+        bool? HasFormula { get; }
+        string Formula2 { get; set; }
+        string FormulaArray { get; set; }
+        string FormattedValue { get; }
+        global::GrapeCity.Spreadsheet.IRange Find(string what, global::GrapeCity.Spreadsheet.IRange after, global::GrapeCity.Spreadsheet.FindLookIn lookIn, global::GrapeCity.Spreadsheet.LookAt lookAt, global::GrapeCity.Spreadsheet.SearchOrder searchOrder, global::GrapeCity.Spreadsheet.SearchDirection searchDirection, bool matchCase);
+        global::GrapeCity.Spreadsheet.IRange FindNext(global::GrapeCity.Spreadsheet.IRange after);
+        void Select();
+        string Address();
+        void Copy(global::GrapeCity.Spreadsheet.IRange destination, global::GrapeCity.Spreadsheet.ManipulationOptions options);
+        global::GrapeCity.Spreadsheet.Drawing.IPicture InsertPictureInCell(global::System.IO.Stream stream);
         global::GrapeCity.Spreadsheet.IBorders Borders { get; }
         global::GrapeCity.Spreadsheet.Worksheet Worksheet { get; }
         int Row { get; }
@@ -23,7 +34,7 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.ICellType CellType { get; set; }
         global::GrapeCity.Spreadsheet.IIRangeItem this[int num, int i] { get; set; }
         global::GrapeCity.Spreadsheet.IPivotCell PivotCell { get; }
-        object Formula { get; }
+        string Formula { get; }
         int Row2 { get; }
         int Column2 { get; }
         int RowCount { get; }
@@ -32,14 +43,14 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.IAreas Areas { get; }
         global::GrapeCity.Spreadsheet.PivotTables.IPivotTable PivotTable { get; }
         object Value { get; set; }
-        string Address(bool arg0, bool arg1, global::GrapeCity.Spreadsheet.ReferenceStyle refRstyle, bool arg3, global::GrapeCity.Spreadsheet.CellReference contextCell, bool arg5);
+        string Address(bool arg0, bool arg1, global::GrapeCity.Spreadsheet.ReferenceStyle refRstyle, bool arg3 = default, global::GrapeCity.Spreadsheet.CellReference contextCell = default, bool arg5 = default);
         global::GrapeCity.Spreadsheet.Cells Cells { get; }
         global::GrapeCity.Spreadsheet.IDisplayFormat DisplayFormat { get; }
         void Clear(object style);
         global::GrapeCity.Spreadsheet.IPivotItem PivotItem { get; }
         global::GrapeCity.Spreadsheet.PivotTables.IPivotField PivotField { get; }
         void ApplyNumberFormat(global::GrapeCity.Spreadsheet.NumberFormat numberFormat);
-        object Text { get; }
+        string Text { get; set; }
         bool IsOverlapped(int row, int column, int row2, int column2);
         bool IsIntersected(int row, int column, int row2, int column2);
         int Count { get; }
@@ -50,5 +61,12 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.PageBreak PageBreak { get; set; }
         bool Resizable { get; set; }
         int ColumnWidth { get; set; }
+        global::GrapeCity.Spreadsheet.IRange Columns { get; set; }
+        global::GrapeCity.Spreadsheet.IFormatConditions FormatConditions { get; set; }
+        void Merge(bool arg0, bool arg1, bool arg2);
+        double RowHeight { get; set; }
+        global::GrapeCity.Spreadsheet.IRange Rows { get; set; }
+        global::GrapeCity.Spreadsheet.ITable Table { get; set; }
+        global::GrapeCity.Spreadsheet.IRange this[int row, int column, int row2, int column2] { get; }
     }
 }

@@ -4,5 +4,6 @@ namespace GrapeCity.Spreadsheet
     public interface IRows
     {
         global::GrapeCity.Spreadsheet.IP462Item this[int arg0] { get; set; }
+        global::GrapeCity.Spreadsheet.IRange this[int row, int column, int row2, int column2] { get; }
     }
 }

@@ -7,5 +7,6 @@ namespace GrapeCity.Spreadsheet
         int Count { get; }
         global::GrapeCity.Spreadsheet.Drawing.IShape this[int arg0] { get; set; }
         int Length { get; }
+        global::GrapeCity.Spreadsheet.IShapeRange Range(object[] shapes);
     }
 }

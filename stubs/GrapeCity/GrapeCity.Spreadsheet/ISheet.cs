@@ -1,4 +1,4 @@
-// Stand-in for GrapeCity.Spreadsheet.ISheet (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Spreadsheet.ISheet (interface) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.Spreadsheet
 {
     public interface ISheet
@@ -10,7 +10,7 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.Data.DataManager DataManager { get; }
         global::GrapeCity.Spreadsheet.LayoutManager LayoutManager { get; }
         int RowCount { get; }
-        object ActiveCell { get; }
+        global::GrapeCity.Spreadsheet.IRange ActiveCell { get; }
         global::GrapeCity.Spreadsheet.IRange Selection { get; }
         global::GrapeCity.Spreadsheet.Printing.IPageSetup PageSetup { get; }
         object Drawing { get; }
@@ -25,6 +25,6 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.IColumnHeader ColumnHeader { get; }
         object Columns { get; }
         object Rows { get; }
-        global::GrapeCity.Spreadsheet.SheetVisibility Visible { get; }
+        global::GrapeCity.Spreadsheet.SheetVisibility Visible { get; set; }
     }
 }

@@ -14,5 +14,14 @@ namespace GrapeCity.Spreadsheet
         int IndentLevel { get; set; }
         bool Locked { get; set; }
         bool ShrinkToFit { get; set; }
+        bool BuiltIn { get; set; }
+        bool? IncludeAlignment { get; set; }
+        bool? IncludeBorder { get; set; }
+        bool? IncludeFont { get; set; }
+        bool? IncludeNumber { get; set; }
+        bool? IncludePatterns { get; set; }
+        bool? IncludeProtection { get; set; }
+        string Name { get; set; }
+        void Delete();
     }
 }

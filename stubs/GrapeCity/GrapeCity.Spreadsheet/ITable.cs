@@ -19,5 +19,9 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.Sort Sort { get; }
         global::GrapeCity.Spreadsheet.AutoFilter AutoFilter { get; }
         bool ShowAutoFilterDropDown { get; }
+        void Delete(bool arg0);
+        void Resize(global::GrapeCity.Spreadsheet.IRange range);
+        bool ShowAutoFilter { get; set; }
+        global::GrapeCity.Spreadsheet.ITableColumns TableColumns { get; set; }
     }
 }

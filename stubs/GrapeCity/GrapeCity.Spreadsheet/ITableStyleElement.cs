@@ -7,6 +7,6 @@ namespace GrapeCity.Spreadsheet
         int StripeSize { get; set; }
         global::GrapeCity.Spreadsheet.IInterior Interior { get; }
         global::GrapeCity.Spreadsheet.IBorders Borders { get; }
-        global::GrapeCity.Spreadsheet.Font Font { get; }
+        global::GrapeCity.Spreadsheet.IFont Font { get; }
     }
 }

@@ -3,7 +3,11 @@ namespace GrapeCity.Spreadsheet
 {
     public interface ITableStyles
     {
-        object this[string arg0] { get; set; }
+        global::GrapeCity.Spreadsheet.ITableStyle this[string arg0] { get; set; }
+        global::GrapeCity.Spreadsheet.ITableStyle this[int index] { get; }
         global::GrapeCity.Spreadsheet.ITableStyle Add(string arg0);
+        int Count { get; set; }
+        global::GrapeCity.Spreadsheet.ITableStyle this[global::GrapeCity.Spreadsheet.BuiltInPivotStyles style] { get; }
+        global::GrapeCity.Spreadsheet.ITableStyle this[global::GrapeCity.Spreadsheet.BuiltInTableStyles style] { get; }
     }
 }

@@ -3,6 +3,7 @@ namespace GrapeCity.Spreadsheet
 {
     public interface ITotalsRowRange
     {
-        string Value { get; set; }
+        object Value { get; set; }
+        int Row { get; set; }
     }
 }

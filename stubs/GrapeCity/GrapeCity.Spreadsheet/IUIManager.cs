@@ -6,5 +6,6 @@ namespace GrapeCity.Spreadsheet
         void SheetActivateChanged();
         event global::System.Action<object, global::GrapeCity.Spreadsheet.UI.StateEventArgs> StateChanged;
         void NotifyDataChanged();
+        event global::System.EventHandler<global::GrapeCity.Spreadsheet.Drawing.ShapeEventArgs> ShapeChanged;
     }
 }

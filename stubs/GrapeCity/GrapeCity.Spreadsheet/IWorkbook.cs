@@ -13,7 +13,7 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.Charts.IChart ActiveChart { get; }
         global::GrapeCity.Spreadsheet.ISheets Sheets { get; }
         global::GrapeCity.Spreadsheet.IDefaultPivotTableStyle DefaultPivotTableStyle { get; }
-        global::GrapeCity.Spreadsheet.IDefaultTableStyle DefaultTableStyle { get; }
+        global::GrapeCity.Spreadsheet.IDefaultTableStyle DefaultTableStyle { get; set; }
         global::GrapeCity.Spreadsheet.Styles Styles { get; }
         global::GrapeCity.Spreadsheet.ITableStyles TableStyles { get; }
         bool ShowHorizontalScroll { get; set; }
@@ -24,5 +24,13 @@ namespace GrapeCity.Spreadsheet
         void ApplyTheme(global::GrapeCity.Core.Theme theme);
         object PivotCaches { get; }
         global::GrapeCity.CalcEngine.FormulaEngine FormulaEngine { get; }
+        void Calculate();
+        string Name { get; set; }
+        global::GrapeCity.Spreadsheet.INames Names { get; set; }
+        void Protect(global::GrapeCity.Spreadsheet.GcWorkbookLocks locks, string password);
+        bool SaveAs(global::System.IO.Stream stream, global::GrapeCity.Spreadsheet.FileFormat fileFormat, string password, global::GrapeCity.Spreadsheet.IO.OpenXml.ExportContext exportContext);
+        bool Unprotect();
+        bool Unprotect(string password);
+        void SaveAs(string fileName, global::GrapeCity.Spreadsheet.FileFormat fileFormat, string password, global::GrapeCity.Spreadsheet.IO.OpenXml.ExportContext exportContext);
     }
 }

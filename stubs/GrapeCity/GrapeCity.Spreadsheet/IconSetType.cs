@@ -41,5 +41,6 @@ namespace GrapeCity.Spreadsheet
         FourRatings,
         FiveArrowsColored,
         None,
+        ThreeSymbolsUncircled,
     }
 }

@@ -4,5 +4,7 @@ namespace GrapeCity.Spreadsheet
     public enum PageBreak
     {
         None,
+        Insert,
+        Remove,
     }
 }

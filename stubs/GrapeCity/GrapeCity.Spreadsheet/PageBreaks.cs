@@ -5,5 +5,6 @@ namespace GrapeCity.Spreadsheet
     {
         public int NextBreakFromId(int index, out int modelwleft) { modelwleft = default!; return default!; }
         public int NextBreak(int pagebreak, out int modelwleft) { modelwleft = default!; return default!; }
+        public int Count { get; set; }
     }
 }

@@ -47,7 +47,7 @@ namespace GrapeCity.Spreadsheet
         bool global::GrapeCity.Spreadsheet.Printing.IPageSetup.AlignMarginsHeaderFooter { get => default!; set { } }
         bool global::GrapeCity.Spreadsheet.Printing.IPageSetup.CenterHorizontally { get => default!; set { } }
         bool global::GrapeCity.Spreadsheet.Printing.IPageSetup.CenterVertically { get => default!; set { } }
-        global::GrapeCity.Spreadsheet.Reference global::GrapeCity.Spreadsheet.Printing.IPageSetup.PrintArea { get => default!; set { } }
+        public global::GrapeCity.Spreadsheet.Reference PrintArea { get => default!; set { } }
         int global::GrapeCity.Spreadsheet.Printing.IPageSetup.NumberOfCopies { get => default!; }
         global::GrapeCity.Spreadsheet.Printing.IPageSetup global::GrapeCity.Spreadsheet.Printing.IPageSetup.FirstPage { get => default!; }
         global::GrapeCity.Spreadsheet.Printing.IPageSetup global::GrapeCity.Spreadsheet.Printing.IPageSetup.EvenPage { get => default!; }

@@ -10,5 +10,7 @@ namespace GrapeCity.Spreadsheet
         LockedCellsOnly,
         FullyProtect,
         AllowAllEditableRange,
+        SheetWithoutUserInterface,
+        AllowUserToEditSelectedCells,
     }
 }

@@ -1,8 +1,9 @@
-// Stand-in for GrapeCity.Spreadsheet.Reference (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Spreadsheet.Reference (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.Spreadsheet
 {
     public class Reference : global::GrapeCity.Spreadsheet.ITable
     {
+        public Reference(string reference) { }
         public static global::GrapeCity.Spreadsheet.Reference Empty { get; set; }
         public Reference(object row, object column, object row2 = default, object column2 = default) { }
         public int Row { get; set; }
@@ -10,7 +11,7 @@ namespace GrapeCity.Spreadsheet
         public int Row2 { get; set; }
         public int Column2 { get; set; }
         public bool IsEmpty() => default!;
-        public object IntersectWith(ref global::GrapeCity.Spreadsheet.Reference rr2) => default!;
+        public global::GrapeCity.Spreadsheet.Reference IntersectWith(ref global::GrapeCity.Spreadsheet.Reference rr2) => default!;
         public int RowCount { get; set; }
         public bool IsOneCell() => default!;
         public bool IsIntersected(int row, int column, int row2 = default, int column2 = default) => default!;
@@ -42,5 +43,9 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.AutoFilter global::GrapeCity.Spreadsheet.ITable.AutoFilter { get => default!; }
         bool global::GrapeCity.Spreadsheet.ITable.ShowAutoFilterDropDown { get => default!; }
         public Reference() { }
+        void global::GrapeCity.Spreadsheet.ITable.Delete(bool arg0) { }
+        void global::GrapeCity.Spreadsheet.ITable.Resize(global::GrapeCity.Spreadsheet.IRange range) { }
+        bool global::GrapeCity.Spreadsheet.ITable.ShowAutoFilter { get => default!; set { } }
+        global::GrapeCity.Spreadsheet.ITableColumns global::GrapeCity.Spreadsheet.ITable.TableColumns { get => default!; set { } }
     }
 }

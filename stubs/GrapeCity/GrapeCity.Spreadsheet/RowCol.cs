@@ -7,5 +7,6 @@ namespace GrapeCity.Spreadsheet
         None,
         Rows,
         Columns,
+        Auto,
     }
 }

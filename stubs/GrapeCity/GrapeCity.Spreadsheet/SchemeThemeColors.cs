@@ -6,5 +6,10 @@ namespace GrapeCity.Spreadsheet
         Background1,
         Text1,
         Accent1,
+        Accent2,
+        Accent3,
+        Accent4,
+        Accent5,
+        Accent6,
     }
 }

@@ -14,5 +14,6 @@ namespace GrapeCity.Spreadsheet
         public string NumberFormatCode { get; set; }
         public void ScaleFont(double arg0) { }
         public global::GrapeCity.Spreadsheet.IFormatter GetFormatter(global::GrapeCity.Spreadsheet.IWorkbook wb, global::System.Globalization.CultureInfo culture = default) => default!;
+        public global::GrapeCity.Spreadsheet.StyleFormatApplyment Applyment { get; set; }
     }
 }

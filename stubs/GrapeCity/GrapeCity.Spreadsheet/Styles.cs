@@ -8,6 +8,7 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.IWorkbook Workbook { get; set; }
         protected virtual global::GrapeCity.Spreadsheet.IExtension<global::GrapeCity.Spreadsheet.Styles> CreateExtension(global::System.Xml.XmlReader reader, global::GrapeCity.Spreadsheet.IO.OpenXml.ImportContext context, global::System.Guid key) => default!;
         public static void CompositeCfFill(ref global::GrapeCity.Spreadsheet.Fill sampleCell, ref global::GrapeCity.Spreadsheet.Fill fill) { }
+        public static void CompositeCfFill(ref global::GrapeCity.Spreadsheet.Fill sampleCell, global::GrapeCity.Spreadsheet.Fill fill) { }
         protected virtual int GetPreferredRowHeight(ref global::GrapeCity.Spreadsheet.Font font, bool autoFit = default) => default!;
         protected virtual int GetDefaultRowHeaderWidth() => default!;
         public global::GrapeCity.Spreadsheet.StyleFormat NormalStyle { get; set; }
@@ -18,7 +19,7 @@ namespace GrapeCity.Spreadsheet
         public bool TryGetBuiltInStyle(string strStyle, out global::GrapeCity.Spreadsheet.BuiltInStyle style) { style = default!; return default!; }
         public void GetRenderStyle(global::GrapeCity.Spreadsheet.Worksheet worksheet, int row, int col, int arg3, out global::GrapeCity.Spreadsheet.CfExecutedResult activeCellformat) { activeCellformat = default!; }
         public int PixelsPerIndent { get; set; }
-        public static global::GrapeCity.Spreadsheet.StyleFormat GetCommonStyle(global::GrapeCity.Spreadsheet.Worksheet activeSheet, int row, double column, int row2, int column2, out bool? isDefultStyle, bool arg6) { isDefultStyle = default!; return default!; }
+        public static global::GrapeCity.Spreadsheet.StyleFormat GetCommonStyle(global::GrapeCity.Spreadsheet.Worksheet activeSheet, int row, double column, int row2, int column2, out bool? isDefultStyle, bool arg6 = default) { isDefultStyle = default!; return default!; }
         public string GenerateUniqueTableStyleName(string nameLocal) => default!;
         public global::GrapeCity.Spreadsheet.Fill CreateGradientFill(global::GrapeCity.Spreadsheet.GradientFillEffect gradientFillEffect) => default!;
         public void Merge(global::GrapeCity.Spreadsheet.IWorkbook workbook, global::GrapeCity.Spreadsheet.YesNoCancel no) { }
@@ -27,5 +28,16 @@ namespace GrapeCity.Spreadsheet
         private global::GrapeCity.Spreadsheet.StyleFormat _normalStyle;
         public ref global::GrapeCity.Spreadsheet.StyleFormat GetNormalStyleRef() => ref _normalStyle;
         public Styles() { }
+        public int BuiltInVisibleCount { get; set; }
+        public static void Composite(ref global::GrapeCity.Spreadsheet.StyleFormat formatProvider, ref global::GrapeCity.Spreadsheet.StyleFormat _styleFormat) { }
+        public int Count { get; set; }
+        public global::GrapeCity.Spreadsheet.StyleFormat GetStyleFormat(global::GrapeCity.Spreadsheet.IStyle _style) => default!;
+        public static bool IsHidden(global::GrapeCity.Spreadsheet.IStyle style) => default!;
+        public void Modify(string name, global::GrapeCity.Spreadsheet.StyleFormat styleFormat, bool arg2) { }
+        public global::GrapeCity.Spreadsheet.IStyle this[string name] => default!;
+        public global::GrapeCity.Spreadsheet.IStyle this[global::GrapeCity.Spreadsheet.BuiltInStyle style] => default!;
+        public global::GrapeCity.Spreadsheet.IStyle this[int index] => default!;
+        public global::GrapeCity.Spreadsheet.IStyle Add(string name, string basedOn) => default!;
+        public void Normalize(ref global::GrapeCity.Spreadsheet.StyleFormat styleFormat) { }
     }
 }

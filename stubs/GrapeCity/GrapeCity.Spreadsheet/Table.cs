@@ -23,7 +23,7 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.IRange global::GrapeCity.Spreadsheet.ITable.Range { get => default!; }
         bool global::GrapeCity.Spreadsheet.ITable.ShowTableStyleRowStripes { get => default!; set { } }
         bool global::GrapeCity.Spreadsheet.ITable.ShowTableStyleColumnStripes { get => default!; set { } }
-        global::GrapeCity.Spreadsheet.ITableStyle global::GrapeCity.Spreadsheet.ITable.TableStyle { get => default!; set { } }
+        public global::GrapeCity.Spreadsheet.ITableStyle TableStyle { get => default!; set { } }
         global::GrapeCity.Spreadsheet.ITotalsRowRange global::GrapeCity.Spreadsheet.ITable.TotalsRowRange { get => default!; }
         bool global::GrapeCity.Spreadsheet.ITable.ShowTableStyleFirstColumn { get => default!; set { } }
         bool global::GrapeCity.Spreadsheet.ITable.ShowTableStyleLastColumn { get => default!; set { } }

@@ -6,5 +6,6 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.IClone Clone(global::GrapeCity.Spreadsheet.Workbook workbook) => default!;
         public global::GrapeCity.Spreadsheet.TableStyleElement this[global::GrapeCity.Spreadsheet.TableStyleElementType @type] { get => default!; set { } }
         public global::GrapeCity.Spreadsheet.ITableStyleElements TableStyleElements { get; set; }
+        public global::GrapeCity.Spreadsheet.GradientFillEffect GetGradientFillEffect(global::GrapeCity.Spreadsheet.TableStyleElementType element) => default!;
     }
 }

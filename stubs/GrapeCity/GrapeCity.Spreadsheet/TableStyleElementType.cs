@@ -49,5 +49,9 @@ namespace GrapeCity.Spreadsheet
         FirstRowSubheading,
         SecondRowSubheading,
         ThirdRowSubheading,
+        GrandTotalColumn,
+        PivotFieldButton,
+        PivotFieldButtonFocused,
+        Subtotal1,
     }
 }

@@ -9,7 +9,7 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.Commands.CommandResult Undo() => default!;
         public global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(global::GrapeCity.Spreadsheet.ZoomScaleCommand command, global::GrapeCity.Spreadsheet.IWorkbook workbook = default, bool arg2 = default) => default!;
         public global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(global::GrapeCity.Spreadsheet.SheetActionsCommand command, global::GrapeCity.Spreadsheet.IWorkbook workbook = default, bool arg2 = default) => default!;
-        public global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(global::GrapeCity.Spreadsheet.StyleActionsCommand command, global::GrapeCity.Spreadsheet.IWorkbook workbook = default, bool arg2 = default) => default!;
+        public global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(global::GrapeCity.Spreadsheet.Commands.StyleActionsCommand command, global::GrapeCity.Spreadsheet.IWorkbook workbook = default, bool arg2 = default) => default!;
         public global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(global::GrapeCity.Spreadsheet.FormatCellsActionCommand command, global::GrapeCity.Spreadsheet.IWorkbook workbook = default, bool arg2 = default) => default!;
         public global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(global::GrapeCity.Spreadsheet.ClipboardCopyCommand command, global::GrapeCity.Spreadsheet.IWorkbook workbook = default, bool arg2 = default) => default!;
         public global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(object command, global::GrapeCity.Spreadsheet.IWorkbook workbook = default, bool arg2 = default) => default!;

@@ -10,6 +10,9 @@ namespace GrapeCity.Spreadsheet
     public static class WorkbookLocks
     {
         public const GcWorkbookLocks None = default;
+        public const global::GrapeCity.Spreadsheet.GcWorkbookLocks LockStructure = global::GrapeCity.Spreadsheet.GcWorkbookLocks.Structure;
+        public const global::GrapeCity.Spreadsheet.GcWorkbookLocks Structure = global::GrapeCity.Spreadsheet.GcWorkbookLocks.Structure;
+        public const global::GrapeCity.Spreadsheet.GcWorkbookLocks Windows = global::GrapeCity.Spreadsheet.GcWorkbookLocks.Windows;
     }
 
     public static class Records

@@ -1,8 +1,12 @@
-// Stand-in for GrapeCity.Spreadsheet.Worksheet (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Spreadsheet.Worksheet (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.Spreadsheet
 {
     public class Worksheet : global::GrapeCity.Spreadsheet.IWorksheet, global::GrapeCity.Spreadsheet.ISheet, global::GrapeCity.CalcEngine.IReferenceSource
     {
+        public global::GrapeCity.Spreadsheet.IRange UsedRange => default!;
+        public void SetFormulaArray(int row, int column, int row2, int column2, string formula, bool update) { }
+        public void GetValue(global::GrapeCity.CalcEngine.IEvaluationContext context, int row, int column, global::GrapeCity.CalcEngine.IPrimitiveValue value) { }
+        public void GetValue(global::GrapeCity.CalcEngine.IEvaluationContext context, int row, int column, int row2, int column2, global::GrapeCity.CalcEngine.IValuesArray values, bool semanticEquals) { }
         public bool IsDrawingObjectAvailable() => default!;
         public global::GrapeCity.Spreadsheet.Drawing.WorksheetDrawing Drawing { get; set; }
         public global::GrapeCity.Spreadsheet.LayoutManager LayoutManager { get; set; }
@@ -14,7 +18,7 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.WorksheetView View { get; set; }
         public int RowCount { get; set; }
         public int ColumnCount { get; set; }
-        public global::GrapeCity.Spreadsheet.IValue GetValue(int baseRow, int baseCol) => default!;
+        public global::GrapeCity.CalcEngine.IValue GetValue(int baseRow, int baseCol) => default!;
         public int PreviousNonEmptyColumnInRow(int baseRow, int column2, bool hasActiveDataCell, bool arg3 = default, bool arg4 = default) => default!;
         public bool IsEmpty(int baseRow, int oldColumn, int row2 = default, int col2 = default) => default!;
         public int NextNonEmptyColumnInRow(int baseRow, int column2, bool hasActiveDataCell = default, bool arg3 = default) => default!;
@@ -49,7 +53,7 @@ namespace GrapeCity.Spreadsheet
         public bool ContainsLockedCell() => default!;
         public global::GrapeCity.Spreadsheet.IRange Selection { get; set; }
         public global::GrapeCity.Spreadsheet.Reference GetPreferredPrintArea() => default!;
-        public void Evaluate(int row, int column, global::GrapeCity.CalcEngine.Expression expression, out global::GrapeCity.Spreadsheet.IValue result, bool arg4 = default) { result = default!; }
+        public void Evaluate(int row, int column, global::GrapeCity.CalcEngine.Expression expression, out global::GrapeCity.CalcEngine.IValue result, bool arg4 = default) { result = default!; }
         public void FireSelectionChange() { }
         public global::GrapeCity.Spreadsheet.WorksheetLocks Locks { get; set; }
         public void EnsureCalculated(int row, int column, int row2, int column2, bool arg4) { }
@@ -82,7 +86,7 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.CalcEngine.Expression ParseFormula(string sDestination, int arg1, double arg2, bool a1Reference, bool arg4) => default!;
         public bool IsEmpty(int baseRow, double oldColumn, int row2 = default, int col2 = default) => default!;
         public void SetValue(int newRow, int col, object value, bool arg3, bool arg4, bool arg5) { }
-        public void SetFormula(int newRow, int col, int newRow2, int col2, string f, bool autoFormatting, bool arg6) { }
+        public void SetFormula(int newRow, int col, int newRow2, int col2, string f, bool recalcAlways, bool update) { }
         public global::GrapeCity.Spreadsheet.IPivotTables PivotTables { get; set; }
         public string GetText(int row2, int arg1) => default!;
         global::GrapeCity.Spreadsheet.IIWorksheetNames global::GrapeCity.Spreadsheet.IWorksheet.Names { get => default!; }
@@ -94,7 +98,7 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.IRows global::GrapeCity.Spreadsheet.IWorksheet.Rows { get => default!; }
         object global::GrapeCity.Spreadsheet.IWorksheet.GetValue(int row, int column) => default!;
         object global::GrapeCity.Spreadsheet.ISheet.View { get => default!; }
-        object global::GrapeCity.Spreadsheet.ISheet.ActiveCell { get => default!; }
+        global::GrapeCity.Spreadsheet.IRange global::GrapeCity.Spreadsheet.ISheet.ActiveCell { get => default!; }
         global::GrapeCity.Spreadsheet.Printing.IPageSetup global::GrapeCity.Spreadsheet.ISheet.PageSetup { get => default!; }
         object global::GrapeCity.Spreadsheet.ISheet.Drawing { get => default!; }
         int global::GrapeCity.Spreadsheet.ISheet.Locks { get => default!; }
@@ -104,5 +108,12 @@ namespace GrapeCity.Spreadsheet
         object global::GrapeCity.Spreadsheet.ISheet.Rows { get => default!; }
         int global::GrapeCity.CalcEngine.IReferenceSource.Get3DReferenceIndex() => default!;
         public Worksheet() { }
+        public void Calculate() { }
+        public void CircleInvalid() { }
+        public void ClearCircles() { }
+        public bool ContainsArrayFormula(global::GrapeCity.Spreadsheet.Reference arg0) => default!;
+        global::GrapeCity.Spreadsheet.IRange global::GrapeCity.Spreadsheet.IWorksheet.Range(global::GrapeCity.Spreadsheet.Reference reference) => default!;
+        void global::GrapeCity.Spreadsheet.IWorksheet.InsertRows(int index, int count) { }
+        void global::GrapeCity.Spreadsheet.IWorksheet.RemoveRows(int index, int count) { }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for GrapeCity.Spreadsheet.WorksheetLocks (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Spreadsheet.WorksheetLocks (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Spreado; not the engine itself.
 namespace GrapeCity.Spreadsheet
 {
     public enum WorksheetLocks
@@ -6,5 +6,8 @@ namespace GrapeCity.Spreadsheet
         UsePivotTableReports,
         ResizeShapes,
         SelectProtection,
+        AllowPivotTablesChange,
+        Content,
+        Selection,
     }
 }

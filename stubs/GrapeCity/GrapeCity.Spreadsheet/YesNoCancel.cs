@@ -4,5 +4,6 @@ namespace GrapeCity.Spreadsheet
     public enum YesNoCancel
     {
         No,
+        Yes,
     }
 }

@@ -1,4 +1,5 @@
 using GrapeCity.CalcEngine;
+using Valrebex.Core.Models;
 using Valrebex.Core.Models.Run;
 using Spreado.Data;
 using Spreado.Functions.Abstractions;

@@ -1,4 +1,5 @@
 using GrapeCity.CalcEngine;
+using ValueType = GrapeCity.CalcEngine.ValueType;
 using Spreado.Data;
 using Spreado.Functions.Abstractions;
 using Spreado.Navigation;

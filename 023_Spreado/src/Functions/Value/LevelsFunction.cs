@@ -1,4 +1,5 @@
 using GrapeCity.CalcEngine;
+using ValueType = GrapeCity.CalcEngine.ValueType;
 using Valrebex.Core.Models.Method;
 using Spreado.Data;
 using Spreado.Functions.Abstractions;

@@ -6,16 +6,14 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using GrapeCity.CalcEngine;
 using GrapeCity.Spreadsheet;
+using CellReference = GrapeCity.Spreadsheet.CellReference;
 using Spreado.Design;
 using GrapeCity.Spreadsheet.IO;
 using GrapeCity.Spreadsheet.IO.OpenXml;
-using Valrebex.Shared.Core.DomainModels.Generic;
 using Spreado.Plots;
 using Spreado.Visual;
 using Valrebex.Core.Infrastructure;
-using Valrebex.Shared.Core.Extensions;
 using GrapeCity.Wpf.SpreadSheet;
-using Spreado.Spread;
 using Spreado.Workbooks;
 using Valrebex.Core;
 

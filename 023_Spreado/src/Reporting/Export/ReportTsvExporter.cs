@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using GrapeCity.Spreadsheet;
-using Valrebex.Core.Os;
 using Valrebex.Core.Infrastructure;
 
 namespace Spreado.Reporting.Export;

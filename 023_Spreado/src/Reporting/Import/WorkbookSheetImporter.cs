@@ -3,7 +3,6 @@ using GrapeCity.Wpf.SpreadSheet;
 using Spreado.Design;
 using Spreado.Functions.Registration;
 using Spreado.Navigation;
-using Spreado.Spread;
 using Spreado.Workbooks;
 
 namespace Spreado.Reporting.Import;

@@ -4,7 +4,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 {
     public interface ICellTypeCommand
     {
-        bool CanExecute(object parameter);
-        void Execute(object parameter);
+        bool CanExecute(global::GrapeCity.Wpf.SpreadSheet.CellType.CellTypeCommandParameter parameter);
+        void Execute(global::GrapeCity.Wpf.SpreadSheet.CellType.CellTypeCommandParameter parameter);
     }
 }

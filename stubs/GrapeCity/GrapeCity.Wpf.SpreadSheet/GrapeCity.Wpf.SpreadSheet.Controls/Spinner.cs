@@ -21,5 +21,6 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
         protected global::GrapeCity.Wpf.SpreadSheet.Controls.ITextBox textBox;
         public bool IsTemplateValid() => default!;
         public double? ParseTextBoxText(string text) => default!;
+        public void ResetText(bool force = false) { }
     }
 }

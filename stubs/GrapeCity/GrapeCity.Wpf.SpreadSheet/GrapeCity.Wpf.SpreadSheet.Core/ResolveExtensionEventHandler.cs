@@ -2,5 +2,5 @@
 #nullable disable
 namespace GrapeCity.Wpf.SpreadSheet.Core
 {
-    public delegate object ResolveExtensionEventHandler(object sender, global::System.EventArgs e);
+    public delegate object ResolveExtensionEventHandler(object sender, global::GrapeCity.Wpf.SpreadSheet.Core.ResolveExtensionEventArgs e);
 }

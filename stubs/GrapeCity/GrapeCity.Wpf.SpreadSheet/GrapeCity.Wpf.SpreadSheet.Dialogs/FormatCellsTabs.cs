@@ -6,5 +6,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
     {
         Number,
         Font,
+        NumberFormat,
+        Alignment,
+        CellFont,
+        BorderTab,
     }
 }

@@ -7,7 +7,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         object Value { get; set; }
         global::System.Windows.Window Owner { get; set; }
         bool ShowDialog(double x = default, double y = default);
-        void Show(double x, double y);
+        void Show(double x = default, double y = default);
         void Close();
     }
 }

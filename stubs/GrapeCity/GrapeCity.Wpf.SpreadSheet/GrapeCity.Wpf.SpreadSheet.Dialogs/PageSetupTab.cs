@@ -5,5 +5,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
     public enum PageSetupTab
     {
         Page,
+        PageIndex,
+        Margins,
+        HeaderFooterIndex,
+        SheetIndex,
     }
 }

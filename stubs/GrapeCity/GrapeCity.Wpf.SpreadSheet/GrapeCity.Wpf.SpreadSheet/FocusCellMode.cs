@@ -6,5 +6,7 @@ namespace GrapeCity.Wpf.SpreadSheet
     {
         Standard,
         None,
+        DisplayNone,
+        AlwaysDisplay,
     }
 }

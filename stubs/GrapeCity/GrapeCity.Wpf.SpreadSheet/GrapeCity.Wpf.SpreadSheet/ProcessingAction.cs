@@ -12,5 +12,8 @@ namespace GrapeCity.Wpf.SpreadSheet
         public static global::GrapeCity.Wpf.SpreadSheet.ProcessingAction Selecting { get; set; }
         public static global::GrapeCity.Wpf.SpreadSheet.ProcessingAction Others { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.ProcessingAction SheetRenaming { get; set; }
+        public static global::GrapeCity.Wpf.SpreadSheet.ProcessingAction EditingIMECellEditor { get; set; }
+        public static global::GrapeCity.Wpf.SpreadSheet.ProcessingAction EditingframeCellEditor { get; set; }
+        public static global::GrapeCity.Wpf.SpreadSheet.ProcessingAction ExpandingDynamicArray { get; set; }
     }
 }

@@ -7,5 +7,10 @@ namespace GrapeCity.Wpf.SpreadSheet
         Normal,
         Print,
         ViewOnly,
+        Page,
+        Preview,
+        Fit,
+        PageLayout,
+        BlackAndWhite,
     }
 }

@@ -7,7 +7,7 @@ using System.Windows.Media;
 
 namespace GrapeCity.Wpf.SpreadSheet
 {
-    internal static class TreeHelper
+    public static class TreeHelper
     {
         public static bool IsBelongTo(DependencyObject container, DependencyObject originalSource)
             => global::GrapeCity.Wpf.SpreadSheet.UI.Helper.TreeHelper.IsBelongTo(container, originalSource);
@@ -15,7 +15,7 @@ namespace GrapeCity.Wpf.SpreadSheet
         public static double GetListBoxPreferredHeight(global::System.Windows.Controls.ListBox listBox, int itemCount, int minItems)
             => global::GrapeCity.Wpf.SpreadSheet.UI.Helper.TreeHelper.GetListBoxPreferredHeight(listBox, itemCount, minItems);
 
-        internal static T FindVisualParrent<T>(DependencyObject child) where T : class
+        public static T FindVisualParrent<T>(DependencyObject child) where T : class
             => global::GrapeCity.Wpf.SpreadSheet.UI.Helper.TreeHelper.FindVisualParrent<T>(child);
 
         public static T FindParent<T>(object source) where T : class

@@ -1,0 +1,13 @@
+// Stand-in for GrapeCity.Spreadsheet.Charts.AxisType (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+namespace GrapeCity.Spreadsheet.Charts
+{
+    public enum AxisType
+    {
+        Category,
+        Depth,
+        Horizontal,
+        Series,
+        Value,
+        Vertical,
+    }
+}

@@ -1,8 +1,0 @@
-// Stand-in for GrapeCity.Spreadsheet.AxisType (enum) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
-namespace GrapeCity.Spreadsheet
-{
-    public enum AxisType
-    {
-        Category,
-    }
-}

@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Spreadsheet.Calculation (enum) of the spreadsheet engine: declarations written from the callers in the report designer (020); not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum Calculation
+    {
+        Auto,
+        Manual,
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Spreadsheet.IColorStop (interface) of the spreadsheet engine: declarations written from the callers in the report designer (020); not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public interface IColorStop
+    {
+        double Position { get; set; }
+        global::GrapeCity.Spreadsheet.Color Color { get; set; }
+    }
+}

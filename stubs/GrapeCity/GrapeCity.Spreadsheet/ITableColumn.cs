@@ -1,0 +1,8 @@
+// Stand-in for GrapeCity.Spreadsheet.ITableColumn (interface) of the spreadsheet engine: declarations written from the callers in the report designer (020); not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public interface ITableColumn
+    {
+        global::GrapeCity.Spreadsheet.IRange Header { get; }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for GrapeCity.Spreadsheet.TableActions (enum) of the spreadsheet engine: declarations written from the callers in the report designer (020); not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum TableActions
+    {
+        ShowHeaders,
+        ShowTotals,
+        ShowTableStyleRowStripes,
+        ShowTableStyleColumnStripes,
+        ShowTableStyleFirstColumn,
+        ShowTableStyleLastColumn,
+        FilterButton,
+    }
+}

@@ -1,8 +1,0 @@
-// Stand-in for GrapeCity.Spreadsheet.VisualizationData (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
-namespace GrapeCity.Spreadsheet
-{
-    public class VisualizationData
-    {
-        public global::GrapeCity.Spreadsheet.IValue Value { get; set; }
-    }
-}

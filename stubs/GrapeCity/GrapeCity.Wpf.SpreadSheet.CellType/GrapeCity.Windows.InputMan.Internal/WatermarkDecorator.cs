@@ -1,0 +1,12 @@
+// Stand-in for GrapeCity.Windows.InputMan.Internal.WatermarkDecorator (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Windows.InputMan.Internal
+{
+    public class WatermarkDecorator : global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDecorator
+    {
+        public WatermarkDecorator(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcTextBox formattedTextBox) { }
+        public void SetValue(global::System.Windows.DependencyProperty rowProperty, int row) { }
+        bool global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDecorator.AboveContent { get => default!; }
+        public WatermarkDecorator() { }
+    }
+}

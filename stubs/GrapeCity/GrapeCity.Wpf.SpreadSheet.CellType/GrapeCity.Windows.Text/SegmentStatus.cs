@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.Windows.Text.SegmentStatus (enum), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Windows.Text
+{
+    public enum SegmentStatus
+    {
+        Empty,
+        Full,
+        Part,
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.ActionTextNotifier (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class ActionTextNotifier
+    {
+        public ActionTextNotifier(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ShowLiterals showLiterals) { }
+        public void Update(global::OperationTarget segments, global::GrapeCity.Windows.Text.OperationContext context) { }
+        public void ApplyAction(global::OperationTarget segments, global::GrapeCity.Windows.Text.OperationContext arg1) { }
+        public ActionTextNotifier() { }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.AssertHelper (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class AssertHelper
+    {
+        public static void Assert(bool arg0) { }
+        public static void Demand(global::System.Type arg0, object arg1) { }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarDateEventArgs (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class CalendarDateEventArgs : global::System.Windows.RoutedEventArgs
+    {
+        public CalendarDateEventArgs(global::System.DateTime oldValue, global::System.DateTime newValue, global::System.Windows.RoutedEvent focusedDateChangedEvent, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDropDownCalendar arg3) { }
+        public CalendarDateEventArgs() { }
+    }
+}

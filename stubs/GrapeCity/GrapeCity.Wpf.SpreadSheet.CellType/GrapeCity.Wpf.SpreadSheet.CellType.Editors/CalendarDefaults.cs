@@ -1,0 +1,34 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarDefaults (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+// The editors' calendar defaults; the global CalendarDefaults is the one the field hosts use (their Japanese calendar
+// returns the era as a number, this one as an EraInfo).
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    internal static class CalendarDefaults
+    {
+        public static global::ICurrent Current { get; set; }
+        public static global::IInstance Instance { get; set; }
+        public static JapaneseCalendarDefaults JapaneseCalendar { get; set; }
+        public static bool IsRangeDate(global::System.DateTime date, global::System.DateTime date2, global::System.DateTime date3) => default!;
+        public static long Day(global::System.DateTime arg0) => default!;
+        public static global::IP_bko p_bko { get; set; }
+        public static global::IP_bkq p_bkq { get; set; }
+        public static int p_bkp { get; set; }
+        public static int p_bkm { get; set; }
+        public static P_bkn p_bkn { get; set; }
+
+        internal sealed class JapaneseCalendarDefaults
+        {
+            public global::System.DateTime MaxSupportedDateTime { get; set; }
+            public global::System.DateTime MinSupportedDateTime { get; set; }
+            public global::System.Collections.Generic.IEnumerable<global::EraInfo> Eras { get; set; }
+            public global::EraInfo GetEra(global::System.DateTime date) => default!;
+        }
+
+        internal sealed class P_bkn
+        {
+            public string[] p_aat { get; set; }
+            public string[] p_aar { get; set; }
+        }
+    }
+}

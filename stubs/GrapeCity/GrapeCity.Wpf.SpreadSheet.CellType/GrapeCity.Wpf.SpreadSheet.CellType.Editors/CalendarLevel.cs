@@ -1,0 +1,22 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel (enum), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public enum CalendarLevel
+    {
+        Month,
+        Year,
+        Decade,
+        Day,
+        All,
+        Century,
+        FiftyYears,
+        _bdq,
+        p_ach,
+        p_acj,
+        p_aci,
+        Upper,
+        Lower,
+        Hidden,
+    }
+}

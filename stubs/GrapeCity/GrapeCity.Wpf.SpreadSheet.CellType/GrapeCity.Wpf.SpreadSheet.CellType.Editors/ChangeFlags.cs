@@ -1,0 +1,14 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.ChangeFlags (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class ChangeFlags
+    {
+        public bool this[global::ChangeFlag eraResolving] { get => default!; set { } }
+        public bool this[global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ChangeFlags.ChangeFlag eraResolving] { get => default!; set { } }
+        public enum ChangeFlag
+        {
+            bindingSource,
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.ContentVisual (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class ContentVisual
+    {
+        public void InvalidateContent() { }
+        public void UpdateRender() { }
+        public void RefreshSegments() { }
+        public void UpdateMask() { }
+        public void m_vw() { }
+    }
+}

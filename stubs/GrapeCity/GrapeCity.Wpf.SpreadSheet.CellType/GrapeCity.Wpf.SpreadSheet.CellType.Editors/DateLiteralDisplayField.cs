@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.DateLiteralDisplayField (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class DateLiteralDisplayField : global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DateDisplayField
+    {
+        public DateLiteralDisplayField(string s = default) { }
+        public static readonly global::System.Windows.DependencyProperty TextProperty = global::System.Windows.DependencyProperty.RegisterAttached("Text", typeof(object), typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DateLiteralDisplayField));
+        internal override bool IsInteractive { get => default!; }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.DecimalFormatter (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class DecimalFormatter
+    {
+        public static string Format(decimal value, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DecimalGeneralFormat pattern, global::System.Globalization.CultureInfo culture, string numberDecimalSeparator) => default!;
+    }
+}

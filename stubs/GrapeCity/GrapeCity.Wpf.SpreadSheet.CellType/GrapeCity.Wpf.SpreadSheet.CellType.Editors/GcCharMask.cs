@@ -1,0 +1,32 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class GcCharMask : global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.EditBase
+    {
+        public static readonly global::System.Windows.Input.RoutedUICommand p_gdd = new global::System.Windows.Input.RoutedUICommand("p_gdd", "p_gdd", typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask));
+        public static readonly global::System.Windows.Input.RoutedUICommand p_gdc = new global::System.Windows.Input.RoutedUICommand("p_gdc", "p_gdc", typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask));
+        internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CMPresenter p_gda { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ClipContent ClipContent { get; set; }
+        internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CharBoxCollection p_gj { get; set; }
+        public void m_hfe(string text) { }
+        public void m_dzl(string value) { }
+        public string p_gcf { get; set; }
+        public bool HighlightText { get; set; }
+        public void m_gcy() { }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gdb p_gdb { get; set; }
+        public string Value { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CrLfMode AcceptsCrLf { get; set; }
+        public void SuspendLayout() { }
+        public void ResumeLayout() { }
+        internal global::GrapeCity.Windows.Views.TextEditorBase EditBoxContraller { get; set; }
+        public bool DesignMode { get; set; }
+        internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CharBoxCollection CharBoxes { get; set; }
+        public double CharBoxSpacing { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CharMaskInputDirection InputDirection { get; set; }
+        public global::System.Windows.Media.Brush DisabledForeground { get; set; }
+        public global::System.Windows.UIElement Content { get; set; }
+        internal void AddRenderElement(global::CharBoxBase element) { }
+        internal void RemoveRenderElement(global::CharBoxBase element) { }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.HolidaySettingCollection (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class HolidaySettingCollection
+    {
+        public HolidaySettingCollection(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.HolidaySetting[] arg0) { }
+        public int Count { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.HolidaySetting this[int i] { get => default!; set { } }
+        public HolidaySettingCollection() { }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.IHolidays (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public interface IHolidays
+    {
+        global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DayType GetTypeOfDay(global::System.DateTime date, out global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IHoliday currentHoliday);
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.IMonthViewProvider (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public interface IMonthViewProvider
+    {
+        global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.HeaderInfo GetHeaderInfo(global::System.DateTime currentDate);
+        global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IWeekTitleInfos GetWeekTitleInfos();
+        global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDayInfos GetDayInfos(global::System.DateTime currentDate);
+        global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IWeekNumberInfos GetWeekNumberInfos(global::System.DateTime currentDate);
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gdb (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public interface IP_gdb
+    {
+        void UpdateCaret();
+        void OnMouseDown(global::System.Windows.Input.MouseButtonEventArgs e, global::System.Windows.Input.ModifierKeys modifiers);
+        void OnHostMouseUp(global::System.Windows.Input.MouseButtonEventArgs e, global::System.Windows.Input.ModifierKeys modifiers);
+    }
+}

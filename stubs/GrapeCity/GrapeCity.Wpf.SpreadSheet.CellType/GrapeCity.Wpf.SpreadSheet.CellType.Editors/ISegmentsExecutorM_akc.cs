@@ -1,0 +1,10 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.ISegmentsExecutorM_akc (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public interface ISegmentsExecutorM_akc
+    {
+        global::GrapeCity.Windows.Text.OperationResult OperationResult { get; }
+        bool Canceled { get; }
+    }
+}

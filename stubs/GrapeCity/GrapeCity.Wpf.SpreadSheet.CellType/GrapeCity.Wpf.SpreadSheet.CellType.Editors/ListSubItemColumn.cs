@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListSubItemColumn (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class ListSubItemColumn : global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListColumn
+    {
+        protected override global::System.Windows.FrameworkElement GenerateElement(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SubItem subItem) => default!;
+        internal override void WriteContent(global::System.Xml.XmlWriter writer) { }
+        internal override void ReadContent(global::System.Xml.XmlReader reader) { }
+    }
+}

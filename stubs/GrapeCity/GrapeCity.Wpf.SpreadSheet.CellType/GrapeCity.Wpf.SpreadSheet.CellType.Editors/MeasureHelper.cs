@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.MeasureHelper (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class MeasureHelper
+    {
+        public static bool m_brl(double width, double width2) => default!;
+        public static bool m_brj(double y, double height) => default!;
+        public static bool m_brk(double y, double height) => default!;
+    }
+}

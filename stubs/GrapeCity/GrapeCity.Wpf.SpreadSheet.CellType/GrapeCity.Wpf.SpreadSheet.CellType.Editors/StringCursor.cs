@@ -1,0 +1,10 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.StringCursor (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class StringCursor
+    {
+        public static void SkipEditTextSegment(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IText text, ref int index, bool arg2) { }
+        public static void SkipEditTextSegment(string text, ref int index, bool arg2) { }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.WeekTitle (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public class WeekTitle : global::System.Windows.Controls.Control
+    {
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.WeekTitleInfo WeekTitleInfo { get; set; }
+        public int Index { get; set; }
+        public void SetWeekTitleInfo(object arg0) { }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for CharCount (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public class CharCount<T1, T2>
+{
+    public CharCount(char key, int count) { }
+    public T1 p_c { get; set; }
+    public T2 Count { get; set; }
+    public CharCount() { }
+}

@@ -1,0 +1,7 @@
+// Stand-in for DateDefaults (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public class DateDefaults : global::GrapeCity.Windows.Text.AbstractSegment
+{
+    public bool RequiresFullValue { get; set; }
+    public static int _wz { get; set; }
+}

@@ -1,0 +1,38 @@
+// Stand-in for DigitFormatter (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public class DigitFormatter : global::OperationTarget
+{
+    public object FormatFill(char fillChar, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState signState) => default!;
+    public static int m_ago { get; set; }
+    public static string m_ahl(string digits, int[] groupSizes, char groupSeparator) => default!;
+    public global::IP_aho p_aho { get; set; }
+    public global::IP_ahn p_ahn { get; set; }
+    public global::GrapeCity.Windows.Text.OperationResult SetValue(decimal? arg0, bool arg1) => default!;
+    public global::IP_ahp p_ahp { get; set; }
+    public static bool m_ahj(string arg0, string toString) => default!;
+    public decimal? Value { get; set; }
+    public global::IIntegerFormat IntegerFormat { get; set; }
+    public global::IDecimalFormat DecimalFormat { get; set; }
+    public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ValueSignControl ValueSign { get; set; }
+    public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState SignState { get; set; }
+    public bool SegmentsEnabled { get; set; }
+    public byte MaxValue { get; set; }
+    public byte MinValue { get; set; }
+    public event global::System.Action<object, global::OperationEventArgs> ValueValidating;
+    public void ResetSelection() { }
+    public global::GrapeCity.Windows.Text.OperationResult ValidateRange(global::OperationOptions? runtimeValidateAction, bool arg1) => default!;
+    public global::GrapeCity.Windows.Text.ISegment p_ahq { get; set; }
+    public global::GrapeCity.Windows.Text.ISegment p_ahm { get; set; }
+    public bool m_ahh(decimal? arg0, bool arg1) => default!;
+    public static int MaxAllowedDigits { get; set; }
+    internal void SetSelection(global::GrapeCity.Windows.Text.CharPosition selIndex, global::GrapeCity.Windows.Text.CharPosition selIndex2) { }
+    internal global::IntegerSegment IntegerSegment { get; set; }
+    public bool SetNumbers(decimal? arg0, bool arg1) => default!;
+    public global::IOwner Owner { get; set; }
+    public global::DecimalSegment DecimalSegment { get; set; }
+    public static object FormatGroups(string arg0, object groupSizeArray, object groupSeparator) => default!;
+    public void SetSignState(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState positive) { }
+    public void m_ahg(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState positive) { }
+    public static int m_agp { get; set; }
+    public static int MaxTotalDigits { get; set; }
+}

@@ -1,0 +1,7 @@
+// Stand-in for EditAction2 (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public class EditAction2
+{
+    public void Execute(global::OperationTarget document, global::GrapeCity.Windows.Text.OperationContext context) { }
+    public EditAction2() { }
+}

@@ -1,0 +1,6 @@
+// Stand-in for IIntegerFormat (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public interface IIntegerFormat
+{
+    int MaxDigits { get; }
+}

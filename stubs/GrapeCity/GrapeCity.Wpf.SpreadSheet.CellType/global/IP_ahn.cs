@@ -1,0 +1,9 @@
+// Stand-in for IP_ahn (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public interface IP_ahn : global::GrapeCity.Windows.Text.ISegment
+{
+    decimal? Value { get; }
+    int MinDigits { get; }
+    char GroupSeparator { get; set; }
+    global::IDigits2 Digits { get; }
+}

@@ -1,0 +1,10 @@
+// Stand-in for IP_ahp (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public interface IP_ahp
+{
+    int MinDigits { get; }
+    decimal? Value { get; }
+    global::IDigits Digits { get; }
+    int MaxDigits { get; }
+    string Text { get; }
+}

@@ -1,0 +1,7 @@
+// Stand-in for IP_ayc (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public interface IP_ayc
+{
+    string Text { get; set; }
+    global::System.Windows.Media.Brush ForeColor { get; set; }
+}

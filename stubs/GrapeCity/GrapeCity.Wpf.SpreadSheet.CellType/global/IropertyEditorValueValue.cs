@@ -1,0 +1,7 @@
+// Stand-in for IropertyEditorValueValue (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public interface IropertyEditorValueValue
+{
+    global::IPropertyInfo PropertyInfo { get; }
+    global::System.Type PropertyType { get; }
+}
