@@ -68,8 +68,8 @@ internal class HourSpinField : GregorianEraCalendarAdapter
 
     #region Properties
     public override int TypeId => _TypeId;
-    internal override DateTimeSegment Bounds => Owner.Engine.Hour;
-    internal override CalendarHostBase ParentField => Owner.GetField(PeriodField._TypeId);
+    internal override DateTimeSegment Model => Owner.Engine.Hour;
+    internal override CalendarHostBase ChainedEditor => Owner.GetField(PeriodField._TypeId);
 
     // default value is Hour0As12
     public Hour12Mode Hour12Setting
@@ -115,20 +115,20 @@ internal class HourSpinField : GregorianEraCalendarAdapter
     /// Without a real period field a typed value is stepped toward rather than set directly, since
     /// no half of day can be chosen.
     /// </summary>
-    internal override bool TrySetValue(int value, bool isKeyDown)
+    internal override bool MoveModel(int value, bool isKeyDown)
     {
         if (HourValue.isAutoContains)
         {
             return TryStep(value, isKeyDown);
         }
-        return base.TrySetValue(value, isKeyDown);
+        return base.MoveModel(value, isKeyDown);
     }
 
     /// <summary>
     /// Maps 0..23 onto the 12-hour face: 13 shows 1, while 0 and 12 show 12 in Hour0As12 mode and 0
     /// otherwise.
     /// </summary>
-    internal override int ToDisplayValue(int ch)
+    internal override int ConvertFromModel(int ch)
     {
         if (ch == DateTimeSegment.Invalid)
         {
@@ -151,7 +151,7 @@ internal class HourSpinField : GregorianEraCalendarAdapter
     /// Joins period and face hour into the 0..23 hour; empty only when both parts are empty,
     /// invalid when just one is missing.
     /// </summary>
-    internal override int ToInternalValue(int ch)
+    internal override int ConvertToModel(int ch)
     {
         var hourValue = HourValue;
         if (hourValue.Value == CalendarHostBase.Empty && ch == CalendarHostBase.Empty)
@@ -188,7 +188,7 @@ internal class HourSpinField : GregorianEraCalendarAdapter
     /// <summary>
     /// In Hour0As12 mode the face range starts one higher, since 12 takes the place of 0.
     /// </summary>
-    public override int GetMinimumValue(FieldKind validateMode)
+    public override int GetMinForMode(FieldKind validateMode)
     {
         switch (validateMode)
         {
@@ -222,7 +222,7 @@ internal class HourSpinField : GregorianEraCalendarAdapter
     /// The maximum is folded into the 12-hour range and raised by one in Hour0As12 mode: 23 % 12 +
     /// 1 = 12.
     /// </summary>
-    public override int GetMaximumValue(FieldKind validateMode)
+    public override int GetMaxForMode(FieldKind validateMode)
     {
         switch (validateMode)
         {
@@ -256,7 +256,7 @@ internal class HourSpinField : GregorianEraCalendarAdapter
     /// In Hour0As12 mode MaxValue shows 12 (hour 0), so rolling back lands on MaxValue - 1, the
     /// highest face value 11, instead of the base behavior.
     /// </summary>
-    public override void RollBackward(bool isKeyDown)
+    public override void SetToMaximum(bool isKeyDown)
     {
         if (Hour12Setting == Hour12Mode.Hour0As12)
         {
@@ -276,14 +276,14 @@ internal class HourSpinField : GregorianEraCalendarAdapter
             }
         }
 
-        base.RollBackward(isKeyDown);
+        base.SetToMaximum(isKeyDown);
     }
 
     /// <summary>
     /// Rolling forward lands on MaxValue, which in Hour0As12 mode is the face 12 that starts the
     /// half-day.
     /// </summary>
-    public override void RollForward(bool isKeyDown)
+    public override void SetToMinimum(bool isKeyDown)
     {
         if (Hour12Setting == Hour12Mode.Hour0As12)
         {
@@ -303,14 +303,14 @@ internal class HourSpinField : GregorianEraCalendarAdapter
             }
         }
 
-        base.RollForward(isKeyDown);
+        base.SetToMinimum(isKeyDown);
     }
 
     /// <summary>
     /// Stepping back wraps to MaxValue - 1 in Hour0As12 mode, the last hour on the face, matching
     /// RollBackward but without Units.
     /// </summary>
-    public override void StepBackward(bool isKeyDown)
+    public override void ForceToMaximum(bool isKeyDown)
     {
         if (Hour12Setting == Hour12Mode.Hour0As12)
         {
@@ -322,13 +322,13 @@ internal class HourSpinField : GregorianEraCalendarAdapter
             }
         }
 
-        base.StepBackward(isKeyDown);
+        base.ForceToMaximum(isKeyDown);
     }
 
     /// <summary>
     /// Stepping forward wraps to MaxValue, the face 12.
     /// </summary>
-    public override void StepForward(bool isKeyDown)
+    public override void ForceToMinimum(bool isKeyDown)
     {
         if (Hour12Setting == Hour12Mode.Hour0As12)
         {
@@ -340,10 +340,10 @@ internal class HourSpinField : GregorianEraCalendarAdapter
             }
         }
 
-        base.StepForward(isKeyDown);
+        base.ForceToMinimum(isKeyDown);
     }
 
-    public override object CreateSnapshot()
+    public override object GetSnapshot()
     {
         return new HourSnapshot(this);
     }
@@ -352,9 +352,9 @@ internal class HourSpinField : GregorianEraCalendarAdapter
     /// Base state is restored first; the hour mode is then set straight into the field, with no
     /// BeginChange/EndChange.
     /// </summary>
-    public override void RestoreSnapshot(object snap)
+    public override void Restore(object snap)
     {
-        base.RestoreSnapshot(snap);
+        base.Restore(snap);
         HourSnapshot s = snap as HourSnapshot;
         if (s != null)
         {
@@ -375,7 +375,7 @@ internal class HourSpinField : GregorianEraCalendarAdapter
     /// <summary>
     /// Adds the 12-hour mode to the base field snapshot.
     /// </summary>
-    private class HourSnapshot : CalendarHostBase.Snapshot
+    private class HourSnapshot : CalendarHostBase.State
     {
         public Hour12Mode Hour12Setting = Hour12Mode.Hour0As12;
 
@@ -407,12 +407,12 @@ internal class MinuteSpinField : GregorianEraCalendarAdapter
     #region Properties
 
     public override int TypeId => _TypeId;
-    internal override DateTimeSegment Bounds => Owner.Engine.Minute;
+    internal override DateTimeSegment Model => Owner.Engine.Minute;
 
     /// <summary>
     /// Prefers an HourField as the carry parent and falls back to HourSpinField.
     /// </summary>
-    internal override CalendarHostBase ParentField
+    internal override CalendarHostBase ChainedEditor
     {
         get
         {
@@ -427,7 +427,7 @@ internal class MinuteSpinField : GregorianEraCalendarAdapter
 
     #region Methods
 
-    internal override int ToDisplayValue(int ch)
+    internal override int ConvertFromModel(int ch)
     {
         if (ch == DateTimeSegment.Invalid)
         {
@@ -440,7 +440,7 @@ internal class MinuteSpinField : GregorianEraCalendarAdapter
         return ch;
     }
 
-    internal override int ToInternalValue(int ch)
+    internal override int ConvertToModel(int ch)
     {
         if (ch == CalendarHostBase.Empty)
         {
@@ -476,13 +476,13 @@ internal class SecondSpinField : GregorianEraCalendarAdapter
     #region Properties
 
     public override int TypeId => _TypeId;
-    internal override DateTimeSegment Bounds => Owner.Engine.Second;
-    internal override CalendarHostBase ParentField => Owner.GetField(MinuteSpinField._TypeId);
+    internal override DateTimeSegment Model => Owner.Engine.Second;
+    internal override CalendarHostBase ChainedEditor => Owner.GetField(MinuteSpinField._TypeId);
     #endregion
 
     #region Methods
 
-    internal override int ToDisplayValue(int ch)
+    internal override int ConvertFromModel(int ch)
     {
         if (ch == DateTimeSegment.Invalid)
         {
@@ -495,7 +495,7 @@ internal class SecondSpinField : GregorianEraCalendarAdapter
         return ch;
     }
 
-    internal override int ToInternalValue(int ch)
+    internal override int ConvertToModel(int ch)
     {
         if (ch == CalendarHostBase.Empty)
         {
@@ -531,19 +531,19 @@ internal class MillisecondSpinField : GregorianEraCalendarAdapter
     #region Properties
 
     public override int TypeId => _TypeId;
-    internal override DateTimeSegment Bounds => Owner.Engine.Fraction;
-    internal override CalendarHostBase ParentField => Owner.GetField(SecondSpinField._TypeId);
+    internal override DateTimeSegment Model => Owner.Engine.Fraction;
+    internal override CalendarHostBase ChainedEditor => Owner.GetField(SecondSpinField._TypeId);
 
     /// <summary>
     /// Milliseconds use 999 as their fixed value, not the engine bound.
     /// </summary>
-    public override int FixedValue => 999;
+    public override int UpperLimitValue => 999;
 
     #endregion
 
     #region Methods
 
-    internal override int ToDisplayValue(int ch)
+    internal override int ConvertFromModel(int ch)
     {
         if (ch == DateTimeSegment.Invalid)
         {
@@ -556,7 +556,7 @@ internal class MillisecondSpinField : GregorianEraCalendarAdapter
         return ch;
     }
 
-    internal override int ToInternalValue(int ch)
+    internal override int ConvertToModel(int ch)
     {
         if (ch == CalendarHostBase.Empty)
         {

@@ -643,4 +643,49 @@ internal abstract class CalendarHostBase:IDisposable,GrapeCity.Windows.Text.ISna
 			this.minValue = state._minValue ;
 		}
 	} 
+
+	#region the fields' other names for the members above
+
+	internal DateTimeSpinModel Owner => this.Host ;
+	public FieldKind ValidateMode => this.ValidationMode ;
+	public static int Empty => EmptyValue ;
+	public static int Invalid => InvalidValue ;
+	internal DateTimeSegment Target => this.Model ;
+	internal DateTimeSegment Bounds => this.Model ;
+	internal CalendarHostBase ParentField => this.ChainedEditor ;
+	internal INumericRange Units => this.Binding ;
+	internal INumericRange TimeField => this.Binding ;
+	internal int MaximumYear => this.UpperLimitValue ;
+	internal int MinimumYear => this.LowerLimitValue ;
+	internal int FixedValue => this.UpperLimitValue ;
+	internal int LowBound => this.LowerLimitValue ;
+	/// <summary>
+	/// Set on a field that another field created for itself rather than one the user placed.
+	/// </summary>
+	public bool IsAutoCreated { get ; set ; }
+	public bool isAutoContains { get => this.IsAutoCreated ; set => this.IsAutoCreated = value ; }
+	internal void Attach ( ) => this.RefreshRange ( ) ;
+	internal void Reset ( ) => this.RefreshRange ( ) ;
+	internal void ModifyBegin ( ) => this.BeginUpdate ( ) ;
+	internal void ModifyEnd ( ) => this.EndUpdate ( ) ;
+	internal void BeginChange ( ) => this.BeginUpdate ( ) ;
+	internal void EndChange ( ) => this.EndUpdate ( ) ;
+	internal bool TryStep ( int value , bool checkBound ) => this.MoveCyclic ( value , checkBound ) ;
+	internal void Assign ( int value , bool validate ) => this.SetValue ( value , validate ) ;
+	public object CreateSnapshot ( ) => this.GetSnapshot ( ) ;
+	public void RestoreSnapshot ( object snapshot ) => this.Restore ( snapshot ) ;
+	#endregion
+
+	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+	public void StepForward(bool arg0) { }
+	public void StepBackward(bool arg0) { }
+	public void ResetFields(bool arg0) { }
+	public void RollBackward(bool arg0) { }
+	public void RollForward(bool arg0) { }
+	public int p_zg { get; set; }
+	public static int _wz { get; set; }
+	public static int _xa { get; set; }
+	public void m_za(int increment, bool up) { }
+	public global::INumericRange p_xk { get; set; }
+	public void m_xg(int arg0) { }
 }

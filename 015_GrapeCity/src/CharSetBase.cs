@@ -1,16 +1,16 @@
 abstract class CharSetBase
 {
-    public abstract char[] Chars { get; }
-    public abstract char BaseChar { get; }
-    public abstract ITokenizer GetKind();
+    public abstract char[] Characters { get; }
+    public abstract char Current { get; }
+    public abstract ITokenizer CreateEnumerator();
     public override bool Equals(object other)
     {
-        // Equal on BaseChar alone, even across subclasses; GetHashCode matches this rule.
-        return other is CharSetBase && BaseChar == (other as CharSetBase).BaseChar;
+        // Equal on Current alone, even across subclasses; GetHashCode matches this rule.
+        return other is CharSetBase && Current == (other as CharSetBase).Current;
     }
     public override int GetHashCode()
     {
-        return BaseChar.GetHashCode();
+        return Current.GetHashCode();
     }
     public static bool operator == (CharSetBase left, CharSetBase right)
     {
@@ -23,7 +23,7 @@ abstract class CharSetBase
         {
             return false;
         }
-        return left.BaseChar == right.BaseChar;
+        return left.Current == right.Current;
     }
     public static bool operator != (CharSetBase left, CharSetBase right)
     {
@@ -67,4 +67,10 @@ abstract class CharSetBase
     protected CharSetBase()
     {
     }
+
+    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+    public static global::CharSetBase m_adc(string source, int sourceIndex) => default!;
+    public global::IP_hgo p_hgo { get; set; }
+    public static global::IParse Parse(string source, int sourceIndex) => default!;
+    public global::ITokenizer m_gzr() => default!;
 }

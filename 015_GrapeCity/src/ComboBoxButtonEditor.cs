@@ -99,4 +99,10 @@ internal class ComboBoxButtonEditor : GcComboBox, IBackgroundHoverSupport
       a.Handled = true;
     }
   }
+
+  // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+  public bool IsEditable { get; set; }
+  public global::System.Windows.Style EditBoxStyle { get; set; }
+  private void m_dtn() { }
+  public global::System.Windows.Controls.ControlTemplate EditableTemplate { get; set; }
 }

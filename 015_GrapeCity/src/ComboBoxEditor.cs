@@ -8,6 +8,7 @@ using GrapeCity.Wpf.SpreadSheet.CellType;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet;
+using Style = System.Windows.Style;
 
 /// <summary>
 /// In-cell drop-down editor for a grid cell. It works with whichever edit host the template
@@ -419,4 +420,22 @@ internal class ComboBoxEditor : GcComboBox, IAllowDropDownElement, IAllowSpinEle
   }
 
   FlowDirection ITextEditor.FlowDirection => FlowDirection;
+
+  // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+  public global::System.Collections.Generic.IList<global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListColumn> Columns { get; set; }
+  public bool AutoGenerateColumns { get; set; }
+  public bool UseMultipleColumn { get; set; }
+  public bool IsEditable { get; set; }
+  public int GetItemDisplayIndex(int itemIndex) => default!;
+  public object SelectedValue { get; set; }
+  public object SelectedItem { get; set; }
+  public void RefreshEditState() { }
+  public int IndexOfValue(object value) => default!;
+  public void SyncSelectionWithText() { }
+  private void m_dru() { }
+  internal global::System.Windows.Controls.ControlTemplate EditableTemplate { get; set; }
+  internal global::System.Windows.Controls.ControlTemplate UnEditableTemplate { get; set; }
+  private bool _isInitializingDropdownList;
+  internal bool IsDropDownOpen { get; set; }
+  private void m_dtc() { }
 }

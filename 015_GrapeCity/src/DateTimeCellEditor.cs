@@ -399,4 +399,15 @@ internal class DateTimeCellEditor : GrapeCity.Wpf.SpreadSheet.CellType.Editors.G
 			return base.FlowDirection;
 		}
 	}
+
+	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+	public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.BlackoutDatesCollection BlackoutDates { get; set; }
+	public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DateMonthField ActiveField { get; set; }
+	public global::System.Windows.Style SpinButtonStyle { get; set; }
+	public global::System.Windows.Style DropDownButtonStyle { get; set; }
+	public bool AllowDropDownOpen { get; set; }
+	public bool ShowRecommendedValue { get; set; }
+	public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ButtonVisibility SpinButtonVisibility { get; set; }
+	public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ButtonVisibility DropDownButtonVisibility { get; set; }
+	public object FocusedDate { get; set; }
 }

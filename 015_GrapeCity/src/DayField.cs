@@ -22,17 +22,17 @@ internal class DayField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	internal override DateTimeSegment Target
+	internal override DateTimeSegment Model
 	{
 		get { return Owner.Engine.Day; }
 	}
 
-	internal override CalendarHostBase ParentField
+	internal override CalendarHostBase ChainedEditor
 	{
 		get { return Owner.GetField(MonthField._TypeId); }
 	}
 
-	public override int GetMaximum(FieldKind mode)
+	public override int GetMaxForMode(FieldKind mode)
 	{
 		switch (mode)
 		{
@@ -58,7 +58,7 @@ internal class DayField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	public override int GetMinimum(FieldKind mode)
+	public override int GetMinForMode(FieldKind mode)
 	{
 		switch (mode)
 		{
@@ -83,7 +83,7 @@ internal class DayField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	internal override int ConvertFromRecord(int recordValue)
+	internal override int ConvertFromModel(int recordValue)
 	{
 		if (recordValue == DateTimeSegment.Invalid)
 			return Value;
@@ -94,7 +94,7 @@ internal class DayField : JapaneseEraCalendarAdapter
 		return recordValue;
 	}
 
-	internal override int ConvertToRecord(int displayValue)
+	internal override int ConvertToModel(int displayValue)
 	{
 		if (displayValue == CalendarHostBase.Empty)
 			return DateTimeSegment.Empty;
@@ -108,7 +108,7 @@ internal class DayField : JapaneseEraCalendarAdapter
 	/// <summary>
 	/// This is the same rebuild-and-clamp as MonthField.SyncTarget.
 	/// </summary>
-	protected override void SyncTarget(object sender, System.EventArgs e)
+	protected override void OnSourceChanged(object sender, System.EventArgs e)
 	{
 		int v = Target.Value;
 
@@ -134,4 +134,7 @@ internal class DayField : JapaneseEraCalendarAdapter
 			Target.Assign(v, false);
 		}
 	}
+
+	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+	internal int ConvertToRecord() => default!;
 }

@@ -76,12 +76,12 @@ internal class EraField : JapaneseEraCalendarAdapter
 		get { return _TypeId; }
 	}
 
-	internal override DateTimeSegment Target
+	internal override DateTimeSegment Model
 	{
 		get { return Owner.Engine.Year; }
 	}
 
-	internal override CalendarHostBase ParentField
+	internal override CalendarHostBase ChainedEditor
 	{
 		get { return null; }
 	}
@@ -102,7 +102,7 @@ internal class EraField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	public override int Era
+	public override int ComputedValue
 	{
 		get { return CalendarDefaults.JapaneseCalendar.GetEra(Owner.CurrentDate); }
 	}
@@ -212,7 +212,7 @@ internal class EraField : JapaneseEraCalendarAdapter
 		return value == CalendarHostBase.Empty || value == 0 || (value >= MinValue && value <= MaxValue);
 	}
 
-	internal override int ConvertFromRecord(int recordValue)
+	internal override int ConvertFromModel(int recordValue)
 	{
 		if (recordValue == DateTimeSegment.Empty)
 			return CalendarHostBase.Empty;
@@ -322,7 +322,7 @@ internal class EraField : JapaneseEraCalendarAdapter
 		return candidates[0].Id;
 	}
 
-	internal override int ConvertToRecord(int displayValue)
+	internal override int ConvertToModel(int displayValue)
 	{
 		YearField yearSection = PairedYearField;
 
@@ -343,17 +343,17 @@ internal class EraField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	public override int GetMaximum(FieldKind mode)
+	public override int GetMaxForMode(FieldKind mode)
 	{
 		return _maxEra;
 	}
 
-	public override int GetMinimum(FieldKind mode)
+	public override int GetMinForMode(FieldKind mode)
 	{
 		return _minEra;
 	}
 
-	internal override bool TryStep(int value, bool checkBound)
+	internal override bool MoveCyclic(int value, bool checkBound)
 	{
 		// Only the sign counts: the era moves one step whatever the size of the increment.
 		value = value > 0 ? 1 : -1;
@@ -397,12 +397,12 @@ internal class EraField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	protected override void StepBySign(int value, bool autoJump)
+	public override void Step(int value, bool autoJump)
 	{
-		base.StepBySign(value > 0 ? 1 : -1, autoJump);
+		base.Step(value > 0 ? 1 : -1, autoJump);
 	}
 
-	internal override bool TryStepDate(int value, bool checkBound)
+	internal override bool MoveModel(int value, bool checkBound)
 	{
 		DateTimeInput engine = Owner.Engine;
 
@@ -442,4 +442,7 @@ internal class EraField : JapaneseEraCalendarAdapter
 		this.SetValue((int)newValue);
 		return true;
 	}
+
+	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+	internal int ConvertToRecord() => default!;
 }

@@ -7,6 +7,7 @@ using System.Resources;
 using System.Windows.Media;
 using GrapeCity.Wpf.SpreadSheet.CellType;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+using Color = System.Windows.Media.Color;
 
 /// <summary>
 /// Converts number and date cell type settings to and from format strings

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using Border = System.Windows.Controls.Border;
 using GrapeCity.Wpf.SpreadSheet;
 using GrapeCity.Wpf.SpreadSheet.CellType;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
@@ -456,4 +457,7 @@ internal class FormulaNumberEditor : GcNumber, IAllowSpinElement, IAllowDropDown
 	private ProcessNavigationKeys processNavigationKeys;
 	private HighlightText highlightedText;
 	private bool isMouseCapturePending;
+
+	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+	public bool AllowDropDownOpen { get; set; }
 }

@@ -1,3 +1,5 @@
+using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+
 /// <summary>
 /// Adds nothing of its own; editor and controller pass unchanged to AlternateTextDisplay.
 /// </summary>

@@ -20,12 +20,12 @@ internal class HourField : GregorianEraCalendarAdapter
 		get { return _TypeId; }
 	}
 
-	internal override DateTimeSegment Target
+	internal override DateTimeSegment Model
 	{
 		get { return Owner.Engine.Hour; }
 	}
 
-	internal override CalendarHostBase ParentField
+	internal override CalendarHostBase ChainedEditor
 	{
 		get { return Owner.GetField(DayField._TypeId); }
 	}
@@ -46,7 +46,7 @@ internal class HourField : GregorianEraCalendarAdapter
 		}
 	}
 
-	internal override int ConvertFromRecord(int recordValue)
+	internal override int ConvertFromModel(int recordValue)
 	{
 		if (recordValue == DateTimeSegment.Invalid)
 			return Value;
@@ -61,7 +61,7 @@ internal class HourField : GregorianEraCalendarAdapter
 			return recordValue;
 	}
 
-	internal override int ConvertToRecord(int displayValue)
+	internal override int ConvertToModel(int displayValue)
 	{
 		if (displayValue == CalendarHostBase.Empty)
 			return DateTimeSegment.Empty;
@@ -84,7 +84,7 @@ internal class HourField : GregorianEraCalendarAdapter
 		return displayValue % 24;
 	}
 
-	public override int GetMaximum(FieldKind mode)
+	public override int GetMaxForMode(FieldKind mode)
 	{
 		switch (mode)
 		{
@@ -108,7 +108,7 @@ internal class HourField : GregorianEraCalendarAdapter
 		}
 	}
 
-	public override int GetMinimum(FieldKind mode)
+	public override int GetMinForMode(FieldKind mode)
 	{
 		switch (mode)
 		{
@@ -132,7 +132,7 @@ internal class HourField : GregorianEraCalendarAdapter
 		}
 	}
 
-	public override void SetPenultimate(bool autoJump)
+	public override void SetToMaximum(bool autoJump)
 	{
 		if (this.TwelveHourMode)
 		{
@@ -142,7 +142,7 @@ internal class HourField : GregorianEraCalendarAdapter
 				{
 					// The time field is given the value first, and the hour then copies whatever
 					// value the time field ends up with.
-					TimeField.SetUniform(MaxValue - 1);
+					TimeField.RemoveAt(MaxValue - 1);
 					SetValue(TimeField.Value, autoJump);
 				}
 				else
@@ -153,10 +153,10 @@ internal class HourField : GregorianEraCalendarAdapter
 			}
 		}
 
-		base.SetPenultimate(autoJump);
+		base.SetToMaximum(autoJump);
 	}
 
-	public override void SetMaximum(bool autoJump)
+	public override void SetToMinimum(bool autoJump)
 	{
 		if (TwelveHourMode)
 		{
@@ -164,7 +164,7 @@ internal class HourField : GregorianEraCalendarAdapter
 			{
 				if (TimeField != null)
 				{
-					TimeField.SetUniform(MaxValue);
+					TimeField.RemoveAt(MaxValue);
 					SetValue(TimeField.Value, autoJump);
 				}
 				else
@@ -175,14 +175,14 @@ internal class HourField : GregorianEraCalendarAdapter
 			}
 		}
 
-		base.SetMaximum(autoJump);
+		base.SetToMinimum(autoJump);
 	}
 
 	/// <summary>
 	/// In twelve-hour mode, wrapping from above goes to MaxValue - 1 and wrapping from below goes
 	/// to MaxValue, the reverse of the obvious order.
 	/// </summary>
-	public override void WrapFromAbove(bool autoJump)
+	public override void ForceToMaximum(bool autoJump)
 	{
 		if (TwelveHourMode)
 		{
@@ -192,10 +192,10 @@ internal class HourField : GregorianEraCalendarAdapter
 				return;
 			}
 		}
-		base.WrapFromAbove(autoJump);
+		base.ForceToMaximum(autoJump);
 	}
 
-	public override void WrapFromBelow(bool autoJump)
+	public override void ForceToMinimum(bool autoJump)
 	{
 		if (TwelveHourMode)
 		{
@@ -205,17 +205,17 @@ internal class HourField : GregorianEraCalendarAdapter
 				return;
 			}
 		}
-		base.WrapFromBelow(autoJump);
+		base.ForceToMinimum(autoJump);
 	}
 
-	public override object CreateState()
+	public override object GetSnapshot()
 	{
 		return new HourState(this);
 	}
 
-	public override void RestoreState(object state)
+	public override void Restore(object state)
 	{
-		base.RestoreState(state);
+		base.Restore(state);
 		HourState s = state as HourState;
 		if (s != null)
 		{

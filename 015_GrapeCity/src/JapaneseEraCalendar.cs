@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+using DayOfWeek = System.DayOfWeek;
 
 /// <summary>
 /// Japanese era calendar. Era boundaries come from EraArray, while day, month and leap arithmetic
@@ -152,4 +153,8 @@ internal class JapaneseEraCalendar : CalendarBase
     {
         return this.GregorianCalendar.ToDateTime(this.m_wr(year, era), month, day, hour, minute, second, millisecond);
     }
+
+    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+    public int m_wr(int year, int era) => default!;
+    public global::EraInfo m_gyd(global::System.DateTime time) => default!;
 }

@@ -12,4 +12,9 @@ internal abstract class JapaneseEraCalendarAdapter : CalendarHostBase
     /// Null when p_hgk is not a DateSegment.
     /// </summary>
     protected DateSegment EraSettings => this.p_hgk as DateSegment;
+
+    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+    public object p_hgk { get; set; }
+    public int GetMaximum(global::FieldKind mode) => default!;
+    public int GetMinimum(global::FieldKind mode) => default!;
 }

@@ -5500,4 +5500,15 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         bool Execute(MaskedTextEditor editor);
     }
+
+    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+    public bool IsSourceInScope(object source) => default!;
+    public void OnSelectionChanged(global::System.EventArgs arg0) { }
+    public void OnTextChanged(global::System.EventArgs e) { }
+    public bool Modified { get; set; }
+    public bool ExitOnLastChar { get; set; }
+    internal void OnInvalidInput(global::ContextEventArgs e) { }
+    internal void OnModifiedChanged(global::System.EventArgs e) { }
+    internal void OnReadOnlyChanged(global::System.EventArgs e) { }
+    public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ExitOnLeftRightKey ExitOnLeftRightKey { get; set; }
 }

@@ -38,12 +38,12 @@ internal class MonthField : JapaneseEraCalendarAdapter
 		get { return _TypeId; }
 	}
 
-	internal override DateTimeSegment Target
+	internal override DateTimeSegment Model
 	{
 		get { return Owner.Engine.Month; }
 	}
 
-	internal override CalendarHostBase ParentField
+	internal override CalendarHostBase ChainedEditor
 	{
 		get
 		{
@@ -58,7 +58,7 @@ internal class MonthField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	internal override int ConvertFromRecord(int recordValue)
+	internal override int ConvertFromModel(int recordValue)
 	{
 		if (recordValue == DateTimeSegment.Invalid)
 			return Value;
@@ -69,7 +69,7 @@ internal class MonthField : JapaneseEraCalendarAdapter
 		return recordValue;
 	}
 
-	internal override int ConvertToRecord(int displayValue)
+	internal override int ConvertToModel(int displayValue)
 	{
 		if (displayValue == CalendarHostBase.Empty)
 			return DateTimeSegment.Empty;
@@ -80,7 +80,7 @@ internal class MonthField : JapaneseEraCalendarAdapter
 		return displayValue;
 	}
 
-	public override int GetMaximum(FieldKind mode)
+	public override int GetMaxForMode(FieldKind mode)
 	{
 		if (this.ValidateMode == FieldKind.DataSource && Owner.CalendarType == typeof(JapaneseEraCalendar))
 		{
@@ -100,7 +100,7 @@ internal class MonthField : JapaneseEraCalendarAdapter
 		return base.GetMaximum(mode);
 	}
 
-	public override int GetMinimum(FieldKind mode)
+	public override int GetMinForMode(FieldKind mode)
 	{
 		if (this.ValidateMode == FieldKind.DataSource && Owner.CalendarType == typeof(JapaneseEraCalendar))
 		{
@@ -122,7 +122,7 @@ internal class MonthField : JapaneseEraCalendarAdapter
 	/// An invalid target is rebuilt from the displayed value, then in DataSource mode clamped into
 	/// the target's range before being written back.
 	/// </summary>
-	protected override void SyncTarget(object sender, System.EventArgs e)
+	protected override void OnSourceChanged(object sender, System.EventArgs e)
 	{
 		int value = Target.Value;
 		if (value == DateTimeSegment.Invalid)
@@ -147,4 +147,8 @@ internal class MonthField : JapaneseEraCalendarAdapter
 			Target.Assign(value, false);
 		}
 	}
+
+	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+	public global::INumericRange Formatter { get; set; }
+	internal int ConvertToRecord() => default!;
 }

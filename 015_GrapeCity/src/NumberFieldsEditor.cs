@@ -15,6 +15,7 @@ using System.Windows.Automation.Provider;
 using GrapeCity.Windows.Views;
 using GrapeCity.Windows.Text;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+using DecimalRange = GrapeCity.Wpf.SpreadSheet.CellType.DecimalRange;
 
 internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 
@@ -2336,4 +2337,9 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 		}
 	}
 	#endregion
+
+	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+	public bool IsPatternActive { get; set; }
+	internal bool IsTyping { get; set; }
+	public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState p_rq { get; set; }
 }

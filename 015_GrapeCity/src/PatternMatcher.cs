@@ -446,6 +446,10 @@ internal class PatternMatcher
                 return base.NextMatch();
             }
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public object cimoo { get; set; }
+        public object MatchKind { get; set; }
     }
 
     internal class PatternMatchCollection : System.Collections.CollectionBase

@@ -49,12 +49,12 @@ internal class PeriodField : GregorianEraCalendarAdapter
 		get { return _TypeId; }
 	}
 
-	internal override DateTimeSegment Target
+	internal override DateTimeSegment Model
 	{
 		get { return Owner.Engine.Hour; }
 	}
 
-	internal override CalendarHostBase ParentField
+	internal override CalendarHostBase ChainedEditor
 	{
 		get { return Owner.GetField(DayField._TypeId); }
 	}
@@ -73,7 +73,7 @@ internal class PeriodField : GregorianEraCalendarAdapter
 		}
 	}
 
-	internal override bool TryStepDate(int increment, bool checkBound)
+	internal override bool MoveModel(int increment, bool checkBound)
 	{
 		if (Target.Value == DateTimeSegment.Empty || Target.Value == DateTimeSegment.Invalid || ValidateMode != FieldKind.DataSource)
 		{
@@ -88,7 +88,7 @@ internal class PeriodField : GregorianEraCalendarAdapter
 		return true;
 	}
 
-	internal override int ConvertFromRecord(int recordValue)
+	internal override int ConvertFromModel(int recordValue)
 	{
 		if (recordValue == DateTimeSegment.Invalid)
 			return Value;
@@ -100,7 +100,7 @@ internal class PeriodField : GregorianEraCalendarAdapter
 		return recordValue / 12;
 	}
 
-	internal override int ConvertToRecord(int displayValue)
+	internal override int ConvertToModel(int displayValue)
 	{
 		HourSpinField hourSection = PairedHourField;
 
@@ -121,18 +121,18 @@ internal class PeriodField : GregorianEraCalendarAdapter
 		return hour + 12 * displayValue;
 	}
 
-	public override int GetMaximum(FieldKind mode)
+	public override int GetMaxForMode(FieldKind mode)
 	{
 		return 1;
 	}
 
-	public override int GetMinimum(FieldKind mode)
+	public override int GetMinForMode(FieldKind mode)
 	{
 		return 0;
 	}
 
-	public override void StepBySign(int value, bool autoJump)
+	public override void Step(int value, bool autoJump)
 	{
-		base.StepBySign(value > 0 ? 1 : -1, autoJump);
+		base.Step(value > 0 ? 1 : -1, autoJump);
 	}
 }

@@ -1143,6 +1143,9 @@ internal class SegmentedText2 : OperationTarget, ISnapable, IText, AlternateText
 		return new SegmentedTextState(this);
 	}
 
+	public object CreateSnapshot() => CreateState();
+	public void RestoreSnapshot(object snapshot) => RestoreState(snapshot);
+
 	public virtual void RestoreState(object snapShot)
 	{
 		// Snapshots of any other type are ignored silently.

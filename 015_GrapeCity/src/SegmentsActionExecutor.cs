@@ -949,6 +949,9 @@ internal class SegmentEditor : ISnapable, IEditTarget
 
     }
 
+    public object CreateSnapshot() => SaveState();
+    public void RestoreSnapshot(object snapshot) => RestoreState(snapshot);
+
     public object SaveState()
     {
         return new SegmentsSnapshot(this);
@@ -1148,6 +1151,22 @@ internal class SegmentEditor : ISnapable, IEditTarget
             return MemberwiseClone();
         }
     }
+
+    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+    public bool SetSegmentInputPosition { get; set; }
+    public void SuspendInputPosition() { }
+    public void ResumeInputPosition() { }
+    public GrapeCity.Windows.Text.OperationContext ExecuteAction(OperationCallback callback, bool undoable, bool validityValidate) => Execute(callback, undoable, validityValidate);
+    public GrapeCity.Windows.Text.OperationContext ExecuteAction(OperationCallback callback, bool undoable, bool validityValidate, bool changingEventValidate) => Execute(callback, undoable, validityValidate, changingEventValidate);
+    public GrapeCity.Windows.Text.OperationContext ExecuteAction(string actionName, object[] parameters, bool undoable, bool validityValidate) => Execute(actionName, parameters, undoable, validityValidate);
+    public GrapeCity.Windows.Text.OperationContext ApplyAction(string actionName, object[] parameters, bool undoable, bool validityValidate) => Execute(actionName, parameters, undoable, validityValidate);
+    public bool ExecuteIsInitiatedByUserAction { get; set; }
+    public void ApplyUndo() { }
+    public void m_akf() { }
+    public object m_ajy() => default!;
+    public void m_akg() { }
+    public bool Reseting { get; set; }
+    public void m_ajz(global::System.Action arg0, object m_ajy) { }
 }
 /// <summary>
 /// Maps action names to their types. Several keys map to types whose names differ from the key, so
@@ -1230,6 +1249,9 @@ internal class ActionRegistry : Dictionary<string, Type>
 
     public readonly static string SelectWordActionKey = "SelectWordAction";
     public readonly static string SelectAllActionKey = "SelectAllAction";
+
+    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+    public static readonly string ShiftCaretDownActionKey = "ShiftCaretDownAction";
 }
 internal class OperationEventArgs2 : EventArgs
 {

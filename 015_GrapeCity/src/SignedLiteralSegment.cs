@@ -211,4 +211,8 @@ internal class SignedLiteralSegment : LiteralSegment
         }
     }
     #endregion
+
+    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+    public string p_agf { get; set; }
+    public string p_agg { get; set; }
 }

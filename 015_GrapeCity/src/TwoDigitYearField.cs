@@ -109,22 +109,22 @@ internal class TwoDigitYearField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	public override int MaximumYear
+	public override int UpperLimitValue
 	{
 		get { return DigitType != YearDigitType.FourDigitYear ? 99 : 9999; }
 	}
 
-	internal override DateTimeSegment Target
+	internal override DateTimeSegment Model
 	{
 		get { return Owner.Engine.Year; }
 	}
 
-	internal override CalendarHostBase ParentField
+	internal override CalendarHostBase ChainedEditor
 	{
 		get { return null; }
 	}
 
-	internal override int ConvertFromRecord(int recordValue)
+	internal override int ConvertFromModel(int recordValue)
 	{
 		if (recordValue == DateTimeSegment.Invalid)
 			return Value;
@@ -138,7 +138,7 @@ internal class TwoDigitYearField : JapaneseEraCalendarAdapter
 			return recordValue;
 	}
 
-	internal override int ConvertToRecord(int displayValue)
+	internal override int ConvertToModel(int displayValue)
 	{
 		if (displayValue == CalendarHostBase.Empty)
 			return DateTimeSegment.Empty;
@@ -152,7 +152,7 @@ internal class TwoDigitYearField : JapaneseEraCalendarAdapter
 			return displayValue;
 	}
 
-	public override int GetMaximum(FieldKind mode)
+	public override int GetMaxForMode(FieldKind mode)
 	{
 		switch (mode)
 		{
@@ -176,7 +176,7 @@ internal class TwoDigitYearField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	public override int GetMinimum(FieldKind mode)
+	public override int GetMinForMode(FieldKind mode)
 	{
 		switch (mode)
 		{
@@ -203,7 +203,7 @@ internal class TwoDigitYearField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	internal override bool TryStep(int value, bool checkBound)
+	internal override bool MoveCyclic(int value, bool checkBound)
 	{
 		// This is the same wrap-around stepping as EraField, except that the step size is used as
 		// given.
@@ -242,7 +242,7 @@ internal class TwoDigitYearField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	public override object CreateState()
+	public override object GetSnapshot()
 	{
 		return new YearState(this);
 	}
@@ -251,9 +251,9 @@ internal class TwoDigitYearField : JapaneseEraCalendarAdapter
 	/// The base state is restored first; then the year limits, digit type and window are copied
 	/// straight into the fields, without the setters and without touching the owner's range.
 	/// </summary>
-	public override void RestoreState(object state)
+	public override void Restore(object state)
 	{
-		base.RestoreState(state);
+		base.Restore(state);
 		YearState s = state as YearState;
 		if (s != null)
 		{

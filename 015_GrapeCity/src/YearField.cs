@@ -57,12 +57,12 @@ internal class YearField : JapaneseEraCalendarAdapter
 		get { return _TypeId; }
 	}
 
-	internal override DateTimeSegment Target
+	internal override DateTimeSegment Model
 	{
 		get { return Owner.Engine.Year; }
 	}
 
-	internal override CalendarHostBase ParentField
+	internal override CalendarHostBase ChainedEditor
 	{
 		get { return Owner.GetField(EraField._TypeId); }
 	}
@@ -81,22 +81,22 @@ internal class YearField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	public override int Year
+	public override int ComputedValue
 	{
 		get { return CalendarDefaults.JapaneseCalendar.GetYear(Owner.CurrentDate); }
 	}
 
-	public override int MaximumYear
+	public override int UpperLimitValue
 	{
 		get { return MaxYearOffset; }
 	}
 
-	public override int MinimumYear
+	public override int LowerLimitValue
 	{
 		get { return MinYearOffset; }
 	}
 
-	internal override bool TryStepDate(int increment, bool checkBound)
+	internal override bool MoveModel(int increment, bool checkBound)
 	{
 		// With no user-placed era field the year steps as a plain number instead of through the
 		// date.
@@ -106,7 +106,7 @@ internal class YearField : JapaneseEraCalendarAdapter
 		}
 		else
 		{
-			return base.TryStepDate(increment, checkBound);
+			return base.MoveModel(increment, checkBound);
 		}
 	}
 
@@ -132,7 +132,7 @@ internal class YearField : JapaneseEraCalendarAdapter
 		Owner.EndChange(autoJump);
 	}
 
-	internal override int ConvertFromRecord(int recordValue)
+	internal override int ConvertFromModel(int recordValue)
 	{
 		if (recordValue == DateTimeSegment.Empty)
 			return CalendarHostBase.Empty;
@@ -166,7 +166,7 @@ internal class YearField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	internal override int ConvertToRecord(int displayValue)
+	internal override int ConvertToModel(int displayValue)
 	{
 		EraField eraSection = PairedEraField;
 
@@ -186,7 +186,7 @@ internal class YearField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	public override int GetMaximum(FieldKind mode)
+	public override int GetMaxForMode(FieldKind mode)
 	{
 		// Only DataSource mode limits the year to the current era's length; the other modes allow
 		// up to MaxYearOffset.
@@ -214,7 +214,7 @@ internal class YearField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	public override int GetMinimum(FieldKind mode)
+	public override int GetMinForMode(FieldKind mode)
 	{
 		switch (mode)
 		{
@@ -244,4 +244,7 @@ internal class YearField : JapaneseEraCalendarAdapter
 				return MinimumYear;
 		}
 	}
+
+	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+	internal int ConvertToRecord() => default!;
 }

@@ -827,7 +827,7 @@ namespace GrapeCity.Windows.Views
 			CharPosition selectPosition = this.Segments.SelectionEnd;
 
 			// 微调
-			spinableField.DoSpin(isUp ? increment : -increment, Spin.Wrap);
+			spinableField.Spin(isUp ? increment : -increment, Spin.Wrap);
 
 			// 重新选择被微调字段，确保间接的上微调、下微调操作可控制到正确的字段上
 			if (selectPosition.SegmentIndex != -1)

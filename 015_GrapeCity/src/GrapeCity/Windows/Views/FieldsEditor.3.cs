@@ -247,7 +247,7 @@ namespace GrapeCity.Windows.Views {
             // put the old selection back.
             _cachedText = Segments.Text;
             
-            foreach(var field in Fields) {
+            foreach(Field field in Fields) {
                 if (field.AlternateTextFormatter != null) {
                     field.AlternateTextFormatter.IsInIMEProcessing = true;
                 }

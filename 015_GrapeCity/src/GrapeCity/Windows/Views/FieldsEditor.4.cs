@@ -103,7 +103,7 @@ namespace GrapeCity.Windows.Views
 			{
 				if (HasFields)
 				{
-					foreach (var field in Fields)
+					foreach (Field field in Fields)
 					{
 						if (field.FieldRenderScope != null)
 						{
@@ -130,7 +130,7 @@ namespace GrapeCity.Windows.Views
 
 			if (HasFields)
 			{
-				foreach (var field in Fields)
+				foreach (Field field in Fields)
 				{
 					if (field.FieldRenderScope != null)
 					{
@@ -209,7 +209,7 @@ namespace GrapeCity.Windows.Views
 
 				if (HasFields)
 				{
-					foreach (var field in Fields)
+					foreach (Field field in Fields)
 					{
 						UpdateCaretOnField(field);
 					}
@@ -928,7 +928,7 @@ namespace GrapeCity.Windows.Views
 				// A collapsed selection at position 0 exits the cell to the left, but only if
 				// ExitOnLeftRightKey allows Left. The exit is raised only for no modifier or Ctrl
 				// alone. With Shift, nothing happens at the left edge.
-				bool outputEvent = (Owner.Segments.SelectionStart == Owner.Segments.SelectionEnd) && (Owner.Segments.SelectionEnd == 0);
+				bool outputEvent = (Owner.Segments.SelectionStart == Owner.Segments.SelectionEnd) && (CharPosition.ToOffset(Owner.Segments.SelectionEnd, Owner.Segments) == 0);
 
 				if (outputEvent)
 				{
@@ -992,7 +992,7 @@ namespace GrapeCity.Windows.Views
 
 				// A collapsed selection at the end of the text exits the cell to the right, under
 				// the same ExitOnLeftRightKey and modifier rules as the left key.
-				if ((Owner.Segments.SelectionStart == Owner.Segments.SelectionEnd) && (Owner.Segments.SelectionEnd == Owner.Segments.Length))
+				if ((Owner.Segments.SelectionStart == Owner.Segments.SelectionEnd) && (CharPosition.ToOffset(Owner.Segments.SelectionEnd, Owner.Segments) == Owner.Segments.Length))
 				{
 					if ((Owner.ExitOnLeftRightKey & ExitOnLeftRightKey.Right) == ExitOnLeftRightKey.Right)
 					{

@@ -448,7 +448,7 @@ namespace GrapeCity.Windows.Views
 				{
 					case ModifierKeys.None:
 						{
-							if (this.Owner.TabAction == FieldTabActionMode.Exit)
+							if (this.Owner.TabAction == TabAction.Control)
 							{
 								this.Owner.OnKeyExit(new KeyExitEventArgs(ExitKey.Tab));
 								break;
@@ -465,7 +465,7 @@ namespace GrapeCity.Windows.Views
 						}
 					case ModifierKeys.Shift:
 						{
-							if (this.Owner.TabAction == FieldTabActionMode.Exit)
+							if (this.Owner.TabAction == TabAction.Control)
 							{
 								this.Owner.OnKeyExit(new KeyExitEventArgs(ExitKey.ShiftTab));
 								break;

@@ -1228,5 +1228,28 @@ namespace GrapeCity.Windows.Views
             }
         }
         #endregion Event handlers
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public global::GrapeCity.Windows.Views.FieldsEditor Events { get; set; }
+        protected virtual void OnTextChanged(global::System.EventArgs e) { }
+        public bool IsSyncTextToUiScope { get; set; }
+        public bool Modified { get; set; }
+        internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.InputContainer InputContainer { get; set; }
+        public int OldSelectionStart { get; set; }
+        public int OldSelectionLength { get; set; }
+        public void OnInvalidInput(global::System.EventArgs e) { }
+        public global::System.IDisposable DecleareTypingScope() => default!;
+        public bool IsSourceInScope(object source) => default!;
+        public bool AcceptsReturn { get; set; }
+        public bool AcceptsTab { get; set; }
+        public event global::System.EventHandler TextChanged;
+        public void OnSelectionChanged(global::System.EventArgs e) { }
+        internal bool ExitOnLastChar { get; set; }
+        internal global::GrapeCity.Windows.Views.IRenderScope RenderScope { get; set; }
+        public void AddHandler(object eventSpinDown, global::System.EventHandler value) { }
+        public void RemoveHandler(object eventSpinDown, global::System.EventHandler value) { }
+        public global::System.EventHandler this[object eventSpinDown] { get => default!; set { } }
+        public bool DoNotValidateMaxMinValue { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ExitOnLeftRightKey ExitOnLeftRightKey { get; set; }
     }
 }

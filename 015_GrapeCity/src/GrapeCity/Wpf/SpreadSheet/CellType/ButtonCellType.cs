@@ -10,6 +10,8 @@ using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.Commands;
 using GrapeCity.Spreadsheet.IO.OpenXml;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+using Border = System.Windows.Controls.Border;
+using Style = System.Windows.Style;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType
 {

@@ -10,6 +10,8 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Xml;
 using GrapeCity.Spreadsheet.IO.OpenXml;
+using Border = System.Windows.Controls.Border;
+using Style = System.Windows.Style;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType
 {

@@ -12,6 +12,7 @@ using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.Commands;
 using GrapeCity.Spreadsheet.IO.OpenXml;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+using Style = System.Windows.Style;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType
 {

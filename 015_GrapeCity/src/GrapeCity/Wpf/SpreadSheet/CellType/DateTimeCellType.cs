@@ -17,6 +17,7 @@ using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.IO.OpenXml;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
 using DayOfWeek = GrapeCity.Wpf.SpreadSheet.CellType.Editors.DayOfWeek;
+using Style = System.Windows.Style;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType
 {
@@ -1135,6 +1136,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
                 }
             }
             #endregion
+
+            // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+            public global::System.Windows.Style SpinButtonStyle { get; set; }
+            public global::System.Windows.Style DropDownButtonStyle { get; set; }
+            public bool AllowDropDownOpen { get; set; }
+            internal string FieldsPresenterName { get; set; }
+            public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ButtonVisibility SpinButtonVisibility { get; set; }
+            public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ButtonVisibility DropDownButtonVisibility { get; set; }
         }
 
         private ElementFactory<DateTimeDisplayElement> displayFactory;

@@ -12,6 +12,7 @@ using XmlWriter = System.Xml.XmlWriter;
 
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
 using GrapeCity.Spreadsheet;
+using Style = System.Windows.Style;
 
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType
@@ -125,7 +126,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
                     break;
                 case Spreadsheet.HorizontalAlignment.Center:
                 case Spreadsheet.HorizontalAlignment.Justify:
-                case Spreadsheet.HorizontalAlignment.CenterAcross:
+                case Spreadsheet.HorizontalAlignment.CenterAcrossSelection:
                 case Spreadsheet.HorizontalAlignment.Distributed:
                     style.Setters.Add(new Setter(Block.TextAlignmentProperty, TextAlignment.Center));
                     style.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, System.Windows.HorizontalAlignment.Center));

@@ -9,6 +9,7 @@ using System.Xml;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.IO.OpenXml;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+using Style = System.Windows.Style;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType
 {

@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using GrapeCity.Spreadsheet.IO.OpenXml;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType
 {

@@ -15,7 +15,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
     [System.ComponentModel.DesignTimeVisible(false)]
     public class DateDisplayFormatEditorDialog : CellType.CellTypeDialog.IMFormatEditorDialog
     {
-        private GrapeCity.Wpf.SpreadSheet.CellType.Styles.EditingCellTypes.DateTimeCellType _cellType;
+        private GrapeCity.Wpf.SpreadSheet.CellType.DateTimeCellType _cellType;
         protected override void OnLoaded()
         {
             base.OnLoaded();
@@ -59,7 +59,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             {
                 // The drop-down button is hidden so the preview cell shows only the formatted
                 // text.
-                _cellType = new GrapeCity.Wpf.SpreadSheet.CellType.Styles.EditingCellTypes.DateTimeCellType() { DropDownButtonVisibility = GrapeCity.Wpf.SpreadSheet.CellType.Styles.CellButtonVisibility.NotShow };
+                _cellType = new GrapeCity.Wpf.SpreadSheet.CellType.DateTimeCellType() { DropDownButtonVisibility = GrapeCity.Wpf.SpreadSheet.CellType.CellButtonVisibility.NotShow };
                 PreviewControl.Workbook.ActiveSheet.Cells[0, 0].CellType = _cellType;
                 // date 
                 PreviewControl.Workbook.ActiveSheet.Cells[0, 0].Value = DateTime.Now;

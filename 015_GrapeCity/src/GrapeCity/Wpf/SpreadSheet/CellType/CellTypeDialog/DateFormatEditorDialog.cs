@@ -15,7 +15,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
     [System.ComponentModel.DesignTimeVisible(false)]
     public class DateFormatEditorDialog : CellType.CellTypeDialog.IMFormatEditorDialog
     {
-        private GrapeCity.Wpf.SpreadSheet.CellType.Styles.EditingCellTypes.DateTimeCellType _cellType;
+        private GrapeCity.Wpf.SpreadSheet.CellType.DateTimeCellType _cellType;
         internal override string Title
         {
             get
@@ -68,7 +68,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             if (fieldType != null)
             {
                 // Without a drop-down button the preview shows only the formatted value.
-                _cellType = new GrapeCity.Wpf.SpreadSheet.CellType.Styles.EditingCellTypes.DateTimeCellType() { DropDownButtonVisibility = GrapeCity.Wpf.SpreadSheet.CellType.Styles.CellButtonVisibility.NotShow };
+                _cellType = new GrapeCity.Wpf.SpreadSheet.CellType.DateTimeCellType() { DropDownButtonVisibility = GrapeCity.Wpf.SpreadSheet.CellType.CellButtonVisibility.NotShow };
                 PreviewControl.Workbook.ActiveSheet.Cells[0, 0].CellType = _cellType;
                 // date 
                 PreviewControl.Workbook.ActiveSheet.Cells[0, 0].Value = DateTime.Now;

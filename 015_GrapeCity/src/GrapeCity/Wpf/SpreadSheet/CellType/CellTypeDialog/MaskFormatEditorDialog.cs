@@ -14,7 +14,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
     [System.ComponentModel.DesignTimeVisible(false)]
     public class MaskFormatEditorDialog : CellType.CellTypeDialog.IMFormatEditorDialog
     {
-        private GrapeCity.Wpf.SpreadSheet.CellType.Styles.EditingCellTypes.MaskCellType _cellType;
+        private GrapeCity.Wpf.SpreadSheet.CellType.MaskCellType _cellType;
 
         internal override string Title
         {
@@ -58,7 +58,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             }
             if (fieldType != null)
             {
-                _cellType = new GrapeCity.Wpf.SpreadSheet.CellType.Styles.EditingCellTypes.MaskCellType();
+                _cellType = new GrapeCity.Wpf.SpreadSheet.CellType.MaskCellType();
                 PreviewControl.Workbook.ActiveSheet.Cells[0, 0].CellType = _cellType;
             }
         }
@@ -151,5 +151,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
                 }
             }
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        private bool flag;
     }
 }

@@ -8,6 +8,7 @@ using System.Windows.Data;
 using GrapeCity.Wpf.SpreadSheet;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
+using Border = System.Windows.Controls.Border;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
 {

@@ -264,11 +264,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			CalendarInfo newInfo = a.NewValue as CalendarInfo;
 			if (oldInfo != null)
 			{
-				oldInfo.PropertyChanged -= this.OnCalendarInfoPropertyChanged;
+				((INotifyPropertyChanged)oldInfo).PropertyChanged -= this.OnCalendarInfoPropertyChanged;
 			}
 			if (newInfo != null)
 			{
-				newInfo.PropertyChanged += this.OnCalendarInfoPropertyChanged;
+				((INotifyPropertyChanged)newInfo).PropertyChanged += this.OnCalendarInfoPropertyChanged;
 			}
 		}
 		private void OnCalendarInfoPropertyChanged(object a, PropertyChangedEventArgs b)

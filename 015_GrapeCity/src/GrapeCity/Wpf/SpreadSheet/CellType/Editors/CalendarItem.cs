@@ -707,10 +707,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				WeekTitleMap.Clear();
 				WeekNumbers.Clear();
 				DayButtonMap.Clear();
-				_monthViewGrid.ClearValue(GridLayoutHelper.UpStepProperty);
-				_monthViewGrid.ClearValue(GridLayoutHelper.DownStepProperty);
-				_monthViewGrid.ClearValue(GridLayoutHelper.LeftStepProperty);
-				_monthViewGrid.ClearValue(GridLayoutHelper.RightStepProperty);
+				_monthViewGrid.ClearValue(GridLayoutHelper.MoveUpOffsetProperty);
+				_monthViewGrid.ClearValue(GridLayoutHelper.MoveDownOffsetProperty);
+				_monthViewGrid.ClearValue(GridLayoutHelper.MoveLeftOffsetProperty);
+				_monthViewGrid.ClearValue(GridLayoutHelper.MoveRightOffsetProperty);
 			}
 
 			if (_yearViewGrid != null)
@@ -718,10 +718,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				DetachYearButtonHandlers();
 				_yearViewGrid.Children.Clear();
 				YearButtons.Clear();
-				_yearViewGrid.ClearValue(GridLayoutHelper.UpStepProperty);
-				_yearViewGrid.ClearValue(GridLayoutHelper.DownStepProperty);
-				_yearViewGrid.ClearValue(GridLayoutHelper.LeftStepProperty);
-				_yearViewGrid.ClearValue(GridLayoutHelper.RightStepProperty);
+				_yearViewGrid.ClearValue(GridLayoutHelper.MoveUpOffsetProperty);
+				_yearViewGrid.ClearValue(GridLayoutHelper.MoveDownOffsetProperty);
+				_yearViewGrid.ClearValue(GridLayoutHelper.MoveLeftOffsetProperty);
+				_yearViewGrid.ClearValue(GridLayoutHelper.MoveRightOffsetProperty);
 			}
 		}
 
@@ -732,10 +732,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				// The keyboard steps match the index layout. Up and down move by one week (7
 				// cells), and left and right move by one cell.
-				GridLayoutHelper.SetUpStep(_monthViewGrid, -7);
-				GridLayoutHelper.SetDownStep(_monthViewGrid, 7);
-				GridLayoutHelper.SetLeftStep(_monthViewGrid, -1);
-				GridLayoutHelper.SetRightStep(_monthViewGrid, 1);
+				GridLayoutHelper.SetMoveUpOffset(_monthViewGrid, -7);
+				GridLayoutHelper.SetMoveDownOffset(_monthViewGrid, 7);
+				GridLayoutHelper.SetMoveLeftOffset(_monthViewGrid, -1);
+				GridLayoutHelper.SetMoveRightOffset(_monthViewGrid, 1);
 				CreateMonthCells();
 				AttachDayButtonHandlers();
 			}
@@ -745,10 +745,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				// In the year grid, up and down move one row of 4 buttons, which matches the
 				// stride used for button indices.
-				GridLayoutHelper.SetUpStep(_yearViewGrid, -4);
-				GridLayoutHelper.SetDownStep(_yearViewGrid, 4);
-				GridLayoutHelper.SetLeftStep(_yearViewGrid, -1);
-				GridLayoutHelper.SetRightStep(_yearViewGrid, 1);
+				GridLayoutHelper.SetMoveUpOffset(_yearViewGrid, -4);
+				GridLayoutHelper.SetMoveDownOffset(_yearViewGrid, 4);
+				GridLayoutHelper.SetMoveLeftOffset(_yearViewGrid, -1);
+				GridLayoutHelper.SetMoveRightOffset(_yearViewGrid, 1);
 				CreateYearButtons();
 				AttachYearButtonHandlers();
 			}

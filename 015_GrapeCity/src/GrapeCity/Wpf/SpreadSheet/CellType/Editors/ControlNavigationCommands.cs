@@ -137,7 +137,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                                         // Month mode looks up a day button by date. The other
                                         // modes look up a month or year button, which needs the
                                         // display mode as well.
-                                        if (calendar.DisplayMode == CalendarMode.Month)
+                                        if (calendar.DisplayMode == System.Windows.Controls.CalendarMode.Month)
                                         {
                                             var mi = item.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Where(a => a.Name == "GetCalendarDayButton").FirstOrDefault();
                                             if (mi != null)

@@ -69,7 +69,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
       }
     }
 
-    internal override void Save(XmlWriter writer)
+    internal override void WriteXmlContent(XmlWriter writer)
     {
       writer.WriteStartElement("DateDayDisplayField");
       // Booleans are stored as "1" or "0".

@@ -152,7 +152,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
       TextContent = new string(PromptChar, MinDigits);
     }
 
-    internal override void Save(XmlWriter writer)
+    internal override void WriteXmlContent(XmlWriter writer)
     {
       writer.WriteStartElement("DateEraDisplayField");
       // The pattern is stored as its integer enum value.

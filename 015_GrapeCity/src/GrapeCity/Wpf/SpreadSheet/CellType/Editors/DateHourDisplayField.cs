@@ -158,7 +158,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// Booleans are written as "1"/"0", and PromptChar uses the invariant culture, so
         /// ReadXmlContent can read the same file back on any locale.
         /// </summary>
-        internal override void WriteSection(XmlWriter writer)
+        internal override void WriteXmlContent(XmlWriter writer)
         {
             writer.WriteStartElement("DateHourDisplayField");
             writer.WriteAttributeString("ShowLeadingZero", ShowLeadingZero ? "1" : "0");

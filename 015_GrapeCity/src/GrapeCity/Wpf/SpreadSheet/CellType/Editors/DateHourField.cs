@@ -153,5 +153,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 } while (reader.MoveToNextAttribute());
             }
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
     }
 }

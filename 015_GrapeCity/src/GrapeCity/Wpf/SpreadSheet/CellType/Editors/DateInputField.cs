@@ -1336,5 +1336,25 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
 
         #endregion Event Handlers 
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public bool HasPropertyValue(global::System.Windows.DependencyProperty twoDigitYearMaxProperty) => default!;
+        public bool m_gbe(global::System.Windows.DependencyProperty valueProperty) => default!;
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gau p_gau { get; set; }
+        public bool p_gbr { get; set; }
+        internal virtual void OnEditEnter() { }
+        internal virtual void OnEditLeave() { }
+        public bool p_dxx { get; set; }
+        public bool p_dxy { get; set; }
+        public void m_gbf() { }
+        public void m_dwb(global::System.Windows.DependencyProperty @property, object newValue) { }
+        public bool p_dxt { get; set; }
+        public object m_hcw(object value) => default!;
+        private void m_gbh(string value) { }
+        internal int SelectionLength { get; set; }
+        internal int SelectionStart { get; set; }
+        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDateInputFieldP_gbu p_gbu;
+        private bool p_gbt;
+        private bool m_dwe(global::System.Windows.DependencyProperty valueProperty, out object o) { o = default!; return default!; }
     }
 }

@@ -101,7 +101,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// Booleans are written as "1"/"0", and the prompt character uses the invariant culture,
         /// matching ReadXmlContent.
         /// </summary>
-        internal override void WriteSection(XmlWriter writer)
+        internal override void WriteXmlContent(XmlWriter writer)
         {
             writer.WriteStartElement("DateMinuteDisplayField");
             writer.WriteAttributeString("ShowLeadingZero", ShowLeadingZero ? "1" : "0");

@@ -195,7 +195,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// Pattern is stored as its integer enum value in the invariant culture, and ReadXmlContent
         /// casts it back.
         /// </summary>
-        internal override void WriteSection(XmlWriter writer)
+        internal override void WriteXmlContent(XmlWriter writer)
         {
             writer.WriteStartElement("DateMonthDisplayField");
             writer.WriteAttributeString("ShowLeadingZero", ShowLeadingZero ? "1" : "0");

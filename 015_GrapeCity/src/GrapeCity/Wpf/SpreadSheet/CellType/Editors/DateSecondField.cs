@@ -47,7 +47,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             if (DateEditor == null)
                 return null;
-            return new SecondSpinField(DateEditor.DateTime);
+            return new SecondSpinField(DateEditor.DateValue);
         }
 
         static DateSecondField()

@@ -357,5 +357,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         private static int DefaultTwoDigitYearMax;
         private const int MaxYear = 9999;
         private const int MinTwoDigitYearMax = 99;
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
     }
 }

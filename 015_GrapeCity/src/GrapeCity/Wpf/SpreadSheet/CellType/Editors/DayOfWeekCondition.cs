@@ -31,7 +31,7 @@ public class DayOfWeekCondition : SelectorCondition
         return WeekInMonth != Weeks.All;
     }
 
-    public DayOfWeek DayOfWeek
+    public System.DayOfWeek DayOfWeek
     {
         get
         {
@@ -45,7 +45,7 @@ public class DayOfWeekCondition : SelectorCondition
 
     private bool ShouldSerializeDayOfWeek()
     {
-        return DayOfWeek != DayOfWeek.Sunday;
+        return DayOfWeek != System.DayOfWeek.Sunday;
     }
 
     public DayOfWeekCondition()
@@ -74,4 +74,7 @@ public class DayOfWeekCondition : SelectorCondition
         }
         return result;
     }
+
+    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+    internal void Apply(global::System.Type targetType) { }
 }

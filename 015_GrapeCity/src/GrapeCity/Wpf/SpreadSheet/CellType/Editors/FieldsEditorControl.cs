@@ -760,5 +760,29 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 				}));
 			}
 		}
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		public object ContentVisual { get; set; }
+		public global::System.Windows.UIElement p_gav { get; set; }
+		public object RenderScope { get; set; }
+		internal virtual bool HasPendingChanges { get; set; }
+		public bool m_dwe(global::System.Windows.DependencyProperty watermarkNullProperty, out object watermarkNull) { watermarkNull = default!; return default!; }
+		public object ContentHost { get; set; }
+		public void m_gak() { }
+		public bool m_gbe(global::System.Windows.DependencyProperty showLiteralsProperty) => default!;
+		internal bool cdsqm;
+		private bool p_gsb;
+		private bool p_gsc;
+		private bool p_gsd;
+		private bool p_hhl;
+		internal virtual bool IsValueOrTextLocal { get; set; }
+		internal virtual bool IsTextLocalOnly { get; set; }
+		internal virtual global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.InputContainer CreateInputContainer() => default!;
+		public int CaretIndex { get; set; }
+		public global::System.Windows.TextAlignment TextAlignment { get; set; }
+		public int GetCharacterIndexFromPoint(global::System.Windows.Point point, bool snapToText) => -1;
+		public global::System.Windows.Rect GetRectFromCharacterIndex(int charIndex, bool trailingEdge) => global::System.Windows.Rect.Empty;
+		public int SelectionLength { get; set; }
+		public void Select(int start, int length) { }
 	}
 }

@@ -298,7 +298,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 Modified = true;
             }
             UpdateFieldSnapshots();
-            if (ShowLiterals != ShowLiteralsMode.False)
+            if (ShowLiterals != ShowLiterals.None)
             {
                 RefreshFieldLiterals();
             }
@@ -1545,7 +1545,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             Editor.IsInvalidText = HasInvalidText;
             base.SegmentsActionExecutor_TextChanged(sender, e);
             UpdateFieldSnapshots();
-            if (ShowLiterals != ShowLiteralsMode.False && HasFields)
+            if (ShowLiterals != ShowLiterals.None && HasFields)
             {
                 foreach (Field field in Fields)
                 {
@@ -2192,7 +2192,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         private void InvalidateInputFields()
         {
-            if (ShowLiterals != ShowLiteralsMode.False && HasFields)
+            if (ShowLiterals != ShowLiterals.None && HasFields)
             {
                 foreach (Field field in Fields)
                 {
@@ -2536,5 +2536,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
 
         #endregion //methods
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		internal bool ValueIsEmpty => ValueHolder == null || ValueHolder.IsAllEmpty;
+		internal global::DateTimeSpinModel DateValue => ValueHolder;
+		internal global::DateTimeSpinModel DateTimeValue => ValueHolder;
+		public bool IsDateTimeKindMultiple { get; set; }
+		public bool p_lk { get; set; }
+		internal bool IsNull => ValueHolder == null || !ValueHolder.Value.HasValue;
+		public global::DateTimeSpinModel p_ld { get; set; }
+		public bool IsTyping { get; set; }
     }
 }

@@ -3686,5 +3686,34 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             verticalOffset = this.ActualHeight / 2;
         }
         #endregion
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarButton m_dcj(global::System.DateTime anchorDate) => default!;
+        public void m_eji() { }
+        public void m_ejj() { }
+        public static global::System.Windows.Media.Brush p_ekb { get; set; }
+        public bool IsEnabledDate(global::System.DateTime day) => default!;
+        public bool m_ejf(global::System.DateTime day) => default!;
+        public bool QueryIsHighlighted(global::System.DateTime startDate, global::System.DateTime endDate = default) => default!;
+        public bool QueryHasSelectedDays(global::System.DateTime startDate, global::System.DateTime endDate) => default!;
+        public object CurrentDate { get; set; }
+        public bool m_azf(global::System.DateTime start, global::System.DateTime end) => default!;
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IYearViewProvider YearViewProvider { get; set; }
+        public object GetFocusedItemIndex() => default!;
+        public object FocusAnchorDate { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IMonthViewProvider MonthViewProvider { get; set; }
+        public void ProcessCalendarButtonMouseDown(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarButton item, global::System.Windows.Input.MouseButtonState leftButton, int clickCount) { }
+        public void ProcessCalendarButtonMouseUp(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarButton item, global::System.Windows.Input.MouseButtonState leftButton) { }
+        public void VerifyState() { }
+        public void ProcessCalendarButtonMouseEnter(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarButton button, global::System.Windows.Input.MouseButtonState leftButton) { }
+        public void UpdateDayButtonState(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarDayButton arg0) { }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DayType m_egz(global::System.DateTime day, ref global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.HolidaySetting holidaySetting, out global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IHoliday holiday) { holiday = default!; return default!; }
+        public void UpdateWeekTitleState(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.WeekTitle item) { }
+        public void ProcessDayButtonMouseDown(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarDayButton item, global::System.Windows.Input.MouseButtonState leftButton, int clickCount) { }
+        public void ProcessDayButtonMouseUp(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarDayButton item, global::System.Windows.Input.MouseButtonState leftButton) { }
+        public void ProcessDayButtonMouseEnter(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarDayButton button, global::System.Windows.Input.MouseButtonState leftButton) { }
+        internal virtual void InitializeDropDown() { }
+        public bool IsBlackedOutDate(global::System.DateTime date) => default!;
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DayType GetDayType(global::System.DateTime date, ref global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.HolidaySetting holidaySetting, out global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IHoliday holiday) { holiday = default!; return default!; }
     }
 }

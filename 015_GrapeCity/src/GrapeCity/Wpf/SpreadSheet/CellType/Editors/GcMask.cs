@@ -1140,6 +1140,20 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 context.OperationResult = GrapeCity.Windows.Text.OperationResult.Success;
             }
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        internal void m_gqp(global::MaskFieldsEditor maskEditor) { }
+        public void m_bia() { }
+        public bool p_gsg { get; set; }
+        public void m_dwb(global::System.Windows.DependencyProperty @property, object newValue) { }
+        public bool p_dxt { get; set; }
+        public bool p_gsc { get; set; }
+        protected virtual void OnTextChanged(global::System.Windows.Controls.TextChangedEventArgs e) { }
+        public void m_czc() { }
+        public void xmhmy(global::System.Windows.DependencyPropertyChangedEventArgs arg0) { }
+        internal virtual void InitializeEditor() { }
+        public void m_hfe(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IText text) { }
+        public void m_hfe(string text) { }
     }
     
 }

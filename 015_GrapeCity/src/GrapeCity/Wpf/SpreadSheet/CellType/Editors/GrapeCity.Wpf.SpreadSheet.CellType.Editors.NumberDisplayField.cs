@@ -84,6 +84,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     return base.ForegroundBrush;
                 }
             }
+
+            // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+            internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.OwnerField OwnerField { get; set; }
         }
     }
 }

@@ -222,5 +222,49 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         protected NumberField()
         {
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ContentVisual ContentVisual { get; set; }
+        internal virtual int ExtraLength { get; set; }
+        internal virtual void UpdateDisplayText() { }
+        internal virtual string GetEditText(string text) => default!;
+        public bool IsUpdatingText { get; set; }
+        public object CoerceTextValue(object baseValue) => default!;
+        internal virtual void OnPropertyChangedCore(global::System.Windows.DependencyPropertyChangedEventArgs e) { }
+        internal virtual void UpdateTextInternal() { }
+        internal void AttachEditor(global::NumberFieldsEditor editor) { }
+        internal virtual int ImeLengthOffset { get; set; }
+        internal virtual global::System.Windows.Rect GetCaretBounds() => default!;
+        internal virtual string ComposeImeText(string text) => default!;
+        internal virtual int AdjustImeOffset(int offset) => default!;
+        internal virtual void OnDependencyPropertyChanged(global::System.Windows.DependencyPropertyChangedEventArgs e) { }
+        internal virtual int ImeSelectionStart { get; set; }
+        internal virtual int ImeSelectionLength { get; set; }
+        internal virtual int ExtraTextLength { get; set; }
+        internal virtual int SelectionOffsetInText { get; set; }
+        internal virtual void SyncEditingText() { }
+        internal virtual string BuildComposedText(string input) => default!;
+        internal bool IsEditing { get; set; }
+        internal bool IsAttachedToEditor { get; set; }
+        internal bool ForceTextCoercion { get; set; }
+        internal virtual bool IsPatternActive { get; set; }
+        internal virtual global::AdornedTarget CreateSignBehavior() => default!;
+        internal virtual void UpdateProtectedRanges() { }
+        internal virtual void RefreshPatternProperties() { }
+        internal virtual bool HasLocalEdits { get; set; }
+        internal virtual bool IsSegmentValid() => default!;
+        internal virtual void ClearValueBinding() { }
+        internal virtual int GetSegmentLength() => default!;
+        internal virtual bool IsTextActive { get; set; }
+        internal virtual global::AdornedTarget CreateAutomationPeer() => default!;
+        internal virtual void UpdateTextRanges() { }
+        internal virtual void RestoreLocalValues() { }
+        internal virtual bool IsFieldFull() => default!;
+        internal virtual void ClearValueState() { }
+        internal virtual bool IsTextEditing { get; set; }
+        internal virtual global::AdornedTarget CreateSnapshot() => default!;
+        internal virtual void SyncValueWithUi() { }
+        internal virtual void UpdateCompositionRanges() { }
+        internal bool _ignoreControlStates;
     }
 }

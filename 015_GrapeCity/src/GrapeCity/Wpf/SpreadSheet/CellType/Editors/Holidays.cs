@@ -181,6 +181,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			return this.MemberwiseClone();
 		}
 
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
 	/// <summary>
@@ -353,6 +356,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		{
 			return this.MemberwiseClone();
 		}
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
 	/// <summary>
@@ -694,6 +700,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 					throw new InvalidEnumArgumentException("dayOfWeek", (int)a, typeof(DayOfWeeks));
 			}
 		}
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
 	/// <summary>
@@ -1053,6 +1062,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 					throw new InvalidEnumArgumentException("dayOfWeek", (int)a, typeof(DayOfWeeks));
 			}
 		}
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
 	/// <summary>
@@ -1408,6 +1420,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 					throw new InvalidEnumArgumentException("dayOfWeek", (int)a, typeof(DayOfWeeks));
 			}
 		}
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
 	/// <summary>
@@ -1517,11 +1532,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			return this.HolidayOverridePolicy != HolidayOverridePolicy.FromParent;
 		}
 
-		private DayOfWeek _dayOfWeek;
+		private System.DayOfWeek _dayOfWeek;
 		/// <summary>
 		/// 获取或设置月份中的某一周，指定假日发生的日期。
 		/// </summary>
-		public DayOfWeek DayOfWeek
+		public System.DayOfWeek DayOfWeek
 		{
 			set
 			{
@@ -1530,7 +1545,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 					// Only the seven System.DayOfWeek values, 0 to 6, are allowed.
 					if(!EnumHelper.IsEnumValid(value, (int)value, 0, 6))
 					{
-						throw new InvalidEnumArgumentException("value", (int)value, typeof(DayOfWeek));
+						throw new InvalidEnumArgumentException("value", (int)value, typeof(System.DayOfWeek));
 					}
 					
 					_dayOfWeek = value;
@@ -1546,7 +1561,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		bool ShouldSerializeDayOfWeek()
 		{
 			// Sunday is the default value of the field, so it is not serialized.
-			return this.DayOfWeek != DayOfWeek.Sunday;
+			return this.DayOfWeek != System.DayOfWeek.Sunday;
 		}
 
 		/// <summary>
@@ -1623,5 +1638,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			}
 			return (int)(currDay - startDay) / 7 + 1;
 		}
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 }

@@ -14,6 +14,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
+using CommandManager = System.Windows.Input.CommandManager;
 
 namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 {
@@ -853,7 +854,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             var fe = Editor as FieldsEditor;
                             if (fe != null && fe.HasFields)
                             {
-                                foreach (var field in fe.Fields)
+                                foreach (Field field in fe.Fields)
                                 {
                                     field.kbmji();
                                 }

@@ -286,5 +286,24 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 typeof(DateField),
                 new FrameworkPropertyMetadata(typeof(DateField)));
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public string Text { get; set; }
+        public static void InitializeDateFieldType() { }
+        internal virtual int p_hhq { get; set; }
+        internal virtual int ClampCaretIndex(int index) => default!;
+        internal virtual double GetLeadingWidth() => default!;
+        internal virtual string ComposeDisplayText(string composition) => default!;
+        internal virtual void OnDetach() { }
+        internal virtual void UpdateTextSnapshot() { }
+        internal virtual void OnPropertyChangedCore(global::System.Windows.DependencyPropertyChangedEventArgs e) { }
+        internal virtual global::System.Windows.Rect GetCaretBounds() => default!;
+        internal virtual bool HasActiveEditor { get; set; }
+        internal virtual bool HasLocalValue { get; set; }
+        internal virtual void UpdateCompositionRanges() { }
+        internal virtual void SynchronizeValueProperty() { }
+        internal virtual void RegisterValueField() { }
+        internal virtual global::AdornedTarget CreateAutomationPeer() => default!;
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.FieldsEditMode FieldsEditMode { get; set; }
     }
 }

@@ -1213,5 +1213,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 					break;
 			}
 		}
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		public object GetValueOrDefault(object val) => default!;
 	}
 }

@@ -183,5 +183,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 } while (reader.MoveToNextAttribute());
             }
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        private bool isInitialized;
+        internal void OnBackgroundFieldChanged() { }
+        internal bool IsUpdated { get; set; }
+        internal void OnSetText(string newValue) { }
     }
 }

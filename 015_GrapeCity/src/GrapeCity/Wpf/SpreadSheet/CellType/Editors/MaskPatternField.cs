@@ -899,5 +899,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 } while (reader.MoveToNextAttribute());
             }
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
+        public bool isInitialized { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IContentVisual ContentVisual { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IMaskEditor MaskEditor { get; set; }
+        public bool TryFocus() => default!;
+        public int SelectionStart { get; set; }
+        public int SelectionLength { get; set; }
+        internal static bool IsBaseValueSource(global::System.Windows.BaseValueSource valueSource) => default!;
     }
 }

@@ -1260,5 +1260,22 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			}
 		}
 		#endregion
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		public bool IsSyncing { get; set; }
+		internal void StoreLocalValue(global::System.Windows.DependencyProperty valueProperty, object newValue) { }
+		internal bool IsLoading { get; set; }
+		internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ActionExecutor ActionExecutor { get; set; }
+		internal bool IsEditable { get; set; }
+		internal bool Canceling { get; set; }
+		internal void UpdateStatus() { }
+		internal bool IsSetValue(global::System.Windows.DependencyProperty textProperty) => default!;
+		internal bool Reseting { get; set; }
+		internal string Text { get; set; }
+		internal int SelectionStart { get; set; }
+		internal string RenderedText { get; set; }
+		internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.TextPresenter TextPresenter { get; set; }
+		internal bool TryGetStoredValue(global::System.Windows.DependencyProperty valueProperty, out object storedValue) { storedValue = default!; return default!; }
+		internal int SelectionLength { get; set; }
 	}
 }

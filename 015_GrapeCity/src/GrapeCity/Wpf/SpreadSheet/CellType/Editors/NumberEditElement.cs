@@ -316,5 +316,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             catch { }
         }
 
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public string WatermarkZero { get; set; }
+        public bool AllowDropDownOpen { get; set; }
+        public void ScrollToCaret() { }
+        internal void OnDropDownStateChanged(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NumberEditElement arg0, global::System.EventArgs e) { }
+        internal void OpenDropDown() { }
     }
 }

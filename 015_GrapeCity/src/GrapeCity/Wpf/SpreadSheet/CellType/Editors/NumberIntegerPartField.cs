@@ -1715,5 +1715,22 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
             }
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public string Text { get; set; }
+        public bool p_gbr { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
+        public void m_dwb(global::System.Windows.DependencyProperty groupSeparatorProperty, char val) { }
+        private bool m_gbe(global::System.Windows.DependencyProperty textProperty) => default!;
+        private bool p_dxx;
+        private bool p_dxy;
+        private bool p_gbt;
+        internal int SelectionStart { get; set; }
+        internal int SelectionLength { get; set; }
+        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gbu p_gbu;
+        private bool m_dwe(global::System.Windows.DependencyProperty groupSeparatorProperty, out object value) { value = default!; return default!; }
+        private bool p_dxt;
+        private void m_gbf() { }
+        public void m_dwb(global::System.Windows.DependencyProperty groupSeparatorProperty, object val) { }
     }
 }

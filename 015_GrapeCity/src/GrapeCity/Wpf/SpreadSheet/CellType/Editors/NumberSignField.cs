@@ -539,5 +539,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
         }
         #endregion
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public string Text { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IInputHost InputHost { get; set; }
+        public string VisualText { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IM_container m_container { get; set; }
+        public int m_segmentIndex { get; set; }
+        public int SelectionLength { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IM_backgroundLines m_backgroundLines { get; set; }
+        public bool QueryInitValue(global::System.Windows.DependencyProperty positivePatternProperty, out object v) { v = default!; return default!; }
     }
 }

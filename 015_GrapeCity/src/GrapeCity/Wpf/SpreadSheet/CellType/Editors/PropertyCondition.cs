@@ -82,7 +82,7 @@ public class PropertyCondition : SelectorCondition
         }
         else if (value is WeekTitleInfo)
         {
-            _Source = new WeekTitleInfo(DayOfWeek.Sunday);
+            _Source = new WeekTitleInfo(System.DayOfWeek.Sunday);
             _CloneWeekTitleInfo(_Source as WeekTitleInfo, value as WeekTitleInfo);
         }
         _Binding.Source = _Source;
@@ -284,4 +284,7 @@ public class PropertyCondition : SelectorCondition
         d1.IsTrailing = d2.IsTrailing;
         d1.IsWeeklyHoliday = d2.IsWeeklyHoliday;
     }
+
+    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+    internal void Apply(global::System.Type targetType) { }
 }

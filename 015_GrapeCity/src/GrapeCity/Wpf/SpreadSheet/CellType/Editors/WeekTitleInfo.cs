@@ -10,12 +10,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		/// <see cref="WeekTitleInfo"/> のインスタンスを初期化します。
 		/// </summary>
 		/// <param name="index">表示する曜日のインデックス。 </param>
-		internal WeekTitleInfo(DayOfWeek index) {
+		internal WeekTitleInfo(System.DayOfWeek index) {
 			_index = index;
 		}
 
 		/// <summary>表示する曜日</summary>
-		public DayOfWeek DayOfWeek {
+		public System.DayOfWeek DayOfWeek {
 			get { return _index; }
 			internal set {
 				// Raising only on a real change avoids redundant rebinding when the same day is
@@ -29,7 +29,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 				}
 			}
 		}
-		private DayOfWeek _index;
+		private System.DayOfWeek _index;
 
 		/// <summary>現在の曜日の略称</summary>
 		public string Text {

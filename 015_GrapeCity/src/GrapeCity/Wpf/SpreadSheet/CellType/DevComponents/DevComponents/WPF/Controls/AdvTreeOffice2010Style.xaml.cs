@@ -120,5 +120,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
         public static readonly ComponentResourceKey BlackSkinKey = new ComponentResourceKey(typeof(AdvTreeOffice2010Style), "BlackSkinKey");
         #endregion
         #endregion
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        public void InitializeComponent() { }
     }
 }

@@ -96,5 +96,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 			_LastValidationErrorSource = e.OriginalSource as DependencyObject;
 		}
 		private DependencyObject _LastValidationErrorSource;
+
+		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+		public void RemoveMaximizeAndMinimizeButtons() { }
 	}
 }

@@ -107,5 +107,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                 style = VisualStyle.Office2010Black;
             return style;
         }
+
+        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
+        internal void InitializeComponent() { }
     }
 }

@@ -437,7 +437,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                 this.Clear();
             var type = target.GetType();
 
-            foreach (var property in GetPropertyDescriptors(target, GetEffectiveAttributes(browsableAttributes)))
+            foreach (PropertyDescriptor property in GetPropertyDescriptors(target, GetEffectiveAttributes(browsableAttributes)))
             {
                 var propertyDefinition = propertyDefinitions.GetDefinition(property, type);
                 if (ShowProperty(property, propertyDefinition, ignoredCategories, ignoredProperties) == false)
