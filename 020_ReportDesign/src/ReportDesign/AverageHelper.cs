@@ -2,7 +2,6 @@ using GrapeCity.Spreadsheet;
 using ReportDesign.Common;
 using ReportDesign.Dialogs;
 using ReportDesign.ViewModels;
-using ReportDesign.ViewModels.FormatDialog;
 using System.Windows.Controls;
 
 namespace ReportDesign

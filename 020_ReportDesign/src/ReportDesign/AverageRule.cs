@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
-using ReportDesigner;
-using GrapeCity.Windows.SpreadSheet.Data;
 
 namespace ReportDesign
 {

@@ -1,4 +1,3 @@
-using GrapeCity.Windows.SpreadSheet.Data;
 using ReportDesign;
 using ReportDesign.Dialogs;
 using System.Windows;

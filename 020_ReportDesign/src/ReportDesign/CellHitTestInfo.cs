@@ -1,4 +1,3 @@
-using GrapeCity.Windows.SpreadSheet.Data;
 using System.Linq;
 using System.Text;
 

@@ -1,4 +1,3 @@
-using GrapeCity.Windows.SpreadSheet.Data;
 
 namespace ReportDesign
 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using GrapeCity.Windows.SpreadSheet.Data;
 
 namespace ReportDesign
 {

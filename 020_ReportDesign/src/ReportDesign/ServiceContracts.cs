@@ -137,6 +137,7 @@ namespace ReportDesign.Views
         Modify,
         Duplicate,
         Delete,
-        SetAsDefault
+        SetAsDefault,
+        None
     }
 }

@@ -423,7 +423,7 @@ namespace ReportDesign
             return ranges.ToArray();
         }
 
-        internal static MainWindow GetDesignMainWindow(UIElement element)
+        internal static MainWindow GetDesignMainWindow(this UIElement element)
         {
             MainWindow wnd = ElementTreeHelper.GetParentOrSelf<MainWindow>(element);
             if(wnd == null)

@@ -7,6 +7,7 @@ using System.Windows.Controls.Primitives;
 
 using ReportDesign;
 using ReportDesign.Controls;
+using GrapeCity.Wpf.SpreadSheet.Controls;
 using DevComponents.WpfEditors;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
 

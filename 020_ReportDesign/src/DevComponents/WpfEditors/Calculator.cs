@@ -1,13 +1,11 @@
 namespace DevComponents.WpfEditors
 {
-    using DevComponents.Wpf;
 
     using System.Diagnostics.CodeAnalysis;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
     using System.Windows.Automation.Peers;
-    using DevComponents.Wpf.Utilities;
 
     #region eDateTimePickerFormat
     /// <summary>

@@ -1,3 +1,4 @@
+using DevComponents.WpfEditors.Primitives;
 namespace DevComponents.WpfEditors
 {
     public delegate void FreeTextEntryConversionEventHandler(object sender, FreeTextEntryConversionEventArgs e);
@@ -26,7 +27,9 @@ namespace DevComponents.WpfEditors
         ScrollDownards,
         SlideFromRightToLeft,
         SlideFromLeftToRight,
-        FadeIn
+        FadeIn,
+        PushIn,
+        PushOut
     }
 
     public enum eSuperTabControlLayoutType

@@ -820,6 +820,20 @@ namespace DevComponents.WpfEditors
             ApplyFreeTextValue();
         }
 
+        /// <summary>
+        /// When overriden in a derived class, Applies value from the free text box.
+        /// </summary>
+        protected virtual void ApplyFreeTextValue()
+        {
+        }
+
+        /// <summary>
+        /// When overriden in a derived class, Updates the free text box from the current value.
+        /// </summary>
+        protected virtual void UpdateFreeTextBoxValue()
+        {
+        }
+
         protected virtual bool IsFreeTextBoxVisible
         {
             get { return _IsFreeTextBoxVisible; }

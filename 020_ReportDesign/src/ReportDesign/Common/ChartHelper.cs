@@ -1,4 +1,5 @@
 using System.Windows;
+using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.Charts;
 using ReportDesign.Dialogs;
 

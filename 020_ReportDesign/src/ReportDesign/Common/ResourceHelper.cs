@@ -1,8 +1,6 @@
-using DevComponents.WpfEditors.FormattedTextEditor.Commands;
 using DevComponents.WPF.Controls;
 using GrapeCity.Spreadsheet.Charts;
 using ReportDesign.Common;
-using ReportDesign.Models.QuickStyles;
 using ReportDesign.Services;
 using ReportDesign.ViewModels;
 using System.Drawing.Drawing2D;

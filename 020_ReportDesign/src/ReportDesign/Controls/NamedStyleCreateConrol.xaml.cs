@@ -19,6 +19,8 @@ using VerticalAlignment = GrapeCity.Spreadsheet.VerticalAlignment;
 
 namespace ReportDesign.Controls
 {
+    using BorderLine = GrapeCity.Spreadsheet.BorderLine;
+    using BorderLineStyle = GrapeCity.Spreadsheet.BorderLineStyle;
     /// <summary>
     /// Interaction logic for NamedStyleCreateControl.xaml
     /// </summary>

@@ -17,6 +17,8 @@ using Rectangle = System.Windows.Shapes.Rectangle;
 
 namespace ReportDesign.Controls
 {
+    using BorderLine = GrapeCity.Spreadsheet.BorderLine;
+    using BorderLineStyle = GrapeCity.Spreadsheet.BorderLineStyle;
     /// <summary>
     /// NamedStyleViewControl.xaml の相互作用ロジック
     /// </summary>

@@ -1,6 +1,5 @@
 using GrapeCity.CalcEngine;
 using GrapeCity.Spreadsheet;
-using GrapeCity.Spreadsheet.Extensions;
 using GrapeCity.Wpf.SpreadSheet;
 using ReportDesign.Common;
 using ReportDesign.Views;
@@ -16,6 +15,8 @@ using System.Windows.Shapes;
 
 namespace ReportDesign.Controls
 {
+    using BorderLine = GrapeCity.Spreadsheet.BorderLine;
+    using BorderLineStyle = GrapeCity.Spreadsheet.BorderLineStyle;
     internal partial class PivotStylesViewerControl : UserControl, INotifyPropertyChanged
     {
         const int CELLWIDTH = 80;

@@ -29,8 +29,8 @@ namespace ReportDesign.Controls
                 DependencyProperty.Register("AutomaticButtonVisibility",
                 typeof(Visibility), typeof(SPDColorItemSelector), new UIPropertyMetadata(Visibility.Collapsed));
 
-            NoColorButtonContentProperty = DependencyProperty.Register("NoColorButtonContent", typeof(object), typeof(SPDColorItemSelector), new UIPropertyMetadata(Resources.Ribbon_Home_Font_ColorSelector_NoFill));
-            MoreColorsButtonContentProperty = DependencyProperty.Register("MoreColorsButtonContent", typeof(object), typeof(SPDColorItemSelector), new UIPropertyMetadata(Resources.Ribbon_Home_Font_ColorSelector_MoreColors));
+            NoColorButtonContentProperty = DependencyProperty.Register("NoColorButtonContent", typeof(object), typeof(SPDColorItemSelector), new UIPropertyMetadata(Properties.Resources.Ribbon_Home_Font_ColorSelector_NoFill));
+            MoreColorsButtonContentProperty = DependencyProperty.Register("MoreColorsButtonContent", typeof(object), typeof(SPDColorItemSelector), new UIPropertyMetadata(Properties.Resources.Ribbon_Home_Font_ColorSelector_MoreColors));
 
             Type type = typeof(SPDColorItemSelector);
             // Setting the style key to this type makes WPF look up a default style for
@@ -142,15 +142,15 @@ namespace ReportDesign.Controls
         {
             if (this.automaticButton != null)
             {
-                this.automaticButton.Content = Resources.Ribbon_Home_Font_ColorSelector_Automatic;
+                this.automaticButton.Content = Properties.Resources.Ribbon_Home_Font_ColorSelector_Automatic;
             }
             if (this.themeColorsLabel != null)
             {
-                this.themeColorsLabel.Content = Resources.Ribbon_Home_Font_ColorSelector_ThemeColors;
+                this.themeColorsLabel.Content = Properties.Resources.Ribbon_Home_Font_ColorSelector_ThemeColors;
             }
             if (this.standardColorsLabel != null)
             {
-                this.standardColorsLabel.Content = Resources.Ribbon_Home_Font_ColorSelector_StandardColors;
+                this.standardColorsLabel.Content = Properties.Resources.Ribbon_Home_Font_ColorSelector_StandardColors;
             }
         }
 

@@ -24,6 +24,8 @@ using ToolTip = System.Windows.Controls.ToolTip;
 
 namespace ReportDesign.Controls
 {
+    using BorderLine = GrapeCity.Spreadsheet.BorderLine;
+    using BorderLineStyle = GrapeCity.Spreadsheet.BorderLineStyle;
   /// <summary>
   /// TableStylesViewerControl.xaml 的互動邏輯
   /// </summary>

@@ -1,5 +1,4 @@
 using Fluent;
-using ReportDesign.LibraryAndDataSourceService;
 using ReportDesign.Properties;
 using ReportDesign.Views;
 using System.Collections.Generic;

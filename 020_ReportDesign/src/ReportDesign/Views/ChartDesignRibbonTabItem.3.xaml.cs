@@ -8,7 +8,6 @@ namespace ReportDesign.Views
     /// <summary>
     /// ChartDesignRibbonTabItem.xaml の相互作用ロジック
     /// </summary>
-    [System.ComponentModel.DesignTimeVisible(false)]
     partial class ChartDesignRibbonTabItem : RibbonTabItem
     {
         /// <summary>

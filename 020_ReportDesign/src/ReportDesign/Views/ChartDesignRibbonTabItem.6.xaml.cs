@@ -11,10 +11,11 @@ using GrapeCity.Core;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.Charts;
 using GrapeCity.Spreadsheet.Commands;
-using GrapeCity.Spreadsheet.Helpers;
 using GrapeCity.Wpf.SpreadSheet;
 using ReportDesign.Common;
 using ReportDesign.Controls;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 namespace ReportDesign.Views
 {

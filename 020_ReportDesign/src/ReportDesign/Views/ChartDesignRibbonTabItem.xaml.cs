@@ -17,8 +17,9 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using static GrapeCity.Wpf.SpreadSheet.TaskPaneIntegration.ChartTaskPaneIntegration;
-using ChartElementMenuItems = ReportDesign.Common.ChartElementMenuItems;
+using Color = System.Windows.Media.Color;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 namespace ReportDesign.Views
 {
@@ -410,7 +411,7 @@ namespace ReportDesign.Views
                 // ItemsSource is set to null first so the gallery drops the old previews before it
                 // receives the new list.
                 galleryChartStyles.ItemsSource = null;
-                galleryChartStyles.ItemsSource = CreateChartStyleGalleryItems(true);
+                galleryChartStyles.ItemsSource = (System.Collections.IEnumerable)CreateChartStyleGalleryItems(true);
                 galleryChartStyles.Tag = newTag;
 
                 galleryChartStyles.UpdateLayout();

@@ -9,7 +9,6 @@ using GrapeCity.Spreadsheet;
 
 namespace ReportDesign.Views
 {
-    [DesignTimeVisible(false)]
     partial class ChartElementMenuItems : UserControl, System.Windows.Markup.IComponentConnector
     {
         #region 数据标签（DataLabel）

@@ -99,7 +99,7 @@ namespace ReportDesign.Views
         /// </summary>
         public void InitializeComponent()
         {
-            menuItems = new DropDownButton();
+            menuItems = new DropDownButton { DataContext = new ViewModels.ChartElementMenuItemsViewModel() };
 
             mnuAxes = AddMenuItem(menuItems);
             mnuAxes_PrimaryHorizontal = AddMenuItem(mnuAxes);
@@ -200,6 +200,11 @@ namespace ReportDesign.Views
             mnuUpDownBars_More = AddMenuItem(mnuUpDownBars);
 
             Content = menuItems;
+        }
+
+        // The menu is built in code: there is no markup to connect.
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+        {
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using GrapeCity.Spreadsheet.Charts;
 using GrapeCity.Spreadsheet.Commands;
 using GrapeCity.Wpf.SpreadSheet;
 using ReportDesign.Common;
-using ReportDesign.ViewModel;
 using System;
 using System.ComponentModel;
 using System.Windows;

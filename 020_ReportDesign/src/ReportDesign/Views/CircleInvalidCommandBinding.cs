@@ -1,5 +1,4 @@
 using GrapeCity.Wpf.SpreadSheet;
-using GrapeCity.Wpf.SpreadSheet.CellContextMenus;
 using GrapeCity.Wpf.SpreadSheet.Commands;
 using System.Windows;
 using System.Windows.Input;

@@ -5,13 +5,14 @@ using Fluent;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.Commands;
 using GrapeCity.Spreadsheet.PivotTables;
-using GrapeCity.Wpf.SpreadSheet.BuiltInCommands;
+using static GrapeCity.Wpf.SpreadSheet.BuiltInCommands;
 using GrapeCity.Wpf.SpreadSheet.Dialogs;
 using ReportDesign.Common;
 using ReportDesign.Controls;
 using ReportDesign.Dialogs;
 
 using Worksheet = GrapeCity.Spreadsheet.Worksheet;
+using PivotTableHelper = GrapeCity.Spreadsheet.PivotTables.PivotTableHelper;
 
 namespace ReportDesign.Views
 {

@@ -1,5 +1,4 @@
 using ReportDesign.Common;
-using ReportDesign.Control;
 using System.Collections.Generic;
 using System.Windows.Controls;
 

@@ -10,7 +10,7 @@ namespace ReportDesign.Views;
 /// focus.
 /// </summary>
 internal class DirectlyExecuteCommand(SpreadCommand spreadCommand, BelnoRex spread, bool isSpreadFocus = true)
-    : ICommand, IInvokableCanExecuteChanged
+    : ICommand, IInvokableCanExecuteChanged, IInvokableCommand
 {
     public event EventHandler? CanExecuteChanged;
 

@@ -2,7 +2,6 @@ using GrapeCity.Spreadsheet;
 using ReportDesign.Common;
 using ReportDesign.Models;
 using ReportDesign.ViewModels;
-using ReportDesign.Views.ShortCutTools;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Interop;
@@ -54,7 +53,7 @@ namespace ReportDesign.Views
         /// A non-special item is the General entry. A special item is the "more formats" entry,
         /// with no Text and no formatter.
         /// </summary>
-        public NumberFormatComboboxItem(bool isSpecialItem)
+        public NumberFormatComboboxItem(bool isSpecialItem = false)
         {
             if (!isSpecialItem)
             {

@@ -9,6 +9,8 @@ using GrapeCity.Spreadsheet;
 using ReportDesign.Items;
 using GrapeCity.Wpf.SpreadSheet;
 using ReportDesign.Properties;
+using Border = System.Windows.Controls.Border;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 namespace ReportDesign.Views
 {

@@ -9,13 +9,9 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using GrapeCity.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet;
-using GrapeCity.Wpf.SpreadSheet.Common;
-using GrapeCity.Wpf.SpreadSheet.Common.SpreadSheets;
 using GrapeCity.Wpf.SpreadSheet.Controls;
 using GrapeCity.Wpf.SpreadSheet.Dialogs;
-using GrapeCity.Wpf.SpreadSheet.Settings;
 using ReportDesign.Common;
-using ReportDesign.Helper;
 using ReportDesign.Views;
 
 namespace ReportDesign.Views

@@ -710,7 +710,7 @@ namespace ReportDesign.Views
             IChart activeChart = this.Spread.Workbook.ActiveChart;
             var newType = cmdParam.Item2;
 
-            var resource = Resources.InsertChart;
+            var resource = GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.InsertChart;
             string notCompatibleMessage = null;
             ChartCommand command;
             if (newType == ChartType.Combo)

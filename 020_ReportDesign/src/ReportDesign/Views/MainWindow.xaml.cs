@@ -16,7 +16,6 @@ using GrapeCity.Wpf.SpreadSheet;
 using GrapeCity.Wpf.SpreadSheet.Dialogs;
 using GrapeCity.Wpf.SpreadSheet.UI;
 using ReportDesign.Items;
-using ReportDesign.Operations;
 using ReportDesign.ViewModels;
 using ReportDesign.Wrappers;
 using ReportDesign.Common;

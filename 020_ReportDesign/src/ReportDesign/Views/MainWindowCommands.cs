@@ -7,14 +7,10 @@ using ReportDesign.Controls;
 using System.Windows.Controls;
 using GrapeCity.Spreadsheet;
 using System;
-using GrapeCity.Wpf.SpreadSheet.Dialogs.UI;
 using GrapeCity.Spreadsheet.Data;
 using System.Drawing;
 using System.Windows.Media;
-using GrapeCity.Spreadsheet.Data.Export;
 using GrapeCity.Wpf.SpreadSheet;
-using GraphicsContext = GrapeCity.Spreadsheet.GraphicsContext;
-using GrapeCity.Wpf.SpreadSheet.Dialogs.Common;
 using GrapeCity.Spreadsheet.UI;
 
 namespace ReportDesign.Views

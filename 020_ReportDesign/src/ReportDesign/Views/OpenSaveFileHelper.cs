@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.IO;
 using GrapeCity.Spreadsheet.IO.OpenXml;
 using GrapeCity.Wpf.SpreadSheet;
@@ -327,7 +328,7 @@ namespace ReportDesign.Views
         /// No unsaved-changes prompt here. The file goes into the recent list only when its path is
         /// not already there.
         /// </summary>
-        internal void OpenDirectory(string directoryPath, bool isPinnedPlace)
+        internal void OpenDirectory(string directoryPath, bool isPinnedPlace = false)
         {
             var openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = FileOpenFilter;

@@ -13,6 +13,7 @@ using GrapeCity.Spreadsheet;
 using GrapeCity.Spreadsheet.Printing;
 using GrapeCity.Spreadsheet.IO.OpenXml;
 using System.Reflection;
+using Border = System.Windows.Controls.Border;
 
 namespace ReportDesign.Views
 {

@@ -12,7 +12,7 @@ using System.Windows.Threading;
 
 namespace ReportDesign.Views
 {
-    internal class PageSetupHelper
+    internal partial class PageSetupHelper
     {
         private RichTextBox _richTextBox;
 

@@ -917,7 +917,7 @@ namespace ReportDesign.Views
             viewTabItem.chkHeadings.IsChecked = sheet.View.DisplayHeadings;
             viewTabItem.chkFormulaBar.IsChecked = this.MainWindow.formulaBar.Visibility == Visibility.Visible;
             viewTabItem.btnSplit.IsChecked = sheet.View.Split;
-            viewTabItem.btnFocusCell.IsChecked = viewTabItem.btnFocusCell_Child.IsChecked = spread.FocusCellMode != GcFocusCellModes.None;
+            viewTabItem.btnFocusCell.IsChecked = viewTabItem.btnFocusCell_Child.IsChecked = spread.FocusCellMode != FocusCellMode.DisplayNone;
 
             viewTabItem.NotifyChange();
         }

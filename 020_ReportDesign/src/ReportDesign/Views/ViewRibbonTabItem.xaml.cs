@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Fluent;
 using GrapeCity.Wpf.SpreadSheet;
 using GrapeCity.Wpf.SpreadSheet.Controls;
-using GrapeCity.Wpf.SpreadSheet.FunctionHelpPanel.FunctionHelper;
 using ReportDesign.Common;
 using ReportDesign.Controls;
 using ReportDesign.Wrappers;

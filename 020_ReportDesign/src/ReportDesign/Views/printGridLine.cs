@@ -1,9 +1,7 @@
 using GrapeCity.Spreadsheet;
 using GrapeCity.Wpf.SpreadSheet.CellType;
 using GrapeCity.Wpf.SpreadSheet.CellType.Editors;
-using ReportDesigner;
 using ReportDesign.Common;
-using ReportDesign.Models.ReportSettings;
 using System;
 using System.Collections.Generic;
 using System.Printing;

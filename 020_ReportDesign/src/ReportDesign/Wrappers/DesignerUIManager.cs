@@ -15,6 +15,7 @@ namespace ReportDesign.Wrappers
   internal sealed class DesignerUIManager : WpfUIManager
   {
     MainWindow _designerWindow;
+    private bool _preventUpdateRibbon; // nothing in the designer sets it: the guard stays open
 
     public DesignerUIManager(MainWindow designerWindow)
     {

@@ -1,4 +1,3 @@
-using DevComponents.Windows.Controls;
 using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -35,7 +34,7 @@ namespace DevComponents.WPF.Controls
             }
 
             this.DataContextChanged += HandleDataContextChanged;
-            ParentRow.ParentTable.AddHandler(DevComponents.Windows.Controls.ColumnPresenter.PinChangedEvent, new RoutedEventHandler(HandleColumnPinChanged));
+            ParentRow.ParentTable.AddHandler(ColumnPresenter.PinChangedEvent, new RoutedEventHandler(HandleColumnPinChanged));
         }
 
         protected bool Measuring { get; set; }

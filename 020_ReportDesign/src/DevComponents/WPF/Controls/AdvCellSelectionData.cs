@@ -1,4 +1,3 @@
-using DevComponents.Windows.Controls;
 using System.Collections.ObjectModel;
 
 namespace DevComponents.WPF.Controls

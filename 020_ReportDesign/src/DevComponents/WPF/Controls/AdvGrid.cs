@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using System.ComponentModel;
-using DevComponents.WPF.Controls.Primitives;
 using Microsoft.Win32; 
 
 namespace DevComponents.WPF.Controls

@@ -35,7 +35,7 @@ namespace DevComponents.WPF.Controls
         protected override void PrepareItemContainer(FrameworkElement container, object item)
         {
             AdvGridRow row = (AdvGridRow)container;
-            foreach (var column in _Owner.Columns)
+            foreach (var column in _Owner.ColumnDefinitions)
             {
                 // Cells are taken from the row's recyclable element factory keyed by column, so
                 // each column prepares its own reused element with the new item.

@@ -1,6 +1,5 @@
 namespace DevComponents.WPF.Controls
 {
-    using DevComponents.WPF.Controls.Design;
     using System.Diagnostics.CodeAnalysis;
     using System.Windows;
     using System.Windows.Controls;

@@ -1212,7 +1212,7 @@ namespace DevComponents.WPF.Controls {
 
             Office2010SkinColor office2010 = VisualStyleManager.GetOffice2010SkinColor(style);
 
-            if (office2010 != Office2010SkinColor.Default)
+            if (office2010 != Office2010SkinColor.None)
             {
                 if (null != asExisting)
                 {

@@ -5,7 +5,6 @@ namespace DevComponents.WPF.Controls
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
-    using DevComponents.WPF.Controls.Design;
 
     /// <summary>
     /// A flags enum. AnyNode (0) means no restriction, and rules combine, e.g. SameLevel |
@@ -38,7 +37,8 @@ namespace DevComponents.WPF.Controls
     {
         IfColumnDataPresent,
         Always,
-        Never
+        Never,
+        WhenNoCellDefinitions
     }
 
     public enum AdvTreeNodeSearchMethod

@@ -165,7 +165,7 @@ namespace DevComponents.WPF.Controls
             if (_ColumnPresenter == null)
                 return;
             ColumnHeaderClickBehavior clickBehavior = _ColumnPresenter.ParentColumns.HeaderClickBehavior;
-            if(clickBehavior == ColumnHeaderClickBehavior.None)
+            if(clickBehavior == ColumnHeaderClickBehavior.Nothing)
                 return;
             // The local foreground is cleared first, so states with no matching resource
             // (Disabled, or Normal with no selection) fall back to the styled foreground instead
@@ -226,7 +226,7 @@ namespace DevComponents.WPF.Controls
             string s = "Normal";
             if (!IsEnabled)
                 s = "Disabled";
-            else if (IsMouseOver && _ColumnPresenter.ParentColumns.HeaderClickBehavior != ColumnHeaderClickBehavior.None)
+            else if (IsMouseOver && _ColumnPresenter.ParentColumns.HeaderClickBehavior != ColumnHeaderClickBehavior.Nothing)
             {
                 // The global button state is read because a press may start outside this header
                 // before the pointer enters it.
@@ -255,7 +255,7 @@ namespace DevComponents.WPF.Controls
             ColumnDefinition cd = _ColumnPresenter.ColumnDefinition;
             // Drag selection needs selection enabled, column-select click behaviour and
             // ClickMode.Press; in Release mode the down/up pair is kept for the click itself.
-            if (cd.ParentCollection.SelectionMode == SelectionMode.None || cd.HeaderClickBehavior != ColumnHeaderClickBehavior.SelectColumn || ClickMode != ClickMode.Press)
+            if (cd.HeaderClickBehavior != ColumnHeaderClickBehavior.SelectColumn || ClickMode != ClickMode.Press)
                 return false;
 
             // Make sure mouse moved enough for us to do selection

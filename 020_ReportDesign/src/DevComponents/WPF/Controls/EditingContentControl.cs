@@ -1,4 +1,3 @@
-using DevComponents.WPF.Controls.Primitives;
 using System;
 using System.ComponentModel;
 using System.Globalization;

@@ -70,7 +70,7 @@ namespace DevComponents.WPF.Controls
             // Auto-complete forces in-cell editing on, which also marks it as explicit so the base
             // call pushes it to the editor. The list is built from the enum only when none was
             // supplied.
-            if (this.AutoComplete != AutoCompleteOptions.None)
+            if (this.AutoComplete != AutoCompleteOptions.Off)
             {
                 this.EnableInCellEditing = true;
                 if(this.AutoCompleteList == null)

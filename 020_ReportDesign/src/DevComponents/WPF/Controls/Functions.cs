@@ -1,6 +1,5 @@
 namespace DevComponents.WPF.Controls
 {
-    using DevComponents.WPF.Controls.Platform;
     using System;
     using System.ComponentModel;
     using System.Globalization;

@@ -15,6 +15,7 @@ namespace DevComponents.WPF.Controls
         bool IsSelectionFocusAware { get; }
         bool HighlightSelectedCellColumnHeader { get; }
         void SortByColumn(ColumnDefinition column, ListSortDirection direction);
+        event DependencyPropertyChangedEventHandler IsKeyboardFocusWithinChanged;
     }
 
     public interface IDragDropAdorner

@@ -15,6 +15,15 @@ namespace DevComponents.WPF.Controls
     public class ItemsCollection : CollectionView, IList
     {
         private bool _SuspendCollectionChanged;
+
+        /// <summary>
+        /// Occurs when the items change (the collection view keeps the event protected).
+        /// </summary>
+        public new event System.Collections.Specialized.NotifyCollectionChangedEventHandler CollectionChanged
+        {
+            add { base.CollectionChanged += value; }
+            remove { base.CollectionChanged -= value; }
+        }
         private IItemsControl _Host;
 
         private CollectionView _CollectionView;

@@ -277,7 +277,7 @@ namespace DevComponents.WPF.Controls
 			int ceiling = (int)Math.Ceiling(average);
 			foreach (RatingItem item in Items.Cast<RatingItem>())
 			{
-				item.State = item.Value <= ceiling ? RatingItem.RatingItemState.AverageRated : RatingItem.RatingItemState.NotRated;
+				item.State = item.Value <= ceiling ? RatingItem.RatingItemState.AverageRated : RatingItem.RatingItemState.Unrated;
 				item.AverageRatingFraction = item.Value <= average ? 1 : Math.Max(0, 1 - (ceiling - average));
 			}
 		}
@@ -285,12 +285,12 @@ namespace DevComponents.WPF.Controls
 		{
 			int rating = Rating;
 			foreach (RatingItem item in Items.Cast<RatingItem>())
-				item.State = item.Value <= rating ? RatingItem.RatingItemState.Rated : RatingItem.RatingItemState.NotRated;
+				item.State = item.Value <= rating ? RatingItem.RatingItemState.Rated : RatingItem.RatingItemState.Unrated;
 		}
 		private void GoToPreviewState(int rating)
 		{
 			foreach (RatingItem item in Items.Cast<RatingItem>())
-				item.State = item.Value <= rating ? RatingItem.RatingItemState.Previewed : RatingItem.RatingItemState.NotRatedPreviewed;
+				item.State = item.Value <= rating ? RatingItem.RatingItemState.PreviewRated : RatingItem.RatingItemState.PreviewUnrated;
 		}
 
 		private static int ConformRating(int rating, RatingControl control)

@@ -1,6 +1,5 @@
 namespace DevComponents.WPF.Controls
 {
-    using DevComponents.Wpf;
     using System.Diagnostics.CodeAnalysis;
     using System.Windows;
     using System.Windows.Controls;
