@@ -12,6 +12,7 @@ using Valrebex.Services;
 using Valrebex.Services.Interfaces;
 using Valrebex.WPF.Views;
 using Valrebex.WPF.Views.Dialog;
+using Valrebex.WPF.Views.Report.Persistence;
 using Valrebex.WPF.Views.Suite;
 using Valrebex.WPF.Views.Suite.Showcase;
 using Valrebex.WPF.Views.Utilities;
@@ -335,8 +336,13 @@ public partial class MainWindow : Window, IWorkspaceLayoutReloadHost, IMethodEdi
 
     private void OnClosing(object? sender, CancelEventArgs e)
     {
-        // The report save prompts (ApplicationCloseCoordinator.PrepareForApplicationClose) run first
-        // here once the report files of 019 build.
+        // The report save prompts run first.
+        if (!ApplicationCloseCoordinator.PrepareForApplicationClose(this, BaseView.AllViews.OfType<FieldRegistrationGridView>().Any()))
+        {
+            e.Cancel = true;
+            return;
+        }
+
         if (!ConfirmSaveChanges())
         {
             e.Cancel = true;
@@ -402,6 +408,7 @@ public partial class MainWindow : Window, IWorkspaceLayoutReloadHost, IMethodEdi
     public void ReloadFactoryLayout()
     {
         WorkspaceLayoutArchiveService.SetCurrentToFactory();
+        WorkspaceLayoutReset.ClearActiveGridLayouts();
         _workspace.LoadFactory();
     }
 

@@ -28,6 +28,7 @@ internal static class ShellPanels
         Panel(Batch, "Menu.View.SampleDetails", "Sample details", DockSites.BottomCenter, t => new SampleGridDetailsView(t)),
         Panel(Batch, "Menu.View.ResultDetails", "Result details", DockSites.BottomRight, t => new ResultDetailsView(t)),
         Panel(Batch, "Menu.View.KeyReview", "Key Review", DockSites.TopRight, t => new KeyReviewGridView(t)),
+        Panel(Batch, "Menu.View.Report", "Report", DockSites.TopRight, t => new ReportSpreadView(t)),
         Panel(Batch, "Menu.View.SampleKeys", "Sample keys", DockSites.BottomCenter, t => new SmpKeyGridView(t)),
         Panel(Batch, "Menu.View.IstdConcentrations", "ISTD / surrogate concentrations", DockSites.TopRight, t => new CompoundConcentrationGridView(t)),
         Panel(Batch, "Menu.View.CalSamples", "Calibration samples", DockSites.BottomCenter, t => new CalibrationSampleGridView(t)),

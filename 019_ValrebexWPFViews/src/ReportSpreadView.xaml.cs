@@ -28,6 +28,7 @@ using Spreado.Reporting.Paths;
 using Spreado.Viewport;
 using Spreado.Workbooks;
 using ComboBox = Fast.Wpf.ComboBox;
+using MessageBox = System.Windows.MessageBox;
 
 namespace Valrebex.WPF.Views;
 
@@ -102,7 +103,7 @@ public partial class ReportSpreadView : BaseView
         // Valrebex functions are registered before the first workbook loads so formulas that call
         // them resolve.
         FunctionRegistration.RegisterValrebexFunctions(SpreadControl);
-        CellNavigation.BindSpread(SpreadControl, CellNavigationScope.ViewgridReport);
+        CellNavigation.BindSpread(SpreadControl, CellNavigationScope.View);
         // A 1 ms timer defers navigation until the current input event finishes; restarting it on
         // each cell change keeps only the latest target.
         _navigateFromCellTimer = new System.Windows.Threading.DispatcherTimer
@@ -1657,8 +1658,8 @@ public partial class ReportSpreadView : BaseView
 
         // Only the view hides rows and columns after calculation; the designer keeps them visible
         // so they can be edited.
-        CalculateWorkbook(spread, CellNavigationScope.ViewgridReport, applyHideAfterCalculate: true);
-        CalculateWorkbook(designSpread, CellNavigationScope.SpreadDesigner, applyHideAfterCalculate: false);
+        CalculateWorkbook(spread, CellNavigationScope.View, applyHideAfterCalculate: true);
+        CalculateWorkbook(designSpread, CellNavigationScope.Designer, applyHideAfterCalculate: false);
 
         // Navigation and the overlay resume at Loaded priority, after the events raised by
         // calculation have been handled.
@@ -1686,7 +1687,7 @@ public partial class ReportSpreadView : BaseView
         VSampleWorkbookSettings.Load(workbook);
         // Hiding at startup is applied before calculation, and the final hiding after it, because
         // hidden state can depend on calculated values.
-        RowColumnVisibility.Apply(workbook, applyHideAtStartup: true);
+        RowColumnVisibility.Apply(workbook, showAll: true);
         CellNavigation.Clear(scope, workbook);
         // Navigation targets are collected only during this calculation; EndCalculation runs in
         // finally so an exception does not leave collection on.
@@ -1702,7 +1703,7 @@ public partial class ReportSpreadView : BaseView
 
         if (applyHideAfterCalculate)
         {
-            RowColumnVisibility.Apply(workbook, applyHideAtStartup: false);
+            RowColumnVisibility.Apply(workbook, showAll: false);
         }
     }
 
@@ -1716,7 +1717,7 @@ public partial class ReportSpreadView : BaseView
         var (samplePath, compoundName, smpKey) = GetCurrentSelection();
         // Apply is used here, whereas full recalculations use ForceApply.
         WorkbookNames.Apply(_designSpread, samplePath, compoundName, smpKey);
-        CalculateWorkbook(_designSpread, CellNavigationScope.SpreadDesigner, applyHideAfterCalculate: false);
+        CalculateWorkbook(_designSpread, CellNavigationScope.Designer, applyHideAfterCalculate: false);
     }
 
     private void ScheduleDesignerNavigationRecalc()
@@ -2055,7 +2056,7 @@ public partial class ReportSpreadView : BaseView
                 FormulaRebuild.ResetVisualFormulas(Spread);
                 if (Spread.Workbook != null)
                 {
-                    RowColumnVisibility.Apply(Spread.Workbook, applyHideAtStartup: false);
+                    RowColumnVisibility.Apply(Spread.Workbook, showAll: false);
                 }
 
                 ApplyViewModeChrome();
@@ -2076,7 +2077,7 @@ public partial class ReportSpreadView : BaseView
 
         if (_designSpread != null)
         {
-            CellNavigation.BindSpread(_designSpread, CellNavigationScope.SpreadDesigner);
+            CellNavigation.BindSpread(_designSpread, CellNavigationScope.Designer);
             FunctionRegistration.RegisterValrebexFunctions(_designSpread);
             HookCellNavigationEvents(_designSpread);
             HookDesignerPersistenceEvents();
@@ -2089,7 +2090,7 @@ public partial class ReportSpreadView : BaseView
 
             if (_designSpread.Workbook != null)
             {
-                RowColumnVisibility.Apply(_designSpread.Workbook, applyHideAtStartup: true);
+                RowColumnVisibility.Apply(_designSpread.Workbook, showAll: true);
                 // Rows and columns that were hidden by zero size get their sizes back so they can
                 // be edited in the designer.
                 RowColumnVisibility.RestoreZeroSizes(_designSpread.Workbook);
@@ -2178,7 +2179,7 @@ public partial class ReportSpreadView : BaseView
             FormulaRebuild.ResetVisualFormulas(_designSpread);
             if (currentWorkbook != null)
             {
-                RowColumnVisibility.Apply(currentWorkbook, applyHideAtStartup: true);
+                RowColumnVisibility.Apply(currentWorkbook, showAll: true);
                 RowColumnVisibility.RestoreZeroSizes(currentWorkbook);
                 foreach (IWorksheet worksheet in currentWorkbook.Worksheets)
                 {

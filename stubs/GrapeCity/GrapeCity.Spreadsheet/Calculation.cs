@@ -5,5 +5,6 @@ namespace GrapeCity.Spreadsheet
     {
         Auto,
         Manual,
+        None,
     }
 }

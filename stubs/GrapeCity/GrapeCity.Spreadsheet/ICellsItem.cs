@@ -4,13 +4,13 @@ namespace GrapeCity.Spreadsheet
     public interface ICellsItem : global::GrapeCity.Spreadsheet.IRange, global::GrapeCity.Spreadsheet.ICell
     {
         string Text { get; set; }
-        bool Locked { get; }
+        bool Locked { get; set; }
         global::GrapeCity.Spreadsheet.IPivotCell PivotCell { get; }
         global::GrapeCity.Spreadsheet.IRange CurrentArray { get; }
         global::GrapeCity.Spreadsheet.PivotTables.IPivotTable PivotTable { get; }
         global::GrapeCity.Spreadsheet.IPivotItem PivotItem { get; }
         object Value { get; set; }
-        string Formula { get; }
+        string Formula { get; set; }
         int Row { get; }
         int Column { get; }
         int Row2 { get; }

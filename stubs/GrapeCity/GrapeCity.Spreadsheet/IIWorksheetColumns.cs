@@ -5,5 +5,6 @@ namespace GrapeCity.Spreadsheet
     {
         global::GrapeCity.Spreadsheet.IP461Item this[int arg0] { get; set; }
         global::GrapeCity.Spreadsheet.IP461Item this[int row, int column, int row2, int column2] { get; }
+        global::GrapeCity.Spreadsheet.IRange this[int column, int column2] { get; }
     }
 }

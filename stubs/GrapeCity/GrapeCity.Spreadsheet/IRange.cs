@@ -34,7 +34,7 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.ICellType CellType { get; set; }
         global::GrapeCity.Spreadsheet.IIRangeItem this[int num, int i] { get; set; }
         global::GrapeCity.Spreadsheet.IPivotCell PivotCell { get; }
-        string Formula { get; }
+        string Formula { get; set; }
         int Row2 { get; }
         int Column2 { get; }
         int RowCount { get; }
@@ -43,7 +43,7 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.IAreas Areas { get; }
         global::GrapeCity.Spreadsheet.PivotTables.IPivotTable PivotTable { get; }
         object Value { get; set; }
-        string Address(bool arg0, bool arg1, global::GrapeCity.Spreadsheet.ReferenceStyle refRstyle, bool arg3 = default, global::GrapeCity.Spreadsheet.CellReference contextCell = default, bool arg5 = default);
+        string Address(bool arg0, bool arg1, global::GrapeCity.Spreadsheet.ReferenceStyle refRstyle = global::GrapeCity.Spreadsheet.ReferenceStyle.A1, bool arg3 = default, global::GrapeCity.Spreadsheet.CellReference contextCell = default, bool arg5 = default);
         global::GrapeCity.Spreadsheet.Cells Cells { get; }
         global::GrapeCity.Spreadsheet.IDisplayFormat DisplayFormat { get; }
         void Clear(object style);
@@ -68,5 +68,9 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.IRange Rows { get; set; }
         global::GrapeCity.Spreadsheet.ITable Table { get; set; }
         global::GrapeCity.Spreadsheet.IRange this[int row, int column, int row2, int column2] { get; }
+        global::GrapeCity.Spreadsheet.IRange Resize(int rowSize, int columnSize);
+        void BorderAround(global::GrapeCity.Spreadsheet.BorderLineStyle lineStyle, global::GrapeCity.Spreadsheet.Color color);
+        void Insert(global::GrapeCity.Spreadsheet.InsertShiftDirection shift, global::GrapeCity.Spreadsheet.InsertFormatOrigin copyOrigin);
+        void Delete(global::GrapeCity.Spreadsheet.DeleteShiftDirection shift);
     }
 }

@@ -5,5 +5,6 @@ namespace GrapeCity.Spreadsheet
     {
         global::GrapeCity.Spreadsheet.IP462Item this[int arg0] { get; set; }
         global::GrapeCity.Spreadsheet.IRange this[int row, int column, int row2, int column2] { get; }
+        global::GrapeCity.Spreadsheet.IRange this[int row, int row2] { get; }
     }
 }

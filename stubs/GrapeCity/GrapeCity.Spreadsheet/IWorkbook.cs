@@ -32,5 +32,6 @@ namespace GrapeCity.Spreadsheet
         bool Unprotect();
         bool Unprotect(string password);
         void SaveAs(string fileName, global::GrapeCity.Spreadsheet.FileFormat fileFormat, string password, global::GrapeCity.Spreadsheet.IO.OpenXml.ExportContext exportContext);
+        event global::System.EventHandler<global::GrapeCity.Spreadsheet.SheetActivateEventArgs> SheetActivate;
     }
 }

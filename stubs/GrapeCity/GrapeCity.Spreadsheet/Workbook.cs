@@ -58,5 +58,6 @@ namespace GrapeCity.Spreadsheet
         bool global::GrapeCity.Spreadsheet.IWorkbook.Unprotect() => default!;
         void global::GrapeCity.Spreadsheet.IWorkbook.SaveAs(string fileName, global::GrapeCity.Spreadsheet.FileFormat fileFormat, string password, global::GrapeCity.Spreadsheet.IO.OpenXml.ExportContext exportContext) { }
         bool global::GrapeCity.Spreadsheet.IWorkbook.Unprotect(string password) => default!;
+        public event global::System.EventHandler<global::GrapeCity.Spreadsheet.SheetActivateEventArgs> SheetActivate;
     }
 }

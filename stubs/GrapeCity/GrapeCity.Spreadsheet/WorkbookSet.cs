@@ -1,7 +1,7 @@
 // Stand-in for GrapeCity.Spreadsheet.WorkbookSet (class) of the spreadsheet engine and WPF libraries its control is built on: declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
 namespace GrapeCity.Spreadsheet
 {
-    public class WorkbookSet
+    public class WorkbookSet : global::GrapeCity.Spreadsheet.IWorkbookSet
     {
         public WorkbookSet(global::GrapeCity.Spreadsheet.Factory @default, global::System.Globalization.CultureInfo culture) { }
         public global::System.Globalization.CultureInfo Culture { get; set; }

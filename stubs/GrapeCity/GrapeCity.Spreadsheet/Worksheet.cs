@@ -61,6 +61,8 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.CalcEngine.Expression ParseFormula(string sDestination, int arg1, int arg2, bool a1Reference, bool arg4) => default!;
         public void RefineAccessibleRangeReference(ref global::GrapeCity.Spreadsheet.Reference destinationReference) { }
         public global::GrapeCity.Spreadsheet.IRange Range(global::GrapeCity.Spreadsheet.Reference[] references) => default!;
+        public global::GrapeCity.Spreadsheet.IRange Range(global::GrapeCity.Spreadsheet.Reference reference) => default!;
+        public void Select(bool replace) { }
         public global::GrapeCity.Spreadsheet.Worksheet Owner { get; set; }
         public int NextNonEmptyCell(int modelRow, int c) => default!;
         public int PreviousNonEmptyCell(int modelRow, int c) => default!;

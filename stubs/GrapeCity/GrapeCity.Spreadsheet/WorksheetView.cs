@@ -14,6 +14,7 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.Reference GetSelection(int arg0) => default!;
         public bool DefaultGridlineColor { get; set; }
         public int ZoomScale { get; set; }
+        public global::GrapeCity.Spreadsheet.CellReference TopLeftCell { get; set; }
         public void Reset() { }
         public void SetActiveCell(int row, int column, bool arg2 = default, bool arg3 = default) { }
         public bool DisplayGridlines { get; set; }

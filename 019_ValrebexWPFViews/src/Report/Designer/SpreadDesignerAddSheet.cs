@@ -99,12 +99,12 @@ internal static class SpreadDesignerAddSheet
             {
                 // With overwrite false, the template builder is asked not to replace an existing
                 // sheet of the same name.
-                SampleReviewTemplateBuilder.AddSheet(context.DesignSpread, overwrite: false);
+                SampleReviewTemplateBuilder.AddSheet(context.DesignSpread, replaceExisting: false);
             }
 
             if (request.AddReviewSampleKey)
             {
-                KeyReviewTemplateBuilder.AddSheet(context.DesignSpread, overwrite: false);
+                KeyReviewTemplateBuilder.AddSheet(context.DesignSpread, replaceExisting: false);
             }
 
             if (HasTemplateCopy(request))
@@ -165,11 +165,11 @@ internal static class SpreadDesignerAddSheet
             return;
         }
 
-        // RenameNew keeps existing sheets and gives incoming sheets new names when they collide.
+        // Rename keeps existing sheets and gives incoming sheets new names when they collide.
         WorkbookSheetImporter.ImportSheets(
             context.Workbook,
             templateSpread.Workbook,
-            SheetImportConflictPolicy.RenameNew,
+            SheetImportConflictPolicy.Rename,
             sheetNames);
     }
 }

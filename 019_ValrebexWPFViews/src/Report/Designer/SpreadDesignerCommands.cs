@@ -141,7 +141,7 @@ internal sealed class ReportPdfCurrentSheetCommand : SpreadDesignerCommand
     /// </summary>
     internal override void Execute(SpreadDesignerContext context)
     {
-        SpreadDesignerOperations.ReportCurrentSheet(context, asPdf: true);
+        SpreadDesignerOperations.ReportCurrentSheet(context, pdf: true);
     }
 }
 
@@ -162,7 +162,7 @@ internal sealed class ReportExcelCurrentSheetCommand : SpreadDesignerCommand
     /// </summary>
     internal override void Execute(SpreadDesignerContext context)
     {
-        SpreadDesignerOperations.ReportCurrentSheet(context, asPdf: false);
+        SpreadDesignerOperations.ReportCurrentSheet(context, pdf: false);
     }
 }
 

@@ -34,7 +34,7 @@ internal partial class SpreadDesignerDefineExportDialog : Window
 			_rows,
 			flags,
 			"Excel = Excel workbook export · TSV = tab-separated values export");
-		DialogKeyboard.EnableDefaultButtonEnter(this, defaultIsCancel: true);
+		DialogKeyboard.EnableDefaultButtonEnter(this, true);
 	}
 
 	/// <summary>

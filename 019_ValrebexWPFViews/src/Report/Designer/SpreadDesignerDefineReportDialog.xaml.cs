@@ -31,7 +31,7 @@ internal partial class SpreadDesignerDefineReportDialog : Window
 
 		// The legend explains the single-letter column headings shown in the grid.
 		FlagGridView.LoadReportGrid(_rows, flags, "C = Create · P = Print");
-		DialogKeyboard.EnableDefaultButtonEnter(this, defaultIsCancel: true);
+		DialogKeyboard.EnableDefaultButtonEnter(this, true);
 	}
 
 	/// <summary>

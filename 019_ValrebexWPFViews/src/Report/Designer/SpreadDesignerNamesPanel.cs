@@ -12,6 +12,7 @@ using Fast.Grid;
 using Valrebex.Core.Configuration;
 using Valrebex.WPF.Views.Suite;
 using Spreado.Design;
+using NameInfo = Spreado.Design.NameInfo;
 using Spreado.Functions.Metadata;
 
 namespace Valrebex.WPF.Views.Report.Designer;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Fast.Grid;
-using Fast.Grid.Renderer;
 using Valrebex.WPF.Views.Suite;
 
 namespace Valrebex.WPF.Views.Report.Designer;

@@ -62,8 +62,8 @@ internal static class SpreadDesignerValrebexFuncPanel
             webBrowser,
             LoadListHeight,
             SaveListHeight,
-            minListHeight: _minListHeight,
-            minDetailsHeight: _minDetailsHeight);
+            minTopHeight: _minListHeight,
+            minBottomHeight: _minDetailsHeight);
 
         // Search matches name, kind, description or usage text, so a query can find a row by its
         // help text.

@@ -1,6 +1,4 @@
 using GrapeCity.Spreadsheet;
-using Valrebex.Core.Models.Report;
-using Valrebex.Core.Models.Sample;
 using Valrebex.WPF.Views.Utilities;
 using System;
 using Workbook = GrapeCity.Spreadsheet.Workbook;

@@ -126,8 +126,8 @@ public static class ReportLayoutPersistence
         foreach (ReportSpreadView reportView in BaseView.AllViews.OfType<ReportSpreadView>().ToArray())
         {
             reportView.ReloadWorkbookFromDiskForCurrentLayout();
-            reportView.RefreshWorkbookSelectorItems(createDefaultIfEmpty: true);
-            reportView.CreateExampleWorkbookIfEmpty(silent: true);
+            reportView.RefreshWorkbookSelectorItems(selectCurrent: true);
+            reportView.CreateExampleWorkbookIfEmpty();
         }
 
         _pendingValrebexFormulaRefreshAfterBatch = true;
@@ -145,7 +145,7 @@ public static class ReportLayoutPersistence
     {
         foreach (ReportSpreadView reportView in BaseView.AllViews.OfType<ReportSpreadView>().ToArray())
         {
-            reportView.CreateExampleWorkbookIfEmpty(silent: true);
+            reportView.CreateExampleWorkbookIfEmpty();
         }
     }
 
@@ -153,7 +153,7 @@ public static class ReportLayoutPersistence
     {
         foreach (ReportSpreadView reportView in BaseView.AllViews.OfType<ReportSpreadView>().ToArray())
         {
-            reportView.CreateExampleWorkbookIfEmpty(silent: true);
+            reportView.CreateExampleWorkbookIfEmpty();
         }
     }
 

@@ -1,4 +1,5 @@
 using GrapeCity.Spreadsheet;
+using HorizontalAlignment = GrapeCity.Spreadsheet.HorizontalAlignment;
 using GrapeCity.Wpf.SpreadSheet;
 using Valrebex.Core.Enums;
 using Valrebex.WPF.Views.Report.Designer;

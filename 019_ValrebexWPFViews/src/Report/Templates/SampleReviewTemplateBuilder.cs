@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Fast.Wpf.Home;
 using Spreado.Design;
 using Spreado.Functions.Registration;
 using Spreado.Workbooks;
 using Valrebex.Core.Enums;
 using Valrebex.WPF.Views.Report.Designer;
 using GrapeCity.Spreadsheet;
+using HorizontalAlignment = GrapeCity.Spreadsheet.HorizontalAlignment;
 using GrapeCity.Wpf.SpreadSheet;
 
 namespace Valrebex.WPF.Views.Report.Templates;

@@ -195,7 +195,7 @@ internal static class ReportViewStateStore {
                 return false;
             }
 
-            IWorksheets? worksheets = workbook.Worksheets[worksheet.Name];
+            Worksheet? worksheets = workbook.Worksheets[worksheet.Name];
             if (worksheets == null) {
                 return false;
             }

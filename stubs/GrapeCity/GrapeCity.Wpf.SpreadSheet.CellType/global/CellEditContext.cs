@@ -1,6 +1,6 @@
 // Stand-in for CellEditContext (class), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
 #nullable disable
-public class CellEditContext
+internal class CellEditContext
 {
     public bool IsCanceled { get; set; }
     public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ExitKey ExitKey { get; set; }

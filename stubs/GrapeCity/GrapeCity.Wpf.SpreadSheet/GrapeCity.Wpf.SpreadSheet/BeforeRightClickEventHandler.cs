@@ -1,6 +1,6 @@
-// Stand-in for GrapeCity.Wpf.SpreadSheet.BeforeRightClickEventHandler (delegate), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Wpf.SpreadSheet.BeforeRightClickEventHandler (delegate), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet and Valrebex.WPF.Views; not the engine itself.
 #nullable disable
 namespace GrapeCity.Wpf.SpreadSheet
 {
-    public delegate void BeforeRightClickEventHandler(object sender, global::System.EventArgs e);
+    public delegate void BeforeRightClickEventHandler(object sender, global::GrapeCity.Wpf.SpreadSheet.BeforeRightClickEventArgs e);
 }

@@ -1,0 +1,8 @@
+// Stand-in for GrapeCity.Spreadsheet.InsertFormatOrigin (enum) of the spreadsheet engine: declarations written from the callers in Valrebex.WPF.Views; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum InsertFormatOrigin
+    {
+        FromLeftOrAbove,
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for GrapeCity.Spreadsheet.InsertShiftDirection (enum) of the spreadsheet engine: declarations written from the callers in Valrebex.WPF.Views; not the engine itself.
+namespace GrapeCity.Spreadsheet
+{
+    public enum InsertShiftDirection
+    {
+        Auto,
+        Down,
+    }
+}
