@@ -104,19 +104,7 @@ public static class ClipboardService
         var rect = grid.Engine.GetRangeRect(range);
         if (rect.Width <= 0 || rect.Height <= 0)
             return;
-        const double scale = 2;
-        var visual = new DrawingVisual();
-        using (var dc = visual.RenderOpen())
-        {
-            dc.PushTransform(new ScaleTransform(scale, scale));
-            dc.PushTransform(new TranslateTransform(-rect.X, -rect.Y));
-            DrawCells(grid, dc, range);
-        }
-
-        var bitmap = new RenderTargetBitmap((int)Math.Ceiling(rect.Width * scale), (int)Math.Ceiling(rect.Height * scale), 96 * scale, 96 * scale, PixelFormats.Pbgra32);
-        bitmap.Render(visual);
-        bitmap.Freeze();
-        SetClipboardBitmap(bitmap);
+        SetClipboardBitmap(RenderRange(grid, range, rect, 2));
     }
 
     /// <summary>Each given cell drawn alone to a bitmap (at <paramref name="scale"/> device pixels per logical pixel).</summary>
@@ -131,21 +119,27 @@ public static class ClipboardService
             var rect = grid.Engine.GetRangeRect(range);
             if (rect.Width < 1 || rect.Height < 1)
                 continue;
-            var visual = new DrawingVisual();
-            using (var dc = visual.RenderOpen())
-            {
-                dc.PushTransform(new ScaleTransform(scale, scale));
-                dc.PushTransform(new TranslateTransform(-rect.X, -rect.Y));
-                DrawCells(grid, dc, range);
-            }
-
-            var bitmap = new RenderTargetBitmap((int)Math.Ceiling(rect.Width * scale), (int)Math.Ceiling(rect.Height * scale), 96 * scale, 96 * scale, PixelFormats.Pbgra32);
-            bitmap.Render(visual);
-            bitmap.Freeze();
-            result[(viewRow, col)] = bitmap;
+            result[(viewRow, col)] = RenderRange(grid, range, rect, scale);
         }
 
         return result;
+    }
+
+    /// <summary>The cells of <paramref name="range"/>, which fill <paramref name="rect"/>, drawn to a frozen bitmap.</summary>
+    private static BitmapSource RenderRange(GridControl grid, GridRange range, Rect rect, double scale)
+    {
+        var visual = new DrawingVisual();
+        using (var dc = visual.RenderOpen())
+        {
+            dc.PushTransform(new ScaleTransform(scale, scale));
+            dc.PushTransform(new TranslateTransform(-rect.X, -rect.Y));
+            DrawCells(grid, dc, range);
+        }
+
+        var bitmap = new RenderTargetBitmap((int)Math.Ceiling(rect.Width * scale), (int)Math.Ceiling(rect.Height * scale), 96 * scale, 96 * scale, PixelFormats.Pbgra32);
+        bitmap.Render(visual);
+        bitmap.Freeze();
+        return bitmap;
     }
 
     /// <summary>Puts an image on the clipboard; a busy clipboard is left as it is.</summary>

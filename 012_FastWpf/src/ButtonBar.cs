@@ -28,12 +28,7 @@ public sealed class ButtonBar : UserControl, IFastAttachable<ButtonBar>
         Padding = new Thickness(8);
         Content = _row;
         _hooks = new ChromeProviderSupport(Dispatcher, ApplyChrome);
-        Loaded += (_, _) =>
-        {
-            _hooks.ResolveFromStatics(ChromeControl.Themes, ChromeControl.Languages, ChromeControl.Layouts, ChromeControl.Zoom);
-            ApplyChrome();
-        };
-        Unloaded += (_, _) => _hooks.Detach();
+        _hooks.FollowStaticsWhileLoaded(this);
         ApplyChrome();
     }
 
@@ -45,9 +40,7 @@ public sealed class ButtonBar : UserControl, IFastAttachable<ButtonBar>
 
     public ButtonBar Attach(FastServices services)
     {
-        ArgumentNullException.ThrowIfNull(services);
-        _hooks.Set(services.Themes, services.Languages, services.Layouts, services.Zoom);
-        ApplyChrome();
+        _hooks.Set(services);
         return this;
     }
 

@@ -28,12 +28,7 @@ public sealed class Button : System.Windows.Controls.Button, IFastAttachable<But
         LayoutTransform = _zoom;
         Cursor = System.Windows.Input.Cursors.Hand;
         _hooks = new ChromeProviderSupport(Dispatcher, ApplyChrome);
-        Loaded += (_, _) =>
-        {
-            _hooks.ResolveFromStatics(ChromeControl.Themes, ChromeControl.Languages, ChromeControl.Layouts, ChromeControl.Zoom);
-            ApplyChrome();
-        };
-        Unloaded += (_, _) => _hooks.Detach();
+        _hooks.FollowStaticsWhileLoaded(this);
         ApplyChrome();
     }
 
@@ -55,9 +50,7 @@ public sealed class Button : System.Windows.Controls.Button, IFastAttachable<But
 
     public Button Attach(FastServices services)
     {
-        ArgumentNullException.ThrowIfNull(services);
-        _hooks.Set(services.Themes, services.Languages, services.Layouts, services.Zoom);
-        ApplyChrome();
+        _hooks.Set(services);
         return this;
     }
 
@@ -150,12 +143,7 @@ public sealed class ProgressBar : System.Windows.Controls.ProgressBar, IFastAtta
     public ProgressBar()
     {
         _hooks = new ChromeProviderSupport(Dispatcher, ApplyChrome);
-        Loaded += (_, _) =>
-        {
-            _hooks.ResolveFromStatics(ChromeControl.Themes, ChromeControl.Languages, ChromeControl.Layouts, ChromeControl.Zoom);
-            ApplyChrome();
-        };
-        Unloaded += (_, _) => _hooks.Detach();
+        _hooks.FollowStaticsWhileLoaded(this);
         ApplyChrome();
     }
 
@@ -167,9 +155,7 @@ public sealed class ProgressBar : System.Windows.Controls.ProgressBar, IFastAtta
 
     public ProgressBar Attach(FastServices services)
     {
-        ArgumentNullException.ThrowIfNull(services);
-        _hooks.Set(services.Themes, services.Languages, services.Layouts, services.Zoom);
-        ApplyChrome();
+        _hooks.Set(services);
         return this;
     }
 
@@ -194,12 +180,7 @@ public sealed class GridSplitter : System.Windows.Controls.GridSplitter, IFastAt
     public GridSplitter()
     {
         _hooks = new ChromeProviderSupport(Dispatcher, ApplyChrome);
-        Loaded += (_, _) =>
-        {
-            _hooks.ResolveFromStatics(ChromeControl.Themes, ChromeControl.Languages, ChromeControl.Layouts, ChromeControl.Zoom);
-            ApplyChrome();
-        };
-        Unloaded += (_, _) => _hooks.Detach();
+        _hooks.FollowStaticsWhileLoaded(this);
         DragStarted += (_, _) => Background = _palette.Brush(ThemeKeys.SelectionColor);
         DragCompleted += (_, _) => Background = _palette.Brush(ThemeKeys.BorderColor);
         ApplyChrome();
@@ -207,9 +188,7 @@ public sealed class GridSplitter : System.Windows.Controls.GridSplitter, IFastAt
 
     public GridSplitter Attach(FastServices services)
     {
-        ArgumentNullException.ThrowIfNull(services);
-        _hooks.Set(services.Themes, services.Languages, services.Layouts, services.Zoom);
-        ApplyChrome();
+        _hooks.Set(services);
         return this;
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
+using Fast.Config;
 
 namespace Fast.Wpf;
 
@@ -56,6 +57,32 @@ internal sealed class ChromeProviderSupport
         _layouts = layouts;
         _zoom = zoom;
         Attach();
+    }
+
+    /// <summary>
+    /// Per-instance providers from a <see cref="FastServices"/> (null throws), then the change
+    /// callback at once.
+    /// </summary>
+    public void Set(FastServices services)
+    {
+        ArgumentNullException.ThrowIfNull(services);
+        Set(services.Themes, services.Languages, services.Layouts, services.Zoom);
+        _onChanged();
+    }
+
+    /// <summary>
+    /// While <paramref name="element"/> is loaded it follows the <see cref="ChromeControl"/> class
+    /// statics: they are resolved and the change callback runs on each load, and every hook is
+    /// detached on unload.
+    /// </summary>
+    public void FollowStaticsWhileLoaded(FrameworkElement element)
+    {
+        element.Loaded += (_, _) =>
+        {
+            ResolveFromStatics(ChromeControl.Themes, ChromeControl.Languages, ChromeControl.Layouts, ChromeControl.Zoom);
+            _onChanged();
+        };
+        element.Unloaded += (_, _) => Detach();
     }
 
     public void ResolveFromStatics(IThemeProvider? themes, ILanguageProvider? languages, ILayoutProvider? layouts, UiZoom? zoom)

@@ -19,12 +19,7 @@ public class TabControl : System.Windows.Controls.TabControl, IFastAttachable<Ta
     {
         Template = CreateTemplate();
         _hooks = new ChromeProviderSupport(Dispatcher, ApplyChrome);
-        Loaded += (_, _) =>
-        {
-            _hooks.ResolveFromStatics(ChromeControl.Themes, ChromeControl.Languages, ChromeControl.Layouts, ChromeControl.Zoom);
-            ApplyChrome();
-        };
-        Unloaded += (_, _) => _hooks.Detach();
+        _hooks.FollowStaticsWhileLoaded(this);
         ApplyChrome();
     }
 
@@ -33,9 +28,7 @@ public class TabControl : System.Windows.Controls.TabControl, IFastAttachable<Ta
 
     public TabControl Attach(FastServices services)
     {
-        ArgumentNullException.ThrowIfNull(services);
-        _hooks.Set(services.Themes, services.Languages, services.Layouts, services.Zoom);
-        ApplyChrome();
+        _hooks.Set(services);
         return this;
     }
 

@@ -35,12 +35,7 @@ public sealed class ToolBarStrip : UserControl, IFastAttachable<ToolBarStrip>
         _row.Children.Add(_header);
         Content = _row;
         _hooks = new ChromeProviderSupport(Dispatcher, ApplyChrome);
-        Loaded += (_, _) =>
-        {
-            _hooks.ResolveFromStatics(ChromeControl.Themes, ChromeControl.Languages, ChromeControl.Layouts, ChromeControl.Zoom);
-            ApplyChrome();
-        };
-        Unloaded += (_, _) => _hooks.Detach();
+        _hooks.FollowStaticsWhileLoaded(this);
         ApplyChrome();
     }
 
@@ -77,9 +72,7 @@ public sealed class ToolBarStrip : UserControl, IFastAttachable<ToolBarStrip>
 
     public ToolBarStrip Attach(FastServices services)
     {
-        ArgumentNullException.ThrowIfNull(services);
-        _hooks.Set(services.Themes, services.Languages, services.Layouts, services.Zoom);
-        ApplyChrome();
+        _hooks.Set(services);
         return this;
     }
 

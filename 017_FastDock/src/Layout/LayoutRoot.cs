@@ -214,12 +214,13 @@ public abstract class LayoutFloatingWindow : LayoutElement, ILayoutContainer
     }
 }
 
-/// <summary>A floating window of tool panes.</summary>
-public sealed class LayoutToolFloatingWindow : LayoutFloatingWindow
+/// <summary>A floating window whose panes hang under one root group.</summary>
+public abstract class LayoutFloatingWindow<TPanel> : LayoutFloatingWindow
+    where TPanel : LayoutElement
 {
-    private LayoutToolPaneGroup? _rootPanel;
+    private TPanel? _rootPanel;
 
-    public LayoutToolPaneGroup? RootPanel
+    public TPanel? RootPanel
     {
         get => _rootPanel;
         set
@@ -242,30 +243,12 @@ public sealed class LayoutToolFloatingWindow : LayoutFloatingWindow
     }
 }
 
-/// <summary>A floating window of document panes.</summary>
-public sealed class LayoutDocumentFloatingWindow : LayoutFloatingWindow
+/// <summary>A floating window of tool panes.</summary>
+public sealed class LayoutToolFloatingWindow : LayoutFloatingWindow<LayoutToolPaneGroup>
 {
-    private LayoutDocumentPaneGroup? _rootPanel;
+}
 
-    public LayoutDocumentPaneGroup? RootPanel
-    {
-        get => _rootPanel;
-        set
-        {
-            var old = _rootPanel;
-            _rootPanel = value;
-            ReplaceRoot(old, value);
-        }
-    }
-
-    public override IEnumerable<ILayoutElement> Children =>
-        RootPanel is null ? Array.Empty<ILayoutElement>() : new ILayoutElement[] { RootPanel };
-
-    public override void RemoveChild(ILayoutElement element)
-    {
-        if (ReferenceEquals(element, RootPanel))
-        {
-            RootPanel = null;
-        }
-    }
+/// <summary>A floating window of document panes.</summary>
+public sealed class LayoutDocumentFloatingWindow : LayoutFloatingWindow<LayoutDocumentPaneGroup>
+{
 }
