@@ -141,4 +141,14 @@ public class CurveFitTests
             CultureInfo.CurrentCulture = saved;
         }
     }
+
+    [Fact]
+    public void GetFitName_NamesEveryFitTypeFromTheShippedStrings()
+    {
+        var names = Enum.GetValues<CurveFitType>().Select(t => new CurveFit().GetFitName(t)).ToList();
+
+        Assert.Equal("Linear", new CurveFit().GetFitName(CurveFitType.Linear));
+        Assert.All(names, n => Assert.False(string.IsNullOrEmpty(n)));
+        Assert.Equal(names.Count, names.Distinct().Count());
+    }
 }
