@@ -63,6 +63,10 @@ namespace Valrebex.WPF.Views
 
         void OnCellValueEdited(int row, int col, object value)
         {
+            // The edited rules are applied to the samples the batch already holds.
+            var batch = ApplicationContext.Batch;
+            if (batch != null && BatchMethod.GetMethod(batch) is { } method)
+                BatchMethod.ApplySampleExtraction(batch, method);
             // Only edits in a target column change which value sources apply to a row, so other
             // edits skip the rebuild.
             if (!FastSampleExtractionCatalog.IsTargetColumn(_host.VisibleKeys, col))

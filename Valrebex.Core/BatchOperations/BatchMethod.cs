@@ -1,5 +1,6 @@
 using System.Globalization;
 using Valrebex.Core.Infrastructure;
+using Valrebex.Core.MethodMatching;
 using Valrebex.Core.Models;
 using Valrebex.Core.Models.Method;
 using Valrebex.Services;
@@ -24,6 +25,13 @@ public static class BatchMethod
         foreach (Models.Run.Sample sample in batch.Samples)
             sample.Method = method;
         batch.BatchInfo.Values.Method = method.PathAndName;
+    }
+
+    /// <summary>Applies the method's sample-extraction rules to the samples the batch holds.</summary>
+    public static void ApplySampleExtraction(Batch batch, MethodModel method)
+    {
+        foreach (Models.Run.Sample sample in batch.Samples)
+            SampleExtractionMatching.Apply(sample, method);
     }
 
     /// <summary>The default acquisition key of the method, created (empty name) when there is none.</summary>

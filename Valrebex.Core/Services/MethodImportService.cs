@@ -104,6 +104,7 @@ public sealed class MethodImportService(ServiceProvider services)
 
         MethodSampleTypeDefaults.EnsureDefaults(method, batch.Data);
         BatchMethod.SetBatchMethod(batch, method);
+        BatchMethod.ApplySampleExtraction(batch, method);
         batch.Data.SetDataChanged(this);
         Logging.Info($"Imported {compounds.Length} compounds of {methodFile.PathAndName}");
         return method;

@@ -182,6 +182,24 @@ public class JobTests
     }
 
     [Fact]
+    public void MethodPackageOpenedIntoABatchWithSamplesAppliesItsRules()
+    {
+        using var data = new DomainData();
+        string path = Path.Combine(data.Folder, "Assay.qtm");
+        Valrebex.Data.PersistentServices.Services.ZipService.SaveMethod(data.BuildBatch(process: false), path);
+        var batch = new Batch();
+        batch.BatchInfo.DataPath = data.DataFolder;
+        Services.LoadSampleDataService.AddSamples(batch);
+
+        Valrebex.Data.PersistentServices.Services.ZipService.OpenMethod(batch, path);
+        Services.BatchProcessingService.ProcessBatch(batch.Samples,
+            Valrebex.Services.Interfaces.BatchProcessingPipelines.ProcessingStepsOnly(Valrebex.Services.Interfaces.BatchProcessingPipelines.GetSignalsAnalysis));
+
+        Assert.Equal((SampleType.Calibration, "L2"), (SampleNamed(batch, "Cal L2").GetSampleAnalysisCategory(), SampleNamed(batch, "Cal L2").DoseName));
+        Assert.Equal(3.0, TargetResult(SampleNamed(batch, "Unknown 1")).Concentration, 0.05);
+    }
+
+    [Fact]
     public void SettingsResolveFormatsLoggingKeepsEntriesAndUnsignedLicencesLicenseNothing()
     {
         using var data = new DomainData();

@@ -192,6 +192,7 @@ public static class ZipService
         MethodModel method = batch.GetMethod() ?? throw new InvalidDataException($"{filePath} holds no method.");
         method.PathAndName = Path.GetFullPath(filePath);
         BatchMethod.SetBatchMethod(batch, method);
+        BatchMethod.ApplySampleExtraction(batch, method);
         return method;
     }
 
