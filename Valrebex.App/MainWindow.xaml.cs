@@ -93,7 +93,7 @@ public partial class MainWindow : Window, IWorkspaceLayoutReloadHost, IMethodEdi
                 m.AddSubMenu(group, sub =>
                 {
                     foreach (ShellPanel panel in ShellPanels.All.Where(p => p.Group == group))
-                        sub.Add(panel.Title, () => ActiveWorkspace.Open(panel), panel.TextKey.StartsWith("Menu.", StringComparison.Ordinal) ? panel.TextKey : null);
+                        sub.Add(panel.Title, () => Try(panel.Title, () => ActiveWorkspace.Open(panel)), panel.TextKey.StartsWith("Menu.", StringComparison.Ordinal) ? panel.TextKey : null);
                 });
             }
 
@@ -326,7 +326,7 @@ public partial class MainWindow : Window, IWorkspaceLayoutReloadHost, IMethodEdi
             action();
             return true;
         }
-        catch (Exception ex) when (ex is IOException or InvalidDataException or UnauthorizedAccessException or InvalidOperationException or System.Text.Json.JsonException)
+        catch (Exception ex) when (ex is IOException or InvalidDataException or UnauthorizedAccessException or InvalidOperationException or System.Text.Json.JsonException or LicenseException)
         {
             Logging.Exception(ex, caption);
             WpfMessageBox.Show(this, ex.Message, caption, MessageBoxButton.OK, MessageBoxImage.Error);

@@ -97,7 +97,18 @@ public partial class ReportSpreadView : BaseView
         // App services must exist before the toolbar attaches to them in BuildToolBar.
         Suite.FastAppServices.Initialize();
 
-        InitializeComponent();
+        try
+        {
+            InitializeComponent();
+        }
+        catch (System.Windows.Markup.XamlParseException ex) when (ex.GetBaseException() is LicenseException refusal)
+        {
+            // The spreadsheet control refused its licence: the unmade view leaves the live views,
+            // and the refusal goes on to the caller.
+            base.Dispose();
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(refusal);
+        }
+
         BuildToolBar();
 
         // Valrebex functions are registered before the first workbook loads so formulas that call

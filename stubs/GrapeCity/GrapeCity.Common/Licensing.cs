@@ -17,7 +17,7 @@ namespace GrapeCity.Common
 
         public static void ValidateLicense(object instance, Type type)
         {
-            LicenseManager.Validate(type, instance);
+            throw new LicenseException(type, instance, "No licence is available for " + type?.FullName + " (stand-in licence provider always refuses).");
         }
 
         public static void ShowLicenseDialog(Type type, string productCode, GrapeCity.Common.SA3.IDesignTimeLicense license) { }

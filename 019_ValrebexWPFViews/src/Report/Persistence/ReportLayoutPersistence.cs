@@ -373,6 +373,7 @@ public static class ReportLayoutPersistence
 
         private void OnTick(object sender, EventArgs e)
         {
+            Flush();
         }
     }
 }
