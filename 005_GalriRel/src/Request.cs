@@ -110,5 +110,5 @@ public sealed class SimScan
 public static class ChromKind
 {
     // Chromatogram kinds.
-    public const int Tic = 5, Eic = 7, Mrm = 10, AllIons = 12;
+    public const int Tic = 5, Eic = 7, Mrm = 10, AllIons = Tic;
 }

@@ -1,6 +1,7 @@
 using Valrebex.Core.Infrastructure;
 using Valrebex.Core.Models.Run;
 using Valrebex.Services.Interfaces;
+using Valrebex.Shared.Core.Interfaces;
 
 namespace Valrebex.Services;
 
@@ -15,6 +16,10 @@ public sealed class BatchProcessingService(ServiceProvider services)
     {
         List<Sample> list = samples.Where(s => !s.IsDeleted).ToList();
         using IDisposable _ = Logging.Performance($"Process {list.Count} samples ({steps})", nameof(ProcessBatch), forceLog: true);
+        if (steps.HasFlag(BatchProcessingSteps.GetSignals))
+            foreach (IGrouping<string, Sample> files in list.GroupBy(s => s.DataProvider))
+                if (services.DataProviderRegistry.Get(files.Key) is IDataFilePrefetch prefetch)
+                    prefetch.Prefetch(files.Select(s => s.GetFilePath(s.Data?.Batch?.BatchInfo.DataPath)).ToList());
         foreach (Sample sample in list)
         {
             try

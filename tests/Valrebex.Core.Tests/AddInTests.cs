@@ -1,7 +1,12 @@
+using Valrebex.Core.Models;
+using Valrebex.Core.Models.Run;
 using Valrebex.Services;
 using Valrebex.Shared.Core.Enums;
 using Valrebex.Shared.Core.Interfaces;
 using Valrebex.Shared.Core.Types;
+using Valrebex.WPF.Views.Suite;
+using static GalriRel.Tests.SampleFiles;
+using Peak = GalriRel.Tests.SampleFiles.Peak;
 
 namespace Valrebex.Core.Tests;
 
@@ -161,6 +166,41 @@ public class AddInTests
             caffeine.Signals.Select(s => (s.Mass2, s.IsQuant, s.CollisionEnergy!.Value)));
         Assert.All(caffeine.Signals, s => Assert.Equal((195.1, IonPolarity.Positive), (s.Mass1, s.IonPolarity!.Value)));
         Assert.True(compounds[1].IsIstd);
+    }
+
+    [Fact]
+    public void MethodPickedInsideASampleFolderIsThatSamplesAcquisitionMethod()
+    {
+        using var data = new TestData();
+        data.MassHunterSample("Run1", "Blank");
+        string run2 = data.MassHunterSample("Run2", "Std 1", MrmMethod);
+
+        foreach (string picked in new[] { run2, Path.Combine(run2, "AcqData", "Method.m", "qqqacqmethod.xml") })
+        {
+            var method = SuiteFileOrchestration.LoadOrImportMethod(new Batch(), picked);
+            Assert.Equal(("Run2.d", 2), (method?.Name, method?.AnalyteList.Count(a => !a.IsDeleted)));
+        }
+    }
+
+    [Fact]
+    public void MassHunterMrmTicSumsTheTransitionsAndASampleWithoutIndexHasNone()
+    {
+        using var data = new TestData();
+        double[] rt = [1.0, 1.1, 1.2];
+        data.MassHunterIndexedSample("Mrm", Tree(5, new ScanGroup("MultipleReaction", new Arm("Positive", rt, [150, 37237, 360]))),
+            Index(2, [new Cat(0, 0, 0, 2, rt)],
+            [
+                new Series(0, 300, 150, 20, 130, new Peak(0, 0, 0, [100, 20100, 300])),
+                new Series(0, 310, 160, 20, 130, new Peak(0, 0, 0, [50, 17137, 60])),
+            ]));
+        data.MassHunterIndexedSample("NoIndex", null, null);
+        var batch = new Batch();
+        batch.BatchInfo.DataPath = data.Folder;
+        IReadOnlyList<Sample> samples = Services.LoadSampleDataService.AddSamples(batch);
+
+        SampleTicTrace tic = Assert.Single(SampleTicTraces.Resolve(samples[0], scan: false, sim: false, msms: true));
+        Assert.Equal((1.1, 37237), Apex(tic.Points));
+        Assert.Empty(SampleTicTraces.Resolve(samples[1], scan: true, sim: true, msms: true));
     }
 
     [Fact]

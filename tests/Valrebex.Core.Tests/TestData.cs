@@ -79,6 +79,15 @@ internal sealed class TestData : IDisposable
         return folder;
     }
 
+    /// <summary>A MassHunter sample folder holding the given AcqData/MSTree2.bin and MSIndex.bin (none when null).</summary>
+    public string MassHunterIndexedSample(string name, byte[]? tree, byte[]? index)
+    {
+        string acqData = Directory.CreateDirectory(Path.Combine(Folder, name + ".d", "AcqData")).FullName;
+        if (tree is not null) File.WriteAllBytes(Path.Combine(acqData, "MSTree2.bin"), tree);
+        if (index is not null) File.WriteAllBytes(Path.Combine(acqData, "MSIndex.bin"), index);
+        return Path.GetDirectoryName(acqData)!;
+    }
+
     /// <summary>MSTree2.bin, version 1: one positive scan arm, one unselected bin, one frame an ion.</summary>
     private static void WriteScanTree(string path, (double Mz, float[] Y)[] ions)
     {

@@ -100,7 +100,12 @@ namespace Valrebex.WPF.Views.Suite
 			}
 
 			ServiceProvider services = ServiceProvider.Current;
-			string folder = Directory.Exists(path) ? path : Path.GetDirectoryName(path) ?? path;
+			// A path in a sample (.d) or method (.M) folder stands for the outermost such folder; the
+			// importers find a .d among the children of its parent.
+			for (string? dir = path; !string.IsNullOrEmpty(dir); dir = Path.GetDirectoryName(dir))
+				if (dir.EndsWith(".d", StringComparison.OrdinalIgnoreCase) || dir.EndsWith(".m", StringComparison.OrdinalIgnoreCase))
+					path = dir;
+			string folder = Directory.Exists(path) && !path.EndsWith(".d", StringComparison.OrdinalIgnoreCase) ? path : Path.GetDirectoryName(path) ?? path;
 			IReadOnlyList<MethodFile> found = services.MethodImportService.FindMethods(folder);
 			MethodFile? file = found.FirstOrDefault(f => string.Equals(Path.GetFullPath(f.PathAndName), Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase))
 				?? found.FirstOrDefault();

@@ -6,6 +6,7 @@ using Valrebex.Core.Infrastructure;
 using Valrebex.Core.Models.Method;
 using Valrebex.Services;
 using Valrebex.Shared.Core.Enums;
+using Valrebex.Shared.Core.Exceptions;
 using Valrebex.Shared.Core.Interfaces;
 using Valrebex.Shared.Core.Types;
 
@@ -143,7 +144,7 @@ public static class SampleTicTraces
             {
                 points = reader.GetTotalSignal(path, mode);
             }
-            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidDataException)
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidDataException or MissingIndexedDataException)
             {
                 Logging.Warning($"Total signal of {sample.RelativeFilePath} could not be read: {ex.Message}");
                 return null;
