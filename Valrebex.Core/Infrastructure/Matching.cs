@@ -14,8 +14,9 @@ public static class SampleTypeMatching
         .FirstOrDefault(t => !t.IsDeleted && t.Analysis == type && !string.IsNullOrWhiteSpace(t.Color))?.Color;
 
     /// <summary>
-    /// What a sample-type text stands for: calibration (Cal, Calibration, Std, Standard), QC
-    /// (QC, Quality ...), blank; anything else is a sample.
+    /// What a sample-type text stands for: calibration (Cal, Calibration, Std, Standard, and the
+    /// data providers' StandardUnknown), QC (QC, Quality ..., and the data providers'
+    /// StandardKnown), blank; anything else is a sample.
     /// </summary>
     public static SampleType Parse(string? text)
     {
@@ -24,7 +25,10 @@ public static class SampleTypeMatching
             return SampleType.Sample;
         if (Enum.TryParse(t, ignoreCase: true, out SampleType parsed) && !int.TryParse(t, out _))
             return parsed;
-        if (t.StartsWith("Cal", StringComparison.OrdinalIgnoreCase) || t.StartsWith("Std", StringComparison.OrdinalIgnoreCase))
+        if (string.Equals(t, nameof(Shared.Core.Enums.SampleType.StandardKnown), StringComparison.OrdinalIgnoreCase))
+            return SampleType.QualityControl;
+        if (t.StartsWith("Cal", StringComparison.OrdinalIgnoreCase) || t.StartsWith("Std", StringComparison.OrdinalIgnoreCase)
+            || t.StartsWith("Standard", StringComparison.OrdinalIgnoreCase))
             return SampleType.Calibration;
         if (t.StartsWith("QC", StringComparison.OrdinalIgnoreCase) || t.StartsWith("Qual", StringComparison.OrdinalIgnoreCase))
             return SampleType.QualityControl;

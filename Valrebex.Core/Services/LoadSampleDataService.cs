@@ -117,8 +117,9 @@ public sealed class LoadSampleDataService(ServiceProvider services)
     {
         EnsureCompoundsForSample(sample);
         string filePath = sample.GetFilePath(sample.Data?.Batch?.BatchInfo.DataPath);
-        if (!File.Exists(filePath) && !Directory.Exists(filePath))
-            return Fail(sample, $"Data file not found: {filePath}");
+        string dataFile = DataFileOf(filePath);
+        if (!File.Exists(dataFile) && !Directory.Exists(dataFile))
+            return Fail(sample, $"Data file not found: {dataFile}");
         if (services.DataProviderRegistry.Get(sample.DataProvider) is not ISignalReader reader)
             return Fail(sample, $"No data provider named '{sample.DataProvider}' reads signals");
 
@@ -171,6 +172,17 @@ public sealed class LoadSampleDataService(ServiceProvider services)
         signal.FragmentorVoltage = fragmentorVoltage;
         signal.IonPolarity = channel.IonPolarity;
         signal.IntegratorSettings = channel.IntegratorSettings;
+    }
+
+    /// <summary>
+    /// The file that holds the sample: a sample of a file holding several is written
+    /// "file#index" (as the data providers read it), whose file is the part before the last '#'.
+    /// </summary>
+    private static string DataFileOf(string filePath)
+    {
+        int mark = filePath.LastIndexOf('#');
+        return mark > 0 && !File.Exists(filePath) && int.TryParse(filePath.AsSpan(mark + 1), out int index) && index >= 0
+            ? filePath[..mark] : filePath;
     }
 
     private static bool Fail(Sample sample, string error)

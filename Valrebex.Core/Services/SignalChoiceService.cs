@@ -176,8 +176,8 @@ public static class SignalChoiceService
                     double rt = SignalExtractionWindows.HasMethodRetentionTime(row.Analyte.Time) ? row.Analyte.Time : 0;
                     points = reader.GetSignalPoints(sample.GetFilePath(sample.Data?.Batch?.BatchInfo.DataPath), rt,
                         row.Analyte.BeginOffset, row.Analyte.EndOffset,
-                        transition ? row.Mass1 : 0, Channel.DefaultMassWindow, Channel.DefaultMassWindow,
-                        transition ? row.Mass2 : Math.Max(row.Mass1, row.Mass2), Channel.DefaultMassWindow, Channel.DefaultMassWindow,
+                        transition ? row.Mass1 : 0, -Channel.DefaultMassWindow, Channel.DefaultMassWindow,
+                        transition ? row.Mass2 : Math.Max(row.Mass1, row.Mass2), -Channel.DefaultMassWindow, Channel.DefaultMassWindow,
                         row.IonPolarity, row.FragmentorVoltage, row.CollisionEnergy);
                 }
                 catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidDataException)

@@ -1,8 +1,14 @@
+using Valrebex.Core.Infrastructure;
+using Valrebex.Core.Models;
+using Valrebex.Core.Models.Method;
+using Valrebex.Core.Models.Run;
 using Valrebex.Services;
+using Valrebex.Services.Interfaces;
 using Valrebex.Shared.Core.Enums;
 using Valrebex.Shared.Core.Interfaces;
 using Valrebex.Shared.Core.Types;
 using static SciexWiff.Tests.WiffTestFile;
+using AnalysisType = Valrebex.Core.Enums.SampleType;
 
 namespace SciexWiff.Tests;
 
@@ -123,6 +129,42 @@ public class SciexWiffTests
         // A 13C label marks the internal standard; its window of 0 falls back to half a minute each side.
         Assert.Equal((true, 3.0, -0.5, 0.5), (istd.IsIstd, istd.Time, istd.BeginOffset, istd.EndOffset));
         Assert.Equal(IonPolarity.Negative, Assert.Single(istd.Signals).IonPolarity);
+    }
+
+    /// <summary>
+    /// A batch built and processed as the shell does it: the compounds imported through the
+    /// method importer, the file's samples found and each transition's peak integrated.
+    /// </summary>
+    [Fact]
+    public void Processing_a_batch_of_the_file_finds_each_peak_and_reads_calibration_and_qc_samples()
+    {
+        using var data = new WiffTestFile();
+        ServiceProvider services = ServiceProvider.Current;
+        var batch = new Batch();
+        batch.BatchInfo.DataPath = data.Folder;
+        ApplicationContext.SetBatch(batch);
+        Method method = services.MethodImportService.ImportMethod(batch, Assert.Single(services.MethodImportService.FindMethods(data.Folder)));
+        services.LoadSampleDataService.AddSamples(batch);
+
+        services.BatchProcessingService.ProcessBatch(batch.Samples,
+            BatchProcessingPipelines.ProcessingStepsOnly(BatchProcessingPipelines.GetSignalsAnalysis));
+
+        List<Sample> samples = batch.Samples.OrderBy(s => s.RelativeFilePath).ToList();
+        Assert.Equal([("Std 1", AnalysisType.Calibration), ("QC 1", AnalysisType.QualityControl)],
+            samples.Select(s => (s.Name, s.GetSampleAnalysisCategory())));
+        for (int i = 0; i < samples.Count; i++)
+        {
+            Assert.Empty(samples[i].Error);
+            foreach (Quant quant in method.AnalyteList.SelectMany(a => a.QuantList))
+            {
+                Transition t = Transitions.Single(t => t.Q3 == quant.Channel!.Mass2);
+                Compound compound = samples[i].CompoundList.Single(c => c.Analyte == quant.Analyte);
+                Peak peak = compound.SelectedCandidate![samples[i].FindResult(quant)!.Signal]!;
+                // A Gaussian of height 1000·(sample + 1) and sigma 0.1 min: area height·σ·√(2π).
+                Assert.Equal(t.Rt, peak.Time, 2);
+                Assert.Equal(1000 * (i + 1) * 0.1 * Math.Sqrt(2 * Math.PI), peak.Area, 250.7 * (i + 1) * 0.03);
+            }
+        }
     }
 
     [Fact]

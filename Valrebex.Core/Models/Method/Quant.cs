@@ -167,12 +167,15 @@ public sealed class Channel : Item
 
     public double Mass2 { get; set; }
 
-    /// <summary>Mass window half-widths below and above the masses.</summary>
-    public double Mass1BeginOffset { get; set; } = DefaultMassWindow;
+    /// <summary>
+    /// Mass window offsets added to the masses, as the analyte's time offsets are to its time: a
+    /// begin offset is negative (below the mass), an end offset positive.
+    /// </summary>
+    public double Mass1BeginOffset { get; set; } = -DefaultMassWindow;
 
     public double Mass1EndOffset { get; set; } = DefaultMassWindow;
 
-    public double Mass2BeginOffset { get; set; } = DefaultMassWindow;
+    public double Mass2BeginOffset { get; set; } = -DefaultMassWindow;
 
     public double Mass2EndOffset { get; set; } = DefaultMassWindow;
 

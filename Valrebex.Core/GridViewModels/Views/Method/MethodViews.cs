@@ -162,9 +162,9 @@ public sealed class ChannelView : ItemViewBase<Channel>
     [Column("Mass 1"), Format("Mass1")] public double? Mass1 { get => Item?.Mass1; set { if (Item is not null && value is { } v) Item.Mass1 = v; } }
     [Column("Mass 2"), Format("Mass2")] public double? Mass2 { get => Item?.Mass2; set { if (Item is not null && value is { } v) Item.Mass2 = v; } }
     [Column("Transition")] public bool? IsTransition => Item is null ? null : Item.Detector == ChannelDetector.Primary;
-    [Column("M1 beg"), Format("Mass1")] public double? Mass1BeginOffset { get => Item?.Mass1BeginOffset; set { if (Item is not null && value is >= 0) Item.Mass1BeginOffset = value.Value; } }
+    [Column("M1 beg"), Format("Mass1")] public double? Mass1BeginOffset { get => Item?.Mass1BeginOffset; set { if (Item is not null && value is <= 0) Item.Mass1BeginOffset = value.Value; } }
     [Column("M1 end"), Format("Mass1")] public double? Mass1EndOffset { get => Item?.Mass1EndOffset; set { if (Item is not null && value is >= 0) Item.Mass1EndOffset = value.Value; } }
-    [Column("M2 beg"), Format("Mass2")] public double? Mass2BeginOffset { get => Item?.Mass2BeginOffset; set { if (Item is not null && value is >= 0) Item.Mass2BeginOffset = value.Value; } }
+    [Column("M2 beg"), Format("Mass2")] public double? Mass2BeginOffset { get => Item?.Mass2BeginOffset; set { if (Item is not null && value is <= 0) Item.Mass2BeginOffset = value.Value; } }
     [Column("M2 end"), Format("Mass2")] public double? Mass2EndOffset { get => Item?.Mass2EndOffset; set { if (Item is not null && value is >= 0) Item.Mass2EndOffset = value.Value; } }
     [Column("CE"), Format("CollisionEnergy")] public double? CollisionEnergy { get => Item?.CollisionEnergy; set { if (Item is not null) Item.CollisionEnergy = value; } }
     [Column("Frag"), Format("FragmentorVoltage")] public double? FragmentorVoltage { get => Item?.FragmentorVoltage; set { if (Item is not null) Item.FragmentorVoltage = value; } }
