@@ -32,10 +32,8 @@ namespace Fluent
     public class CheckBox : System.Windows.Controls.CheckBox
     {
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(nameof(Header), typeof(object), typeof(CheckBox));
-        public static readonly DependencyProperty SizeProperty = RibbonProperties.SizeProperty.AddOwner(typeof(CheckBox));
         public static readonly DependencyProperty SizeDefinitionProperty = RibbonProperties.SizeDefinitionProperty.AddOwner(typeof(CheckBox));
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-        public RibbonControlSize Size { get => (RibbonControlSize)GetValue(SizeProperty); set => SetValue(SizeProperty, value); }
         public string SizeDefinition { get => (string)GetValue(SizeDefinitionProperty); set => SetValue(SizeDefinitionProperty, value); }
     }
 
@@ -82,13 +80,6 @@ namespace Fluent
         public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
 
         public event RoutedEventHandler Click { add => AddHandler(ClickEvent, value); remove => RemoveHandler(ClickEvent, value); }
-
-        /// <summary>The button part was pressed: a checkable button toggles, then Click is raised.</summary>
-        protected virtual void OnClick()
-        {
-            if (IsCheckable) IsChecked = !IsChecked;
-            RaiseEvent(new RoutedEventArgs(ClickEvent, this));
-        }
     }
 
     public class MenuItem : System.Windows.Controls.MenuItem
@@ -207,6 +198,5 @@ namespace Fluent
 
     public interface IDropDownControl
     {
-        bool IsDropDownOpen { get; set; }
     }
 }

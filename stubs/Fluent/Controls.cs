@@ -25,10 +25,7 @@ namespace Fluent
             "SizeDefinition", typeof(string), typeof(RibbonProperties),
             new PropertyMetadata("Large, Middle, Small", OnSizeDefinitionChanged));
 
-        public static RibbonControlSize GetSize(DependencyObject element) => (RibbonControlSize)element.GetValue(SizeProperty);
         public static void SetSize(DependencyObject element, RibbonControlSize value) => element.SetValue(SizeProperty, value);
-        public static string GetSizeDefinition(DependencyObject element) => (string)element.GetValue(SizeDefinitionProperty);
-        public static void SetSizeDefinition(DependencyObject element, string value) => element.SetValue(SizeDefinitionProperty, value);
 
         static void OnSizeDefinitionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -86,7 +86,6 @@ namespace Fluent
     /// <summary>The panel that lays out the group boxes of a tab.</summary>
     public class RibbonGroupsContainer : StackPanel
     {
-        public RibbonGroupsContainer() { Orientation = Orientation.Horizontal; }
     }
 
     /// <summary>The application menu: a header that opens a full-window page (its content).</summary>
@@ -105,7 +104,6 @@ namespace Fluent
     public static class KeyTip
     {
         public static readonly DependencyProperty KeysProperty = DependencyProperty.RegisterAttached("Keys", typeof(string), typeof(KeyTip));
-        public static string? GetKeys(DependencyObject element) => (string?)element.GetValue(KeysProperty);
         public static void SetKeys(DependencyObject element, string? value) => element.SetValue(KeysProperty, value);
     }
 }

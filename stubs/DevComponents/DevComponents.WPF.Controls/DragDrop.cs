@@ -15,14 +15,9 @@ namespace DevComponents.WPF.Controls
         public static readonly RoutedEvent DroppedEvent = EventManager.RegisterRoutedEvent("Dropped", RoutingStrategy.Bubble, typeof(DragDropEventHandler), typeof(DragDrop));
 
         public static void SetIsDragSource(UIElement element, bool value) => element.SetValue(IsDragSourceProperty, value);
-        public static bool GetIsDragSource(UIElement element) => (bool)element.GetValue(IsDragSourceProperty);
         public static void SetIsDropTarget(UIElement element, bool value) => element.SetValue(IsDropTargetProperty, value);
-        public static bool GetIsDropTarget(UIElement element) => (bool)element.GetValue(IsDropTargetProperty);
         public static void SetCapturesMouseOk(UIElement element, bool value) => element.SetValue(CapturesMouseOkProperty, value);
-        public static bool GetCapturesMouseOk(UIElement element) => (bool)element.GetValue(CapturesMouseOkProperty);
         public static DropHandler GetDropHandler(UIElement element) => (DropHandler)element.GetValue(DropHandlerProperty);
-        public static void SetDropHandler(UIElement element, DropHandler value) => element.SetValue(DropHandlerProperty, value);
         public static DataTemplate GetDropAdornerTemplate(UIElement element) => (DataTemplate)element.GetValue(DropAdornerTemplateProperty);
-        public static void SetDropAdornerTemplate(UIElement element, DataTemplate value) => element.SetValue(DropAdornerTemplateProperty, value);
     }
 }

@@ -7,6 +7,5 @@ namespace GrapeCity.CalcEngine
         public global::GrapeCity.CalcEngine.CellReference ToRelative(int arg0, int arg1) => default!;
         public void UnparseA1Reference(global::System.Text.StringBuilder builder, global::GrapeCity.CalcEngine.IReferenceSource relatedSheet, object arg2) { }
         public void UnparseR1C1Reference(global::System.Text.StringBuilder builder, global::GrapeCity.CalcEngine.IReferenceSource relatedSheet, object arg2) { }
-        public CellReference() { }
     }
 }

@@ -10,6 +10,5 @@ namespace GrapeCity.CalcEngine
         public global::GrapeCity.CalcEngine.FunctionAttributes Attributes { get; }
         public global::GrapeCity.CalcEngine.FunctionCategory Category { get; set; }
         protected virtual void Evaluate(global::GrapeCity.CalcEngine.IArguments arguments, global::GrapeCity.CalcEngine.IValue result) { }
-        public static implicit operator global::GrapeCity.Spreadsheet.PivotTables.ConsolidationFunction(global::GrapeCity.CalcEngine.Function value) => default!;
     }
 }

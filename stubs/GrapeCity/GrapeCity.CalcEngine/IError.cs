@@ -3,6 +3,5 @@ namespace GrapeCity.CalcEngine
 {
     public interface IError
     {
-        void SetValue(object[,] unionValuesArray);
     }
 }

@@ -17,11 +17,7 @@ namespace GrapeCity.CalcEngine
         global::GrapeCity.Spreadsheet.Reference GetReference(global::GrapeCity.CalcEngine.IEvaluationContext ctx, int arg1 = default);
         global::GrapeCity.CalcEngine.ValueType ValueType { get; }
         object GetObject(object arg0, bool arg1);
-        global::GrapeCity.CalcEngine.IValue Value { get; }
-        bool GreaterThanOrEquals { get; set; }
         string GetText(global::GrapeCity.CalcEngine.IEvaluationContext context, bool semanticEquals);
-        bool HasValue { get; }
-        global::System.TimeSpan TimeOfDay { get; }
         int ReferenceCount { get; }
         void CopyReferenceTo(global::GrapeCity.CalcEngine.IEvaluationContext evaluationContext, global::GrapeCity.CalcEngine.RangeReference[] references, int arg2);
         void SetReference(global::GrapeCity.CalcEngine.IEvaluationContext evaluationContext, global::GrapeCity.CalcEngine.RangeReference arg1, global::GrapeCity.CalcEngine.IReferenceSource referenceSource);

@@ -23,6 +23,5 @@ namespace GrapeCity.CalcEngine
         public void UnparseR1C1Reference(global::System.Text.StringBuilder builder, global::GrapeCity.CalcEngine.IReferenceSource relatedSheet, object arg2) { }
         public void ReorderAbsolute() { }
         public RangeReference(int row, int column, global::GrapeCity.CalcEngine.CellRelation relation) { }
-        public RangeReference() { }
     }
 }

@@ -18,6 +18,5 @@ namespace GrapeCity.Drawing
         public double LeftOffset { get; set; }
         public double TopOffset { get; set; }
         public ImageBrush(global::System.IO.MemoryStream ms, object arg1) { }
-        public ImageBrush() { }
     }
 }

@@ -19,6 +19,5 @@ namespace GrapeCity.Drawing
         public void Offset(double arg0, double arg1) { }
         public static global::GrapeCity.Drawing.Rectangle Empty { get; set; }
         public static object Invalid { get; set; }
-        public Rectangle() { }
     }
 }

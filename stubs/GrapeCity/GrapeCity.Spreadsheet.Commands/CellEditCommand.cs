@@ -7,6 +7,5 @@ namespace GrapeCity.Spreadsheet.Commands
         public CellEditCommand(global::GrapeCity.Spreadsheet.Worksheet worksheet, int row, int column, int row2, int column2, string formula, bool arg6, int numberFormatId, bool arrayFormula) { }
         public CellEditCommand(global::GrapeCity.Spreadsheet.Worksheet worksheet, int row, int column, int row2, int column2, global::GrapeCity.CalcEngine.IValue value, bool arg6) { }
         public static object TryCorrectValueByColumnType(global::GrapeCity.Spreadsheet.Worksheet sheet, global::GrapeCity.CalcEngine.CellValue cv, object dataColumnType, string originalTex, int numberFormatId) => default!;
-        public CellEditCommand() { }
     }
 }

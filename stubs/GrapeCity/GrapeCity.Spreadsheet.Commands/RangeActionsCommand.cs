@@ -5,7 +5,6 @@ namespace GrapeCity.Spreadsheet.Commands
     {
         public RangeActionsCommand(global::GrapeCity.Spreadsheet.Worksheet sheet, object selections, object manipulationOptions) { }
         public RangeActionsCommand(global::GrapeCity.Spreadsheet.Worksheet worksheet, int row, int column, int rowCount, int columnCount, global::GrapeCity.Spreadsheet.Worksheet worksheet2, int row2, int column2, object all, global::GrapeCity.Spreadsheet.Commands.RangeActionsCommand.Actions actions, bool arg10) { }
-        public RangeActionsCommand() { }
         public enum Actions
         {
             Column,

@@ -5,7 +5,6 @@ namespace GrapeCity.Spreadsheet.Commands
     {
         public RowColumnActionsCommand(object isColumn, object worksheet, object paneIndex, object data = default) { }
         public RowColumnActionsCommand(global::GrapeCity.Spreadsheet.Worksheet worksheet, int arg1, int newModelIndex, int arg3, int newModelIndex2, bool arg5 = default) { }
-        public RowColumnActionsCommand() { }
         public class Actions
         {
             public static bool Hide { get; set; }

@@ -12,7 +12,6 @@ namespace GrapeCity.Spreadsheet.Commands
         public ShapeActionsCommand(global::GrapeCity.Spreadsheet.Drawing.ConnectionShape connectionShape, global::GrapeCity.Spreadsheet.Drawing.Shape[] arg1, global::GrapeCity.Spreadsheet.Drawing.ResizeAnchor resizeAnchor, double horizontal, double vertical, bool arg5, bool arg6) { }
         public ShapeActionsCommand(global::GrapeCity.Spreadsheet.Drawing.Shape[] shapes, global::GrapeCity.Spreadsheet.Commands.ShapeActionsCommand.Actions delete) { }
         public static global::GrapeCity.Spreadsheet.Commands.ShapeActionsCommand ZOrder(global::GrapeCity.Spreadsheet.Drawing.Shape[] clone, global::GrapeCity.Spreadsheet.Drawing.ZOrderCommand zOrder) => default!;
-        public ShapeActionsCommand() { }
         public class Actions
         {
             public static object MenuGroup { get; set; }

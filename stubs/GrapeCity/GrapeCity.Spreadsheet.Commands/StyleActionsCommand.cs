@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet.Commands
     public class StyleActionsCommand : global::GrapeCity.Spreadsheet.Commands.Command
     {
         public StyleActionsCommand(object parameter, global::GrapeCity.Spreadsheet.Worksheet activeSheet, global::GrapeCity.Spreadsheet.Commands.FormatOption formatOption) { }
-        public StyleActionsCommand() { }
     }
 }

@@ -7,7 +7,6 @@ namespace GrapeCity.Spreadsheet.Commands
         public bool IsUIAction { get; set; }
         public TableActionsCommand(global::GrapeCity.Spreadsheet.Table table, int column, int column2, int deltaRow, bool arg4 = default, object all = default, global::GrapeCity.Spreadsheet.Commands.RangeActionsCommand.Actions move = default) { }
         public static global::GrapeCity.Spreadsheet.Commands.ICreate Create(global::GrapeCity.Spreadsheet.Worksheet arg0, global::GrapeCity.Spreadsheet.Reference selection, global::GrapeCity.Spreadsheet.YesNoGuess hasHeader, global::GrapeCity.Spreadsheet.IName name) => default!;
-        public TableActionsCommand() { }
         public TableActionsCommand(global::GrapeCity.Spreadsheet.ITable table, global::GrapeCity.Spreadsheet.TableActions action, bool value) { }
         public TableActionsCommand(global::GrapeCity.Spreadsheet.ITable table) { }
         public TableActionsCommand(global::GrapeCity.Spreadsheet.ITable table, string newName) { }

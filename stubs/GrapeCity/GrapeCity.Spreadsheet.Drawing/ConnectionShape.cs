@@ -10,8 +10,6 @@ namespace GrapeCity.Spreadsheet.Drawing
         public void EndDisconnect() { }
         public void BeginConnect(global::GrapeCity.Spreadsheet.Drawing.Shape gcShape, int index, bool arg2) { }
         public void EndConnect(global::GrapeCity.Spreadsheet.Drawing.Shape gcShape, int index, bool arg2) { }
-        public void AutoLayout(bool point2, global::GrapeCity.Drawing.Point unResizePoint) { }
-        public void AutoLayout(global::GrapeCity.Drawing.Point point2, bool unResizePoint) { }
         public void AutoLayout(bool arg0, bool arg1) { }
     }
 }

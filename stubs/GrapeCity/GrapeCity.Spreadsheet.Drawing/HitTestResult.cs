@@ -3,7 +3,6 @@ namespace GrapeCity.Spreadsheet.Drawing
 {
     public class HitTestResult
     {
-        public global::GrapeCity.Spreadsheet.Charts.ChartHitTestType Type { get; set; }
         public global::GrapeCity.Spreadsheet.Charts.ISeries Series { get; set; }
         public global::GrapeCity.Spreadsheet.Charts.ChartHitTestResult CreateSeriesHitTest() => default!;
         public global::GrapeCity.Spreadsheet.Charts.ChartHitTestResult CreateDataLabelHitTest() => default!;

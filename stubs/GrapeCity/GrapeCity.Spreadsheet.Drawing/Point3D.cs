@@ -7,6 +7,5 @@ namespace GrapeCity.Spreadsheet.Drawing
         public double Y { get; set; }
         public double Z { get; set; }
         public Point3D(object rotationX, object rotationY, object rotationZ) { }
-        public Point3D() { }
     }
 }

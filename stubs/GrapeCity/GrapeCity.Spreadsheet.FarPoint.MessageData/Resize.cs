@@ -3,6 +3,5 @@ namespace GrapeCity.Spreadsheet.FarPoint.MessageData
 {
     public class Resize
     {
-        public void SaveUndoState() { }
     }
 }

@@ -6,6 +6,5 @@ namespace GrapeCity.Spreadsheet.IO.OpenXml
         public ImportContext(object arg0, object arg1) { }
         public global::GrapeCity.Spreadsheet.IO.OpenXml.ImportOptions Options { get; set; }
         protected virtual global::GrapeCity.Spreadsheet.Workbook CreateImportingWorkbook(global::GrapeCity.Spreadsheet.WorkbookSet workbookSet, string workbookName, bool legacy) => default!;
-        public ImportContext() { }
     }
 }

@@ -12,7 +12,6 @@ namespace GrapeCity.Spreadsheet.IO.OpenXml
         public double PointsToPixels(double size) => default!;
         public static int InchsToCentimeters(double topMargin) => default!;
         public static double CentimetersToInchs(double value) => default!;
-        public UnitConverter() { }
         public static double InchesToPixels(double inches, double dpi) => inches * dpi;
     }
 }

@@ -10,6 +10,5 @@ namespace GrapeCity.Spreadsheet.PivotTables
         public int BaseField { get; set; }
         public int BaseItem { get; set; }
         public int Position { get; set; }
-        public PivotDataField() { }
     }
 }

@@ -44,7 +44,6 @@ namespace GrapeCity.Spreadsheet.Printing
         global::GrapeCity.Spreadsheet.IGraphic RightFooterPicture { get; }
         global::GrapeCity.Spreadsheet.Printing.Order Order { get; set; }
         global::GrapeCity.Spreadsheet.Printing.PageOrientation Orientation { get; set; }
-        int FirstPageNumber { get; }
         bool? ScaleWithDocHeaderFooter { get; set; }
     }
 }

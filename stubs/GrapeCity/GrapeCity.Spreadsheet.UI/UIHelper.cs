@@ -18,7 +18,6 @@ namespace GrapeCity.Spreadsheet.UI
         public static string GetAddress(global::GrapeCity.Spreadsheet.WorksheetReference wsReference, bool arg1, object isA1Reference) => default!;
         public static (global::GrapeCity.Drawing.Brush legendBrush, global::GrapeCity.Drawing.Pen seriesLine) GetLegendEntryColor(global::GrapeCity.Spreadsheet.Charts.ISeries series) => default!;
         public static int DetectSeriesCount(global::GrapeCity.Spreadsheet.IRange selection, global::GrapeCity.Spreadsheet.Charts.ChartType clusteredColumn) => default!;
-        public static global::GrapeCity.CalcEngine.IValue Format(global::GrapeCity.CalcEngine.IEvaluationContext evaluationContext, global::GrapeCity.CalcEngine.IValue value, global::GrapeCity.CalcEngine.PrimitiveValueType array, bool arg3) => default!;
         public static void UpdateComboChartData(global::GrapeCity.Spreadsheet.Charts.ChartCommand.SeriesChartTypeData[] settings, global::GrapeCity.Spreadsheet.Charts.ISeries series, global::GrapeCity.Spreadsheet.Charts.ChartType chartType, bool isSecondaryAxis) { }
         public static bool IsCompatibleSeriesCount(global::GrapeCity.Spreadsheet.Charts.ChartType newType, int seriesCount) => default!;
     }

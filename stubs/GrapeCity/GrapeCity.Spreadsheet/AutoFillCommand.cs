@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class AutoFillCommand : global::GrapeCity.Spreadsheet.Commands.Command
     {
         public AutoFillCommand(global::GrapeCity.Spreadsheet.Worksheet worksheet, global::GrapeCity.Spreadsheet.Reference sourceRange, int row, int column, int row2, int column2, global::GrapeCity.Spreadsheet.AutoFillType arg6) { }
-        public AutoFillCommand() { }
     }
 }

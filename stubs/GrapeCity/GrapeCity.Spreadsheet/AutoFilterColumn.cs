@@ -8,6 +8,5 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.FilterData GetFilterData(bool arg0 = false, int maxItems = int.MaxValue) => default!;
         public static global::GrapeCity.Spreadsheet.FilterData GetFilterData(global::GrapeCity.Spreadsheet.Worksheet worksheet, int index, int start, int end, int maxItems, bool arg5 = false) => default!;
         object global::GrapeCity.Spreadsheet.IFilter.Criteria1 { get => default!; }
-        object global::GrapeCity.Spreadsheet.IFilter.ActiveFilter { get => default!; }
     }
 }

@@ -17,6 +17,5 @@ namespace GrapeCity.Spreadsheet
         public static global::GrapeCity.Spreadsheet.Border NoBorder { get; set; }
         public bool IsEmpty() => default!;
         public bool IsDisplayable() => default!;
-        public Border() { }
     }
 }

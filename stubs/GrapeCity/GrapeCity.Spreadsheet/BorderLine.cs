@@ -8,6 +8,5 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.BorderLineStyle Style { get; set; }
         public global::GrapeCity.Spreadsheet.Color Color { get; set; }
         public BorderLine(object borderLineStyle, object borderLineColor) { }
-        public BorderLine() { }
     }
 }

@@ -6,7 +6,6 @@ namespace GrapeCity.Spreadsheet
         public static global::GrapeCity.Spreadsheet.IFormatter GetBuiltInFormatter(global::GrapeCity.Spreadsheet.IWorkbook workbook, int arg1, object arg2 = default) => default!;
         public static global::GrapeCity.Spreadsheet.NumberFormat GetBuiltInNumberFormat(int arg0, object arg1 = default) => default!;
         public static int GetBuiltInId(string nfDef) => default!;
-        public static int GetBuiltInId(global::GrapeCity.Spreadsheet.NumberFormat nfDef) => default!;
         public static global::GrapeCity.Spreadsheet.NumberFormat GetPredefinedNumberFormat(global::GrapeCity.Spreadsheet.PredefinedNumberFormats format, global::System.Globalization.CultureInfo culture, int arg2) => default!;
     }
 }

@@ -9,6 +9,5 @@ namespace GrapeCity.Spreadsheet
         public CellReference(object row, object column) { }
         public bool IsEmpty() => default!;
         public global::GrapeCity.CalcEngine.CellRelation Relation { get; set; }
-        public CellReference() { }
     }
 }

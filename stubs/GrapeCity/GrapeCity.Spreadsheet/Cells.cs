@@ -8,7 +8,6 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.ICellsItem this[int row, int col, int arg2 = default, int arg3 = default] { get => default!; set { } }
         public global::GrapeCity.Spreadsheet.ICellsItem2 this[string arg0] { get => default!; set { } }
         public global::GrapeCity.Spreadsheet.ICellsItem this[int index] { get => default!; set { } }
-        public object this[int arg0, double column] { get => default!; set { } }
         public global::GrapeCity.Spreadsheet.ICellsItem this[int row, object col, int arg2 = default, int arg3 = default] { get => default!; set { } }
         public void Clear(global::System.Enum arg0) { }
     }

@@ -8,6 +8,5 @@ namespace GrapeCity.Spreadsheet
         public int IconId { get; set; }
         public static global::GrapeCity.Spreadsheet.CfIcon NoIcon { get; set; }
         public CfIcon(global::GrapeCity.Spreadsheet.IconSetType threeArrowsColored, int arg1) { }
-        public CfIcon() { }
     }
 }

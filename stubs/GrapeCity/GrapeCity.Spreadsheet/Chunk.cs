@@ -6,6 +6,5 @@ namespace GrapeCity.Spreadsheet
         public int Index2 { get; set; }
         public Chunk(int arg0, int length) { }
         public int Index { get; set; }
-        public Chunk() { }
     }
 }

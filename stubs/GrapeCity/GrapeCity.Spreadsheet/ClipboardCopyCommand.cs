@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class ClipboardCopyCommand
     {
         public ClipboardCopyCommand(global::GrapeCity.Spreadsheet.Worksheet sheet, int row, int column, int row2, int column2, object all, bool isCut) { }
-        public ClipboardCopyCommand() { }
     }
 }

@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class ClipboardCutShapeCommand : global::GrapeCity.Spreadsheet.Commands.Command
     {
         public ClipboardCutShapeCommand(global::GrapeCity.Spreadsheet.Worksheet sheet) { }
-        public ClipboardCutShapeCommand() { }
     }
 }

@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class ClipboardPasteShapeCommand : global::GrapeCity.Spreadsheet.Commands.Command
     {
         public ClipboardPasteShapeCommand(global::GrapeCity.Spreadsheet.Worksheet sheet, string arg1) { }
-        public ClipboardPasteShapeCommand() { }
     }
 }

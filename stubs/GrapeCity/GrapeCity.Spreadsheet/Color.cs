@@ -21,7 +21,6 @@ namespace GrapeCity.Spreadsheet
         public static global::GrapeCity.Spreadsheet.Color FromArgb(byte a, byte r, byte g, byte b) => default!;
         public bool IsKnownColor() => default!;
         public int ToArgb() => default!;
-        public static global::GrapeCity.Spreadsheet.Color FromFormatColorEnum(global::GrapeCity.Spreadsheet.Color color) => default!;
         public static global::GrapeCity.Spreadsheet.Color FromKnownColor(global::GrapeCity.Core.KnownColor white, int arg1 = default) => default!;
         public global::GrapeCity.CalcEngine.ThemeColors ToThemeColors() => default!;
         public global::GrapeCity.Spreadsheet.IToGrayscale ToGrayscale() => default!;

@@ -5,10 +5,6 @@ namespace GrapeCity.Spreadsheet
     {
         public CommandManager(global::GrapeCity.Spreadsheet.WorkbookSet workbookSet) { }
         public virtual global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(global::GrapeCity.Spreadsheet.Commands.Command command, global::GrapeCity.Spreadsheet.IWorkbook workbook = default, bool notifyUI = default) => default!;
-        public void Clear() { }
-        public global::GrapeCity.Spreadsheet.Commands.CommandResult Redo() => default!;
-        public global::GrapeCity.Spreadsheet.Commands.CommandResult Undo() => default!;
         public global::GrapeCity.Spreadsheet.Commands.CommandResult Execute(global::GrapeCity.Spreadsheet.ZoomScaleCommand command, global::GrapeCity.Spreadsheet.IWorkbook workbook = default, bool notifyUI = default) => default!;
-        public CommandManager() { }
     }
 }

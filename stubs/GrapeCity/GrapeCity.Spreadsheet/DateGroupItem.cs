@@ -6,6 +6,5 @@ namespace GrapeCity.Spreadsheet
         public bool IsMatched(global::System.DateTime v) => default!;
         public DateGroupItem(global::GrapeCity.Spreadsheet.DateTimeGrouping second, int year, int month, int day, int hour, int minute, int second2) { }
         public int CompareTo(global::GrapeCity.Spreadsheet.DateGroupItem other) => default;
-        public DateGroupItem() { }
     }
 }

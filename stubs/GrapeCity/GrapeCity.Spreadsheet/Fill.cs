@@ -14,6 +14,5 @@ namespace GrapeCity.Spreadsheet
         public Fill(object patternType, object patternColor = default, object backColor = default) { }
         public bool IsMatch(global::GrapeCity.Spreadsheet.IWorkbook workbook, ref global::GrapeCity.Spreadsheet.Fill arg1) => default!;
         public bool Equals(ref global::GrapeCity.Spreadsheet.Fill other) => default!;
-        public Fill() { }
     }
 }

@@ -6,6 +6,5 @@ namespace GrapeCity.Spreadsheet
         public FilterCommand(global::GrapeCity.Spreadsheet.AutoFilter autoFilter, int arg1, global::GrapeCity.Spreadsheet.Commands.AutoFilterActions reApply, object arg3, global::GrapeCity.Spreadsheet.AutoFilterOperator @and, object arg5, object arg6, global::GrapeCity.Spreadsheet.Reference arg7) { }
         public FilterCommand(global::GrapeCity.Spreadsheet.AutoFilter autoFilter, int sortIndex, global::GrapeCity.Spreadsheet.Commands.AutoFilterActions applyFilter, object valueFilterCreteria, global::GrapeCity.Spreadsheet.AutoFilterOperator autoFilterOperator, object valueFilterCreteria2) { }
         public FilterCommand(global::GrapeCity.Spreadsheet.AutoFilter autoFilter, int sortIndex, global::GrapeCity.Spreadsheet.Commands.AutoFilterActions applyFilter, object fill, global::GrapeCity.Spreadsheet.AutoFilterOperator byColor) { }
-        public FilterCommand() { }
     }
 }

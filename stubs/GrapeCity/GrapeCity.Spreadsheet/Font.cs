@@ -19,7 +19,6 @@ namespace GrapeCity.Spreadsheet
         public void Reset(global::GrapeCity.Spreadsheet.FontAttributes underline) { }
         public Font(global::GrapeCity.Spreadsheet.Color fromArgb) { }
         public global::GrapeCity.Spreadsheet.Font Fallback() => default!;
-        public Font() { }
         public global::GrapeCity.Spreadsheet.FontStyle Style { get; set; }
         public Font(string name, double size, global::GrapeCity.Spreadsheet.FontStyle style, global::GrapeCity.Spreadsheet.Color color, global::GrapeCity.Spreadsheet.UnderlineStyle underline, global::GrapeCity.Spreadsheet.VerticalTextAlignment verticalAlignment, global::GrapeCity.Spreadsheet.ThemeFont themeFont) { }
     }

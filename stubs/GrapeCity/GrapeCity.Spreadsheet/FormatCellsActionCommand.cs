@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class FormatCellsActionCommand
     {
         public FormatCellsActionCommand(global::GrapeCity.Spreadsheet.StyleFormat newFormat, global::GrapeCity.Spreadsheet.Worksheet activeSheet, bool? isMergedCell) { }
-        public FormatCellsActionCommand() { }
     }
 }

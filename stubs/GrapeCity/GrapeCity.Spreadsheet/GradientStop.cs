@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class GradientStop
     {
         public GradientStop(double arg0, global::GrapeCity.Spreadsheet.Color color1) { }
-        public GradientStop() { }
     }
 }

@@ -4,8 +4,5 @@ namespace GrapeCity.Spreadsheet
     public interface IFilter
     {
         object Criteria1 { get; }
-        object ActiveFilter { get; }
-        int FilterCount { get; }
-        global::GrapeCity.Spreadsheet.FilterData GetFilterData(bool arg0 = default, int maxValue = default);
     }
 }

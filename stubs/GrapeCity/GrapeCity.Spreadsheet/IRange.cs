@@ -51,11 +51,8 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.PivotTables.IPivotField PivotField { get; }
         void ApplyNumberFormat(global::GrapeCity.Spreadsheet.NumberFormat numberFormat);
         string Text { get; set; }
-        bool IsOverlapped(int row, int column, int row2, int column2);
-        bool IsIntersected(int row, int column, int row2, int column2);
         int Count { get; }
         global::GrapeCity.Spreadsheet.IRange this[int i] { get; set; }
-        bool Contains(int row, int col);
         void ApplyStyle(global::GrapeCity.Spreadsheet.BuiltInStyle value);
         global::GrapeCity.Spreadsheet.MergePolicy MergePolicy { get; set; }
         global::GrapeCity.Spreadsheet.PageBreak PageBreak { get; set; }
@@ -67,7 +64,6 @@ namespace GrapeCity.Spreadsheet
         double RowHeight { get; set; }
         global::GrapeCity.Spreadsheet.IRange Rows { get; set; }
         global::GrapeCity.Spreadsheet.ITable Table { get; set; }
-        global::GrapeCity.Spreadsheet.IRange this[int row, int column, int row2, int column2] { get; }
         global::GrapeCity.Spreadsheet.IRange Resize(int rowSize, int columnSize);
         void BorderAround(global::GrapeCity.Spreadsheet.BorderLineStyle lineStyle, global::GrapeCity.Spreadsheet.Color color);
         void Insert(global::GrapeCity.Spreadsheet.InsertShiftDirection shift, global::GrapeCity.Spreadsheet.InsertFormatOrigin copyOrigin);

@@ -5,11 +5,5 @@ namespace GrapeCity.Spreadsheet
     {
         global::GrapeCity.Spreadsheet.ISortFields SortFields { get; }
         global::GrapeCity.Spreadsheet.SortOrientation Orientation { get; set; }
-        global::GrapeCity.Spreadsheet.SortMethod SortMethod { get; }
-        void Clear();
-        global::GrapeCity.Spreadsheet.Reference Range { get; set; }
-        bool MatchCase { get; }
-        global::GrapeCity.Spreadsheet.YesNoGuess Header { get; }
-        int Count { get; }
     }
 }

@@ -7,10 +7,5 @@ namespace GrapeCity.Spreadsheet
         int Count { get; }
         global::GrapeCity.Spreadsheet.ISortField this[int i] { get; set; }
         void Clear();
-        global::GrapeCity.Spreadsheet.SortMethod SortMethod { get; set; }
-        global::GrapeCity.Spreadsheet.Reference Range { get; set; }
-        global::GrapeCity.Spreadsheet.SortOrientation Orientation { get; set; }
-        bool MatchCase { get; set; }
-        global::GrapeCity.Spreadsheet.YesNoGuess Header { get; set; }
     }
 }

@@ -16,8 +16,6 @@ namespace GrapeCity.Spreadsheet
         bool Active { get; }
         bool ShowTableStyleFirstColumn { get; set; }
         bool ShowTableStyleLastColumn { get; set; }
-        global::GrapeCity.Spreadsheet.Sort Sort { get; }
-        global::GrapeCity.Spreadsheet.AutoFilter AutoFilter { get; }
         bool ShowAutoFilterDropDown { get; }
         void Delete(bool arg0);
         void Resize(global::GrapeCity.Spreadsheet.IRange range);

@@ -8,6 +8,5 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.ITableStyle Add(string arg0);
         int Count { get; set; }
         global::GrapeCity.Spreadsheet.ITableStyle this[global::GrapeCity.Spreadsheet.BuiltInPivotStyles style] { get; }
-        global::GrapeCity.Spreadsheet.ITableStyle this[global::GrapeCity.Spreadsheet.BuiltInTableStyles style] { get; }
     }
 }

@@ -19,11 +19,8 @@ namespace GrapeCity.Spreadsheet
         bool ShowHorizontalScroll { get; set; }
         bool ShowVerticalScroll { get; set; }
         bool ShowSheetTabs { get; set; }
-        global::GrapeCity.Spreadsheet.FormatOptions FormatOptions { get; }
         global::GrapeCity.Spreadsheet.IColorPalette Colors { get; set; }
         void ApplyTheme(global::GrapeCity.Core.Theme theme);
-        object PivotCaches { get; }
-        global::GrapeCity.CalcEngine.FormulaEngine FormulaEngine { get; }
         void Calculate();
         string Name { get; set; }
         global::GrapeCity.Spreadsheet.INames Names { get; set; }

@@ -10,6 +10,5 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.CfIcon GetIcon(int arg0) => default!;
         public global::GrapeCity.Spreadsheet.CfValue GetValue(int i) => default!;
         public IconSetCfRule(global::GrapeCity.Spreadsheet.IconSetType iconSetType) { }
-        public IconSetCfRule() { }
     }
 }

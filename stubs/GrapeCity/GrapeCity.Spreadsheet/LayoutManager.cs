@@ -42,7 +42,6 @@ namespace GrapeCity.Spreadsheet
         public int GetMaxOutlineLevel(bool arg0) => default!;
         public bool GetColumnResizable(int modelIndex) => default!;
         public bool GetRowResizable(int modelIndex) => default!;
-        public bool FindMergedCell(int mergeIndex, double baseIndex, int mergeIndex2, int baseIndex2, ref global::GrapeCity.Spreadsheet.Reference mergedRange) => default!;
         public bool FindMergedCell(int baseRow, int baseCol, out global::GrapeCity.Spreadsheet.Reference mergedRange) { mergedRange = default!; return default!; }
         public int PreviousVisibleRow(int arg0) => default!;
         public bool FindMergedCell(int mergeIndex, int baseIndex, int mergeIndex2, int baseIndex2, out global::GrapeCity.Spreadsheet.Reference mergedRange) { mergedRange = default!; return default!; }

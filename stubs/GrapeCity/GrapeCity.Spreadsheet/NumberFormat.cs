@@ -10,7 +10,5 @@ namespace GrapeCity.Spreadsheet
         public NumberFormat(object nfDef) { }
         public string FormatCode { get; set; }
         public global::GrapeCity.Spreadsheet.ICellType CellType { get; set; }
-        public static implicit operator string(global::GrapeCity.Spreadsheet.NumberFormat value) => default!;
-        public NumberFormat() { }
     }
 }

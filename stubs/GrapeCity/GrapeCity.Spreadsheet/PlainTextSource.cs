@@ -7,6 +7,5 @@ namespace GrapeCity.Spreadsheet
         public override global::System.Windows.Media.TextFormatting.TextSpan<global::System.Windows.Media.TextFormatting.CultureSpecificCharacterBufferRange> GetPrecedingText(int textSourceCharacterIndexLimit) => default!;
         public override int GetTextEffectCharacterIndexFromTextSourceCharacterIndex(int textSourceCharacterIndex) => default!;
         public override global::System.Windows.Media.TextFormatting.TextRun GetTextRun(int textSourceCharacterIndex) => default!;
-        public PlainTextSource() { }
     }
 }

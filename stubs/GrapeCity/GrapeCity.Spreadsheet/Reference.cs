@@ -20,7 +20,6 @@ namespace GrapeCity.Spreadsheet
         public bool IsOverlapped(int viewRow, int viewColumn, int viewRow2, int viewColumn2) => default!;
         public bool Contains(int row, int column) => default!;
         public bool Overlaps(int arg0, int arg1, int arg2, int arg3) => default!;
-        public object Address(bool arg0, bool arg1, global::GrapeCity.Spreadsheet.ReferenceStyle referenceStyle, bool arg3, global::GrapeCity.Spreadsheet.CellReference arg4, bool arg5) => default!;
         public global::GrapeCity.Spreadsheet.ITopLeft TopLeft { get; set; }
         public global::GrapeCity.Spreadsheet.IBottomRight BottomRight { get; set; }
         public static implicit operator global::GrapeCity.Spreadsheet.Reference(global::GrapeCity.CalcEngine.RangeReference reference) => default!;
@@ -39,8 +38,6 @@ namespace GrapeCity.Spreadsheet
         bool global::GrapeCity.Spreadsheet.ITable.Active { get => default!; }
         bool global::GrapeCity.Spreadsheet.ITable.ShowTableStyleFirstColumn { get => default!; set { } }
         bool global::GrapeCity.Spreadsheet.ITable.ShowTableStyleLastColumn { get => default!; set { } }
-        global::GrapeCity.Spreadsheet.Sort global::GrapeCity.Spreadsheet.ITable.Sort { get => default!; }
-        global::GrapeCity.Spreadsheet.AutoFilter global::GrapeCity.Spreadsheet.ITable.AutoFilter { get => default!; }
         bool global::GrapeCity.Spreadsheet.ITable.ShowAutoFilterDropDown { get => default!; }
         public Reference() { }
         void global::GrapeCity.Spreadsheet.ITable.Delete(bool arg0) { }

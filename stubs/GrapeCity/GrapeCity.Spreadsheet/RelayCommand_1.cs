@@ -7,6 +7,5 @@ namespace GrapeCity.Spreadsheet
         bool global::System.Windows.Input.ICommand.CanExecute(object parameter) => default!;
         void global::System.Windows.Input.ICommand.Execute(object parameter) { }
         event global::System.EventHandler global::System.Windows.Input.ICommand.CanExecuteChanged { add { } remove { } }
-        public RelayCommand() { }
     }
 }

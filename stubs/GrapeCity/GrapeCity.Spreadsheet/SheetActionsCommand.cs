@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class SheetActionsCommand
     {
         public SheetActionsCommand(global::GrapeCity.Spreadsheet.Worksheet worksheet, string newName) { }
-        public SheetActionsCommand() { }
     }
 }

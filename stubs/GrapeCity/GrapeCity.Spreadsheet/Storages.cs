@@ -8,7 +8,6 @@ namespace GrapeCity.Spreadsheet
             public MergedCellStorage(int arg0) { }
             public void Merge(ref global::GrapeCity.Spreadsheet.Reference arg0) { }
             public void Merge(int rs, int cs, int re, int ce) { }
-            public MergedCellStorage() { }
         }
     }
 }

@@ -3,6 +3,5 @@ namespace GrapeCity.Spreadsheet
 {
     public class Style
     {
-        public static implicit operator global::GrapeCity.Spreadsheet.BorderLineStyle(global::GrapeCity.Spreadsheet.Style value) => default!;
     }
 }

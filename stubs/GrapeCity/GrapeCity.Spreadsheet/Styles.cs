@@ -27,7 +27,6 @@ namespace GrapeCity.Spreadsheet
         public bool GetRenderStyle(global::GrapeCity.Spreadsheet.Worksheet worksheet, int row, int col, global::GrapeCity.Spreadsheet.CellRenderOptions arg3, out global::GrapeCity.Spreadsheet.CfExecutedResult activeCellformat) { activeCellformat = default!; return default!; }
         private global::GrapeCity.Spreadsheet.StyleFormat _normalStyle;
         public ref global::GrapeCity.Spreadsheet.StyleFormat GetNormalStyleRef() => ref _normalStyle;
-        public Styles() { }
         public int BuiltInVisibleCount { get; set; }
         public static void Composite(ref global::GrapeCity.Spreadsheet.StyleFormat formatProvider, ref global::GrapeCity.Spreadsheet.StyleFormat _styleFormat) { }
         public int Count { get; set; }

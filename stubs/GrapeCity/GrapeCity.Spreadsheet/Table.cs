@@ -17,7 +17,6 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.Worksheet Worksheet { get; set; }
         public global::GrapeCity.Spreadsheet.AutoFilter AutoFilter { get; set; }
         public bool Active { get; set; }
-        public int GetColumnId(global::GrapeCity.Spreadsheet.IName name) => default!;
         public int GetColumnId(string name) => default!;
         global::GrapeCity.Spreadsheet.IDataBodyRange global::GrapeCity.Spreadsheet.ITable.DataBodyRange { get => default!; }
         global::GrapeCity.Spreadsheet.IRange global::GrapeCity.Spreadsheet.ITable.Range { get => default!; }

@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class TableSubTotalCommand : global::GrapeCity.Spreadsheet.Commands.Command
     {
         public TableSubTotalCommand(global::GrapeCity.Spreadsheet.Worksheet worksheet, object name, int column, global::GrapeCity.Spreadsheet.TotalsCalculation function) { }
-        public TableSubTotalCommand() { }
     }
 }

@@ -3,10 +3,7 @@ namespace GrapeCity.Spreadsheet
 {
     public class VisualShape : global::System.Windows.Controls.Panel
     {
-        public bool IsGroup() => default!;
         public global::GrapeCity.Drawing.Rectangle Bounds { get; set; }
         public void Invalidate() { }
-        public global::GrapeCity.Spreadsheet.Drawing.Shape Shape { get; set; }
-        public void Refresh() { }
     }
 }

@@ -49,9 +49,7 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.IDefaultTableStyle global::GrapeCity.Spreadsheet.IWorkbook.DefaultTableStyle { get => default!; set { } }
         public global::GrapeCity.Spreadsheet.ITableStyles TableStyles { get => default!; }
         global::GrapeCity.Spreadsheet.IColorPalette global::GrapeCity.Spreadsheet.IWorkbook.Colors { get => default!; set { } }
-        object global::GrapeCity.Spreadsheet.IWorkbook.PivotCaches { get => default!; }
         global::GrapeCity.Spreadsheet.IExtensions global::GrapeCity.Spreadsheet.IExtensibleObject<global::GrapeCity.Spreadsheet.Workbook>.Extensions { get => default!; }
-        public Workbook() { }
         public global::GrapeCity.Spreadsheet.SlicerCaches SlicerCaches { get; set; }
         void global::GrapeCity.Spreadsheet.IWorkbook.Protect(global::GrapeCity.Spreadsheet.GcWorkbookLocks locks, string password) { }
         bool global::GrapeCity.Spreadsheet.IWorkbook.SaveAs(global::System.IO.Stream stream, global::GrapeCity.Spreadsheet.FileFormat fileFormat, string password, global::GrapeCity.Spreadsheet.IO.OpenXml.ExportContext exportContext) => default!;

@@ -21,6 +21,5 @@ namespace GrapeCity.Spreadsheet
         public void StartClipboardUI(global::GrapeCity.Spreadsheet.WorksheetReference[] arg0, bool cutting) { }
         public void StopClipboardUI() { }
         public global::GrapeCity.Spreadsheet.ILanguagePackage LanguagePackage { get; set; }
-        public WorkbookSet() { }
     }
 }

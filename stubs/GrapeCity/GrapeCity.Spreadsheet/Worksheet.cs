@@ -84,9 +84,6 @@ namespace GrapeCity.Spreadsheet
         public global::GrapeCity.Spreadsheet.IChartObjects ChartObjects { get; set; }
         public global::GrapeCity.Spreadsheet.Reference SelectNeighborNonEmptyCells(int row, int column, bool arg2) => default!;
         public global::GrapeCity.Spreadsheet.IProcessAutoMergedCells_ReCheck ProcessAutoMergedCells_ReCheck(int modelIndex, int modelIndex2, int modelIndex3, int modelIndex4, bool arg4, out int rowMergedCount) { rowMergedCount = default!; return default!; }
-        public global::GrapeCity.Spreadsheet.HorizontalAlignment HorizontalAlignment { get; set; }
-        public global::GrapeCity.CalcEngine.Expression ParseFormula(string sDestination, int arg1, double arg2, bool a1Reference, bool arg4) => default!;
-        public bool IsEmpty(int baseRow, double oldColumn, int row2 = default, int col2 = default) => default!;
         public void SetValue(int newRow, int col, object value, bool arg3, bool arg4, bool arg5) { }
         public void SetFormula(int newRow, int col, int newRow2, int col2, string f, bool recalcAlways, bool update) { }
         public global::GrapeCity.Spreadsheet.IPivotTables PivotTables { get; set; }
@@ -99,15 +96,8 @@ namespace GrapeCity.Spreadsheet
         global::GrapeCity.Spreadsheet.IIWorksheetColumns global::GrapeCity.Spreadsheet.IWorksheet.Columns { get => default!; }
         global::GrapeCity.Spreadsheet.IRows global::GrapeCity.Spreadsheet.IWorksheet.Rows { get => default!; }
         object global::GrapeCity.Spreadsheet.IWorksheet.GetValue(int row, int column) => default!;
-        object global::GrapeCity.Spreadsheet.ISheet.View { get => default!; }
         global::GrapeCity.Spreadsheet.IRange global::GrapeCity.Spreadsheet.ISheet.ActiveCell { get => default!; }
         global::GrapeCity.Spreadsheet.Printing.IPageSetup global::GrapeCity.Spreadsheet.ISheet.PageSetup { get => default!; }
-        object global::GrapeCity.Spreadsheet.ISheet.Drawing { get => default!; }
-        int global::GrapeCity.Spreadsheet.ISheet.Locks { get => default!; }
-        global::GrapeCity.Spreadsheet.IRowHeader global::GrapeCity.Spreadsheet.ISheet.RowHeader { get => default!; }
-        global::GrapeCity.Spreadsheet.IColumnHeader global::GrapeCity.Spreadsheet.ISheet.ColumnHeader { get => default!; }
-        object global::GrapeCity.Spreadsheet.ISheet.Columns { get => default!; }
-        object global::GrapeCity.Spreadsheet.ISheet.Rows { get => default!; }
         int global::GrapeCity.CalcEngine.IReferenceSource.Get3DReferenceIndex() => default!;
         public Worksheet() { }
         public void Calculate() { }

@@ -8,6 +8,5 @@ namespace GrapeCity.Spreadsheet
         public WorksheetReference(global::GrapeCity.Spreadsheet.Worksheet worksheet, global::GrapeCity.Spreadsheet.Reference copyingRef) { }
         public static global::GrapeCity.Spreadsheet.WorksheetReference Empty { get; set; }
         public WorksheetReference(global::GrapeCity.Spreadsheet.Worksheet destinationSheet, int row, int column) { }
-        public WorksheetReference() { }
     }
 }

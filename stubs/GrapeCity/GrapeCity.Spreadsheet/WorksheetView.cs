@@ -38,6 +38,5 @@ namespace GrapeCity.Spreadsheet
         public void SetZoomScale(int zoom) { }
         public object DisplayFormulas { get; set; }
         public void AddSelection(int row, int column, int row2, int column2, bool arg4) { }
-        void global::GrapeCity.Spreadsheet.IWorksheetView.ModifySelection(int value, int column, int row2, int column2, int selectionIndex) { }
     }
 }

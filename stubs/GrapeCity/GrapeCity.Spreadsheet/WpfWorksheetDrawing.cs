@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class WpfWorksheetDrawing : global::GrapeCity.Spreadsheet.Drawing.WorksheetDrawing
     {
         public WpfWorksheetDrawing(global::GrapeCity.Spreadsheet.Worksheet worksheet) { }
-        public WpfWorksheetDrawing() { }
     }
 }

@@ -4,6 +4,5 @@ namespace GrapeCity.Spreadsheet
     public class ZoomScaleCommand
     {
         public ZoomScaleCommand(global::GrapeCity.Spreadsheet.Worksheet sheet, int zoomScale) { }
-        public ZoomScaleCommand() { }
     }
 }

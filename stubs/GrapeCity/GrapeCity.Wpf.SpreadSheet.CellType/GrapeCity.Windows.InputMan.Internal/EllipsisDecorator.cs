@@ -7,6 +7,5 @@ namespace GrapeCity.Windows.InputMan.Internal
         public EllipsisDecorator(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcTextBox formattedTextBox) { }
         public void SetValue(global::System.Windows.DependencyProperty rowProperty, int row) { }
         bool global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDecorator.AboveContent { get => default!; }
-        public EllipsisDecorator() { }
     }
 }

@@ -8,6 +8,5 @@ namespace GrapeCity.Windows.Text
         bool global::GrapeCity.Windows.Text.ISegmentFilter.Matches(global::GrapeCity.Windows.Text.ISegment segment) => default!;
         bool global::GrapeCity.Windows.Text.ISegmentFilter.m_tl(global::GrapeCity.Windows.Text.ISegment segment) => default!;
         bool global::GrapeCity.Windows.Text.ISegmentFilter.Accepts(global::GrapeCity.Windows.Text.ISegment arg0) => default!;
-        public CompositeRule() { }
     }
 }

@@ -5,6 +5,5 @@ namespace GrapeCity.Windows.Text
     public class TypeMatchRule
     {
         public TypeMatchRule(global::System.Type arg0, bool arg1) { }
-        public TypeMatchRule() { }
     }
 }

@@ -14,7 +14,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
         public virtual object ItemFromContainer(global::System.Windows.FrameworkElement container) => default!;
         public global::System.Collections.Generic.IEnumerable<global::System.Windows.FrameworkElement> VisibleContainers { get; set; }
         public global::System.Collections.Generic.IEnumerable<global::System.Windows.FrameworkElement> HiddenContainers { get; set; }
-        public ItemContainerManager() { }
         protected global::System.Windows.FrameworkElement HostContainer { get; set; }
     }
 }

@@ -16,7 +16,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
         public global::System.ComponentModel.PropertyDescriptor Property { get; set; }
         public PropertyGridProperty(global::System.ComponentModel.PropertyDescriptor @property, global::GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Controls.PropertyDefinition propertyDefinition) { }
         public void SetValueNoVerify(object arg0) { }
-        public PropertyGridProperty() { }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Controls.PropertyDefinition PropertyDefinition { get; set; }
     }
 }

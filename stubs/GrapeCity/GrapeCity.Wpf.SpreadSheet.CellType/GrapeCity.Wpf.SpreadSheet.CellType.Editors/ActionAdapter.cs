@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class ActionAdapter : global::EditAction2
     {
         public ActionAdapter(global::OperationCallback callback) { }
-        public ActionAdapter() { }
     }
 }

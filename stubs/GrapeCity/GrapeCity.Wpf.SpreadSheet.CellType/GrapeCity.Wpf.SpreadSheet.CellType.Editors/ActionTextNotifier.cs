@@ -7,6 +7,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public ActionTextNotifier(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ShowLiterals showLiterals) { }
         public void Update(global::OperationTarget segments, global::GrapeCity.Windows.Text.OperationContext context) { }
         public void ApplyAction(global::OperationTarget segments, global::GrapeCity.Windows.Text.OperationContext arg1) { }
-        public ActionTextNotifier() { }
     }
 }

@@ -16,7 +16,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_u p_u { get; set; }
         public bool IsAlternateText(string value) => default!;
         public bool m_q(string arg0) => default!;
-        public AlternateTextController() { }
         public void Hide() { }
     }
 }

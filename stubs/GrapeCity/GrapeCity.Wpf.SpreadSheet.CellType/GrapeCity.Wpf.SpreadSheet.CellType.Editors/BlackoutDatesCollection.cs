@@ -6,6 +6,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     {
         public BlackoutDatesCollection(object blackoutDates) { }
         public bool Contains(global::System.DateTime date) => default!;
-        public BlackoutDatesCollection() { }
     }
 }

@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class CalendarDateEventArgs : global::System.Windows.RoutedEventArgs
     {
         public CalendarDateEventArgs(global::System.DateTime oldValue, global::System.DateTime newValue, global::System.Windows.RoutedEvent focusedDateChangedEvent, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDropDownCalendar arg3) { }
-        public CalendarDateEventArgs() { }
     }
 }

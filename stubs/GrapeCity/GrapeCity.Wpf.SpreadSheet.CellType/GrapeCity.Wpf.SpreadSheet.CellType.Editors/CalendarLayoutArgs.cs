@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class CalendarLayoutArgs
     {
         public CalendarLayoutArgs(global::System.DateTime oldDate, global::System.DateTime newDate) { }
-        public CalendarLayoutArgs() { }
     }
 }

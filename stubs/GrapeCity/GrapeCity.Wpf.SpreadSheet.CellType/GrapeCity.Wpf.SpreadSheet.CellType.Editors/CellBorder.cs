@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class CellBorder : global::System.Windows.Controls.Border
     {
         public CellBorder(global::System.Windows.Media.Brush hoverCellBackground) { }
-        public CellBorder() { }
     }
 }

@@ -8,6 +8,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public void m_flc() { }
         public void m_flb() { }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.LineStyle AllBorderStyle { get; set; }
-        public CharBoxLiteral() { }
     }
 }

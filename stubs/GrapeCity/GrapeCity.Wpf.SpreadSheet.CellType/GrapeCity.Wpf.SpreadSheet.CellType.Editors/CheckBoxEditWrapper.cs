@@ -6,6 +6,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     {
         public CheckBoxEditWrapper(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CheckBoxEditElement editElement) { }
         public global::System.Windows.Media.SolidColorBrush Background { get; set; }
-        public CheckBoxEditWrapper() { }
     }
 }

@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class ClickDateEventArgs : global::System.Windows.RoutedEventArgs
     {
         public ClickDateEventArgs(global::System.DateTime startDate, global::System.Windows.RoutedEvent clickDateEvent, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDropDownCalendar arg2) { }
-        public ClickDateEventArgs() { }
     }
 }

@@ -5,9 +5,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class ContentVisual
     {
         public void InvalidateContent() { }
-        public void UpdateRender() { }
-        public void RefreshSegments() { }
-        public void UpdateMask() { }
         public void m_vw() { }
     }
 }

@@ -6,6 +6,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     {
         internal DateDisplayController(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DateTimeFieldsEditor arg0) { }
         public bool p_mr { get; set; }
-        public DateDisplayController() { }
     }
 }

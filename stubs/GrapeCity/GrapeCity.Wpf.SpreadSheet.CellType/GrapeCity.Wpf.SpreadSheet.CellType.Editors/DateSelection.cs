@@ -16,6 +16,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public void EndChange() { }
         public DateSelection(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDropDownCalendar arg0) { }
         public void Refresh() { }
-        public DateSelection() { }
     }
 }

@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class DecimalPartSnapshot : global::AdornedTarget
     {
         public DecimalPartSnapshot(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NumberDecimalPartField arg0) { }
-        public DecimalPartSnapshot() { }
     }
 }

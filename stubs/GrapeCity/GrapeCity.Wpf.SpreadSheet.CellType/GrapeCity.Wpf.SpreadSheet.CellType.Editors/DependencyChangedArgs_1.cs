@@ -7,6 +7,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public global::System.Windows.DependencyProperty Property { get; set; }
         public global::System.Windows.Style NewValue { get; set; }
         public DependencyChangedArgs(global::System.Windows.Style oldStyle, global::System.Windows.Style newStyle, global::System.Windows.DependencyProperty @property) { }
-        public DependencyChangedArgs() { }
     }
 }

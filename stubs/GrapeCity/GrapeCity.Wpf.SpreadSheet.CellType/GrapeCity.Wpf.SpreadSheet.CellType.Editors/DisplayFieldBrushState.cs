@@ -9,6 +9,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal virtual global::System.Windows.Media.Brush ForegroundBrush { get; set; }
         public void m_vu() { }
         public void m_vw() { }
-        public DisplayFieldBrushState() { }
     }
 }

@@ -47,7 +47,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public bool IsCommittingValue { get; set; }
         public bool IsSubmittingDropDownValue { get; set; }
         public global::System.Windows.TextDecorationCollection TextDecorations { get; set; }
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ShowLiterals ShowLiterals { get; set; }
         public void SetText(string text) { }
         public bool IsUnloading { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.EditMode EditMode { get; set; }

@@ -10,6 +10,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         protected virtual void ApplyFormatPattern(string pattern) { }
         public virtual bool IsZeroValue() => default!;
         public virtual bool TryCommitZero(string text) => default!;
-        public EditorBase() { }
     }
 }

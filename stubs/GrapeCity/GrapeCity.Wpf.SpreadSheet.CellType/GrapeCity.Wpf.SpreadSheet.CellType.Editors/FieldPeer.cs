@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class FieldPeer : global::AdornedTarget
     {
         public FieldPeer(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DateInputField arg0) { }
-        public FieldPeer() { }
     }
 }

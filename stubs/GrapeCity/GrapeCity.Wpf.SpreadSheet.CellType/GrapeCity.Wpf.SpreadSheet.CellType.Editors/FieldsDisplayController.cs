@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class FieldsDisplayController : global::DisplayController2
     {
         internal FieldsDisplayController(global::NumberFieldsEditor arg0) { }
-        public FieldsDisplayController() { }
     }
 }

@@ -9,6 +9,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public virtual string DisplayText { get; set; }
         public virtual bool IsZeroValue() => default!;
         protected virtual global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NumberFormatBase CreateFormat(string pattern) => default!;
-        public FormatEditorBase() { }
     }
 }

@@ -37,7 +37,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.FieldSet FieldSet { get; set; }
         public GcDateTime(object arg0) { }
         public GcDateTime() { }
-        public void AddHandler(global::System.Windows.RoutedEvent textChangedEvent, global::System.Windows.RoutedEventHandler arg1, bool arg2) { }
         protected virtual void OnDropDownClosed(global::System.EventArgs a) { }
         protected virtual void OnDropDownOpened(global::System.EventArgs a) { }
         public global::System.DateTime MaxDate { get; set; }

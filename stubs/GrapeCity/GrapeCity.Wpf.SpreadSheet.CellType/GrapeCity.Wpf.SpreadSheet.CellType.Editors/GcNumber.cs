@@ -58,7 +58,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_ebz p_ebz { get; set; }
         public GcNumber(object arg0) { }
         public GcNumber() { }
-        public void AddHandler(global::System.Windows.RoutedEvent textChangedEvent, global::System.Windows.RoutedEventHandler arg1, bool arg2) { }
         protected virtual void OnDropDownClosed(global::System.EventArgs e) { }
         protected virtual void OnDropDownOpened(global::System.EventArgs e) { }
         public void OnDisplayFieldsCollectionChanged(global::System.Collections.Specialized.NotifyCollectionChangedEventArgs e) { }
@@ -70,7 +69,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState SignState { get; set; }
         public decimal? CoerceValueInternal(decimal? value, bool arg1) => default!;
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NumberSpinMode SpinMode { get; set; }
-        public void SetValueInternal(decimal value) { }
         public bool p_hhm { get; set; }
         public bool IsRestoring { get; set; }
         public bool FieldsInitialized { get; set; }

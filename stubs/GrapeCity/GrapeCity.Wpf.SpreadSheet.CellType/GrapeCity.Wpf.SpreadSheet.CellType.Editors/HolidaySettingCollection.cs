@@ -7,6 +7,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public HolidaySettingCollection(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.HolidaySetting[] arg0) { }
         public int Count { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.HolidaySetting this[int i] { get => default!; set { } }
-        public HolidaySettingCollection() { }
     }
 }

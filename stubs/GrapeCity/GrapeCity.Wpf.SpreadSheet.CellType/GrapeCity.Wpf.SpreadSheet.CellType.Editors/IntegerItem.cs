@@ -6,7 +6,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class IntegerItem
     {
         public IntegerItem(int value) { Value = value; }
-        public IntegerItem() { }
         public int Value { get; set; }
         public static explicit operator IntegerItem(int value) => new IntegerItem(value);
         public static explicit operator int(IntegerItem item) => item?.Value ?? 0;

@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class KeyExitEventArgs
     {
         public KeyExitEventArgs(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ExitKey nextControl) { }
-        public KeyExitEventArgs() { }
     }
 }

@@ -10,6 +10,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public string DecimalPoint { get; set; }
         public string p_bdf { get; set; }
         public string m_bbc(decimal abs) => default!;
-        public MoneyPatternDetector() { }
     }
 }

@@ -5,7 +5,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     internal class NumberFormatBase
     {
         public NumberFormatBase(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NumberFormatBase.SectionKind kind, string content) { Kind = kind; Content = content; }
-        public NumberFormatBase() { }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NumberFormatBase.SectionKind Kind { get; }
         public string Content { get; }
         public static void m_ae(string watermarkNull) { }

@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class NumberIntegerPartPeer : global::AdornedTarget
     {
         public NumberIntegerPartPeer(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NumberIntegerPartField arg0) { }
-        public NumberIntegerPartPeer() { }
     }
 }

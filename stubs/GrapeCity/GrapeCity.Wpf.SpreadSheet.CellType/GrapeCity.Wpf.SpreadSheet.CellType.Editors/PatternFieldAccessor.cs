@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class PatternFieldAccessor : global::AdornedTarget
     {
         public PatternFieldAccessor(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.MaskPatternField arg0) { }
-        public PatternFieldAccessor() { }
     }
 }

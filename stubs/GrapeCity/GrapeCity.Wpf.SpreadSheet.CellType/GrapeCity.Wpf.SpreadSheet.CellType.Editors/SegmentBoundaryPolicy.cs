@@ -6,6 +6,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     {
         public SegmentBoundaryPolicy(global::GrapeCity.Windows.Text.TypeMatchRule arg0, bool arg1, bool arg2) { }
         bool global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ISegmentBoundaryPolicy.CanSelect(global::GrapeCity.Windows.Text.ISegment arg0, global::GrapeCity.Windows.Text.ISegment arg1) => default!;
-        public SegmentBoundaryPolicy() { }
     }
 }

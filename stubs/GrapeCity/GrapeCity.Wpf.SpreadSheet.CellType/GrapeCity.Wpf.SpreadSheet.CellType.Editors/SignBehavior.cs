@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class SignBehavior : global::AdornedTarget
     {
         public SignBehavior(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NumberSignField arg0) { }
-        public SignBehavior() { }
     }
 }

@@ -8,6 +8,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         bool global::System.Collections.IEnumerator.MoveNext() => default!;
         void global::System.Collections.IEnumerator.Reset() { }
         object global::System.Collections.IEnumerator.Current { get => default!; }
-        public SingleChildEnumerator() { }
     }
 }

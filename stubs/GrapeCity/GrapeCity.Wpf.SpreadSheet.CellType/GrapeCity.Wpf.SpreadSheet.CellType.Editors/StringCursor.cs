@@ -4,7 +4,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 {
     public class StringCursor
     {
-        public static void SkipEditTextSegment(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IText text, ref int index, bool arg2) { }
         public static void SkipEditTextSegment(string text, ref int index, bool arg2) { }
     }
 }

@@ -12,5 +12,4 @@ public class AlternateTextDisplay
     public void m_r() { }
     public global::IP_v p_v { get; set; }
     public global::IP_u p_u { get; set; }
-    public AlternateTextDisplay() { }
 }

@@ -5,5 +5,4 @@ public class CharCount<T1, T2>
     public CharCount(char key, int count) { }
     public T1 p_c { get; set; }
     public T2 Count { get; set; }
-    public CharCount() { }
 }

@@ -5,5 +5,4 @@ public class MaskDisplayHost
     internal MaskDisplayHost(global::MaskFieldsEditor maskEditor) { }
     public global::INull Null { get; set; }
     public global::IP_ayc p_ayc { get; set; }
-    public MaskDisplayHost() { }
 }

@@ -5,5 +5,4 @@ public class NamedType
     public global::System.Type TargetType { get; set; }
     public string Name { get; set; }
     public NamedType(global::System.Type targetType, string name) { TargetType = targetType; Name = name; }
-    public NamedType() { }
 }

@@ -3,7 +3,6 @@
 public class NumericSegment : global::DateDefaults
 {
     public NumericSegment(int maximumLength, int minValue, int maxValue) => m_hab(maximumLength, minValue, maxValue);
-    public NumericSegment() { }
 
     public bool IsRequired { get; set; }
     public bool p_ads { get; set; }

@@ -7,6 +7,5 @@ namespace GrapeCity.Wpf.SpreadSheet.BorderStyle
         public PatternConverter(global::System.Windows.Controls.Control spread) { }
         object global::System.Windows.Data.IValueConverter.Convert(object value, global::System.Type targetType, object parameter, global::System.Globalization.CultureInfo culture) => default!;
         object global::System.Windows.Data.IValueConverter.ConvertBack(object value, global::System.Type targetType, object parameter, global::System.Globalization.CultureInfo culture) => default!;
-        public PatternConverter() { }
     }
 }

@@ -8,6 +8,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
         public int Index { get; set; }
         public int ResizeIndex { get; set; }
         public double PrevSize { get; set; }
-        public HeaderResizer() { }
     }
 }

@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
     public class SplitBar : global::System.Windows.UIElement
     {
         public SplitBar(global::GrapeCity.Wpf.SpreadSheet.BelnoRex arg0, int i, bool arg2, bool arg3) { }
-        public SplitBar() { }
     }
 }

@@ -10,6 +10,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
         public bool IsThumbDragging { get; set; }
         public bool IgnoreChanged { get; set; }
         public SpreadScrollBar(int pcsIndex) { }
-        public SpreadScrollBar() { }
     }
 }

@@ -13,6 +13,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         void global::GrapeCity.Wpf.SpreadSheet.Dialogs.IDialogControl.OnShown() { }
         global::System.Windows.Input.ICommand global::GrapeCity.Wpf.SpreadSheet.Dialogs.IDialogControl.Command { get => default!; set { } }
         object global::GrapeCity.Wpf.SpreadSheet.Dialogs.IDialogControl.Value { get => default!; set { } }
-        public ConditionalFormatingRuleManagerControl() { }
     }
 }

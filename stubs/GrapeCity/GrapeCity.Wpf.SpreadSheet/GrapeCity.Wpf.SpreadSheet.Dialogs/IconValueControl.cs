@@ -17,6 +17,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         public void SetMaxValue(string minValue, global::GrapeCity.Spreadsheet.CfValueType minValueType, bool arg2) { }
         public bool IsFormulaCondition { get; set; }
         public bool IsPreviousFormulaConditon { get; set; }
-        public IconValueControl() { }
     }
 }

@@ -9,6 +9,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         public string CenterCode { get; set; }
         public string RightCode { get; set; }
         public static void AppendColorFormatCode(ref global::GrapeCity.Spreadsheet.Color temp, ref global::System.Text.StringBuilder sb) { }
-        public TextHeaderFooterParser() { }
     }
 }

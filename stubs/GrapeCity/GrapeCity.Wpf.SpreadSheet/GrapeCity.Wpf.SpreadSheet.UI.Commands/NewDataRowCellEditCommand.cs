@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.UI.Commands
     public class NewDataRowCellEditCommand : global::GrapeCity.Spreadsheet.Commands.Command
     {
         internal NewDataRowCellEditCommand(global::GrapeCity.Wpf.SpreadSheet.UI.WpfWorksheet sheet, object col, object col2, global::GrapeCity.Wpf.SpreadSheet.CellType.EditingData data) { }
-        public NewDataRowCellEditCommand() { }
     }
 }

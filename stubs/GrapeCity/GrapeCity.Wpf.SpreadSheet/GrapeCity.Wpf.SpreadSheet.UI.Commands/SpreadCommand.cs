@@ -13,6 +13,5 @@ namespace GrapeCity.Wpf.SpreadSheet.UI.Commands
         bool global::System.Windows.Input.ICommand.CanExecute(object parameter) => default!;
         void global::System.Windows.Input.ICommand.Execute(object parameter) { }
         event global::System.EventHandler global::System.Windows.Input.ICommand.CanExecuteChanged { add { } remove { } }
-        public SpreadCommand() { }
     }
 }

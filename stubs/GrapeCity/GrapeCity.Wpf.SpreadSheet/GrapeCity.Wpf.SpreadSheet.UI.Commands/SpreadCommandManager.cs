@@ -11,6 +11,5 @@ namespace GrapeCity.Wpf.SpreadSheet.UI.Commands
         public void InitializeNormalInputBinding() { }
         public void ExecuteCommand(global::GrapeCity.Wpf.SpreadSheet.UI.Commands.SpreadCommand delete, object clone, global::System.Windows.Input.KeyEventArgs e) { }
         public global::GrapeCity.Wpf.SpreadSheet.UI.Commands.IExecute Execute(object cmd) => default!;
-        public SpreadCommandManager() { }
     }
 }

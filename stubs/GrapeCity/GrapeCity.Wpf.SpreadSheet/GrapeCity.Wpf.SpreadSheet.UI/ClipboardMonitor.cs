@@ -9,7 +9,6 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
         public void Start() { }
         public bool _externalUsed { get; set; }
         public void Stop() { }
-        public ClipboardMonitor() { }
         public static global::GrapeCity.Wpf.SpreadSheet.UI.ClipboardMonitor CreateFrom(global::GrapeCity.Wpf.SpreadSheet.BelnoRex spread) => default!;
     }
 }

@@ -20,6 +20,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         public bool OvercamePrecision { get; set; }
         protected global::GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.IBaseAdornerElementValue _shapeAdorner;
         public void Rotate(double arg0, ref global::GrapeCity.Drawing.Point point3, ref global::GrapeCity.Drawing.Point point) { }
-        public BaseAdornerElement() { }
     }
 }

@@ -6,6 +6,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
     {
         public CfVisualizer(object context, object cellData) { }
         public void SetIndex(int index) { }
-        public CfVisualizer() { }
     }
 }

@@ -12,6 +12,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         public global::GrapeCity.Spreadsheet.Reference ModelRange;
         public bool Valid { get; set; }
         public global::GrapeCity.Spreadsheet.Reference SourceRange;
-        public DraggingBorderInfo() { }
     }
 }

@@ -15,6 +15,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         public override global::System.Windows.TextAlignment TextAlignment { get => default!; }
         public override global::System.Windows.Media.TextFormatting.TextMarkerProperties TextMarkerProperties { get => default!; }
         public override global::System.Windows.TextWrapping TextWrapping { get => default!; }
-        public GenericTextParagraphProperties() { }
     }
 }

@@ -6,6 +6,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
     {
         public HeaderMergedCellSelectionBackground(global::System.Windows.Controls.Panel vp, int viewRow, int viewColumn, bool isNotRowHeader, bool isSelected, global::System.Windows.Media.Brush arg5, global::System.Windows.Media.SolidColorBrush mergedCellSelectionBrush) { }
         public void SetIndex(int index) { }
-        public HeaderMergedCellSelectionBackground() { }
     }
 }

@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
     public class NewDataRowClipboardPasteCommand
     {
         internal NewDataRowClipboardPasteCommand(global::GrapeCity.Wpf.SpreadSheet.UI.WpfWorksheet sheet, int arg1, int arg2, int column) { }
-        public NewDataRowClipboardPasteCommand() { }
     }
 }

@@ -13,6 +13,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         public void Show(bool connectionSiteOnly) { }
         public void UpdateAdjustmentPoints() { }
         public void UpdateResizeCursor() { }
-        public ShapeAdorner() { }
     }
 }

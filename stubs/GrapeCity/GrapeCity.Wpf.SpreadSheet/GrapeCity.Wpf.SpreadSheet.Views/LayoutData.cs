@@ -23,6 +23,5 @@ namespace GrapeCity.Wpf.SpreadSheet.Views
         internal global::GrapeCity.Wpf.SpreadSheet.Views.LayoutItem[] RowHeaderDisplayColumnLayoutItems { get; set; }
         internal global::GrapeCity.Wpf.SpreadSheet.ColumnData CreateColumnData(int columnIndex) => default!;
         public static global::GrapeCity.Wpf.SpreadSheet.CellData CreateCellDataFromModelIndexes(global::GrapeCity.Spreadsheet.Worksheet worksheet, int modelRow, bool modelColumn, bool arg3 = default) => default!;
-        public LayoutData() { }
     }
 }

@@ -13,7 +13,6 @@ namespace GrapeCity.Wpf.SpreadSheet.Xaml
         private protected virtual T CreateInstance() => default!;
         private protected virtual void OnAfterRemove(T item) { }
         protected global::System.Collections.Generic.List<T> _list;
-        public int IndexOf(global::GrapeCity.Wpf.SpreadSheet.Xaml.IXamlCollectionItem column) => default!;
         public int IndexOf(T column) => default!;
         void global::System.Collections.Generic.IList<T>.Insert(int index, T item) { }
         void global::System.Collections.Generic.ICollection<T>.Add(T item) { }

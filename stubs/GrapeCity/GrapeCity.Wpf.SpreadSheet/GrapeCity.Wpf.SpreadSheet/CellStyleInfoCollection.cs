@@ -5,6 +5,5 @@ namespace GrapeCity.Wpf.SpreadSheet
     public class CellStyleInfoCollection
     {
         public CellStyleInfoCollection(global::System.Windows.Controls.Control arg0) { }
-        public CellStyleInfoCollection() { }
     }
 }

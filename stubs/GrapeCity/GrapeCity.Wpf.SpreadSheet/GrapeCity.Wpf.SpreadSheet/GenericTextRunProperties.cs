@@ -15,6 +15,5 @@ namespace GrapeCity.Wpf.SpreadSheet
         public override global::System.Windows.TextDecorationCollection TextDecorations { get => default!; }
         public override global::System.Windows.Media.TextEffectCollection TextEffects { get => default!; }
         public override global::System.Windows.Media.Typeface Typeface { get => default!; }
-        public GenericTextRunProperties() { }
     }
 }

@@ -7,7 +7,5 @@ namespace GrapeCity.Wpf.SpreadSheet
         public SparseArray(int length) { }
         public T this[int column] { get => default!; set { } }
         public int DataLength { get; set; }
-        public global::GrapeCity.Spreadsheet.HorizontalAlignment HorizontalAlignment { get; set; }
-        public SparseArray() { }
     }
 }

@@ -15,6 +15,5 @@ namespace GrapeCity.Wpf.SpreadSheet
         public static global::GrapeCity.Drawing.LineStyle SolidLineStyle { get; set; }
         public static void CheckValidFormula(global::GrapeCity.Spreadsheet.Worksheet worksheet, string formula, int baseRow, int baseColumn, global::GrapeCity.Spreadsheet.CfValueType valueType, global::GrapeCity.Spreadsheet.FormatConditionType cellValue, bool arg6) { }
         public static global::System.Windows.Media.Color ToPlatformColor(global::GrapeCity.Spreadsheet.Color c, global::GrapeCity.Spreadsheet.Workbook workbook) => default!;
-        public static global::System.Windows.Media.Color ToPlatformColor(object c, global::GrapeCity.Spreadsheet.IWorkbook workbook) => default!;
     }
 }

@@ -1,9 +1,0 @@
-// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDispatcher (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
-#nullable disable
-namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
-{
-    public interface IDispatcher
-    {
-        void BeginInvoke(global::System.Action arg0, global::System.Windows.Threading.DispatcherPriority send);
-    }
-}
