@@ -303,6 +303,7 @@ namespace TallaNor
                 "weightOneOverXSquared" => CurveWeight.OneOverXSquared,
                 "weightOneOverY" => CurveWeight.OneOverY,
                 "weightOneOverYSqared" => CurveWeight.OneOverYSquared,
+                "weightOneOverYSquared" => CurveWeight.OneOverYSquared,
                 "weightLog" => CurveWeight.Log,
                 "weightOneOverSDSquared" => CurveWeight.OneOverSDSquared,
                 _ => CurveWeight.Equal // Default to Equal if not set

@@ -100,6 +100,18 @@ public sealed class QuantMethodImportTests : IDisposable
     }
 
     [Fact]
+    public void OneOverYSquaredWeightingIsImported()
+    {
+        string file = Path.Combine(_folder, "Screen.quantmethod.xml");
+        File.WriteAllText(file, QuantMethodXml.Replace("weightOneOverX<", "weightOneOverYSquared<"));
+        IMethodImporter importer = Importer();
+
+        importer.ReadMethodFile(importer.FindMethods(_folder).Single());
+
+        Assert.Equal(CurveWeight.OneOverYSquared, importer.GetCompounds().Single(c => c.Name == "Atrazine").CurveWeight);
+    }
+
+    [Fact]
     public void MethodFolderWithoutQuantFileIsNotAMethod()
     {
         string methodFolder = Directory.CreateDirectory(Path.Combine(_folder, "Empty.M", "DaMethod")).FullName;
