@@ -564,15 +564,15 @@ namespace GalriRel
                     {
                         continue;
                     }
-                    n += ys.Length;
+                    n = Math.Max(n, ys.Length);
                     bag.Add(s.ProductMz, t);
                 }
                 if (bag.N == 0)
                 {
                     return false;
                 }
-                // Averaging divides the summed intensities by the total number of points across
-                // all series, not by the number of series.
+                // Averaging divides the summed intensities by the number of cycles in the window,
+                // which is the largest point count of any single series.
                 if (average && n > 1)
                 {
                     bag.Scale(1f / n);

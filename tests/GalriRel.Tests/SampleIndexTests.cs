@@ -165,4 +165,20 @@ public sealed class SampleIndexTests : IDisposable
         Assert.Equal(3, index.MrmTransitions().Length);
         Assert.Equal([Polarity.Negative], index.Polarities(ScanType.Sim));
     }
+
+    [Fact]
+    public void Averaged_mrm_spectrum_divides_each_transition_by_its_cycles()
+    {
+        byte[] overlay = Index(2, [new Cat(0, 0, 0, 3, Rt)],
+            [
+                new Series(Polarity.Positive, 300, 150, 20, 130, new Peak(0, 0, 0, [10, 20, 30, 40])),
+                new Series(Polarity.Positive, 300, 160, 20, 130, new Peak(0, 0, 0, [2, 4, 6, 8])),
+            ]);
+        SampleIndex index = SampleIndex.Open(Sample(Tree(5, ScanArm), overlay));
+
+        var request = new SpectrumRequest { ScanType = ScanType.Mrm, Time = Window.FromMinMax(0.95, 1.35), Average = true };
+        Assert.True(index.TryExtract(request, out double[] mz, out float[] y));
+        Assert.Equal([150d, 160d], mz);
+        Assert.Equal([25f, 5f], y);
+    }
 }
