@@ -26,6 +26,7 @@ public sealed class ChartTheme
     private IThemeProvider _provider = Fallback;
     private SKColor[] _seriesColors = [];
     private readonly Action _onThemeChanged;
+    private readonly Action _relay;
 
     public ChartTheme()
     {
@@ -36,7 +37,7 @@ public sealed class ChartTheme
         };
         // A change to the static chrome overrides triggers the same rebuild and Changed
         // notification as a provider palette change.
-        ChartChromeOverrides.Changed += _onThemeChanged;
+        _relay = SubscribeChromeOverrides(this);
         // The palette is built once here, so every colour and the series cycle are valid before
         // any provider is assigned.
         Rebuild();
@@ -45,6 +46,21 @@ public sealed class ChartTheme
     /// <summary>Fires when the provider's palette changes.</summary>
     public event Action? Changed;
 
+    private static Action SubscribeChromeOverrides(ChartTheme theme)
+    {
+        var weak = new WeakReference<ChartTheme>(theme);
+        Action? relay = null;
+        relay = () =>
+        {
+            if (weak.TryGetTarget(out var target))
+                target._onThemeChanged();
+            else
+                ChartChromeOverrides.Changed -= relay;
+        };
+        ChartChromeOverrides.Changed += relay;
+        return relay;
+    }
+
     public IThemeProvider Provider
     {
         get => _provider;
@@ -52,10 +68,10 @@ public sealed class ChartTheme
         {
             if (ReferenceEquals(_provider, value))
                 return;
-            _provider.ThemeChanged -= _onThemeChanged;
+            _provider.ThemeChanged -= _relay;
             // A null value maps to the fallback palette, so Key() always has a provider to query.
             _provider = value ?? Fallback;
-            _provider.ThemeChanged += _onThemeChanged;
+            _provider.ThemeChanged += _relay;
             Rebuild();
             Changed?.Invoke();
         }
