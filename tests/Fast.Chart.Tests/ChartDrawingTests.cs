@@ -1,5 +1,6 @@
 using Fast.Chart;
 using Fast.Chart.Charts;
+using Fast.Chart.Core;
 using SkiaSharp;
 
 namespace Fast.Chart.Tests;
@@ -82,6 +83,23 @@ public class ChartDrawingTests
             ChartChromeOverrides.QuantTrace = null;
             ChartChromeOverrides.NotifyChanged();
         }
+    }
+
+    [Fact]
+    public void ChromatogramChart_DraggingAQualifierPeakEndKeepsTheBaselineUnderItsOwnTrace()
+    {
+        double[] x = [4.0, 5.0, 6.0];
+        var chart = new AnalyteChromatogramChart()
+            .AddSignal(x, [10, 10, 10], "quant")
+            .AddSignal(x, [1000, 1000, 1000], "qualifier", SignalRole.Qualifier)
+            .AddPeak(4.5, 5.5, 500, 500, seriesIndex: 1);
+        using var bitmap = Draw(chart);
+
+        chart.OnPointerDown(new SKPoint(chart.XToPx(4.5), chart.YToPx(500)), ChartPointerButton.Left, false);
+        chart.OnPointerMove(new SKPoint(chart.XToPx(4.6), chart.YToPx(800)));
+        chart.OnPointerUp(new SKPoint(chart.XToPx(4.6), chart.YToPx(800)), ChartPointerButton.Left);
+
+        Assert.InRange(chart.Peaks[0].BegBaseline, 790, 810);
     }
 
     [Theory]

@@ -2112,6 +2112,12 @@ namespace Fast.Chart.Charts
             }
 
             double x = PxToX(p.X);
+            if ((_edit is EditMode.MoveBegin or EditMode.MoveEnd) && ValidPeak(_editPeak)
+                && PeakSeries(Peaks[_editPeak]) is { } ps)
+            {
+                s = ps;
+            }
+
             double by = ClampBaselineY(s, x, PxToY(p.Y));
             switch (_edit)
             {
