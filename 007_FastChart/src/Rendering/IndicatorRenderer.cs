@@ -83,18 +83,21 @@ internal static class IndicatorRenderer
             : [2, 0, 6, 4, 1, 5, 3.5f, 3, 8];
         var best = candidates[prefer is IndicatorEdge.TopLeft ? 0 : 1];
         var bestScore = float.MaxValue;
+        var bestOverlap = float.MaxValue;
         for (var idx = 0; idx < candidates.Length; idx++)
         {
             var c = candidates[idx];
             var o = new SKPoint(Math.Clamp(c.X, minX, maxX), Math.Clamp(c.Y, minY, maxY));
             var block = new SKRect(o.X, o.Y, o.X + blockW, o.Y + blockH);
-            var score = OverlapScore(block, obstacles) + preferPriority[idx];
+            var overlap = OverlapScore(block, obstacles);
+            var score = overlap + preferPriority[idx];
             // Penalizes blocks within 10 px of a plot edge, weighted lightly so overlap area
             // dominates.
             score += EdgePressure(block, plot) * 0.15f;
             if (score < bestScore)
             {
                 bestScore = score;
+                bestOverlap = overlap;
                 best = o;
             }
         }
@@ -102,7 +105,7 @@ internal static class IndicatorRenderer
         // If every candidate still overlaps something, a 7×7 grid over the origin range is
         // searched. Grid points carry a flat +1 so they only replace a candidate when they reduce
         // overlap; the search stops early once overlap is effectively zero.
-        if (bestScore > 1f)
+        if (bestOverlap > 1f)
         {
             const int steps = 6;
             for (var yi = 0; yi <= steps; yi++)
@@ -112,12 +115,12 @@ internal static class IndicatorRenderer
                     var x = minX + (maxX - minX) * (xi / (float)steps);
                     var y = minY + (maxY - minY) * (yi / (float)steps);
                     var block = new SKRect(x, y, x + blockW, y + blockH);
-                    var score = OverlapScore(block, obstacles) + 1f;
-                    if (score < bestScore)
+                    var overlap = OverlapScore(block, obstacles);
+                    if (overlap + 1f < bestOverlap)
                     {
-                        bestScore = score;
+                        bestOverlap = overlap;
                         best = new SKPoint(x, y);
-                        if (score <= 0.01f)
+                        if (overlap <= 0.01f)
                         {
                             return best;
                         }
