@@ -564,9 +564,9 @@ public static partial class SampleConfigGenerator
             // existing rows are left as they are and new rows get only three cells. An empty
             // header row counts as column 3, so it is also treated as old.
             var hasExtended = (sheet.LastColumnUsed()?.ColumnNumber() ?? 3) >= 7;
-            // The header row is rewritten on every merge. A true result only means some extra
+            // In the extended layout the header row is rewritten on every merge. A true result only means some extra
             // language group had no header yet, and then the column widths are reset as well.
-            var changed = EnsureExtraLanguageHeaders(sheet);
+            var changed = hasExtended && EnsureExtraLanguageHeaders(sheet);
             if (changed)
             {
                 sheet.Columns(1, LanguageColumnCount).Width = 28;
