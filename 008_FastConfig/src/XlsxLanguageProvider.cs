@@ -137,7 +137,7 @@ public sealed class XlsxLanguageProvider : ILanguageProvider
                 // A key's fields merge across that language's columns, so the order of the columns
                 // doesn't matter.
                 if (!langMap.TryGetValue(key, out var existing))
-                    existing = new LocalizedText(key, key, key);
+                    existing = new LocalizedText(key, key, key) with { ShortTitle = "", Tooltip = "" };
                 langMap[key] = col.field switch
                 {
                     LocalizedField.ShortTitle => existing with { ShortTitle = val },
