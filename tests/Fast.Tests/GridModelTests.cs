@@ -82,6 +82,18 @@ public class GridModelTests
     }
 
     [Fact]
+    public void Deleting_a_row_keeps_cells_set_beyond_a_dense_reset()
+    {
+        var grid = new Grid();
+        grid.Model.ResetColumnStructure(2, 1);
+        grid.Dimensions(4, 1).Cell(0, 0, c => c.Value("A")).Cell(3, 0, c => c.Value("D"));
+
+        grid.Model.DeleteRow(1);
+
+        Assert.Equal(["A", null, "D"], View(grid, 0));
+    }
+
+    [Fact]
     public void Header_clicks_cycle_the_sort_and_do_nothing_when_sorting_is_off()
     {
         var grid = Bound(Samples(("B", 1, 2), ("A", 2, 1)));

@@ -381,7 +381,7 @@ public sealed class CellStore : IEnumerable<KeyValuePair<(int Row, int Col), Cel
 			return;
 		}
 		var cols = _denseCols;
-		var sparse = new Dictionary<(int Row, int Col), CellDef>(Count);
+		var sparse = _sparse ?? new Dictionary<(int Row, int Col), CellDef>(Count);
 		for (var i = 0; i < dense.Length; i++)
 		{
 			var def = dense[i];
