@@ -243,7 +243,10 @@ public sealed class GridModel
 			changed = false;
 			foreach (MergedRange merge in this.Merges)
 			{
-				GridRange mr = merge.ToRange();
+				if (!this.TryGetMergeViewRange(merge, out GridRange mr))
+				{
+					continue;
+				}
 				if (!r.Intersects(mr))
 				{
 					continue;
