@@ -385,12 +385,23 @@ internal static class FlowBitmapScheduler
       return;
     }
 
-    // A small cell with a bitmap for the current provider and raster scale is never re-rendered,
-    // whatever its other options.
+    // A small cell with a bitmap for the current provider, raster scale, zoom and display options
+    // is never re-rendered, whatever its size.
     if (height < 40 && Cache.TryGetValue(item, out var existing) &&
         existing.Key.SmallCell &&
         existing.Key.ProviderStamp == _providerStamp &&
-        Math.Abs(existing.Key.RasterScale - Math.Round(rasterScale, 3)) < 1e-6)
+        Math.Abs(existing.Key.RasterScale - Math.Round(rasterScale, 3)) < 1e-6 &&
+        Math.Abs(existing.Key.UiZoom - Math.Round(o.UiZoom > 0 ? o.UiZoom : 1, 3)) < 0.000001 &&
+        existing.Key.Axes == o.ShowAxes &&
+        existing.Key.AxisTitles == o.ShowAxisTitles &&
+        existing.Key.Fills == o.ShowPeakFills &&
+        existing.Key.Integration == o.ShowIntegration &&
+        existing.Key.Labels == o.ShowPeakLabels &&
+        existing.Key.AvoidLabelOverlap == o.AvoidPeakLabelOverlap &&
+        existing.Key.ExpectedRt == o.ShowExpectedRtLine &&
+        existing.Key.RtWindow == o.ShowRtRecognitionWindow &&
+        existing.Key.FlowLayout == o.FlowLayout &&
+        existing.Key.TitleOneLine == o.TitleOnOneLine)
     {
       return;
     }
