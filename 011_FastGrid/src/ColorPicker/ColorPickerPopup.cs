@@ -109,6 +109,7 @@ public sealed class ColorPickerPopup
         // calls never stack handlers.
         _panel.Accepted += OnAccepted;
         _panel.Cancelled += OnCancelled;
+        _popup.Closed += OnClosed;
 
         _popup.IsOpen = true;
         Dispatcher.PushFrame(frame);
@@ -120,6 +121,7 @@ public sealed class ColorPickerPopup
         {
             _panel.Accepted -= OnAccepted;
             _panel.Cancelled -= OnCancelled;
+            _popup.Closed -= OnClosed;
             Finish(true);
         }
 
@@ -127,7 +129,16 @@ public sealed class ColorPickerPopup
         {
             _panel.Accepted -= OnAccepted;
             _panel.Cancelled -= OnCancelled;
+            _popup.Closed -= OnClosed;
             Finish(false);
+        }
+
+        void OnClosed(object? s, System.EventArgs e)
+        {
+            _panel.Accepted -= OnAccepted;
+            _panel.Cancelled -= OnCancelled;
+            _popup.Closed -= OnClosed;
+            frame.Continue = false;
         }
     }
 }
