@@ -34,9 +34,9 @@ namespace Fast.Grid.Editors
             {
                 case null: return string.Empty;
                 case FileName fileName: return fileName.Path;
-                // "g" uses the current culture's short date and time, so seconds are not shown and
-                // are lost on save.
-                case DateTime dateTime: return dateTime.ToString("g");
+                // "G" uses the current culture's short date and long time, so seconds are shown and
+                // kept on save.
+                case DateTime dateTime: return dateTime.ToString("G");
                 default: return value.ToString() ?? string.Empty;
             }
         }
