@@ -52,8 +52,8 @@ public static class GridFluent
                 .Width(EstimateWidth(typeof(TProp)));
             // A property without a setter is shown read-only.
             var prop = typeof(TItem).GetProperty(propName);
-            // Looks up the property by name on TItem. A selector that reaches a nested member may
-            // find no property here and stays editable.
+            // Looks up the property by name on TItem. A selected member that is not a property
+            // finds no property here and stays editable.
             if (prop is not null && !prop.CanWrite)
             {
                 c.ReadOnly();
@@ -141,7 +141,7 @@ public static class GridFluent
         // Unwraps boxing so selectors returning object still resolve to the member. Any other
         // expression shape throws.
         if (body is UnaryExpression { NodeType: ExpressionType.Convert } u) body = u.Operand;
-        if (body is MemberExpression me) return me.Member.Name;
+        if (body is MemberExpression { Expression: ParameterExpression or UnaryExpression { Operand: ParameterExpression } } me) return me.Member.Name;
         throw new ArgumentException("Cannot get member name from expression");
     }
 
