@@ -138,7 +138,7 @@ public sealed class TextRenderCache
             : Get(spec.Text, spec.Typeface, spec.FontSize, spec.Brush,
                 inner.Width, spec.Wrap);
 
-        if (spec.Underline) ft.SetTextDecorations(System.Windows.TextDecorations.Underline);
+        ft.SetTextDecorations(spec.Underline ? System.Windows.TextDecorations.Underline : new System.Windows.TextDecorationCollection());
 
         // Clips to the whole cell, not the padded rect, so text may spill into the padding. The
         // Pop at the end of the method matches this push.
