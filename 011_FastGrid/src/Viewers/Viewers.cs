@@ -25,7 +25,7 @@ public sealed class ActionViewer : ICellViewer
         double fontSize = Math.Max(11, ctx.FontSize - 0.5);
         var text = new FormattedText(label, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, brush, ctx.RasterScale)
         {
-            TextAlignment = TextAlignment.Center,
+            TextAlignment = TextAlignment.Left,
             MaxTextWidth = Math.Max(4, bounds.Width - ctx.PaddingX * 2),
             MaxTextHeight = Math.Max(4, bounds.Height - ctx.PaddingY * 2),
             Trimming = TextTrimming.None,
