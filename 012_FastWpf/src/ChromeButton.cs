@@ -65,7 +65,7 @@ internal static class ChromeButton
                   <Storyboard>
                     <DoubleAnimation Storyboard.TargetName="Hover" Storyboard.TargetProperty="Opacity"
                                      To="1" Duration="0:0:0.04"/>
-                    <DoubleAnimation Storyboard.TargetName="Pressed" Storyboard.TargetProperty="Opacity"
+                    <DoubleAnimation Storyboard.TargetName="PressedLayer" Storyboard.TargetProperty="Opacity"
                                      To="1" Duration="0:0:0.04"/>
                   </Storyboard>
                 </VisualState>
@@ -80,7 +80,7 @@ internal static class ChromeButton
             <Grid>
               <Border x:Name="Hover" CornerRadius="4" IsHitTestVisible="False" Opacity="0"
                       Background="{Binding Path=(local:ChromeButton.HoverOverlay), RelativeSource={RelativeSource TemplatedParent}}"/>
-              <Border x:Name="Pressed" CornerRadius="4" IsHitTestVisible="False" Opacity="0"
+              <Border x:Name="PressedLayer" CornerRadius="4" IsHitTestVisible="False" Opacity="0"
                       Background="{Binding Path=(local:ChromeButton.PressedOverlay), RelativeSource={RelativeSource TemplatedParent}}"/>
               <ContentPresenter HorizontalAlignment="Center" VerticalAlignment="Center"
                                 Margin="{TemplateBinding Padding}"/>
