@@ -292,10 +292,7 @@ internal static class ChromeMenuItem
         var rowGrid = new FrameworkElementFactory(typeof(Grid));
         // The shared size group lines up icon columns across sibling rows, provided an ancestor
         // enables shared size scope.
-        rowGrid.AppendChild(Col(GridLength.Auto, "MenuItemIconColumnGroup"));
-        rowGrid.AppendChild(Col(new GridLength(1, GridUnitType.Star)));
-        rowGrid.AppendChild(Col(GridLength.Auto)); // gesture
-        rowGrid.AppendChild(Col(GridLength.Auto)); // submenu arrow
+        rowGrid.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler(AddRowColumns));
 
         var icon = new FrameworkElementFactory(typeof(ContentPresenter));
         icon.Name = "Icon";
@@ -389,6 +386,15 @@ internal static class ChromeMenuItem
 
         _submenuTemplate = cp;
         return cp;
+    }
+
+    private static void AddRowColumns(object sender, RoutedEventArgs e)
+    {
+        if (sender is not Grid grid || grid.ColumnDefinitions.Count > 0) return;
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto, SharedSizeGroup = "MenuItemIconColumnGroup" });
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto }); // gesture
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto }); // submenu arrow
     }
 
     private static FrameworkElementFactory Col(GridLength width, string? sharedSizeGroup = null)
