@@ -234,10 +234,10 @@ public sealed class ContinuousRoundedBorder : Decorator
 
     protected override Geometry? GetLayoutClip(Size layoutSlotSize)
     {
-        var width = layoutSlotSize.Width;
-        var height = layoutSlotSize.Height;
+        var width = RenderSize.Width;
+        var height = RenderSize.Height;
 
-        // No clip for an empty slot: a zero or negative size would make a degenerate rounded rect.
+        // No clip for an empty size: a zero or negative size would make a degenerate rounded rect.
         if (width <= 0d || height <= 0d)
         {
             return null;
