@@ -237,7 +237,7 @@ public sealed class MenuBar : UserControl, IFastAttachable<MenuBar>
         // In embedded mode the font carries the zoom and has a floor of 11. Example: 12 × 1.25
         // gives 15, and 8 × 1.0 is raised to 11.
         var font = IsTitleBarEmbedded
-            ? Math.Max(11, _palette.FontSize * (AllowUiZoom ? UiZoom.Snap((Zoom ?? UiZoom.Current).Value) : 1))
+            ? Math.Max(11, _palette.FontSize * (AllowUiZoom ? UiZoom.Snap((_hooks.Zoom ?? Zoom ?? UiZoom.Current).Value) : 1))
             : _palette.FontSize;
         var padX = IsTitleBarEmbedded ? 8d : 10d;
 
@@ -304,7 +304,7 @@ public sealed class MenuBar : UserControl, IFastAttachable<MenuBar>
         // only paints the hover background.
         chrome.MouseEnter += (_, _) =>
         {
-            if (_menuMode && _openHeader != chrome)
+            if (_menuMode && _openHeader != chrome && item.Items.Count > 0)
                 OpenFlyout(item, chrome);
             else if (!_menuMode)
                 chrome.Background = hover;
