@@ -267,13 +267,7 @@ public static class MenuChrome
 
         // Icon column joins the menu rows' shared size group, so the rule starts after the icon
         // column instead of spanning the full width.
-        var colIcon = new FrameworkElementFactory(typeof(ColumnDefinition));
-        colIcon.SetValue(ColumnDefinition.WidthProperty, GridLength.Auto);
-        colIcon.SetValue(DefinitionBase.SharedSizeGroupProperty, "MenuItemIconColumnGroup");
-        var colRest = new FrameworkElementFactory(typeof(ColumnDefinition));
-        colRest.SetValue(ColumnDefinition.WidthProperty, new GridLength(1, GridUnitType.Star));
-        grid.AppendChild(colIcon);
-        grid.AppendChild(colRest);
+        grid.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler(AddSeparatorColumns));
 
         var rule = new FrameworkElementFactory(typeof(Rectangle));
         rule.SetValue(Grid.ColumnProperty, 1);
@@ -293,6 +287,14 @@ public static class MenuChrome
         template.VisualTree = grid;
         _thinSeparatorTemplate = template;
         return template;
+    }
+
+    private static void AddSeparatorColumns(object sender, RoutedEventArgs e)
+    {
+        if (sender is not Grid g || g.ColumnDefinitions.Count > 0)
+            return;
+        g.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto, SharedSizeGroup = "MenuItemIconColumnGroup" });
+        g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
     }
 
     /// <summary>Creates a menu row with a translatable caption, optional tooltip, glyph icon and shortcut text.</summary>
