@@ -138,6 +138,8 @@ namespace Fast.Wpf
             ArgumentNullException.ThrowIfNull(target);
             // Removing the handler first makes repeated BindContext calls on one element register
             // it only once.
+            if (target.GetValue(AttachedMenuProperty) is PopupMenu previous)
+                target.MouseRightButtonUp -= previous.OnTargetRightClick;
             target.MouseRightButtonUp -= OnTargetRightClick;
             target.MouseRightButtonUp += OnTargetRightClick;
             target.SetValue(AttachedMenuProperty, this);
@@ -921,6 +923,7 @@ namespace Fast.Wpf
                         }
                     }
 
+                    if (!item.ClosesMenu) RefreshOpenVisual();
                     break;
                 default:
                     item.Click?.Invoke();
