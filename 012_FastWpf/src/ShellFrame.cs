@@ -470,9 +470,18 @@ namespace Fast.Wpf
                 ApplyChrome();
             };
             // Title and Icon are observed through property descriptors because Window raises no
-            // change events for them. The handlers stay attached for the window's lifetime.
-            DependencyPropertyDescriptor.FromProperty(Window.TitleProperty, typeof(Window))?.AddValueChanged(window, (_, _) => SyncTitle());
-            DependencyPropertyDescriptor.FromProperty(Window.IconProperty, typeof(Window))?.AddValueChanged(window, (_, _) => SyncIcon());
+            // change events for them. The handlers are removed when the window closes.
+            EventHandler onTitleChanged = (_, _) => SyncTitle();
+            EventHandler onIconChanged = (_, _) => SyncIcon();
+            var titleDescriptor = DependencyPropertyDescriptor.FromProperty(Window.TitleProperty, typeof(Window));
+            var iconDescriptor = DependencyPropertyDescriptor.FromProperty(Window.IconProperty, typeof(Window));
+            titleDescriptor?.AddValueChanged(window, onTitleChanged);
+            iconDescriptor?.AddValueChanged(window, onIconChanged);
+            window.Closed += (_, _) =>
+            {
+                titleDescriptor?.RemoveValueChanged(window, onTitleChanged);
+                iconDescriptor?.RemoveValueChanged(window, onIconChanged);
+            };
 
             _hooks.ResolveFromStatics(Themes, null, Layouts, Zoom ?? UiZoom.Current);
             ApplyChrome();
