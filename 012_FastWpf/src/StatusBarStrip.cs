@@ -47,11 +47,24 @@ namespace Fast.Wpf
                 // Static providers may be bound after construction, so they are resolved again
                 // once the control is loaded.
                 _hooks.ResolveFromStatics(Themes, Languages, Layouts, Zoom);
+                if (_titleBoundWindow is not null && _titleDescriptor is not null && _titleChangedHandler is not null)
+                {
+                    _titleDescriptor.RemoveValueChanged(_titleBoundWindow, _titleChangedHandler);
+                    _titleDescriptor.AddValueChanged(_titleBoundWindow, _titleChangedHandler);
+                    _titleChangedHandler(null, EventArgs.Empty);
+                }
                 ApplyChrome();
             };
             // Detaching on Unloaded stops provider change callbacks from reaching a strip that is
             // no longer shown.
-            Unloaded += (_, _) => _hooks.Detach();
+            Unloaded += (_, _) =>
+            {
+                _hooks.Detach();
+                if (_titleBoundWindow is not null && _titleDescriptor is not null && _titleChangedHandler is not null)
+                {
+                    _titleDescriptor.RemoveValueChanged(_titleBoundWindow, _titleChangedHandler);
+                }
+            };
             // Applies the theme once at construction so the strip is styled even before it is
             // loaded.
             ApplyChrome();
@@ -129,7 +142,7 @@ namespace Fast.Wpf
 
             TextBlock textBlock = new()
             {
-                Name = name,
+                Name = IsValidElementName(name) ? name : "",
                 Text = initialText,
                 VerticalAlignment = VerticalAlignment.Center,
                 TextTrimming = TextTrimming.CharacterEllipsis,
@@ -456,6 +469,22 @@ namespace Fast.Wpf
             double zoomValue = AllowUiZoom ? UiZoom.Snap(zoom!.Value) : 1.0;
             _zoomTransform.ScaleX = zoomValue;
             _zoomTransform.ScaleY = zoomValue;
+        }
+
+        private static bool IsValidElementName(string name)
+        {
+            if (!(char.IsLetter(name[0]) || name[0] == '_'))
+            {
+                return false;
+            }
+            foreach (char c in name)
+            {
+                if (!(char.IsLetterOrDigit(c) || c == '_'))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         private const string titleTag = "__WindowTitle";
