@@ -207,8 +207,8 @@ namespace GrapeCity.Wpf.SpreadSheet
                     var viewIndex = columnLayoutModel.GetViewIndex(activeSheetLayoutManager.GetPaneColumn(paneIndex));
                     var offsetPixel = activeSheetLayoutManager.GetScaledPaneOffsetX(paneIndex);
                     double offset = offsetPixel;
-                    // viewIndex + 1 may equal Count. That index is passed on unchecked.
-                    if (offsetPixel > columnLayoutModel.GetSize(viewIndex) / 2d && viewIndex < columnLayoutModel.Count)
+                    // viewIndex + 1 must stay below Count to have a model index.
+                    if (offsetPixel > columnLayoutModel.GetSize(viewIndex) / 2d && viewIndex + 1 < columnLayoutModel.Count)
                     {
                         activeSheetLayoutManager.SetPaneColumn(paneIndex, columnLayoutModel.GetModelIndex(viewIndex + 1));
                         for (int i = 0; i < activeSheetLayoutManager.GetVerticalPaneCount(); i++)
@@ -248,7 +248,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                     var viewIndex = rowLayoutModel.GetViewIndex(activeSheetLayoutManager.GetPaneRow(paneIndex));
                     var offsetPixel = activeSheetLayoutManager.GetScaledPaneOffsetY(paneIndex);
                     double offset = offsetPixel;
-                    if (offsetPixel > rowLayoutModel.GetSize(viewIndex) / 2d && viewIndex < rowLayoutModel.Count)
+                    if (offsetPixel > rowLayoutModel.GetSize(viewIndex) / 2d && viewIndex + 1 < rowLayoutModel.Count)
                     {
                         activeSheetLayoutManager.SetPaneRow(paneIndex, rowLayoutModel.GetModelIndex(viewIndex + 1));
                         for (int j = 0; j < activeSheetLayoutManager.GetHorizontalPaneCount(); j++)
