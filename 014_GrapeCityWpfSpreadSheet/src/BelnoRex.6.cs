@@ -739,7 +739,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                     {
                         if (totalWidth + paneWidth + (isFrozen ? 0 : 3) + (paneColumn < horizontalPaneCount - 1 ? 3 : 0) > widthOfHorizontalGrip)
                         {
-                            paneWidth = widthOfHorizontalGrip - totalWidth - ((!isFrozen && paneColumn < horizontalPaneCount - 1) ? 3 : 0);
+                            paneWidth = System.Math.Max(0d, widthOfHorizontalGrip - totalWidth - ((!isFrozen && paneColumn < horizontalPaneCount - 1) ? 3 : 0));
                             totalWidth = widthOfHorizontalGrip;
                         }
                         else
