@@ -426,6 +426,8 @@ namespace GrapeCity.Wpf.SpreadSheet
                             var cell = paneViewer[row, col];
                             cell.X = x;
                             cell.Y = y;
+                            cell.Width = Math.Max(0, paneWidth);
+                            cell.Height = Math.Max(0, paneHeight);
                             x += paneWidth;
                         }
 
