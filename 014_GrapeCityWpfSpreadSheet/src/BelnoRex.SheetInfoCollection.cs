@@ -215,7 +215,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 
         public int IndexOf(SheetInfo item)
         {
-            if (_workbook != null)
+            if (_workbook != null && item.Worksheet != null)
             {
                 return item.Worksheet.Index;
             }
