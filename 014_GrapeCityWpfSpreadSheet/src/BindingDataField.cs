@@ -84,7 +84,9 @@ namespace GrapeCity.Wpf.SpreadSheet
                 return null;
             }
             
-            return ValueAccessor.GetValue(dataItem);
+            // A binding with neither Path nor XPath binds the whole item, as an empty Property does
+            // in PropertyDataField.
+            return Binding.Path == null && string.IsNullOrEmpty(Binding.XPath) ? dataItem : ValueAccessor.GetValue(dataItem);
         }
 
         internal override bool CanSetValue(object dataItem)
