@@ -1353,8 +1353,9 @@ namespace GrapeCity.Wpf.SpreadSheet
                 }
             }
 
-            // Copy works only with exactly one selection range. Several ranges give a message.
-            if (sheet.View.SelectionCount == 1)
+            // Copy works with one selection range, or the active cell when nothing is selected.
+            // Several ranges give a message.
+            if (sheet.View.SelectionCount <= 1)
             {
                 var command = new ClipboardCopyCommand(sheet, range.Row, range.Column, range.Row2, range.Column2, ManipulationOptions.All, isCut);
                 sheet.WorkbookSet.CommandManager.Execute(command, sheet.Workbook);
