@@ -418,7 +418,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
             // 文字列から入力されているのは、UI層で対応し、ここではセットされないようにしていたため、第一文字のチェックをしていなかった。
             // 今回、文字列からの入力があり、=が抜けたため、いったんチェックを入れることとする。
             // 文字列から入力した際に、='='を入力されているかチェックは行うこと。
-            data.Formula = formula[0] == '=' ? formula : "=" + formula;
+            data.Formula = formula.Length > 0 && formula[0] == '=' ? formula : "=" + formula;
             return data;
         }
 
