@@ -138,9 +138,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
                 {
                     // 从单元格直接返回的单元颜色背景，不会触发事件，需要用Transparent颜色创建一个单独的背景元素来支持事件。
                     CellBackground hitCell = new CellBackground(paintingContext.Viewport, row, column, Brushes.Transparent, paintingContext.HoverCellBackground);
-                    // The hover placeholder ignores hit testing so it does not take mouse input
-                    // from the content above it.
-                    hitCell.IsHitTestVisible = false;
+                    // The hover placeholder takes part in hit testing so it receives the mouse
+                    // events that drive hover.
+                    hitCell.IsHitTestVisible = true;
                     return hitCell;
                 }
                 else
