@@ -87,7 +87,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                 _sheet.Worksheet.RemoveColumns(item.Index, 1, true);
             }
             // Later items shift down by one and are rebound to their new sheet column.
-            for (int i = item.Index + 1; i <= this.Count; i++)
+            for (int i = item.Index + 1; i < this.Count; i++)
             {
                 this[i].Index--;
                 this[i]._range = _sheet.Worksheet.Columns[i];
@@ -125,7 +125,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                 }
                 // Stored items are refreshed with the current index and range on every access.
                 // Positions beyond the stored list get a fresh wrapper that is not kept.
-                if (index < _list.Count)
+                if (IsAttached && index < _list.Count)
                 {
                     var item = _list[index];
                     item._worksheet = _sheet.Worksheet;
