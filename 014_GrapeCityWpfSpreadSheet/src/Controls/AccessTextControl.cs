@@ -66,7 +66,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
         private String[] GetAccessTextParts(String text)
         {
             var index = text.IndexOf('_');
-            if (index >= 0)
+            if (index >= 0 && index < text.Length - 1)
             {
                 return new string[]
                 {
