@@ -1463,7 +1463,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                             }
                             else if (_filterItems[i].IsChecked == false && filterBlank)
                             {
-                                s.RemoveAt(s.Count - 1);
+                                s.Remove(string.Empty);
                             }
                         }
                         else if (noSearch)
