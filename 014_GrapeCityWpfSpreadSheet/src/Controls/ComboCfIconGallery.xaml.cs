@@ -183,9 +183,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
         }
 
         /// <summary>
-        /// This is false when nothing is selected. Any other selection must be a CfIcon.
+        /// This is false when nothing is selected or the selection is not a CfIcon.
         /// </summary>
-        public bool IsNoCellIcon => SelectedItem != null ? ((CfIcon)SelectedItem).IsNoIcon(): false;
+        public bool IsNoCellIcon => SelectedItem is CfIcon ? ((CfIcon)SelectedItem).IsNoIcon(): false;
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
