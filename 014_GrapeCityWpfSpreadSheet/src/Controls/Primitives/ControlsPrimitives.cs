@@ -520,6 +520,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls.Primitives
                 // The clear button goes directly after the up/down button when that is shown. For
                 // example, with an up/down position of 2 and ShowUpDown true, the clear button is
                 // inserted at 3.
+                if (group.Items.Contains(_ClearButton))
+                    group.Items.Remove(_ClearButton);
                 int insertPosition = GetUpDownButtonInsertPosition();
                 if (ShowUpDown)
                     insertPosition++;
