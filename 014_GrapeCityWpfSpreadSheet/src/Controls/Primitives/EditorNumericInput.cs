@@ -166,6 +166,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls.Primitives
         {
             this.TextInputComplete(this.SendInputCompleteNotification);
             this.ResetInputStack();
+            this.ResetUndoStack();
         }
 
         protected virtual bool NegateValue()
