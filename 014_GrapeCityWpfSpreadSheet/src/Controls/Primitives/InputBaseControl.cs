@@ -706,9 +706,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls.Primitives
                 {
                     _LockUpdate = new LockUpdateCheckBox();
                     inputGroup.Items.Insert(0, _LockUpdate);
-                    // A newly created checkbox pushes its own initial state into
-                    // LockUpdateChecked, so the checkbox's initial state overrides any value set
-                    // on the property earlier.
+                    // A newly created checkbox takes its initial state from LockUpdateChecked,
+                    // so any value set on the property earlier is shown in the checkbox.
+                    _LockUpdate.IsChecked = LockUpdateChecked;
                     bool? lockUpdateChecked = _LockUpdate.IsChecked;
                     if (lockUpdateChecked != LockUpdateChecked)
                     {
