@@ -201,9 +201,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
             var y = pointInControl.Y - Y;
 
             // This is measured from straight up, clockwise; atan alone covers only half a turn, so
-            // points below the centre (y > 0) add 180. With y = 0, x / y is infinite and atan
-            // gives ±90.
+            // points below the centre (y > 0) add 180. With y = 0 and x off centre, the angle is
+            // taken directly from the side x lies on.
             var value = -(360 * Math.Atan(x / y)) / (2 * Math.PI);
+            if (y == 0 && x != 0)
+            {
+                value = x > 0 ? 90 : 270;
+            }
 
             if (y > 0)
             {
