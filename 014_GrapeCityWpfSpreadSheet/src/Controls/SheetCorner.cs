@@ -30,7 +30,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
             }
         }
 
-        protected override int VisualChildrenCount => 1;
+        protected override int VisualChildrenCount => _triangle == null ? 0 : 1;
 
         protected override Visual GetVisualChild(int index)
         {
