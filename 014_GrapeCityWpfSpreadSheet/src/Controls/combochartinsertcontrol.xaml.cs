@@ -242,6 +242,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                     // neighbouring family; it differs from the search order used by
                     // GetSelectedItem.
                     List<ListBox> listBoxList = new List<ListBox>() { lsbColumn, lsbBar, lsbLine, lsbArea, lsbPie, lsbXYScatter, lsbRadar };
+                    if (listBox == null)
+                    {
+                        break;
+                    }
                     int index = listBoxList.IndexOf(listBox);
                     switch (e.Key)
                     {
@@ -281,6 +285,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                 case Key.Right: // left, right, should change the selected item.
                     // IndexOf gives -1 when selectedItem is not in this list, and then neither
                     // Left nor Right moves.
+                    if (listBox == null)
+                    {
+                        break;
+                    }
                     int listBoxIndex = listBox.Items.IndexOf(selectedItem);
                     switch (e.Key)
                     {
