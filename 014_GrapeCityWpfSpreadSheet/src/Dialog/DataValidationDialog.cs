@@ -1218,7 +1218,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialog
             chkIgnoreBlank.IsChecked = true;
             tbValue1.FormulaTextBox.Text = "";
             tbValue2.FormulaTextBox.Text = "";
+            chkInCellDropdown.IsChecked = true;
             chkInCellDropdown.Visibility = Visibility.Hidden;
+            cbImeMode.SelectedIndex = 0;
 
             ckbShowMessage.IsChecked = true;
             tbPromptTitle.Clear();
