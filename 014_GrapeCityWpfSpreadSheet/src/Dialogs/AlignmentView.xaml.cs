@@ -483,7 +483,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             if (textRotationControl.Value == 0)
             {
                 UpdateLabelIndent();
-                this.CellStyleInfo.TextAngle = 0;
+                this.CellStyleInfo.TextAngle = (textRotationControl.IsVIndent ? 255 : 0);
                 isUpdateProperty = false;
                 return;
             }
