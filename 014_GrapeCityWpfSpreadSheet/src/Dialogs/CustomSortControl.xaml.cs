@@ -1192,7 +1192,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         private void MoveDownButton_Click(object sender, RoutedEventArgs e)
         {
             int index = listView1.SelectedIndex;
-            if (index == listView1.Items.Count - 1)
+            if (index < 0 || index == listView1.Items.Count - 1)
                 return;
 
             this.CustomSortItems.Move(index, ++index);
