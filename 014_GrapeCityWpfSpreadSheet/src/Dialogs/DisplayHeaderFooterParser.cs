@@ -112,9 +112,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                     graphic = (isHeader ? pageSetup.RightHeaderPicture : pageSetup.RightFooterPicture) as IGraphic;
                     break;
             }
-            // graphic is cast to IMedia with no null check, so a section without an IGraphic
-            // picture fails here.
-            var stream = ((IMedia)graphic).Data;
+            // A section without a media picture yields no image.
+            var stream = (graphic as IMedia)?.Data;
             if (stream != null)
             {
                 // Image decoding failures are swallowed and the caller receives null.
