@@ -427,7 +427,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             // A pattern colour needs a background value for the preview code, so a null background
             // becomes Auto.
             if (this.backgrounColor.SelectedColor == null)
+            {
+                this.IsInternalChanging = true;
                 this.backgrounColor.SelectedColor = Spreadsheet.Color.Auto;
+                this.IsInternalChanging = false;
+            }
             this.btnClear.IsEnabled = true;
             this.InvalidateFillRectangle();
         }
