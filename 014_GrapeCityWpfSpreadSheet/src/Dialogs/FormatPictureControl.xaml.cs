@@ -362,12 +362,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         /// </summary>
         private void CboContrastPer_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
+            if (!cboContrastPer.Value.HasValue) return;
             sldContrast.Value = cboContrastPer.Value.Value;
             UpdateByChangedValues();
         }
 
         private void CboBrightnessPer_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double?> e)
         {
+            if (!cboBrightnessPer.Value.HasValue) return;
             sldBrightness.Value = cboBrightnessPer.Value.Value;
             UpdateByChangedValues();
         }
