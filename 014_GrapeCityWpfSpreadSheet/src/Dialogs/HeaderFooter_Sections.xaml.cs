@@ -1265,7 +1265,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                     textDecorations = ((obj as System.Windows.TextDecorationCollection) as System.Windows.TextDecorationCollection).Clone();
                 }
 
-                Typeface typeface = new Typeface(fontFamily, fontStyle, fontWeight, fontStretch);
+                Typeface typeface = fontFamily != null ? new Typeface(fontFamily, fontStyle, fontWeight, fontStretch) : null;
                 if (font.IsSet(FontAttributes.Underline))
                 {
                     if (textDecorations != null)
