@@ -1266,25 +1266,31 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             if (_internalChanging)
                 return;
             _internalChanging = true;
-            var checkbox = (CheckBox)sender;
-            var option = ((System.Windows.Data.CollectionView)lsbSeriesOption.Items).SourceCollection.Cast<SeriesOptions>().Where(m => m.SeriesIndex == ((SeriesOptions)checkbox.DataContext).SeriesIndex).First();
-            lsbSeriesOption.SelectedItem = option;
-            // Changing the secondary axis by hand moves the selection to the last entry of the
-            // combo list.
-            lsbChartTypes.SelectedIndex = lsbChartTypes.Items.Count - 1;
-            var isChecked = checkbox.IsChecked.HasValue && checkbox.IsChecked.Value;
-            var settings = GetSeriesTypeDatas();
-            // The series is taken from the edited chart. When a new chart is being inserted, it
-            // comes from the chart in the current combo preview instead.
-            UIHelper.UpdateComboChartData(settings, (_activeChart ?? ((BelnoRex)SpreadPreview.Content).Workbook.ActiveSheet.ChartObjects[0].Chart).Series[option.SeriesIndex], option.Type, isChecked);
-            if (!UpdateSpreadPreviewCombo(settings))
+            try
             {
-                System.Windows.MessageBox.Show(resourceManager.GetString("ChangeChartTypeError"), resourceManager.GetString("ChangeChartTypeErrorCaption"));
-                // Reverting the checkbox raises Checked or Unchecked again. The flag, which is
-                // still set, makes that call return immediately.
-                checkbox.IsChecked = !isChecked;
+                var checkbox = (CheckBox)sender;
+                var option = ((System.Windows.Data.CollectionView)lsbSeriesOption.Items).SourceCollection.Cast<SeriesOptions>().Where(m => m.SeriesIndex == ((SeriesOptions)checkbox.DataContext).SeriesIndex).First();
+                lsbSeriesOption.SelectedItem = option;
+                // Changing the secondary axis by hand moves the selection to the last entry of the
+                // combo list.
+                lsbChartTypes.SelectedIndex = lsbChartTypes.Items.Count - 1;
+                var isChecked = checkbox.IsChecked.HasValue && checkbox.IsChecked.Value;
+                var settings = GetSeriesTypeDatas();
+                // The series is taken from the edited chart. When a new chart is being inserted, it
+                // comes from the chart in the current combo preview instead.
+                UIHelper.UpdateComboChartData(settings, (_activeChart ?? ((BelnoRex)SpreadPreview.Content).Workbook.ActiveSheet.ChartObjects[0].Chart).Series[option.SeriesIndex], option.Type, isChecked);
+                if (!UpdateSpreadPreviewCombo(settings))
+                {
+                    System.Windows.MessageBox.Show(resourceManager.GetString("ChangeChartTypeError"), resourceManager.GetString("ChangeChartTypeErrorCaption"));
+                    // Reverting the checkbox raises Checked or Unchecked again. The flag, which is
+                    // still set, makes that call return immediately.
+                    checkbox.IsChecked = !isChecked;
+                }
             }
-            _internalChanging = false;
+            finally
+            {
+                _internalChanging = false;
+            }
         }
 
         private class InvertedBoolConverter : System.Windows.Data.IValueConverter
