@@ -436,6 +436,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.NameManager
 					Expression expression;
 					if (engine.Parse(this.fsRefer.Text, out expression, true))
 					{
+						engine.ExitContext();
 						this._definedName.RefersToR1C1 = this.fsRefer.Text;
 						isCorrectFormula = true;
 					}
