@@ -371,7 +371,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 cboItem = new ComboBoxItem();
                 cboItem.Tag = $",{sheetName},{pageLeftText}";
                 cboItem.Content = $"{sheetName}, {pageLeftText}";
-                cboItem.ContentStringFormat = string.Format(rsManager.GetString("Predefined_CenterRightCode"), SHEET_NAME_SHORT_CODE, PAGE_SHORT_CODE);
+                cboItem.ContentStringFormat = string.Format(rsManager.GetString("Predefined_CenterRightCode"), SHEET_NAME_SHORT_CODE, pageLeftCode);
                 lstComboBoxItems.Add(cboItem);
                 cboItem = new ComboBoxItem();
                 cboItem.Content = string.Format(rsManager.GetString("Predefined_LeftCenterRightText"), sheetName, rsManager.GetString("Confidential"), pageLeftText);
