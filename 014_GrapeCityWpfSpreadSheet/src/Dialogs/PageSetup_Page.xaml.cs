@@ -315,7 +315,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 pageSetup.Orientation = rdoPortrait.IsChecked.Value ? PageOrientation.Portrait : PageOrientation.Landscape;
                 // Zoom is written only when Adjust To is chosen. Otherwise it resets to 100
                 // instead of keeping the spinner value.
-                pageSetup.Zoom = rdoAdjustTo.IsChecked.Value ? (int)cboAdjustPercent.Value.Value : DEFAULT_ZOOM_PERCENT;
+                pageSetup.Zoom = rdoAdjustTo.IsChecked.Value ? (int)(cboAdjustPercent.Value ?? DEFAULT_ZOOM_PERCENT) : DEFAULT_ZOOM_PERCENT;
                 pageSetup.FitToPagesWide = cboFitToPage.Value == null ? -4105 : (int)cboFitToPage.Value.Value;
                 pageSetup.FitToPagesTall = cboFitToByTail.Value == null ? -4105 : (int)cboFitToByTail.Value.Value;
                 // Fit-to mode is stored only if at least one page count is 1 or more. With both
