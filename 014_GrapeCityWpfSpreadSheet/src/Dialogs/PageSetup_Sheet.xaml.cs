@@ -320,6 +320,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             string sheetName = workbook.ActiveSheet.Name.ToLowerInvariant() + "!";
 
             // check address of print area
+            _refPrintArea = G.Reference.Empty;
             if (!string.IsNullOrEmpty(strValue))
             {
                 strValue = strValue.ToLowerInvariant();
@@ -340,13 +341,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 {
                     return HandleError(tbPrintArea);
                 }
-                // Fields keep their last valid value; an emptied box leaves the previous reference
-                // in place rather than clearing it.
+                // Fields are reset before each check; an emptied box leaves the reference empty,
+                // which clears it.
                 _refPrintArea = refs[0];
             }
 
             // check address of row to repeat
             strValue = tbRowsToRepeat.Text;
+            _refRowsToRepeat = G.Reference.Empty;
             if (!string.IsNullOrEmpty(strValue))
             {
                 strValue = strValue.ToLowerInvariant();
@@ -374,6 +376,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 
             // check address of column to repeat
             strValue = tbColumnsToRepeat.Text;
+            _refColumnsToRepeat = G.Reference.Empty;
             if (!string.IsNullOrEmpty(strValue))
             {
                 strValue = strValue.ToLowerInvariant();
