@@ -178,7 +178,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                     Worksheet destinationSheet = (Worksheet)referenceSource;
                     // Any destination that fails these sheet checks leaves valid false and shows
                     // the default message.
-                    if (destinationSheet != null && destinationSheet.Visible == SheetVisibility.Visible && destinationSheet.ProtectionMode == ProtectionMode.FullyProtect)
+                    if (destinationSheet != null && destinationSheet.Visible == SheetVisibility.Visible && destinationSheet.ProtectionMode != ProtectionMode.FullyProtect)
                     {
                         ValueType valueType = value.ValueType;
                         if (valueType == ValueType.Empty || valueType == ValueType.Error)
