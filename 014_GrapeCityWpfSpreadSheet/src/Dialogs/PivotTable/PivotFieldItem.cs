@@ -59,7 +59,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
             // Starts checked for every orientation except Hidden.
             _isChecked = pvField.Orientation != PivotFieldOrientation.Hidden;
             FieldIndex = pvField.Index;
-            Caption = string.IsNullOrEmpty(pvField.Name) ? pvField.Name : pvField.Caption;
+            Caption = string.IsNullOrEmpty(pvField.Caption) ? pvField.Name : pvField.Caption;
             Function = pvField.Function;
             // Both fields start equal. Only Orientation is meant to move afterwards.
             OriginOrientation = Orientation = pvField.Orientation;
