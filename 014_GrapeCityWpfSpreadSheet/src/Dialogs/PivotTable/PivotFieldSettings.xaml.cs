@@ -151,7 +151,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
             }
 
             // - numberFormat
-            if (_newNumberFormat.FormatCode != field.NumberFormat)
+            if (!_newNumberFormat.IsEmpty() && _newNumberFormat.FormatCode != field.NumberFormat)
             {
                 needToExecuteCommand = true;
                 numberFormat = _newNumberFormat.FormatCode;
