@@ -333,7 +333,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                 dialog.MinWidth = 576;
                 dialog.MinHeight = 140;
                 dialog.Title = string.Format(resourceManager.GetString("Dialog.ValueTitle"), _pivotField.Name);
-                double horizontalExpandWidth = MeasureMaxWidthOfItem(cboDataField, this.cboDataField.ItemsSource as List<KeyValuePair<IPivotField, string>>);
+                double horizontalExpandWidth = MeasureMaxWidthOfItem(cboDataField, this.cboDataField.ItemsSource as List<KeyValuePair<IPivotField, string>> ?? new List<KeyValuePair<IPivotField, string>>());
                 int cboBoxWidth = (int)Math.Ceiling(horizontalExpandWidth) + 30;
                 if (cboBoxWidth > cboDataField.Width)
                 {
