@@ -66,14 +66,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             // Percent ranks must be 1..100 and counts 1..1000. The warning is shown even when
             // showMessageInvalid is false.
             if ((this._isPercent == true)
-                && (this.numericUpDown.Value < 1
+                && (this.numericUpDown.Value == null || this.numericUpDown.Value < 1
                 || this.numericUpDown.Value > 100))
             {
                 MessageBox.Show(GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.ConditionalFormatting.GetString("ConditionalFormatting.Warning.Between1And100"), GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.Constants.DefaultDialogTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return false;
             }
             else if ((this._isPercent == false)
-                && (this.numericUpDown.Value < 1
+                && (this.numericUpDown.Value == null || this.numericUpDown.Value < 1
                 || this.numericUpDown.Value > 1000))
             {
                 MessageBox.Show(GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.ConditionalFormatting.GetString("ConditionalFormatting.Warning.Between1And1000"), GrapeCity.Wpf.SpreadSheet.UI.ResourceManagers.Constants.DefaultDialogTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
