@@ -159,19 +159,20 @@ namespace GrapeCity.Wpf.SpreadSheet
 								break;
 						}
 					}
-					// Text after the last run up to the paragraph length is copied with the last
+					// Text after the last run up to the paragraph end is copied with the last
 					// run's capitalization.
-					if( start < textParagraph.Length )
+					int paragraphEnd = textParagraph.Start + textParagraph.Length;
+					if( start < paragraphEnd )
 					{
 						TextCaps paragraphEndCapitalization = textFormat == null || textFormat.Capitalization == TextCaps.NotSet ? paragraphCapitalization : textFormat.Capitalization;
 						switch( paragraphEndCapitalization )
 						{
 							case TextCaps.SmallCaps:
 							case TextCaps.AllCaps:
-								builder.Append( text.Substring( start, textParagraph.Length - start ).ToUpper( culture ) );
+								builder.Append( text.Substring( start, paragraphEnd - start ).ToUpper( culture ) );
 								break;
 							default:
-								builder.Append( text, start, textParagraph.Length - start );
+								builder.Append( text, start, paragraphEnd - start );
 								break;
 						}
 					}
@@ -194,9 +195,10 @@ namespace GrapeCity.Wpf.SpreadSheet
 				if( num == 1 )
 				{
 					TextParagraph tp = textDoc[0];
-					if( tp.TextRunCount != 0 )
+					if( tp.TextRunCount != 0 && tp.DefaultFormat != null )
 					{
-						return ToFormattedText( spread, text, tp.DefaultFormat, out baseTypeface, zoomScale );
+						result = ToFormattedText( spread, text, tp.DefaultFormat, out baseTypeface, zoomScale );
+						return ToFormattedText( spread, textDoc, baseTypeface, result, zoomScale );
 					}
 				}
 
@@ -322,8 +324,8 @@ namespace GrapeCity.Wpf.SpreadSheet
 					textFormat.Italic ? FontStyles.Italic : FontStyles.Normal,
 					textFormat.Bold ? FontWeights.Bold : FontWeights.Normal,
 					FontStretches.Normal );
-				// Changes the typeface of the whole text, not only this range.
-				ft.SetFontTypeface( typeface );
+				// Changes the typeface of this range only.
+				ft.SetFontTypeface( typeface, start, count );
 			}
 
 			// Strike is applied only when underline is set; the decorations are set on the whole
