@@ -25,10 +25,14 @@ namespace GrapeCity.Wpf.SpreadSheet
 
 		/// <summary>
 		/// Holds one frozen GeometryGroup per pattern index at scale 1. It is static, so every
-		/// converter instance and the static overload share it. Entries are created lazily and are
+		/// converter instance shares it. Entries are created lazily and are
 		/// never removed.
 		/// </summary>
 		private static GeometryGroup[] _geometryGroups = new GeometryGroup[PatternCount];
+		/// <summary>
+		/// Holds the scale 1 geometries for the drawing PatternType used by the static overload.
+		/// </summary>
+		private static GeometryGroup[] _drawingGeometryGroups = new GeometryGroup[PatternCount];
 		/// <summary>
 		/// Holds the geometries for the single scale in _unawarenessScale. Geometries built at
 		/// other scales cannot go in _geometryGroups, because their coordinates are multiplied by
@@ -207,8 +211,8 @@ namespace GrapeCity.Wpf.SpreadSheet
 		{
 			int width, height, penThickness;
 
-			// The geometry is looked up by the enum value cast to int. The static overload at
-			// scale 1 indexes the same array with the other PatternType enum.
+			// The geometry is looked up by the enum value cast to int. The static overload keeps
+			// its geometries in separate arrays.
 			GeometryGroup patternGeometry = _geometryGroups[(int)patternType];
 			if (patternGeometry == null)
 			{
@@ -399,11 +403,11 @@ namespace GrapeCity.Wpf.SpreadSheet
 			int index = (int)patternType;
 			GeometryGroup[] _geometryGroups;
 			GeometryGroup patternGeometry;
-			// At exactly scale 1, the geometry is shared with the instance overload through
-			// _geometryGroups. Any other scale uses the separate scaled array.
+			// At exactly scale 1, the geometry is kept in _drawingGeometryGroups. Any other scale
+			// uses the separate scaled array.
 			if (scale == 1)
 			{
-				_geometryGroups = FillToBrushConverter._geometryGroups;
+				_geometryGroups = FillToBrushConverter._drawingGeometryGroups;
 				patternGeometry = _geometryGroups[index];
 			}
 			else
