@@ -179,6 +179,8 @@ namespace GrapeCity.Windows.Media.TextFormatting
             cloned._baselineAlignment = this._baselineAlignment;
             cloned._culture = this._culture;
             cloned._textRunTypographyProperties = this._textRunTypographyProperties;
+            cloned.PixelsPerDip = this.PixelsPerDip;
+            cloned.Pen = this.Pen;
             return cloned;
         }
 
@@ -380,7 +382,7 @@ namespace GrapeCity.Windows.Media.TextFormatting
                             {
                                 index = textSourceCharacterIndex;
                             }
-                            return GetTextRun(isEaVertical, text, index, length - index, GetTextFormatRunProperties(defaultFormat, null, true));
+                            return GetTextRun(isEaVertical, text, index, endIndex - index, GetTextFormatRunProperties(defaultFormat, null, true));
                         }
                         else
                         {
