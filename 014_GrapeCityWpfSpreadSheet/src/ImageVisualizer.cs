@@ -148,8 +148,8 @@ namespace GrapeCity.Wpf.SpreadSheet
                 // later paint.
                 var oldPos = stream.Position;
                 bitmapImage.StreamSource = stream;
-                stream.Position = oldPos;
                 bitmapImage.EndInit();
+                stream.Position = oldPos;
                 bitmapImage.Freeze();
                 boundImage = bitmapImage;
                 image = locImage;
@@ -212,13 +212,15 @@ namespace GrapeCity.Wpf.SpreadSheet
                     }
                     else
                     {
-                        // This bitmap is set up without BeginInit or EndInit and is built from the
+                        // This bitmap is set up between BeginInit and EndInit and is built from the
                         // brush stream or link.
                         BitmapImage bitmapImage = new BitmapImage();
+                        bitmapImage.BeginInit();
                         if (imgBrush1.Data != null)
                             bitmapImage.StreamSource = imgBrush1.Data as Stream;
                         else
                             bitmapImage.UriSource = new Uri(imgBrush1.Link);
+                        bitmapImage.EndInit();
                         bitmap = bitmapImage;
                         return true;
                     }
