@@ -9,18 +9,21 @@ namespace GrapeCity.Wpf.SpreadSheet
     public sealed class NameInfoCollection : XamlCollection<NameInfo>
     {
         private BelnoRex _spread;
+        private bool _loadingNames;
 
         internal NameInfoCollection(BelnoRex spread)
         {
             _spread = spread;
-            // Loading runs Clear first, and OnAfterClear deletes the workbook's names. The names
-            // are then read again to fill the list, so whatever Clear left is what gets loaded.
+            // Loading runs Clear first, without deleting the workbook's names. The names are then
+            // read to fill the list, so the workbook's existing names are what gets loaded.
             LoadNames();
         }
 
         private void LoadNames()
         {
+            _loadingNames = true;
             Clear();
+            _loadingNames = false;
             IList<NameInfo> list = this;
             // Built-in and system-reserved names are passed as filter options, in both book and
             // sheet scope.
@@ -38,6 +41,10 @@ namespace GrapeCity.Wpf.SpreadSheet
         // XamlCollection<TData>.Clear
         private protected override void OnAfterClear()
         {
+            if (_loadingNames)
+            {
+                return;
+            }
             // Clearing the collection deletes the matching names from the workbook itself, not
             // just the list.
             var definedNames = _spread.WorkbookInternal.Names.GetNames(GrapeCity.Spreadsheet.FilterOptions.BuiltIn | GrapeCity.Spreadsheet.FilterOptions.SystemReserved, GrapeCity.Spreadsheet.FilterScopes.Book | GrapeCity.Spreadsheet.FilterScopes.Sheet);
