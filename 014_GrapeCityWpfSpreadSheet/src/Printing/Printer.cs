@@ -212,9 +212,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Printing
                 }
 
                 // Monochrome is requested when the sheet is set to black and white, otherwise
-                // Grayscale. The flag is returned only when the queue lists that mode, so the
+                // Color. The flag is returned only when the queue lists that mode, so the
                 // paginator knows the printer will apply the colour mode itself.
-                var outputColor = pageSetup.BlackAndWhite ? OutputColor.Monochrome : OutputColor.Grayscale;
+                var outputColor = pageSetup.BlackAndWhite ? OutputColor.Monochrome : OutputColor.Color;
                 if (capabilities.OutputColorCapability.Contains(outputColor))
                 {
                     ticket.OutputColor = outputColor;
