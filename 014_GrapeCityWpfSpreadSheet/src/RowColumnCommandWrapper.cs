@@ -78,7 +78,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 		}
 		protected override void ExecuteCore(ref CommandResult commandResult,bool redo)
 		{
-			if (redo)
+			if (!redo)
 			{
 				_command.Execute((Workbook)this.Worksheet.Workbook);
 			}
