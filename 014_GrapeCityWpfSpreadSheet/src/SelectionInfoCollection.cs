@@ -90,7 +90,11 @@ namespace GrapeCity.Wpf.SpreadSheet
                         if (i != item._selectionIndex)
                         {
                             view.AddSelection(selections[i].Row, selections[i].Column, selections[i].Row2, selections[i].Column2, active: true);
-                            _list[i]._selectionIndex = index++;
+                            if (index < _list.Count)
+                            {
+                                _list[index]._selectionIndex = index;
+                            }
+                            index++;
                         }
                     }
                 }
