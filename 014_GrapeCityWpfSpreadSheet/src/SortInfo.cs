@@ -50,12 +50,12 @@ namespace GrapeCity.Wpf.SpreadSheet
         [DefaultValue(null)]
         public SelectionInfo Range
         {
-            // When a sheet is set, every read builds a new NormalSelection for that sheet and
-            // replaces the stored value. The object passed to the setter is not what comes back.
+            // When a sheet is set and no range is stored, a read builds a Sort selection for that
+            // sheet and stores it. Otherwise the stored value is returned.
             get
             {
-                if(_sheet!=null)
-                    _range = new SelectionInfo(_sheet, SelectionType.NormalSelection);
+                if(_sheet!=null && _range == null)
+                    _range = new SelectionInfo(_sheet, SelectionType.Sort);
                 return _range;
             }
 
