@@ -18,6 +18,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 	{
 		private BelnoRex _spread;
 		private MenuItem miPaste;
+		private MenuItem miPasteWithSubMenu;
 		private MenuItem pasteAllMenuItem;
 		private ICommand _executedCommand;
 		private object _target;
@@ -166,6 +167,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 						// AddPasteSubMenuItems also appends miPaste to the menu, so it must not be
 						// added here again.
 						this.AddPasteSubMenuItems(miPaste);
+						miPasteWithSubMenu = miPaste;
 
 						// Separator
 						this.Items.Add(new Separator());
@@ -866,6 +868,13 @@ namespace GrapeCity.Wpf.SpreadSheet
 						{
 							if (canPaste)
 							{
+								if (this.miPaste != this.miPasteWithSubMenu)
+								{
+									var subMenuIndex = this.Items.IndexOf(this.miPaste);
+									this.Items.Remove(this.miPaste);
+									this.miPaste = this.miPasteWithSubMenu;
+									this.Items.Insert(subMenuIndex, this.miPaste);
+								}
 								this.miPaste.IsEnabled = true;
 								this.miPaste.Opacity = 1.0;
 								foreach (MenuItem item in this.miPaste.Items)
@@ -966,6 +975,9 @@ namespace GrapeCity.Wpf.SpreadSheet
 					case "Cut":
 					case "Copy":
 					case "Paste":
+						menuItem.Visibility = beSelectedElement ? Visibility.Collapsed : Visibility.Visible;
+						menuItem.IsEnabled = !isMultiCharts;
+						break;
 					case "BringToFront":
 					case "SentToBack":
 						menuItem.Visibility = beSelectedElement ? Visibility.Collapsed : Visibility.Visible;
