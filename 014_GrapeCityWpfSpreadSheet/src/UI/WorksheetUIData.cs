@@ -160,7 +160,7 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
                 for (int i = unprocessed.Length - 1; i >= 0; i--)
                 {
                     CellReference viewIndex;
-                    viewIndex = unprocessed[i];
+                    viewIndex = new CellReference(rowLayoutModel.GetViewIndex(unprocessed[i].Row), columnLayoutModel.GetViewIndex(unprocessed[i].Column));
                     // Note for code maintainability: Restore the condition code twisting.
                     if (minRow <= viewIndex.Row && viewIndex.Row <= maxRow
                         && minColumn <= viewIndex.Column && viewIndex.Column <= maxColumn)
@@ -216,7 +216,7 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
         {
             var unprocessed = _originUnprocessedInvalidCells;
             int length = unprocessed.Length;
-            if (DataValidationContexts != null)
+            if (DataValidationContexts != null && index < DataValidationContexts.Length)
             {
                 DataValidationContexts[index].IsFocused = false;
                 // Removing the cell that holds the editor's error also clears the spread's
@@ -272,6 +272,15 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
                             view[i].EditingErrorException = directErrorMessage;
                         }
                         found = true;
+                        if (i != length - 1)
+                        {
+                            var reordered = new CellReference[length];
+                            Array.Copy(unprocessed, 0, reordered, 0, i);
+                            Array.Copy(unprocessed, i + 1, reordered, i, length - (i + 1));
+                            reordered[length - 1] = reference;
+                            _originUnprocessedInvalidCells = _unprocessedInvalidCells = reordered;
+                            DataValidationContexts = null;
+                        }
                         break;
                     }
                 }
