@@ -535,6 +535,11 @@ namespace GrapeCity.Wpf.SpreadSheet
 							var cellBorder = cell.CellFormatInternal.Format.Border;
 							cellBorder.DiagonalDown = false;
 							cellBorder.DiagonalUp = false;
+							if (topLeftCell == CellData.Empty)
+							{
+								topLeftCell = new CellData();
+								topLeftCell.CellFormatInternal.Format = worksheet.Workbook.Styles.NormalStyle;
+							}
 							topLeftCell.CellFormatInternal.Format.Border = cellBorder;
 						}
 						rowData[viewColumn] = OverridesBackground(topLeftCell, top, left, false);
