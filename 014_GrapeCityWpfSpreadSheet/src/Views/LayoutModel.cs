@@ -263,7 +263,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views
                 return -1;
             }
 
-            int startIndex = includeStartIndex;
+            int startIndex = Math.Min(includeStartIndex, Count - 1);
             int quickKey = base.GetQuickAccessKey(startIndex);
             // A key that is not present is complemented so that a nearby interval is used.
             if (quickKey < 0)
