@@ -625,7 +625,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
                                     if (target.Row < sourceRange.Row)
                                     {
                                         increaseSize = targetRowCount - sourceRowCount;
-                                        increaseSize = Math.Min(sourceRange.Row + 1, increaseSize / sourceRowCount * sourceRowCount + (increaseSize % sourceRowCount > 0 ? sourceRowCount : 0));
+                                        increaseSize = Math.Min(sourceRange.Row / sourceRowCount * sourceRowCount, increaseSize / sourceRowCount * sourceRowCount + (increaseSize % sourceRowCount > 0 ? sourceRowCount : 0));
                                         target.Row = sourceRange.Row - increaseSize;
                                     }
                                     else if (sourceRowCount < targetRowCount)
@@ -637,7 +637,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
                                     else if (target.Column < sourceRange.Column)
                                     {
                                         increaseSize = targetColumnCount - sourceColumnCount;
-                                        increaseSize = Math.Min(sourceRange.Column + 1, increaseSize / sourceColumnCount * sourceColumnCount + (increaseSize % sourceColumnCount > 0 ? sourceColumnCount : 0));
+                                        increaseSize = Math.Min(sourceRange.Column / sourceColumnCount * sourceColumnCount, increaseSize / sourceColumnCount * sourceColumnCount + (increaseSize % sourceColumnCount > 0 ? sourceColumnCount : 0));
                                         target.Column = sourceRange.Column - increaseSize;
                                     }
                                     else
