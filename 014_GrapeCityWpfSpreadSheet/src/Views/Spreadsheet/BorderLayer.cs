@@ -50,8 +50,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 var leftBorderLine = GetBorderLine(context, borderLayoutEngine, sheet, viewport, viewportData, row, column, layoutRow, layoutColumn, BordersIndex.EdgeLeft, false, BordersIndex.EdgeLeft);
                 if (!SpreadUI.BorderLayoutEngine.IsEmptyOrNoLine(leftBorderLine.Style))
                 {
-                    // The result is ignored. A merged edge leaves this cell's slot untouched.
-                    BuildStraightBorder(context, row, column, BordersIndex.EdgeLeft, ref cellBorderPresenter);
+                    // A merged edge leaves no piece of its own, so this cell's slot is cleared.
+                    if (!BuildStraightBorder(context, row, column, BordersIndex.EdgeLeft, ref cellBorderPresenter) && cellBorderPresenter != null)
+                    {
+                        cellBorderPresenter[BordersIndex.EdgeLeft] = null;
+                    }
                 }
                 else
                 {
@@ -70,7 +73,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     var rightBorderLineOf1stInvisibleCell = GetBorderLine(context, borderLayoutEngine, sheet!, viewport, viewportData, row, column, layoutRow, layoutColumn, BordersIndex.EdgeRight, false, BordersIndex.EdgeLeft);
                     if (!SpreadUI.BorderLayoutEngine.IsEmptyOrNoLine(rightBorderLineOf1stInvisibleCell.Style))
                     {
-                        BuildStraightBorder(context, row, column, BordersIndex.EdgeRight, ref cellBorderPresenter);
+                        if (!BuildStraightBorder(context, row, column, BordersIndex.EdgeRight, ref cellBorderPresenter) && cellBorderPresenter != null)
+                        {
+                            cellBorderPresenter[BordersIndex.EdgeRight] = null;
+                        }
                     }
                     else
                     {
@@ -84,7 +90,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 var topBorderLine = GetBorderLine(context, borderLayoutEngine, sheet, viewport, viewportData, row, column, layoutRow, layoutColumn, BordersIndex.EdgeTop, false, BordersIndex.EdgeLeft);
                 if (!SpreadUI.BorderLayoutEngine.IsEmptyOrNoLine(topBorderLine.Style))
                 {
-                    BuildStraightBorder(context, row, column, BordersIndex.EdgeTop, ref cellBorderPresenter);
+                    if (!BuildStraightBorder(context, row, column, BordersIndex.EdgeTop, ref cellBorderPresenter) && cellBorderPresenter != null)
+                    {
+                        cellBorderPresenter[BordersIndex.EdgeTop] = null;
+                    }
                 }
                 else
                 {
@@ -101,7 +110,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     var bottomBorderLineOf1stInvisibleCell = GetBorderLine(context, borderLayoutEngine, sheet, viewport, viewportData, row, column, layoutRow, layoutColumn, BordersIndex.EdgeBottom, false, BordersIndex.EdgeLeft);
                     if (!SpreadUI.BorderLayoutEngine.IsEmptyOrNoLine(bottomBorderLineOf1stInvisibleCell.Style))
                     {
-                        BuildStraightBorder(context, row, column, BordersIndex.EdgeBottom, ref cellBorderPresenter);
+                        if (!BuildStraightBorder(context, row, column, BordersIndex.EdgeBottom, ref cellBorderPresenter) && cellBorderPresenter != null)
+                        {
+                            cellBorderPresenter[BordersIndex.EdgeBottom] = null;
+                        }
                     }
                     else
                     {
@@ -157,9 +169,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 return;
             }
             var viewport = this.Viewport;
-            // Here the sheet comes from the active sheet, whereas the other methods use the
-            // viewport's worksheet.
-            var sheet = viewport.Spread.ActiveSheet;
+            // Here the sheet comes from the viewport's worksheet, as in the other methods.
+            var sheet = viewport.Worksheet!;
             var layoutManager = sheet.LayoutManager;
 
             var borderLayoutEngine = context.Viewport.BorderLayoutEngine;
