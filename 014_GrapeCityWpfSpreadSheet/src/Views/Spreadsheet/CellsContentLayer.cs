@@ -353,7 +353,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                                 if (c2 < colCount)
                                 {
-                                    intersectRange = oldOverflows.GetIntersectedRange(c2, colCount);
+                                    intersectRange = oldOverflows.GetIntersectedRange(c2 + 1, colCount);
                                     if (!intersectRange.IsEmpty())
                                     {
                                         viewport.GridLineLayer.Draw(context, r, intersectRange.Column, r, intersectRange.Column2, size);
