@@ -54,8 +54,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
             int size = 5;
 
-            Point pos = new Point(_location.X, _location.Y);
-            // The dot is drawn at the location shifted by the -0.5 bounds offset, with radius 5.
+            Point pos = new Point(Bounds.Width / 2, Bounds.Height / 2);
+            // The dot is drawn at the centre of the local box shifted by the -0.5 bounds offset, with radius 5.
             pos.Offset(bounds.X, bounds.Y);
             drawingContext.DrawEllipse(dotBrush, strokePen, pos, size, size);
         }
