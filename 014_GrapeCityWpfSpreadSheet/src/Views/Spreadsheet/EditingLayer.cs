@@ -308,9 +308,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                         }
                     }
                 }
-                // A top new row still has viewIndexRow -1 here, so this check also ends editing in
-                // that case.
-                if (viewIndexRow < 0 || viewIndexColumn < 0)
+                // A top new row still has viewIndexRow -1 here, so this check lets it through
+                // while rejecting any other negative index.
+                if ((viewIndexRow < 0 && !isNewRow) || viewIndexColumn < 0)
                 {
                     return false;
                 }
