@@ -1965,8 +1965,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             }
             if (parsedText == null)
             {
+                GetActiveIndex(out int baseRow, out int baseCol);
                 parsedText = _formulaSelectionFeature.ParseRangeToFormula(newRange, source, null,
-                    row, column);
+                    baseRow, baseCol);
             }
             FormulaSelectionItem item = new FormulaSelectionItem(source, null, newRange, parsedText);
             Input(item, false, true);
