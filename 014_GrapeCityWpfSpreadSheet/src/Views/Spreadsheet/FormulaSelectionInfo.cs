@@ -17,8 +17,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         public PositionSelection Position { get; set; }
         public bool CanMove
         {
-            // Left and the corners are not in this list, so a hit there resizes instead of moving.
-            get { return Position == PositionSelection.Center || Position == PositionSelection.Right || Position == PositionSelection.Top || Position == PositionSelection.Bottom; }
+            // The corners are not in this list, so a hit there resizes instead of moving.
+            get { return Position == PositionSelection.Center || Position == PositionSelection.Left || Position == PositionSelection.Right || Position == PositionSelection.Top || Position == PositionSelection.Bottom; }
         }
     }
 }
