@@ -31,7 +31,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 if (clr != 64)
                 {
                     GrapeCity.Spreadsheet.Color color = GrapeCity.Spreadsheet.Color.FromIndexedColor(clr - 8, 0.0);
-                    Fill fill = new Fill(PatternType.Gray75, color, GrapeCity.Spreadsheet.Color.FromArgb(255, 255, 255));
+                    Fill fill = new Fill(PatternType.Solid, color, GrapeCity.Spreadsheet.Color.FromArgb(255, 255, 255));
                     _gridlineColor = Spread.SharedObjects.RequireBrush(ref fill);
                     _gridlineColor.Freeze();
 
