@@ -499,8 +499,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 }
 
                 // rowModel[row] would not be a real row for the new-row presenter with index
-                // int.MaxValue - 1.
-                children[i].Measure(new Size(availableSize.Width, rowModel[row].Size));
+                // int.MaxValue - 1, so the new-row height is used for it.
+                var rowHeight = row == int.MaxValue - 1
+                    ? viewport.Spread.GetNewRowHeight(viewport.GetMajorWorksheet())
+                    : rowModel[row].Size;
+                children[i].Measure(new Size(availableSize.Width, rowHeight));
             }
             paintingContext.Viewport.BorderLayoutEngine.StopPainting();
             return availableSize;
@@ -537,10 +540,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 {
                     var sheet = viewport.GetMajorWorksheet();
                     height = viewport.Spread.GetNewRowHeight(sheet);
-                    if (sheet.DataManager.NewRowPosition == NewRowPosition.Bottom)
+                    if (sheet.DataManager.NewRowPosition == NewRowPosition.Top)
                     {
-                        // At the bottom position the new row is placed one height above its
-                        // origin; at the top it sits after the last row, or at 0 when there are no
+                        // At the top position the new row is placed one height above its
+                        // origin; at the bottom it sits after the last row, or at 0 when there are no
                         // rows.
                         y = -height;
                     }
