@@ -83,15 +83,16 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet {
                 int iCount = (mergedCells?.Length ?? 0) + (autoMergedCells?.Length ?? 0);
                 if (iCount == lastMergedCells.Count) {
 
-                    // Once the explicit blocks match, the method returns without checking the
-                    // auto-merged part. The count check already matched, but the auto-merged
-                    // entries themselves are not compared here.
+                    // Once the explicit blocks match, the method returns only when there is no
+                    // auto-merged part. Otherwise the auto-merged entries are compared below.
                     if (mergedCells != null) {
                         for (int i = 0; i < mergedCells.Length; i++) {
                             if (!lastMergedCells[i].Equals(ref mergedCells[i])) goto LABEL_NOT_EQUALS;
                         }
-                        InvalidateArrange();
-                        return;
+                        if (autoMergedCells == null) {
+                            InvalidateArrange();
+                            return;
+                        }
                     }
 
                     if (autoMergedCells != null) {
