@@ -56,8 +56,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         }
         /// <summary>
         /// Starts at the first range that reaches column, then returns the span from that range's
-        /// start to the end of the last range. Example: with ranges [1,3), [5,8), [10,12), the call
-        /// (2,6) returns [1,12). Returns Empty when no range reaches column, or when the first such
+        /// start to the end of the last range that starts at or before column2. Example: with ranges
+        /// [1,3), [5,8), [10,12), the call (2,6) returns [1,8). Returns Empty when no range reaches column, or when the first such
         /// range starts after column2.
         /// </summary>
         internal OverflowRange GetIntersectedRange(int column, int column2)
@@ -73,9 +73,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     {
                         ov = this[j];
 
-                        // Returns on the first later range that starts past column2, so that
-                        // range's end is used.
-                        if (ov.Column > column2) return new OverflowRange(column, ov.Column2);
+                        // Returns on the first later range that starts past column2, so the
+                        // previous range's end is used.
+                        if (ov.Column > column2) return new OverflowRange(column, this[j - 1].Column2);
                     }
                     return new OverflowRange(column, this[iCount - 1].Column2);
                 }
