@@ -191,7 +191,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
                     if (isVertical && wrapText)
                     {
                         // During measuring the box starts at zero, so the limit is the width and
-                        // the top resets to 0; when drawing, the limit is the box's right edge and
+                        // the top resets to 0; when drawing, the limit is also the width and
                         // the top resets to the box's Y.
                         if (drawingContext == null)
                         {
@@ -206,7 +206,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
                         else
                         {
                             rotateWidth += rectRotatedLines[rectRotatedLines.Count - 1].Width;
-                            if (rotateWidth >= textRect.Right)
+                            if (rotateWidth >= textRect.Width)
                             {
                                 break;
                             }
@@ -638,10 +638,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
             }
             else
             {
+                dc.PushTransform(new TranslateTransform(0, y));
                 foreach (WpfTextGeometry geometry in _textRunGeometries)
                 {
                     dc.DrawGeometry(geometry.Brush, geometry.Pen, geometry.GetGeometry());
                 }
+                dc.Pop();
             }
         }
 
