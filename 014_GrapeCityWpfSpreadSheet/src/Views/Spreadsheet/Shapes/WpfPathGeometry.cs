@@ -190,8 +190,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
 			{
 				return ((BezierSegment)segment).Point3;
 			}
-			// QuadraticBezierSegment also takes this fallback, so a cap angle on a quadratic
-			// segment is measured toward the figure start.
+			if (segment is QuadraticBezierSegment)
+			{
+				return ((QuadraticBezierSegment)segment).Point2;
+			}
+			// Any other segment type takes this fallback, so its cap angle is measured toward
+			// the figure start.
 			return new Point(_firstX, _firstY);
 		}
 
