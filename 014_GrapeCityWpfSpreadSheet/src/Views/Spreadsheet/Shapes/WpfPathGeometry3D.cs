@@ -171,8 +171,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
                     {
                         var triangle = new Vector3D(i, i + 1, i + 2);
                         AddTrianglesToGeometry(_frondGeometry, triangle);
-                        triangle = new Vector3D(i + 1, i + 3, i + 2);
-                        AddTrianglesToGeometry(_frondGeometry, triangle);
+                        if (i + 3 < outerPoints.Count)
+                        {
+                            triangle = new Vector3D(i + 1, i + 3, i + 2);
+                            AddTrianglesToGeometry(_frondGeometry, triangle);
+                        }
                     }
                 }
             }
@@ -448,8 +451,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
             // creating cube known as 3D rectangle in Excel
             double k = Math.Abs(point1.X - point2.X) / (Math.Abs(point1.Y - point2.Y));
             double ak = Math.Atan(k);
-            var x = radius * Math.Sin(ak);
-            var y = radius * Math.Cos(ak);
+            var x = radius * Math.Cos(ak);
+            var y = radius * Math.Sin(ak);
             Point3D p1, p2, p3, p4;
             // Picks which side offset to use depending on the segment's slope direction, so the
             // four corners form a rectangle around the line and not a crossed shape.
