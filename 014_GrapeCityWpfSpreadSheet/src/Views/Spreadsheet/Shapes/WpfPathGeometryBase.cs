@@ -62,7 +62,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
 
                 if (radiusX <= 0)
                 {
-                    yDest = Math.Min(2, (swingAngle / 90)) * radiusY;
+                    yDest = Math.Min(2, (Math.Abs(swingAngle) / 90)) * radiusY;
                     if (swingAngle > 0)
                     {
                         if (startAngle >= 90 && startAngle < 270)
@@ -81,7 +81,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
                 }
                 else
                 {
-                    xDest = Math.Min(2, (swingAngle / 90)) * radiusX;
+                    xDest = Math.Max(-2, Math.Min(2, (swingAngle / 90))) * radiusX;
                     if (swingAngle > 0)
                     {
                         if (startAngle >= 0 && startAngle < 180)
@@ -118,7 +118,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
             NormalizeAngle(ref temp);
             // A full-turn swing is turned into an ellipse, because an ArcSegment whose start and
             // end points coincide draws nothing.
-            if (temp % 360 == 0)
+            if (temp % 360 == 0 && swingAngle != 0)
             {
                 this.AddEllipse(new System.Windows.Point(centerX, centerY), radiusX, radiusY);
             }
