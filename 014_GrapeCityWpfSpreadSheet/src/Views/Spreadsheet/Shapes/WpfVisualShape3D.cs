@@ -354,7 +354,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
                 {
                     // Only the first child of a Model3DGroup decides whether the model is
                     // transparent. Later children with other materials are not looked at.
-                    model = model3DGroup.Children[0] as GeometryModel3D;
+                    model = model3DGroup.Children.Count > 0 ? model3DGroup.Children[0] as GeometryModel3D : null;
                 }
                 else
                 {
