@@ -996,9 +996,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             const System.Windows.Input.ModifierKeys ctrlKeyConst = System.Windows.Input.ModifierKeys.Control;
 
             if ((shape.CanSize & GrapeCity.Spreadsheet.Drawing.ResizeModes.Vertically) == 0)
-                horizontal = 0;
-            else if ((shape.CanSize & GrapeCity.Spreadsheet.Drawing.ResizeModes.Horizontally) == 0)
                 vertical = 0;
+            else if ((shape.CanSize & GrapeCity.Spreadsheet.Drawing.ResizeModes.Horizontally) == 0)
+                horizontal = 0;
 
             double zoomScale = GrapeCity.Spreadsheet.Utils.ZoomScaleIncludeDpi(this);
             var obsaTor = Viewport.Spread;
@@ -2075,7 +2075,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                             var chartShape = selectedShape.FindChartShape(false);
                             if (chartShape != null && e.ChangedButton == MouseButton.Left)
                             {
-                                var chartObject = (ChartObject)((GraphicFrame)rootShape).GraphicObject;
+                                var chartObject = (ChartObject)((GraphicFrame)chartShape).GraphicObject;
                                 SelectChartElement(chartObject, selectedShape);
                                 ShowAdorner(false);
                             }
