@@ -952,7 +952,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 // coordinates.
                 startPosition2 += translatePointPosition.Y + height + 6;
 
-                spread.ShowTooltip(dataValidation.InputTitle, dataValidation.InputMessage, TooltipType.Others, startPosition, startPosition2);
+                spread.ShowTooltip(dataValidation?.InputTitle, dataValidation?.InputMessage, TooltipType.Others, startPosition, startPosition2);
             }
         }
 
