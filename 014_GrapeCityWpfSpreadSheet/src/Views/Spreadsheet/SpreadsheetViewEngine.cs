@@ -107,10 +107,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     {
                         SpreadsheetPane leftTopPane = spread.GetPane(0, 0) as SpreadsheetPane;
                         Point ltPoint = leftTopPane.TranslatePoint(new Point(0, 0), spread);
-                        // GetPane takes the row pane first, yet the horizontal pane count is
-                        // passed in that slot here and the vertical count second, the reverse of
-                        // the order used in GetOrCreateLayoutData.
-                        SpreadsheetPane rightBottomPane = spread.GetPane(spread.WorkbookInternal.ActiveSheet.LayoutManager.GetHorizontalPaneCount() - 1, spread.WorkbookInternal.ActiveSheet.LayoutManager.GetVerticalPaneCount() - 1) as SpreadsheetPane;
+                        // GetPane takes the row pane first, so the vertical pane count is
+                        // passed in that slot here and the horizontal count second, the same
+                        // order used in GetOrCreateLayoutData.
+                        SpreadsheetPane rightBottomPane = spread.GetPane(spread.WorkbookInternal.ActiveSheet.LayoutManager.GetVerticalPaneCount() - 1, spread.WorkbookInternal.ActiveSheet.LayoutManager.GetHorizontalPaneCount() - 1) as SpreadsheetPane;
                         Point rbPoint = rightBottomPane
                             .TranslatePoint(new Point(rightBottomPane.ActualWidth, rightBottomPane.ActualHeight), spread);
                         return new Rect(ltPoint, rbPoint);
