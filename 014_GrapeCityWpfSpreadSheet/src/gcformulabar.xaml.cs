@@ -398,9 +398,10 @@ namespace GrapeCity.Wpf.SpreadSheet
 				{
 					if (_spread != null)
 					{
-						// Detaching clears the spreadsheet's reference, but _spread keeps the old
-						// instance.
+						// Detaching clears the spreadsheet's reference and the bar's own
+						// reference.
 						_spread.FormulaBar = null;
+						_spread = null;
 					}
 				}
 				formulaTextBox.Spread = value;
@@ -631,7 +632,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 						// Apply rich text editing if feasible.
 						string text = formulaTextBox.Text;
 
-						// The second and fourth outputs are used as row and column. A row at or
+						// The third and fourth outputs are used as row and column. A row at or
 						// past RowCount is mapped to -1 before looking up the number format.
 						spread.GetActiveCell(out _, out int col, out int row, out int sCol);
 						var sheet = spread.ActiveSheet;
@@ -716,7 +717,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 				// after StartEditing(true). In edit mode it passes through to the grid's own
 				// handling.
 				case Key.Enter:
-					if (!_spread.IsEditing)
+					if (_spread != null && !_spread.IsEditing)
 					{
 						SetValueToCell();
 						e.Handled = true;
