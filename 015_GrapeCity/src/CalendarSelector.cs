@@ -304,7 +304,7 @@ internal class CalendarSelector
         if (rng.m_azs(this.CurrentRange))
             overlap = true;
         int comparison = rng.CompareTo(this.CurrentRange);
-        if (comparison < 0)
+        if (comparison < 0 && !overlap)
             flag2 = true;
         else if (comparison > 0 && !overlap)
             flag1 = true;
