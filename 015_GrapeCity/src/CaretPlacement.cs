@@ -281,7 +281,7 @@ internal static class CaretPlacement
             }
             previousWidth = textWidth;
         }
-        return count;
+        return editor.Text.Length;
     }
     #endregion
 }
