@@ -218,7 +218,7 @@ internal class DateRangeCollection : IList, ICollection, IEnumerable, IList<Date
       }
       for (int index2 = 0; index2 < collection.Ranges.Count; ++index2)
         this.Ranges.Add(new DateRange(collection.Ranges[index2].DateStart, collection.Ranges[index2].DateEnd));
-      this.Ranges.Add(new DateRange(date, date));
+      this.Ranges.Add(new DateRange(date.Date, date.Date));
     }
 
     public void Clear()
