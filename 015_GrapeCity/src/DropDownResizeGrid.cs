@@ -201,37 +201,37 @@ internal class DropDownResizeGrid : Grid
 
         if (e.Property == FrameworkElement.WidthProperty)
         {
-            this.Width = e.NewValue;
+            this.Width = (double)e.NewValue;
             return;
         }
 
         if (e.Property == FrameworkElement.MaxWidthProperty)
         {
-            this.MaxWidth = e.NewValue;
+            this.MaxWidth = (double)e.NewValue;
             return;
         }
 
         if (e.Property == FrameworkElement.MinWidthProperty)
         {
-            this.MinWidth = e.NewValue;
+            this.MinWidth = (double)e.NewValue;
             return;
         }
 
         if (e.Property == FrameworkElement.HeightProperty)
         {
-            this.Height = e.NewValue;
+            this.Height = (double)e.NewValue;
             return;
         }
 
         if (e.Property == FrameworkElement.MaxHeightProperty)
         {
-            this.MaxHeight = e.NewValue;
+            this.MaxHeight = (double)e.NewValue;
             return;
         }
 
         if (e.Property == FrameworkElement.MinHeightProperty)
         {
-            this.MinHeight = e.NewValue;
+            this.MinHeight = (double)e.NewValue;
             return;
         }
     }
