@@ -819,9 +819,9 @@ internal class FormatCodeBuilder
                                         ch = 'n';
                                         nextMonthIsMinute = false;
                                     }
-                                    else if (i+1 < valueStr.Length)
+                                    else if (i+length < valueStr.Length)
                                     {
-                                        string valueStr2 = valueStr.Substring(i+1);
+                                        string valueStr2 = valueStr.Substring(i+length);
                                         string lastPattern2;
                                         Normalize(ref valueStr2, out lastPattern2);
                                         if (lastPattern2 != null && lastPattern2.Length > 0)
