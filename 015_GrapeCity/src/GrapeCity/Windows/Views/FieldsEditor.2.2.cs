@@ -199,10 +199,10 @@ namespace GrapeCity.Windows.Views
 
             internal static void OnMouseMove(object sender, MouseEventArgs e)
             {
-                // This handler does not check editor for null, unlike OnMouseUp.
+                // Like OnMouseUp, this handler ignores a sender with no owning editor.
                 FieldsEditor editor = GetFieldsEditor(sender as FrameworkElement);
 
-                if (editor.IsMouseCapturingInProgress)
+                if (editor == null || editor.IsMouseCapturingInProgress)
                     return;
 
                 if (editor.IsDropDownOpenInternal && DropDownWindow.IsDescendentOfDropDownWindow(editor.UiScope, e.OriginalSource as DependencyObject))
