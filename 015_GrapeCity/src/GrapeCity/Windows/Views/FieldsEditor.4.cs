@@ -466,8 +466,8 @@ namespace GrapeCity.Windows.Views
 			//But if hit is not controlled by the UiScope visual tree, then return false. Otherwise, the modified
 			// event maybe fired many times.
 			if (hitResult.VisualHit is AdornedTarget ||
-((hitResult.VisualHit as FrameworkElement)
-.TemplatedParent) is Field ||
+(hitResult.VisualHit is FrameworkElement &&
+((FrameworkElement)hitResult.VisualHit).TemplatedParent is Field) ||
 (InputContainer as FieldsInputContainer
 ).IsScopeWithin(hitResult.VisualHit))
 			{
