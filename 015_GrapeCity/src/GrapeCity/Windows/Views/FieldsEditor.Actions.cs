@@ -1149,9 +1149,9 @@ namespace GrapeCity.Windows.Views
 
 						if (CharPosition.ToOffset(current, owner.Segments) == CharPosition.ToOffset(fieldCharPos, owner.Segments))
 						{
-							// The search repeats from the current segment index, the same
-							// arguments as the first search.
-							pos = TextPositionHelper.FindPreviousFieldIndex(owner.Segments, current.SegmentIndex, true, true);
+							// The search restarts from the found field, not the current segment,
+							// so it returns the field before it.
+							pos = TextPositionHelper.FindPreviousFieldIndex(owner.Segments, pos, true, true);
 						}
 					}
 				}
