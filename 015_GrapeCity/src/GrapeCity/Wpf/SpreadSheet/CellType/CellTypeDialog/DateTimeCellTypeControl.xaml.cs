@@ -243,7 +243,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
       #region BEGIN_Tab_Appearance
 
       // The numeric editor works in decimal, while SelectionOpacity is a double.
-      selectionOpacity.Value = (decimal)_this.SelectionOpacity;
+      selectionOpacity.Value = double.IsNaN(_this.SelectionOpacity) ? (decimal?)null : (decimal)_this.SelectionOpacity;
 
       promptCharTextBox.Text = _this.PromptChar.ToString();
 
