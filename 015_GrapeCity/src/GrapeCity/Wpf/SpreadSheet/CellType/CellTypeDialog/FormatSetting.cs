@@ -167,6 +167,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
                 // children.
                 reader.MoveToElement();
             }
+            if (reader.IsEmptyElement)
+                return;
 
             while (reader.Read())
             {
@@ -272,7 +274,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
                         // shared with all nested groups.
                         group.StartItemIndex = items.Count;
                         group.SubGroups = new List<PatternItemGroup>();
-                        LoadItemDefinitionData(reader, items, group.SubGroups);
+                        if (!reader.IsEmptyElement)
+                            LoadItemDefinitionData(reader, items, group.SubGroups);
                         // For a group with no items EndItemIndex ends up one less than
                         // StartItemIndex, e.g. start 3 and end 2.
                         group.EndItemIndex = items.Count - 1;
@@ -365,6 +368,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
                 while (reader.MoveToNextAttribute());
                 reader.MoveToElement();
             }
+            if (reader.IsEmptyElement)
+                return;
 
             while (reader.Read())
             {
