@@ -145,7 +145,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             this.highlightTextComboBox.SelectedItem = this._maskCellType.HighlightText;
             // GcNumber holds decimal values, so doubles and ints are cast on the way in and cast
             // back in ValidateValue.
-            this.selectionOpacity.Value = ((decimal)this._maskCellType.SelectionOpacity);
+            this.selectionOpacity.Value = double.IsNaN(this._maskCellType.SelectionOpacity) ? (decimal?)null : ((decimal)this._maskCellType.SelectionOpacity);
             // Only a single character is stored; ValidateValue reads back just the first character
             // typed.
             this.promptCharTextBox.Text = this._maskCellType.PromptChar.ToString();
