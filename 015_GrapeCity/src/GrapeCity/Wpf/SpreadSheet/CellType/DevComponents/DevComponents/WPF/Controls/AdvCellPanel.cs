@@ -50,6 +50,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             }
             this.DataContextChanged += HandleDataContextChanged;
             ParentRow.ParentTable.AddHandler(ColumnPresenter.PinChangedEvent, new RoutedEventHandler(HandleColumnPinChanged));
+            this.Loaded += HandleLoaded;
+            this.Unloaded += HandleUnloaded;
         }
 
         /// <summary>
@@ -455,6 +457,42 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
         protected virtual void HandleDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.InvalidateMeasure();
+        }
+
+        private void HandleLoaded(object sender, RoutedEventArgs e)
+        {
+            this.DetachParentHandlers();
+            var table = this.ParentRow != null ? this.ParentRow.ParentTable : null;
+            if (table == null)
+            {
+                return;
+            }
+
+            if (table.ScrollViewer != null)
+            {
+                table.ScrollViewer.ScrollChanged += HandleScrollChanged;
+            }
+            table.AddHandler(ColumnPresenter.PinChangedEvent, new RoutedEventHandler(HandleColumnPinChanged));
+        }
+
+        private void HandleUnloaded(object sender, RoutedEventArgs e)
+        {
+            this.DetachParentHandlers();
+        }
+
+        private void DetachParentHandlers()
+        {
+            var table = this.ParentRow != null ? this.ParentRow.ParentTable : null;
+            if (table == null)
+            {
+                return;
+            }
+
+            if (table.ScrollViewer != null)
+            {
+                table.ScrollViewer.ScrollChanged -= HandleScrollChanged;
+            }
+            table.RemoveHandler(ColumnPresenter.PinChangedEvent, new RoutedEventHandler(HandleColumnPinChanged));
         }
 
         /// <summary>
