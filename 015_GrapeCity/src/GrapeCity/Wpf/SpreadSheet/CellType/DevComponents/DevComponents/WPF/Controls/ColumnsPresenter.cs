@@ -132,7 +132,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
         /// <summary>
         /// Identifies the HeaderClickBehavior dependency property
         /// </summary>
-        public static readonly DependencyProperty HeaderClickBehaviorProperty = ColumnDefinitionCollection.HeaderClickBehaviorProperty;
+        public static readonly DependencyProperty HeaderClickBehaviorProperty = ColumnDefinitionCollection.HeaderClickBehaviorProperty.AddOwner(typeof(ColumnsPresenter));
 
         /// <summary>
         /// Gets or sets the ClickMode for the header when header acts as button.
