@@ -81,7 +81,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
         /// </summary>
         public static FrameworkElement GetContainerForUniformStretch(DependencyObject obj)
         {
-            return (FrameworkElement)obj.GetValue(ContainerForUniformStretchProperty);
+            object value = obj.GetValue(ContainerForUniformStretchProperty);
+            ContainerForUniformSizeChangedWrapper wrapper = value as ContainerForUniformSizeChangedWrapper;
+            return wrapper != null ? wrapper.Container : (FrameworkElement)value;
         }
         /// <summary>
         /// Gets or sets the container for the child that has Stretch = Uniform property if it has of not fixed size.
@@ -110,8 +112,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                     if (e.NewValue != null)
                     {
                         ContainerForUniformSizeChangedWrapper wrapper = new ContainerForUniformSizeChangedWrapper((FrameworkElement)e.NewValue, fe);
-                        // After this, the getter's cast to FrameworkElement fails, because the
-                        // stored value is now the wrapper.
+                        // After this, the stored value is the wrapper, and the getter returns
+                        // its container.
                         fe.SetValue(ContainerForUniformStretchProperty, wrapper);
                     }
                     else
@@ -135,6 +137,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             public void Release()
             {
                 _Container.SizeChanged -= new SizeChangedEventHandler(HandleContainerSizeChanged);
+            }
+
+            public FrameworkElement Container
+            {
+                get { return _Container; }
             }
 
             void HandleContainerSizeChanged(object sender, SizeChangedEventArgs e)
