@@ -58,7 +58,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 			base.OnApplyTemplate();
 
 			// The editor is optional in the template; when it is absent, Enter-key navigation is
-			// not wired, and BeginEdit would dereference a null editor.
+			// not wired, and BeginEdit does nothing.
 			_Editor = GetTemplateChild("Editor") as EditingContentControl;
 			// Only commits made with Enter move focus, and only downward to the next field of the
 			// enclosing DataForm; a field outside a DataForm just commits.
@@ -89,6 +89,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 		{
 			// The initial text is set before IsEditing so the editor already has it when editing
 			// starts; a null value passes no typed text.
+			if (_Editor == null)
+				return;
 			_Editor.InitialText = initialText;
 			_Editor.IsEditing = true;
 		}
