@@ -311,7 +311,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 			// For left or right placement the popup is made at least as tall as the button unless
 			// the child sets its own MinHeight.
 			if (PopupPlacement == PlacementMode.Left || PopupPlacement == PlacementMode.Right)
-				if (child.IsUnsetValue(MinHeightProperty))
+				if (child != null && child.IsUnsetValue(MinHeightProperty))
 					_Popup.MinHeight = this.ActualHeight;
 
 			// Focus moves into the drop-down on open; when the child itself cannot take focus, the
