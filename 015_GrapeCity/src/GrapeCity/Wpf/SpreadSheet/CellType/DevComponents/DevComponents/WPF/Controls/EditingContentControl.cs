@@ -1081,7 +1081,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                 }
 
                 // if the value isn't assignable from the property type we have a problem
-                if (_Settings.PropertyType.IsAssignableFrom(conversionResult.GetType()))
+                if (conversionResult == null
+                    ? (!_Settings.PropertyType.IsValueType || Nullable.GetUnderlyingType(_Settings.PropertyType) != null)
+                    : _Settings.PropertyType.IsAssignableFrom(conversionResult.GetType()))
                     return ValidationResult.ValidResult;
 
                 var message = string.Format("{0} is not a valid value;", value);
