@@ -218,6 +218,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                         // commonly do this.
                         popupChild.AddHandler(UIElement.MouseLeftButtonUpEvent, new RoutedEventHandler(PopupChild_MouseLeftButtonUp), true);
                         popupChild.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(PopupChild_Click), true);
+                        EnsurePopupFocused(_Popup);
                     }
                 }
             }
