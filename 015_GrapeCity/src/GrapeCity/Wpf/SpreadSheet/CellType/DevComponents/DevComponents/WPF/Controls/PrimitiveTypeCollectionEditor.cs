@@ -194,7 +194,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                     first = false;
                     // Each item becomes one line. These lines are split again on '\n' when written
                     // back.
-                    builder.Append(item.ToString());
+                    builder.Append(item);
                 }
 
                 _TextBox.Text = builder.ToString();
