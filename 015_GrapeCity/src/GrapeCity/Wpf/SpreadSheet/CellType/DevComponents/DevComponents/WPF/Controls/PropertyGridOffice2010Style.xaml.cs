@@ -31,7 +31,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             InitializeComponent();
             // Setting the skin after InitializeComponent is needed because the skin dictionaries
             // are looked up under their keys in the loaded XAML.
-            this.SkinColor = color;
+            _SkinColor = color;
+            LoadSkin(_SkinColor);
         }
 
         /// <summary>
