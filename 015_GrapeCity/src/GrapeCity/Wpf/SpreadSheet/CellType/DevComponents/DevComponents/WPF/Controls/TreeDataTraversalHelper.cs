@@ -48,7 +48,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                             var retVal = FindItemInTree(value, itemMatch, ref path);
                             // A match that equals default(T), such as 0 for a value type or a
                             // null, is reported as not found, and the search then goes on.
-                            if (retVal != null)
+                            if (!object.Equals(retVal, default(T)))
                             {
                                 path.Push(item);
                                 return retVal;
