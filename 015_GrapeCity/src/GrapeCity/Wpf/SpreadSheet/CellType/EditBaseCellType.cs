@@ -362,13 +362,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
             EditBase editControl = editorElement as EditBase;
             try
             {
+                int insertAt = 0;
                 if (caretPosition == EditCaretPosition.SelectAll)
                 {
                     editControl.SelectAll();
                 }
                 else
                 {
-                    editControl.Select(editControl.Text.Length, 0);
+                    insertAt = editControl.Text.Length;
+                    editControl.Select(insertAt, 0);
                 }
                 editControl.Editor.DoNotValidateMaxMinValue = true;
                 try
@@ -379,7 +381,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
                 {
                     editControl.Editor.DoNotValidateMaxMinValue = false;
                 }
-                editControl.SelectionStart = text.Length;
+                editControl.SelectionStart = Math.Min(insertAt + text.Length, editControl.Text.Length);
                 (editControl as IEditElement).IsDirty = true;
             }
             catch
