@@ -410,7 +410,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             for (int i = 0; i < CharMask.CharBoxes.Count; i++)
             {
                 newSize.Width += CharMask.CharBoxes[i].LogicWidth;
-                newSize.Height += Math.Max(0, newSize.Height);
+                newSize.Height = Math.Max(newSize.Height, CharMask.CharBoxes[i].LogicHeight);
             }
             newSize.Width += Math.Max(0, (this.CharMask.CharBoxes.Count - 1) * CharMask.CharBoxSpacing);
             return newSize;
