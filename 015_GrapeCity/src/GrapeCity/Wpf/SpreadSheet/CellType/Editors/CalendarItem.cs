@@ -697,7 +697,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				{
 					item.ClearValue(StyleProperty);
 				}
-				_yearButtons.Clear();
+				_headerButtons.Clear();
 			}
 
 			if (_monthViewGrid != null)
