@@ -270,7 +270,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             // A target type that cannot take a string gets the error result at once, without any
             // formatting.
-            if (!typeof(string).IsAssignableFrom(targetType))
+            if (targetType == null || !targetType.IsAssignableFrom(typeof(string)))
             {
                 return this.ErrorString == null ?
                     value :
@@ -730,7 +730,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             // A target type that cannot take a string gets the error result at once, without any
             // formatting.
-            if (!typeof(string).IsAssignableFrom(targetType))
+            if (targetType == null || !targetType.IsAssignableFrom(typeof(string)))
             {
                 return this.ErrorString == null ?
                     value :
