@@ -217,12 +217,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 List<string> items = new List<string>();
                 if (this.Pattern == MonthPattern.Number)
                 {
-                    // In Number mode the list is every value of the numeric segment padded to its
-                    // minimum length; with the segment built as (2, 0, 99) that yields "00"
-                    // through "99".
+                    // In Number mode the list is the twelve months padded to the segment's minimum
+                    // length, "01" through "12"; the segment itself takes 0 to 99.
                     var seg = (NumericSegment)this.Segment;
                     var pl = seg.MinimumLength;
-                    for (int i = seg.MinValue; i <= seg.MaxValue; i++)
+                    for (int i = 1; i <= 12; i++)
                     {
                         items.Add(i.ToString("D" + pl.ToString()));
                     }
@@ -248,13 +247,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 {
                     var seg = (NumericSegment)this.Segment;
                     var value = seg.Value;
-                    // A value outside the segment range has no matching list entry, so -1 reports
+                    // A value outside 1 to 12 has no matching list entry, so -1 reports
                     // "no selection".
-                    if (value < seg.MinValue || value > seg.MaxValue)
+                    if (value < 1 || value > 12)
                         return -1;
-                    // The list starts at MinValue, so the index is the offset from it; with
-                    // MinValue 0 a value of 7 maps to index 7.
-                    return value - seg.MinValue;
+                    // The list starts at month 1, so a value of 7 maps to index 6.
+                    return value - 1;
                 }
                 else
                 {
@@ -274,7 +272,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         string text;
                         if (value != -1)
                         {
-                            var numValue = segment.MinValue + value;
+                            var numValue = 1 + value;
                             text = numValue.ToString("D" + segment.MinimumLength.ToString());
                         }
                         else
