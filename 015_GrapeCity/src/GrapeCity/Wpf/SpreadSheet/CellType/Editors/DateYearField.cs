@@ -217,7 +217,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 {
                     // Setting the property to the value it already has does not fire another
                     // change notification in WPF, so this does not loop.
-                    dateYearField.YearDigit = newValue;
+                    dateYearField.SetCurrentValue(YearDigitProperty, newValue);
                     if (dateYearField.YearOperation != null)
                     {
                         dateYearField.YearOperation.DigitType = newValue;
