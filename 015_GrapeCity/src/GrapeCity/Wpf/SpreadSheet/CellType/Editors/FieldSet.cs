@@ -260,7 +260,7 @@ public abstract class FieldSet : DependencyObject
         {
             return;
         }
-        if (IsAttachedToFieldsEditorControl)
+        if (IsAttachedToFieldsEditorControl && _fieldsEditorControl.InnerEditor != null)
         {
             FieldsEditor innerEditor = _fieldsEditorControl.InnerEditor;
             // Clears every segment in the editor, not only this set's own segments.
