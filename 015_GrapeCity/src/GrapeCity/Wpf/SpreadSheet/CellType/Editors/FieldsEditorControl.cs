@@ -526,7 +526,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 					field.CoerceValue(e.Property);
 				}
 			}
-			target.InnerEditor.Refresh();
+			if (target != null && target.InnerEditor != null)
+				target.InnerEditor.Refresh();
 		}
 		/// <summary>
 		/// Tries to apply the value to the fields inside a transaction and returns the value that
