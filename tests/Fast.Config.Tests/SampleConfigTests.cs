@@ -77,4 +77,39 @@ public sealed class SampleConfigTests : IDisposable
         Assert.Equal(FastColor.FromHex("1E293B"), foreground);
         Assert.Equal(99, services.Layouts.GetDouble("DefaultRowHeight", 0));
     }
+
+    private string WriteOldLanguageWorkbook()
+    {
+        Directory.CreateDirectory(_dir);
+        var path = Path.Combine(_dir, "Languages.xlsx");
+        using var wb = new XLWorkbook();
+        var sheet = wb.Worksheets.Add("Languages");
+        sheet.Cell(1, 1).Value = "Key";
+        sheet.Cell(1, 2).Value = "en-US";
+        sheet.Cell(1, 3).Value = "nl-NL";
+        sheet.Cell(2, 1).Value = "Custom.Vial";
+        sheet.Cell(2, 2).Value = "Vial";
+        sheet.Cell(2, 3).Value = "Flacon";
+        wb.SaveAs(path);
+        return path;
+    }
+
+    [Fact]
+    public void EnsureAll_OnAnOldThreeColumnLanguageWorkbook_KeepsTheDutchTitles()
+    {
+        WriteOldLanguageWorkbook();
+
+        SampleConfigGenerator.EnsureAll(_dir);
+
+        Assert.Equal("Flacon", Create("Light", "nl-NL", "Compact").Languages.Translate("Custom.Vial"));
+    }
+
+    [Fact]
+    public void TitleOnlyLanguageColumn_ServesTheTitleAsShortTitleAndTooltip()
+    {
+        var languages = new XlsxLanguageProvider(WriteOldLanguageWorkbook(), "nl-NL");
+
+        Assert.Equal("Flacon", languages.Translate("Custom.Vial", LocalizedField.ShortTitle));
+        Assert.Equal("Flacon", languages.Translate("Custom.Vial", LocalizedField.Tooltip));
+    }
 }
