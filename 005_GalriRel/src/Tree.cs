@@ -162,8 +162,8 @@ sealed class Tree
             // An empty bag with at least one cycle still goes to Finish, so a window that holds
             // cycles but no peaks gives its empty result from there.
             if (cycles == 0 && bag.N == 0) return false;
-            // Averaging divides by the cycles summed over every matching arm and bin. A cycle that
-            // two bins share is therefore counted twice.
+            // Averaging divides by the cycles summed over every matching arm. A cycle that two bins
+            // of one arm share is counted once.
             if (average && cycles > 1) bag.Scale(1f / cycles);
             return bag.Finish(out mz, out y);
         }
@@ -350,14 +350,14 @@ sealed class Tree
             x = cx; y = cy;
         }
 
-        // Sum every bin over the window into the shared bag; returns the number of cycles summed
-        // (for averaging mode).
+        // Sum every bin over the window into the shared bag; returns the number of distinct cycles
+        // summed (for averaging mode).
         public int Spectrum(Window time, Bag bag)
         {
-            int cycles = 0;
+            HashSet<int> cycles = new();
             foreach (Bin b in Bins)
-                cycles += b.Spectrum(time, bag);
-            return cycles;
+                b.Spectrum(time, bag, cycles);
+            return cycles.Count;
         }
 
         // Row-indexed assembly: the row picks a cycle on the axis bin's segments, then every
@@ -610,19 +610,17 @@ sealed class Tree
         }
 
         // Sum all product ions over the window-cut cycles of every segment into the shared bag;
-        // returns the number of cycles summed.
-        public int Spectrum(Window time, Bag bag)
+        // adds the cycles summed to the set.
+        public void Spectrum(Window time, Bag bag, HashSet<int> cycles)
         {
-            int cycles = 0;
             foreach (Seg s in Segs)
             {
                 if (!s.Range(time, out int c0, out int c1, out _, out _)) continue;
                 // Cycles are counted per segment even when no ion has any intensity there.
-                cycles += c1 - c0 + 1;
+                for (int c = c0; c <= c1; c++) cycles.Add(c);
                 foreach (Mz m in Mz)
                     bag.Add(m.Value, m.Sum(c0, c1));
             }
-            return cycles;
         }
     }
 
