@@ -43,7 +43,7 @@ public sealed class HtmlViewer : ICellViewer
 
                 var tf = ctx.Palette.GetTypeface(ctx.Typeface.FontFamily.Source, run.Bold, run.Italic);
                 var ft = ctx.TextCache.Get(seg, tf, ctx.FontSize, ctx.Foreground);
-                if (run.Underline) ft.SetTextDecorations(System.Windows.TextDecorations.Underline);
+                ft.SetTextDecorations(run.Underline ? System.Windows.TextDecorations.Underline : new System.Windows.TextDecorationCollection());
                 dc.DrawText(ft, new Point(cx, y));
                 // Trailing whitespace is included so a space at a segment end still separates it
                 // from the next segment.
