@@ -223,7 +223,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                 dialog.MinWidth = 488;
                 dialog.MinHeight = 110;
                 dialog.Title = string.Format(resourceManager.GetString("Dialog.TopTitle"), _pivotField.Name);
-                double horizontalExpandWidth = PivotTableValueFilter.MeasureMaxWidthOfItem(cboDataField, this.cboDataField.ItemsSource as List<KeyValuePair<IPivotField, string>>);
+                double horizontalExpandWidth = PivotTableValueFilter.MeasureMaxWidthOfItem(cboDataField, this.cboDataField.ItemsSource as List<KeyValuePair<IPivotField, string>> ?? new List<KeyValuePair<IPivotField, string>>());
                 // Adds 30 to the widest measured name, leaving room for the drop-down arrow and
                 // padding. Example: a 104.2 pixel name gives 135, which is wider than the default
                 // 120.
