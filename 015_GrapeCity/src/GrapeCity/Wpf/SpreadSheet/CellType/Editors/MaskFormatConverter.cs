@@ -140,7 +140,7 @@ public class MaskFormatConverter : System.Windows.Data.IValueConverter, INotifyP
     /// <summary>Convert</summary>
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        if (!typeof(string).IsAssignableFrom(targetType))
+        if (targetType == null || !targetType.IsAssignableFrom(typeof(string)))
         {
             if (ErrorString == null) return value;
             return ErrorString;
