@@ -35,6 +35,8 @@ namespace DevComponents.WPF.Controls
 
             this.DataContextChanged += HandleDataContextChanged;
             ParentRow.ParentTable.AddHandler(ColumnPresenter.PinChangedEvent, new RoutedEventHandler(HandleColumnPinChanged));
+            Loaded += HandleLoaded;
+            Unloaded += HandleUnloaded;
         }
 
         protected bool Measuring { get; set; }
@@ -309,6 +311,32 @@ namespace DevComponents.WPF.Controls
         protected virtual void HandleDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             InvalidateMeasure();
+        }
+
+        private void HandleLoaded(object sender, RoutedEventArgs e)
+        {
+            DetachParentHandlers();
+            var table = ParentRow != null ? ParentRow.ParentTable : null;
+            if (table == null)
+                return;
+            if (table.ScrollViewer != null)
+                table.ScrollViewer.ScrollChanged += HandleScrollChanged;
+            table.AddHandler(ColumnPresenter.PinChangedEvent, new RoutedEventHandler(HandleColumnPinChanged));
+        }
+
+        private void HandleUnloaded(object sender, RoutedEventArgs e)
+        {
+            DetachParentHandlers();
+        }
+
+        private void DetachParentHandlers()
+        {
+            var table = ParentRow != null ? ParentRow.ParentTable : null;
+            if (table == null)
+                return;
+            if (table.ScrollViewer != null)
+                table.ScrollViewer.ScrollChanged -= HandleScrollChanged;
+            table.RemoveHandler(ColumnPresenter.PinChangedEvent, new RoutedEventHandler(HandleColumnPinChanged));
         }
 
         internal void Disconnect(ColumnDefinitionCollection cellDefinitions)
