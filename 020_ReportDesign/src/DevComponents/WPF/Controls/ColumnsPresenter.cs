@@ -77,9 +77,7 @@ namespace DevComponents.WPF.Controls
             GridLineBrushProperty = ColumnDefinitionCollection.GridLineBrushProperty.AddOwner(typeof(ColumnsPresenter));
             HeaderBackgroundProperty = ColumnDefinitionCollection.HeaderBackgroundProperty.AddOwner(typeof(ColumnsPresenter));
             HeaderBorderThicknessProperty = DependencyProperty.Register("HeaderBorderThickness", typeof(Thickness), typeof(ColumnsPresenter));
-            // Unlike the other shared properties, this one is reused without AddOwner, so the
-            // identifier is the same DependencyProperty as on the definition collection.
-            HeaderClickBehaviorProperty = ColumnDefinitionCollection.HeaderClickBehaviorProperty;
+            HeaderClickBehaviorProperty = ColumnDefinitionCollection.HeaderClickBehaviorProperty.AddOwner(typeof(ColumnsPresenter));
             HeaderClickModeProperty = ColumnDefinitionCollection.HeaderClickModeProperty.AddOwner(typeof(ColumnsPresenter));
             // HeaderHeight is read-only to callers; every change raises HeaderHeightChanged
             // through the metadata callback.
