@@ -477,7 +477,7 @@ namespace DevComponents.WPF.Controls
                 // The button's height is applied only when DependencyExtensions.IsUnsetValue
                 // reports no MinHeight on the drop-down element, so an explicit MinHeight there
                 // takes precedence.
-                if (DependencyExtensions.IsUnsetValue(FrameworkElement.MinHeightProperty, _DropDownElement, true))
+                if (_DropDownElement != null && DependencyExtensions.IsUnsetValue(FrameworkElement.MinHeightProperty, _DropDownElement, true))
                     _Popup.MinHeight = this.ActualHeight;
             }
             // Moves keyboard focus into the drop down. If the element itself cannot take focus,
