@@ -778,7 +778,9 @@ namespace DevComponents.WPF.Controls
 
                 // The converted value must fit the target type. For example, a converter returning
                 // a string for an int property fails here.
-                if (!_Settings.PropertyType.IsAssignableFrom(converted.GetType()))
+                if (converted == null
+                    ? _Settings.PropertyType.IsValueType && Nullable.GetUnderlyingType(_Settings.PropertyType) == null
+                    : !_Settings.PropertyType.IsAssignableFrom(converted.GetType()))
                     return new ValidationResult(false, value + " is not a valid value;");
 
                 return ValidationResult.ValidResult;
