@@ -123,6 +123,7 @@ namespace DevComponents.WPF.Controls
                 // or buttons inside the popup have already handled them.
                 popupChild.AddHandler(UIElement.MouseLeftButtonUpEvent, new RoutedEventHandler(this.PopupChild_MouseLeftButtonUp), true);
                 popupChild.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(this.PopupChild_Click), true);
+                EnsurePopupFocused(_Popup);
             }
 
             private void ToggleButton_Checked(object sender, RoutedEventArgs e)
