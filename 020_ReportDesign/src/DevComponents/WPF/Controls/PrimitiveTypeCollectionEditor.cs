@@ -195,7 +195,7 @@ namespace DevComponents.WPF.Controls
                     if (!firstLine)
                         sb.AppendLine();
                     firstLine = false;
-                    sb.Append(item.ToString());
+                    sb.Append(item);
                 }
                 _TextBox.Text = sb.ToString();
                 _TextBox.CaretIndex = _TextBox.Text.Length;
