@@ -536,8 +536,9 @@ namespace DevComponents.WpfEditors
                 _LockUpdate = new LockUpdateCheckBox();
                 // The checkbox always goes first in the group, before inputs and buttons.
                 group.Items.Insert(0, _LockUpdate);
-                // After creation the property takes the checkbox's starting state, so the new
-                // checkbox wins over the current LockUpdateChecked value.
+                // The new checkbox takes its starting state from LockUpdateChecked, so a value
+                // set on the property earlier is shown in the checkbox.
+                _LockUpdate.IsChecked = LockUpdateChecked;
                 if(_LockUpdate.IsChecked != LockUpdateChecked)
                     LockUpdateChecked = _LockUpdate.IsChecked.Value;
                 // Handlers are added only after the first sync, so the sync above raises no
