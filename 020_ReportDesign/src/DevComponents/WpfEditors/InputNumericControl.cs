@@ -197,8 +197,8 @@ namespace DevComponents.WpfEditors
                 int position = this.GetUpDownButtonInsertPosition();
                 if (this.ShowUpDown)
                     position++;
-                // Unlike the up/down button, the clear button is not removed before insertion, so
-                // a repeated call while it is shown inserts it again.
+                if (group.Items.Contains(_ClearButton))
+                    group.Items.Remove(_ClearButton);
                 group.Items.Insert(position, _ClearButton);
             }
             else
