@@ -397,15 +397,6 @@ internal static class ChromeMenuItem
         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto }); // submenu arrow
     }
 
-    private static FrameworkElementFactory Col(GridLength width, string? sharedSizeGroup = null)
-    {
-        var def = new FrameworkElementFactory(typeof(ColumnDefinition));
-        def.SetValue(ColumnDefinition.WidthProperty, width);
-        if (!string.IsNullOrEmpty(sharedSizeGroup))
-            def.SetValue(DefinitionBase.SharedSizeGroupProperty, sharedSizeGroup);
-        return def;
-    }
-
     private static Binding Templated(string path, BindingMode mode = BindingMode.OneWay) =>
         new(path) { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent), Mode = mode };
 }

@@ -119,26 +119,27 @@ public sealed class ColorPickerPopup
 
         void OnAccepted(object? s, System.EventArgs e)
         {
-            _panel.Accepted -= OnAccepted;
-            _panel.Cancelled -= OnCancelled;
-            _popup.Closed -= OnClosed;
+            Unhook();
             Finish(true);
         }
 
         void OnCancelled(object? s, System.EventArgs e)
         {
-            _panel.Accepted -= OnAccepted;
-            _panel.Cancelled -= OnCancelled;
-            _popup.Closed -= OnClosed;
+            Unhook();
             Finish(false);
         }
 
         void OnClosed(object? s, System.EventArgs e)
         {
+            Unhook();
+            frame.Continue = false;
+        }
+
+        void Unhook()
+        {
             _panel.Accepted -= OnAccepted;
             _panel.Cancelled -= OnCancelled;
             _popup.Closed -= OnClosed;
-            frame.Continue = false;
         }
     }
 }
