@@ -194,11 +194,11 @@ namespace DevComponents.WpfEditors
 
                 // The clear button goes right after the up/down button, so the index moves one
                 // place when up/down is shown.
+                if (group.Items.Contains(_ClearButton))
+                    group.Items.Remove(_ClearButton);
                 int position = this.GetUpDownButtonInsertPosition();
                 if (this.ShowUpDown)
                     position++;
-                if (group.Items.Contains(_ClearButton))
-                    group.Items.Remove(_ClearButton);
                 group.Items.Insert(position, _ClearButton);
             }
             else
