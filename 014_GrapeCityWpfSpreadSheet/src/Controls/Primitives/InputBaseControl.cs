@@ -709,12 +709,6 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls.Primitives
                     // A newly created checkbox takes its initial state from LockUpdateChecked,
                     // so any value set on the property earlier is shown in the checkbox.
                     _LockUpdate.IsChecked = LockUpdateChecked;
-                    bool? lockUpdateChecked = _LockUpdate.IsChecked;
-                    if (lockUpdateChecked != LockUpdateChecked)
-                    {
-                        LockUpdateChecked = (bool)lockUpdateChecked;
-                        
-                    }
                     // Handlers are attached after the initial sync, so creating the checkbox does
                     // not raise LockUpdateChanged.
                     _LockUpdate.Checked += this.LockUpdateCheckedChange;

@@ -539,8 +539,6 @@ namespace DevComponents.WpfEditors
                 // The new checkbox takes its starting state from LockUpdateChecked, so a value
                 // set on the property earlier is shown in the checkbox.
                 _LockUpdate.IsChecked = LockUpdateChecked;
-                if(_LockUpdate.IsChecked != LockUpdateChecked)
-                    LockUpdateChecked = _LockUpdate.IsChecked.Value;
                 // Handlers are added only after the first sync, so the sync above raises no
                 // LockUpdateChanged event.
                 _LockUpdate.Checked += LockUpdateCheckedChange;
