@@ -1,6 +1,3 @@
-using Valrebex.WPF.Views.Report.Designer;
-using Valrebex.WPF.Views.Report.Persistence;
-using Valrebex.WPF.Views.Utilities.Configuration;
 using Valrebex.Services;
 using System.IO.Compression;
 using System.Text.Json;
