@@ -241,20 +241,24 @@ namespace ReportDesign.Views
                 win.ShowDialog();
             }
 
-            // Show and Hide Detail are useful only while some outline exists. A maximum outline
-            // level of 0 in both directions means there is none.
-            bool isEnabled = ((Worksheet)spread).LayoutManager.GetMaxOutlineLevel(true) != 0 || ((Worksheet)spread).LayoutManager.GetMaxOutlineLevel(false) != 0;
+            // Read after the command, because grouping may have changed the outline and the pivot
+            // cell under the active cell.
+            UpdateOutlineButtons(Spread, (Worksheet)spread, isPivot);
+        }
 
-            // Read after the command, because grouping may have changed the pivot cell under the
-            // active cell.
-            bool flag = PivotTableHelper.CanGroup(Spread.ActiveSheet.ActiveCell.PivotCell);
-            // Outside a pivot table, Group stays enabled. Inside one, it follows whether the
-            // active pivot cell can be grouped.
-            dataTabItem.btnGroup.IsEnabled = !isPivot || flag;
-            // In a pivot, Ungroup mirrors Group. Elsewhere it depends on an outline existing.
-            dataTabItem.btnUnGroup.IsEnabled = isPivot ? dataTabItem.btnGroup.IsEnabled : isEnabled;
-            dataTabItem.btnShowDetail.IsEnabled = isEnabled;
-            dataTabItem.btnHideDetail.IsEnabled = isEnabled;
+        /// <summary>
+        /// The outline buttons: Show and Hide Detail are useful only while some outline exists (a
+        /// maximum outline level of 0 in both directions means there is none). Outside a pivot
+        /// table, Group stays enabled; inside one, it follows whether the active pivot cell can be
+        /// grouped. In a pivot, Ungroup mirrors Group; elsewhere it depends on an outline existing.
+        /// </summary>
+        internal void UpdateOutlineButtons(GrapeCity.Wpf.SpreadSheet.BelnoRex spread, Worksheet sheet, bool isPivot)
+        {
+            bool hasOutline = sheet.LayoutManager.GetMaxOutlineLevel(true) != 0 || sheet.LayoutManager.GetMaxOutlineLevel(false) != 0;
+            btnGroup.IsEnabled = !isPivot || PivotTableHelper.CanGroup(spread.ActiveSheet.ActiveCell.PivotCell);
+            btnUnGroup.IsEnabled = isPivot ? btnGroup.IsEnabled : hasOutline;
+            btnShowDetail.IsEnabled = hasOutline;
+            btnHideDetail.IsEnabled = hasOutline;
         }
 
         /// <summary>
@@ -332,11 +336,7 @@ namespace ReportDesign.Views
 
             // Recomputed after ungrouping, because removing the last level turns Show and Hide
             // Detail off.
-            bool isEnabled = ((Worksheet)Spread.Workbook.ActiveSheet).LayoutManager.GetMaxOutlineLevel(true) != 0 || ((Worksheet)Spread.Workbook.ActiveSheet).LayoutManager.GetMaxOutlineLevel(false) != 0;
-            dataTabItem.btnGroup.IsEnabled = !isPivot || PivotTableHelper.CanGroup(Spread.ActiveSheet.ActiveCell.PivotCell);
-            dataTabItem.btnUnGroup.IsEnabled = isPivot ? dataTabItem.btnGroup.IsEnabled : isEnabled;
-            dataTabItem.btnShowDetail.IsEnabled = isEnabled;
-            dataTabItem.btnHideDetail.IsEnabled = isEnabled;
+            UpdateOutlineButtons(Spread, (Worksheet)Spread.Workbook.ActiveSheet, isPivot);
         }
 
         /*
