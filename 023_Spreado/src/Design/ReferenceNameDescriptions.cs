@@ -40,9 +40,10 @@ public static class ReferenceNameDescriptions
     ];
 
     /// <summary>
-    /// Compares (Source, Property) pairs ignoring case in both parts.
+    /// Compares (Source, Property) pairs ignoring case in both parts: the comparer of the curated
+    /// descriptions.
     /// </summary>
-    public static IEqualityComparer<(string Source, string Property)> PropertyKey { get; } = new PropertyKeyComparer();
+    public static IEqualityComparer<(string Source, string Property)> PropertyKey => ValrebexNameDescriptions.PropertyKeyComparer.Instance;
 
     public static IEnumerable<(string Source, Type ViewType)> EnumerateSpreadoViews() => ViewTypes;
 
@@ -96,17 +97,5 @@ public static class ReferenceNameDescriptions
 
         public int GetHashCode((Type ModelType, string Column) obj) =>
             HashCode.Combine(obj.ModelType, StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Column ?? string.Empty));
-    }
-
-    private sealed class PropertyKeyComparer : IEqualityComparer<(string Source, string Property)>
-    {
-        public bool Equals((string Source, string Property) x, (string Source, string Property) y) =>
-            string.Equals(x.Source, y.Source, StringComparison.OrdinalIgnoreCase) &&
-            string.Equals(x.Property, y.Property, StringComparison.OrdinalIgnoreCase);
-
-        public int GetHashCode((string Source, string Property) obj) =>
-            HashCode.Combine(
-                StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Source ?? string.Empty),
-                StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Property ?? string.Empty));
     }
 }

@@ -1284,7 +1284,7 @@ namespace Spreado.Design
         /// dictionaries and the working dictionary in BuildHtmlBodies use this comparer, so a
         /// lookup with "sample"/"smpkey" and one with "Sample"/"SmpKey" hit the same entry.
         /// </summary>
-        private sealed class PropertyKeyComparer : IEqualityComparer<(string Source, string Property)>
+        internal sealed class PropertyKeyComparer : IEqualityComparer<(string Source, string Property)>
         {
             public static readonly PropertyKeyComparer Instance = new();
 
