@@ -13,12 +13,9 @@ public static class CalibrationChartFit
     {
         // The persisted fit is resolved first, and any result other than Quadratic is drawn as
         // Linear; a Point fit is the Linear one that MapForceOrigin forces through the origin.
-        return OfficialCalibrationCurve.ResolvePlotFit(isIstd, quantFit) switch
-        {
-            CurveFit.Point => CalibrationFit.Linear,
-            CurveFit.Quadratic => CalibrationFit.Quadratic,
-            _ => CalibrationFit.Linear
-        };
+        return OfficialCalibrationCurve.ResolvePlotFit(isIstd, quantFit) == CurveFit.Quadratic
+            ? CalibrationFit.Quadratic
+            : CalibrationFit.Linear;
     }
 
     public static bool MapForceOrigin(bool isIstd, Quant? quant)

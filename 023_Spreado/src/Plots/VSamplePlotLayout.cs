@@ -70,6 +70,11 @@ public sealed class VSamplePlotLayout
         PeakLabelFontSize = NormalizeFontSize(PeakLabelFontSize, MaxAxisFontSize);
     }
 
+    /// <summary>
+    /// An independent copy: every member is a value or an immutable string.
+    /// </summary>
+    internal VSamplePlotLayout Clone() => (VSamplePlotLayout)MemberwiseClone();
+
     private static double NormalizeFontSize(double size, double max) =>
         double.IsFinite(size) && size > 0 ? Math.Clamp(size, MinFontSize, max) : 0;
 }
