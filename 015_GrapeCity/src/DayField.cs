@@ -134,7 +134,4 @@ internal class DayField : JapaneseEraCalendarAdapter
 			Target.Assign(v, false);
 		}
 	}
-
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-	internal int ConvertToRecord() => default!;
 }

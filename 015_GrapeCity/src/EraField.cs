@@ -442,7 +442,4 @@ internal class EraField : JapaneseEraCalendarAdapter
 		this.SetValue((int)newValue);
 		return true;
 	}
-
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-	internal int ConvertToRecord() => default!;
 }

@@ -15,6 +15,7 @@ internal abstract class JapaneseEraCalendarAdapter : CalendarHostBase
 
     // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public object p_hgk { get; set; }
+    internal int ConvertToRecord() => default!;
     public int GetMaximum(global::FieldKind mode) => default!;
     public int GetMinimum(global::FieldKind mode) => default!;
 }

@@ -244,7 +244,4 @@ internal class YearField : JapaneseEraCalendarAdapter
 				return MinimumYear;
 		}
 	}
-
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-	internal int ConvertToRecord() => default!;
 }

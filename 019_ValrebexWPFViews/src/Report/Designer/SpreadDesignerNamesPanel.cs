@@ -94,11 +94,7 @@ internal static class SpreadDesignerNamesPanel
                               SampleSelectionCoordinator.Current.CurrentRelativePath,
                               AnalyteQuantSelectionCoordinator.Current.CurrentCompoundName?.CompoundName),
                           q)
-                      || SpreadDesignerReferencePanel.ContainsText(
-                          string.IsNullOrEmpty(r.Property)
-                              ? r.Source
-                              : r.Source + "." + r.Property,
-                          q),
+                      || SpreadDesignerReferencePanel.ContainsText(r.GetInsertText(includeSourcePrefix: true), q),
             context.ShowSelectedReference,
             navigation,
             context.GoBack,

@@ -38,7 +38,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
       if (this.DateEditor == null)
         return (CalendarHostBase) null;
       else
-        return new DayField(this.DateEditor.DateValue);
+        return new DayField(this.DateEditor.ValueHolder);
     }
 
     internal override void WriteFieldXml(XmlWriter writer)

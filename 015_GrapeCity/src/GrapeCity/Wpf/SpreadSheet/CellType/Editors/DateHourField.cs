@@ -80,7 +80,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 return null;
             }
-            var p = new HourField(DateEditor.DateValue);
+            var p = new HourField(DateEditor.ValueHolder);
             p.TwelveHourMode = MidnightAs24;
             return p;
         }
@@ -153,8 +153,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 } while (reader.MoveToNextAttribute());
             }
         }
-
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
     }
 }

@@ -49,7 +49,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 return null;
             }
-            return new MinuteSpinField(DateEditor.DateValue);
+            return new MinuteSpinField(DateEditor.ValueHolder);
         }
 
         /// <summary>

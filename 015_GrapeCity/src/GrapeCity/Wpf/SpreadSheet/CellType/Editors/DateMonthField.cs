@@ -547,7 +547,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             if (DateEditor == null)
                 return null;
-            return new MonthField(DateEditor.DateValue, this.Pattern);
+            return new MonthField(DateEditor.ValueHolder, this.Pattern);
         }
 
         private ISegment CreateSegment(MonthPattern pattern)
@@ -821,7 +821,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         #endregion
 
         // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
         public object FieldIndex { get; set; }
         public bool ShouldSerialize(global::System.Windows.DependencyProperty allowDropDownOpenProperty) => default!;
     }

@@ -47,7 +47,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             if (DateEditor == null)
                 return null;
-            return new SecondSpinField(DateEditor.DateValue);
+            return new SecondSpinField(DateEditor.ValueHolder);
         }
 
         static DateSecondField()

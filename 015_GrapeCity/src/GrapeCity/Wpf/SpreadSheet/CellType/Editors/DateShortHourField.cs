@@ -97,7 +97,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             // The holder starts from the editor's current date and time, so the hour shown matches
             // the editor's value when the field is attached.
-            HourSpinField hourSpinField = new HourSpinField(this.DateEditor.DateTimeValue);
+            HourSpinField hourSpinField = new HourSpinField(this.DateEditor.ValueHolder);
             // The 12-hour setting is copied once here; later changes reach the holder only through
             // OnHour12ModeChanged.
             hourSpinField.Hour12Setting = this.Hour12Mode;
@@ -207,8 +207,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
         }
         #endregion
-
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
     }
 }

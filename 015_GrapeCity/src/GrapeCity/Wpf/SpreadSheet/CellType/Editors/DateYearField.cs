@@ -141,7 +141,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             // The holder starts from the editor's date and takes its digit type and century cutoff
             // from this field's current properties.
-            TwoDigitYearField twoDigitYearField = new TwoDigitYearField(this.DateEditor.DateTimeValue);
+            TwoDigitYearField twoDigitYearField = new TwoDigitYearField(this.DateEditor.ValueHolder);
             twoDigitYearField.DigitType = this.YearDigit;
             twoDigitYearField.TwoDigitYearMax = this.TwoDigitYearMax;
             return twoDigitYearField;
@@ -357,8 +357,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         private static int DefaultTwoDigitYearMax;
         private const int MaxYear = 9999;
         private const int MinTwoDigitYearMax = 99;
-
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
     }
 }

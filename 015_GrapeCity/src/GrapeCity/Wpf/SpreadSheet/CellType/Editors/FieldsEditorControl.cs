@@ -784,6 +784,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		public int GetCharacterIndexFromPoint(global::System.Windows.Point point, bool snapToText) => -1;
 		public global::System.Windows.Rect GetRectFromCharacterIndex(int charIndex, bool trailingEdge) => global::System.Windows.Rect.Empty;
 		public int SelectionLength { get; set; }
-		public void Select(int start, int length) { }
 	}
 }

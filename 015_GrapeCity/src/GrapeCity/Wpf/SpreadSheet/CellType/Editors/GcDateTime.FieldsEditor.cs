@@ -2539,8 +2539,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
 		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		internal bool ValueIsEmpty => ValueHolder == null || ValueHolder.IsAllEmpty;
-		internal global::DateTimeSpinModel DateValue => ValueHolder;
-		internal global::DateTimeSpinModel DateTimeValue => ValueHolder;
 		public bool IsDateTimeKindMultiple { get; set; }
 		public bool p_lk { get; set; }
 		internal bool IsNull => ValueHolder == null || !ValueHolder.Value.HasValue;

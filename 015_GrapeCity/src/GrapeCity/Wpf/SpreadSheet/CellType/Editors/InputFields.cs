@@ -304,6 +304,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal virtual void SynchronizeValueProperty() { }
         internal virtual void RegisterValueField() { }
         internal virtual global::AdornedTarget CreateAutomationPeer() => default!;
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.FieldsEditMode FieldsEditMode { get; set; }
     }
 }

@@ -146,12 +146,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		#endregion
 
 		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-		public object DisplayText { get; set; }
-		public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
 		public bool m_dwe(global::System.Windows.DependencyProperty negativePatternProperty, out object obj) { obj = default!; return default!; }
-		public bool m_gbe(global::System.Windows.DependencyProperty positivePatternProperty) => default!;
 		public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState ParsedSignState { get; set; }
-		public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState CachedSignState { get; set; }
 	}
 
 	/// <summary>
@@ -254,11 +250,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			}
 			this.SignSegment.p_agf = this.NegativePattern;
 		}
-
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-		public object DisplayText { get; set; }
-		public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
-		public bool m_gbe(global::System.Windows.DependencyProperty positivePatternProperty) => default!;
-		public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState CachedSignState { get; set; }
 	}
 }
