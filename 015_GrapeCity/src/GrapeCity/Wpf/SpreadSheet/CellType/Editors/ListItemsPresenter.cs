@@ -1369,7 +1369,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             for (var firstIndex = focusedIndex; firstIndex >= 0; firstIndex--)
             {
-                var first = OwnerListBox.m_emp(focusedIndex, GeneratorDirection.Backward, false);
+                var first = OwnerListBox.m_emp(firstIndex, GeneratorDirection.Backward, false);
                 if (first == null)
                     break;
 
