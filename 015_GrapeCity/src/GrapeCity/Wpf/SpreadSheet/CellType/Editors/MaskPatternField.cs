@@ -249,10 +249,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if (source != null)
             {
                 var valueSource = DependencyPropertyHelper.GetValueSource(source, PromptCharProperty).BaseValueSource;
-                // Only prompt characters that do not come from a base source go through the
-                // executor; local and style values are applied directly.
-                if (source.SegmentsExecutor != null
-                    && !IsBaseValueSource(valueSource))
+                // With an executor present, the change runs through it so the text host stays
+                // consistent with the segment.
+                if (source.SegmentsExecutor != null)
                 {
                     source.SegmentsExecutor.PerformAction((target, context) =>
                     {
