@@ -231,6 +231,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				throw new ArgumentNullException("value");
 			}
 
+			if (!(value is IList))
+			{
+				value = new List<T>(value);
+			}
+
 			// Every item is checked for null before any is added, so a null anywhere adds nothing.
 			foreach (var item in value)
 			{
