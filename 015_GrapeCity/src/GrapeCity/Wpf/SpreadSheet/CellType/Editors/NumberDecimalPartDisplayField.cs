@@ -154,7 +154,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
             }
         }
-        internal override void ieqil(XmlWriter xtr)
+        internal override void WriteXmlContent(XmlWriter xtr)
         {
             xtr.WriteStartElement("NumberDecimalPartDisplayField");
             // Invariant culture keeps the written numbers independent of the user's locale.
