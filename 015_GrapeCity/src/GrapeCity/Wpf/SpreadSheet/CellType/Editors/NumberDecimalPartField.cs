@@ -1188,7 +1188,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			NumberDecimalPartField field = sender as NumberDecimalPartField;
 			if (field != null && field.Editor != null && !field.Editor.ReadOnly && field.Editor.Enabled && field.Editor.Spin.AllowSpin)
 			{
-				field.DoSpinUp(e.Parameter == null ? field.Editor.Spin.Increment : (int)e.Parameter);
+				field.DoSpinUp(e.Parameter == null ? field.SpinIncrement : (int)e.Parameter);
 			}
 		}
 
@@ -1197,7 +1197,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			NumberDecimalPartField field = sender as NumberDecimalPartField;
 			if (field != null && field.Editor != null && !field.Editor.ReadOnly && field.Editor.Enabled && field.Editor.Spin.AllowSpin)
 			{
-				field.DoSpinDown(e.Parameter == null ? field.Editor.Spin.Increment : (int)e.Parameter);
+				field.DoSpinDown(e.Parameter == null ? field.SpinIncrement : (int)e.Parameter);
 			}
 		}
 
