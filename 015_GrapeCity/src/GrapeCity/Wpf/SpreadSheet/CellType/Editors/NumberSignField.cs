@@ -487,8 +487,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             else
             {
                 // With no initial value the handler is still run, with an old value of empty and a
-                // new value of null.
-                NumberSignField.PositivePatternPropertyChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.PositivePatternProperty, string.Empty, null));
+                // new value of the current pattern.
+                NumberSignField.PositivePatternPropertyChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.PositivePatternProperty, string.Empty, this.PositivePattern));
             }
 
             // The negative pattern is refreshed by the same rules as the positive one.
@@ -505,7 +505,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             else
             {
-                NumberSignField.NegativePatternChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.NegativePatternProperty, string.Empty, null));
+                NumberSignField.NegativePatternChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.NegativePatternProperty, string.Empty, this.NegativePattern));
             }
         }
 
