@@ -205,6 +205,7 @@ public class PropertyCondition : SelectorCondition
         ClearValue(TargetProperty);
         _Binding = null;
         _BindingExpression = null;
+        _flag = false;
     }
 
     /// <summary>
