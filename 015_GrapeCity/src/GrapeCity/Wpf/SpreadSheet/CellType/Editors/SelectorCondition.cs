@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security;
 using System.Text;
 using System.Windows;
 using System.Windows.Markup;
@@ -99,7 +100,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         sb.Append("\"");
                     }
                     sb.Append(" Value=\"");
-                    sb.Append(setter.Value);
+                    sb.Append(SecurityElement.Escape(Convert.ToString(setter.Value)));
                     sb.AppendLine("\"/>");
                 }
                 sb.AppendLine("</Style>");
@@ -116,9 +117,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             else
             {
-                // With no setters, the style is cleared but _setterXaml is kept. A later Restyle
-                // that produces the same text would then return early and leave the style null.
+                // With no setters, the style and the cached text are both cleared, so a later
+                // Restyle parses again.
                 _setterStyle = null;
+                _setterXaml = null;
             }
         }
     }
