@@ -213,7 +213,7 @@ public abstract class FieldsEditorBaseCellType : EditBaseCellType
 		return editor.AlternateForeground;
 	}
 
-	private protected virtual void WriteXmlAttributes(XmlWriter writer)
+	private protected override void WriteXmlAttributes(XmlWriter writer)
 	{
 		base.WriteXmlAttributes(writer);
 		// Only values set explicitly are written, so defaults stay out of the XML and come back
@@ -243,7 +243,7 @@ public abstract class FieldsEditorBaseCellType : EditBaseCellType
 		}
 	}
 
-	private protected virtual void ReadXmlAttribute(XmlReader reader)
+	private protected override void ReadXmlAttribute(XmlReader reader)
 	{
 		switch (reader.Name)
 		{
