@@ -363,10 +363,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 			// In width mode the widths of the parts add up. In height mode the tallest part wins,
 			// which is why the button branches below use Math.Max instead of adding.
 			result += Math.Ceiling(getWidth ? input.DesiredSize.Width : input.DesiredSize.Height);
-			// The spin panel is measured only when the drop-down button is set to AlwaysShow, and
-			// the drop-down button only when the spin button is. A maintainer changing either
+			// The spin panel is measured only when the spin button is set to AlwaysShow, and
+			// the drop-down button only when the drop-down button is. A maintainer changing either
 			// condition changes which button's size is counted.
-			if (number.SpinButtonPanel != null && this.DropDownButtonVisibility == CellButtonVisibility.AlwaysShow)
+			if (number.SpinButtonPanel != null && this.SpinButtonVisibility == CellButtonVisibility.AlwaysShow)
 			{
 				number.SpinButtonPanel.Visibility = Visibility.Visible;
 
@@ -381,7 +381,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 				}
 			}
 
-			if (number.DropDownButton != null && SpinButtonVisibility == CellButtonVisibility.AlwaysShow)
+			if (number.DropDownButton != null && DropDownButtonVisibility == CellButtonVisibility.AlwaysShow)
 			{
 				number.DropDownButton.Visibility = Visibility.Visible;
 
@@ -1092,7 +1092,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 							AutoOpenDropDown = OpenXmlHelper.ReadAttributeAsBoolean(reader);
 							break;
 						case nameof(DefaultActiveFieldIndex):
-							// Numbers and enum values are parsed with the current culture here,
+							// Integers and enum values are parsed with the current culture here,
 							// while Export writes them with the invariant culture.
 							DefaultActiveFieldIndex = Int32.Parse(reader.Value);
 							break;
@@ -1102,22 +1102,22 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 							DropDownButtonVisibility = (CellButtonVisibility)Int32.Parse(reader.Value);
 							break;
 						case nameof(MinValue):
-							MinValue = Decimal.Parse(reader.Value);
+							MinValue = Decimal.Parse(reader.Value, CultureInfo.InvariantCulture);
 							break;
 						case nameof(MaxValue):
-							MaxValue = Decimal.Parse(reader.Value);
+							MaxValue = Decimal.Parse(reader.Value, CultureInfo.InvariantCulture);
 							break;
 						case nameof(ShowRecommendedValue):
 							ShowRecommendedValue = OpenXmlHelper.ReadAttributeAsBoolean(reader);
 							break;
 						case nameof(RecommendedValue):
-							RecommendedValue = Decimal.Parse(reader.Value);
+							RecommendedValue = Decimal.Parse(reader.Value, CultureInfo.InvariantCulture);
 							break;
 						case nameof(SpinButtonVisibility):
 							SpinButtonVisibility = (CellButtonVisibility)Int32.Parse(reader.Value);
 							break;
 						case nameof(SpinIncrementValue):
-							SpinIncrementValue = Decimal.Parse(reader.Value);
+							SpinIncrementValue = Decimal.Parse(reader.Value, CultureInfo.InvariantCulture);
 							break;
 						case nameof(SpinMode):
 							SpinMode = (NumberSpinMode)Int32.Parse(reader.Value);
