@@ -96,7 +96,7 @@ internal class HourField : GregorianEraCalendarAdapter
 
 			case FieldKind.Editing:
 				if (!TwelveHourMode)
-					return Target.MaxValue;
+					return Target.AbsoluteMaximum;
 				else
 					return Target.AbsoluteMaximum + 1;
 
