@@ -398,6 +398,8 @@ internal class ItemListSegment : AbstractSegment, INumericRange
             _partialText = string.Empty;
             // Prompt characters are trimmed so that only real typed text is matched against item
             // texts.
+            if (pos > Text.Length)
+                pos = Text.Length;
             string sourceText = Text.Substring(0, pos).Trim(PromptChar);
             if (sourceText.Length > 0 && FindWholeMatches(sourceText + input, out count, out item, out index, out sampleItem))
             {
