@@ -234,7 +234,7 @@ internal class ColumnSorter
         if (_requestProcess != null)
         {
             // start pending request
-            new SynchronizationContext().Post(new SendOrPostCallback(s => StartRequestProcess()), null);
+            Host.Dispatcher.BeginInvoke(new Action(StartRequestProcess));
         }
         var process = sender as SortOperation;
         var prevsTargetColumn = SortColumn;
