@@ -47,6 +47,7 @@ internal class LiteralCharFilter : TextFilter
 		// If there are literals but nothing else, as in "x" or "x^", only the literals pass. The
 		// empty class format would otherwise mean "accept everything".
 		this._alwaysFalse = false;
+		this.LiteralChars.Clear();
 		string format = this.GetUserChars(value);
 		if (this.LiteralChars.Count != 0)
 		{
