@@ -753,9 +753,13 @@ internal class MaskFieldsEditor : FieldsEditor
                     }
                 }
             }
-            // The context is marked as failed after the segments and field pattern values are
-            // synced. The batchless value and pattern values above are already set by then.
-            ctx.OperationResult = OperationResult.Fail;
+            // A write that did not succeed marks the context as failed after the segments and field
+            // pattern values are synced. The batchless value and pattern values above are already
+            // set by then.
+            if (ctx.OperationResult != OperationResult.Success)
+            {
+                ctx.OperationResult = OperationResult.Fail;
+            }
         }
     }
 
