@@ -2129,7 +2129,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         int length = this.Text.Length;
         for (int i = num4; i < num5; i++)
         {
-            int num7 = this.NormalizeIndex(i, global::_v._hw);
+            int num7 = this.NormalizeIndex(i, global::_v._hv);
             CharBoxBase charBox2 = this._owner.p_gj[num7];
             num6 += charBox2.kgful.Length;
             if (num6 >= length)
@@ -3904,6 +3904,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                 if (flag2)
                 {
+                    editor.SetInsertModeFlag(insertMode);
                     return false;
                 }
 
@@ -3926,6 +3927,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         CharBoxBase charBox = editor.CharBoxes[j];
                         if (charBox is CharBoxEditable && charBox.kgful == string.Empty)
                         {
+                            editor.SetInsertModeFlag(insertMode);
                             this.ExitAtEdge(editor, true);
                             return false;
                         }
@@ -4062,6 +4064,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                         if (num > num2)
                         {
+                            editor.SetInsertModeFlag(insertMode);
                             return false;
                         }
                     }
@@ -4679,6 +4682,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                             if (num5 >= editor.CharBoxes.Count)
                             {
                                 flag = false;
+                                num5 = editor.CharBoxes.Count - 1;
                             }
 
                             if (num5 < 0)
