@@ -621,7 +621,7 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 	internal override bool CanSpin(bool byIncrement) {
 		bool flag = false;
 		SpinnableField fieldSpinable = GetSpinableField();
-		switch (spinSettings.SpinMode) {
+		switch (NumberSpin.SpinMode) {
 			case NumberSpinMode.Digits:
 				flag = CanSpinDigits(fieldSpinable, byIncrement);
 				break;
