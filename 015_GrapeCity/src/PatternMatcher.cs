@@ -308,8 +308,9 @@ internal class PatternMatcher
 
         /// <summary>
         /// A rule is rejected when this match, or any earlier match in the chain, has an id that
-        /// the Forward relations list as a linked source of the rule's id. Only the Forward lookup
-        /// can reject a rule.
+        /// the Forward relations list as a linked source of the rule's id. A rule is also rejected
+        /// when the Backward relations list linked targets for its id and none of them occurs in
+        /// the chain.
         /// </summary>
         private bool IsAllowed(object id)
         {
@@ -343,7 +344,7 @@ internal class PatternMatcher
                 return true;
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
