@@ -51,7 +51,7 @@ internal class PatternMenuBuilder
         if (startIndex < 0)
             startIndex = 0;
         // Items that belong to a subgroup are shown there instead of directly.
-        if (endIndex > patternItems.Count)
+        if (endIndex >= patternItems.Count)
             endIndex = patternItems.Count-1;
         for (int i = startIndex; i<=endIndex; i++)
         {
