@@ -156,7 +156,7 @@ internal class PropertyEditorValue
                 }
                 catch (Exception ex)
                 {
-                    this.OnError(new FailureEventArgs(ex.InnerException.Message, this, ErrorSource.Text, ex));
+                    this.OnError(new FailureEventArgs((ex.InnerException ?? ex).Message, this, ErrorSource.Text, ex));
                 }
             }
             else
@@ -197,7 +197,7 @@ internal class PropertyEditorValue
                 }
                 catch (Exception ex)
                 {
-                    this.OnError(new FailureEventArgs(ex.InnerException.Message, this, ErrorSource.Text, ex));
+                    this.OnError(new FailureEventArgs((ex.InnerException ?? ex).Message, this, ErrorSource.Text, ex));
                 }
             }
             else
