@@ -353,6 +353,7 @@ internal class SegmentEditor : ISnapable, IEditTarget
     public GrapeCity.Windows.Text.OperationContext BeginOperation()
     {
         GrapeCity.Windows.Text.OperationContext context = CreateContext(false, true, false);
+        bool locked = false;
 
         try
         {
@@ -368,11 +369,17 @@ internal class SegmentEditor : ISnapable, IEditTarget
             }
 
             Lock();
+            locked = true;
 
             OnActionExecuting(new OperationEventArgs2(context));
         }
         catch
         {
+            if (locked)
+            {
+                Unlock();
+            }
+
             if (_actionChangingCounter <= 1)
             {
                 _actionChangingCounter = 0;
