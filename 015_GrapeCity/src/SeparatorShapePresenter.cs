@@ -212,13 +212,18 @@ internal class SeparatorShapePresenter : CharBoxBase
 
     /// <summary>
     /// Only values that differ from the registered defaults (Line, 6.0, 3.0) are copied, so the
-    /// target keeps its own defaults otherwise. Geometry is not copied here.
+    /// target keeps its own defaults otherwise. Geometry is copied when it is set.
     /// </summary>
     internal override void CloneProps(CharBoxBase target)
     {
         base.CloneProps(target);
 
         SeparatorShapePresenter ct = target as SeparatorShapePresenter;
+
+        if (this.Geometry != null)
+        {
+            ct.Geometry = this.Geometry;
+        }
 
         if (this.SeparatorShape != SeparatorShapeKind.Line)
         {
