@@ -33,7 +33,7 @@ internal class SignedNumberEditor : FormatEditorBase
         {
             if (Editor.Value.HasValue)
             {
-                return false;
+                return Editor.Value.Value == 0;
             }
             return base.IsZeroValue();
         }
