@@ -153,7 +153,7 @@ internal static class VisualTreeUtilities
 				{
 					break;
 				}
-				element = System.Windows.Media.VisualTreeHelper.GetParent(element);
+				element = VisualTreeUtilities.GetVisualParent(element);
 			}
 			return visual;
 		}
