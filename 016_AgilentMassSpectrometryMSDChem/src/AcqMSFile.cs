@@ -538,6 +538,10 @@ namespace Agilent.MassSpectrometry.MSDChem
                                                           bPlotThisIon);
 
                                 ((IList<SIMIon>)stSIMTimeSegment.simIons).Add(ionRecord);
+                                if (bPlotThisIon)
+                                {
+                                    stSIMTimeSegment.nSIC++;
+                                }
                             }
 
                         }
