@@ -279,8 +279,8 @@ namespace Agilent.MassSpectrometry.MSDChem
             Byte bInletLength = binaryReader.ReadByte();
             ReadUnicodeString(binaryReader, out m_FH.Inlet, bInletLength, DataFileHeader5890U.INLETULEN / 2); 
 
-            binaryReader.ReadByte();
-            ReadUnicodeString(binaryReader, out m_FH.MethodFile, bInletLength, DataFileHeader5890U.METHODFILEULEN / 2);                 
+            bLength = binaryReader.ReadByte();
+            ReadUnicodeString(binaryReader, out m_FH.MethodFile, bLength, DataFileHeader5890U.METHODFILEULEN / 2);                 
 
 
         }
