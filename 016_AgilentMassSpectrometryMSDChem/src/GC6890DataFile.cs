@@ -124,6 +124,7 @@ namespace Agilent.MassSpectrometry.MSDChem
 
                 // A file number of "181" marks the extended header. Any other value, including an
                 // empty one, takes the conventional path.
+                m_bUsesExtendedHeader = false;
                 if (m_FH.FileNumStr.CompareTo("181") == 0)
                 {
                     m_bUsesExtendedHeader = true;
