@@ -234,12 +234,14 @@ namespace Agilent.MassSpectrometry.MSDChem {
             m_binaryWriter.BaseStream.Seek(0L, System.IO.SeekOrigin.Begin);
             m_FH1 = new FILEHEADER1(guideFile.m_FH1);
             m_FH2 = new FILEHEADER2(guideFile.m_FH2);
+            NumberOfSpectra = 0;
             m_FH1.Write(m_binaryWriter);
             m_FH2.Write(m_binaryWriter);
             if (guideFile.m_FH3 == null)
                 AddExtendedHeader(guideFile);
             else
                 m_FH3 = new FILEHEADER3(guideFile.m_FH3);
+            NumberOfSpectra = 0;
             m_FH3.Write(m_binaryWriter);
             return true;
         }
@@ -1160,7 +1162,7 @@ namespace Agilent.MassSpectrometry.MSDChem {
 
         public int SpectralRecordsOffset {
             get {
-                int iOffset = m_iDataOffsetInBytesZeroBased * 2;
+                int iOffset = m_iDataOffsetInBytesZeroBased;
                 return iOffset;
             }
         }
@@ -1326,7 +1328,7 @@ namespace Agilent.MassSpectrometry.MSDChem {
             }
             internal uint PersistedSizeInBytes {
                 get {
-                    return 274;
+                    return 248;
                 }
             }
         };
@@ -1759,7 +1761,7 @@ namespace Agilent.MassSpectrometry.MSDChem {
             }
             internal uint PersistedSizeInBytes {
                 get {
-                    return 2835;
+                    return 5470;
                 }
             }
         };

@@ -112,6 +112,29 @@ public sealed class DataMsFileTests : IDisposable
     }
 
     [Fact]
+    public void A_file_opened_from_a_guide_counts_only_its_own_spectra()
+    {
+        string guidePath = NewPath(), path = NewPath();
+        var guideWriter = new MSDChemDataMSFile(true);
+        Assert.True(guideWriter.OpenWrite(guidePath));
+        guideWriter.AppendSpectrum([100.0], [10.0], 1.0);
+        guideWriter.AppendSpectrum([101.0], [20.0], 2.0);
+        guideWriter.Close(updateHeader: true);
+        MSDChemDataMSFile guide = Read(guidePath);
+
+        var writer = new MSDChemDataMSFile();
+        Assert.True(writer.OpenWrite(path, guide));
+        writer.AppendSpectrum([102.0], [30.0], 3.0);
+        writer.Close(updateHeader: true);
+        guide.Close();
+
+        MSDChemDataMSFile file = Read(path);
+        Assert.Equal(1, file.NumberOfSpectra);
+        AssertSpectrum(file, 1, 3.0, [102.0], [30]);
+        file.Close();
+    }
+
+    [Fact]
     public void Opening_and_appending_refuse_what_they_cannot_do()
     {
         string path = NewPath();
