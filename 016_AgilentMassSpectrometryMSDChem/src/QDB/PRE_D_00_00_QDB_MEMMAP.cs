@@ -38,7 +38,7 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
         /// </summary>
         internal byte[] filler2 = new byte[((PRE_D_00_00_DBFILE_MAIN_REC_OFFSET - PRE_D_00_00_DBFILE_ATTR_OFFSET - sizeof(ushort)) - (PRE_D_00_00_MAX_NUMBER_OF_COMPOUNDS * PRE_D_00_00_INDEXENTRY.GetSize()))];
         /// <summary>
-        /// The array holds 10 slots and its elements are never created in this class.
+        /// The array holds 10 slots until entries are read, when it is sized to the count and filled.
         /// </summary>
         internal QUANT_CPNDENTRY_PRE_D_00_00[] dbRec = new QUANT_CPNDENTRY_PRE_D_00_00[10];
 
@@ -58,8 +58,12 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             // Pass false to read only the header and index.
             if (bReadDBEntries)
             {
+                dbRec = new QUANT_CPNDENTRY_PRE_D_00_00[size_in_entries];
                 for (int i = 0; i < size_in_entries; ++i)
+                {
+                    dbRec[i] = new QUANT_CPNDENTRY_PRE_D_00_00();
                     dbRec[i].ReadPre_D_00_00_Format(br);
+                }
             }
         }
     }
