@@ -113,9 +113,9 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             BinaryWriter outFile;
             try
             {
-                // OpenOrCreate does not truncate, so saving a smaller database over a larger file
-                // leaves the old trailing bytes in place.
-                FileStream theFs = new FileStream(pQuantDatabaseName, FileMode.OpenOrCreate, FileAccess.Write);
+                // Create truncates an existing file, so saving a smaller database over a larger file
+                // leaves no old trailing bytes in place.
+                FileStream theFs = new FileStream(pQuantDatabaseName, FileMode.Create, FileAccess.Write);
                 outFile = new BinaryWriter(theFs, Encoding.Unicode);
             }
             catch (IOException)
