@@ -2081,6 +2081,12 @@ public class WorkspaceLayoutHelper
     {
         foreach (DockSites site in Enum.GetValues(typeof(DockSites)))
         {
+            if (!SupportsNamesLayoutSites && site is DockSites.NamesLeft or DockSites.NamesStack1 or DockSites.NamesStack2
+                    or DockSites.NamesStack3 or DockSites.NamesStack4 or DockSites.NamesStack5)
+            {
+                continue;
+            }
+
             EnsureDockPaneExists(site);
         }
     }
