@@ -27,6 +27,9 @@ public partial class AnalyteDoseGridView : BaseView
             FastAnalyteDoseCatalog.Create(),
             () => System.Windows.Window.GetWindow(this),
             title);
+
+        // Rows load when the view opens, not only on a later data change.
+        Loaded += (_, _) => ReloadRecords();
     }
 
     public override void LoadViewSettings(string settingsPrefix)
