@@ -19,6 +19,7 @@ namespace Valrebex.WPF.Views
         private bool _disposed;
         private bool _eventsSubscribed;
         private Window? _hostWindow;
+        private Window? _closingWindow;
         private LayoutContent? _layoutContentForEditExit;
         private bool _isToolClosingSubscribed;
         private bool _isWindowClosingSubscribed;
@@ -136,6 +137,7 @@ namespace Valrebex.WPF.Views
                 if (!_isWindowClosingSubscribed)
                 {
                     window.Closing += OnClosing;
+                    _closingWindow = window;
                     _isWindowClosingSubscribed = true;
                 }
 
@@ -213,8 +215,14 @@ namespace Valrebex.WPF.Views
             if (_hostWindow is not null)
             {
                 _hostWindow.Deactivated -= OnHostWindowDeactivated;
-                _hostWindow.Closing -= OnClosing;
                 _hostWindow = null;
+            }
+
+            // Closing stays on the window the view first loaded in, which may not be the host now.
+            if (_closingWindow is not null)
+            {
+                _closingWindow.Closing -= OnClosing;
+                _closingWindow = null;
                 // Clearing the flag lets a later load resubscribe Closing on a new window.
                 _isWindowClosingSubscribed = false;
             }
@@ -225,7 +233,15 @@ namespace Valrebex.WPF.Views
         /// </summary>
         private void OnClosing(object? sender, CancelEventArgs e)
         {
-            _isClosing = true;
+            _isClosing = !e.Cancel;
+            // Handlers that run after this one may still cancel the close.
+            Dispatcher.InvokeAsync(() =>
+            {
+                if (e.Cancel)
+                {
+                    _isClosing = false;
+                }
+            });
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
