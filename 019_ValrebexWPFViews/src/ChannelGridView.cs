@@ -145,15 +145,10 @@ namespace Valrebex.WPF.Views
             {
                 try
                 {
-                    // With no rows loaded there is nothing to refresh. The data signal grid is not
-                    // rescheduled in this case either.
-                    if (_channels.Count == 0)
-                    {
-                        return;
-                    }
-
+                    // The row set is rebuilt when the channels changed; otherwise only values are
+                    // repainted.
                     FastChannelCatalog.RefreshMethodSourceLists(_host.Catalog);
-                    _host.RefreshValues(true);
+                    ReloadRecords(false);
                     ScheduleDataSignalsRefresh();
                 }
                 finally
