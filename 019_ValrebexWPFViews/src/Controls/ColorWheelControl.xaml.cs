@@ -42,6 +42,11 @@ namespace Valrebex.WPF.Views.Controls
         /// </summary>
         private bool _suppressUpdates;
         private bool _draggingWheel;
+        /// <summary>
+        /// Last known hue and saturation, kept so a colour at zero brightness can regain them.
+        /// </summary>
+        private double _lastHue;
+        private double _lastSat;
         private double _wheelRadius;
         private Point _wheelCenter;
 
@@ -134,6 +139,7 @@ namespace Valrebex.WPF.Views.Controls
                 // Slider values are written while the guard is set, so the slider handlers return
                 // without touching SelectedColor.
                 var hsv = HsvColor.FromRgb( color );
+                if( hsv.V > 0 ) { _lastHue = hsv.H; _lastSat = hsv.S; }
                 BrightnessSlider.Value = hsv.V;
                 AlphaSlider.Value = color.A;
                 UpdateAlphaGradient( color );
@@ -172,6 +178,8 @@ namespace Valrebex.WPF.Views.Controls
             // Hue and saturation come from the pointer, value from the brightness slider and alpha
             // from the alpha slider.
             if( _suppressUpdates ) return;
+            _lastHue = hue;
+            _lastSat = saturation;
             var hsv = HsvColor.FromRgb( SelectedColor );
             hsv = hsv.WithHueSat( hue, saturation );
             hsv = hsv.WithValue( BrightnessSlider.Value );
@@ -235,6 +243,8 @@ namespace Valrebex.WPF.Views.Controls
         {
             if( _suppressUpdates ) return;
             var hsv = HsvColor.FromRgb( SelectedColor );
+            if( hsv.V <= 0 ) hsv = hsv.WithHueSat( _lastHue, _lastSat );
+            else { _lastHue = hsv.H; _lastSat = hsv.S; }
             // Keeps hue and saturation and swaps only value; alpha comes from the slider.
             var rgb = hsv.WithValue( e.NewValue ).ToRgb( (byte)AlphaSlider.Value );
             SetSelectedColor( rgb );
