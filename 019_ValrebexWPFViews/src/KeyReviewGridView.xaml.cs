@@ -491,6 +491,7 @@ namespace Valrebex.WPF.Views
             {
                 _dataset = ApplyRecordFilter(_sourceDataset);
                 BindMatrix();
+                _amountHost.SetRows(_dataset.Amounts);
             }
 
             TrySelectMatrixCellFromCoordinator();
