@@ -195,6 +195,7 @@ namespace Valrebex.WPF.Views
             _rows.Clear();
             _rows.AddRange(rows);
             BindGridRecords();
+            var rowSnapshot = _rows.ToList();
             // Computed values are filled in off the UI thread after the rows are bound, so the
             // grid shows rows at once and refreshes when values arrive. Failures are swallowed, so
             // rows stay without computed values.
@@ -206,7 +207,7 @@ namespace Valrebex.WPF.Views
                     // the one used to build the rows.
                     var refreshSamples = BatchSampleSelection.ResolveFromCoordinator(requireNonEmptySignals: true);
                     Services.MethodChannelLayoutService.RefreshComputedValues(
-                        _rows,
+                        rowSnapshot,
                         refreshSamples,
                         Services.ServiceProvider.Current.DataProviderRegistry,
                         method,
@@ -282,9 +283,11 @@ namespace Valrebex.WPF.Views
 
         private void Add()
         {
-            // Defaults to the analyte of the first selected row, otherwise to the first
-            // non-deleted analyte by name, ignoring case.
+            // Defaults to the analyte of the first selected row, then in current-analyte mode to
+            // the current analyte, otherwise to the first non-deleted analyte by name, ignoring case.
+            string currentName = _overlay.AllCompounds ? null : ResolveCurrentAnalyteName();
             var defaultAnalyte = GetSelectedRows().FirstOrDefault()?.Inner.Analyte
+                ?? ResolveAnalytes().FirstOrDefault(a => currentName != null && string.Equals(a.Name, currentName, StringComparison.OrdinalIgnoreCase))
                 ?? ResolveAnalytes().OrderBy(a => a.Name, StringComparer.OrdinalIgnoreCase).FirstOrDefault();
             var analyte = defaultAnalyte;
             if (analyte == null)
