@@ -27,6 +27,8 @@ namespace Valrebex.WPF.Views
         {
             _host.SetViewUserName(string.IsNullOrWhiteSpace(settingsPrefix) ? "QualifierGridView" : settingsPrefix);
             _host.LoadLayout();
+            if (ApplicationContext.Batch != null)
+                ReloadRecords();
         }
 
         public override void RenameViewSettings(string oldTitle, string newTitle)
