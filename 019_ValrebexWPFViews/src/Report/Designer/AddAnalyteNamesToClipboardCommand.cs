@@ -44,7 +44,7 @@ internal sealed class AddAnalyteNamesToClipboardCommand : SpreadDesignerCommand
 
 		// Cell text that is not a method analyte name has no effect; only method names absent from
 		// the selection are copied.
-		var missingNames = methodNames.Except(selectedNames).ToList();
+		var missingNames = methodNames.Except(selectedNames, StringComparer.OrdinalIgnoreCase).ToList();
 		if (missingNames.Count == 0)
 		{
 			MessageBox.Show(
