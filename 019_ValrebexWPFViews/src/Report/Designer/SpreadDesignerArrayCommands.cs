@@ -115,7 +115,8 @@ internal static class SpreadDesignerArrayCommands
             return false;
         }
 
-        worksheet.Cells[cell.Row, cell.Column, cell.Row + cell.RowCount - 1, cell.Column + cell.ColumnCount - 1].Select();
+        GrapeCity.Spreadsheet.IRange array = worksheet.Cells[cell.Row, cell.Column].CurrentArray ?? cell;
+        worksheet.Cells[array.Row, array.Column, array.Row + array.RowCount - 1, array.Column + array.ColumnCount - 1].Select();
         return true;
     }
 
@@ -142,6 +143,6 @@ internal static class SpreadDesignerArrayCommands
 
         anchor = worksheet.Range(range).Cells[0, 0];
         // For a spilled cell, the anchor's plain formula is used when it has no array formula.
-        return anchor.FormulaArray ?? anchor.Formula;
+        return string.IsNullOrWhiteSpace(anchor.FormulaArray) ? anchor.Formula : anchor.FormulaArray;
     }
 }
