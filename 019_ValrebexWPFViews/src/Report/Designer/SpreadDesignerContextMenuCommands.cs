@@ -56,7 +56,7 @@ namespace Valrebex.WPF.Views.Report.Designer {
             // shifted down. Areas lying wholly outside the used range are skipped.
             Run(context, () => {
                 bool inserted = false;
-                foreach (var area in EnumerateAreas(sel)) {
+                foreach (var area in EnumerateAreas(sel).OrderByDescending(a => a.Row).ToList()) {
                     if (!TryClipToUsed(area, hasUsed, usedFirstRow, usedLastRow, usedFirstCol, usedLastCol, out int firstRow, out int lastRow, out int firstColumn, out int lastColumn))
                         continue;
 
@@ -101,7 +101,7 @@ namespace Valrebex.WPF.Views.Report.Designer {
 
             Run(context, () => {
                 bool deleted = false;
-                foreach (var area in EnumerateAreas(sel)) {
+                foreach (var area in EnumerateAreas(sel).OrderByDescending(a => a.Row).ToList()) {
                     if (!TryClipToUsed(area, hasUsed, usedFirstRow, usedLastRow, usedFirstCol, usedLastCol, out int firstRow, out int lastRow, out int firstColumn, out int lastColumn))
                         continue;
 
