@@ -33,7 +33,7 @@ internal static class SpreadDesignerHideShowCommands
                 return;
             }
 
-            for (int col = selection.Column; col < selection.Column + selection.ColumnCount; col++)
+            for (int col = selection.Column == 0 ? 1 : selection.Column; col < selection.Column + selection.ColumnCount; col++)
             {
                 // Each range covers every selected row in one column; for example rows 3–7 in
                 // column C give "=SUM(C3:C7)" in C1.
@@ -56,7 +56,7 @@ internal static class SpreadDesignerHideShowCommands
             return;
         }
 
-        for (int row = selection.Row; row < selection.Row + selection.RowCount; row++)
+        for (int row = selection.Row == 0 ? 1 : selection.Row; row < selection.Row + selection.RowCount; row++)
         {
             IRange cell = sheet.Range(new Reference(
                 row,
