@@ -142,12 +142,13 @@ internal static class SpreadDesignerSidePanel
         }
 
         window.Closing += OnDesignerClosing;
+        window.Closed += (_, _) => window.Closing -= OnDesignerClosing;
 
         void OnDesignerClosing(object? sender, CancelEventArgs e)
         {
-            // The handler detaches itself so that a cancelled close followed by another close does
-            // not run it again. Reference panels are flushed before the width is saved.
-            window.Closing -= OnDesignerClosing;
+            // The handler runs on every close attempt, since a close may be cancelled, and is
+            // detached once the window has closed. Reference panels are flushed before the width
+            // is saved.
             SpreadDesignerReferencePanelPersistence.FlushAll();
             SaveSideTabWidth(sideTabColumn.ActualWidth);
         }
