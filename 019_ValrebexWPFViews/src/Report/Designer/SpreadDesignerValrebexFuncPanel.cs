@@ -118,6 +118,7 @@ internal static class SpreadDesignerValrebexFuncPanel
         private readonly SpreadDesignerReferenceListNavigation _navigation;
         private readonly string _browserCachePath;
         private readonly System.Windows.Threading.DispatcherTimer _saveTimer;
+        private readonly HashSet<string> _builtInFunctionKeys = new(StringComparer.OrdinalIgnoreCase);
         private bool _suppressBrowserSync;
         private double _htmlZoomPercent;
 
@@ -185,7 +186,7 @@ internal static class SpreadDesignerValrebexFuncPanel
             // reloads the page.
             using (_navigation.BeginProgrammaticNavigation())
             {
-                NavigateToReference(key, recordHistory: false);
+                NavigateToHistoryKey(key);
             }
         }
 
@@ -198,8 +199,19 @@ internal static class SpreadDesignerValrebexFuncPanel
 
             using (_navigation.BeginProgrammaticNavigation())
             {
-                NavigateToReference(key, recordHistory: false);
+                NavigateToHistoryKey(key);
             }
+        }
+
+        private void NavigateToHistoryKey(string key)
+        {
+            if (key is not null && _builtInFunctionKeys.Contains(key) && FindVisibleRecordIndex(key) < 0)
+            {
+                NavigateToBuiltInFunction(key, recordHistory: false);
+                return;
+            }
+
+            NavigateToReference(key, recordHistory: false);
         }
 
         internal void ShowSelectedReference()
@@ -252,6 +264,7 @@ internal static class SpreadDesignerValrebexFuncPanel
 
         private void NavigateToBuiltInFunction(string functionName, bool recordHistory)
         {
+            _builtInFunctionKeys.Add(functionName);
             if (recordHistory)
             {
                 _navigation.RecordNavigation(functionName);
