@@ -89,7 +89,7 @@ namespace Valrebex.WPF.Views.Report.Designer
                 return;
             }
 
-            if (string.Equals(_ownerView.CurrentWorkbookName, current, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(_preferredWorkbookName ?? _ownerView.CurrentWorkbookName, current, StringComparison.OrdinalIgnoreCase))
             {
                 // Normalized so the owner can find the renamed workbook under the name the catalog
                 // stores.
@@ -119,7 +119,7 @@ namespace Valrebex.WPF.Views.Report.Designer
                 return;
             }
 
-            if (string.Equals(_ownerView.CurrentWorkbookName, current, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(_preferredWorkbookName ?? _ownerView.CurrentWorkbookName, current, StringComparison.OrdinalIgnoreCase))
             {
                 // The first remaining workbook replaces the deleted current one; it may be null if
                 // none remain.
