@@ -259,8 +259,8 @@ internal static class KeyReviewTemplateBuilder
             // The -- turns the TRUE/FALSE comparison into 1/0 for Q.ShowIfTrue. The row is shown
             // only when Final Conc has a value.
             worksheet.Cells[row, 0].Formula2 =
-                "=Q.ShowIfTrue(--" + finalCell.Address(true, false) +
-                "<>\"\")";
+                "=Q.ShowIfTrue(--(" + finalCell.Address(true, false) +
+                "<>\"\"))";
         }
 
         // With an empty list this returns _firstDataRow - 1, the header row. Callers clamp with
@@ -467,8 +467,10 @@ internal static class KeyReviewTemplateBuilder
         // Doubles any single quote so the quoted sheet name in the reference stays valid.
         string sheetName = worksheet.Name.Replace("'", "''",
             StringComparison.Ordinal);
-        // The print area starts at column C, index 2, so the end is clamped to at least C.
-        int reviewLastColumn = System.Math.Max(2, lastColumn);
+        // The print area starts at column C, index 2, and ends at the later of the last sample
+        // column and the sum table's Total column (_sumTableStartColumn + 4).
+        int reviewLastColumn = System.Math.Max(System.Math.Max(2, lastColumn),
+            _sumTableStartColumn + 4);
         worksheet.PageSetup.PrintArea = new Reference(
             $"'{sheetName}'!$C:${ColumnLetter(reviewLastColumn)}");
         // _headerRow + 1 turns the zero-based row 8 into A1 row 9, the visible analyte header row
