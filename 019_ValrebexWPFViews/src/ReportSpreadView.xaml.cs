@@ -378,7 +378,12 @@ public partial class ReportSpreadView : BaseView
         }
 
         LayoutContent? activeLayout = FindLayoutContent();
-        ReloadWorkbookFromDisk(activeLayout?.Title ?? string.Empty);
+        if (ReloadWorkbookFromDisk(activeLayout?.Title ?? string.Empty))
+        {
+            SpreadControl.Dispatcher.BeginInvoke(
+                System.Windows.Threading.DispatcherPriority.Loaded,
+                new Action(RecalculateValrebexFormulas));
+        }
     }
 
     internal void ResetWorkbookForNewBatch()
@@ -2525,6 +2530,7 @@ public partial class ReportSpreadView : BaseView
     /// </summary>
     internal void NotifyWorkbooksChanged(string? preferredWorkbookName = null)
     {
+        string previousWorkbookName = _currentWorkbookName;
         if (!string.IsNullOrWhiteSpace(preferredWorkbookName))
         {
             _currentWorkbookName = preferredWorkbookName!;
@@ -2535,7 +2541,9 @@ public partial class ReportSpreadView : BaseView
         if (IsDesignerOpen)
         {
             // With the designer open, load into the designer spread, falling back to the persisted document.
-            if (!TrySwitchWorkbook(_currentWorkbookName, _designSpread) && _designSpread != null)
+            string targetWorkbookName = _currentWorkbookName;
+            _currentWorkbookName = previousWorkbookName;
+            if (!TrySwitchWorkbook(targetWorkbookName, _designSpread) && _designSpread != null)
             {
                 ReloadPersistedDocumentIntoSpread(_designSpread);
             }
