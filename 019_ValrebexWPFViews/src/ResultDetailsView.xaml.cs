@@ -492,7 +492,7 @@ namespace Valrebex.WPF.Views
             // Rows are ordered by acquisition time, then by analyte name.
             var ordered = compounds
                 .OrderBy(c => c.Sample.AcqDateTime)
-                .ThenBy(c => c.Analyte.Name)
+                .ThenBy(c => c.Analyte?.Name)
                 .ToList();
 
             RestoreSelectionAndItems(ordered, ExpandToResultRows(ordered));
