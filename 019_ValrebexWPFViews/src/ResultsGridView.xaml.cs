@@ -1058,7 +1058,7 @@ public partial class ResultsGridView : BaseView
 
             if (selectedSamples.Count == 0)
                 selectedSamples = ApplicationContext.Batch.Samples
-                    .Where(s => !string.IsNullOrWhiteSpace(s.RelativeFilePath))
+                    .Where(s => !s.IsDeleted && !string.IsNullOrWhiteSpace(s.RelativeFilePath))
                     .Where(AcqKeyFilterCoordinator.PassesFilter)
                     .ToHashSet();
         }
