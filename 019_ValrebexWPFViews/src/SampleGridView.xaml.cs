@@ -68,7 +68,7 @@ namespace Valrebex.WPF.Views
             SampleExploreContextMenu.Attach(GridControl, GetCurrentItem);
 
             // The first load fills the grid only if it is still empty and the filters leave at
-            // least one sample.
+            // least one sample. Later loads bring the rows up to date with the current filters.
             Loaded += (_, _) =>
             {
                 if (_host!.Rows.Count == 0)
@@ -76,8 +76,12 @@ namespace Valrebex.WPF.Views
                     var samples = GetVisibleSamples();
                     if (samples.Count > 0)
                     {
-                        SetItems(samples);
+                        DataChanged(null);
                     }
+                }
+                else
+                {
+                    DataChanged(null);
                 }
             };
         }
