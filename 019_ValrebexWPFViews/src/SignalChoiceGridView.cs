@@ -272,6 +272,7 @@ public partial class SignalChoiceGridView : BaseView
 
         SignalChoiceRow row = SignalChoiceService.CreateBlankDataRow(type);
         _rows.Add(row);
+        _hasPendingEdits = true;
         BindGridRecords();
     }
 
