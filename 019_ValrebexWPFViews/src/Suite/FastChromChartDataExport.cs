@@ -167,7 +167,7 @@ namespace Valrebex.WPF.Views.Suite
                             continue;
 
                         var value = model.GetCellValue(modelRow, col);
-                        if (value is AnalyteChromCell or QualifierChromCell or SampleTicCell or CalibrationCurveCell)
+                        if (value is AnalyteChromCell or IstdChromCell or QualifierChromCell or SampleTicCell or CalibrationCurveCell)
                             yield return value;
                     }
                 }
@@ -186,7 +186,7 @@ namespace Valrebex.WPF.Views.Suite
             if (modelRowFallback < 0)
                 yield break;
             var fallback = model.GetCellValue(modelRowFallback, current.Column);
-            if (fallback is AnalyteChromCell or QualifierChromCell or SampleTicCell or CalibrationCurveCell)
+            if (fallback is AnalyteChromCell or IstdChromCell or QualifierChromCell or SampleTicCell or CalibrationCurveCell)
                 yield return fallback;
         }
 
