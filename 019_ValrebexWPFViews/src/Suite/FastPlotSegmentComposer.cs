@@ -329,7 +329,9 @@ namespace Valrebex.WPF.Views.Suite
             if (string.Equals(source, "CalBracket", StringComparison.OrdinalIgnoreCase)
                 || string.Equals(source, "Quant", StringComparison.OrdinalIgnoreCase))
             {
-                return ResolveCurveValue(seg, result);
+                string curveValue = ResolveCurveValue(seg, result);
+                if (curveValue != null)
+                    return curveValue;
             }
 
             // Any property that appears in the catalog can be read from the active result
