@@ -66,7 +66,11 @@ namespace Valrebex.WPF.Views.Suite
             SyncRowHeightVisibility(heights);
             // After any edit the strips are re-synced from the overlay so that catalog-driven
             // checks reflect the current state.
-            heights.Changed += () => SyncGridOptionChecks();
+            heights.Changed += () =>
+            {
+                SyncGridOptionChecks();
+                SyncRowHeightVisibility(heights);
+            };
 
             FloatingOptionStrip freeze = new FloatingOptionStrip
             {
