@@ -353,8 +353,7 @@ public sealed class IstdChromCellEditor : ICellEditor, IFastChartCellEditor
 
 	private void RebindEditorChart()
 	{
-		// This rebind passes no width, so ConfigureCompact gets 0 rather than the stored
-		// _layoutWidth.
+		// This rebind passes the stored _layoutWidth along with the stored height.
 		using var log = Logging.Performance("Rebind chart editor");
 		if (_chart is null)
 			return;
@@ -363,7 +362,8 @@ public sealed class IstdChromCellEditor : ICellEditor, IFastChartCellEditor
 			_cell!,
 			_layoutHeight,
 			_padX,
-			_padY);
+			_padY,
+			cellLogicalWidth: _layoutWidth);
 		_host.InvalidateVisual();
 	}
 }
