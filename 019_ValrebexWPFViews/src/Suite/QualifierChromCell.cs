@@ -605,9 +605,9 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
       if (chart is null || cell is null)
          return;
 
-      // No width is passed here, so the rebind uses the default width of 0 rather than
-      // _layoutWidth.
-      QualifierChromChartHost.ConfigureCompact(chart, cell, _layoutHeight, _padX, _padY);
+      // The stored width is passed so the rebind matches the current layout.
+      QualifierChromChartHost.ConfigureCompact(chart, cell, _layoutHeight, _padX, _padY,
+         cellLogicalWidth: _layoutWidth);
       _host.InvalidateVisual();
    }
 }
