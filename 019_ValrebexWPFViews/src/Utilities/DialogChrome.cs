@@ -336,18 +336,20 @@ public static class DialogChrome
             return;
 
         var text = raw.Trim();
-        // Only these four setting labels are translated; all other text blocks are left alone.
-        if (text is not ("Theme" or "Layout" or "Language" or "Zoom"))
-            return;
 
         var key = textBlock.Tag as string;
         // The Tag prefix holds the original English label, so a refresh translates from it rather
         // than from text that is already translated.
         if (key?.StartsWith("DialogChrome:", StringComparison.Ordinal) == true)
         {
-            textBlock.Text = T(key["DialogChrome:".Length..], text);
+            var label = key["DialogChrome:".Length..];
+            textBlock.Text = T(label, label);
             return;
         }
+
+        // Only these four setting labels are translated; all other text blocks are left alone.
+        if (text is not ("Theme" or "Layout" or "Language" or "Zoom"))
+            return;
 
         // This overwrites any existing non-prefixed Tag on the text block.
         textBlock.Tag = "DialogChrome:" + text;
