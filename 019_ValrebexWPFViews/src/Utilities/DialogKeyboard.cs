@@ -83,8 +83,15 @@ public static class DialogKeyboard {
             if (!button.IsDefault || !button.IsEnabled)
                 continue;
 
-            // Raising ClickEvent runs the Click handlers but does not execute a bound Command.
+            // Raising ClickEvent runs the Click handlers; a bound Command is executed separately.
             button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent, button));
+            if (button.Command is RoutedCommand routed) {
+                var target = button.CommandTarget ?? button;
+                if (routed.CanExecute(button.CommandParameter, target))
+                    routed.Execute(button.CommandParameter, target);
+            } else if (button.Command?.CanExecute(button.CommandParameter) == true) {
+                button.Command.Execute(button.CommandParameter);
+            }
             return true;
         }
         return false;
