@@ -25,6 +25,8 @@ public partial class AnalyteTypeGridView: BaseView
       InitializeComponent();
       _host = new FastGridHost(GridControl, nameof(AnalyteTypeGridView),
          FastAnalyteTypeCatalog.Create(), () => Window.GetWindow(this), title);
+      // Rows load when the view opens, not only on a later data change.
+      Loaded += (_, _) => ReloadRecords();
    }
 
    public override void LoadViewSettings(string settingsPrefix)
