@@ -79,7 +79,7 @@ namespace DevComponents.WPF.Controls
             {
                 Rect r = (Rect)value;
                 var p = (double)actualParameter;
-                return new Rect(r.Left + p, r.Top + p, r.Right + p, r.Bottom + p);
+                return new Rect(r.Left + p, r.Top + p, r.Width + p, r.Height + p);
             }
 
             var method = "op_Add";
