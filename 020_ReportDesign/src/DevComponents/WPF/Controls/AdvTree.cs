@@ -214,7 +214,7 @@ namespace DevComponents.WPF.Controls {
                     return i - 1;
                 }
 
-                return -1;
+                return this.LogicalExtent - 1;
             }
         }
 
@@ -945,9 +945,6 @@ namespace DevComponents.WPF.Controls {
             if ( select )
                 node.IsSelected = true;
 
-            // The flattened index is taken before the ancestors are expanded.
-            int index = this.IndexFromContainer( node );
-
             for ( var parent = node.ParentNode; parent != null; parent = parent.ParentNode )
             {
                 parent.IsExpanded = true;
@@ -955,6 +952,9 @@ namespace DevComponents.WPF.Controls {
 
             // let tree update before we calculate positions
             DispatcherHelper.WaitForPriority( System.Windows.Threading.DispatcherPriority.Render );
+
+            // The flattened index is taken after the ancestors are expanded.
+            int index = this.IndexFromContainer( node );
 
             this.BringIntoView( index );
 
