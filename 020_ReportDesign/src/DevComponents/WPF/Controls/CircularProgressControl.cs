@@ -197,6 +197,9 @@ namespace DevComponents.WPF.Controls
                                     // ring.
                                     if (progressControl.DisplayValue && ir < progressControl._MinInnerRadius && ir > 0d) { ir = progressControl._MinInnerRadius; }
 
+                                    // The inner ring never grows past the outer radius.
+                                    if (ir > progressControl.Radius) { ir = progressControl.Radius; }
+
                                     return ir;
                               }));
 
@@ -226,6 +229,11 @@ namespace DevComponents.WPF.Controls
                               // When switching to Endless, an override is applied only if it lies
                               // within 0..1. NaN fails both comparisons and is skipped.
                               if ((CircularProgressControlMode)e.NewValue == CircularProgressControlMode.Endless && circularProgressControl.InternalValueOverride >= 0d && circularProgressControl.InternalValueOverride <= 1d) { circularProgressControl.NormalizedValue = circularProgressControl.InternalValueOverride; }
+                              // Leaving Endless mode makes NormalizedValue follow Value again.
+                              else if ((CircularProgressControlMode)e.NewValue != CircularProgressControlMode.Endless) { circularProgressControl.NormalizedValue = (circularProgressControl.Value - circularProgressControl.Minimum) / (circularProgressControl.Maximum - circularProgressControl.Minimum); }
+
+                              // The rotation is started or stopped to match the new mode.
+                              circularProgressControl.HandleIsRunningChanged(circularProgressControl.IsRunning);
                         }));
 
                   NormalizedValuePropertyKey = DependencyProperty.RegisterReadOnly("NormalizedValue", typeof(Double), typeof(CircularProgressControl),
@@ -586,8 +594,9 @@ namespace DevComponents.WPF.Controls
                         // gives an InnerRadius of 15.
                         if (_RelativeInnerRadius > 0d && _RelativeInnerRadius < 1d) { InnerRadius = _RelativeInnerRadius * radius; }
 
-                        // The inner ring is clamped so it never grows past the outer radius.
-                        if (InnerRadius > Radius) { InnerRadius = Radius; }
+                        // An absolute inner ring is re-coerced from its base value so it never
+                        // grows past the outer radius.
+                        if (_RelativeInnerRadius <= 0d) { _SettingDimensions = false; CoerceValue(InnerRadiusProperty); _SettingDimensions = true; }
 
                         // Without the "SquareGrid" template part, only the radii are updated.
                         if (!(GetTemplateChild("SquareGrid") is Grid grid)) { return; }
