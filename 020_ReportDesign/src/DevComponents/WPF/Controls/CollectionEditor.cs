@@ -190,6 +190,11 @@ namespace DevComponents.WPF.Controls
         {
             e.CanExecute = false;
 
+            if (this.CollectionType != null && this.CollectionType.IsReadOnlyCollection())
+            {
+                return;
+            }
+
             var wrapper = (PropertyGridItemWrapper)e.Parameter;
 
             if (wrapper == null || this.Items.IndexOf(wrapper) >= this.Items.Count - 1)
@@ -225,6 +230,11 @@ namespace DevComponents.WPF.Controls
         private void HandleMoveUpCommandCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = false;
+
+            if (this.CollectionType != null && this.CollectionType.IsReadOnlyCollection())
+            {
+                return;
+            }
 
             var wrapper = (PropertyGridItemWrapper)e.Parameter;
 
