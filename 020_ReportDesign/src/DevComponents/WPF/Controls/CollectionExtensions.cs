@@ -31,7 +31,7 @@ namespace DevComponents.WPF.Controls
             foreach (K k in dictionary.Keys)
             {
                 V v = dictionary[k];
-                if (v.Equals(value))
+                if (v != null && v.Equals(value))
                     return k;
             }
 
