@@ -102,7 +102,9 @@ namespace DevComponents.WPF.Controls
             // are pushed to the new color, so they do not recompute it from their own rounded
             // values.
             _HandlingSliderValueChanged = true;
-            Color = hsv.ToRgb();
+            Color rgb = hsv.ToRgb();
+            rgb.A = Color.A;
+            Color = rgb;
             SetArgbSliderValuesFromColor();
             _HandlingSliderValueChanged = false;
         }
