@@ -141,6 +141,13 @@ namespace DevComponents.WPF.Controls
         }
         public void Clear()
         {
+            foreach (ColumnDefinition item in this.Items)
+            {
+                item.PropertyChanged -= this.HandleColumnDefinitionPropertyChanged;
+                item.ParentCollection = null;
+                this.RemoveLogicalChild(item);
+            }
+
             this.Items.Clear();
         }
         public bool Contains(ColumnDefinition item)
@@ -636,7 +643,7 @@ namespace DevComponents.WPF.Controls
 
             // Removed columns are detached so they stop reporting property changes to this
             // collection.
-            if ((e.Action == NotifyCollectionChangedAction.Reset || e.Action == NotifyCollectionChangedAction.Remove) && e.OldItems != null)
+            if ((e.Action == NotifyCollectionChangedAction.Reset || e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace) && e.OldItems != null)
             {
                 foreach (ColumnDefinition item in e.OldItems)
                 {
@@ -645,7 +652,7 @@ namespace DevComponents.WPF.Controls
                     this.RemoveLogicalChild(item);
                 }
             }
-            else if (e.Action == NotifyCollectionChangedAction.Reset || e.Action == NotifyCollectionChangedAction.Add)
+            if (e.Action == NotifyCollectionChangedAction.Reset || e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 // Added columns are attached: property changes are forwarded, the parent is set,
                 // and each becomes a logical child that can inherit resources.
@@ -1083,6 +1090,15 @@ namespace DevComponents.WPF.Controls
                 column.ColumnSort = this.ListSortDirectionToColumnSort(sortDescription.Direction);
                 column.SortPriorityLevel = sortPriorityLevel++;
 
+            }
+
+            for (int i = 0; i < columnStatuses.Length; i++)
+            {
+                if (!columnStatuses[i] && this[i].SortPriorityLevel > 0)
+                {
+                    this[i].SortPriorityLevel = 0;
+                    this[i].ClearValue(ColumnDefinition.ColumnSortProperty);
+                }
             }
         }
         private ColumnSort ListSortDirectionToColumnSort(ListSortDirection direction)
