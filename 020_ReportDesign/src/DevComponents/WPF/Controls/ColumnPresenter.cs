@@ -346,12 +346,37 @@ namespace DevComponents.WPF.Controls
 			{
 				// SelectedInactive depends on whether the owner has keyboard focus, so the visual
 				// state is recomputed whenever focus enters or leaves the owner.
-				ParentColumns.ColumnsOwner.IsKeyboardFocusWithinChanged += delegate
-				{
-					GoToSelectionState();
-				};
+				ParentColumns.ColumnsOwner.IsKeyboardFocusWithinChanged -= HandleOwnerIsKeyboardFocusWithinChanged;
+				ParentColumns.ColumnsOwner.IsKeyboardFocusWithinChanged += HandleOwnerIsKeyboardFocusWithinChanged;
+				Loaded -= HandleLoaded;
+				Loaded += HandleLoaded;
+				Unloaded -= HandleUnloaded;
+				Unloaded += HandleUnloaded;
 			}
 			SetPropertiesFromDefinition();
+		}
+
+		private void HandleOwnerIsKeyboardFocusWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
+		{
+			GoToSelectionState();
+		}
+
+		private void HandleLoaded(object sender, RoutedEventArgs e)
+		{
+			if (ParentColumns != null && ParentColumns.ColumnsOwner != null)
+			{
+				ParentColumns.ColumnsOwner.IsKeyboardFocusWithinChanged -= HandleOwnerIsKeyboardFocusWithinChanged;
+				ParentColumns.ColumnsOwner.IsKeyboardFocusWithinChanged += HandleOwnerIsKeyboardFocusWithinChanged;
+				GoToSelectionState();
+			}
+		}
+
+		private void HandleUnloaded(object sender, RoutedEventArgs e)
+		{
+			if (ParentColumns != null && ParentColumns.ColumnsOwner != null)
+			{
+				ParentColumns.ColumnsOwner.IsKeyboardFocusWithinChanged -= HandleOwnerIsKeyboardFocusWithinChanged;
+			}
 		}
 
 		protected virtual void OnHeaderClicked(RoutedEventArgs args)
