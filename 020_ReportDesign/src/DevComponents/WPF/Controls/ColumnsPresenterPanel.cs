@@ -260,7 +260,7 @@ namespace DevComponents.WPF.Controls
           scrollableMinLeft -= ( _ColumnsPresenter.ColumnScroll.ActualWidth - GetViewportWidthPixels() );
           layoutRect.X = scrollableMinLeft;
         }
-        layoutRect.Width =  column.ColumnDefinition.PixelWidth;
+        layoutRect.Width = double.IsNaN( column.ColumnDefinition.PixelWidth ) ? column.DesiredSize.Width : column.ColumnDefinition.PixelWidth;
         layoutRect.X -= layoutRect.Width;
         column.Arrange( layoutRect );
         pinnedRightLeft = layoutRect.X;
@@ -285,7 +285,7 @@ namespace DevComponents.WPF.Controls
       foreach ( var column in columnPresenters.Where( c => c.ColumnDefinition.Pin == ColumnPin.Left ) )
       {
         column.ClearValue( ClipProperty );
-        layoutRect.Width = column.ColumnDefinition.PixelWidth;
+        layoutRect.Width = double.IsNaN( column.ColumnDefinition.PixelWidth ) ? column.DesiredSize.Width : column.ColumnDefinition.PixelWidth;
         column.Arrange( layoutRect );
         layoutRect.X += layoutRect.Width;
         maxWidth =  layoutRect.X;
@@ -359,6 +359,7 @@ namespace DevComponents.WPF.Controls
           // A column scrolled under the left-pinned area has its left part clipped, so it shows
           // only to the right of maxWidth.
           clipRect.X = maxWidth - layoutRect.Left;
+          clipRect.Width = Math.Max( 0, clipRect.Width - clipRect.X );
         }
 
         // A clip is set only when something is actually cut off; otherwise any old clip is
