@@ -43,10 +43,10 @@ namespace DevComponents.WPF.Controls
       PixelShader = _pixelShader;
 
       // Shader values are pushed so that the defaults reach the shader before any property is set.
-      // MaxSampleAngle is not pushed here, so it reaches the shader only when it is set.
       UpdateShaderValue( InputProperty );
       UpdateShaderValue( CenterProperty );
       UpdateShaderValue( AngleProperty );
+      UpdateShaderValue( MaxSampleAngleProperty );
     }
 
     public System.Windows.Media.Brush Input
