@@ -247,7 +247,10 @@ namespace DevComponents.WPF.Controls
             // A Dropping listener that sets Handled cancels the drop. DoDrop and both dropped
             // notifications are skipped.
             if (args.Handled)
+            {
+                OnDragComplete();
                 return;
+            }
 
             DoDrop(dropPosition);
 
