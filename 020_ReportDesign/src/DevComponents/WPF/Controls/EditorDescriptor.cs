@@ -240,11 +240,11 @@ namespace DevComponents.WPF.Controls
                         {
                             try
                             {
-                                converter.ConvertFrom(context, null, value);
+                                return converter.ConvertFrom(context, null, value);
                             }
                             catch { }
                         }
-                        // This result is what gets returned. The surrounding catch rethrows, so
+                        // Otherwise this result is what gets returned. The surrounding catch rethrows, so
                         // its exceptions reach the binding.
                         returnValue = converter.ConvertFrom(value);
                     }
