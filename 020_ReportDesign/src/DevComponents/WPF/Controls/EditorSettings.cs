@@ -25,7 +25,7 @@ namespace DevComponents.WPF.Controls
         {
             // Defaults are the shared string converter, in-cell editing enabled and no text
             // wrapping.
-            this.ToStringValueConverter = _DefaultToStringValueConverter;
+            this.ToStringValueConverter = _DefaultToStringValueConverter ?? new PropertyToStringValueConverter();
             this.IsInCellEditingEnabled = true;
             this.TextWrapping = TextWrapping.NoWrap;
         }
@@ -174,13 +174,12 @@ namespace DevComponents.WPF.Controls
                 EditorSettings settings = (EditorSettings)parameter;
                 if (settings != null)
                 {
-                    // A non-string value also matches here when NullValueDisplayString is null,
-                    // because strValue is null in both cases.
-                    if (strValue == settings.NullValueDisplayString)
+                    // Only a string value can match NullValueDisplayString.
+                    if (strValue != null && strValue == settings.NullValueDisplayString)
                         return null;
                     typeConverter = settings.TypeConverter;
-                    // The settings' PropertyType replaces the binding's target type.
-                    if (targetType != settings.PropertyType)
+                    // The settings' PropertyType, when set, replaces the binding's target type.
+                    if (settings.PropertyType != null && targetType != settings.PropertyType)
                         targetType = settings.PropertyType;
                 }
 
