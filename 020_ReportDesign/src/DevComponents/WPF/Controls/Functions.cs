@@ -183,13 +183,12 @@ namespace DevComponents.WPF.Controls
             base.OnPropertyChanged(e);
             if (e.Property == ValueProperty)
             {
-                HandleValueChanged(e.OldValue, e.NewValue);
                 return;
             }
 
             // A change to any time component rebuilds Value. A change to Value goes the other way,
             // splitting it back into the components.
-            if (e.Property == MinutesProperty || e.Property == HoursProperty || e.Property == SecondsProperty)
+            if (e.Property == MinutesProperty || e.Property == HoursProperty || e.Property == SecondsProperty || e.Property == AmPmProperty)
             {
                 UpdateValue();
             }
@@ -456,6 +455,8 @@ namespace DevComponents.WPF.Controls
 
             // In 12-hour mode, hours after noon are folded down: 14:30 shows as Hours 2. Hour 0
             // stays 0 and 12 stays 12, because only values above 12 are reduced.
+            if (!Is24Hour)
+                AmPm = time.Hours >= 12 ? CultureInfo.CurrentUICulture.DateTimeFormat.PMDesignator : CultureInfo.CurrentUICulture.DateTimeFormat.AMDesignator;
             Hours = !Is24Hour && time.Hours > 12 ? time.Hours - 12 : time.Hours;
             Minutes = time.Minutes;
             Seconds = time.Seconds;
@@ -471,7 +472,7 @@ namespace DevComponents.WPF.Controls
             // The PM designator adds 12 to the displayed hour to get a 24-hour value, so 2 PM
             // becomes 14. The range check below discards any result outside 0–23 instead of
             // writing it to Value.
-            if (!Is24Hour && AmPm == CultureInfo.CurrentUICulture.DateTimeFormat.PMDesignator)
+            if (!Is24Hour && AmPm == CultureInfo.CurrentUICulture.DateTimeFormat.PMDesignator && hours < 12)
                 hours += 12;
 
             if (hours >= 0 && hours < 24 && minutes >= 0 && minutes < 60 && seconds >= 0 && seconds < 60)
