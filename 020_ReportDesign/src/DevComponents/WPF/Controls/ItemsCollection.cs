@@ -67,13 +67,19 @@ namespace DevComponents.WPF.Controls
             // Suppressing forwarded change events while removing and inserting means listeners see
             // one Move notification instead of a Remove followed by an Add.
             _SuspendCollectionChanged = true;
-            Remove(item);
-            Insert(newIndex, item);
-            _SuspendCollectionChanged = false;
+            try
+            {
+                Remove(item);
+                Insert(newIndex, item);
+            }
+            finally
+            {
+                _SuspendCollectionChanged = false;
+            }
 
             // The Move event reports newIndex as the new position and oldIndex as the original
             // one, for example moving the item at 1 to 3 reports old 1 and new 3. If Remove or
-            // Insert throws, the suppression flag stays set and later changes are not forwarded.
+            // Insert throws, the suppression flag is cleared before the exception propagates.
             OnCollectionChanged(
                 new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, item, newIndex, oldIndex));
         }
@@ -146,7 +152,7 @@ namespace DevComponents.WPF.Controls
 
             ((INotifyCollectionChanged)_EffectiveSortDescriptions).CollectionChanged += HandleSortDescriptionsChanged;
 
-            if (_CollectionView == null)
+            if (_CollectionView == null || !_CollectionView.CanSort)
                 return;
 
             ((INotifyCollectionChanged)_CollectionView.SortDescriptions).CollectionChanged -= HandleCollectionViewSortDescriptionsChanged;
@@ -587,7 +593,7 @@ namespace DevComponents.WPF.Controls
         private void HandleSortDescriptionsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // All changes to sorting should be mirrored in the underlying CollectionViews
-            if (_CollectionView == null)
+            if (_CollectionView == null || !_CollectionView.CanSort)
                 return;
 
             ((INotifyCollectionChanged)_CollectionView.SortDescriptions).CollectionChanged -= HandleCollectionViewSortDescriptionsChanged;
@@ -608,6 +614,7 @@ namespace DevComponents.WPF.Controls
             {
                 ((INotifyCollectionChanged)_CollectionView.SortDescriptions).CollectionChanged -= 
                         HandleCollectionViewSortDescriptionsChanged;
+                ((INotifyCollectionChanged)_CollectionView).CollectionChanged -= HandleCollectionChanged;
                 _CollectionView = null;
             }
 
@@ -615,7 +622,7 @@ namespace DevComponents.WPF.Controls
                 return;
 
             // This removes the handler that was attached directly to the source. The handler that
-            // ConnectCollection attached to the view is not removed here.
+            // ConnectCollection attached to the view is removed above.
             INotifyCollectionChanged incc = _Collection as INotifyCollectionChanged;
             if (incc != null)
                 incc.CollectionChanged -= HandleCollectionChanged;
