@@ -44,7 +44,7 @@ namespace DevComponents.WPF.Controls
 
             // A selection is stored as an array, so each element is removed on its own. A single
             // item data object is removed directly.
-            if (Data is IEnumerable)
+            if (Data is IEnumerable && !(Data is string))
             {
                 // Remove each item in the new collection from the source
                 foreach (object item in (IEnumerable)Data)
