@@ -57,11 +57,12 @@ namespace DevComponents.WPF.Controls
             get { return _MinValue; }
             set
             {
-                // Changing MinValue or MaxValue here does not update an existing range rule; only
-                // toggling EnforceMinMax copies the bounds across.
+                // Changing MinValue or MaxValue here updates the range rule while EnforceMinMax
+                // is on.
                 if (_MinValue == value) return;
 
                 this._MinValue = value;
+                if (_EnforceMinMax) this.EnsureValidationRule();
                 this.OnPropertyChanged("MinValue");
             }
         }
@@ -74,6 +75,7 @@ namespace DevComponents.WPF.Controls
                 if (value == _MaxValue) return;
 
                 _MaxValue = value;
+                if (_EnforceMinMax) this.EnsureValidationRule();
                 this.OnPropertyChanged("MaxValue");
             }
         }
