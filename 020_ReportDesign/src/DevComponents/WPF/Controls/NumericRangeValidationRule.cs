@@ -35,9 +35,16 @@ namespace DevComponents.WPF.Controls
             if (value == null)
                 return ValidationResult.ValidResult;
 
-            // A value that cannot be converted to double makes ChangeType throw rather than return
-            // a failed result.
-            var number = (double)Convert.ChangeType(value, typeof(double));
+            // A value that cannot be converted to double yields a failed result.
+            double number;
+            try
+            {
+                number = (double)Convert.ChangeType(value, typeof(double));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return new ValidationResult(false, "Value must be a number");
+            }
 
             if (number > Maximum)
                 return new ValidationResult(false, $"Value cannot be greater than {Maximum}");
