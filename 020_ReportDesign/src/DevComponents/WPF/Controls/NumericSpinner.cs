@@ -318,7 +318,9 @@ namespace DevComponents.WPF.Controls
         }
 
         private void HandleValueChanged(object oldValue, object newValue) {
+            EnsureValueType(newValue);
             UpdateDisplayFromValue(newValue);
+            OnValueChanged();
         }
 
         private void HandleIsTextBoxReadOnlyChanged(bool newIsReadOnly) {
@@ -412,11 +414,11 @@ namespace DevComponents.WPF.Controls
                 return;
             }
             if(ValueType.IsNumericIntegral()) {
-                int integer = (int)value;
+                long integer = Convert.ToInt64(value, System.Globalization.CultureInfo.CurrentUICulture);
                 _TextBox.Text = integer.ToString(format, System.Globalization.CultureInfo.CurrentUICulture);
                 return;
             }
-            double doubleValue = (double)value;
+            double doubleValue = Convert.ToDouble(value, System.Globalization.CultureInfo.CurrentUICulture);
             _TextBox.Text = doubleValue.ToString(format, System.Globalization.CultureInfo.CurrentUICulture);
         }
     }
