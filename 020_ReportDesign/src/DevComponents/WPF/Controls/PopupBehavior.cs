@@ -61,6 +61,9 @@ namespace DevComponents.WPF.Controls
                     {
                         this._ToggleButton.Checked -= new RoutedEventHandler(this.ToggleButton_Checked);
                         this._ToggleButton.Unchecked -= new RoutedEventHandler(this.ToggleButton_Unchecked);
+                        Window.GetWindow(_ToggleButton)?
+                              .RemoveHandler(UIElement.PreviewMouseLeftButtonDownEvent,
+                                             new MouseButtonEventHandler(this.HandleMouseDownWhenCheckedAndClickModeIsRelease));
                     }
 
                     _ToggleButton = value;
