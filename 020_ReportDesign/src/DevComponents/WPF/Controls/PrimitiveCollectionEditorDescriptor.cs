@@ -102,13 +102,14 @@ namespace DevComponents.WPF.Controls
                     list = Activator.CreateInstance(property.PropertyType) as IList;
                 if (list == null)
                     return null;
-                // The current list object is cleared and refilled in place. Clearing comes first,
-                // so empty text or the placeholder Text returns null and leaves the existing list
-                // empty.
-                list.Clear();
+                // The current list object is cleared and refilled in place. Empty text or the
+                // placeholder Text clears it and returns null, leaving the existing list empty.
                 string text = (string)value;
                 if (string.IsNullOrEmpty(text) || text == collectionEditorDescriptor.Text)
+                {
+                    list.Clear();
                     return null;
+                }
 
                 Type itemType = TypeExtensions.GetCollectionMemberType(property.PropertyType);
 
@@ -117,6 +118,7 @@ namespace DevComponents.WPF.Controls
                 // non-string item type, ChangeType throws FormatException on it, using the current
                 // culture.
                 var items = text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                var values = new ArrayList();
                 if (items is { Length: > 0 })
                 {
                     foreach (var item in items)
@@ -124,9 +126,12 @@ namespace DevComponents.WPF.Controls
                         object val = item.Trim();
                         if (itemType != typeof(string))
                             val = System.Convert.ChangeType(val, itemType);
-                        list.Add(val);
+                        values.Add(val);
                     }
                 }
+                list.Clear();
+                foreach (object v in values)
+                    list.Add(v);
                 return list;
             }
 
