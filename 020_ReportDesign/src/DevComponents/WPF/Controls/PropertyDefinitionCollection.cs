@@ -96,7 +96,7 @@ namespace DevComponents.WPF.Controls {
 
 						if (ok) {
 							// place them with the most derived first
-							for (int definedIndex = temp.Count - 1; definedIndex >= 0; definedIndex--) {
+							for (int definedIndex = 0; definedIndex < temp.Count; definedIndex++) {
 								PropertyDefinition td = temp[definedIndex];
 								// Inserts ahead of the first entry whose target type is a base of
 								// this one. For example, a rule for Control goes before an
@@ -163,9 +163,9 @@ namespace DevComponents.WPF.Controls {
 			}
 		}
 		private static void Merge(PropertyDefinition effectiveDefinition, PropertyDefinition definedDefinition) {
-            // Only replaces a type already set; an empty effective type is never filled from a
+            // Only fills an empty effective type; a type already set is never replaced from a
             // definition here.
-            if (effectiveDefinition.PropertyGridPropertyType != null && definedDefinition.PropertyGridPropertyType != null) {
+            if (effectiveDefinition.PropertyGridPropertyType == null && definedDefinition.PropertyGridPropertyType != null) {
                 effectiveDefinition.PropertyGridPropertyType = definedDefinition.PropertyGridPropertyType;
             }
 
