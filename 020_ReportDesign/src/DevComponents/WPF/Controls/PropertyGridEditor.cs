@@ -790,6 +790,17 @@ namespace DevComponents.WPF.Controls
                         GoToEditorState();
                     };
 
+                _Popup.Child.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) =>
+                    {
+                        if (DropDownClosesOnClick)
+                            HandlePopupChildClick(s, e);
+                    }));
+                _Popup.Child.AddHandler(UIElement.MouseLeftButtonUpEvent, new RoutedEventHandler((s, e) =>
+                    {
+                        if (DropDownClosesOnClick)
+                            HandlePopupChildMouseLeftButtonUp(s, e);
+                    }), true);
+
                 _Popup.Closed += (_param1, _param2) =>
                     {
                         IsDropDownOpen = false;
@@ -1374,7 +1385,12 @@ namespace DevComponents.WPF.Controls
             PropertyGridProperty p = this.Property;
             if(p == null || p.EditorDescriptor == null)
             {
-                this.ValueString = (Value == null) ? null : Value.ToString();
+                _UpdatingValueStringInternal = true;
+                try
+                {
+                    this.ValueString = (Value == null) ? null : Value.ToString();
+                }
+                finally { _UpdatingValueStringInternal = false; }
             }
             else
             {
