@@ -38,7 +38,7 @@ namespace DevComponents.WPF.Controls
             set
             {
                 // The handler is always removed from the old target, even when the same object is
-                // set again; the branch below then re-adds it, so it is never attached twice.
+                // set again; the code below then re-adds it, so it is never attached twice.
                 if (_Target != null)
                 {
                     var npc = _Target as INotifyPropertyChanged;
@@ -46,14 +46,11 @@ namespace DevComponents.WPF.Controls
                         npc.PropertyChanged -= HandleTargetPropertyChanged;
                 }
 
-                if (value != _Target)
-                {
-                    _Target = value;
+                _Target = value;
 
-                    var npc = _Target as INotifyPropertyChanged;
-                    if (npc != null)
-                        npc.PropertyChanged += HandleTargetPropertyChanged;
-                }
+                var newNpc = _Target as INotifyPropertyChanged;
+                if (newNpc != null)
+                    newNpc.PropertyChanged += HandleTargetPropertyChanged;
             }
         }
         public IList Targets { get; private set; }
@@ -107,7 +104,7 @@ namespace DevComponents.WPF.Controls
             };
             this.Grid.SelectedObjectsChanged += (s, s1) =>
             {
-                if (Grid.SelectedObjects.Count == 1 && Grid.SelectedObjects[0] == Target)
+                if (Grid.SelectedObjects != null && Grid.SelectedObjects.Count == 1 && Grid.SelectedObjects[0] == Target)
                     return;
                 DispatchTargetChanged();
             };
