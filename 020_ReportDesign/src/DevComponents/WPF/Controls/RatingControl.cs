@@ -155,10 +155,10 @@ namespace DevComponents.WPF.Controls
 			if (!HasItems)
 				LoadDefaultRatingItems();
 
-			if (AverageRating <= 0)
+			if (AverageRating <= 0 && Rating <= 0)
 				return;
 
-			GoToAveragedRatedStates();
+			GoToNormalState();
 		}
 
 		protected override bool IsItemItsOwnContainerOverride(object item)
@@ -215,7 +215,9 @@ namespace DevComponents.WPF.Controls
 
 		private void HandleRatingItemDataChanged(RatingItemData oldData, RatingItemData newData)
 		{
-			// This throws if the property is set back to null.
+			// Nothing is applied when the property is set back to null.
+			if (newData == null)
+				return;
 			newData.IsSetOnRatingControl = true;
 			// A style found by StyleKey is applied only when no ItemContainerStyle has been set.
 			if (newData.StyleKey != null
