@@ -88,6 +88,7 @@ namespace DevComponents.WPF.Controls
             if (helper == null && create)
             {
                 helper = new FadeOutHelper(scrollViewer);
+                _FadeOutHelpers.AddHelper(helper);
             }
             return helper;
         }
@@ -126,13 +127,11 @@ namespace DevComponents.WPF.Controls
                 set
                 {
                     _Duration = value;
+                    // Unwires first, so setting the period again does not stack handlers.
+                    TearDown();
                     if (_Duration.TimeSpan.TotalSeconds > 0)
                     {
                         Setup();
-                    }
-                    else
-                    {
-                        TearDown();
                     }
                 }
             }
@@ -154,8 +153,8 @@ namespace DevComponents.WPF.Controls
                     // read from the duration only when the timer is first created.
                     _Timer = new DispatcherTimer(DispatcherPriority.ContextIdle, _ScrollViewer.Dispatcher);
                     _Timer.Interval = Duration.TimeSpan;
-                    _Timer.Tick += HandleTimerTick;
                 }
+                _Timer.Tick += HandleTimerTick;
 
                 var scrollBars = _ScrollViewer.GetVisuals<ScrollBar>();
                 foreach (var scrollBar in scrollBars)
@@ -172,8 +171,10 @@ namespace DevComponents.WPF.Controls
 
             private void TearDown()
             {
+                _ScrollViewer.Loaded -= HandleScrollViewerLoaded;
                 if (_Timer != null)
                 {
+                    _Timer.Stop();
                     _Timer.Tick -= HandleTimerTick;
                 }
                 _ScrollViewer.PreviewMouseMove -= HandleScrollViewerMouseMove;
@@ -186,6 +187,7 @@ namespace DevComponents.WPF.Controls
                     // held value no longer covers this one.
                     scrollBar.Opacity = 1;
                 }
+                _ScrollBars.Clear();
 
                 if (_FadeInStoryboard != null)
                 {
