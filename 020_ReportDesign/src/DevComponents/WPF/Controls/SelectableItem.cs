@@ -43,6 +43,7 @@ namespace DevComponents.WPF.Controls
         public SelectableItem()
         {
             Loaded += HandleLoaded;
+            Unloaded += HandleUnloaded;
         }
 
         public event RoutedEventHandler IsHighlightedChanged
@@ -76,6 +77,10 @@ namespace DevComponents.WPF.Controls
             base.OnApplyTemplate();
             // The handler goes on the parent so it hears events bubbled from siblings. An item
             // with no ItemsControl parent takes no part in keeping a single highlight.
+            if (_ParentItemsControl != null)
+            {
+                _ParentItemsControl.RemoveHandler(IsHighlightedChangedEvent, new RoutedEventHandler(HandleSiblingIsHighlightedChanged));
+            }
             _ParentItemsControl = this.GetVisualParent<ItemsControl>();
             if (_ParentItemsControl == null)
             {
@@ -240,9 +245,22 @@ namespace DevComponents.WPF.Controls
           object sender,
           RoutedEventArgs e)
         {
+            if (_ParentItemsControl != null)
+            {
+                _ParentItemsControl.RemoveHandler(IsHighlightedChangedEvent, new RoutedEventHandler(HandleSiblingIsHighlightedChanged));
+                _ParentItemsControl.AddHandler(IsHighlightedChangedEvent, new RoutedEventHandler(HandleSiblingIsHighlightedChanged));
+            }
             // Deferred at Loaded dispatcher priority rather than run inside the event, so focus
             // and visual state are set after the current load pass.
             Dispatcher.BeginInvoke((System.Action)(() => ApplyLoadedState()), DispatcherPriority.Loaded);
+        }
+
+        private void HandleUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (_ParentItemsControl != null)
+            {
+                _ParentItemsControl.RemoveHandler(IsHighlightedChangedEvent, new RoutedEventHandler(HandleSiblingIsHighlightedChanged));
+            }
         }
 
         private void ApplyLoadedState()
