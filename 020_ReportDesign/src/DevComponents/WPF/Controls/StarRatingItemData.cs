@@ -115,10 +115,10 @@ namespace DevComponents.WPF.Controls
 					data.Points = int.Parse(values[0]);
 
 				if (values.Length > 1)
-					data.InnerDiameter = double.Parse(values[1]);
+					data.InnerDiameter = double.Parse(values[1], CultureInfo.InvariantCulture);
 
 				if (values.Length > 2)
-					data.OuterDiameter = double.Parse(values[2]);
+					data.OuterDiameter = double.Parse(values[2], CultureInfo.InvariantCulture);
 
 				return data;
 			}
