@@ -59,7 +59,7 @@ namespace DevComponents.WPF.Controls
 			var parentId = itemsParent != null ? itemsParent.GetHashCode() : 0;
 
 			foreach (var value in _StoredValues.Values.Where(c => c.GroupId == parentId).ToArray())
-				yield return value;
+				yield return value.Item;
 		}
 
 		public void StoreValues(object item, FrameworkElement container, params DependencyProperty[] properties)
@@ -85,8 +85,13 @@ namespace DevComponents.WPF.Controls
 				}
 				else
 				{
-					if (valuesCollection != null && valuesCollection.ContainsKey(property))
-						valuesCollection.Remove(property);
+					var existing = valuesCollection;
+
+					if (existing == null)
+						_StoredValues.TryGetValue(item.GetHashCode(), out existing);
+
+					if (existing != null && existing.ContainsKey(property))
+						existing.Remove(property);
 				}
 			}
 
