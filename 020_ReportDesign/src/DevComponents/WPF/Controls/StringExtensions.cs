@@ -89,13 +89,13 @@ namespace DevComponents.WPF.Controls
 		}
 
 		/// <summary>
-		/// The cast throws when str is blank, because the boxed int 0 cannot be unboxed to any
-		/// other T. It also throws when str is unparsable and T is a value type, because a null
-		/// result cannot be unboxed.
+		/// When str is blank, the boxed int 0 is converted to T. When str is unparsable, the
+		/// null result becomes default(T).
 		/// </summary>
 		public static T ToNumber<T>(this string str)
 		{
-			return (T)str.ToNumber(typeof(T));
+			object value = str.ToNumber(typeof(T));
+			return value == null ? default(T) : (T)Convert.ChangeType(value, typeof(T));
 		}
 
 		/// <summary>
