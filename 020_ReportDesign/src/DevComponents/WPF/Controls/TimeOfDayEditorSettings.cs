@@ -16,9 +16,13 @@ namespace DevComponents.WPF.Controls
 		public override Style GetEditorStyle(FrameworkElement element)
 		{
 			// The base style wins. If there is none, the default key is looked up from the
-			// element; a null element throws here rather than falling back to application
-			// resources.
-			return base.GetEditorStyle(element) ?? element.TryFindResource(EditingContentControl.DefaultTimeOfDayEditorStyleKey) as Style;
+			// element; a null element falls back to application resources.
+			Style style = base.GetEditorStyle(element);
+			if (style != null)
+				return style;
+			if (element != null)
+				return element.TryFindResource(EditingContentControl.DefaultTimeOfDayEditorStyleKey) as Style;
+			return Application.Current != null ? Application.Current.TryFindResource(EditingContentControl.DefaultTimeOfDayEditorStyleKey) as Style : null;
 		}
 		#endregion // Public Methods
 	}
