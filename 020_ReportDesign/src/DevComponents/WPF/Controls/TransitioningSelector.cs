@@ -404,7 +404,8 @@ namespace DevComponents.WPF.Controls
 			// If incoming is null then we just perform outgoing animation
 			if (incomingContainer == null || incomingContainer.Content == null)
 			{
-				RunOutgoingAnimation(outgoingContainer);
+				if (outgoingContainer != null)
+					RunOutgoingAnimation(ItemContainerGenerator.ItemFromContainer(outgoingContainer));
 				return;
 			}
 			if (outgoingContainer == null)
@@ -414,7 +415,7 @@ namespace DevComponents.WPF.Controls
 			// Run incoming animation only when we do not have any outgoing
 			if (outgoingPresenter == null)
 			{
-				RunIncomingAnimation(incomingContainer);
+				RunIncomingAnimation(ItemContainerGenerator.ItemFromContainer(incomingContainer));
 				return;
 			}
 
@@ -422,7 +423,10 @@ namespace DevComponents.WPF.Controls
 
 			var animator = Animator;
 			if (animator == null)
+			{
+				RemoveVisualForOutgoingContent(outgoingPresenter);
 				return;
+			}
 			Storyboard storyboard = animator.PrepareSimultaneousStoryboard(incomingBorder, outgoingPresenter, TransitionAnimationFlags.None);
 			if (storyboard == null)
 				return;
