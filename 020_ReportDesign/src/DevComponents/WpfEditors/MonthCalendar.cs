@@ -1219,8 +1219,8 @@ namespace DevComponents.WpfEditors
                     if (_Grid.Children.Contains(calendar))
                     {
                         _Grid.Children.Remove(calendar);
-                        _Calendars.Remove(calendar);
                     }
+                    _Calendars.RemoveAt(_Calendars.Count - 1);
                 }
             }
             if (requiredCalendarCount > _Calendars.Count)
