@@ -259,12 +259,14 @@ namespace DevComponents.WpfEditors
 
         /// <summary>
         /// Drops the most recent snapshot without animating and puts the content back in place. The
-        /// opacity set for FadeIn is not reset here.
+        /// opacity set for FadeIn is restored to full.
         /// </summary>
         public void CancelStateTransition()
         {
             if (_ImageStates.Count == 0) return;
             GetTransitionTarget().RenderTransform = null;
+            if (AnimationType == eStateAnimationType.FadeIn)
+                GetTransitionTarget().Opacity = 1;
             Children.Remove(_ImageStates.Pop());
         }
 
@@ -321,11 +323,11 @@ namespace DevComponents.WpfEditors
             
             fadeOutAnim.Duration = new Duration(TimeSpan.FromMilliseconds(duration));
             fadeOutAnim.Completed += ImageAnimationCompleted;
-            // This clock is only used as the key in _Animations. ImageAnimationCompleted receives
-            // the sender for the timeline that BeginAnimation actually runs.
+            // This clock is both the key in _Animations and the clock that runs, so
+            // ImageAnimationCompleted receives it as the sender.
             AnimationClock c = fadeOutAnim.CreateClock();
             _Animations[c] = imageState;
-            imageState.BeginAnimation(OpacityProperty, fadeOutAnim);
+            imageState.ApplyAnimationClock(OpacityProperty, c);
         }
 
         private void StartVerticalScrollAnimation(eStateAnimationType animType, UIElement target, Image imageState)
@@ -374,7 +376,7 @@ namespace DevComponents.WpfEditors
             // The snapshot needs its own transform to move; it starts at the position of the live
             // content.
             imageState.RenderTransform = new TranslateTransform(0, 0);
-            imageState.RenderTransform.BeginAnimation(TranslateTransform.YProperty, fieldAnim);
+            imageState.RenderTransform.ApplyAnimationClock(TranslateTransform.YProperty, c);
         }
 
         private void StartHorizontalScrollAnimation(eStateAnimationType animType, UIElement target, Image imageState)
@@ -416,7 +418,7 @@ namespace DevComponents.WpfEditors
             AnimationClock c = fieldAnim.CreateClock();
             _Animations[c] = imageState;
             imageState.RenderTransform = new TranslateTransform(0, 0);
-            imageState.RenderTransform.BeginAnimation(TranslateTransform.XProperty, fieldAnim);
+            imageState.RenderTransform.ApplyAnimationClock(TranslateTransform.XProperty, c);
         }
 
         /// <summary>
@@ -472,7 +474,7 @@ namespace DevComponents.WpfEditors
             RectangleGeometry rectangleGeometry = new RectangleGeometry(new Rect(target.RenderSize));
             imageState.Clip = rectangleGeometry;
             imageState.RenderTransform = new TranslateTransform(0, 0);
-            rectangleGeometry.BeginAnimation(RectangleGeometry.RectProperty, fieldAnim);
+            rectangleGeometry.ApplyAnimationClock(RectangleGeometry.RectProperty, c);
         }
 
         /// <summary>
