@@ -470,7 +470,7 @@ namespace DevComponents.WpfEditors
                     if (heightSum + selectedDesiredSize.Height - tabTuck <= innerHeight)
                     {
                         // Move insert selected index forward
-                        selectedInsertIndex = index;
+                        selectedInsertIndex = children.Count - 1;
                     }
 
                     heightSum += child.DesiredSize.Height - tabTuck;
@@ -482,7 +482,7 @@ namespace DevComponents.WpfEditors
                     if (widthSum + selectedDesiredSize.Width - tabTuck <= innerWidth)
                     {
                         // Move insert selected index forward
-                        selectedInsertIndex = index;
+                        selectedInsertIndex = children.Count - 1;
                     }
 
                     widthSum += child.DesiredSize.Width - TabTuck;
