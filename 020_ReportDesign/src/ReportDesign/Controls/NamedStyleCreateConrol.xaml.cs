@@ -691,14 +691,18 @@ namespace ReportDesign.Controls
             style.VerticalAlignment = (VerticalAlignment)(byte)styleFormat.Alignment.VAlignment;
             style.NumberFormat = styleFormat.NumberFormatCode;
 
-            // The subscript or superscript state comes from the target style's current font, not
-            // from styleFormat. If both are set, superscript wins because it is checked last.
+            // The subscript or superscript state comes from styleFormat when it sets one, and
+            // otherwise from the target style's current font. If both are set on the target font,
+            // superscript wins because it is checked last.
             var verticalTextAlignment = VerticalTextAlignment.None;
             if (style.Font.Subscript)
             { verticalTextAlignment = VerticalTextAlignment.Subscript; }
 
             if (style.Font.Superscript)
             { verticalTextAlignment = VerticalTextAlignment.Superscript; }
+
+            if (styleFormat.Font.IsSet(FontAttributes.VerticalAlignVal))
+            { verticalTextAlignment = styleFormat.Font.VerticalAlign; }
 
             var font = new Font(styleFormat.Font.Name, styleFormat.Font.Size, (FontStyle)(byte)styleFormat.Font.Style,
                 styleFormat.Font.Color, (UnderlineStyle)(byte)styleFormat.Font.Underline, (VerticalTextAlignment)(byte)verticalTextAlignment, (ThemeFont)(byte)styleFormat.Font.ThemeFont);
