@@ -158,7 +158,7 @@ namespace ReportDesign.Controls
                     break;
                 // 左
                 case Key.Left:
-                    if (btnNewStyleInfo.IsFocused)
+                    if (btnNewStyleInfo.IsFocused || currRow == null)
                     {
                         break;
                     }
@@ -212,7 +212,7 @@ namespace ReportDesign.Controls
                     break;
                 // 右
                 case Key.Right:
-                    if (btnNewStyleInfo.IsFocused)
+                    if (btnNewStyleInfo.IsFocused || currRow == null)
                     {
                         break;
                     }
