@@ -352,7 +352,6 @@ namespace ReportDesign.Controls
         private void Rectangle_ContextMenuClosing(object sender, ContextMenuEventArgs e)
         {
             isContextMenuOpen = false;
-            ProcessingTableStyle = string.Empty;
         }
 
         [Obfuscation(Exclude = true)]
@@ -362,6 +361,7 @@ namespace ReportDesign.Controls
 
             // Subscribers receive the action as the sender, not this control.
             OnExecuteHoveredItem?.Invoke(action, new EventArgs());
+            ProcessingTableStyle = string.Empty;
         }
 
         public ContextMenu ItemContextMenu
@@ -616,7 +616,7 @@ namespace ReportDesign.Controls
             if (!noScroll)
             {
                 const int LAYOUT_MEDIUM_STYLE_VIRTUAL_HEIGHT = 249;
-                const int LAYOUT_DARK_STYLE_VIRTUAL_HEIGHT = 249;
+                const int LAYOUT_DARK_STYLE_VIRTUAL_HEIGHT = LAYOUT_MEDIUM_STYLE_VIRTUAL_HEIGHT + 4 * TABLE_HEIGHT + GROUP_LABEL_HEIGHT;
 
                 int tableY = y - blackRowHeight;
                 int beginY = 0;
@@ -1071,7 +1071,8 @@ namespace ReportDesign.Controls
                 UpdateSettingPreview(worksheet, ts, TableStyleElementType.Subtotal1, range.Row + 4, range.Column, range.Row + 4, range.Column2);
                 UpdateSettingPreview(worksheet, ts, TableStyleElementType.BlankRow, range.Row, range.Column, range.Row, range.Column);
                 UpdateSettingPreview(worksheet, ts, TableStyleElementType.LastColumn, range.Row, range.Column2, range.Row2, range.Column2);
-                UpdateSettingPreview(worksheet, ts, TableStyleElementType.GrandTotalColumn, range.Row2, range.Column, range.Row2, range.Column2);
+                // In pivot styles TotalRow is the grand total row, as LastColumn is the grand total column.
+                UpdateSettingPreview(worksheet, ts, TableStyleElementType.TotalRow, range.Row2, range.Column, range.Row2, range.Column2);
             }
 
             if ( tableStyle == null)
