@@ -83,9 +83,9 @@ namespace ReportDesign.Controls
             }
             else
             {
-                // In unlock mode an empty password skips Unprotect entirely and still returns
-                // true. A wrong one keeps the dialog open with a warning.
-                if (!string.IsNullOrEmpty(tbPassword.Password) && !workbook.Unprotect(tbPassword.Password))
+                // In unlock mode an empty password unprotects a structure locked with no password.
+                // A wrong one keeps the dialog open with a warning.
+                if (!workbook.Unprotect(string.IsNullOrEmpty(tbPassword.Password) ? null : tbPassword.Password))
                 {
                     MessageBox.Show(ReportDesign.Common.ResourceHelper.GetString("ProtectStructureControl.passwordWrongMessage", false), ReportDesign.Common.ResourceHelper.GetString("ProtectStructureControl.Title", false), MessageBoxButton.OK, MessageBoxImage.Warning);
                     return false;
