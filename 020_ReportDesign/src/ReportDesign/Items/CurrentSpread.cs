@@ -43,9 +43,13 @@ namespace ReportDesign.Items
 		/// <param name="spread">The current spread.</param>
 		public void SetCurrentSpread(BelnoRex spread)
 		{
-			// Swaps the sheet without raising CurrentSpreadChanged. Holders of this item see the
-			// new sheet only on their next read of Spread.
+			// Swaps the sheet and raises CurrentSpreadChanged. Holders of this item are notified
+			// so they can read the new sheet from Spread.
 			_spread = spread;
+			if (CurrentSpreadChanged != null)
+			{
+				CurrentSpreadChanged(this, EventArgs.Empty);
+			}
 		}
 
 		/// <summary>
