@@ -62,6 +62,7 @@ namespace ReportDesign.ViewModels
                 throw new ArgumentException("The item is already a child of another ViewModelItem!");
             }
 
+            this.Validate(item);
             item.SetParent(this._parent);
             base.InsertItem(index, item);
 
@@ -91,6 +92,7 @@ namespace ReportDesign.ViewModels
             if ((object)model == (object)item)
                 return;
 
+            this.Validate(item);
             model.SetParent(null);
             item.SetParent(this._parent);
             base.SetItem(index, item);
