@@ -267,10 +267,9 @@ namespace ReportDesign.Views
             ChartObject chartObject =chart as ChartObject;
             if (chartObject == null)
             {
-                // Fallback when the active chart is not itself a ChartObject; the cast of
-                // chart.Shapes throws if that object is of another type, and chart is used without
-                // a null check.
-                chartObject = (ChartObject)chart.Shapes;
+                // Fallback when the active chart is not itself a ChartObject; this yields null if
+                // there is no active chart or chart.Shapes is of another type.
+                chartObject = chart?.Shapes as ChartObject;
             }
             
             // Charts with no axes, such as pie charts, leave the axis title checks unchanged.
@@ -301,9 +300,10 @@ namespace ReportDesign.Views
         /// </summary>
         private void mnuLegend_SubmenuOpened(object sender, RoutedEventArgs e)
         {
-            // There is no null check here, so this handler expects an active chart whenever the
-            // submenu opens.
+            // With no active chart there is nothing to reflect, so the items keep their state.
             var chart = Spread.Workbook.ActiveChart;
+            if (chart == null)
+                return;
 
             // Clearing every item first matters because any legend position outside the four cases
             // below leaves nothing checked at all.
@@ -343,6 +343,8 @@ namespace ReportDesign.Views
         private void mnuChartTitle_SubmenuOpened(object sender, RoutedEventArgs e)
         {
             var chart = Spread.Workbook.ActiveChart;
+            if (chart == null)
+                return;
             // A null ChartTitle means the chart has no title; otherwise the title's place in the
             // layout picks between the two remaining options.
             if (chart.ChartTitle == null)
@@ -371,6 +373,8 @@ namespace ReportDesign.Views
         /// </summary>
         private void mnuDataLabels_SubmenuOpened(object sender, RoutedEventArgs e)
         {
+            if (Spread.Workbook.ActiveChart == null)
+                return;
             // Icons are reassigned every time the submenu opens because the same items are reused
             // for whichever chart is active. Cases that set only some icons leave the others as
             // they were for the previous chart type.
@@ -485,6 +489,8 @@ namespace ReportDesign.Views
         private void mnuDataTable_SubmenuOpened(object sender, RoutedEventArgs e)
         {
             var chart = Spread.Workbook.ActiveChart;
+            if (chart == null)
+                return;
             // A null DataTable means no data table is shown; otherwise ShowLegendKey picks which
             // one of the two table items is checked.
             if (chart.DataTable == null)
@@ -512,6 +518,8 @@ namespace ReportDesign.Views
         /// </summary>
         private void mnuErrorBars_SubmenuOpened(object sender, RoutedEventArgs e)
         {
+            if (Spread.Workbook.ActiveChart == null)
+                return;
             // Only bar and scatter charts get their own error bar icons; every other chart type
             // falls through to the generic set, so every item is reassigned whichever branch runs.
             switch (GetChartTypeForSetting())
