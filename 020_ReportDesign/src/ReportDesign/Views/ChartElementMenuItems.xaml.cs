@@ -68,6 +68,10 @@ namespace ReportDesign.Views
         private void MnuGridlines_DropDownOpened(object sender, EventArgs e)
         {
             var chart = Spread.Workbook.ActiveChart;
+            if (chart == null)
+            {
+                return;
+            }
             var type = chart.ChartType;
             // An Unknown type falls back to the type chosen for the chart settings, so the range
             // check below still has a concrete type.
