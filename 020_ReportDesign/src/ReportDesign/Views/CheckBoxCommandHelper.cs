@@ -41,7 +41,8 @@ namespace ReportDesign.Views
             if (newCommand != null)
             {
                 // The connector is kept in Tag so a later null command can find and dispose it; a
-                // previous connector in Tag is replaced without being disposed.
+                // previous connector in Tag is disposed before being replaced.
+                (checkBox.Tag as CheckBoxCommandConnector)?.Dispose();
                 checkBox.Tag = new CheckBoxCommandConnector(checkBox, newCommand);
             }
             else if (checkBox.Tag is CheckBoxCommandConnector connector)
