@@ -130,10 +130,14 @@ namespace ReportDesign.Views
             var sizeOptions = BitmapSizeOptions.FromEmptyOptions();
             var bitmapSource = System.Windows.Interop.Imaging.
             CreateBitmapSourceFromHBitmap(handle, IntPtr.Zero, Int32Rect.Empty, sizeOptions);
+            DeleteObject(handle);
             // Freezing makes the image read-only and usable from any thread.
             bitmapSource.Freeze();
             return bitmapSource;
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
     }
 }
