@@ -314,8 +314,8 @@ namespace ReportDesign.Views
         {
             int op = (int)((MenuItem)sender).CommandParameter;
             // The options command starts from the current pivot's settings. Only the properties
-            // set in the switch change. Case 0 sets HideSubtotals only, and cases 1 and 2 set only
-            // the position.
+            // set in the switch change. Case 0 sets HideSubtotals only, and cases 1 and 2 clear it
+            // and set the position.
             var command = PivotTableCommand.Options(this.ActivePivotTable);
             switch (op)
             {
@@ -323,9 +323,11 @@ namespace ReportDesign.Views
                     command.HideSubtotals = true;
                     break;
                 case 1:
+                    command.HideSubtotals = false;
                     command.ShowSubtotalsAtTop = false;
                     break;
                 case 2:
+                    command.HideSubtotals = false;
                     command.ShowSubtotalsAtTop = true;
                     break;
             }
