@@ -145,7 +145,7 @@ namespace ReportDesign.Views
                     _comboBox.IsEnabled = true;
                     string txt = p[0].ToString(CultureInfo.InvariantCulture);
                     // Selecting the parsed double matches the double items in the list.
-                    _comboBox.SelectedItem = double.Parse(txt);
+                    _comboBox.SelectedItem = double.Parse(txt, CultureInfo.InvariantCulture);
                     _comboBox.Text = txt;
                 }
                 else
