@@ -191,12 +191,15 @@ namespace ReportDesign.Views
 
         private void btnCreateTable_Click(object sender, RoutedEventArgs e)
         {
-            // The ribbon is disabled while the table dialog is open and is turned back on only
-            // from CreateTable_Closed.
+            // The ribbon is disabled while the table dialog is open and is turned back on from
+            // CreateTable_Closed, or at once when no dialog is created.
             SpreadUtility.GetDesignMainWindow(Spread).ChangeRibbonBarState(false);
             IDialog dialog = BuiltInDialogs.CreateTable(Spread);
             if (dialog == null)
+            {
+                SpreadUtility.GetDesignMainWindow(Spread).ChangeRibbonBarState(true);
                 return;
+            }
             ((Window)dialog).Closed += new EventHandler(this.CreateTable_Closed);
             dialog.Show(double.NaN, double.NaN);
         }
@@ -213,11 +216,14 @@ namespace ReportDesign.Views
         private void btnPivotTable_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // Same pattern as the table dialog: the ribbon stays disabled until
-            // btnPivotTable_Closed runs.
+            // btnPivotTable_Closed runs, or is re-enabled at once when no dialog is created.
             SpreadUtility.GetDesignMainWindow(Spread).ChangeRibbonBarState(false);
             IDialog dialog = BuiltInDialogs.CreatePivotTable(Spread);
             if (dialog == null)
+            {
+                SpreadUtility.GetDesignMainWindow(Spread).ChangeRibbonBarState(true);
                 return;
+            }
             ((Window)dialog).Closed += new EventHandler(this.btnPivotTable_Closed);
             dialog.Show(double.NaN, double.NaN);
         }
