@@ -270,7 +270,7 @@ namespace ReportDesign.Views
         {
             bool isRuntime = _runtimeSpreadsheet != null;
             App app = Application.Current as App;
-            string vsixFileName = (app == null || app.IsVsixActivation) ? null : app.FileName;
+            string vsixFileName = (app == null || !app.IsVsixActivation) ? null : app.FileName;
             bool isVsix = !string.IsNullOrEmpty(vsixFileName);
             if (!isRuntime && !isVsix)
                 return;
