@@ -283,6 +283,9 @@ namespace ReportDesign.Views
       var command = GetCommand(button);
       if (command != null)
       {
+        var oldConnector = button.Tag as ButtonCommandConnector;
+        if (oldConnector != null)
+          oldConnector.Dispose();
         button.Tag = new ButtonCommandConnector(button, command);
       }
       else
