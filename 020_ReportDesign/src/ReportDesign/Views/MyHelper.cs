@@ -33,8 +33,13 @@ namespace ReportDesign.Views
                 else if (!string.IsNullOrEmpty(childName))
                 {
                     var frameworkElement = child as FrameworkElement;
-                    // A T with a different name is skipped, and its own children are not searched.
-                    if (frameworkElement == null || frameworkElement.Name != childName) continue;
+                    // A T with a different name is not a match, but its own children are searched.
+                    if (frameworkElement == null || frameworkElement.Name != childName)
+                    {
+                        foundChild = FindChild<T>(child, childName);
+                        if (null != foundChild) break;
+                        continue;
+                    }
                     foundChild = (T)child;
                     break;
                 }
