@@ -44,6 +44,7 @@ namespace ReportDesign.Views
         string _ideFileFormat;
         string _ideFilePath;
         private bool _isAddNew;
+        private bool _lastOpenSucceeded;
         private static readonly string FileOpenFilter = ResourceHelper.GetString("File_FileOpenFilter_ExcelOnly");
         private static readonly string FileSaveFilter = ResourceHelper.GetString("File_FileSaveFilter");
         private static readonly string PDFFileFilter = ResourceHelper.GetString("File_PDFFileFilter");
@@ -95,7 +96,7 @@ namespace ReportDesign.Views
             exportcontext.Options |= ExportOptions.ExportReferencedUnboundExternalCellValues;
             if (IsDesignTime && _ideFilePath != null && _ideFileFormat != null)
             {
-                using (var stream = File.Open(_ideFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (var stream = File.Open(_ideFilePath, FileMode.Create, FileAccess.ReadWrite))
                 {
                     // Always written as an OpenXML workbook; _ideFileFormat only decides whether
                     // this branch runs.
@@ -129,7 +130,7 @@ namespace ReportDesign.Views
                 }
                 else
                 {
-                    using (var stream = new FileStream(_currentFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                    using (var stream = new FileStream(_currentFileName, FileMode.Create, FileAccess.ReadWrite))
                     {
                         currentSpread.Workbook.SaveAs(stream, FileFormat.OpenXMLWorkbook, null, exportcontext);
                     }
@@ -260,11 +261,13 @@ namespace ReportDesign.Views
             {
                 if (IsDesignTime)
                 {
-                    RibbonViewApply_Execute();
+                    if (!RibbonViewApply_Execute())
+                        return;
                 }
                 else
                 {
-                    OnExecuteSave(false);
+                    if (!SaveSpread(false))
+                        return;
                 }
                 // designWindow is non-null here, because save is only set inside the dirty branch.
                 designWindow.IsDirtied = false;
@@ -601,6 +604,7 @@ namespace ReportDesign.Views
                 {
                     Mouse.OverrideCursor = null;
                 }
+                _lastOpenSucceeded = true;
 
 
                 if (IsDesignTime == false)
@@ -701,7 +705,8 @@ namespace ReportDesign.Views
 
             if (save)
             {
-                OnExecuteSave(false);
+                if (!SaveSpread(false))
+                    return;
             }
             if (!allow)
                 return;
@@ -729,8 +734,10 @@ namespace ReportDesign.Views
             var fileName = name;
             if (fileName != null)
             {
+                _lastOpenSucceeded = false;
                 OpenFile(fileName, false, fromPinnedList);
-                _currentFileName = fileName;
+                if (_lastOpenSucceeded)
+                    _currentFileName = fileName;
                 Spread.GetDesignMainWindow().IsDirtied = true;
             }
             else
