@@ -203,9 +203,9 @@ namespace ReportDesign.Views
                             string strHeader = "&\"" + run.FontFamily + ",-\"&" + run.FontSize;
 
                             // Bold is a toggle: the state flags persist across runs and
-                            // paragraphs, so &B is written only when bold turns on or off. Any
-                            // local FontWeight value counts as bold here, even Normal.
-                            if (run.ReadLocalValue(RichTextBox.FontWeightProperty) != DependencyProperty.UnsetValue)
+                            // paragraphs, so &B is written only when bold turns on or off. Only a
+                            // local FontWeight heavier than Normal counts as bold here.
+                            if (run.ReadLocalValue(RichTextBox.FontWeightProperty) != DependencyProperty.UnsetValue && run.FontWeight > FontWeights.Normal)
                             {
                                 if (!isFontWeightBold)
                                 {
@@ -225,8 +225,8 @@ namespace ReportDesign.Views
 
 
                             // Italic follows the same toggle rule as bold; any local FontStyle
-                            // value counts as italic.
-                            if (run.ReadLocalValue(RichTextBox.FontStyleProperty) != DependencyProperty.UnsetValue)
+                            // value other than Normal counts as italic.
+                            if (run.ReadLocalValue(RichTextBox.FontStyleProperty) != DependencyProperty.UnsetValue && run.FontStyle != FontStyles.Normal)
                             {
                                 if (!isFontStyleItalic)
                                 {
@@ -351,8 +351,8 @@ namespace ReportDesign.Views
         }
 
         /// <summary>
-        /// Reverses the clone above: each LineBreak starts a new Paragraph. Only the first block is
-        /// cleared; any later existing blocks stay in the document after the new ones. The first
+        /// Reverses the clone above: each LineBreak starts a new Paragraph. Existing blocks after
+        /// the first are removed and the first block is cleared. The first
         /// block must be a Paragraph.
         /// </summary>
         public static void CloneTextBlockContentToRichTextBox(TextBlock textBlock, RichTextBox richTextBox)
@@ -363,6 +363,8 @@ namespace ReportDesign.Views
             var doc = richTextBox.Document;
             Paragraph para = doc.Blocks.FirstBlock as Paragraph;
             para.Inlines.Clear();
+            while (doc.Blocks.Count > 1)
+                doc.Blocks.Remove(doc.Blocks.LastBlock);
             foreach (var inline in textBlock.Inlines)
             {
                 if (inline is LineBreak)
