@@ -60,7 +60,7 @@ namespace ReportDesign.Views
                         // A media name that PageSetupHelper cannot map returns null and is
                         // dropped. The list can therefore be shorter than the printer's capability
                         // list, and empty if nothing maps.
-                        var paperSize = PageSetupHelper.GetPaperSize(sizes[i].PageMediaSizeName.Value);
+                        var paperSize = sizes[i].PageMediaSizeName.HasValue ? PageSetupHelper.GetPaperSize(sizes[i].PageMediaSizeName.Value) : null;
                         if (paperSize != null)
                         {
                             var item = new PaperSizeCombBoxItem
