@@ -45,9 +45,12 @@ namespace ReportDesign.Views
             // dialog must reach the Closed handler to re-enable it.
             SpreadUtility.GetDesignMainWindow(Spread).ChangeRibbonBarState(false);
             var dialog = BuiltInDialogs.MovePivotTable(Spread);
-            // When the dialog is not created, the method returns with the ribbon still disabled.
+            // When the dialog is not created, the ribbon is enabled again before returning.
             if (dialog == null)
+            {
+                SpreadUtility.GetDesignMainWindow(Spread).ChangeRibbonBarState(true);
                 return;
+            }
             ((Window)dialog).Closed += MovePivotTable_Closed;
             dialog.Show();
         }
