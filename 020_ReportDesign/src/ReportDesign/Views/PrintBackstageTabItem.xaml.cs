@@ -758,6 +758,7 @@ namespace ReportDesign.Views
                 InitMenuPrintDataSource();
                 InitMenuPrintSettings();
                 AddRemoveEvent();
+                ReLoadPrintPreviewer();
             }
             // Returns focus to the main window after the modeless dialog closes.
             window.Activate();
