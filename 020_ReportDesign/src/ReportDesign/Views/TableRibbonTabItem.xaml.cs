@@ -320,6 +320,7 @@ namespace ReportDesign.Views
             this.ckbBandedColumns.IsEnabled = enable;
             // Filter buttons are offered only while the header row is shown.
             this.ckbFilterButton.IsEnabled = enable && t.ShowHeaders;
+            var optionsEnable = enable;
             // The selection check runs only when enabling, because a false enable already disables
             // Convert to Range.
             if (enable)
@@ -340,9 +341,8 @@ namespace ReportDesign.Views
             // From here on, enable also reflects the selection test. The option boxes above were
             // set before it was narrowed.
             this.btnConvertToRange.IsEnabled = enable;
-            // When the selection test fails, the name box and every option box are cleared, even
-            // though the option boxes may stay enabled.
-            this.InitControlState(enable);
+            // The name box and option boxes follow the enable value from before the selection test.
+            this.InitControlState(optionsEnable);
         }
 
         /// <summary>
