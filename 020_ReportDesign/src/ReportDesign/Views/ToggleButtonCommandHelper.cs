@@ -37,7 +37,7 @@ namespace ReportDesign.Views
         private static void CommandPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var button = d as ToggleButton;
-            var command = GetCommand(button);
+            var command = GetCommand(d);
 
 
             // Only ToggleButton targets are wired; on other elements the attached property has no
@@ -51,6 +51,10 @@ namespace ReportDesign.Views
             {
                 // The connector is stored in Tag so it can be found and disposed when the command
                 // is later cleared; this replaces any existing Tag value.
+                if (button.Tag is ToggleButtonCommandConnector previousConnector)
+                {
+                    previousConnector.Dispose();
+                }
                 button.Tag = new ToggleButtonCommandConnector(button, command);
             }
             else
