@@ -268,20 +268,19 @@ namespace ReportDesign.Views
                 case "UnFreezePanes":
                     view.FreezePanes = false;
                     return;
-                // The row split comes from the active cell, not a fixed first row. An active cell
-                // at row 5 gives SplitRow 5 and SplitColumn 0.
+                // The row split is always the first row, whatever the active cell. This gives
+                // SplitRow 1 and SplitColumn 0.
                 case "TopRow":
                     {
-                        view.SplitRow = sheet.ActiveCell.Row;
+                        view.SplitRow = 1;
                         view.SplitColumn = 0;
                         break;
                     }
-                // This mirrors the row case: an active cell at column 3 gives SplitRow 0 and
-                // SplitColumn 3.
+                // This mirrors the row case: it gives SplitRow 0 and SplitColumn 1.
                 case "FirstColumn":
                     {
                         view.SplitRow = 0;
-                        view.SplitColumn = sheet.ActiveCell.Column;
+                        view.SplitColumn = 1;
                         break;
                     }
                 default:
