@@ -124,6 +124,7 @@ namespace ReportDesign.Views
             /// </summary>
             private void _integerInput_SpinUp(object sender, RoutedEventArgs e)
             {
+                if ((sender as GcNumber).Value == null) return;
                 (sender as GcNumber).Value = (int)((int)((sender as GcNumber).Value.Value) / 5 * 5 + 5);
             }
 
@@ -133,6 +134,7 @@ namespace ReportDesign.Views
             /// </summary>
             private void _integerInput_SpinDown(object sender, RoutedEventArgs e)
             {
+                if ((sender as GcNumber).Value == null) return;
                 (sender as GcNumber).Value = (int)(((int)((sender as GcNumber).Value.Value) + 4) / 5 * 5 - 5);
             }
 
