@@ -31,7 +31,7 @@ namespace ReportDesign
     {
       var commonStyle = new ResourceDictionary
                           {
-                            Source = new Uri("Themes\\CommonStyle.xaml")
+                            Source = new Uri("Themes\\CommonStyle.xaml", UriKind.Relative)
                           };          
  
       try
