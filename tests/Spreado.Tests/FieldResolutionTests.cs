@@ -141,4 +141,18 @@ public class BatchSnapshotTests
         Assert.Null(BatchAccess.FindSample("Cal_L1.D"));
         Assert.Empty(BatchAccess.GetUniqueAnalyteNames());
     }
+
+    [Fact]
+    public void AReacquiredSampleStandsForItsPath()
+    {
+        using var data = new DomainData();
+        Batch batch = data.BuildBatch(process: false);
+        Sample first = BatchAccess.FindSample("Cal_L3.D")!;
+        var again = new Sample(batch.Samples) { Name = "Cal L3 again", RelativeFilePath = first.RelativeFilePath, AcqDateTime = first.AcqDateTime.AddHours(1) };
+        batch.Data.SetDataChanged(again);
+
+        Assert.Same(again, BatchAccess.FindSample("Cal_L3.D"));
+        Assert.Equal(["Cal L1", "Cal L2", "Unknown 1", "Cal L3 again"], BatchAccess.GetOrderedSamples().Select(s => s.Name));
+        ApplicationContext.SetBatch(null);
+    }
 }

@@ -143,10 +143,10 @@ internal static class BatchAccess
 				if (sample.IsDeleted || string.IsNullOrWhiteSpace(sample.RelativeFilePath))
 					continue;
 				string path = sample.RelativeFilePath.Trim();
-				// Of several live samples sharing one trimmed path, only the one with the earliest
+				// Of several live samples sharing one trimmed path, only the one with the latest
 				// AcqDateTime is kept; on equal times the first one in batch order stays, because
 				// the comparison is strict.
-				if (!newestByPath.TryGetValue(path, out Sample? existing) || sample.AcqDateTime < existing.AcqDateTime)
+				if (!newestByPath.TryGetValue(path, out Sample? existing) || sample.AcqDateTime > existing.AcqDateTime)
 					newestByPath[path] = sample;
 			}
 
@@ -233,7 +233,7 @@ internal static class BatchAccess
 
 			var compoundsByAnalyteName = new Dictionary<string, Compound>(allCompounds.Length, NameComparer);
 			foreach (Compound compound in allCompounds)
-				compoundsByAnalyteName.TryAdd(compound.Analyte.Name, compound);
+				compoundsByAnalyteName.TryAdd(AnalyteMatching.NormalizeAnalyteName(compound.Analyte.Name), compound);
 
 			// Analyte names come from batch.Analytes, not from compounds, so an analyte with no
 			// live compound is still listed. Names are trimmed, deduplicated ignoring case, and
@@ -628,9 +628,10 @@ internal static class BatchAccess
 
 	public static CalBracket? GetCalBracket(Compound compound)
 	{
-		if (TryUseSnapshot(out BatchSnapshot? snapshot))
+		if (TryUseSnapshot(out BatchSnapshot? snapshot) &&
+		    snapshot.DefaultCalBracketByCompound.TryGetValue(compound, out CalBracket? bracket))
 		{
-			return snapshot.GetDefaultCalBracket(compound);
+			return bracket;
 		}
 
 		Quant? quant = GetPrimaryQuant(compound);
