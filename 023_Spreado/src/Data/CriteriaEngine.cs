@@ -128,9 +128,17 @@ internal static class CriteriaEngine
                     continue;
                 }
 
-                // Convert throws on reference cells that are not dates, for example the empty
-                // string from a blank cell, and that exception ends the whole formula call.
-                DateTime right = Convert.ToDateTime(cell);
+                // Reference cells that are not dates, for example the empty string from a blank
+                // cell, are skipped.
+                DateTime right;
+                try
+                {
+                    right = Convert.ToDateTime(cell);
+                }
+                catch (Exception e) when (e is FormatException or InvalidCastException)
+                {
+                    continue;
+                }
                 bool matched = comparator switch
                 {
                     "=" => left == right,
@@ -170,7 +178,15 @@ internal static class CriteriaEngine
                     continue;
                 }
 
-                double right = Convert.ToDouble(cell);
+                double right;
+                try
+                {
+                    right = Convert.ToDouble(cell);
+                }
+                catch (Exception e) when (e is FormatException or InvalidCastException)
+                {
+                    continue;
+                }
                 bool matched = comparator switch
                 {
                     "=" => Math.Abs(left - right) < 0.000000001d,
