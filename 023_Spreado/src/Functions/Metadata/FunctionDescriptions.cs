@@ -58,10 +58,10 @@ public static partial class FunctionDescriptions
     };
 
     /// <summary>
-    /// The lazy group ends at the first closing div. A nested div inside the content therefore ends
-    /// the capture early.
+    /// Nested divs are paired through a balancing group, so the capture ends at the closing div
+    /// that belongs to the content div.
     /// </summary>
-    [GeneratedRegex("<div class=\"site_main_content-doc-content\">\\s*(.*?)\\s*</div>", RegexOptions.Singleline | RegexOptions.IgnoreCase)]
+    [GeneratedRegex("<div class=\"site_main_content-doc-content\">\\s*((?>(?:(?!</?div\\b).)+|<div\\b[^>]*>(?<d>)|</div>(?<-d>))*(?(d)(?!)))\\s*</div>", RegexOptions.Singleline | RegexOptions.IgnoreCase)]
     private static partial Regex DocContentRegex();
 
     /// <summary>
