@@ -45,7 +45,7 @@ public static partial class FunctionDocUrls
     private static readonly System.Collections.Frozen.FrozenSet<string> LearnMicrosoftSearchFunctions =
         FrozenSet.Create(StringComparer.OrdinalIgnoreCase, "CHOOSECOLS", "CHOOSEROWS", "INFO", "REGEXEXTRACT", "REGEXREPLACE", "REGEXTEST", "WRAPCOLS", "WRAPROWS");
 
-    [GeneratedRegex(@"/Function([A-Za-z0-9_.]+)(?:\.html)?(?:[?#]|$)", RegexOptions.IgnoreCase)]
+    [GeneratedRegex(@"/Function([A-Za-z0-9_.]+?)(?:\.html)?(?:[?#]|$)", RegexOptions.IgnoreCase)]
     private static partial Regex FunctionSegmentRegex();
 
     public static string GetHelpUrl(string functionName)
