@@ -40,11 +40,10 @@ public sealed class AllLevelsFunction : ValrebexFunctionBase
         // The list is copied because sorting and filtering change it in place.
         List<BatchAccess.AllLevelRow> rows = new(BatchAccess.GetAllLevelRows());
 
-        // Sort starts at argument 0 and filter at argument 1, so the component field argument is
-        // also read by the criteria engine.
-        CriteriaEngine.SortBy<BatchAccess.AllLevelRow>(rows, arguments, startIdx: 0,
+        // Sort starts at argument 1 and filter at argument 2, after the component field argument.
+        CriteriaEngine.SortBy<BatchAccess.AllLevelRow>(rows, arguments, startIdx: 1,
             resolver: ResolveField);
-        CriteriaEngine.FilterBy<BatchAccess.AllLevelRow>(rows, arguments, startIdx: 1,
+        CriteriaEngine.FilterBy<BatchAccess.AllLevelRow>(rows, arguments, startIdx: 2,
             resolver: ResolveField);
 
         if (rows.Count == 0)
