@@ -48,8 +48,9 @@ public sealed class CompoundFunction : ValrebexFunctionBase
             ? CalcValueExtensions.ToObjectTable(arguments[1], context)
             : CreateDefaultSampleTable();
 
-        // A scalar sample argument is replaced with the current sample, so its text is ignored.
-        if (arguments.Count > 1 && arguments[1].ValueType == ValueType.Scalar)
+        // A blank scalar sample argument is replaced with the current sample.
+        if (arguments.Count > 1 && arguments[1].ValueType == ValueType.Scalar
+            && string.IsNullOrWhiteSpace(samples.GetString(0, 0)))
         {
             samples.Objects[0, 0] = SelectionContext.CurrentSampleRelativePath ?? string.Empty;
         }
@@ -58,8 +59,9 @@ public sealed class CompoundFunction : ValrebexFunctionBase
             ? CalcValueExtensions.ToObjectTable(arguments[2], context)
             : CreateDefaultCompoundTable();
 
-        // A scalar analyte argument is likewise replaced with the current compound name.
-        if (arguments.Count > 2 && arguments[2].ValueType == ValueType.Scalar)
+        // A blank scalar analyte argument is likewise replaced with the current compound name.
+        if (arguments.Count > 2 && arguments[2].ValueType == ValueType.Scalar
+            && string.IsNullOrWhiteSpace(analytes.GetString(0, 0)))
         {
             analytes.Objects[0, 0] = SelectionContext.CurrentCompoundName ?? string.Empty;
         }
