@@ -32,13 +32,14 @@ public sealed class CompoundsFunction : ValrebexFunctionBase
     {
         IEvaluationContext context = arguments.EvaluationContext;
 
-        // The sample spec; a scalar argument falls back to the current sample.
+        // The sample spec; an empty scalar argument falls back to the current sample.
         ObjectTable samples = arguments.Count > 1
             ? CalcValueExtensions.ToObjectTable(arguments[1], context)
             : CreateDefaultSampleTable();
 
-        // A scalar sample argument is replaced by the current sample path.
-        if (arguments.Count > 1 && arguments[1].ValueType == ValueType.Scalar)
+        // An empty scalar sample argument is replaced by the current sample path.
+        if (arguments.Count > 1 && arguments[1].ValueType == ValueType.Scalar
+            && string.IsNullOrEmpty(samples.GetString(0, 0)))
         {
             samples.Objects[0, 0] = SelectionContext.CurrentSampleRelativePath ?? string.Empty;
         }
