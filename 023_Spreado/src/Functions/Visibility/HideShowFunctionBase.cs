@@ -76,6 +76,9 @@ internal static class HideShowEvaluator
         switch (value.ValueType)
         {
             case ValueType.Array:
+            case ValueType.DynamicArray:
+            case ValueType.LinkedArray:
+            case ValueType.LinkedDynamicArray:
                 EvaluateValuesArray(value, ctx, result, any, shouldHideCell);
                 break;
             case ValueType.Reference:
