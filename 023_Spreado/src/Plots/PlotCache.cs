@@ -62,6 +62,10 @@ internal static class PlotCache
             // bitmap keeps one instance per key and discards this render.
             if (Entries.TryGetValue(key, out hit)) // raced with another renderer
                 return hit;
+            // A clear happened since the key's generation was stamped, so the render may reflect
+            // old data; it is returned to this caller but not cached.
+            if (key.Generation != _generation)
+                return bitmap;
             // Evicts from the front, the least recently used end, until there is room for one
             // more.
             while (Entries.Count >= MaxEntries && Lru.First is { } oldest)
