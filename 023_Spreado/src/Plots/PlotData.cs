@@ -251,12 +251,13 @@ internal static class PlotData
         // Resolved once, outside the loop, and used as the correlation reference for every
         // qualifier.
         Signal? quantifierSignal = FindResultChromatogramSignal(compound);
+        int activeIndex = 0;
         for (int i = 0; i < quant.QualifierList!.Count; i++)
         {
             if (quant.QualifierList[i].IsDeleted)
                 continue;
 
-            Signal? qSignal = FindQualifierSignal(compound, i);
+            Signal? qSignal = FindQualifierSignal(compound, activeIndex++);
             if (qSignal != null)
             {
                 list.AddRange(BuildPeaks(
