@@ -126,8 +126,8 @@ namespace Spreado.Plots
             PlotOptionSet opts = ReadLiveOptions(call.Kind);
             return TryRenderPlotPng(
                 call.Kind,
-                call.SamplePath,
-                call.CompoundName,
+                SelectionContext.ResolveSamplePath(call.SamplePath) ?? call.SamplePath.Trim(),
+                SelectionContext.ResolveCompoundName(call.CompoundName) ?? call.CompoundName.Trim(),
                 call.Overlay,
                 opts.HideAxis(call.Kind),
                 width,
