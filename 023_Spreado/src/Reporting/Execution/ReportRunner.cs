@@ -66,7 +66,8 @@ namespace Spreado.Reporting.Execution
                     {
                         UseShellExecute = true
                     };
-                    Process.Start(external);
+                    using var process = Process.Start(external);
+                    process?.WaitForExit();
                 }
                 catch (Exception exception)
                 {
