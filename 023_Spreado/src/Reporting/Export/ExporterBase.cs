@@ -29,7 +29,7 @@ abstract class ExporterBase
     /// Matches a cell reference ending in '#', with an optional quoted sheet prefix and optional
     /// '$' markers, such as 'Sheet 1'!$B$3#.
     /// </summary>
-    private static readonly Regex DynamicReference = new("('.*?'!){0,1}\\${0,1}[A-Z]{1,4}\\${0,1}[0-9]{1,5}#");
+    private static readonly Regex DynamicReference = new("('.*?'!){0,1}\\${0,1}[A-Z]{1,4}\\${0,1}[0-9]{1,5}#", RegexOptions.IgnoreCase);
 
     public abstract string Extension { get; }
 
@@ -179,10 +179,11 @@ abstract class ExporterBase
                 for (var col = usedRange.Column; col <= usedRange.Column2; col++)
                 {
                     var cell = worksheet.Cells[row, col];
-                    var formula = cell.Formula?.ToUpperInvariant() ?? string.Empty;
+                    var formula = cell.Formula ?? string.Empty;
+                    var upperFormula = formula.ToUpperInvariant();
                     // Only formulas that both spill-reference with '#' and contain "Q.V" are
-                    // rewritten; the text is upper-cased first.
-                    if (!formula.Contains('#') || !formula.Contains("Q.V"))
+                    // rewritten; the check ignores case.
+                    if (!upperFormula.Contains('#') || !upperFormula.Contains("Q.V"))
                     {
                         continue;
                     }
