@@ -57,9 +57,10 @@ sealed class ReportTsvExporter : ExporterBase
                 {
                     for (var column = usedRange.Column; column <= usedRange.Column2; column++)
                     {
-                        // Formatted text is written, as the user sees it; a tab separates columns
-                        // with none after the last.
-                        builder.Append(sheet.Cells[row, column].FormattedValue);
+                        // Formatted text is written, as the user sees it, with tabs and line breaks
+                        // turned into spaces; a tab separates columns with none after the last.
+                        builder.Append($"{sheet.Cells[row, column].FormattedValue}"
+                            .Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ').Replace('\t', ' '));
                         if (column < usedRange.Column2)
                         {
                             builder.Append('\t');
