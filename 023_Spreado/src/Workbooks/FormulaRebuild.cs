@@ -326,9 +326,10 @@ public static class FormulaRebuild
         {
             if (candidate.UseArrayFormula)
             {
-                // The array formula is written to a single cell, since the start and end
-                // coordinates are the same.
-                worksheet.SetFormulaArray(row, column, row, column, formula, update: false);
+                // The array formula is written across the whole array range that the cell
+                // belongs to.
+                IRange array = worksheet.Cells[row, column].CurrentArray;
+                worksheet.SetFormulaArray(array.Row, array.Column, array.Row2, array.Column2, formula, update: false);
                 return;
             }
 
@@ -351,7 +352,7 @@ public static class FormulaRebuild
         {
             if (useArrayFormula)
             {
-                cell.FormulaArray = formula;
+                ((cell as ICellsItem)?.CurrentArray ?? cell).FormulaArray = formula;
                 return;
             }
 
