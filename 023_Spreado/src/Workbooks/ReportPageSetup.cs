@@ -182,9 +182,11 @@ namespace Spreado.Workbooks
                     continue;
                 }
 
-                // A stored row applies to every visible sheet; without one, each sheet is searched
-                // on its own and skipped if no header is found.
-                int? headerRow = storedRow ?? TryDetectCompoundsHeaderRowOnSheet(worksheet);
+                // A stored row applies only to the Sample Review sheet; other sheets, or any sheet
+                // without a stored row, are searched on their own and skipped if no header is found.
+                int? headerRow = storedRow != null && string.Equals(worksheet.Name, "Sample Review", StringComparison.OrdinalIgnoreCase)
+                    ? storedRow
+                    : TryDetectCompoundsHeaderRowOnSheet(worksheet);
                 if (headerRow != null)
                 {
                     ApplySampleReview(worksheet, headerRow.Value, dataFileName);
