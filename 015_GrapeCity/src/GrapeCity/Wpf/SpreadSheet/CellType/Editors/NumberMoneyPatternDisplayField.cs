@@ -206,7 +206,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			TextContent = string.Empty;
 		}
 
-		internal override void ieqil(XmlWriter xmlWriter)
+		internal override void WriteXmlContent(XmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("NumberMoneyPatternDisplayField");
 			// Only Pattern is written; the separators are not persisted and fall back to the
