@@ -175,7 +175,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			}
 		}
 
-		internal override void ieqil(XmlWriter xmlWriter)
+		internal override void WriteXmlContent(XmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("NumberSignDisplayField");
 			xmlWriter.WriteAttributeString("NegativePattern", this.NegativePattern);
