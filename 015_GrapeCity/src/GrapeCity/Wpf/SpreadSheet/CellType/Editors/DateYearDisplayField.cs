@@ -209,7 +209,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         #region  internal override void WriteElement (XmlWriter writer)
 
-        internal override void ieqil(XmlWriter writer)
+        internal override void WriteXmlContent(XmlWriter writer)
         {
             writer.WriteStartElement("DateYearDisplayField");
             // The boolean is written as "1" or "0", which the helper used when reading can parse
