@@ -180,7 +180,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
         }
 
-        internal override void ieqil(XmlWriter writer)
+        internal override void WriteXmlContent(XmlWriter writer)
         {
             writer.WriteStartElement("DateEraYearDisplayField");
             // Booleans are written as "1" or "0"; ReadXmlContent reads them back with
