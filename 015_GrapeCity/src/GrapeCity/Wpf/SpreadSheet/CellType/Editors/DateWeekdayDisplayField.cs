@@ -156,7 +156,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         #region  internal override void WriteElement (XmlWriter writer)
 
-        internal override void ieqil(XmlWriter writer)
+        internal override void WriteXmlContent(XmlWriter writer)
         {
             writer.WriteStartElement("DateWeekdayDisplayField");
             writer.WriteAttributeString("Pattern", ((int)this.Pattern).ToString(CultureInfo.InvariantCulture));
