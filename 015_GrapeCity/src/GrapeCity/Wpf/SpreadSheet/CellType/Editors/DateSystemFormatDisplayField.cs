@@ -153,7 +153,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         #region  internal override void WriteElement (XmlWriter writer)
 
-        internal override void ieqil(XmlWriter writer)
+        internal override void WriteXmlContent(XmlWriter writer)
         {
             writer.WriteStartElement("DateSystemFormatDisplayField");
             writer.WriteAttributeString("Pattern", this.Pattern);
