@@ -131,7 +131,7 @@ TextContent=new string(PromptChar,num);
 /// ReadXmlContent matches attributes by name, so the order written here does not matter when
 /// loading.
 /// </summary>
-internal override void ieqil(XmlWriter xmlWriter){
+internal override void WriteXmlContent(XmlWriter xmlWriter){
 xmlWriter.WriteStartElement("DateAmPmDisplayField");
 xmlWriter.WriteAttributeString("AMDesignator",AMDesignator.ToString(CultureInfo.InvariantCulture));
 xmlWriter.WriteAttributeString("PMDesignator",PMDesignator.ToString(CultureInfo.InvariantCulture));
