@@ -43,7 +43,7 @@ int?value=Value;
 // returns null. Without a value, it shows MinDigits copies of PromptChar.
 TextContent=(value.HasValue?SR.GetString("DateADDisplayField.ADExpression")??string.Empty:new string(PromptChar,MinDigits));
 }
-internal override void ieqil(XmlWriter xmlWriter){
+internal override void WriteXmlContent(XmlWriter xmlWriter){
 xmlWriter.WriteStartElement("DateADDisplayField");
 xmlWriter.WriteAttributeString("PromptChar",PromptChar.ToString(CultureInfo.InvariantCulture));
 xmlWriter.WriteEndElement();
