@@ -78,7 +78,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if (integerpart != null && integerpart.Editor != null && !integerpart.Editor.ReadOnly &&
                 integerpart.Editor.Enabled && integerpart.Editor.Spin.p_axq)
             {
-                integerpart.DoSpinUp(e.Parameter == null ? integerpart.Editor.Spin.p_axr : (int)e.Parameter);
+                integerpart.DoSpinUp(e.Parameter == null ? integerpart.SpinIncrement : (int)e.Parameter);
             }
         }
 
@@ -89,7 +89,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 integerpart.Editor.Enabled && integerpart.Editor.Spin.p_axq)
             {
                 integerpart.DoSpinDown(e.Parameter == null ?
-                    integerpart.Editor.Spin.p_axr : (int)e.Parameter);
+                    integerpart.SpinIncrement : (int)e.Parameter);
             }
         }
         internal static void CanExecuteSpin(object sender, CanExecuteRoutedEventArgs e)
