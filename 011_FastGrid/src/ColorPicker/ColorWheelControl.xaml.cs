@@ -25,6 +25,9 @@ public partial class ColorWheelControl : UserControl
     private WriteableBitmap? _wheelBitmap;
     private bool _suppressUpdates;
     private bool _draggingWheel;
+    // Last known hue and saturation, kept so a colour at zero brightness can regain them.
+    private double _lastHue;
+    private double _lastSat;
     private double _wheelRadius;
     private Point _wheelCenter;
 
@@ -121,6 +124,12 @@ public partial class ColorWheelControl : UserControl
         try
         {
             var hsv = HsvColor.FromRgb(color);
+            if (hsv.V > 0)
+            {
+                _lastHue = hsv.H;
+                _lastSat = hsv.S;
+            }
+
             BrightnessSlider.Value = hsv.V;
             AlphaSlider.Value = color.A;
             UpdateAlphaGradient(color);
@@ -166,6 +175,8 @@ public partial class ColorWheelControl : UserControl
             return;
         }
 
+        _lastHue = hue;
+        _lastSat = saturation;
         var current = HsvColor.FromRgb(SelectedColor);
         // Brightness comes from the slider, because a black color loses hue and saturation in HSV
         // and cannot supply them.
@@ -259,6 +270,16 @@ public partial class ColorWheelControl : UserControl
         }
 
         var current = HsvColor.FromRgb(SelectedColor);
+        if (current.V <= 0)
+        {
+            current = current.WithHueSat(_lastHue, _lastSat);
+        }
+        else
+        {
+            _lastHue = current.H;
+            _lastSat = current.S;
+        }
+
         var result = current.WithValue(e.NewValue).ToRgb((byte)AlphaSlider.Value);
         SetSelectedColor(result);
     }
