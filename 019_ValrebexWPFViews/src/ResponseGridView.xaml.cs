@@ -26,6 +26,9 @@ namespace Valrebex.WPF.Views
                 catalog: FastResponseCatalog.Create(),
                 resolveOwner: () => System.Windows.Window.GetWindow(this),
                 initialUserName: title);
+
+            // Rows load when the view opens, not only on a later data change.
+            Loaded += (_, _) => ReloadRecords();
         }
 
         public override void LoadViewSettings(string settingsPrefix)
