@@ -35,6 +35,9 @@ public partial class SampleTypeGridView : BaseView
             FastSampleTypeCatalog.Create(),
             () => Window.GetWindow(this),
             title);
+
+        // Rows load when the view opens, not only on a later data change.
+        Loaded += (_, _) => ReloadRecords();
     }
 
     public override void LoadViewSettings(string settingsPrefix)
