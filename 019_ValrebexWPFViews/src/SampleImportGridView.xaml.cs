@@ -33,6 +33,9 @@ namespace Valrebex.WPF.Views
                 FastSampleImportCatalog.Create(),
                 () => Window.GetWindow(this),
                 title);
+
+            // Rows load when the view opens, not only on a later data change.
+            Loaded += (_, _) => ReloadRecords();
         }
 
         public override void LoadViewSettings(string settingsPrefix)
