@@ -329,9 +329,8 @@ public sealed class AnalyteChromCellEditor : ICellEditor, IFastChartCellEditor
             {
                 return;
             }
-            // Width is not passed here, so it falls back to 0 rather than _layoutWidth; the
-            // tiny-cell test and option sizing see width 0.
-            AnalyteChromChartHost.ConfigureCompact(_chart, _cell, _layoutHeight, _padX, _padY);
+            // The stored width is passed so the rebind matches the current layout.
+            AnalyteChromChartHost.ConfigureCompact(_chart, _cell, _layoutHeight, _padX, _padY, cellLogicalWidth: _layoutWidth);
             _host.InvalidateVisual();
         }
     }
