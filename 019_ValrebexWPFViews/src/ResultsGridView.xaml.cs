@@ -117,7 +117,8 @@ public partial class ResultsGridView : BaseView
         };
 
         // Handlers are removed and then added again, so a view that is reloaded after Unloaded
-        // gets exactly one subscription. The data itself loads only on the first Loaded.
+        // gets exactly one subscription. The data itself loads only on the first Loaded, and again
+        // after an acquisition key filter change that came while the view was unloaded.
         Loaded += (_, _) =>
         {
             FastSurfaceSelection.OverlaySettingsChanged -= OnOverlaySettingsChanged;
@@ -289,6 +290,8 @@ public partial class ResultsGridView : BaseView
 
     private void OnAcqKeyFilterChanged(object sender, EventArgs e)
     {
+        if (!IsLoaded)
+            _initialLoadDone = false;
         if (!IsLoaded || _isLoadingData)
             return;
         LoadData();
