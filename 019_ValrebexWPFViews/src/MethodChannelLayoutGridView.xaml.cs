@@ -296,10 +296,9 @@ namespace Valrebex.WPF.Views
                 return;
             }
 
-            // New rows do not set _hasPendingEdits, so a data or compound change before Accept can
-            // reload and drop them.
             var row = Services.SignalChoiceService.CreateBlankDataRow(analyte);
             _rows.Add(new Services.MethodChannelLayoutRow { Inner = row });
+            _hasPendingEdits = true;
             BindGridRecords();
         }
 
