@@ -206,7 +206,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                     rightPinStart -= _ColumnsPresenter.ColumnScroll.ActualWidth - GetViewportWidthPixels();
                     arrange.X = rightPinStart;
                 }
-                arrange.Width = column.ColumnDefinition.PixelWidth;
+                arrange.Width = double.IsNaN(column.ColumnDefinition.PixelWidth) ? column.DesiredSize.Width : column.ColumnDefinition.PixelWidth;
                 arrange.X -= arrange.Width;
                 column.Arrange(arrange);
                 rightPinPosition = arrange.X;
@@ -232,7 +232,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             foreach (ColumnPresenter column in columns.Where(c => c.ColumnDefinition.Pin == ColumnPin.Left)) // Pinned columns are always at the beginning.
             {
                 column.ClearValue(UIElement.ClipProperty);
-                arrange.Width = column.ColumnDefinition.PixelWidth;
+                arrange.Width = double.IsNaN(column.ColumnDefinition.PixelWidth) ? column.DesiredSize.Width : column.ColumnDefinition.PixelWidth;
                 column.Arrange(arrange);
                 arrange.X += arrange.Width;
                 leftPinnedWidth = arrange.X;
@@ -305,6 +305,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                     // Columns scrolled under the left pinned area are clipped from their left side
                     // by the overlap, e.g. pinned width 120 and X 90 hides the first 30 pixels.
                     clip.X = leftPinnedWidth - arrange.Left;
+                    clip.Width = Math.Max(0, clip.Width - clip.X);
                 }
 
                 // A clip is set only when something is actually cut off; otherwise any clip left
