@@ -145,6 +145,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                     {
                         _ToggleButton.Checked -= ToggleButton_Checked;
                         _ToggleButton.Unchecked -= ToggleButton_Unchecked;
+                        Window.GetWindow(_ToggleButton)?.RemoveHandler(UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(HandleMouseDownWhenCheckedAndClickModeIsRelease));
                     }
 
                     _ToggleButton = value;
