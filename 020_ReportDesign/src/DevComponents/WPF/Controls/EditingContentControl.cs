@@ -428,8 +428,10 @@ namespace DevComponents.WPF.Controls
                 Focus();
                 // The flag is set on the args that the commit will raise, so handlers can tell an
                 // Enter commit from one caused by focus loss.
-                EnsureChangeCommittedEventArgs().CommittTriggeredByEnterKey = true;
+                EnsureChangeCommittedEventArgs(Content).CommittTriggeredByEnterKey = true;
                 CommitPendingChanges(false);
+                if (_ChangeCommittedEventArgs != null)
+                    _ChangeCommittedEventArgs.CommittTriggeredByEnterKey = false;
                 IsEditing = false;
                 e.Handled = true;
             }
