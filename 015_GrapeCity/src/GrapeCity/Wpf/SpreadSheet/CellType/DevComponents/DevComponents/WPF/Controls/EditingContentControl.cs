@@ -615,9 +615,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 
                     // The flag is set on the pending args, creating them if needed, before the
                     // commit, so listeners can tell an Enter commit from a focus-loss commit.
-                    EnsureChangeCommittedEventArgs().CommittTriggeredByEnterKey = true;
+                    EnsureChangeCommittedEventArgs(this.Content).CommittTriggeredByEnterKey = true;
 
                     this.CommitPendingChanges(false);
+                    if (_ChangeCommittedEventArgs != null)
+                        _ChangeCommittedEventArgs.CommittTriggeredByEnterKey = false;
 
                     // be sure to clear edit mode, a click outside the control doesn't mean anything.
                     this.IsEditing = false;
