@@ -60,7 +60,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             {
                 // A single selected object that already equals Target needs no reload; any other
                 // count, including zero or several, triggers one.
-                if (Grid.SelectedObjects.Count != 1 || Grid.SelectedObjects[0] != Target)
+                if (Grid.SelectedObjects == null || Grid.SelectedObjects.Count != 1 || Grid.SelectedObjects[0] != Target)
                 {
                     Grid.Dispatcher.BeginInvoke(new Action(() =>
                     {
