@@ -387,7 +387,6 @@ namespace ReportDesign.Controls
     private void Rectangle_ContextMenuClosing(object sender, ContextMenuEventArgs e)
     {
       this.isContextMenuOpen = false;
-      this.ProcessingTableStyle = string.Empty;
     }
 
     [Obfuscation(Exclude = true)]
@@ -399,6 +398,7 @@ namespace ReportDesign.Controls
       if (onExecuteHoveredItem == null)
         return;
       onExecuteHoveredItem((object) page, new EventArgs());
+      this.ProcessingTableStyle = string.Empty;
     }
 
     [Obfuscation(Exclude = true)]
@@ -430,8 +430,8 @@ namespace ReportDesign.Controls
           (contextMenu.Items[5] as MenuItem).IsEnabled = false;
         }
       }
-      // ProcessingTableStyle is fixed here and cleared on closing. HitAtPoint leaves it alone
-      // while the menu is open.
+      // ProcessingTableStyle is fixed here and cleared once a menu item has run. HitAtPoint
+      // leaves it alone while the menu is open.
       this.ProcessingTableStyle = this._hoveredTableStyle;
     }
 
