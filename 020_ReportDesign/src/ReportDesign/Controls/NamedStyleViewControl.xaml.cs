@@ -309,7 +309,6 @@ namespace ReportDesign.Controls
         private void Rectangle_ContextMenuClosing(object? sender, ContextMenuEventArgs e)
         {
             isContextMenuOpen = false;
-            this.ProcessingStyleName = string.Empty;
         }
 
         /// <summary>
@@ -329,6 +328,7 @@ namespace ReportDesign.Controls
         {
             var modifyAction = (NamedStyleModifyAction)(sender as MenuItem)!.CommandParameter;
             this.OnExecuteHoveredItem?.Invoke(modifyAction, new EventArgs());
+            this.ProcessingStyleName = string.Empty;
         }
 
         /// <summary>
