@@ -26,12 +26,13 @@ namespace ReportDesign.Views
         private static void CommandPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ComboBox comboBox = d as ComboBox;
-            ICommand command = GetCommand(comboBox);
+            ICommand command = GetCommand(d);
 
             if (comboBox != null)
             {
                 if (command != null)
                 {
+                    (comboBox.Tag as FontSizeCommandConnector)?.Dispose();
                     comboBox.Tag = new FontSizeCommandConnector(comboBox, command);
                 }
                 else
