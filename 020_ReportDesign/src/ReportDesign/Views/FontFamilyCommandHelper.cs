@@ -27,18 +27,19 @@ namespace ReportDesign.Views
         }
 
         /// <summary>
-        /// Setting a command replaces Tag with a new connector without disposing the previous one;
+        /// Setting a command disposes the previous connector in Tag and replaces it with a new one;
         /// clearing the command disposes the one found in Tag, if any.
         /// </summary>
         private static void CommandPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ComboBox comboBox = d as ComboBox;
-            ICommand command = GetCommand(comboBox);
+            ICommand command = GetCommand(d);
 
             if (comboBox != null)
             {
                 if (command != null)
                 {
+                    (comboBox.Tag as FontFamilyCommandConnector)?.Dispose();
                     comboBox.Tag = new FontFamilyCommandConnector(comboBox, command);
                 }
                 else
