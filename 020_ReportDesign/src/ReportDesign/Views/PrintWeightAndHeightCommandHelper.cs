@@ -29,11 +29,12 @@ namespace ReportDesign.Views
 		private static void CommandPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var comboBox = d as ComboBox;
-			var command = GetCommand(comboBox);
+			var command = GetCommand(d);
 			if (comboBox == null) return;
 
 			if (command != null)
 			{
+				(comboBox.Tag as PrintWeightAndHeightCommandConnector)?.Dispose();
 				comboBox.Tag = new PrintWeightAndHeightCommandConnector(comboBox, command);
 			}
 			else
