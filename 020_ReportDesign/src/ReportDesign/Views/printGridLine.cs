@@ -84,10 +84,11 @@ namespace ReportDesign.Views
         private static void CommandPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             GcNumber targetObject = d as GcNumber;
-            ICommand oldValue = GetCommand(targetObject);
+            ICommand oldValue = GetCommand(d);
             if (targetObject == null) return;
             if (oldValue != null)
             {
+                (targetObject.Tag as PrintScaleCommandConnector)?.Dispose();
                 targetObject.Tag = new PrintScaleCommandConnector(targetObject, oldValue);
             }
             else
