@@ -338,20 +338,19 @@ namespace ReportDesign.Views
         /// <summary>
         /// Runs whenever the attached Command changes. A non-null command stores a new connector in
         /// the button's Tag. Null disposes the connector found in Tag, if there is one. A replaced
-        /// command does not dispose the previous connector, so its Click and CanExecuteChanged
-        /// subscriptions stay live alongside the new one.
+        /// command disposes the previous connector first.
         /// </summary>
         private static void CommandPropertyChanged(System.Windows.DependencyObject d, System.Windows.DependencyPropertyChangedEventArgs e)
         {
             Fluent.SplitButton button = d as Fluent.SplitButton;
-            ICommand command = GetCommand(button);
+            ICommand command = GetCommand(d);
 
-            // The lookup above already ran on a possibly null button. This check only stops the
-            // wiring for elements that are not SplitButtons.
+            // This check stops the wiring for elements that are not SplitButtons.
             if (button == null) return;
 
             if (command != null)
             {
+                (button.Tag as SplitButtonCommandConnector)?.Dispose();
                 button.Tag = new SplitButtonCommandConnector(button, command);
             }
             else
