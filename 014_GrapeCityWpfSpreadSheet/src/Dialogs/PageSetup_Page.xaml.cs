@@ -284,7 +284,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 for(int i = 0, count = sizes.Count; i < count; ++i)
                 {
                     var size = sizes[i];
-                    var paper = PageSetupHelper.GetPaperSize(size.PageMediaSizeName.Value);
+                    var paper = size.PageMediaSizeName.HasValue ? PageSetupHelper.GetPaperSize(size.PageMediaSizeName.Value) : null;
                     if(paper != null)
                     {
                         item = new ComboBoxItem();
