@@ -958,8 +958,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             get { return base.VerticalContentAlignment; }
             set { base.VerticalContentAlignment = value; }
         }
-
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
-        internal virtual void ieqil(global::System.Xml.XmlWriter xmlWriter) { }
     }
 }
