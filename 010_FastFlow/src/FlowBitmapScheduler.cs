@@ -247,16 +247,7 @@ internal static class FlowBitmapScheduler
       var allFlagsMatch =
         entry.Key.ProviderStamp == _providerStamp &&
         rasterMatch &&
-        entry.Key.Axes == o.ShowAxes &&
-        entry.Key.AxisTitles == o.ShowAxisTitles &&
-        entry.Key.Fills == o.ShowPeakFills &&
-        entry.Key.Integration == o.ShowIntegration &&
-        entry.Key.Labels == o.ShowPeakLabels &&
-        entry.Key.AvoidLabelOverlap == o.AvoidPeakLabelOverlap &&
-        entry.Key.ExpectedRt == o.ShowExpectedRtLine &&
-        entry.Key.RtWindow == o.ShowRtRecognitionWindow &&
-        entry.Key.FlowLayout == o.FlowLayout &&
-        entry.Key.TitleOneLine == o.TitleOnOneLine;
+        SameDisplayOptions(entry.Key, o);
 
       // A small cell reuses its bitmap at any size. Larger cells reuse it within 8 px, or within
       // 15% on both axes.
@@ -392,16 +383,7 @@ internal static class FlowBitmapScheduler
         existing.Key.ProviderStamp == _providerStamp &&
         Math.Abs(existing.Key.RasterScale - Math.Round(rasterScale, 3)) < 1e-6 &&
         Math.Abs(existing.Key.UiZoom - Math.Round(o.UiZoom > 0 ? o.UiZoom : 1, 3)) < 0.000001 &&
-        existing.Key.Axes == o.ShowAxes &&
-        existing.Key.AxisTitles == o.ShowAxisTitles &&
-        existing.Key.Fills == o.ShowPeakFills &&
-        existing.Key.Integration == o.ShowIntegration &&
-        existing.Key.Labels == o.ShowPeakLabels &&
-        existing.Key.AvoidLabelOverlap == o.AvoidPeakLabelOverlap &&
-        existing.Key.ExpectedRt == o.ShowExpectedRtLine &&
-        existing.Key.RtWindow == o.ShowRtRecognitionWindow &&
-        existing.Key.FlowLayout == o.FlowLayout &&
-        existing.Key.TitleOneLine == o.TitleOnOneLine)
+        SameDisplayOptions(existing.Key, o))
     {
       return;
     }
@@ -618,6 +600,19 @@ internal static class FlowBitmapScheduler
       }
     });
   }
+
+  /// <summary>Whether a cached bitmap was drawn with the cell's current display options.</summary>
+  private static bool SameDisplayOptions(CacheKey key, FlowCellOptions o) =>
+    key.Axes == o.ShowAxes &&
+    key.AxisTitles == o.ShowAxisTitles &&
+    key.Fills == o.ShowPeakFills &&
+    key.Integration == o.ShowIntegration &&
+    key.Labels == o.ShowPeakLabels &&
+    key.AvoidLabelOverlap == o.AvoidPeakLabelOverlap &&
+    key.ExpectedRt == o.ShowExpectedRtLine &&
+    key.RtWindow == o.ShowRtRecognitionWindow &&
+    key.FlowLayout == o.FlowLayout &&
+    key.TitleOneLine == o.TitleOnOneLine;
 
   private readonly record struct PendingRender(
     CacheKey Key,
