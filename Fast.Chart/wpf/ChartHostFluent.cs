@@ -1,5 +1,5 @@
 // Moved out of src/ChartFluent.cs: ChartControl is a WPF control, so this extension is compiled by
-// the WPF project that holds ChartControl (<Compile Include="../007_FastChart/wpf/*.cs" />), not by Fast.Chart.
+// the WPF project that holds ChartControl (<Compile Include="../Fast.Chart/wpf/*.cs" />), not by Fast.Chart.
 using Fast.Chart.Core;
 
 namespace Fast.Chart;
