@@ -66,7 +66,7 @@ public static class PeakMetrics
     /// Trapezoid area of Y above the linear boundary baseline between the
     /// boundary points (SkiaSharp <c>measure_area</c> over sample points,
     /// framework-independently on the sampled series — end-to-end parity is
-    /// integrator tolerance work, see spec non-goals).
+    /// integrator tolerance work).
     /// </summary>
     public static double Area(double[] xs, double[] ys, double begX, double endX, double begB, double endB)
     {

@@ -6,7 +6,7 @@ namespace Fast.Chart;
 
 public static class ChartHostFluent
 {
-    /// <summary>Reusable host (spec §5): standalone preview, table cell
+    /// <summary>Reusable host: standalone preview, table cell
     /// renderer, and grid embedding all get the same screen. The chart's
     /// <see cref="ChartBase.Preset"/> drives tight/centered margins and the
     /// measured preset height.</summary>

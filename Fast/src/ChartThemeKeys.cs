@@ -1,6 +1,6 @@
 namespace Fast;
 
-/// <summary>Suggested keys for a host-provided chart palette (spec §4.8): series colors use
+/// <summary>Suggested keys for a host-provided chart palette: series colors use
 /// <see cref="SeriesColorPrefix"/> + an index, followed by the marker and annotation keys.</summary>
 public static class ChartThemeKeys {
 /// <summary>

@@ -1,7 +1,7 @@
 namespace Fast;
 
 /// <summary>A simple key/value settings backend surfaced through
-/// <see cref="FastApp.Settings"/>. String-backed (spec §4.10).</summary>
+/// <see cref="FastApp.Settings"/>. String-backed.</summary>
 public interface IAppSettings {
 /// <summary>
 /// Null when the key is absent; every typed value is stored as this string form.

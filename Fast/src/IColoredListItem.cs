@@ -2,7 +2,7 @@ namespace Fast;
 
 /// <summary>A list/tree row model whose text and background the generic
 /// <c>Fast.Avalonia.FastList</c> control renders directly — no per-consumer <c>ItemRenderer</c>
-/// needed (spec §4.5). <c>where TItem : IColoredListItem</c> pairs
+/// needed. <c>where TItem : IColoredListItem</c> pairs
 /// with the control's <c>IList&lt;TItem&gt;.Add</c> convenience; add items <i>after</i>
 /// constructing the control (a mixed pre-populated collection won't satisfy the constraint).</summary>
 public interface IColoredListItem {

@@ -1,7 +1,7 @@
 namespace Fast;
 
-/// <summary>Supplies translated display strings for the JSON <c>UI.Text</c> dictionary, per spec §6.
-/// Implemented by Fast.Model's <c>UiConfig</c> (spec §4.12) — Fast.Core stays free of JSON/catalog
+/// <summary>Supplies translated display strings for the JSON <c>UI.Text</c> dictionary.
+/// Implemented by Fast.Model's <c>UiConfig</c> — Fast.Core stays free of JSON/catalog
 /// knowledge itself. Separate from <see cref="IThemeProvider" />'s color lookup (different method
 /// shape: TryGetText + Title/ShortTitle/Tooltip fields, not a single string).</summary>
 public interface ILanguageProvider {
@@ -17,7 +17,7 @@ string CurrentLanguage { get; }
 void SetLanguage(string code);
 
 /// <summary>A key's translation in the current language; returns <paramref name="key" /> itself,
-/// unchanged, when the key isn't in the catalog at all (per spec §6's UI.Text contract).</summary>
+/// unchanged, when the key isn't in the catalog at all.</summary>
 string Translate(string key, LocalizedField field = LocalizedField.Title);
 
 /// <summary>Looks up a key's raw catalog entry; false when the key is absent.</summary>

@@ -1,14 +1,13 @@
 namespace Fast;
 
 /// <summary>Supplies design-time-layout values (numeric + string settings) from the JSON
-/// <c>Style</c> dictionary, per spec §6. Implemented by Fast.Model's <c>UiConfig</c> (reading its
-/// <c>Style</c> dictionary) — see spec §4.12.</summary>
+/// <c>Style</c> dictionary. Implemented by Fast.Model's <c>UiConfig</c> (reading its
+/// <c>Style</c> dictionary).</summary>
 public interface ILayoutProvider {
 /// <summary>Every layout-brick name found in the loaded catalog, already filtered to
 /// <i>self-mapped</i> entries only (<c>name</c> is a prefix of <c>map</c>) — <c>compatible</c>/
 /// <c>compact</c>/<c>any</c> are deliberately excluded because they're aliases pointing at <i>other</i>
-/// layout names, not selectable layouts themselves (spec §4.8's self-mapped-brick filter, carried
-/// forward here too). Drives the Window menu's layout checkable-rack, nothing hardcoded.</summary>
+/// layout names, not selectable layouts themselves. Drives the Window menu's layout checkable-rack, nothing hardcoded.</summary>
 IReadOnlyList<string> LayoutNames { get; }
 
 /// <summary>The currently active layout name; empty string means none has been chosen yet

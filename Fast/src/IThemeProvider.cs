@@ -1,8 +1,8 @@
 namespace Fast;
 
 /// <summary>Supplies named colors from a theme file (Material Default/Dark/Solarized) so the whole
-/// app can be re-themed by swapping <see cref="CurrentTheme" />, per spec §6. Implemented by
-/// Fast.Model's <c>AppTheme</c> (spec §4.12) — Fast.Core stays free of XML/color-parsing knowledge.</summary>
+/// app can be re-themed by swapping <see cref="CurrentTheme" />. Implemented by
+/// Fast.Model's <c>AppTheme</c> — Fast.Core stays free of XML/color-parsing knowledge.</summary>
 public interface IThemeProvider {
 /// <summary>Every theme name the provider knows (e.g. "Material Default", "Dark"); enumeration order
 /// is unspecified here.</summary>

@@ -8,7 +8,7 @@ public static class KeyReviewThemeKeys {
 /// <summary>Fill for a row whose assigned key passes its FIT.</summary>
 public const string QualifiedFill = "KeyReview.QualifiedFill";
 
-/// <summary>Solid highlight behind the <i>actually-chosen</i> key column (spec §4.18). When no key
+/// <summary>Solid highlight behind the <i>actually-chosen</i> key column. When no key
 /// has been chosen yet, the other fills (<see cref="QualifiedFill" />/<see cref="FailFill" />)
 /// remain the safe default.</summary>
 public const string ChosenFill = "KeyReview.ChosenFill";
@@ -26,16 +26,16 @@ public const string Concentration = "KeyReview.Concentration";
 /// severity-to-color mapping lives JSON-side, Core/Avalonia just forwards the key.</summary>
 public const string Pass = "KeyReview.Pass";
 
-/// <summary>Theme key for concentration text on a failing row — a warm red, graded by severity
-/// (spec §4.13).</summary>
+/// <summary>Theme key for concentration text on a failing row — a warm red, graded by severity.
+/// </summary>
 public const string Fail = "KeyReview.Fail";
 
 /// <summary>Theme key for concentration text outside the reportable range — a distinct hue from
-/// <see cref="Fail" /> so the states stay distinguishable at a glance (spec §4.13); concrete
+/// <see cref="Fail" /> so the states stay distinguishable at a glance; concrete
 /// mapping stays JSON-side.</summary>
 public const string TooHigh = "KeyReview.TooHigh";
 
 /// <summary>Theme key for a no-calibrators row's concentration text — an idle/timeout state,
-/// deliberately not a failure color (spec §4.13/§4.18).</summary>
+/// deliberately not a failure color.</summary>
 public const string Muted = "KeyReview.Muted";
 }

@@ -1,6 +1,6 @@
 namespace Fast;
 
-/// <summary>Standard layout/metric setting keys consumed by the UI (per spec §3's Layout rules) —
+/// <summary>Standard layout/metric setting keys consumed by the UI —
 /// centralized so the Avalonia glue and grid renderer can't drift from Model's JSON entries by
 /// typo. All read as doubles from Fast.Core's <c>ILayoutProvider</c> (<c>FastApp.Layout</c>).</summary>
 public static class LayoutKeys {

@@ -1,7 +1,7 @@
 namespace Fast;
 
 /// <summary>How <c>Fast.KeyReview.KeyReviewProcess.BuildReport</c> splits its evaluation
-/// results (spec §4.18): one <c>BindingGroupSummary</c> per configured key (the default), or one
+/// results: one <c>BindingGroupSummary</c> per configured key (the default), or one
 /// per object with the configured keys batched together as a single list each (flag-driven).</summary>
 public enum ListBindingGroupMode {
 /// <summary>

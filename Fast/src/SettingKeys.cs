@@ -1,6 +1,6 @@
 namespace Fast;
 
-/// <summary>Well-known <see cref="IAppSettings" /> keys (per spec §4.17b) — the theme/language/
+/// <summary>Well-known <see cref="IAppSettings" /> keys — the theme/language/
 /// layout trio <see cref="FastApp.SwitchTheme"/>/<see cref="FastApp.SwitchLanguage"/>/
 /// <see cref="FastApp.SwitchLayout"/> persist automatically.</summary>
 public static class SettingKeys {

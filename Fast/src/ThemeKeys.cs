@@ -1,9 +1,9 @@
 namespace Fast;
 
-/// <summary>Standard theme color keys consumed by the UI (per spec §6's Material Default/Dark/
+/// <summary>Standard theme color keys consumed by the UI (Material Default/Dark/
 /// Solarized theme families) — centralized so Fast.Core/Avalonia/Model share one naming convention
 /// and a typo fails at compile time instead of shipping a silently-transparent color. Mirrors the
-/// key names the original project's Default/Dark/Solarized theme files use (spec §4.16), plus keys
+/// key names the original project's Default/Dark/Solarized theme files use, plus keys
 /// a platform-neutral UI needs (grid lines, input backgrounds) that the old WinForms `InputPanel`
 /// naming didn't carry.</summary>
 public static class ThemeKeys {

@@ -1,7 +1,7 @@
 namespace Fast.Model;
 
-/// <summary>Clipboard/export serialization contract for individual cells/ranges (per spec §4.3's
-/// Selection Methods paragraph). The existing grid paths
+/// <summary>Clipboard/export serialization contract for individual cells/ranges.
+/// The existing grid paths
 /// (<c>GridModel.ToClipboardText</c>/<c>GridModel.Copy</c>) carry the same contract
 /// without referencing this interface.</summary>
 public interface IClipboardText {

@@ -1,7 +1,7 @@
 namespace Fast.Model;
 
 /// <summary>Holds the active sort descriptors and lazily maintains the bidirectional view↔model
-/// row mappings; the model itself is never mutated (spec §4.3).</summary>
+/// row mappings; the model itself is never mutated.</summary>
 public sealed class SortManager {
 private readonly GridModel _model;
 private readonly List<SortDescriptor> _descriptors = [];
@@ -37,7 +37,7 @@ public void Toggle(int columnIndex, bool append) {
         // A plain click on the only sorted column cycles it; a plain click anywhere else resets
         // the sort to that column ascending.
         if (idx == 0 && _descriptors.Count == 1) {
-            // Three-state per-column cycle (spec §5.9): asc → desc → clear.
+            // Three-state per-column cycle: asc → desc → clear.
             if (_descriptors[0].Ascending)
                 _descriptors[0] = new SortDescriptor(columnIndex, Ascending: false);
             else
