@@ -1,4 +1,4 @@
-// Stand-in for the outside DotNetKit auto-complete combo box: an editable ComboBox that filters its items by the typed text, written from the callers in 011/012.
+// Stand-in for the outside DotNetKit auto-complete combo box: an editable ComboBox that filters its items by the typed text, written from the callers in Fast.Grid and Fast.Wpf.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;

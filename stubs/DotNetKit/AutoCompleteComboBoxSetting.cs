@@ -1,4 +1,4 @@
-// Stand-in for the outside DotNetKit auto-complete combo box settings: written from the callers in 011/012 (filter, delay, suggestion cap).
+// Stand-in for the outside DotNetKit auto-complete combo box settings: written from the callers in Fast.Grid and Fast.Wpf (filter, delay, suggestion cap).
 namespace DotNetKit.Windows.Controls;
 
 /// <summary>How an <see cref="AutoCompleteComboBox"/> filters its items while the user types.</summary>
