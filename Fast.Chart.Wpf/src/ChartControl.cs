@@ -223,7 +223,7 @@ public sealed class ChartControl : ChromeControl, IFastAttachable<ChartControl>
             // The chart works in its own units: device pixels over pixel density and render scale.
             var scale = (float)(dpi * _renderScale);
             canvas.Scale(scale);
-            chart.Draw(canvas, new SKRect(0, 0, (float)(pixelW / scale), (float)(pixelH / scale)));
+            chart.Draw(canvas, new SKRect(0, 0, pixelW / scale, pixelH / scale));
             canvas.Flush();
             _bitmap.AddDirtyRect(new Int32Rect(0, 0, pixelW, pixelH));
         }
