@@ -187,9 +187,9 @@ public sealed class ChartTheme
         QuantTrace = FallbackKey("Chart.QuantTrace");
         AutoIntegration = FallbackKey("Chart.AutoIntegration");
         ManualIntegration = FallbackKey("Chart.ManualIntegration");
-        SelectedPeakFill = FallbackKey("Chart.SelectedPeakFill").WithAlpha(90);
-        AcceptedPeakFill = FallbackKey("Chart.AcceptedPeak").WithAlpha(90);
-        AlternatePeakFill = FallbackKey("Chart.AlternatePeak").WithAlpha(90);
+        SelectedPeakFill = FallbackKey("Chart.SelectedPeakFill").WithAlpha(PeakFillAlpha);
+        AcceptedPeakFill = FallbackKey("Chart.AcceptedPeak").WithAlpha(PeakFillAlpha);
+        AlternatePeakFill = FallbackKey("Chart.AlternatePeak").WithAlpha(PeakFillAlpha);
         SelectionRectFill = Key("SelectionColor").WithAlpha(45);
         SelectionRectBorder = Key("SelectionColor").WithAlpha(200);
         PositiveIndicator = Key("Chart.Positive");
