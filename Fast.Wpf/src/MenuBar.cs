@@ -375,10 +375,8 @@ public sealed class MenuBar : UserControl, IFastAttachable<MenuBar>
             }), DispatcherPriority.Background);
         };
 
-        var sel = _palette.Brush("SelectionColor");
-        header.Background = sel;
-        var selFg = ChromeSystemColors.ContrastOf(_palette, "SelectionColor");
-        SetHeaderForeground(header, selFg);
+        header.Background = _palette.Brush("SelectionColor");
+        SetHeaderForeground(header, ChromeSystemColors.ContrastOf(_palette, "SelectionColor"));
         _openHeader = header;
         _openMenu = menu;
         _menuMode = true;
@@ -406,8 +404,7 @@ public sealed class MenuBar : UserControl, IFastAttachable<MenuBar>
 
     private void ResetHeaderForeground(Border header)
     {
-        var fg = _palette.Brush("Foreground");
-        SetHeaderForeground(header, fg);
+        SetHeaderForeground(header, _palette.Brush("Foreground"));
     }
 
     private void CloseOpenMenu(bool keepMode = false)
