@@ -104,8 +104,7 @@ public static class MenuChrome
         }
 
         // Registered under SeparatorStyleKey so separators added later pick up the thin style.
-        var separatorStyle = CreateThinSeparatorStyle(lineSeparator, padX, padY);
-        root.Resources[MenuItem.SeparatorStyleKey] = separatorStyle;
+        root.Resources[MenuItem.SeparatorStyleKey] = CreateThinSeparatorStyle(lineSeparator, padX, padY);
 
         // A context menu has no top-level bar, so every row gets submenu chrome regardless of its
         // Role.
