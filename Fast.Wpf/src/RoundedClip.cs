@@ -122,8 +122,7 @@ public static class RoundedClip
             return;
         }
 
-        var outerClip = CreateClip(fe.ActualWidth, fe.ActualHeight, corners.Value);
-        fe.Clip = outerClip;
+        fe.Clip = CreateClip(fe.ActualWidth, fe.ActualHeight, corners.Value);
 
         if (fe is Border border && border.Child is FrameworkElement child)
         {
