@@ -285,8 +285,7 @@ namespace Fast.Wpf
 
             // While the window is detached or inactive, the border uses BorderColor.
             // SelectionColor is used only while the host window is active.
-            var getIsActive = _host?.IsActive ?? false;
-            _outer.BorderBrush = getIsActive ? selectionBrush : borderBrush;
+            _outer.BorderBrush = (_host?.IsActive ?? false) ? selectionBrush : borderBrush;
             _outer.Background = Brushes.Transparent;
             _root.Background = documentBackground;
             // The host background is set to the document brush, so any area outside the clipped
@@ -498,8 +497,7 @@ namespace Fast.Wpf
             if (themes is not null)
                 _palette.Theme = themes;
             _palette.Invalidate();
-            var isActive = _host.IsActive;
-            _outer.BorderBrush = isActive ? _palette.Brush("SelectionColor") : _palette.Brush("BorderColor");
+            _outer.BorderBrush = _host.IsActive ? _palette.Brush("SelectionColor") : _palette.Brush("BorderColor");
         }
 
         private void SyncWindowChrome(double captionHeight, double cornerRadius)
