@@ -35,8 +35,7 @@ public static class CellAlign
     static Type? Strip(Type? type)
     {
         if (type is null) return null;
-        var u = Nullable.GetUnderlyingType(type);
-        return u ?? type;
+        return Nullable.GetUnderlyingType(type) ?? type;
     }
 
     /// <summary>
