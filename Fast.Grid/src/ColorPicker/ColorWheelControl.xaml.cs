@@ -181,8 +181,7 @@ public partial class ColorWheelControl : UserControl
         // Brightness comes from the slider, because a black color loses hue and saturation in HSV
         // and cannot supply them.
         var next = current.WithHueSat(hue, saturation).WithValue(BrightnessSlider.Value);
-        var result = next.ToRgb((byte)AlphaSlider.Value);
-        SetSelectedColor(result);
+        SetSelectedColor(next.ToRgb((byte)AlphaSlider.Value));
     }
 
     /// <summary>
