@@ -147,8 +147,8 @@ public abstract class ChartBase : IChart, IChartRenderContext, IInteractiveChart
         float estXStrip = 0f;
         if (IsCompactCell && Compact.ShowAxes)
         {
-            float fraction = Compact.ResolveFontSize(Bounds.Height);
-            using var f = new SKFont(SKTypeface.Default, fraction) { Embolden = false };
+            float fontSize = Compact.ResolveFontSize(Bounds.Height);
+            using var f = new SKFont(SKTypeface.Default, fontSize) { Embolden = false };
             estXStrip = Compact.MeasureXAxisHeight(f, XAxis);
         }
         return ChartLayoutEngine.EstimatePlotHeight(Bounds, Surface, Compact, estXStrip);
