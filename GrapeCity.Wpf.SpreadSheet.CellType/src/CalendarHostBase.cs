@@ -676,7 +676,6 @@ internal abstract class CalendarHostBase:IDisposable,GrapeCity.Windows.Text.ISna
 	public void RestoreSnapshot ( object snapshot ) => this.Restore ( snapshot ) ;
 	#endregion
 
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 	public void StepForward(bool arg0) { }
 	public void StepBackward(bool arg0) { }
 	public void ResetFields(bool arg0) { }

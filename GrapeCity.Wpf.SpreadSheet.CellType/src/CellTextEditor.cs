@@ -204,6 +204,5 @@ internal class CellTextEditor : GcTextBox, ITextEditor, IEditElement, ICellEdito
 
   FlowDirection ITextEditor.FlowDirection => FlowDirection;
 
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 	internal bool Multiline { get; set; }
 }

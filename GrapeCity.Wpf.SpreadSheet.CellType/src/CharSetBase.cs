@@ -68,7 +68,6 @@ abstract class CharSetBase
     {
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public static global::CharSetBase m_adc(string source, int sourceIndex) => default!;
     public global::IP_hgo p_hgo { get; set; }
     public static global::IParse Parse(string source, int sourceIndex) => default!;

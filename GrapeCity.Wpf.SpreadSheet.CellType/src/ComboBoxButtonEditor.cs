@@ -100,7 +100,6 @@ internal class ComboBoxButtonEditor : GcComboBox, IBackgroundHoverSupport
     }
   }
 
-  // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
   public bool IsEditable { get; set; }
   public global::System.Windows.Style EditBoxStyle { get; set; }
   private void m_dtn() { }

@@ -421,7 +421,6 @@ internal class ComboBoxEditor : GcComboBox, IAllowDropDownElement, IAllowSpinEle
 
   FlowDirection ITextEditor.FlowDirection => FlowDirection;
 
-  // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
   public global::System.Collections.Generic.IList<global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListColumn> Columns { get; set; }
   public bool AutoGenerateColumns { get; set; }
   public bool UseMultipleColumn { get; set; }

@@ -400,7 +400,6 @@ internal class DateTimeCellEditor : GrapeCity.Wpf.SpreadSheet.CellType.Editors.G
 		}
 	}
 
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 	public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.BlackoutDatesCollection BlackoutDates { get; set; }
 	public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DateMonthField ActiveField { get; set; }
 	public global::System.Windows.Style SpinButtonStyle { get; set; }

@@ -482,7 +482,6 @@ internal abstract class DateTimeSegment
     }
 
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public int cpthe { get; set; }
     public bool p_abo { get; set; }
     public bool p_abn { get; set; }

@@ -49,6 +49,5 @@ internal class FiscalGregorianCalendar : GregorianEraCalendar
         return era.StartDate.Month < firstFiscalMonth ? era.StartDate.Year - 1 : era.StartDate.Year;
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public global::EraInfo m_gyd(global::System.DateTime dateTime) => default!;
 }

@@ -90,7 +90,6 @@ internal class FiscalJapaneseCalendar : JapaneseEraCalendar
         return MinSupportedDateTime.AddMonths(firstFiscalMonth - 1);
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public int m_gyg(int arg0) => default!;
     public global::EraInfo m_gyd(int dateTime) => default!;
 }

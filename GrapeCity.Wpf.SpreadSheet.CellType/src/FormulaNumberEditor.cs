@@ -458,6 +458,5 @@ internal class FormulaNumberEditor : GcNumber, IAllowSpinElement, IAllowDropDown
 	private HighlightText highlightedText;
 	private bool isMouseCapturePending;
 
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 	public bool AllowDropDownOpen { get; set; }
 }

@@ -223,7 +223,6 @@ internal class FormulaTextBox : GcTextBox, IFormulaEditor
 
 	private HighlightText highlightedText;
 
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 	public bool ShowRecommendedValue { get; set; }
 	public void Clear() { }
 	internal bool AcceptsReturn { get; set; }

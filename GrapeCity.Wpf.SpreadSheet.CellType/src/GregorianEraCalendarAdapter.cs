@@ -13,6 +13,5 @@ internal abstract class GregorianEraCalendarAdapter : CalendarHostBase
     /// </summary>
     protected TimeSegment GregorianSettings => this.p_hgk as TimeSegment;
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public object p_hgk { get; set; }
 }

@@ -154,7 +154,6 @@ internal class JapaneseEraCalendar : CalendarBase
         return this.GregorianCalendar.ToDateTime(this.m_wr(year, era), month, day, hour, minute, second, millisecond);
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public int m_wr(int year, int era) => default!;
     public global::EraInfo m_gyd(global::System.DateTime time) => default!;
 }

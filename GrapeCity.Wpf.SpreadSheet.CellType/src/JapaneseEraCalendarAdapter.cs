@@ -13,7 +13,6 @@ internal abstract class JapaneseEraCalendarAdapter : CalendarHostBase
     /// </summary>
     protected DateSegment EraSettings => this.p_hgk as DateSegment;
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public object p_hgk { get; set; }
     internal int ConvertToRecord() => default!;
     public int GetMaximum(global::FieldKind mode) => default!;

@@ -5505,7 +5505,6 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         bool Execute(MaskedTextEditor editor);
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public bool IsSourceInScope(object source) => default!;
     public void OnSelectionChanged(global::System.EventArgs arg0) { }
     public void OnTextChanged(global::System.EventArgs e) { }

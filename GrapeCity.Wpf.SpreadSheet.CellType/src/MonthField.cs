@@ -148,6 +148,5 @@ internal class MonthField : JapaneseEraCalendarAdapter
 		}
 	}
 
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 	public global::INumericRange Formatter { get; set; }
 }

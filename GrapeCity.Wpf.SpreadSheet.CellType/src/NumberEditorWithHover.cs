@@ -121,7 +121,6 @@ internal class NumberEditorWithHover : GcNumber, IBackgroundHoverSupport
 	internal ToggleButton DropDownButton;
 	private IBackgroundHoverManager hoverManager;
 
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 	public global::System.Windows.Media.Brush p_hhn { get; set; }
 	private object m_gag;
 }

@@ -2338,7 +2338,6 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 	}
 	#endregion
 
-	// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 	public bool IsPatternActive { get; set; }
 	internal bool IsTyping { get; set; }
 	public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState p_rq { get; set; }

@@ -448,7 +448,6 @@ internal class PatternMatcher
             }
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public object cimoo { get; set; }
         public object MatchKind { get; set; }
     }

@@ -224,7 +224,6 @@ internal class PropertyEditorValue
     }
     #endregion
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public global::FormatSettingDefinition FormatSettingDefinition { get; set; }
     public global::IropertyEditorValueValue _bridge { get; set; }
     public string FormatSetting { get; set; }

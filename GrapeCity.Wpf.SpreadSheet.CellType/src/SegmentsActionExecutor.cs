@@ -1159,7 +1159,6 @@ internal class SegmentEditor : ISnapable, IEditTarget
         }
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public bool SetSegmentInputPosition { get; set; }
     public void SuspendInputPosition() { }
     public void ResumeInputPosition() { }
@@ -1257,7 +1256,6 @@ internal class ActionRegistry : Dictionary<string, Type>
     public readonly static string SelectWordActionKey = "SelectWordAction";
     public readonly static string SelectAllActionKey = "SelectAllAction";
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public static readonly string ShiftCaretDownActionKey = "ShiftCaretDownAction";
 }
 internal class OperationEventArgs2 : EventArgs

@@ -97,6 +97,5 @@ internal class SignSectionFormat : NumberFormatBase
         return builder.ToString();
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     internal string Content { get; set; }
 }

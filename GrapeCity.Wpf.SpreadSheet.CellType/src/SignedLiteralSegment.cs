@@ -212,7 +212,6 @@ internal class SignedLiteralSegment : LiteralSegment
     }
     #endregion
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public string p_agf { get; set; }
     public string p_agg { get; set; }
 }

@@ -46,6 +46,5 @@ internal class SignedNumberEditor : FormatEditorBase
             return SignSectionFormat.Parse(pattern);
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         internal global::IFormat Format { get; set; }
     }

@@ -45,7 +45,6 @@ internal class IndexedItemMap<T>: System.Collections.Generic.Dictionary<int,Syst
     Add(to, value);
   }
 
-  // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
   public void AddItem(int index, global::System.Windows.Controls.Control item) { }
 }
 
@@ -406,7 +405,6 @@ internal static class CalendarDateHelper
     }
   }
 
-  // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
   public static bool m_bea(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDropDownCalendar owner, ref global::System.DateTime day, ref global::System.DateTime end) => default!;
   public static int GetOffset(global::System.DateTime focusedDay, global::System.DateTime displayedDate, global::System.Windows.Controls.CalendarMode displayMode, int first) => default!;
   public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarMode GetShiftUnit(global::System.Windows.Controls.CalendarMode displayMode) => default!;

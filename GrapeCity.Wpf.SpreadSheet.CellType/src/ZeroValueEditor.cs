@@ -99,6 +99,5 @@ internal class ZeroValueEditor : EditorBase
             base.ApplyFormatPattern(pattern);
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         internal string Text { get; set; }
     }

@@ -1229,7 +1229,6 @@ namespace GrapeCity.Windows.Views
         }
         #endregion Event handlers
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public global::GrapeCity.Windows.Views.FieldsEditor Events { get; set; }
         protected virtual void OnTextChanged(global::System.EventArgs e) { }
         public bool IsSyncTextToUiScope { get; set; }

@@ -726,7 +726,6 @@ internal class ValidationState
     } );
   }
 
-  // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
   public static global::ValidationState GetState(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.FieldsEditorControl c) => default!;
   public object OriginalValue { get; set; }
 }
@@ -886,7 +885,6 @@ internal static class VisualStateHelper
     return;
   }
 
-  // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
   public static void m_bhw(global::System.Windows.Controls.ContentControl arg0, bool a, global::System.Collections.IEnumerable arg2) { }
   public static void m_bhw(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListHeader arg0, bool useTransitions, string arg2, string arg3, string arg4 = default) { }
 }
