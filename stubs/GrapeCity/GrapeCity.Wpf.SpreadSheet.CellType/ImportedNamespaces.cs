@@ -1,5 +1,5 @@
-// Stand-in for namespaces that 015's files import but take no type from: declared so the using directives resolve.
-// They sit in 015's own compilation because a namespace without types leaves no trace in a referenced assembly.
+// Stand-in for namespaces that GrapeCity.Wpf.SpreadSheet.CellType's files import but take no type from: declared so the using directives resolve.
+// They sit in GrapeCity.Wpf.SpreadSheet.CellType's own compilation because a namespace without types leaves no trace in a referenced assembly.
 #nullable disable
 namespace GrapeCity.Spreadsheet.Formatting.FormatDisplay { }
 namespace GrapeCity.Spreadsheet.Util { }

@@ -1,4 +1,4 @@
-// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.AlternateTextDocument (interface), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.AlternateTextDocument (interface), a type of the maker's input-control library that no part of GrapeCity.Wpf.SpreadSheet.CellType holds (compiled into its assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
 #nullable disable
 namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 {
@@ -7,7 +7,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         bool IsAlternateTextActive { get; }
         void ClearAlternateText();
         global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.AlternateText AlternateTextSource { get; }
-        // named so by the number editor; the documents of 015 declare no such members, so these answer "not active" and do nothing
+        // named so by the number editor; the documents of GrapeCity.Wpf.SpreadSheet.CellType declare no such members, so these answer "not active" and do nothing
         bool IsActive => false;
         void Detach() { }
     }

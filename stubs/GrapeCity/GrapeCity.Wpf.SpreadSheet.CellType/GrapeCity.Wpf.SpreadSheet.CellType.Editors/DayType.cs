@@ -1,4 +1,4 @@
-// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.DayType (enum), a type of the maker's input-control library that no part of 015 holds (compiled into 015's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.DayType (enum), a type of the maker's input-control library that no part of GrapeCity.Wpf.SpreadSheet.CellType holds (compiled into its assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
 #nullable disable
 namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 {

@@ -3,7 +3,7 @@
 #nullable disable
 public interface FieldCollection : global::System.Collections.IList, global::System.Collections.Specialized.INotifyCollectionChanged
 {
-    // raised before the list changes; the collections of 015 declare no such event, so nothing raises it
+    // raised before the list changes; the collections of GrapeCity.Wpf.SpreadSheet.CellType declare no such event, so nothing raises it
     internal event global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.FieldsChangingHandler e_b { add { } remove { } }
     global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.FieldSet Owner => OwnerFieldSet;
     global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.FieldSet OwnerFieldSet => Owner;
