@@ -27,7 +27,7 @@ internal class ForbiddenPattern : PatternBase
     /// Never reports a match. Either it returns 0 or it throws an exception carrying the configured
     /// message, as soon as a listed id begins at startOfIndex. Null and empty ids are ignored.
     /// </summary>
-    public int kffty(string text, int startOfIndex)
+    public int MatchLength(string text, int startOfIndex)
     {
         bool found = false;
         for (int i = 0; i < _ids.Length; i++)

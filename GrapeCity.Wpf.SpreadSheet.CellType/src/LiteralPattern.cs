@@ -5,7 +5,7 @@ internal class LiteralPattern : PatternBase
     private string _text;
 
     /// <summary>
-    /// An empty literal is rejected, so a return of 0 from kffty always means "no match" and never
+    /// An empty literal is rejected, so a return of 0 from MatchLength always means "no match" and never
     /// a zero-length match.
     /// </summary>
     public LiteralPattern(string text)
@@ -21,7 +21,7 @@ internal class LiteralPattern : PatternBase
     /// <summary>
     /// Returns the literal's length when the text at startOfIndex begins with it, and 0 otherwise.
     /// </summary>
-    public int kffty(string text, int startOfIndex)
+    public int MatchLength(string text, int startOfIndex)
     {
         if (text == null)
         {

@@ -20,7 +20,7 @@ internal class NestedQuotedPattern : PatternBase, IPatternMatcher
     /// Like QuotedPattern, but the matcher's rules are tried at each inner position. A delimiter
     /// that lies inside a nested match therefore does not close or break the quote.
     /// </summary>
-    public int kffty(string text, int index)
+    public int MatchLength(string text, int index)
     {
         if (text == null || index >= text.Length)
         {
@@ -54,7 +54,7 @@ internal class NestedQuotedPattern : PatternBase, IPatternMatcher
                 {
                     // Rule order decides which nested pattern wins at each position. A pattern
                     // that throws here aborts the whole match.
-                    int length = this._matcher[j].Pattern.kffty(text, i);
+                    int length = this._matcher[j].Pattern.MatchLength(text, i);
                     if (length != 0)
                     {
                         // The -1 makes up for the loop's own i++, so scanning resumes just after

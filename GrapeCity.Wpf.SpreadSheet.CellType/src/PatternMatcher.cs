@@ -212,7 +212,7 @@ internal class PatternMatcher
                     // before the escape check, so they can match even at an escape character.
                     if ((rule.Options & (RuleFlags._ani)) != 0)
                     {
-                        int length = rule.Pattern.kffty(text, i);
+                        int length = rule.Pattern.MatchLength(text, i);
                         if (length > 0 && IsAllowed(rule.Id))
                         {
                             matchLength = length;
@@ -247,7 +247,7 @@ internal class PatternMatcher
                         // tries them at unescaped positions.
                         if ((rule.Options & (RuleFlags._ani)) != (RuleFlags._ani))
                         {
-                            int length = rule.Pattern.kffty(text, i);
+                            int length = rule.Pattern.MatchLength(text, i);
                             if (length > 0 && IsAllowed(rule.Id))
                             {
                                 matchLength = length;
@@ -432,7 +432,7 @@ internal class PatternMatcher
                 // The remembered rule is reused only if no rule has been added since and the rule
                 // still matches at the end of the run. Otherwise the text is scanned again.
                 if (_version == this._owner._version
-                    && _rule.Pattern.kffty(this._text, _start + _length) != 0)
+                    && _rule.Pattern.MatchLength(this._text, _start + _length) != 0)
                 {
                     PatternMatch match = new PatternMatch(this._owner, this._text);
 

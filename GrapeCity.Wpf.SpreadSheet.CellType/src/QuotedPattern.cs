@@ -27,7 +27,7 @@ internal class QuotedPattern : PatternBase, IPatternMatcher
     /// Returns the length of the quoted run including both delimiters, or 0 when the text at index
     /// does not start with the start character.
     /// </summary>
-    public int kffty(string text, int index)
+    public int MatchLength(string text, int index)
     {
         if (text == null || index >= text.Length)
         {
@@ -84,7 +84,7 @@ internal class QuotedPattern : PatternBase, IPatternMatcher
     }
 
     /// <summary>
-    /// The text must be a whole match from kffty, at least two characters long. The first and last
+    /// The text must be a whole match from MatchLength, at least two characters long. The first and last
     /// characters are treated as the delimiters.
     /// </summary>
     public string Unescape(string text)

@@ -21,7 +21,7 @@ internal class RepeatPattern : PatternBase
         _maximum = maximum;
     }
 
-    public int kffty(string text, int startOfIndex)
+    public int MatchLength(string text, int startOfIndex)
     {
         if (text == null)
         {

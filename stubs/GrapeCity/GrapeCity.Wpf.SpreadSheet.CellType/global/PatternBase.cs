@@ -2,5 +2,5 @@
 #nullable disable
 public class PatternBase
 {
-    public int kffty(string text, int i) => default!;
+    public int MatchLength(string text, int i) => default!;
 }

@@ -209,7 +209,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			/// Returns the length of the first keyword found at index, or 0 for no match; order
 			/// matters, since an earlier shorter keyword that is a prefix of a later one wins.
 			/// </summary>
-			public int kffty(string text, int index)
+			public int MatchLength(string text, int index)
 			{
 				for (int i = 0; i < keywords.Length; i++)
 				{
@@ -245,7 +245,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		/// </summary>
 		internal class HexAsciiPattern : PatternBase, IPatternMatcher
 		{
-			public int kffty(string text, int index)
+			public int MatchLength(string text, int index)
 			{
 				// Needs four characters from index; shorter or null input is no match instead of
 				// an index error.
@@ -291,7 +291,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
 		internal class HexUnicodePattern : PatternBase, IPatternMatcher
 		{
-			public int kffty(string text, int index)
+			public int MatchLength(string text, int index)
 			{
 				if (text == null || text.Length < index + 6)
 				{
@@ -335,7 +335,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		/// </summary>
 		internal class OctalAsciiPattern : PatternBase, IPatternMatcher
 		{
-			public int kffty(string text, int index)
+			public int MatchLength(string text, int index)
 			{
 				if (text == null || text.Length < index + 4)
 				{
