@@ -1176,7 +1176,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     /// <summary>
     /// Maps a box index to its ordinal among editable slots. Out-of-range indexes return the
-    /// int.MinValue or int.MaxValue sentinels. A box without p_hhs returns NonEditableIndex, which
+    /// int.MinValue or int.MaxValue sentinels. A box without IsEditable returns NonEditableIndex, which
     /// differs from both sentinels so callers can tell "not a slot" from "off either end".
     /// </summary>
     public int GetEditableOffset(int charIndex)
@@ -1192,7 +1192,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
 
         CharBoxBase charBox = this._owner.p_gj[charIndex];
-        if (!charBox.p_hhs)
+        if (!charBox.IsEditable)
         {
             return NonEditableIndex;
         }
@@ -1212,7 +1212,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         int num3 = 0;
         for (int j = num; j <= num2; j++)
         {
-            if (this._owner.p_gj[j].p_hhs)
+            if (this._owner.p_gj[j].IsEditable)
             {
                 num3++;
             }
@@ -1308,7 +1308,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         int num3 = num;
         for (int i = 0; i < this._owner.p_gj.Count; i++)
         {
-            if (this._owner.p_gj[i].p_hhs)
+            if (this._owner.p_gj[i].IsEditable)
             {
                 if (num3 == index)
                 {
@@ -1497,7 +1497,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             while (count < MaskedLength && index <= last)
             {
                 CharBoxBase charBox = CharBoxes[index];
-                if (charBox.p_hhs)
+                if (charBox.IsEditable)
                 {
                     if (index >= first)
                     {
@@ -1514,7 +1514,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 index++;
             }
 
-            while (count <= EditableCount && index < CharBoxes.Count && index <= last && !CharBoxes[index].p_hhs)
+            while (count <= EditableCount && index < CharBoxes.Count && index <= last && !CharBoxes[index].IsEditable)
             {
                 CharBoxBase charBox2 = CharBoxes[index];
                 if (charBox2.p_hht && index >= first)
@@ -1535,7 +1535,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             while (position >= EditableCount - MaskedLength && index > first)
             {
                 CharBoxBase charBox = CharBoxes[index];
-                if (charBox.p_hhs)
+                if (charBox.IsEditable)
                 {
                     if (index < last)
                     {
@@ -1552,7 +1552,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 index--;
             }
 
-            while (position >= -1 && index >= 0 && index > first && !CharBoxes[index].p_hhs)
+            while (position >= -1 && index >= 0 && index > first && !CharBoxes[index].IsEditable)
             {
                 CharBoxBase charBox2 = CharBoxes[index];
                 if (charBox2.p_hht && index < last)
@@ -1637,7 +1637,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     for (int i = begin; i < num7; i++)
                     {
-                        if (!this._owner.p_gj[i].p_hhs && this._owner.p_gj[i].p_hht)
+                        if (!this._owner.p_gj[i].IsEditable && this._owner.p_gj[i].p_hht)
                         {
                             string literal = this._owner.p_gj[i].kgful;
                             if (num8 + literal.Length > value.Length || value.Substring(num8, literal.Length) != literal)
@@ -1657,7 +1657,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 // the loop once it passes EditableCount.
                 while (num8 < value.Length && position <= EditableCount && j < this._owner.p_gj.Count)
                 {
-                    if (this._owner.p_gj[j].p_hhs)
+                    if (this._owner.p_gj[j].IsEditable)
                     {
                         string text2 = value.Substring(num8, 1);
                         if (Filter.Format != null && Filter.Format.Length != 0)
@@ -1744,7 +1744,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     for (int num11 = begin; num11 > num7; num11--)
                     {
-                        if (!this._owner.p_gj[num11].p_hhs && this._owner.p_gj[num11].p_hht)
+                        if (!this._owner.p_gj[num11].IsEditable && this._owner.p_gj[num11].p_hht)
                         {
                             string literal3 = this._owner.p_gj[num11].kgful;
                             if (num9 + literal3.Length > value.Length || value.Substring(value.Length - num9 - literal3.Length, literal3.Length) != literal3)
@@ -1760,7 +1760,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                 for (int num12 = num7; num9 < value.Length; num12--)
                 {
-                    if (this._owner.p_gj[num12].p_hhs)
+                    if (this._owner.p_gj[num12].IsEditable)
                     {
                         string text3 = value.Substring(value.Length - num9 - 1, 1);
                         if (Filter.Format != null && Filter.Format.Length != 0)
@@ -2118,7 +2118,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
 
         // Steps back over literals before the first slot so their text counts toward the offset.
-        while (num3 - 1 >= 0 && !this._owner.p_gj[num3 - 1].p_hhs)
+        while (num3 - 1 >= 0 && !this._owner.p_gj[num3 - 1].IsEditable)
         {
             num3--;
         }
@@ -2613,7 +2613,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             int num = 0;
             for (int i = 0; i <= index; i++)
             {
-                if (this._owner.p_gj[i].p_hhs)
+                if (this._owner.p_gj[i].IsEditable)
                 {
                     num++;
                 }
@@ -2632,7 +2632,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         int num2 = 0;
         for (int num3 = this._owner.p_gj.Count - 1; num3 >= index; num3--)
         {
-            if (this._owner.p_gj[num3].p_hhs)
+            if (this._owner.p_gj[num3].IsEditable)
             {
                 num2++;
             }
@@ -3004,7 +3004,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         int num = 0;
         foreach (CharBoxBase charBox in this.CharBoxes)
         {
-            if (charBox.p_hhs)
+            if (charBox.IsEditable)
             {
                 num++;
             }
@@ -3432,7 +3432,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             int result = 0;
             for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
             {
-                if (editor.CharBoxes[num].p_hhs)
+                if (editor.CharBoxes[num].IsEditable)
                 {
                     result = num;
                     break;
@@ -3511,7 +3511,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             int result = 0;
             for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
             {
-                if (editor.CharBoxes[num].p_hhs)
+                if (editor.CharBoxes[num].IsEditable)
                 {
                     result = num;
                     break;
@@ -3554,7 +3554,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         // A selection covering only literals deletes nothing and returns false.
                         int num5 = num2;
                         int num6 = num3 - 1;
-                        while (num5 <= num6 && num5 < editor.CharBoxes.Count && !editor.CharBoxes[num5].p_hhs)
+                        while (num5 <= num6 && num5 < editor.CharBoxes.Count && !editor.CharBoxes[num5].IsEditable)
                         {
                             num5++;
                         }
@@ -3665,7 +3665,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                 int num4 = num;
                 int num5 = num2 - 1;
-                while (num4 <= num5 && num4 < editor.CharBoxes.Count && !editor.CharBoxes[num4].p_hhs)
+                while (num4 <= num5 && num4 < editor.CharBoxes.Count && !editor.CharBoxes[num4].IsEditable)
                 {
                     num4++;
                 }
@@ -3811,7 +3811,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                 int num5 = num;
                 int num6 = num2 - 1;
-                while (num5 <= num6 && num5 < editor.CharBoxes.Count && !editor.CharBoxes[num5].p_hhs)
+                while (num5 <= num6 && num5 < editor.CharBoxes.Count && !editor.CharBoxes[num5].IsEditable)
                 {
                     num5++;
                 }
@@ -3879,7 +3879,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                             break;
                         }
                     }
-                    else if (editor.CharBoxes[num3].p_hhs || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num >= MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv) && num3 - 1 > 0 && editor.CharBoxes[num3 - 1].p_hhs))
+                    else if (editor.CharBoxes[num3].IsEditable || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num >= MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv) && num3 - 1 > 0 && editor.CharBoxes[num3 - 1].IsEditable))
                     {
                         break;
                     }
@@ -4068,7 +4068,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                             return false;
                         }
                     }
-                    else if (editor.CharBoxes[num4].p_hhs || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num == MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv)))
+                    else if (editor.CharBoxes[num4].IsEditable || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num == MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv)))
                     {
                         break;
                     }
@@ -4457,7 +4457,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         while (flag3)
                         {
                             CharBoxBase charBox = editor.CharBoxes[editor.NormalizeIndex(num12, val2)];
-                            if (num12 == num8 || charBox.p_hhs)
+                            if (num12 == num8 || charBox.IsEditable)
                             {
                                 num4 = num8;
                                 flag3 = false;
@@ -4640,7 +4640,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     if (begin < ToCaretIndex(editor, editor.MaskedLength, global::_v._hv))
                     {
                         int num3 = editor.NormalizeIndex(begin, global::_v._hw);
-                        while (!editor.CharBoxes[num3].p_hhs && num3 < editor.CharBoxes.Count)
+                        while (!editor.CharBoxes[num3].IsEditable && num3 < editor.CharBoxes.Count)
                         {
                             num3++;
                         }
@@ -4651,7 +4651,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     if (end < ToCaretIndex(editor, editor.MaskedLength, global::_v._hv))
                     {
                         int num4 = editor.NormalizeIndex(end, global::_v._hw);
-                        while (!editor.CharBoxes[num4].p_hhs && num4 < editor.CharBoxes.Count)
+                        while (!editor.CharBoxes[num4].IsEditable && num4 < editor.CharBoxes.Count)
                         {
                             num4++;
                         }
@@ -4676,7 +4676,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         // Searches right for a slot and, on running past the end, turns back left.
                         // The mask is assumed to contain at least one slot, which the
                         // EditableCount check above ensures.
-                        while (!editor.CharBoxes[num5].p_hhs)
+                        while (!editor.CharBoxes[num5].IsEditable)
                         {
                             num5 += (flag ? 1 : (-1));
                             if (num5 >= editor.CharBoxes.Count)
@@ -4723,7 +4723,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
             {
-                if (editor.CharBoxes[num].p_hhs)
+                if (editor.CharBoxes[num].IsEditable)
                 {
                     return num + 1;
                 }
@@ -4839,7 +4839,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 // them.
                 while (i >= 0 && i < editor.CharBoxes.Count)
                 {
-                    if (!editor.CharBoxes[i].p_hhs)
+                    if (!editor.CharBoxes[i].IsEditable)
                     {
                         num3++;
                         i = ((affinity == global::_v._hw) ? (i - 1) : (i + 1));
@@ -4870,7 +4870,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             if (editor.IsAtMaxLength && charIndex == 0)
             {
                 int num6 = 0;
-                while (num6 < editor.CharBoxes.Count && !editor.CharBoxes[num6].p_hhs)
+                while (num6 < editor.CharBoxes.Count && !editor.CharBoxes[num6].IsEditable)
                 {
                     num6++;
                 }
@@ -5111,7 +5111,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     return result;
                 }
 
-                if (editor.CharBoxes[charIndex].p_hhs)
+                if (editor.CharBoxes[charIndex].IsEditable)
                 {
                     // An empty slot inside a range with text pulls the end back to the last text
                     // box before it, so the selection does not reach into unfilled slots.
@@ -5181,7 +5181,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                 if (editor.CharBoxes[charIndex].p_hht)
                 {
-                    if (rightToLeft && !insert && editor.CharBoxes[charIndex].p_hhs && editor.CharBoxes[charIndex].kgful == string.Empty)
+                    if (rightToLeft && !insert && editor.CharBoxes[charIndex].IsEditable && editor.CharBoxes[charIndex].kgful == string.Empty)
                     {
                         charIndex++;
                         while (charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].p_hht)

@@ -8,7 +8,7 @@ public class CharBoxBase : global::System.Windows.DependencyObject
     internal virtual void OnIsEnabledChanged() { }
     internal virtual void OnHorizontalAlignmentChanged() { }
     internal virtual void OnVerticalAlignmentChanged() { }
-    public bool p_hhs { get; set; }
+    public bool IsEditable { get; set; }
     public string p_afa { get; set; }
     public bool p_hht { get; set; }
     public string kgful { get; set; }
