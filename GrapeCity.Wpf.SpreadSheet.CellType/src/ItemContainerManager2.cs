@@ -190,7 +190,7 @@ internal class ItemContainerManager2
 
     public class GenerationSession : IDisposable
     {
-        private ItemContainerManager2 _pm;
+        private ItemContainerManager2 _manager;
         private int _currentIndex;
         private GeneratorDirection _generatorDirection;
 
@@ -203,9 +203,9 @@ internal class ItemContainerManager2
         {
             get { return _generatorDirection; }
         }
-        public GenerationSession(ItemContainerManager2 tp, int index, GeneratorDirection generatorDirection)
+        public GenerationSession(ItemContainerManager2 manager, int index, GeneratorDirection generatorDirection)
         {
-            _pm = tp;
+            _manager = manager;
             _currentIndex = index;
             _generatorDirection = generatorDirection;
         }
@@ -215,7 +215,7 @@ internal class ItemContainerManager2
         /// </summary>
         public void Dispose()
         {
-            _pm.session = null;
+            _manager.session = null;
         }
     }
 }

@@ -33,7 +33,7 @@ internal class NumberEditorWithHover : GcNumber, IBackgroundHoverSupport
 		base.OnApplyTemplate();
 		// The lines below use each looked-up template part directly, so the template must supply
 		// all of them.
-		this.EditorPresenter = base.GetTemplateChild(m_gag) as FieldsPresenter;
+		this.EditorPresenter = base.GetTemplateChild(editorPresenterPartName) as FieldsPresenter;
 		this.EditorPresenter.Margin = new Thickness(3d, 1d, 3d, 1d);
 		this.EditorPresenter.Content = this.ValueTextBlock;
 		this.ValueTextBlock.UseLayoutRounding = false;
@@ -122,5 +122,5 @@ internal class NumberEditorWithHover : GcNumber, IBackgroundHoverSupport
 	private IBackgroundHoverManager hoverManager;
 
 	public global::System.Windows.Media.Brush p_hhn { get; set; }
-	private object m_gag;
+	private object editorPresenterPartName;
 }
