@@ -1172,7 +1172,7 @@ internal class SegmentEditor : ISnapable, IEditTarget
     public object m_ajy() => default!;
     public void m_akg() { }
     public bool Reseting { get; set; }
-    public void m_ajz(global::System.Action arg0, object m_ajy) { }
+    public void m_ajz(global::System.Action arg0, object state) { }
 }
 /// <summary>
 /// Maps action names to their types. Several keys map to types whose names differ from the key, so

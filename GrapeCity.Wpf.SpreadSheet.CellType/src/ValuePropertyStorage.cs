@@ -423,7 +423,7 @@ internal static class CalendarDateHelper
   public static global::System.DateTime AddOffset(global::System.DateTime focusedDay, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarMode displayMode, int arg2) => default!;
   public static global::System.DateTime AddOffset(global::System.DateTime focusedDay, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel displayMode, int arg2) => default!;
   public static int GetOffset(global::System.DateTime focusedDay, global::System.DateTime displayedDate, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel displayMode, int first) => default!;
-  public static global::System.DateTime m_bdu(global::System.DateTime firstOfMonth, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel p_acj, int arg2) => default!;
-  public static global::DateRange m_bdz(global::System.DateTime date, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel p_aci) => default!;
+  public static global::System.DateTime m_bdu(global::System.DateTime firstOfMonth, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level, int arg2) => default!;
+  public static global::DateRange m_bdz(global::System.DateTime date, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level) => default!;
   public static bool m_bea(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDropDownCalendar owner, ref global::System.DateTime day) => default!;
 }
