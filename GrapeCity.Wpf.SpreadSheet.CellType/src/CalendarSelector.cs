@@ -255,38 +255,38 @@ internal class CalendarSelector
         {
             case CalendarSelectionMode.SingleDate:
                 this.Selection.Clear();
-                this.Selection.Add(range.p_bab);
-                this.AnchorDate = range.p_bab;
-                this.CurrentDate = range.p_bab;
+                this.Selection.Add(range.FirstDate);
+                this.AnchorDate = range.FirstDate;
+                this.CurrentDate = range.FirstDate;
                 break;
             case CalendarSelectionMode.SingleRange:
                 if (!controlKeyDown)
                 {
                     this.Selection.Clear();
-                    this.Selection.AddPeriod(range.p_bab, range.p_bac);
-                    this.AnchorDate = range.p_bab;
-                    this.CurrentDate = range.p_bab;
+                    this.Selection.AddPeriod(range.FirstDate, range.LastDate);
+                    this.AnchorDate = range.FirstDate;
+                    this.CurrentDate = range.FirstDate;
                     break;
                 }
-                this.CurrentDate = range.p_bab;
+                this.CurrentDate = range.FirstDate;
                 this.Selection.Clear();
-                this.Selection.AddPeriod(first.p_bab, second.p_bac);
+                this.Selection.AddPeriod(first.FirstDate, second.LastDate);
                 break;
             case CalendarSelectionMode.MultipleRange:
                 if (!controlKeyDown)
                 {
                     this.Selection.Clear();
-                    this.Selection.AddPeriod(range.p_bab, range.p_bac);
-                    this.AnchorDate = range.p_bab;
-                    this.CurrentDate = range.p_bab;
+                    this.Selection.AddPeriod(range.FirstDate, range.LastDate);
+                    this.AnchorDate = range.FirstDate;
+                    this.CurrentDate = range.FirstDate;
                     break;
                 }
-                this.CurrentDate = range.p_bab;
+                this.CurrentDate = range.FirstDate;
                 this.Selection.Clear();
-                this.Selection.AddPeriod(first.p_bab, second.p_bac);
+                this.Selection.AddPeriod(first.FirstDate, second.LastDate);
                 break;
             case CalendarSelectionMode.None:
-                this.CurrentDate = this.AnchorDate = range.p_bab;
+                this.CurrentDate = this.AnchorDate = range.FirstDate;
                 break;
         }
         this.Selection.m_bag();
@@ -443,9 +443,9 @@ internal class CalendarSelector
                 this.SelectedRanges.Clear();
                 if (this._toggleKeyDown)
                 {
-                    if (!this.IsRangeSelected(rng.p_bab, rng.p_bac))
+                    if (!this.IsRangeSelected(rng.FirstDate, rng.LastDate))
                     {
-                        this.SelectedRanges.Add(rng.p_bab);
+                        this.SelectedRanges.Add(rng.FirstDate);
                     }
                     else
                     {
@@ -454,23 +454,23 @@ internal class CalendarSelector
                 }
                 else
                 {
-                    this.SelectedRanges.Add(rng.p_bab);
+                    this.SelectedRanges.Add(rng.FirstDate);
                 }
-                this.AnchorDate = rng.p_bab;
-                this.CurrentDate = rng.p_bab;
+                this.AnchorDate = rng.FirstDate;
+                this.CurrentDate = rng.FirstDate;
                 break;
             case CalendarSelectionMode.SingleRange:
                 if (!this._extendKeyDown)
                 {
-                    this.AnchorDate = rng.p_bab;
-                    this.CurrentDate = rng.p_bab;
+                    this.AnchorDate = rng.FirstDate;
+                    this.CurrentDate = rng.FirstDate;
                     this.SelectedRanges.Clear();
-                    this.SelectedRanges.AddPeriod(rng.p_bab, rng.p_bac);
+                    this.SelectedRanges.AddPeriod(rng.FirstDate, rng.LastDate);
                     break;
                 }
-                this.CurrentDate = rng.p_bab;
+                this.CurrentDate = rng.FirstDate;
                 this.SelectedRanges.Clear();
-                this.SelectedRanges.AddPeriod(first.p_bab, second.p_bac);
+                this.SelectedRanges.AddPeriod(first.FirstDate, second.LastDate);
                 break;
             case CalendarSelectionMode.MultipleRange:
                 if (!this._extendKeyDown)
@@ -478,28 +478,28 @@ internal class CalendarSelector
                     if (!this._toggleKeyDown)
                     {
                         this.SelectedRanges.Clear();
-                        this.SelectedRanges.AddPeriod(rng.p_bab, rng.p_bac);
+                        this.SelectedRanges.AddPeriod(rng.FirstDate, rng.LastDate);
                     }
-                    else if (!this.IsRangeSelected(rng.p_bab, rng.p_bac))
+                    else if (!this.IsRangeSelected(rng.FirstDate, rng.LastDate))
                     {
-                        this.SelectedRanges.AddPeriod(rng.p_bab, rng.p_bac);
+                        this.SelectedRanges.AddPeriod(rng.FirstDate, rng.LastDate);
                     }
                     else
                     {
                         this._isDeselecting = true;
-                        this.SelectedRanges.RemovePeriod(rng.p_bab, rng.p_bac);
+                        this.SelectedRanges.RemovePeriod(rng.FirstDate, rng.LastDate);
                     }
-                    this.AnchorDate = rng.p_bab;
-                    this.CurrentDate = rng.p_bab;
+                    this.AnchorDate = rng.FirstDate;
+                    this.CurrentDate = rng.FirstDate;
                     break;
                 }
-                this.CurrentDate = rng.p_bab;
+                this.CurrentDate = rng.FirstDate;
                 if (!this._toggleKeyDown)
                     this.SelectedRanges.Clear();
-                this.SelectedRanges.AddPeriod(first.p_bab, second.p_bac);
+                this.SelectedRanges.AddPeriod(first.FirstDate, second.LastDate);
                 break;
             case CalendarSelectionMode.None:
-                this.CurrentDate = rng.p_bab;
+                this.CurrentDate = rng.FirstDate;
                 break;
         }
     }
@@ -572,28 +572,28 @@ internal class CalendarSelector
         {
             case CalendarSelectionMode.SingleDate:
                 this.SelectedRanges.Clear();
-                this.SelectedRanges.Add(rng.p_bab);
-                this.AnchorDate = rng.p_bab;
-                this.CurrentDate = rng.p_bab;
+                this.SelectedRanges.Add(rng.FirstDate);
+                this.AnchorDate = rng.FirstDate;
+                this.CurrentDate = rng.FirstDate;
                 break;
             case CalendarSelectionMode.SingleRange:
-                this.CurrentDate = rng.p_bab;
+                this.CurrentDate = rng.FirstDate;
                 this.SelectedRanges.Clear();
-                this.SelectedRanges.AddPeriod(first.p_bab, second.p_bac);
+                this.SelectedRanges.AddPeriod(first.FirstDate, second.LastDate);
                 break;
             case CalendarSelectionMode.MultipleRange:
-                this.CurrentDate = rng.p_bab;
+                this.CurrentDate = rng.FirstDate;
                 this.SelectedRanges.Clear();
                 if (this._toggleKeyDown)
                 {
                     this.SelectedRanges.AddCollection((DateRangeCollection)this.Selection);
                     if (this._isDeselecting)
                     {
-                        this.SelectedRanges.RemovePeriod(first.p_bab, second.p_bac);
+                        this.SelectedRanges.RemovePeriod(first.FirstDate, second.LastDate);
                         break;
                     }
                 }
-                this.SelectedRanges.AddPeriod(first.p_bab, second.p_bac);
+                this.SelectedRanges.AddPeriod(first.FirstDate, second.LastDate);
                 break;
         }
     }

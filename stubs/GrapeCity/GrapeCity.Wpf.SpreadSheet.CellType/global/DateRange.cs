@@ -17,8 +17,8 @@ public struct DateRange : IComparable<DateRange>
     public DateTime DateStart { get => Start; set => Start = value; }
     public DateTime DateEnd { get => End; set => End = value; }
     public DateTime StartDate { get => Start; set => Start = value; }
-    public DateTime p_bab { get; set; }
-    public DateTime p_bac { get; set; }
+    public DateTime FirstDate { get; set; }
+    public DateTime LastDate { get; set; }
 
     /// <summary>Number of days in the range.</summary>
     public int Count => (int)(End - Start).TotalDays + 1;

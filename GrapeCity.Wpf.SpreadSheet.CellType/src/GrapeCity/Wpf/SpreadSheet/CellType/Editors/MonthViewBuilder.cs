@@ -216,8 +216,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public HeaderInfo GetHeaderInfo( DateTime date )
         {
             DateRange range = CalendarDateHelper.m_bdz( date, CalendarLevel.p_aci );
-            DateTime start = range.p_bab;
-            DateTime end = range.p_bac;
+            DateTime start = range.FirstDate;
+            DateTime end = range.LastDate;
 
             // A month header is only built when the owner accepts the month's range; otherwise the
             // result is null.
@@ -368,10 +368,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 DateRange firstRange = GetRange( DateTime.MinValue, level, firstMonth );
                 DateRange secondRange = GetRange( minStart, level, firstMonth );
                 if( firstRange.m_azs( date ) || secondRange.m_azs( date ) )
-                    range = new DateRange( firstRange.p_bab, secondRange.p_bac );
+                    range = new DateRange( firstRange.FirstDate, secondRange.LastDate );
             }
-            DateTime start = range.p_bab;
-            DateTime end = range.p_bac;
+            DateTime start = range.FirstDate;
+            DateTime end = range.LastDate;
 
             if( CalendarDateHelper.m_bea( _owner, ref start, ref end ) )
             {
