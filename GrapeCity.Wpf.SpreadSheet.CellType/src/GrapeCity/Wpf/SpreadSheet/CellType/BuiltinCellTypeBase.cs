@@ -627,7 +627,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
         }
         #endregion
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         protected virtual global::System.Windows.FrameworkElement GenerateEditElement() => default!;
     }
 }

@@ -1137,7 +1137,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
             }
             #endregion
 
-            // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
             public global::System.Windows.Style SpinButtonStyle { get; set; }
             public global::System.Windows.Style DropDownButtonStyle { get; set; }
             public bool AllowDropDownOpen { get; set; }

@@ -152,7 +152,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             }
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         private bool flag;
     }
 }

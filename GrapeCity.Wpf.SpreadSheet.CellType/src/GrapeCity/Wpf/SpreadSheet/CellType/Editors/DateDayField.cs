@@ -90,7 +90,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
       while (reader.MoveToNextAttribute());
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public bool IsLocalValue(global::System.Windows.DependencyProperty promptCharProperty) => default!;
   }
 }

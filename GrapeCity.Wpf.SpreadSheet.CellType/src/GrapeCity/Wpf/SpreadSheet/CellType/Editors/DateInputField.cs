@@ -1337,7 +1337,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         #endregion Event Handlers 
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
         public bool HasPropertyValue(global::System.Windows.DependencyProperty twoDigitYearMaxProperty) => default!;
         public bool m_gbe(global::System.Windows.DependencyProperty valueProperty) => default!;

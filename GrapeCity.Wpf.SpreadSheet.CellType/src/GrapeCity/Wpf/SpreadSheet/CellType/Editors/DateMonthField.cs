@@ -820,7 +820,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
         #endregion
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public object FieldIndex { get; set; }
         public bool ShouldSerialize(global::System.Windows.DependencyProperty allowDropDownOpenProperty) => default!;
     }

@@ -75,6 +75,5 @@ public class DayOfWeekCondition : SelectorCondition
         return result;
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     internal void Apply(global::System.Type targetType) { }
 }

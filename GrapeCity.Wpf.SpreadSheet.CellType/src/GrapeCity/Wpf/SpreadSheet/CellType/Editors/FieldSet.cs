@@ -328,7 +328,6 @@ public abstract class FieldSet : DependencyObject
         }
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IFields Fields { get; set; }
     public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ISignPrefix SignPrefix { get; set; }
     public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ISignSuffix SignSuffix { get; set; }

@@ -762,7 +762,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 			}
 		}
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		public object ContentVisual { get; set; }
 		public global::System.Windows.UIElement p_gav { get; set; }
 		public object RenderScope { get; set; }

@@ -2537,7 +2537,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         #endregion //methods
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		internal bool ValueIsEmpty => ValueHolder == null || ValueHolder.IsAllEmpty;
 		public bool IsDateTimeKindMultiple { get; set; }
 		public bool p_lk { get; set; }

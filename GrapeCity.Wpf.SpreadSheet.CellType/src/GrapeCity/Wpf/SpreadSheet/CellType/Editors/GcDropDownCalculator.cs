@@ -1881,7 +1881,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             base.ChangeVisualState(useTransitions);
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public void AssignCollectionOnValueChange() { }
         internal static void InitializeStaticProperties() { }
         internal static global::System.Windows.PropertyChangedCallback ControlPropertyChanged { get; set; }

@@ -3687,7 +3687,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
         #endregion
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarButton m_dcj(global::System.DateTime anchorDate) => default!;
         public void m_eji() { }
         public void m_ejj() { }

@@ -1141,7 +1141,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         internal void m_gqp(global::MaskFieldsEditor maskEditor) { }
         public void m_bia() { }
         public bool p_gsg { get; set; }

@@ -182,7 +182,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		}
 
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
@@ -357,7 +356,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			return this.MemberwiseClone();
 		}
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
@@ -701,7 +699,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			}
 		}
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
@@ -1063,7 +1060,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			}
 		}
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
@@ -1421,7 +1417,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			}
 		}
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 
@@ -1639,7 +1634,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			return (int)(currDay - startDay) / 7 + 1;
 		}
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		internal void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs arg0) { }
 	}
 }

@@ -287,7 +287,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 new FrameworkPropertyMetadata(typeof(DateField)));
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public string Text { get; set; }
         public static void InitializeDateFieldType() { }
         internal virtual int p_hhq { get; set; }

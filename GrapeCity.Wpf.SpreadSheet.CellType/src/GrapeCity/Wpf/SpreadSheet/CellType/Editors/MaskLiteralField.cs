@@ -184,7 +184,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         private bool isInitialized;
         internal void OnBackgroundFieldChanged() { }
         internal bool IsUpdated { get; set; }

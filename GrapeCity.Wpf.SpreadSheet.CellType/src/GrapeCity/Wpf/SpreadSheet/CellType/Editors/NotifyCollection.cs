@@ -49,7 +49,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			}
 		}
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		public int m_fnp<TItem>(global::System.Func<TItem, bool> arg0) => default!;
 		public int m_fno<TItem>(int arg0, global::System.Predicate<global::GrapeCity.Windows.Text.ISegment> isFocusableSegment) => default!;
 	}

@@ -1261,7 +1261,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		}
 		#endregion
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		public bool IsSyncing { get; set; }
 		internal void StoreLocalValue(global::System.Windows.DependencyProperty valueProperty, object newValue) { }
 		internal bool IsLoading { get; set; }

@@ -85,7 +85,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
             }
 
-            // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
             internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.OwnerField OwnerField { get; set; }
         }
     }

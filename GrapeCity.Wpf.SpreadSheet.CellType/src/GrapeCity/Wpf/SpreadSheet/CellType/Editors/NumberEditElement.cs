@@ -317,7 +317,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
 
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public string WatermarkZero { get; set; }
         public bool AllowDropDownOpen { get; set; }
         public void ScrollToCaret() { }

@@ -223,7 +223,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ContentVisual ContentVisual { get; set; }
         internal virtual int ExtraLength { get; set; }
         internal virtual void UpdateDisplayText() { }

@@ -540,7 +540,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
         #endregion
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public object DisplayText { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
         public bool m_gbe(global::System.Windows.DependencyProperty positivePatternProperty) => default!;

@@ -145,7 +145,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		}
 		#endregion
 
-		// Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
 		public bool m_dwe(global::System.Windows.DependencyProperty negativePatternProperty, out object obj) { obj = default!; return default!; }
 		public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState ParsedSignState { get; set; }
 	}

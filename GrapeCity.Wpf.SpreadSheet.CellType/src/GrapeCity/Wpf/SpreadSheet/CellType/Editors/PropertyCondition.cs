@@ -286,6 +286,5 @@ public class PropertyCondition : SelectorCondition
         d1.IsWeeklyHoliday = d2.IsWeeklyHoliday;
     }
 
-    // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
     internal void Apply(global::System.Type targetType) { }
 }

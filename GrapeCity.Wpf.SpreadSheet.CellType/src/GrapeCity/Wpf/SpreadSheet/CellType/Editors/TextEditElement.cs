@@ -203,7 +203,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             get { return base.FlowDirection; }
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public string WatermarkNull { get; set; }
         internal bool Multiline { get; set; }
     }

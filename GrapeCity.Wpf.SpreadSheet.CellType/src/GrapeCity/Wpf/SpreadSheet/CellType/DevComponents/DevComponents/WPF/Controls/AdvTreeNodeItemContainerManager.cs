@@ -124,7 +124,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 			return null;
 		}
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public int IndexFromContainer(global::GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Controls.AdvTreeNode lastNode) => default!;
 	}
 }

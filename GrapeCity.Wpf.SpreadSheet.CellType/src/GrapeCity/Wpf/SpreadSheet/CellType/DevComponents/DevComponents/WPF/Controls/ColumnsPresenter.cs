@@ -379,7 +379,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                 definitions.Bind(definitionProperty, this, propertyToSet);
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public object GetItemsHost() => default!;
         public T GetVisualParent<T>() => default!;
     }

@@ -424,7 +424,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             }
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public T GetVisualParent<T>() => default!;
     }
 }

@@ -1396,7 +1396,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
         }
         #endregion
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public void HandleIsDialogWindowOpenChanged(bool newValue) { }
         public void HandleIsEditingChanged(bool newValue) { }
     }

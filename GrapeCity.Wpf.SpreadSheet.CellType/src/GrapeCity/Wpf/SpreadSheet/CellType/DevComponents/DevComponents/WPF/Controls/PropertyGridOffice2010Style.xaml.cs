@@ -109,7 +109,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             return style;
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         internal void InitializeComponent() { }
     }
 }

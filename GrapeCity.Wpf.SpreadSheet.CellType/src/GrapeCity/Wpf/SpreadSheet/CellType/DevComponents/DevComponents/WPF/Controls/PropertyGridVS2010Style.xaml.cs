@@ -18,7 +18,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             InitializeComponent();
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         public global::GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Controls.IMergedDictionaries MergedDictionaries { get; set; }
         internal void InitializeComponent() { }
     }

@@ -83,7 +83,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             return BringIntoView(column, offset, scroller);
         }
 
-        // Members that 015's callers use and this class lacked, written from those callers (default values, or passing on to this class's own members).
         internal object ColumnDefinitions { get; set; }
         internal double HorizontalOffset { get; set; }
         internal double LayoutVerticalOffset { get; set; }
