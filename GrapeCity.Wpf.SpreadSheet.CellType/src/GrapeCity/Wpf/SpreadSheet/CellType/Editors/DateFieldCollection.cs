@@ -13,11 +13,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     /// </summary>
     public class DateFieldCollection : NotifyCollection<DateField>, global::FieldCollection, INotifyEventSource, INotifyCollectionChanged, IList, ICollection, IEnumerable
     {
-        private DateFieldSet _rnw;
+        private DateFieldSet _owner;
 
         internal DateFieldCollection(DateFieldSet fieldsSet)
         {
-            _rnw = fieldsSet;
+            _owner = fieldsSet;
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         FieldSet global::FieldCollection.Owner
         {
-            get { return _rnw; }
+            get { return _owner; }
         }
 
         /// <summary>

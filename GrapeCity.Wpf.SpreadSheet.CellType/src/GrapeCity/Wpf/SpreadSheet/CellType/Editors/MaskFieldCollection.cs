@@ -18,11 +18,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// <summary>
         /// Owning field set, returned through the FieldCollection.Owner interface property.
         /// </summary>
-        private MaskFieldSet _rnw;
+        private MaskFieldSet _owner;
 
         internal MaskFieldCollection(MaskFieldSet fieldsSet)
         {
-            _rnw = fieldsSet;
+            _owner = fieldsSet;
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         FieldSet global::FieldCollection.Owner
         {
-            get { return _rnw; }
+            get { return _owner; }
         }
 
         /// <summary>
