@@ -69,7 +69,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
         }
 
-        PropertyChangedEventHandler _pc;
+        PropertyChangedEventHandler _propertyChanged;
 
         string _formatPattern;
         string _formatNullString = string.Empty;
@@ -105,9 +105,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         throw;
                     }
                     this._formatPattern = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("Pattern"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("Pattern"));
                     }
                 }
             }
@@ -139,9 +139,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (_formatNullString != value)
                 {
                     _formatNullString = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("NullString"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("NullString"));
                     }
                 }
             }
@@ -161,9 +161,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (_formatErrorString != value)
                 {
                     _formatErrorString = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("ErrorString"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("ErrorString"));
                     }
                 }
             }
@@ -192,9 +192,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (_formatEmptyEraString != value)
                 {
                     _formatEmptyEraString = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("EmptyEraString"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("EmptyEraString"));
                     }
                 }
             }
@@ -319,8 +319,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         event PropertyChangedEventHandler INotifyPropertyChanged.PropertyChanged
         {
-            add { this._pc += value; }
-            remove { this._pc -= value; }
+            add { this._propertyChanged += value; }
+            remove { this._propertyChanged -= value; }
         }
     }
 
@@ -345,7 +345,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         #region Private Members
 
-        PropertyChangedEventHandler _pc;
+        PropertyChangedEventHandler _propertyChanged;
 
         string _formatNullString = string.Empty;
         string _formatErrorString = null;
@@ -429,9 +429,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (_formatNullString != value)
                 {
                     _formatNullString = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("NullString"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("NullString"));
                     }
                 }
             }
@@ -451,9 +451,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (_formatErrorString != value)
                 {
                     _formatErrorString = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("ErrorString"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("ErrorString"));
                     }
                 }
             }
@@ -484,9 +484,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (_formatZeroString != value)
                 {
                     _formatZeroString = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("ZeroString"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("ZeroString"));
                     }
                 }
             }
@@ -515,9 +515,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     }
 
                     _formatDigit = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("Digit"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("Digit"));
                     }
                 }
             }
@@ -547,9 +547,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (value != _formatPositivePrefix)
                 {
                     _formatPositivePrefix = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("PositivePrefix"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("PositivePrefix"));
                     }
                 }
             }
@@ -579,9 +579,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (value != _formatPositiveSuffix)
                 {
                     _formatPositiveSuffix = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("PositiveSuffix"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("PositiveSuffix"));
                     }
                 }
             }
@@ -611,9 +611,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (value != _formatNegativePrefix)
                 {
                     _formatNegativePrefix = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("NegativePrefix"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("NegativePrefix"));
                     }
                 }
             }
@@ -642,9 +642,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (value != _formatNegativeSuffix)
                 {
                     _formatNegativeSuffix = value;
-                    if (_pc != null)
+                    if (_propertyChanged != null)
                     {
-                        _pc(this, new PropertyChangedEventArgs("NegativeSuffix"));
+                        _propertyChanged(this, new PropertyChangedEventArgs("NegativeSuffix"));
                     }
                 }
             }
@@ -777,8 +777,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         event PropertyChangedEventHandler INotifyPropertyChanged.PropertyChanged
         {
-            add { this._pc += value; }
-            remove { this._pc -= value; }
+            add { this._propertyChanged += value; }
+            remove { this._propertyChanged -= value; }
         }
     }
 }
