@@ -114,7 +114,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         internal override bool HasLocalValue
         {
-            get { return this.m_gbe(DateInputField.ValueProperty); }
+            get { return this.IsSetValue(DateInputField.ValueProperty); }
         }
 
         /// <summary>スピン操作用ボタンでスピン操作を行った際に現在の値に加算または減算するスピン量を取得または設定します。</summary>
@@ -863,12 +863,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal virtual void OnHolderValueChanged(DependencyPropertyChangedEventArgs e)
         {
             // When p_dxy is set and p_dxx is not, the holder is left alone. The value is only
-            // handed to m_dwb, and even that is skipped while p_gbr is set.
+            // handed to StoreLocalValue, and even that is skipped while p_gbr is set.
             if (!this.p_dxx && this.p_dxy)
             {
                 if (!this.p_gbr)
                 {
-                    this.m_dwb(e.Property, e.NewValue);
+                    this.StoreLocalValue(e.Property, e.NewValue);
                 }
                 return;
             }
@@ -1101,12 +1101,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         return;
                     }
                     object o;
-                    bool b = m_dwe(DateInputField.ValueProperty, out o);
+                    bool b = TryGetStoredValue(DateInputField.ValueProperty, out o);
 
                     if (HasLocalValue)
                     {
                         (Editor.UiScope as GcDateTime).HighlightPending = true;
-                        if (b && m_gbe(DateInputField.ValueProperty))
+                        if (b && IsSetValue(DateInputField.ValueProperty))
                         {
                             if (Value != ((Nullable<int>)o))
                                 base.SetValue(DateInputField.ValueProperty, o);
@@ -1114,7 +1114,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                                 OnValuePropertyChanged(this, new System.Windows.DependencyPropertyChangedEventArgs(DateInputField.ValueProperty, null, o));
                         }
 
-                        if (!(m_gbe(DateInputField.ValueProperty)))
+                        if (!(IsSetValue(DateInputField.ValueProperty)))
                         {
                             base.SetValue(DateInputField.ValueProperty, this.Value);
                         }
@@ -1339,7 +1339,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
         public bool HasPropertyValue(global::System.Windows.DependencyProperty twoDigitYearMaxProperty) => default!;
-        public bool m_gbe(global::System.Windows.DependencyProperty valueProperty) => default!;
+        public bool IsSetValue(global::System.Windows.DependencyProperty valueProperty) => default!;
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gau p_gau { get; set; }
         public bool p_gbr { get; set; }
         internal virtual void OnEditEnter() { }
@@ -1347,7 +1347,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public bool p_dxx { get; set; }
         public bool p_dxy { get; set; }
         public void m_gbf() { }
-        public void m_dwb(global::System.Windows.DependencyProperty @property, object newValue) { }
+        public void StoreLocalValue(global::System.Windows.DependencyProperty @property, object newValue) { }
         public bool p_dxt { get; set; }
         public object m_hcw(object value) => default!;
         private void m_gbh(string value) { }
@@ -1355,6 +1355,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal int SelectionStart { get; set; }
         private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDateInputFieldP_gbu p_gbu;
         private bool p_gbt;
-        private bool m_dwe(global::System.Windows.DependencyProperty valueProperty, out object o) { o = default!; return default!; }
+        private bool TryGetStoredValue(global::System.Windows.DependencyProperty valueProperty, out object o) { o = default!; return default!; }
     }
 }

@@ -603,14 +603,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		/// </summary>
 		internal override void RestoreWatermarks() {
 			object watermarkNull;
-			if (this.m_dwe(WatermarkNullProperty, out watermarkNull)) {
+			if (this.TryGetStoredValue(WatermarkNullProperty, out watermarkNull)) {
 				if ((string)watermarkNull != WatermarkNull)
 					SetValue(WatermarkNullProperty, watermarkNull);
 				else
 					this.OnWatermarkNullChanged(new DependencyPropertyChangedEventArgs(WatermarkNullProperty, null, watermarkNull));
 			}
 			object watermarkDisplayNull;
-			if (this.m_dwe(WatermarkDisplayNullProperty, out watermarkDisplayNull)) {
+			if (this.TryGetStoredValue(WatermarkDisplayNullProperty, out watermarkDisplayNull)) {
 				if ((string)watermarkDisplayNull != WatermarkDisplayNull)
 					SetValue(WatermarkDisplayNullProperty, watermarkDisplayNull);
 				else
@@ -678,7 +678,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		/// values. This lets an inner editor attached after the values were set pick them up.
 		/// </summary>
 		internal override void ApplyDisplayDefaults() {
-			if (this.m_gbe(FieldsEditor.ShowLiteralsProperty))
+			if (this.IsSetValue(FieldsEditor.ShowLiteralsProperty))
 				this.OnShowLiteralsChanged(new DependencyPropertyChangedEventArgs(FieldsEditor.ShowLiteralsProperty, ShowLiterals.Always, GetValue(FieldsEditor.ShowLiteralsProperty)));
 			if (this.IsPropertyLocallySet(Control.HorizontalContentAlignmentProperty))
 				this.OnHorizontalAlignmentChanged(new DependencyPropertyChangedEventArgs(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Left, HorizontalContentAlignment));
@@ -691,7 +691,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		/// and default values do not.
 		/// </summary>
 		internal bool IsPropertyLocallySet(DependencyProperty p) {
-			if (this.m_gbe(p))
+			if (this.IsSetValue(p))
 				return true;
 			ValueSource so = DependencyPropertyHelper.GetValueSource(this, p);
 			var baseSource = so.BaseValueSource;
@@ -766,10 +766,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		public global::System.Windows.UIElement p_gav { get; set; }
 		public object RenderScope { get; set; }
 		internal virtual bool HasPendingChanges { get; set; }
-		public bool m_dwe(global::System.Windows.DependencyProperty watermarkNullProperty, out object watermarkNull) { watermarkNull = default!; return default!; }
+		public bool TryGetStoredValue(global::System.Windows.DependencyProperty watermarkNullProperty, out object watermarkNull) { watermarkNull = default!; return default!; }
 		public object ContentHost { get; set; }
 		public void m_gak() { }
-		public bool m_gbe(global::System.Windows.DependencyProperty showLiteralsProperty) => default!;
+		public bool IsSetValue(global::System.Windows.DependencyProperty showLiteralsProperty) => default!;
 		internal bool cdsqm;
 		private bool p_gsb;
 		private bool p_gsc;

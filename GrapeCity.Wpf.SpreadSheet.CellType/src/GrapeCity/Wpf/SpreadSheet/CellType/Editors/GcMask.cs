@@ -207,8 +207,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             get
             {
-                return this.m_gbe(EditBase.TextProperty) ||
-                       this.m_gbe(ValueProperty);
+                return this.IsSetValue(EditBase.TextProperty) ||
+                       this.IsSetValue(ValueProperty);
             }
         }
 
@@ -317,7 +317,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         internal override void ApplyDisplayDefaults() 
         {
-            if (this.m_gbe(ValueProperty) && this.MaskEditor.Value != this.Value) 
+            if (this.IsSetValue(ValueProperty) && this.MaskEditor.Value != this.Value) 
             {
                 this.MaskEditor.Value = this.Value;
             }
@@ -451,7 +451,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         /// <summary>
         /// Syncs the mask editor after Value changes. While the first condition holds, the change
-        /// is only recorded through m_dwb, and not even that while a field-set transaction is
+        /// is only recorded through StoreLocalValue, and not even that while a field-set transaction is
         /// ending.
         /// </summary>
         internal virtual void HandleDependencyPropertyChanged(DependencyPropertyChangedEventArgs e) 
@@ -460,7 +460,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 if (!this.p_gsg) 
                 {
-                    this.m_dwb(e.Property, e.NewValue);
+                    this.StoreLocalValue(e.Property, e.NewValue);
                 }
             }
             else 
@@ -936,7 +936,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             object obj2;
             object obj3;
             bool flag = false;
-            flag = this.m_dwe(EditBase.TextProperty, out obj2);
+            flag = this.TryGetStoredValue(EditBase.TextProperty, out obj2);
             if (!flag)
             {
                 obj2 = this.Text;
@@ -945,7 +945,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 obj2 = this.ResolveEditedValue(obj2);
             }
-            bool flag2 = this.m_dwe(ValueProperty, out obj3);
+            bool flag2 = this.TryGetStoredValue(ValueProperty, out obj3);
             if (!flag2)
             {
                 obj3 = this.Value;
@@ -958,9 +958,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             // When Value or Text is local, Value takes precedence over Text. An unchanged value
             // still raises the change handler so the editor resyncs, and both properties are then
             // written so each holds a local value.
-            if (this.IsValueOrTextLocal || (this.HighlightPending && this.m_gbe(GcMask.FieldSetProperty)))
+            if (this.IsValueOrTextLocal || (this.HighlightPending && this.IsSetValue(GcMask.FieldSetProperty)))
             {
-                if (this.m_gbe(ValueProperty))
+                if (this.IsSetValue(ValueProperty))
                 {
                     if (this.Value != ((string)obj3))
                     {
@@ -971,7 +971,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         OnValuePropertyChanged(this, new DependencyPropertyChangedEventArgs(GcMask.ValueProperty, null, obj3));
                     }
                 }
-                else if (this.m_gbe(EditBase.TextProperty))
+                else if (this.IsSetValue(EditBase.TextProperty))
                 {
                     if (this.Text != ((string)obj2))
                     {
@@ -982,11 +982,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         this.xmhmy(new DependencyPropertyChangedEventArgs(EditBase.TextProperty, base.Editor.Text, obj2));
                     }
                 }
-                if (!this.m_gbe(GcMask.ValueProperty))
+                if (!this.IsSetValue(GcMask.ValueProperty))
                 {
                     base.SetValue(GcMask.ValueProperty, this.Value);
                 }
-                if (!this.m_gbe(EditBase.TextProperty))
+                if (!this.IsSetValue(EditBase.TextProperty))
                 {
                     base.SetValue(EditBase.TextProperty, base.Editor.Text);
                 }
@@ -1038,7 +1038,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             if (!this.p_dxx && this.p_dxy)
             {
-                this.m_dwb(e.Property, e.NewValue);
+                this.StoreLocalValue(e.Property, e.NewValue);
             }
             else
             {
@@ -1063,7 +1063,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             if (!this.p_dxx && this.p_dxy)
             {
-                this.m_dwb(e.Property, e.NewValue);
+                this.StoreLocalValue(e.Property, e.NewValue);
             }
             else
             {
@@ -1144,7 +1144,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal void m_gqp(global::MaskFieldsEditor maskEditor) { }
         public void m_bia() { }
         public bool p_gsg { get; set; }
-        public void m_dwb(global::System.Windows.DependencyProperty @property, object newValue) { }
+        public void StoreLocalValue(global::System.Windows.DependencyProperty @property, object newValue) { }
         public bool p_dxt { get; set; }
         public bool p_gsc { get; set; }
         protected virtual void OnTextChanged(global::System.Windows.Controls.TextChangedEventArgs e) { }

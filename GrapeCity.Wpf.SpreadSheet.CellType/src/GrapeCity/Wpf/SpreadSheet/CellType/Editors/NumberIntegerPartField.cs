@@ -455,7 +455,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             get
             {
-                return m_gbe(NumberField.TextProperty) || m_gbe(ValueProperty);
+                return IsSetValue(NumberField.TextProperty) || IsSetValue(ValueProperty);
             }
         }
         #endregion
@@ -1278,7 +1278,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal override void RestoreLocalValues()
         {
             object value;
-            if (m_dwe(GroupSeparatorProperty, out value))
+            if (TryGetStoredValue(GroupSeparatorProperty, out value))
             {
                 // If the restored separator equals the current one, SetValue would raise no
                 // change, so the changed handler is called directly so the segments still get the
@@ -1297,7 +1297,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (HasLocalEdits || !(Editor.UiScope as GcNumber).p_hhm)
                 {
                     object value1;
-                    var res = m_dwe(ValueProperty, out value1);
+                    var res = TryGetStoredValue(ValueProperty, out value1);
                     if (HasLocalEdits)
                     {
                         (Editor.UiScope as GcNumber).HighlightPending = true;
@@ -1316,11 +1316,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                                 OnValueChanged(this, new DependencyPropertyChangedEventArgs(ValueProperty, null, value1));
                             }
                         }
-                        if (!m_gbe(ValueProperty))
+                        if (!IsSetValue(ValueProperty))
                         {
                             SetValue(ValueProperty, Value);
                         }
-                        if (!m_gbe(NumberField.TextProperty))
+                        if (!IsSetValue(NumberField.TextProperty))
                         {
                             SetValue(NumberField.TextProperty, Text);
                         }
@@ -1373,7 +1373,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 {
                     // Without an executor, the separator is stored to be applied later when
                     // attaching, through InitializeGroupSeparator.
-                    elem.m_dwb(GroupSeparatorProperty, val);
+                    elem.StoreLocalValue(GroupSeparatorProperty, val);
                 }
                 if (elem.HostEditor != null)
                 {
@@ -1401,7 +1401,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             if (Editor == null)
             {
-                m_dwb(ValueProperty, changeArgs.NewValue);
+                StoreLocalValue(ValueProperty, changeArgs.NewValue);
                 return;
             }
             // A value still at its default that has not been coerced is coerced first, so the
@@ -1640,7 +1640,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             //Output the user settings of this field.
             writer.WriteStartElement("NumberIntegerPartField");
             //Serialize the data of this class.
-            if (m_gbe(GroupSeparatorProperty))
+            if (IsSetValue(GroupSeparatorProperty))
             {
                 writer.WriteAttributeString("GroupSeparator", GroupSeparator.ToString());
             }
@@ -1655,7 +1655,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 MinDigits.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("MaxDigits",
                 MaxDigits.ToString(CultureInfo.InvariantCulture));
-            if (m_gbe(SpinIncrementProperty))
+            if (IsSetValue(SpinIncrementProperty))
             {
                 writer.WriteAttributeString("SpinIncrement", SpinIncrement.ToString(CultureInfo.InvariantCulture));
             }
@@ -1719,17 +1719,17 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public string Text { get; set; }
         public bool p_gbr { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
-        public void m_dwb(global::System.Windows.DependencyProperty groupSeparatorProperty, char val) { }
-        private bool m_gbe(global::System.Windows.DependencyProperty textProperty) => default!;
+        public void StoreLocalValue(global::System.Windows.DependencyProperty groupSeparatorProperty, char val) { }
+        private bool IsSetValue(global::System.Windows.DependencyProperty textProperty) => default!;
         private bool p_dxx;
         private bool p_dxy;
         private bool p_gbt;
         internal int SelectionStart { get; set; }
         internal int SelectionLength { get; set; }
         private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gbu p_gbu;
-        private bool m_dwe(global::System.Windows.DependencyProperty groupSeparatorProperty, out object value) { value = default!; return default!; }
+        private bool TryGetStoredValue(global::System.Windows.DependencyProperty groupSeparatorProperty, out object value) { value = default!; return default!; }
         private bool p_dxt;
         private void m_gbf() { }
-        public void m_dwb(global::System.Windows.DependencyProperty groupSeparatorProperty, object val) { }
+        public void StoreLocalValue(global::System.Windows.DependencyProperty groupSeparatorProperty, object val) { }
     }
 }

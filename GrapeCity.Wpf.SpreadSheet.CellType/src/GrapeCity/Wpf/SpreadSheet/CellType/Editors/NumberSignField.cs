@@ -542,7 +542,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         public object DisplayText { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SegmentsExecutor SegmentsExecutor { get; set; }
-        public bool m_gbe(global::System.Windows.DependencyProperty positivePatternProperty) => default!;
+        public bool IsSetValue(global::System.Windows.DependencyProperty positivePatternProperty) => default!;
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState CachedSignState { get; set; }
         public string Text { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IInputHost InputHost { get; set; }

@@ -69,7 +69,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			object obj;
 			// When a stored value exists and differs, SetValue triggers the change callback
 			// itself; otherwise the callback is fired by hand so dependents still refresh.
-			if(this.m_dwe(NumberSignField.NegativePatternProperty, out obj))
+			if(this.TryGetStoredValue(NumberSignField.NegativePatternProperty, out obj))
 			{
 				if((string)obj != this.NegativePattern)
 				{
@@ -114,11 +114,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		{
 			xmlWriter.WriteStartElement("NumberSignPrefixField");
 			// Only values selected by this check are written, so defaults are left out of the XML.
-			if(this.m_gbe(NumberSignField.PositivePatternProperty))
+			if(this.IsSetValue(NumberSignField.PositivePatternProperty))
 			{
 				xmlWriter.WriteAttributeString("PositivePattern", this.PositivePattern);
 			}
-			if(this.m_gbe(NumberSignField.NegativePatternProperty))
+			if(this.IsSetValue(NumberSignField.NegativePatternProperty))
 			{
 				xmlWriter.WriteAttributeString("NegativePattern", this.NegativePattern);
 			}
@@ -145,7 +145,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		}
 		#endregion
 
-		public bool m_dwe(global::System.Windows.DependencyProperty negativePatternProperty, out object obj) { obj = default!; return default!; }
+		public bool TryGetStoredValue(global::System.Windows.DependencyProperty negativePatternProperty, out object obj) { obj = default!; return default!; }
 		public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState ParsedSignState { get; set; }
 	}
 
@@ -197,11 +197,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		internal override void WriteXmlContent(XmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("NumberSignSuffixField");
-			if(this.m_gbe(NumberSignField.PositivePatternProperty))
+			if(this.IsSetValue(NumberSignField.PositivePatternProperty))
 			{
 				xmlWriter.WriteAttributeString("PositivePattern", this.PositivePattern);
 			}
-			if(this.m_gbe(NumberSignField.NegativePatternProperty))
+			if(this.IsSetValue(NumberSignField.NegativePatternProperty))
 			{
 				xmlWriter.WriteAttributeString("NegativePattern", this.NegativePattern);
 			}
