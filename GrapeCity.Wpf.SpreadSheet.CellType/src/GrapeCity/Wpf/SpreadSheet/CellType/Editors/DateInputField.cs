@@ -847,7 +847,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         if (this.Editor != null)
                             this.Editor.UpdateInputStatus();
                         else
-                            this.m_gbf();
+                            this.UpdateStatus();
                     }
                     else
                     {
@@ -874,7 +874,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
 
             var es = DependencyPropertyHelper.GetValueSource(this, e.Property);
-            if (es.BaseValueSource == BaseValueSource.Default && !es.IsCoerced && !this.p_dxt)
+            if (es.BaseValueSource == BaseValueSource.Default && !es.IsCoerced && !this.IsLoading)
             {
                 this.CoerceValue(e.Property);
             }
@@ -1275,7 +1275,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 {
                     return calendar.Segment.Text;
                 }
-                return calendar.m_hcw(value);
+                return calendar.CoerceTextValue(value);
             }
 
             return value;
@@ -1346,10 +1346,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal virtual void OnEditLeave() { }
         public bool p_dxx { get; set; }
         public bool p_dxy { get; set; }
-        public void m_gbf() { }
+        public void UpdateStatus() { }
         public void StoreLocalValue(global::System.Windows.DependencyProperty @property, object newValue) { }
-        public bool p_dxt { get; set; }
-        public object m_hcw(object value) => default!;
+        public bool IsLoading { get; set; }
+        public object CoerceTextValue(object value) => default!;
         private void m_gbh(string value) { }
         internal int SelectionLength { get; set; }
         internal int SelectionStart { get; set; }

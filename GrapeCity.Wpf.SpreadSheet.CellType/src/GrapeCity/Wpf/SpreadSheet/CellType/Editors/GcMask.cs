@@ -468,7 +468,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 ValueSource valueSource = DependencyPropertyHelper.GetValueSource(this, e.Property);
                 // A default value that was not coerced yet is coerced now, so an untouched Value
                 // still reflects the current mask.
-                if (valueSource.BaseValueSource == BaseValueSource.Default && !valueSource.IsCoerced && !this.p_dxt) 
+                if (valueSource.BaseValueSource == BaseValueSource.Default && !valueSource.IsCoerced && !this.IsLoading) 
                 {
                     base.CoerceValue(e.Property);
                 }
@@ -1145,7 +1145,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public void m_bia() { }
         public bool p_gsg { get; set; }
         public void StoreLocalValue(global::System.Windows.DependencyProperty @property, object newValue) { }
-        public bool p_dxt { get; set; }
+        public bool IsLoading { get; set; }
         public bool p_gsc { get; set; }
         protected virtual void OnTextChanged(global::System.Windows.Controls.TextChangedEventArgs e) { }
         public void m_czc() { }

@@ -1407,7 +1407,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             // A value still at its default that has not been coerced is coerced first, so the
             // default passes the same digit and sign checks as an assigned value.
             var vs = DependencyPropertyHelper.GetValueSource(this, changeArgs.Property);
-            if (vs.BaseValueSource == BaseValueSource.Default && !vs.IsCoerced && !p_dxt)
+            if (vs.BaseValueSource == BaseValueSource.Default && !vs.IsCoerced && !IsLoading)
             {
                 //DP.CoerceValue.
                 CoerceValue(changeArgs.Property);
@@ -1623,7 +1623,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         }
                         else
                         {
-                            m_gbf();
+                            UpdateStatus();
                         }
                         return Value;
                     }
@@ -1728,8 +1728,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal int SelectionLength { get; set; }
         private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gbu p_gbu;
         private bool TryGetStoredValue(global::System.Windows.DependencyProperty groupSeparatorProperty, out object value) { value = default!; return default!; }
-        private bool p_dxt;
-        private void m_gbf() { }
+        private bool IsLoading;
+        private void UpdateStatus() { }
         public void StoreLocalValue(global::System.Windows.DependencyProperty groupSeparatorProperty, object val) { }
     }
 }
