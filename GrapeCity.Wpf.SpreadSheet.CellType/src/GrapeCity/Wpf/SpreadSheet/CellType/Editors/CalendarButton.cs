@@ -522,7 +522,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 						}
 						else
 						{
-							textBlock.Foreground = GcDropDownCalendar.p_ekb;
+							textBlock.Foreground = GcDropDownCalendar.DisabledForegroundBrush;
 						}
 						break;
 					}

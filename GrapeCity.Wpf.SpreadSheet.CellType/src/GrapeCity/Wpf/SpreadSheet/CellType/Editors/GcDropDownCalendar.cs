@@ -3690,9 +3690,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarButton m_dcj(global::System.DateTime anchorDate) => default!;
         public void m_eji() { }
         public void m_ejj() { }
-        public static global::System.Windows.Media.Brush p_ekb { get; set; }
+        public static global::System.Windows.Media.Brush DisabledForegroundBrush { get; set; }
         public bool IsEnabledDate(global::System.DateTime day) => default!;
-        public bool m_ejf(global::System.DateTime day) => default!;
         public bool QueryIsHighlighted(global::System.DateTime startDate, global::System.DateTime endDate = default) => default!;
         public bool QueryHasSelectedDays(global::System.DateTime startDate, global::System.DateTime endDate) => default!;
         public object CurrentDate { get; set; }
@@ -3706,7 +3705,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public void VerifyState() { }
         public void ProcessCalendarButtonMouseEnter(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarButton button, global::System.Windows.Input.MouseButtonState leftButton) { }
         public void UpdateDayButtonState(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarDayButton arg0) { }
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DayType m_egz(global::System.DateTime day, ref global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.HolidaySetting holidaySetting, out global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IHoliday holiday) { holiday = default!; return default!; }
         public void UpdateWeekTitleState(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.WeekTitle item) { }
         public void ProcessDayButtonMouseDown(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarDayButton item, global::System.Windows.Input.MouseButtonState leftButton, int clickCount) { }
         public void ProcessDayButtonMouseUp(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarDayButton item, global::System.Windows.Input.MouseButtonState leftButton) { }

@@ -110,7 +110,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if( CalendarDateHelper.m_bea( _owner, ref day ) )
                 {
                     bool isSelected = _owner.QueryIsSelected( day );
-                    bool flag = _owner.m_ejf( day );
+                    bool isBlackedOut = _owner.IsBlackedOutDate( day );
                     bool isOtherMonth = false; // Whether belong to another month
                     // Cells before the leading count or after the month's last day belong to the
                     // neighbouring months.
@@ -120,8 +120,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         isOtherMonth = true;
                     HolidaySetting holidaySetting = null;
                     IHoliday holiday = null;
-                    DayType dayType = _owner.m_egz( day, ref holidaySetting, out holiday );
-                    infos[index] = new DayInfo( day, isSelected, isOtherMonth, flag, dayType );
+                    DayType dayType = _owner.GetDayType( day, ref holidaySetting, out holiday );
+                    infos[index] = new DayInfo( day, isSelected, isOtherMonth, isBlackedOut, dayType );
                     infos[index].CurrentHoliday = holiday;
                     infos[index].SelectedHolidaySetting = holidaySetting;
                 }
