@@ -458,7 +458,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             if (!this.p_dxx && this.p_dxy) 
             {
-                if (!this.p_gsg) 
+                if (!this.IsEndingFieldSetTransaction) 
                 {
                     this.StoreLocalValue(e.Property, e.NewValue);
                 }
@@ -637,12 +637,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     ctrl.CoerceValue(GcMask.FieldSetProperty);
                 }
 
-                // p_gsg stays true only while the transaction ends, which makes
+                // IsEndingFieldSetTransaction stays true only while the transaction ends, which makes
                 // HandleDependencyPropertyChanged skip recording changes caused by the rebuild.
-                ctrl.p_gsg = true;
+                ctrl.IsEndingFieldSetTransaction = true;
                 ctrl.InnerEditor.EndFieldSetTransaction(context);
 
-                ctrl.p_gsg = false;
+                ctrl.IsEndingFieldSetTransaction = false;
                 if (ctrl.MaskEditor != null)
                 {
                     // The default active field is cleared because it refers to a field of the old
@@ -979,7 +979,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     }
                     else
                     {
-                        this.xmhmy(new DependencyPropertyChangedEventArgs(EditBase.TextProperty, base.Editor.Text, obj2));
+                        this.OnTextPropertyChanged(new DependencyPropertyChangedEventArgs(EditBase.TextProperty, base.Editor.Text, obj2));
                     }
                 }
                 if (!this.IsSetValue(GcMask.ValueProperty))
@@ -1012,7 +1012,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     }
                     else
                     {
-                        this.xmhmy(new DependencyPropertyChangedEventArgs(EditBase.TextProperty, base.Editor.Text, obj2));
+                        this.OnTextPropertyChanged(new DependencyPropertyChangedEventArgs(EditBase.TextProperty, base.Editor.Text, obj2));
                     }
                 }
             }
@@ -1143,13 +1143,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         internal void m_gqp(global::MaskFieldsEditor maskEditor) { }
         public void m_bia() { }
-        public bool p_gsg { get; set; }
+        public bool IsEndingFieldSetTransaction { get; set; }
         public void StoreLocalValue(global::System.Windows.DependencyProperty @property, object newValue) { }
         public bool IsLoading { get; set; }
         public bool p_gsc { get; set; }
         protected virtual void OnTextChanged(global::System.Windows.Controls.TextChangedEventArgs e) { }
         public void m_czc() { }
-        public void xmhmy(global::System.Windows.DependencyPropertyChangedEventArgs arg0) { }
+        public void OnTextPropertyChanged(global::System.Windows.DependencyPropertyChangedEventArgs arg0) { }
         internal virtual void InitializeEditor() { }
         public void m_hfe(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IText text) { }
         public void m_hfe(string text) { }
