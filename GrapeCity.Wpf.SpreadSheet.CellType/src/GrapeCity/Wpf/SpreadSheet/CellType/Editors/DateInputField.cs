@@ -415,7 +415,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if (Editor != null && DateEditor.EditMode == FieldsEditMode.Unfixed)
             {
 
-                var gazo = string.Empty;
+                var leadingText = string.Empty;
                 var start = SelectionStart;
                 var end = start + SelectionLength;
 
@@ -429,15 +429,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 var crtLen = Segment.CurrentLength - SelectionLength;
                 if (minSeg != null && crtLen < minSeg.MinimumLengthLimit)
                 {
-                    gazo = new String(Segment.PromptChar, minSeg.MinimumLengthLimit - crtLen);
+                    leadingText = new String(Segment.PromptChar, minSeg.MinimumLengthLimit - crtLen);
                 }
                 else if (crtLen < Segment.MaximumLength)
                 {
-                    gazo = new String(Segment.PromptChar, Segment.MaximumLength - crtLen);
+                    leadingText = new String(Segment.PromptChar, Segment.MaximumLength - crtLen);
                 }
-                gazo += Segment.Text.Substring(0, SelectionStart);
-                gazo += Editor.PendingCompositionText;
-                return TextMeasurer.MeasureText(gazo, this).Width;
+                leadingText += Segment.Text.Substring(0, SelectionStart);
+                leadingText += Editor.PendingCompositionText;
+                return TextMeasurer.MeasureText(leadingText, this).Width;
             }
             return base.GetLeadingWidth();
         }
@@ -464,7 +464,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 var SelEnd = SelectionLength > 0 ? SelectionStart + SelectionLength : SelStart;
                 var crt = Segment.CurrentLength;
                 var ins = composition;
-                var gazo = GetPromptText();
+                var promptText = GetPromptText();
                 var part1 = string.Empty;
                 var part2 = string.Empty;
                 if (Segment is NumericSegment)
@@ -485,7 +485,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         }
                         str.Append(part1);
                         if (HasActiveEditor)
-                            str.Append(gazo.Substring(part1.Length, SelectionStart - part1.Length));
+                            str.Append(promptText.Substring(part1.Length, SelectionStart - part1.Length));
                         else
                             str.Append(Segment.PromptChar, SelectionStart - part1.Length);
                         str.Append(ins);
@@ -493,7 +493,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         if (crt < Segment.Length)
                         {
                             if (HasActiveEditor)
-                                str.Append(gazo.Substring(Math.Max(crt, SelStart)));
+                                str.Append(promptText.Substring(Math.Max(crt, SelStart)));
                             else
                                 str.Append(Segment.PromptChar, Segment.Length - Math.Max(crt, SelStart));
                         }
@@ -519,7 +519,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         {
                             var PromptLen = Math.Min(SelStart, len);
                             if (HasActiveEditor)
-                                str.Append(gazo.Substring(0, PromptLen));
+                                str.Append(promptText.Substring(0, PromptLen));
                             else
                                 str.Append(Segment.PromptChar, PromptLen);
                         }
@@ -528,7 +528,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             if (len > SelStart && SelectionLength > 0)
                             {
                                 if (HasActiveEditor)
-                                    str.Append(gazo.Substring(SelStart, len - SelStart));
+                                    str.Append(promptText.Substring(SelStart, len - SelStart));
                                 else
                                     str.Append(Segment.PromptChar, len - SelStart);
                             }
@@ -537,7 +537,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         else
                         {
                             if (HasActiveEditor)
-                                str.Append(gazo.Substring(SelStart, SelectionLength));
+                                str.Append(promptText.Substring(SelStart, SelectionLength));
                             else
                                 str.Append(Segment.PromptChar, SelectionLength);
                         }
@@ -545,7 +545,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         if (SelEnd < len)
                         {
                             if (HasActiveEditor)
-                                str.Append(gazo.Substring(SelEnd, len - SelEnd));
+                                str.Append(promptText.Substring(SelEnd, len - SelEnd));
                             else
                                 str.Append(Segment.PromptChar, len - SelEnd);
                         }
@@ -559,12 +559,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     {
                         if (ss > 0)
                         {
-                            str.Append(gazo.Substring(0, ss));
+                            str.Append(promptText.Substring(0, ss));
                         }
                         str.Append(ins);
-                        if (ss < gazo.Length)
+                        if (ss < promptText.Length)
                         {
-                            str.Append(gazo.Substring(ss));
+                            str.Append(promptText.Substring(ss));
                         }
                     }
                     else
@@ -583,7 +583,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             else
             {
-                var gazo = GetPromptText();
+                var promptText = GetPromptText();
                 if (Segment is NumericSegment)
                 {
                     if (gcCal.EditMode == FieldsEditMode.LeftSide)
@@ -593,7 +593,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             str.Append(Segment.Text.Substring(SelectionLength, Segment.CurrentLength - SelectionLength));
                         }
                         if (HasActiveEditor)
-                            str.Append(gazo.Substring(str.Length));
+                            str.Append(promptText.Substring(str.Length));
                         else
                             str.Append(Segment.PromptChar, Segment.Length - str.Length);
                     }
@@ -603,7 +603,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         // is wider: the selection or the untyped left part.
                         var len = Math.Max(SelectionLength, Segment.Text.Length - Segment.CurrentLength);
                         if (HasActiveEditor)
-                            str.Append(gazo.Substring(0, len));
+                            str.Append(promptText.Substring(0, len));
                         else
                             str.Append(Segment.PromptChar, len);
                         str.Append(Segment.Text.Substring(len));
@@ -612,7 +612,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 else if (SelectionLength != 0 || Segment.CurrentLength == 0)
                 {
                     if (HasActiveEditor)
-                        str.Append(gazo);
+                        str.Append(promptText);
                     else
                         str.Append(Segment.PromptChar, Segment.Length);
                 }
@@ -1148,7 +1148,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 return rc;
             }
-            var gazo = string.Empty;
+            var padding = string.Empty;
             var Left = rc.Left;
             var Height = rc.Height;
 
@@ -1157,13 +1157,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             var crtLen = Segment.CurrentLength - SelectionLength;
             if (minSeg != null && crtLen < minSeg.MinimumLengthLimit)
             {
-                gazo = new String(Segment.PromptChar, minSeg.MinimumLengthLimit - crtLen);
+                padding = new String(Segment.PromptChar, minSeg.MinimumLengthLimit - crtLen);
             }
             else if (crtLen < Segment.MaximumLength)
             {
-                gazo = new String(Segment.PromptChar, Segment.MaximumLength - crtLen);
+                padding = new String(Segment.PromptChar, Segment.MaximumLength - crtLen);
             }
-            Left += TextMeasurer.MeasureText(gazo, this).Width;
+            Left += TextMeasurer.MeasureText(padding, this).Width;
             return new Rect(new Point(Left, 0), new Size(0, Height));
         }
 
