@@ -369,7 +369,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
         }
 
-        internal override int p_hhq
+        internal override int SelectionDisplayLength
         {
             get
             {
@@ -384,7 +384,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         return this.DisplayText.Length - SelectionStart;
                     }
                 }
-                return base.p_hhq;
+                return base.SelectionDisplayLength;
             }
         }
         internal override int ClampCaretIndex(int index)

@@ -289,7 +289,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         public string Text { get; set; }
         public static void InitializeDateFieldType() { }
-        internal virtual int p_hhq { get; set; }
+        internal virtual int SelectionDisplayLength { get; set; }
         internal virtual int ClampCaretIndex(int index) => default!;
         internal virtual double GetLeadingWidth() => default!;
         internal virtual string ComposeDisplayText(string composition) => default!;
