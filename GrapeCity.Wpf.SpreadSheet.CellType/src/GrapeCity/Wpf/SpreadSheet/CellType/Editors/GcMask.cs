@@ -748,12 +748,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             GcMask ctrl = obj as GcMask;
             if (ctrl != null)
             {
-                object obj2 = ctrl.OnCoerceRecommendedValue(value);
-                if (obj2 == null)
+                object coerced = ctrl.OnCoerceRecommendedValue(value);
+                if (coerced == null)
                 {
                     return string.Empty;
                 }
-                return obj2;
+                return coerced;
             }
             return value;
         }
@@ -933,28 +933,28 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal override void RestoreWatermarks()
         {
             base.RestoreWatermarks();
-            object obj2;
-            object obj3;
-            bool flag = false;
-            flag = this.TryGetStoredValue(EditBase.TextProperty, out obj2);
-            if (!flag)
+            object newText;
+            object newValue;
+            bool hasStored = false;
+            hasStored = this.TryGetStoredValue(EditBase.TextProperty, out newText);
+            if (!hasStored)
             {
-                obj2 = this.Text;
+                newText = this.Text;
             }
             else
             {
-                obj2 = this.ResolveEditedValue(obj2);
+                newText = this.ResolveEditedValue(newText);
             }
-            bool flag2 = this.TryGetStoredValue(ValueProperty, out obj3);
-            if (!flag2)
+            bool hasStoredValue = this.TryGetStoredValue(ValueProperty, out newValue);
+            if (!hasStoredValue)
             {
-                obj3 = this.Value;
+                newValue = this.Value;
             }
             else
             {
-                obj3 = this.CoerceValueFromSegments(obj3);
+                newValue = this.CoerceValueFromSegments(newValue);
             }
-            flag |= flag2;
+            hasStored |= hasStoredValue;
             // When Value or Text is local, Value takes precedence over Text. An unchanged value
             // still raises the change handler so the editor resyncs, and both properties are then
             // written so each holds a local value.
@@ -962,24 +962,24 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 if (this.IsSetValue(ValueProperty))
                 {
-                    if (this.Value != ((string)obj3))
+                    if (this.Value != ((string)newValue))
                     {
-                        base.SetValue(GcMask.ValueProperty, obj3);
+                        base.SetValue(GcMask.ValueProperty, newValue);
                     }
                     else
                     {
-                        OnValuePropertyChanged(this, new DependencyPropertyChangedEventArgs(GcMask.ValueProperty, null, obj3));
+                        OnValuePropertyChanged(this, new DependencyPropertyChangedEventArgs(GcMask.ValueProperty, null, newValue));
                     }
                 }
                 else if (this.IsSetValue(EditBase.TextProperty))
                 {
-                    if (this.Text != ((string)obj2))
+                    if (this.Text != ((string)newText))
                     {
-                        base.SetValue(EditBase.TextProperty, obj2);
+                        base.SetValue(EditBase.TextProperty, newText);
                     }
                     else
                     {
-                        this.OnTextPropertyChanged(new DependencyPropertyChangedEventArgs(EditBase.TextProperty, base.Editor.Text, obj2));
+                        this.OnTextPropertyChanged(new DependencyPropertyChangedEventArgs(EditBase.TextProperty, base.Editor.Text, newText));
                     }
                 }
                 if (!this.IsSetValue(GcMask.ValueProperty))
@@ -991,28 +991,28 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     base.SetValue(EditBase.TextProperty, base.Editor.Text);
                 }
             }
-            else if (flag)
+            else if (hasStored)
             {
                 if (DependencyPropertyHelper.GetValueSource(this, ValueProperty).BaseValueSource != BaseValueSource.Default)
                 {
-                    if (this.Value != ((string)obj3))
+                    if (this.Value != ((string)newValue))
                     {
                         base.CoerceValue(GcMask.ValueProperty);
                     }
                     else
                     {
-                        OnValuePropertyChanged(this, new DependencyPropertyChangedEventArgs(GcMask.ValueProperty, null, obj3));
+                        OnValuePropertyChanged(this, new DependencyPropertyChangedEventArgs(GcMask.ValueProperty, null, newValue));
                     }
                 }
                 else if (DependencyPropertyHelper.GetValueSource(this, EditBase.TextProperty).BaseValueSource != BaseValueSource.Default)
                 {
-                    if (this.Text != ((string)obj2))
+                    if (this.Text != ((string)newText))
                     {
                         base.CoerceValue(EditBase.TextProperty);
                     }
                     else
                     {
-                        this.OnTextPropertyChanged(new DependencyPropertyChangedEventArgs(EditBase.TextProperty, base.Editor.Text, obj2));
+                        this.OnTextPropertyChanged(new DependencyPropertyChangedEventArgs(EditBase.TextProperty, base.Editor.Text, newText));
                     }
                 }
             }
