@@ -1100,18 +1100,18 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     {
                         return;
                     }
-                    object o;
-                    bool b = TryGetStoredValue(DateInputField.ValueProperty, out o);
+                    object storedValue;
+                    bool hasStoredValue = TryGetStoredValue(DateInputField.ValueProperty, out storedValue);
 
                     if (HasLocalValue)
                     {
                         (Editor.UiScope as GcDateTime).HighlightPending = true;
-                        if (b && IsSetValue(DateInputField.ValueProperty))
+                        if (hasStoredValue && IsSetValue(DateInputField.ValueProperty))
                         {
-                            if (Value != ((Nullable<int>)o))
-                                base.SetValue(DateInputField.ValueProperty, o);
+                            if (Value != ((Nullable<int>)storedValue))
+                                base.SetValue(DateInputField.ValueProperty, storedValue);
                             else
-                                OnValuePropertyChanged(this, new System.Windows.DependencyPropertyChangedEventArgs(DateInputField.ValueProperty, null, o));
+                                OnValuePropertyChanged(this, new System.Windows.DependencyPropertyChangedEventArgs(DateInputField.ValueProperty, null, storedValue));
                         }
 
                         if (!(IsSetValue(DateInputField.ValueProperty)))
@@ -1120,13 +1120,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         }
 
                     }
-                    else if (b)
+                    else if (hasStoredValue)
                     {
 
-                        if (((Nullable<int>)o) != Value)
+                        if (((Nullable<int>)storedValue) != Value)
                             base.CoerceValue(DateInputField.ValueProperty);
                         else
-                            OnValuePropertyChanged(this, new System.Windows.DependencyPropertyChangedEventArgs(DateInputField.ValueProperty, null, o));
+                            OnValuePropertyChanged(this, new System.Windows.DependencyPropertyChangedEventArgs(DateInputField.ValueProperty, null, storedValue));
                     }
                 }
             }
