@@ -249,14 +249,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 // The owner is updated only on a difference, to avoid re-entrant property-changed
                 // notifications.
-                bool flag2 = Value != m_owner.Value;
-                if (flag2)
+                if (Value != m_owner.Value)
                 {
                     m_owner.m_dzl(Value);
                 }
 
-                bool flag3 = Number != m_owner.Number;
-                if (flag3)
+                if (Number != m_owner.Number)
                 {
                     m_owner.m_dzn(Number);
                 }
@@ -281,8 +279,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             bool valueChanged = false;
             if (Editor != null)
             {
-                bool flag = m_originalValue != Value || Value != Editor.Value;
-                if (flag)
+                if (m_originalValue != Value || Value != Editor.Value)
                 {
                     valueChanged = true;
                     SyncValueToOwner();
@@ -341,13 +338,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
             // Max is tested first, so if MinDateTime were above MaxDateTime a high value would
             // still come back as MaxDateTime.
-            bool flag = value.HasValue && value.Value > MaxDateTime;
-            if (flag)
+            if (value.HasValue && value.Value > MaxDateTime)
             {
                 return new DateTime?(DateTime.SpecifyKind(MaxDateTime, value.Value.Kind));
             }
-            bool flag2 = value.HasValue && value.Value < MinDateTime;
-            if (flag2)
+            if (value.HasValue && value.Value < MinDateTime)
             {
                 return new DateTime?(DateTime.SpecifyKind(MinDateTime, value.Value.Kind));
             }
@@ -397,16 +392,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             bool flag = (Editor.p_ech || Editor.p_eci) && Editor.Value == Value && Editor.Number == Number;
             if (!flag)
             {
-                bool flag2 = Editor.Value != Value;
-                if (flag2)
+                if (Editor.Value != Value)
                 {
                     IsSyncingFromEditor = true;
                     Editor.m_dzl(Value);
                     IsSyncingFromEditor = false;
                 }
 
-                bool flag3 = Editor.Number != Number;
-                if (flag3)
+                if (Editor.Number != Number)
                 {
                     IsUpdatingNumber = true;
                     Editor.m_dzn(Number);
@@ -623,8 +616,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 DateTime min, max;
                 // Limits are the tighter of the editor range and the holder's own range; if they
                 // cross (min > max), no spinning is done.
-                bool flag = GetSpinLimits(out min, out max);
-                if (flag)
+                if (GetSpinLimits(out min, out max))
                 {
                     bool moveToNext = true;
                     TimeSpan tsp = plus ? ts : -ts;
@@ -978,8 +970,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if (this.SpinScope == FieldKind._ftc)
             {
               DateTime min, max;
-              bool flag = GetSpinLimits(out min, out max);
-              if (flag)
+              if (GetSpinLimits(out min, out max))
               {
                   var spinTimeStemp = plus ? ts : -ts;
                   if (!Spin.p_axt)
@@ -1015,8 +1006,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if (SpinScope == FieldKind._ftc)
             {
                 DateTime min, max;
-                bool flag = GetSpinLimits(out min, out max);
-                if (flag)
+                if (GetSpinLimits(out min, out max))
                 {
                     value = plus ? value : -value;
                     if (!Spin.p_axt)
@@ -1073,33 +1063,27 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     }
                 }
 
-                bool flag2 = segmentEndField == null;
-                if (flag2)
+                if (segmentEndField == null)
                 {
                     flag = false;
                 }
 
-                bool flag3 = segmentEndField is EraField;
-                bool flag4 = flag3;
-                if (flag4)
+                if (segmentEndField is EraField)
                 {
-                    bool flag5 = !segmentEndField.Target.p_abn || !segmentEndField.Target.p_abo;
-                    if (flag5)
+                    if (!segmentEndField.Target.p_abn || !segmentEndField.Target.p_abo)
                     {
                         flag = false;
                     }
                 }
                 else
                 {
-                    bool flag6 = !(segmentEndField is TwoDigitYearField);
-                    if (flag6)
+                    if (!(segmentEndField is TwoDigitYearField))
                     {
                         flag = false;
                     }
                     else
                     {
-                        bool flag7 = !segmentEndField.Target.p_abn || !segmentEndField.Target.p_abo;
-                        if (flag7)
+                        if (!segmentEndField.Target.p_abn || !segmentEndField.Target.p_abo)
                         {
                             flag = false;
                         }
@@ -1534,8 +1518,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             bool valueChanged = false;
             if (Editor != null)
             {
-                bool flag = m_originalValue != this.Value;
-                if (flag)
+                if (m_originalValue != this.Value)
                 {
                     valueChanged = true;
                     SyncValueToOwner();
