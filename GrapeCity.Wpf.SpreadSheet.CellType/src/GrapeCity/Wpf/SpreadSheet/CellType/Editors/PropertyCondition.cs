@@ -158,8 +158,7 @@ public class PropertyCondition : SelectorCondition
         TypeConverter converter = TypeDescriptor.GetConverter(type);
         if (converter != null)
         {
-            bool flag = converter.CanConvertFrom(type2);
-            if (flag)
+            if (converter.CanConvertFrom(type2))
             {
                 try
                 {
@@ -169,8 +168,7 @@ public class PropertyCondition : SelectorCondition
                 {
                 }
             }
-            bool flag2 = converter.CanConvertTo(type2);
-            if (flag2)
+            if (converter.CanConvertTo(type2))
             {
                 try
                 {
