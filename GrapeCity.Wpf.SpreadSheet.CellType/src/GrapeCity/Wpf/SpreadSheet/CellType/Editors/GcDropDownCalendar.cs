@@ -2033,8 +2033,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal bool IsSelectableDate(DateTime date)
         {
             // A blackout day is never selectable, whatever AllowSelection says.
-            bool flag = this.IsBlackoutDate(date);
-            if (flag)
+            if (this.IsBlackoutDate(date))
             {
                 return false;
             }
