@@ -13,11 +13,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     /// </summary>
     public class DateDisplayFieldCollection : NotifyCollection<DateDisplayField>, global::FieldCollection, INotifyEventSource, INotifyCollectionChanged, IList, ICollection, IEnumerable
     {
-        private DateDisplayFieldSet _rnw;
+        private DateDisplayFieldSet _owner;
 
         internal DateDisplayFieldCollection(DateDisplayFieldSet fieldsSet)
         {
-            _rnw = fieldsSet;
+            _owner = fieldsSet;
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         FieldSet global::FieldCollection.Owner
         {
-            get { return _rnw; }
+            get { return _owner; }
         }
 
         /// <summary>
