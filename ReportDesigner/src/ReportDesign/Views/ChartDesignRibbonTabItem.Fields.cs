@@ -2,7 +2,7 @@ using Fluent;
 
 namespace ReportDesign.Views
 {
-    // The controls that InitializeComponent (ChartDesignRibbonTabItem.6.xaml.cs) builds in code.
+    // The controls that InitializeComponent (ChartDesignRibbonTabItem.QuickLayoutAndColors.cs) builds in code.
     partial class ChartDesignRibbonTabItem
     {
         bool _contentLoaded;
