@@ -1,4 +1,4 @@
-// Stand-in for the outside ribbon library's controls (namespace Fluent), written from their callers in 019 and 020.
+// Stand-in for the outside ribbon library's controls (namespace Fluent), written from their callers in Valrebex.WPF.Views and ReportDesigner.
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;

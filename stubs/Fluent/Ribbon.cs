@@ -1,4 +1,4 @@
-// Stand-in for the outside ribbon library's ribbon, tabs, groups and backstage (namespace Fluent), written from their callers in 019 and 020.
+// Stand-in for the outside ribbon library's ribbon, tabs, groups and backstage (namespace Fluent), written from their callers in Valrebex.WPF.Views and ReportDesigner.
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;

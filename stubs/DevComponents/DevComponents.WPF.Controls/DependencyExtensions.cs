@@ -1,4 +1,4 @@
-// Stand-in for DevComponents.WPF.Controls.DependencyExtensions (class) of the DevComponents WPF controls: binding helpers written from their callers in the report designer's (020) copy of the controls.
+// Stand-in for DevComponents.WPF.Controls.DependencyExtensions (class) of the DevComponents WPF controls: binding helpers written from their callers in the report designer's copy of the controls.
 using System.Windows;
 using System.Windows.Data;
 

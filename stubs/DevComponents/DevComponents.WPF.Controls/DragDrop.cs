@@ -1,4 +1,4 @@
-// Stand-in for DevComponents.WPF.Controls.DragDrop (class) of the DevComponents WPF controls: the attached drag and drop settings and events, written from their callers in the report designer's (020) copy of the controls.
+// Stand-in for DevComponents.WPF.Controls.DragDrop (class) of the DevComponents WPF controls: the attached drag and drop settings and events, written from their callers in the report designer's copy of the controls.
 using System.Windows;
 
 namespace DevComponents.WPF.Controls

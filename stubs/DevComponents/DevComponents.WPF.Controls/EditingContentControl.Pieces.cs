@@ -1,4 +1,4 @@
-// Stand-in for the pieces of DevComponents.WPF.Controls.EditingContentControl (a partial class of the DevComponents WPF controls) that the report designer's (020) copy calls and does not hold.
+// Stand-in for the pieces of DevComponents.WPF.Controls.EditingContentControl (a partial class of the DevComponents WPF controls) that the report designer's copy calls and does not hold.
 namespace DevComponents.WPF.Controls
 {
     public partial class EditingContentControl

@@ -1,4 +1,4 @@
-// Stand-in for DevComponents.WPF.Controls.ItemsControlExtensions (class) of the DevComponents WPF controls: written from their callers in the report designer's (020) copy of the controls.
+// Stand-in for DevComponents.WPF.Controls.ItemsControlExtensions (class) of the DevComponents WPF controls: written from their callers in the report designer's copy of the controls.
 using System.Windows.Controls;
 
 namespace DevComponents.WPF.Controls

@@ -1,4 +1,4 @@
-// Stand-in for DevComponents.WPF.Controls.TabularControlItemContainerManager (class) of the DevComponents WPF controls: declarations written from their callers in the report designer's (020) copy of the controls; not the controls themselves.
+// Stand-in for DevComponents.WPF.Controls.TabularControlItemContainerManager (class) of the DevComponents WPF controls: declarations written from their callers in the report designer's copy of the controls; not the controls themselves.
 namespace DevComponents.WPF.Controls
 {
     public class TabularControlItemContainerManager : global::DevComponents.WPF.Controls.ItemContainerManager

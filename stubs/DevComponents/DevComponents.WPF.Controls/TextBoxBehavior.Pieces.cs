@@ -1,4 +1,4 @@
-// Stand-in for the piece of DevComponents.WPF.Controls.TextBoxBehavior.TextBoxHelper (a partial class of the DevComponents WPF controls) that the report designer's (020) copy calls and does not hold.
+// Stand-in for the piece of DevComponents.WPF.Controls.TextBoxBehavior.TextBoxHelper (a partial class of the DevComponents WPF controls) that the report designer's copy calls and does not hold.
 namespace DevComponents.WPF.Controls
 {
     public static partial class TextBoxBehavior

@@ -1,4 +1,4 @@
-// Stand-in for DevComponents.WPF.Controls.TreeDataTraversalHelper (class) of the DevComponents WPF controls: a depth-first search of a tree of data items, written from its caller in the report designer's (020) copy of the controls.
+// Stand-in for DevComponents.WPF.Controls.TreeDataTraversalHelper (class) of the DevComponents WPF controls: a depth-first search of a tree of data items, written from its caller in the report designer's copy of the controls.
 namespace DevComponents.WPF.Controls
 {
     internal class TreeDataTraversalHelper

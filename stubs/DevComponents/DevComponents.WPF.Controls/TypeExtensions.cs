@@ -1,4 +1,4 @@
-// Stand-in for the DevComponents WPF controls' type helpers (DevComponents.WPF.Controls.TypeExtensions): written from their callers in the report designer's (020) copy of the controls.
+// Stand-in for the DevComponents WPF controls' type helpers (DevComponents.WPF.Controls.TypeExtensions): written from their callers in the report designer's copy of the controls.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the DevComponents WPF controls' pack URI helper: written from its caller in the report designer's (020) copy of the controls.
+// Stand-in for the DevComponents WPF controls' pack URI helper: written from its caller in the report designer's copy of the controls.
 using System;
 
 namespace DevComponents.WPF.Controls

@@ -1,4 +1,4 @@
-// Stand-in for DevComponents.WPF.Controls.VisualTreeExtensions (class) of the DevComponents WPF controls: visual tree helpers written from their callers in the report designer's (020) copy of the controls.
+// Stand-in for DevComponents.WPF.Controls.VisualTreeExtensions (class) of the DevComponents WPF controls: visual tree helpers written from their callers in the report designer's copy of the controls.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for DevComponents.WPF.Controls.WeakElementHelperList<T> (class) of the DevComponents WPF controls: the helpers of elements, held without keeping the elements alive, written from its callers in the report designer's (020) copy of the controls.
+// Stand-in for DevComponents.WPF.Controls.WeakElementHelperList<T> (class) of the DevComponents WPF controls: the helpers of elements, held without keeping the elements alive, written from its callers in the report designer's copy of the controls.
 namespace DevComponents.WPF.Controls
 {
     internal class WeakElementHelperList<T> where T : class

@@ -1,4 +1,4 @@
-// Stand-in for DevComponents.WPF.Controls.WeakEvent<TEventArgs> (class) of the DevComponents WPF controls: an event whose handlers do not keep their targets alive, written from its callers in the report designer's (020) copy of the controls.
+// Stand-in for DevComponents.WPF.Controls.WeakEvent<TEventArgs> (class) of the DevComponents WPF controls: an event whose handlers do not keep their targets alive, written from its callers in the report designer's copy of the controls.
 namespace DevComponents.WPF.Controls
 {
     public class WeakEvent<TEventArgs>

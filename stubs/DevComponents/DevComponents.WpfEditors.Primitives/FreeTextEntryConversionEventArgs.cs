@@ -1,4 +1,4 @@
-// Stand-in for DevComponents.WpfEditors.Primitives.FreeTextEntryConversionEventArgs (class) of the DevComponents WPF controls: declarations written from their callers in the report designer's (020) copy of the controls; not the controls themselves.
+// Stand-in for DevComponents.WpfEditors.Primitives.FreeTextEntryConversionEventArgs (class) of the DevComponents WPF controls: declarations written from their callers in the report designer's copy of the controls; not the controls themselves.
 namespace DevComponents.WpfEditors.Primitives
 {
     public class FreeTextEntryConversionEventArgs : global::System.Windows.RoutedEventArgs
