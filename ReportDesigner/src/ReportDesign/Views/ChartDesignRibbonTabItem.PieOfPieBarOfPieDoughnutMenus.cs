@@ -23,11 +23,9 @@ internal partial class ChartDesignRibbonTabItem : RibbonTabItem
 
         const string controlName = "PieOfPie";
 
-        const int number = 1;
-
         // The ToolTip set below is cast to ScreenTip, so this item must carry a ScreenTip tooltip,
         // or the cast throws InvalidCastException.
-        GalleryItem item1 = CreateGalleryItem(controlName, number);
+        GalleryItem item1 = CreateGalleryItem(controlName, 1);
 
         ((ScreenTip)item1.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(valueAndPercentageDataLabel, bestFit));
 
@@ -35,65 +33,49 @@ internal partial class ChartDesignRibbonTabItem : RibbonTabItem
         // one.
         galleryItems.Add(item1);
 
-        const int number2 = 2;
-
-        GalleryItem item2 = CreateGalleryItem(controlName, number2);
+        GalleryItem item2 = CreateGalleryItem(controlName, 2);
 
         ((ScreenTip)item2.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(legend, legendTop), string.Format(percentageDataLabel, bestFit));
 
         galleryItems.Add(item2);
 
-        const int number3 = 3;
-
-        GalleryItem item3 = CreateGalleryItem(controlName, number3);
+        GalleryItem item3 = CreateGalleryItem(controlName, 3);
 
         ((ScreenTip)item3.ToolTip).Text = string.Join("\n- ", firstRow, string.Format(legend, legendBottom));
 
         galleryItems.Add(item3);
 
-        const int number4 = 4;
-
-        GalleryItem item4 = CreateGalleryItem(controlName, number4);
+        GalleryItem item4 = CreateGalleryItem(controlName, 4);
 
         ((ScreenTip)item4.ToolTip).Text = string.Join("\n- ", firstRow, string.Format(categoryAndValueDataLabel, bestFit));
 
         galleryItems.Add(item4);
 
-        const int number5 = 5;
-
-        GalleryItem item5 = CreateGalleryItem(controlName, number5);
+        GalleryItem item5 = CreateGalleryItem(controlName, 5);
 
         ((ScreenTip)item5.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(categoryDataLabel, bestFit));
 
         galleryItems.Add(item5);
 
-        const int number6 = 6;
-
-        GalleryItem item6 = CreateGalleryItem(controlName, number6);
+        GalleryItem item6 = CreateGalleryItem(controlName, 6);
 
         ((ScreenTip)item6.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(legend, legendRight), string.Format(percentageDataLabel, bestFit));
 
         galleryItems.Add(item6);
 
-        const int number7 = 7;
-
-        GalleryItem item7 = CreateGalleryItem(controlName, number7);
+        GalleryItem item7 = CreateGalleryItem(controlName, 7);
 
         ((ScreenTip)item7.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(categoryAndPercentageDataLabel, bestFit), lagerSizedPie);
 
         galleryItems.Add(item7);
 
-        const int number8 = 8;
-
-        GalleryItem item8 = CreateGalleryItem(controlName, number8);
+        GalleryItem item8 = CreateGalleryItem(controlName, 8);
 
         ((ScreenTip)item8.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(categoryAndPercentageDataLabel, bestFit), equalSizedPie);
 
         galleryItems.Add(item8);
 
-        const int number9 = 9;
-
-        GalleryItem item9 = CreateGalleryItem(controlName, number9);
+        GalleryItem item9 = CreateGalleryItem(controlName, 9);
 
         ((ScreenTip)item9.ToolTip).Text = string.Join("\n- ", firstRow, string.Format(legend, legendRight));
 
@@ -113,75 +95,57 @@ internal partial class ChartDesignRibbonTabItem : RibbonTabItem
 
         const string controlName = "BarOfPie";
 
-        const int number = 1;
-
         // The pair of controlName and number selects this entry. Reusing a number within one menu
         // would give two entries the same pair.
-        GalleryItem item1 = CreateGalleryItem(controlName, number);
+        GalleryItem item1 = CreateGalleryItem(controlName, 1);
 
         ((ScreenTip)item1.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(valueAndPercentageDataLabel, bestFit));
 
         galleryItems.Add(item1);
 
-        const int number2 = 2;
-
-        GalleryItem item2 = CreateGalleryItem(controlName, number2);
+        GalleryItem item2 = CreateGalleryItem(controlName, 2);
 
         ((ScreenTip)item2.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(legend, legendTop), string.Format(percentageDataLabel, bestFit));
 
         galleryItems.Add(item2);
 
-        const int number3 = 3;
-
-        GalleryItem item3 = CreateGalleryItem(controlName, number3);
+        GalleryItem item3 = CreateGalleryItem(controlName, 3);
 
         ((ScreenTip)item3.ToolTip).Text = string.Join("\n- ", firstRow, string.Format(legend, legendBottom));
 
         galleryItems.Add(item3);
 
-        const int number4 = 4;
-
-        GalleryItem item4 = CreateGalleryItem(controlName, number4);
+        GalleryItem item4 = CreateGalleryItem(controlName, 4);
 
         ((ScreenTip)item4.ToolTip).Text = string.Join("\n- ", firstRow, string.Format(categoryAndValueDataLabel, bestFit));
 
         galleryItems.Add(item4);
 
-        const int number5 = 5;
-
-        GalleryItem item5 = CreateGalleryItem(controlName, number5);
+        GalleryItem item5 = CreateGalleryItem(controlName, 5);
 
         ((ScreenTip)item5.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(categoryDataLabel, bestFit));
 
         galleryItems.Add(item5);
 
-        const int number6 = 6;
-
-        GalleryItem item6 = CreateGalleryItem(controlName, number6);
+        GalleryItem item6 = CreateGalleryItem(controlName, 6);
 
         ((ScreenTip)item6.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(legend, legendRight), string.Format(percentageDataLabel, bestFit));
 
         galleryItems.Add(item6);
 
-        const int number7 = 7;
-
-        GalleryItem item7 = CreateGalleryItem(controlName, number7);
+        GalleryItem item7 = CreateGalleryItem(controlName, 7);
 
         ((ScreenTip)item7.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(categoryAndPercentageDataLabel, bestFit), largeSizedBar);
 
         galleryItems.Add(item7);
 
-        const int number8 = 8;
-
-        GalleryItem item8 = CreateGalleryItem(controlName, number8);
+        GalleryItem item8 = CreateGalleryItem(controlName, 8);
 
         ((ScreenTip)item8.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(categoryAndPercentageDataLabel, bestFit), equalSizedBar);
 
         galleryItems.Add(item8);
 
-        const int number9 = 9;
-
-        GalleryItem item9 = CreateGalleryItem(controlName, number9);
+        GalleryItem item9 = CreateGalleryItem(controlName, 9);
 
         ((ScreenTip)item9.ToolTip).Text = string.Join("\n- ", firstRow, string.Format(legend, legendRight));
 
@@ -201,59 +165,45 @@ internal partial class ChartDesignRibbonTabItem : RibbonTabItem
 
         const string controlName = "Doughnut";
 
-        const int number = 1;
-
-        GalleryItem item1 = CreateGalleryItem(controlName, number);
+        GalleryItem item1 = CreateGalleryItem(controlName, 1);
 
         ((ScreenTip)item1.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(valueAndPercentageDataLabel, bestFit));
 
         galleryItems.Add(item1);
 
-        const int number2 = 2;
-
-        GalleryItem item2 = CreateGalleryItem(controlName, number2);
+        GalleryItem item2 = CreateGalleryItem(controlName, 2);
 
         ((ScreenTip)item2.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(legend, legendTop), string.Format(percentageDataLabel, bestFit));
 
         galleryItems.Add(item2);
 
-        const int number3 = 3;
-
-        GalleryItem item3 = CreateGalleryItem(controlName, number3);
+        GalleryItem item3 = CreateGalleryItem(controlName, 3);
 
         ((ScreenTip)item3.ToolTip).Text = string.Join("\n- ", firstRow, string.Format(legend, legendBottom));
 
         galleryItems.Add(item3);
 
-        const int number4 = 4;
-
-        GalleryItem item4 = CreateGalleryItem(controlName, number4);
+        GalleryItem item4 = CreateGalleryItem(controlName, 4);
 
         ((ScreenTip)item4.ToolTip).Text = string.Join("\n- ", firstRow, string.Format(categoryAndValueDataLabel, bestFit));
 
         galleryItems.Add(item4);
 
-        const int number5 = 5;
-
-        GalleryItem item5 = CreateGalleryItem(controlName, number5);
+        GalleryItem item5 = CreateGalleryItem(controlName, 5);
 
         ((ScreenTip)item5.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(categoryDataLabel, bestFit));
 
         galleryItems.Add(item5);
 
-        const int number6 = 6;
-
-        GalleryItem item6 = CreateGalleryItem(controlName, number6);
+        GalleryItem item6 = CreateGalleryItem(controlName, 6);
 
         ((ScreenTip)item6.ToolTip).Text = string.Join("\n- ", firstRow, chartTitle, string.Format(legend, legendRight), string.Format(percentageDataLabel, bestFit));
 
         galleryItems.Add(item6);
 
-        const int number7 = 7;
-
         // This number is 7, not 9, even though the tooltip matches entry 9 of the pie-of-pie and
         // bar-of-pie menus. Entries must keep consecutive numbers within each menu.
-        GalleryItem item7 = CreateGalleryItem(controlName, number7);
+        GalleryItem item7 = CreateGalleryItem(controlName, 7);
 
         ((ScreenTip)item7.ToolTip).Text = string.Join("\n- ", firstRow, string.Format(legend, legendRight));
 
