@@ -46,13 +46,13 @@ namespace DevComponents.WPF.Controls
 		#region Dependency Properties
 
 		public static readonly DependencyProperty AverageRatingProperty = DependencyProperty.Register("AverageRating", typeof(double), typeof(RatingControl), new UIPropertyMetadata((double)0, (s, e) => ((RatingControl)s).HandleAverageRatingChanged((double)e.OldValue, (double)e.NewValue)));
-		public static readonly DependencyProperty MaxRatingProperty = DependencyProperty.Register("MaxRating", typeof(int), typeof(RatingControl), new UIPropertyMetadata((int)5));
+		public static readonly DependencyProperty MaxRatingProperty = DependencyProperty.Register("MaxRating", typeof(int), typeof(RatingControl), new UIPropertyMetadata(5));
 		public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(RatingControl), new UIPropertyMetadata(Orientation.Horizontal));
 		/// <summary>
 		/// The coercion callback clamps Rating to the range 0 to MaxRating. Changing MaxRating
 		/// later does not run it again.
 		/// </summary>
-		public static readonly DependencyProperty RatingProperty = DependencyProperty.Register("Rating", typeof(int), typeof(RatingControl), new UIPropertyMetadata((int)0, (s, e) => ((RatingControl)s).HandleRatingChanged((int)e.OldValue, (int)e.NewValue), (s, v) => ConformRating((int)v, (RatingControl)s)));
+		public static readonly DependencyProperty RatingProperty = DependencyProperty.Register("Rating", typeof(int), typeof(RatingControl), new UIPropertyMetadata(0, (s, e) => ((RatingControl)s).HandleRatingChanged((int)e.OldValue, (int)e.NewValue), (s, v) => ConformRating((int)v, (RatingControl)s)));
 		public static readonly DependencyProperty RatingItemDataProperty = DependencyProperty.Register("RatingItemData", typeof(RatingItemData), typeof(RatingControl), new UIPropertyMetadata(null, (s, e) => ((RatingControl)s).HandleRatingItemDataChanged((RatingItemData)e.OldValue, (RatingItemData)e.NewValue)));
 		public static readonly DependencyProperty StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(RatingControl), new UIPropertyMetadata(Stretch.Uniform));
 
