@@ -218,7 +218,7 @@ namespace ReportDesign.Views
 				// colourful palettes, the next index is the monochromatic header, and the
 				// monochromatic palettes follow it. ExecuteChangeColorStyle relies on this order
 				// to turn a gallery index into a colour style.
-				for (int i = 0; i < 4; i++)
+				for (int i = 0; i < PALETTE_COLORFULL_COUNT; i++)
 				{
 					int chartColor;
 					SchemeColor[] schemeColors = ColorHelper.GetQuickColors(i, out chartColor, 4, true);
@@ -278,8 +278,8 @@ namespace ReportDesign.Views
 				Content = content,
 				HorizontalAlignment = HorizontalAlignment.Left,
 				VerticalAlignment = VerticalAlignment.Center,
-				Height = 25,
-				Width = 185,
+				Height = PALETTE_ITEM_HEIGHT,
+				Width = PALETTE_ITEM_WIDTH,
 				FontSize = 12,
 				FontWeight = FontWeights.Bold
 			};
