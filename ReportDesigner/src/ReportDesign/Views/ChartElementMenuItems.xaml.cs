@@ -141,7 +141,7 @@ namespace ReportDesign.Views
             );
         }
 
-        private void ConditionalFormatMenuItems_Loaded(object sender, RoutedEventArgs e)
+        private void ChartElementMenuItems_Loaded(object sender, RoutedEventArgs e)
         {
             // Resources are initialised again on Loaded as well as in the constructor.
             InitResources();
