@@ -417,7 +417,7 @@ namespace Agilent.MassSpectrometry.MSDChem
                         else
                         {
                             // Any non-zero resolution value means wide peaks.
-                            stSIMTimeSegment.bWide = (((int)iTest == 0) == false);
+                            stSIMTimeSegment.bWide = ((iTest == 0) == false);
                         }
                     }
 

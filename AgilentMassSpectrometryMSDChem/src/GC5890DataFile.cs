@@ -419,7 +419,7 @@ namespace Agilent.MassSpectrometry.MSDChem
                      // The first signal encountered becomes the one followed for the rest of the
                      // file.
                      if (0 == pState.SigID)
-                         pState.SigID = (UInt16) pState.SigHdr_SigID;
+                         pState.SigID = pState.SigHdr_SigID;
 
 
                      if (pState.SigHdr_SigID == 0)

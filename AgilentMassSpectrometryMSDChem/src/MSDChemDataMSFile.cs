@@ -1875,7 +1875,7 @@ namespace Agilent.MassSpectrometry.MSDChem {
                 u16 = br.ReadUInt16();
                 m_NumberPeaks = ByteDanceUtils.Swab16(u16);
                 u16 = br.ReadUInt16();
-                m_BasePeak = (ushort) ByteDanceUtils.Swab16(u16);
+                m_BasePeak = ByteDanceUtils.Swab16(u16);
                 u16 = br.ReadUInt16();
                 m_BaseAbund = ByteDanceUtils.Swab16(u16);
             }

@@ -186,31 +186,31 @@ namespace Agilent.MassSpectrometry.MSDChem
             {
                 #region Read in Data file header
 
-                bytes = binaryReader.ReadBytes((int)DataFileHeader7890U.FILENUMBERLEN);
+                bytes = binaryReader.ReadBytes(DataFileHeader7890U.FILENUMBERLEN);
                 m_FH.FileNumStr = ByteDanceUtils.PascalToCString(bytes);
 
-                bytes = binaryReader.ReadBytes((int)DataFileHeader7890U.FILESTRINGLEN);
+                bytes = binaryReader.ReadBytes(DataFileHeader7890U.FILESTRINGLEN);
                 m_FH.FileStr = ByteDanceUtils.PascalToCString(bytes);
 
-                bytes = binaryReader.ReadBytes((int)DataFileHeader7890U.DATANAMELEN);
+                bytes = binaryReader.ReadBytes(DataFileHeader7890U.DATANAMELEN);
                 m_FH.SampleName = ByteDanceUtils.PascalToCString(bytes);
 
-                bytes = binaryReader.ReadBytes((int)DataFileHeader7890U.BARCODELEN);
+                bytes = binaryReader.ReadBytes(DataFileHeader7890U.BARCODELEN);
                 m_FH.Barcode = ByteDanceUtils.PascalToCString(bytes);
 
-                bytes = binaryReader.ReadBytes((int)DataFileHeader7890U.OPERATORLEN);
+                bytes = binaryReader.ReadBytes(DataFileHeader7890U.OPERATORLEN);
                 m_FH.Operator = ByteDanceUtils.PascalToCString(bytes);
 
-                bytes = binaryReader.ReadBytes((int)DataFileHeader7890U.DATETIMELEN);
+                bytes = binaryReader.ReadBytes(DataFileHeader7890U.DATETIMELEN);
                 m_FH.DateTime = ByteDanceUtils.PascalToCString(bytes);
 
-                bytes = binaryReader.ReadBytes((int)DataFileHeader7890U.INSTMODELLEN);
+                bytes = binaryReader.ReadBytes(DataFileHeader7890U.INSTMODELLEN);
                 m_FH.InstModel = ByteDanceUtils.PascalToCString(bytes);
 
-                bytes = binaryReader.ReadBytes((int)DataFileHeader7890U.INLETLEN);
+                bytes = binaryReader.ReadBytes(DataFileHeader7890U.INLETLEN);
                 m_FH.Inlet = ByteDanceUtils.PascalToCString(bytes);
 
-                bytes = binaryReader.ReadBytes((int)DataFileHeader7890U.METHODFILELEN);
+                bytes = binaryReader.ReadBytes(DataFileHeader7890U.METHODFILELEN);
                 m_FH.MethodFile = ByteDanceUtils.PascalToCString(bytes);
 
                 m_FH.FileType = ByteDanceUtils.Swab32(binaryReader.ReadUInt32());

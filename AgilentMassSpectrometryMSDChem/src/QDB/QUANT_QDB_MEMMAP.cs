@@ -115,7 +115,7 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
 
                 // A negative stored count skips the loop and leaves no entries; a count larger
                 // than the data ends in an end-of-stream exception.
-                iCount = (int)filterIn.ReadInt32();
+                iCount = filterIn.ReadInt32();
 
                 for (i = 0; i < iCount; i++)
                 {
