@@ -38,21 +38,21 @@ namespace AgilentMHData
             filter.Clear();
             if (mode == AgilentAcquisitionMode.Sim)
             {
-                filter.Kind = 7;
-                filter.Level = 1;
-                filter.ScanType = 2;
+                filter.Kind = ChromKind.Eic;
+                filter.Level = MsLevel.Ms;
+                filter.ScanType = ScanType.Sim;
             }
             else if (mode == AgilentAcquisitionMode.Scan)
             {
-                filter.Kind = 7;
-                filter.Level = 1;
-                filter.ScanType = 1;
+                filter.Kind = ChromKind.Eic;
+                filter.Level = MsLevel.Ms;
+                filter.ScanType = ScanType.Scan;
             }
             else
             {
-                filter.Kind = 10;
-                filter.Level = 2;
-                filter.ScanType = 256;
+                filter.Kind = ChromKind.Mrm;
+                filter.Level = MsLevel.MsMs;
+                filter.ScanType = ScanType.Mrm;
             }
 
             // Polarity 0 is the value ToPolarity returns for a wildcard polarity; callers
@@ -314,15 +314,15 @@ namespace AgilentMHData
         private static bool FileHasMode(string filePath, AgilentAcquisitionMode mode)
         {
             SampleIndex dataAccess = GetIndexedDataAccess(filePath);
-            // The numbers passed to Has are the same scan-type codes that RentChromFilter and
+            // The scan types passed to Has are the same that RentChromFilter and
             // ExtractTotalIon put into ScanType for each mode.
             return mode switch
             {
-                AgilentAcquisitionMode.Sim => dataAccess.Has(2),
-                AgilentAcquisitionMode.Mrm => dataAccess.Has(256),
+                AgilentAcquisitionMode.Sim => dataAccess.Has(ScanType.Sim),
+                AgilentAcquisitionMode.Mrm => dataAccess.Has(ScanType.Mrm),
                 // A file with neither SIM nor MRM series is still read as Scan.
-                AgilentAcquisitionMode.Scan => dataAccess.Has(1) || dataAccess.Has(4) || dataAccess.Has(8) ||
-                                              (!dataAccess.Has(2) && !dataAccess.Has(256)),
+                AgilentAcquisitionMode.Scan => dataAccess.Has(ScanType.Scan) || dataAccess.Has(ScanType.HighResolutionScan) || dataAccess.Has(ScanType.TotalIon) ||
+                                              (!dataAccess.Has(ScanType.Sim) && !dataAccess.Has(ScanType.Mrm)),
                 _ => true
             };
         }
@@ -335,18 +335,18 @@ namespace AgilentMHData
             // both mass windows wide.
             if (!useMrmWildcard || mode != AgilentAcquisitionMode.Mrm)
             {
-                // Kind 5 replaces the extraction kind set by RentChromFilter; level and scan type
+                // The TIC kind replaces the extraction kind set by RentChromFilter; level and scan type
                 // are set again to match the mode.
-                chromFilter.Kind = 5;
+                chromFilter.Kind = ChromKind.Tic;
                 if (mode == AgilentAcquisitionMode.Mrm)
                 {
-                    chromFilter.Level = 2;
-                    chromFilter.ScanType = 256;
+                    chromFilter.Level = MsLevel.MsMs;
+                    chromFilter.ScanType = ScanType.Mrm;
                 }
                 else
                 {
-                    chromFilter.Level = 1;
-                    chromFilter.ScanType = mode == AgilentAcquisitionMode.Sim ? 2 : 1;
+                    chromFilter.Level = MsLevel.Ms;
+                    chromFilter.ScanType = mode == AgilentAcquisitionMode.Sim ? ScanType.Sim : ScanType.Scan;
                 }
             }
             else
@@ -588,7 +588,7 @@ namespace AgilentMHData
         /// Returns the SCAN spectra of a data file. Empty arrays represent a spectrum with no peaks.
         /// </summary>
         public IReadOnlyList<CentroidSpectrum> GetScanSpectra(string dataFilePath, int maxDegreeOfParallelism = 0)
-            => GetSpectra(dataFilePath, scanType: 1, maxDegreeOfParallelism);
+            => GetSpectra(dataFilePath, scanType: ScanType.Scan, maxDegreeOfParallelism);
 
         /// <summary>
         /// Returns the spectra of the requested scan type. A SCAN request falls back to type 4;
@@ -604,10 +604,10 @@ namespace AgilentMHData
             if (TryPackSpectra(dataAccess, type, out CentroidSpectrum[] spectra))
                 return spectra;
 
-            if (type == 1 && TryPackSpectra(dataAccess, 4, out spectra))
+            if (type == ScanType.Scan && TryPackSpectra(dataAccess, ScanType.HighResolutionScan, out spectra))
                 return spectra;
 
-            if (TryPackSpectra(dataAccess, 7951, out spectra))
+            if (TryPackSpectra(dataAccess, ScanType.All, out spectra))
                 return spectra;
 
             return Array.Empty<CentroidSpectrum>();
