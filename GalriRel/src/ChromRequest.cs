@@ -21,9 +21,9 @@ namespace GalriRel
 
         public void Clear()
         {
-            Kind = 5;
-            Level = 0;
-            ScanType = 7951;
+            Kind = ChromKind.Tic;
+            Level = MsLevel.All;
+            ScanType = GalriRel.ScanType.All;
             Polarity = 3;
 
             Precursor = Window.Empty;
@@ -37,9 +37,9 @@ namespace GalriRel
         {
             // Presets set only the four scalar fields. Every range stays Window.Empty from Clear.
             var r = new ChromRequest();
-            r.Kind = 7;
-            r.Level = 1;
-            r.ScanType = 2;
+            r.Kind = ChromKind.Eic;
+            r.Level = MsLevel.Ms;
+            r.ScanType = GalriRel.ScanType.Sim;
             r.Polarity = 0;
             return r;
         }
@@ -47,9 +47,9 @@ namespace GalriRel
         public static ChromRequest Scan()
         {
             var r = new ChromRequest();
-            r.Kind = 7;
-            r.Level = 1;
-            r.ScanType = 1;
+            r.Kind = ChromKind.Eic;
+            r.Level = MsLevel.Ms;
+            r.ScanType = GalriRel.ScanType.Scan;
             r.Polarity = 0;
             return r;
         }
@@ -57,9 +57,9 @@ namespace GalriRel
         public static ChromRequest Mrm()
         {
             var r = new ChromRequest();
-            r.Kind = 10;
-            r.Level = 2;
-            r.ScanType = 256;
+            r.Kind = ChromKind.Mrm;
+            r.Level = MsLevel.MsMs;
+            r.ScanType = GalriRel.ScanType.Mrm;
             r.Polarity = 0;
             return r;
         }
@@ -67,10 +67,10 @@ namespace GalriRel
         public static ChromRequest Tic(int scanType)
         {
             var r = new ChromRequest();
-            r.Kind = 5;
+            r.Kind = ChromKind.Tic;
             // Scan type 256 gets MS level 2, the same pairing Mrm uses. Any other value, such as 1
             // or 2, gets level 1.
-            r.Level = scanType == 256 ? 2 : 1;
+            r.Level = scanType == GalriRel.ScanType.Mrm ? MsLevel.MsMs : MsLevel.Ms;
             r.ScanType = scanType;
             r.Polarity = 0;
             return r;
