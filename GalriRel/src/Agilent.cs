@@ -142,12 +142,12 @@ internal static class Io
     {
         // Anything not recognised, including "Positive", maps to 0.
         s = Trim(s);
-        if (s.SequenceEqual("Negative"u8)) return 1;
-        if (s.SequenceEqual("Unassigned"u8)) return 2;
-        if (s.SequenceEqual("Mixed"u8)) return 3;
-        return 0;
+        if (s.SequenceEqual("Negative"u8)) return Polarity.Negative;
+        if (s.SequenceEqual("Unassigned"u8)) return Polarity.Unassigned;
+        if (s.SequenceEqual("Mixed"u8)) return Polarity.Mixed;
+        return Polarity.Positive;
     }
-    public static readonly int[] PolarTry = [0, 1, 3];
+    public static readonly int[] PolarTry = [Polarity.Positive, Polarity.Negative, Polarity.Mixed];
     private static ReadOnlySpan<byte> Trim(ReadOnlySpan<byte> s)
     {
         while (s.Length > 0 && s[0] <= 32) s = s[1..];
@@ -156,18 +156,18 @@ internal static class Io
     }
     private static int OneScan(ReadOnlySpan<byte> p) => p.Length switch
     {
-        3 when p.SequenceEqual("All"u8) => 7951,
-        4 when p.SequenceEqual("Scan"u8) => 1,
-        5 when p.SequenceEqual("AllMS"u8) => 15,
-        6 when p.SequenceEqual("AllMSN"u8) => 7936,
-        8 when p.SequenceEqual("TotalIon"u8) => 8,
-        10 when p.SequenceEqual("ProductIon"u8) => 512,
-        11 when p.SequenceEqual("SelectedIon"u8) => 2,
-        11 when p.SequenceEqual("NeutralLoss"u8) => 2048,
-        11 when p.SequenceEqual("NeutralGain"u8) => 4096,
-        12 when p.SequenceEqual("PrecursorIon"u8) => 1024,
-        16 when p.SequenceEqual("MultipleReaction"u8) => 256,
-        18 when p.SequenceEqual("HighResolutionScan"u8) => 4,
+        3 when p.SequenceEqual("All"u8) => ScanType.All,
+        4 when p.SequenceEqual("Scan"u8) => ScanType.Scan,
+        5 when p.SequenceEqual("AllMS"u8) => ScanType.AllMs,
+        6 when p.SequenceEqual("AllMSN"u8) => ScanType.AllMsn,
+        8 when p.SequenceEqual("TotalIon"u8) => ScanType.TotalIon,
+        10 when p.SequenceEqual("ProductIon"u8) => ScanType.ProductIon,
+        11 when p.SequenceEqual("SelectedIon"u8) => ScanType.Sim,
+        11 when p.SequenceEqual("NeutralLoss"u8) => ScanType.NeutralLoss,
+        11 when p.SequenceEqual("NeutralGain"u8) => ScanType.NeutralGain,
+        12 when p.SequenceEqual("PrecursorIon"u8) => ScanType.PrecursorIon,
+        16 when p.SequenceEqual("MultipleReaction"u8) => ScanType.Mrm,
+        18 when p.SequenceEqual("HighResolutionScan"u8) => ScanType.HighResolutionScan,
         _ => 0,
     };
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
