@@ -657,8 +657,7 @@ namespace Agilent.MassSpectrometry.MSDChem
 
             // Shifting b1 left by 24 can set the sign bit. Example: 0x12345678 becomes 0x78563412,
             // and 0x000000FF becomes -16777216.
-            int result = (b1 << 24) | (b2 << 16) | (b3 << 8) | (b4);
-            return result;
+            return (b1 << 24) | (b2 << 16) | (b3 << 8) | (b4);
         }
 
         #region UINT32 swaps

@@ -516,9 +516,7 @@ namespace Agilent.MassSpectrometry.MSDChem
 
         public double[] GetYArray()
         {
-            double[] aY;
-            aY = listY.ToArray();
-            return aY;
+            return listY.ToArray();
         }
 
         /// <summary>

@@ -315,10 +315,7 @@ namespace Agilent.MassSpectrometry.MSDChem
         /// </summary>
         private double GetInitialPoint()
         {
-            float ftmp;
-
-            ftmp = m_SH.m_signal[0].Zero;
-            return ftmp;
+            return m_SH.m_signal[0].Zero;
         }
 
         int HIBYTE(ushort Temp)
@@ -431,8 +428,7 @@ namespace Agilent.MassSpectrometry.MSDChem
             byte bT = bA[0];
             bA[0] = bA[1];
             bA[1] = bT;
-            short s = BitConverter.ToInt16(bA, 0);
-            return s;
+            return BitConverter.ToInt16(bA, 0);
         }
 
         /// <summary>
@@ -575,8 +571,7 @@ namespace Agilent.MassSpectrometry.MSDChem
 
         public double[] GetYArray()
         {
-            double[] ret = listY.ToArray();
-            return ret;
+            return listY.ToArray();
         }
 
         public string SampleName

@@ -1162,8 +1162,7 @@ namespace Agilent.MassSpectrometry.MSDChem {
 
         public int SpectralRecordsOffset {
             get {
-                int iOffset = m_iDataOffsetInBytesZeroBased;
-                return iOffset;
+                return m_iDataOffsetInBytesZeroBased;
             }
         }
 

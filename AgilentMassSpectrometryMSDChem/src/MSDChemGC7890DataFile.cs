@@ -407,8 +407,7 @@ namespace Agilent.MassSpectrometry.MSDChem
             if (wLo != 0)
             {
                 ushort wRate = wLo;
-                UInt32 lDelta = (UInt32)((1000L * wHi) / wRate);
-                return lDelta;
+                return (UInt32)((1000L * wHi) / wRate);
             }
             else
             {
@@ -426,8 +425,7 @@ namespace Agilent.MassSpectrometry.MSDChem
 
         public double[] GetYArray()
         {
-            double[] ret = listY.ToArray();
-            return ret;
+            return listY.ToArray();
         }
 
         public double this[int iTimeOrAbundance, int jPointNumber]

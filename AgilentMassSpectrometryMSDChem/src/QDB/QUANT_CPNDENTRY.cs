@@ -1064,8 +1064,7 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
                 return String.Empty;
             }
 
-            String retVal = encoding.GetString(charBuffer, 0, strLen);
-            return retVal;
+            return encoding.GetString(charBuffer, 0, strLen);
         }
 
         /// <summary>
