@@ -24,9 +24,8 @@ namespace Slice
                 Assembly assembly = GetType().Assembly;
                 // Prefers the informational version, which may hold more than numbers, and falls
                 // back to the assembly's numeric version.
-                string? informationalVersion = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
+                return assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
                     ?? assembly.GetName().Version?.ToString();
-                return informationalVersion;
             }
         }
     }
