@@ -344,8 +344,7 @@ namespace Agilent.MassSpectrometry.MSDChem {
             // The offset is truncated to int, so record positions beyond 2 GB cannot be
             // represented.
             int iOffset = (int)fileOffsetOfSpectralRecord;
-            DirectoryRecord dr = new DirectoryRecord(iOffset, retentionTimeMinutes, dTotalIon);
-            m_Dir.Add(dr);
+            m_Dir.Add(new DirectoryRecord(iOffset, retentionTimeMinutes, dTotalIon));
         }
 
         /// <summary>

@@ -406,8 +406,7 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
 
         public Boolean LevelInfoExists(UInt16 usLevelNo0Based)
         {
-            bool b = null == calib_level_info[usLevelNo0Based];
-            if (b) return false;
+            if (null == calib_level_info[usLevelNo0Based]) return false;
             return usLevelNo0Based < QUANT_NUM_CALIB_LEVELS &&
                 !calib_level_info[usLevelNo0Based].HasNullResponse &&
                 !calib_level_info[usLevelNo0Based].HasNullConcentration;
@@ -1382,8 +1381,7 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
         public static void NewCompound(out QUANT_CPNDENTRY phCpnd, QUANT_ENVIRONMENT quantEnvironment)
         {
             phCpnd = new QUANT_CPNDENTRY();
-            QUANT_CPNDENTRY pCpnd = phCpnd;
-            pCpnd.MakeNullRecord(quantEnvironment);
+            phCpnd.MakeNullRecord(quantEnvironment);
         }
 
         /// <summary>
