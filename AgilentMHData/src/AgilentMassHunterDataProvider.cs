@@ -205,9 +205,9 @@ namespace AgilentMHData
             if (mode == AgilentAcquisitionMode.Mrm)
             {
                 if (!CollisionEnergySpec.IsWildcard(collisionEnergy))
-                    chromFilter.CollisionEnergy = Window.Around(collisionEnergy.GetValueOrDefault(), 0.5, 0.5);
+                    chromFilter.CollisionEnergy = Window.Around(collisionEnergy.GetValueOrDefault(), CollisionEnergySpec.Tolerance, CollisionEnergySpec.Tolerance);
                 if (!FragmentorVoltageSpec.IsWildcard(fragmentorVoltage))
-                    chromFilter.FragmentorVoltage = Window.Around(fragmentorVoltage.GetValueOrDefault(), 0.5, 0.5);
+                    chromFilter.FragmentorVoltage = Window.Around(fragmentorVoltage.GetValueOrDefault(), FragmentorVoltageSpec.Tolerance, FragmentorVoltageSpec.Tolerance);
             }
             chromFilter.Polarity = ToPolarity(ionPolarity);
             // Without this window the whole run is read for the given masses; GetSignalPoints uses

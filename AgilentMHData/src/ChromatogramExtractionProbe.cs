@@ -148,9 +148,9 @@ public static class ChromatogramExtractionProbe
         if (mode != AgilentAcquisitionMode.Sim)
         {
             if (!Valrebex.Shared.Core.Types.CollisionEnergySpec.IsWildcard(collisionEnergy))
-                request.CollisionEnergy = GalriRel.Window.Around(collisionEnergy.GetValueOrDefault(), 0.5, 0.5);
+                request.CollisionEnergy = GalriRel.Window.Around(collisionEnergy.GetValueOrDefault(), Valrebex.Shared.Core.Types.CollisionEnergySpec.Tolerance, Valrebex.Shared.Core.Types.CollisionEnergySpec.Tolerance);
             if (!Valrebex.Shared.Core.Types.FragmentorVoltageSpec.IsWildcard(fragmentorVoltage))
-                request.FragmentorVoltage = GalriRel.Window.Around(fragmentorVoltage.GetValueOrDefault(), 0.5, 0.5);
+                request.FragmentorVoltage = GalriRel.Window.Around(fragmentorVoltage.GetValueOrDefault(), Valrebex.Shared.Core.Types.FragmentorVoltageSpec.Tolerance, Valrebex.Shared.Core.Types.FragmentorVoltageSpec.Tolerance);
         }
 
         // Zero is sent as the polarity for the wildcard; otherwise the enum's integer value is
