@@ -126,10 +126,7 @@ namespace Spreado.Design
             // make ToFrozenDictionary throw.
             var dict = new Dictionary<(string Source, string Property), string>(PropertyKeyComparer.Instance);
 
-            // The key is kept in a variable only for this first entry; the rest use inline tuples.
-            // The effect is the same.
-            var k = ("Result", "IsIneligibleForSmpKeyAuto");
-            dict[k] = Doc(
+            dict[("Result", "IsIneligibleForSmpKeyAuto")] = Doc(
                 summary:
                     "True when this result cannot be chosen by <b>automatic</b> sample-key reporting, because a reject is in effect.",
                 remarks:
