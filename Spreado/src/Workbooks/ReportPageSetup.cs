@@ -39,7 +39,7 @@ namespace Spreado.Workbooks
             string colRange;
             // The name match ignores case here, while TryDetectCompoundsHeaderRow matches "Sample
             // Review" case-sensitively.
-            if (string.Equals(worksheet.Name, "Sample Review", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(worksheet.Name, ReportPageSetupNames.SampleReviewSheetName, StringComparison.OrdinalIgnoreCase))
             {
                 colRange = ComputeSampleReviewPrintColumns(worksheet);
             }
@@ -64,7 +64,7 @@ namespace Spreado.Workbooks
                 return "$C:$C";
             }
 
-            const int analyteCol = 2;
+            const int analyteCol = ReportPageSetupNames.CompoundsHeaderColumn;
             int firstCol = analyteCol;
             int lastCol = analyteCol;
 
@@ -159,7 +159,7 @@ namespace Spreado.Workbooks
         {
             // The row is stored as workbook text under this name and read back by
             // TryGetSampleReviewPrintTitleRow.
-            NamedRanges.SetWorkbookText(workbook, "Q.SampleReviewPrintTitleRow", headerRow);
+            NamedRanges.SetWorkbookText(workbook, ReportPageSetupNames.SampleReviewPrintTitleRow, headerRow);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Spreado.Workbooks
 
                 // A stored row applies only to the Sample Review sheet; other sheets, or any sheet
                 // without a stored row, are searched on their own and skipped if no header is found.
-                int? headerRow = storedRow != null && string.Equals(worksheet.Name, "Sample Review", StringComparison.OrdinalIgnoreCase)
+                int? headerRow = storedRow != null && string.Equals(worksheet.Name, ReportPageSetupNames.SampleReviewSheetName, StringComparison.OrdinalIgnoreCase)
                     ? storedRow
                     : TryDetectCompoundsHeaderRowOnSheet(worksheet);
                 if (headerRow != null)
@@ -196,14 +196,14 @@ namespace Spreado.Workbooks
 
         public static int? TryGetSampleReviewPrintTitleRow(IWorkbook workbook)
         {
-            return TryParseStoredRow(NamedRanges.GetWorkbookText(workbook, "Q.SampleReviewPrintTitleRow"));
+            return TryParseStoredRow(NamedRanges.GetWorkbookText(workbook, ReportPageSetupNames.SampleReviewPrintTitleRow));
         }
 
         internal static int? TryDetectCompoundsHeaderRow(IWorkbook workbook)
         {
             foreach (IWorksheet worksheet in workbook.Worksheets)
             {
-                if (!string.Equals(worksheet.Name, "Sample Review", StringComparison.Ordinal))
+                if (!string.Equals(worksheet.Name, ReportPageSetupNames.SampleReviewSheetName, StringComparison.Ordinal))
                 {
                     continue;
                 }
@@ -230,8 +230,8 @@ namespace Spreado.Workbooks
             // to three rows above it, which sets it apart from other "Analyte" labels.
             for (int row = used.Row; row <= used.Row2; row++)
             {
-                string analyteHeader = worksheet.Cells[row, 2].Text ?? "";
-                if (!string.Equals(analyteHeader, "Analyte", StringComparison.Ordinal))
+                string analyteHeader = worksheet.Cells[row, ReportPageSetupNames.CompoundsHeaderColumn].Text ?? "";
+                if (!string.Equals(analyteHeader, ReportPageSetupNames.CompoundColumnHeader, StringComparison.Ordinal))
                 {
                     continue;
                 }
@@ -256,8 +256,8 @@ namespace Spreado.Workbooks
                     break;
                 }
 
-                string label = worksheet.Cells[row, 2].Text ?? "";
-                if (string.Equals(label, "Analytes", StringComparison.Ordinal))
+                string label = worksheet.Cells[row, ReportPageSetupNames.CompoundsHeaderColumn].Text ?? "";
+                if (string.Equals(label, ReportPageSetupNames.CompoundsSectionTitle, StringComparison.Ordinal))
                 {
                     return true;
                 }
