@@ -30,7 +30,7 @@ namespace Spreado.Reporting.Execution
                 return false;
             }
 
-            return ReportConfiguration.ReportFlags().Any(flag => NamedRanges.GetConfiguredSheetNames(workbook, flag.Item1).Length > 0);
+            return ReportConfiguration.ReportFlags().Any(flag => NamedRanges.GetConfiguredSheetNames(workbook, flag.Flag).Length > 0);
         }
 
         public static bool AnyDefinedExport(IWorkbook workbook)
@@ -40,7 +40,7 @@ namespace Spreado.Reporting.Execution
                 return false;
             }
 
-            return ReportConfiguration.ExportFlags().Any(flag => NamedRanges.GetConfiguredSheetNames(workbook, flag.Item1).Length > 0);
+            return ReportConfiguration.ExportFlags().Any(flag => NamedRanges.GetConfiguredSheetNames(workbook, flag.Flag).Length > 0);
         }
 
         public static void DefinedImport(BelnoRex spread, string batchFilePath, Action afterImport = null)
@@ -98,15 +98,15 @@ namespace Spreado.Reporting.Execution
 
             foreach (var flag in ReportConfiguration.ReportFlags())
             {
-                var names = NamedRanges.GetConfiguredSheetNames(workbook, flag.Item1);
+                var names = NamedRanges.GetConfiguredSheetNames(workbook, flag.Flag);
                 if (names.Length == 0)
                 {
                     continue;
                 }
 
-                var source = flag.Item2;
-                var format = flag.Item3;
-                var print = flag.Item4;
+                var source = flag.Source;
+                var format = flag.Format;
+                var print = flag.Print;
                 RunExport(spread, templateName, outputRootFolder, source,
                     (duplicate, bakeSource, outputFolder) =>
                     {
@@ -131,14 +131,14 @@ namespace Spreado.Reporting.Execution
 
             foreach (var flag in ReportConfiguration.ExportFlags())
             {
-                var names = NamedRanges.GetConfiguredSheetNames(workbook, flag.Item1);
+                var names = NamedRanges.GetConfiguredSheetNames(workbook, flag.Flag);
                 if (names.Length == 0)
                 {
                     continue;
                 }
 
-                var source = flag.Item2;
-                var format = flag.Item3;
+                var source = flag.Source;
+                var format = flag.Format;
                 RunExport(spread, templateName, outputRootFolder, source,
                     (duplicate, bakeSource, outputFolder) =>
                     {
