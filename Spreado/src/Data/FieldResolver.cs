@@ -419,7 +419,7 @@ internal static class FieldResolver
         {
             "AutoIntegration" => peak.AutoIntegration,
             "ManualIntegration" => peak.ManualIntegration,
-            _ => (Integration?)null
+            _ => null
         };
 
         // An AutoInt or ManInt segment on a peak that has no such integration is still handled and
