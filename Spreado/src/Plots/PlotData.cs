@@ -546,7 +546,7 @@ internal static class PlotData
         CalBracket? bracket = quant.FindBracket(samplePath);
         // Only bracket points whose source file matches the sample path, ignoring case, are
         // considered. The first usable one is returned.
-        if (bracket?.BracketPoints is { Count: > 0 } points)
+        if (bracket?.BracketPoints is { Count: > 0 })
         {
             foreach (BracketPoint point in bracket.BracketPoints)
             {
