@@ -40,7 +40,7 @@ public sealed class SampleFunction : ValrebexFunctionBase
             valueTable.Objects[0, 0] = SelectionContext.CurrentSampleRelativePath ?? string.Empty;
         }
 
-        var smpKeyIsDynamicArray = arguments.Count > 1 && (arguments[1].ValueType == ValueType.Array || arguments[1].ValueType == ValueType.LinkedArray || arguments[1].ValueType == ValueType.DynamicArray || arguments[1].ValueType == ValueType.LinkedDynamicArray);
+        var sampleIsDynamicArray = arguments.Count > 1 && (arguments[1].ValueType == ValueType.Array || arguments[1].ValueType == ValueType.LinkedArray || arguments[1].ValueType == ValueType.DynamicArray || arguments[1].ValueType == ValueType.LinkedDynamicArray);
 
         var rowCount = fieldTable.RowCount * valueTable.RowCount;
         var colCount = fieldTable.ColCount * valueTable.ColCount;
@@ -60,7 +60,7 @@ public sealed class SampleFunction : ValrebexFunctionBase
                         var arrayCol = fieldCol * valueTable.ColCount + valueCol;
                         var fieldName = fieldTable.GetString(fieldRow, fieldCol);
                         var samplePathArg = valueTable.GetString(valueRow, valueCol);
-                        var samplePath = smpKeyIsDynamicArray
+                        var samplePath = sampleIsDynamicArray
                             ? SelectionContext.ResolveSamplePathFromArray(samplePathArg)
                             : SelectionContext.ResolveSamplePath(samplePathArg);
                         var sample = BatchAccess.FindSample(samplePath);
