@@ -30,36 +30,36 @@ public sealed class SampleFunction : ValrebexFunctionBase
             _ => ConvertScalarToTable(((IReadonlyPrimitiveValue)arguments[0]).GetText(evaluationContext, true).Trim()),
         };
 
-        var valueTable = arguments.Count > 1
+        var sampleTable = arguments.Count > 1
             ? arguments[1].ToObjectTable(evaluationContext) // サンプル表（引数省略なら規定値1×1）
             : CreateDefaultSampleTable();
         // An Empty sample argument is replaced with the current sample path, or an empty string
         // when none is set.
         if (arguments.Count > 1 && arguments[1].ValueType == ValueType.Empty)
         {
-            valueTable.Objects[0, 0] = SelectionContext.CurrentSampleRelativePath ?? string.Empty;
+            sampleTable.Objects[0, 0] = SelectionContext.CurrentSampleRelativePath ?? string.Empty;
         }
 
         var sampleIsDynamicArray = arguments.Count > 1 && (arguments[1].ValueType == ValueType.Array || arguments[1].ValueType == ValueType.LinkedArray || arguments[1].ValueType == ValueType.DynamicArray || arguments[1].ValueType == ValueType.LinkedDynamicArray);
 
-        var rowCount = fieldTable.RowCount * valueTable.RowCount;
-        var colCount = fieldTable.ColCount * valueTable.ColCount;
+        var rowCount = fieldTable.RowCount * sampleTable.RowCount;
+        var colCount = fieldTable.ColCount * sampleTable.ColCount;
         var spillArray = result.CreateValuesArray(rowCount, colCount);
 
         for (var fieldRow = 0; fieldRow < fieldTable.RowCount; fieldRow++)
         {
-            for (var valueRow = 0; valueRow < valueTable.RowCount; valueRow++)
+            for (var sampleRow = 0; sampleRow < sampleTable.RowCount; sampleRow++)
             {
-                // Rows group by field first. With 4 samples, fieldRow 1 and valueRow 2 give row 6.
-                var arrayRow = fieldRow * valueTable.RowCount + valueRow;
+                // Rows group by field first. With 4 samples, fieldRow 1 and sampleRow 2 give row 6.
+                var arrayRow = fieldRow * sampleTable.RowCount + sampleRow;
 
                 for (var fieldCol = 0; fieldCol < fieldTable.ColCount; fieldCol++)
                 {
-                    for (var valueCol = 0; valueCol < valueTable.ColCount; valueCol++)
+                    for (var sampleCol = 0; sampleCol < sampleTable.ColCount; sampleCol++)
                     {
-                        var arrayCol = fieldCol * valueTable.ColCount + valueCol;
+                        var arrayCol = fieldCol * sampleTable.ColCount + sampleCol;
                         var fieldName = fieldTable.GetString(fieldRow, fieldCol);
-                        var samplePathArg = valueTable.GetString(valueRow, valueCol);
+                        var samplePathArg = sampleTable.GetString(sampleRow, sampleCol);
                         var samplePath = sampleIsDynamicArray
                             ? SelectionContext.ResolveSamplePathFromArray(samplePathArg)
                             : SelectionContext.ResolveSamplePath(samplePathArg);
