@@ -220,10 +220,10 @@ abstract class ExporterBase
             return;
         }
 
-        var value2 = engine.Evaluate(formula, worksheet, new CellReference(cell.Row, cell.Column));
+        var formulaResult = engine.Evaluate(formula, worksheet, new CellReference(cell.Row, cell.Column));
         // At least 1x1, so a scalar result still fills its own cell.
-        int rowCount = Math.Max(1, value2.GetRowCount(context));
-        var columnCount = Math.Max(1, value2.GetColumnCount(context));
+        int rowCount = Math.Max(1, formulaResult.GetRowCount(context));
+        var columnCount = Math.Max(1, formulaResult.GetColumnCount(context));
         // The array formula covers exactly the evaluated size: a 3x2 result at B2 fills B2:C4.
         worksheet.Cells[
             cell.Row,
