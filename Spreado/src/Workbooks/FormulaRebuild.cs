@@ -263,8 +263,8 @@ public static class FormulaRebuild
         if (maxRow < 0 || maxColumn < 0) yield break;
         for (int row = 0; row <= maxRow; row++)
         for (int col = 0; col <= maxColumn; col++)
-            if (TryGetFormulaCandidateCell(worksheet, row, col, out FormulaCandidate candidate2))
-                yield return candidate2;
+            if (TryGetFormulaCandidateCell(worksheet, row, col, out FormulaCandidate candidate))
+                yield return candidate;
     }
 
     private static bool TryGetFormulaCandidateCell(IWorksheet worksheet, int row, int column, out FormulaCandidate candidate)
