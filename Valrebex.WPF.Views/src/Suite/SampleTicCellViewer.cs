@@ -51,18 +51,18 @@ namespace Valrebex.WPF.Views.Suite
 
             double bwDip = 2.0;
             // Offsetting by the 2-dip border then rounding keeps the image edge on a device pixel
-            // boundary; e.g. left 10.3 at ratio 1.5 gives round(17.45) = 17, so bx is about 11.33.
-            double bxDevSnap = Math.Round(bounds.Left * pixelsPerDip + bwDip);
-            double xDevSnap = Math.Round(bounds.Top * pixelsPerDip + bwDip);
-            double bx = bxDevSnap / pixelsPerDip;
-            double x = xDevSnap / pixelsPerDip;
+            // boundary; e.g. left 10.3 at ratio 1.5 gives round(17.45) = 17, so left is about 11.33.
+            double leftDevSnap = Math.Round(bounds.Left * pixelsPerDip + bwDip);
+            double topDevSnap = Math.Round(bounds.Top * pixelsPerDip + bwDip);
+            double left = leftDevSnap / pixelsPerDip;
+            double top = topDevSnap / pixelsPerDip;
             double bw = bwDip / pixelsPerDip;
             // The border is taken off both sides; a cell too small for it yields nothing.
             double innerW = Math.Max(0, bounds.Width - 2.0 * bw);
             double innerH = Math.Max(0, bounds.Height - 2.0 * bw);
             if (innerW < 1 || innerH < 1) return;
 
-            var imgRect = new Rect(bx, x, innerW, innerH);
+            var imgRect = new Rect(left, top, innerW, innerH);
 
             // Padding is reduced by the border so content is not inset twice.
             double padX = Math.Max(0, ctx.PaddingX - bw);
