@@ -36,7 +36,7 @@ public partial class DoseGridView : BaseView
             "DoseGridView",
             FastDoseCatalog.Create(
                 owner: () => Window.GetWindow(this),
-                onNameEditRejected: () => Dispatcher.BeginInvoke((System.Action)ReloadRecords)),
+                onNameEditRejected: () => Dispatcher.BeginInvoke(ReloadRecords)),
             () => Window.GetWindow(this),
             title);
         FastAppServices.Attach(ToolBarHost.Strip);

@@ -27,7 +27,7 @@ public partial class AcqKeyGridView : BaseView
         InitializeComponent();
         _host = new FastGridHost(
             GridControl, "AcqKeyGridView",
-            FastAcqKeyCatalog.Create(() => Window.GetWindow(this), () => Dispatcher.BeginInvoke((System.Action)ReloadRecords)),
+            FastAcqKeyCatalog.Create(() => Window.GetWindow(this), () => Dispatcher.BeginInvoke(ReloadRecords)),
             () => Window.GetWindow(this), title);
         FastAppServices.Attach(ToolBarHost.Strip);
         ToolBarHost.Strip.HeaderKey = "ToolBar.AcqKeyNames";

@@ -113,7 +113,7 @@ public static class ReportLayoutPersistence
 
         // ApplicationIdle runs the reload after pending input and layout work, so a burst of
         // triggers does not reload mid-interaction.
-        dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, (System.Action)ReloadAllOpenReports);
+        dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, ReloadAllOpenReports);
     }
 
     /// <summary>
@@ -168,8 +168,8 @@ public static class ReportLayoutPersistence
         // Queued twice on purpose: once at Loaded priority for views already present, and again at
         // idle for views that finish loading later. CreateExampleWorkbookIfEmpty only acts on
         // empty views, so the second pass is harmless.
-        dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, (System.Action)EnsureDefaultTemplatesForOpenReports);
-        dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, (System.Action)EnsureDefaultTemplatesForOpenReports);
+        dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, EnsureDefaultTemplatesForOpenReports);
+        dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, EnsureDefaultTemplatesForOpenReports);
     }
 
     /// <summary>
@@ -186,7 +186,7 @@ public static class ReportLayoutPersistence
             return;
         }
 
-        dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, (System.Action)CompleteBatchLoadRefresh);
+        dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, CompleteBatchLoadRefresh);
     }
 
     /// <summary>
