@@ -14,7 +14,7 @@ public static class WpfMessageBox
 		MessageBoxButton buttons = MessageBoxButton.OK,
 		MessageBoxImage image = MessageBoxImage.None,
 		MessageBoxResult defaultResult = MessageBoxResult.None)
-		=> Show((Window?)null, text, caption, buttons, image, defaultResult);
+		=> Show(null, text, caption, buttons, image, defaultResult);
 
 	/// <summary>
 	/// Implements Show.

@@ -95,7 +95,7 @@ internal static class FastChromChartBinding
 			Integration ii = peak.CurrentIntegration!;
 			var (fill, color) = fillFor is not null
 				? fillFor(peak)
-				: (FastChromPeakFill.ApplyOptions(FastChromPeakFill.Resolve(peak, compound!, result), opts), (SKColor?)null);
+				: (FastChromPeakFill.ApplyOptions(FastChromPeakFill.Resolve(peak, compound!, result), opts), null);
 			if (fill == PeakFillKind.Alternate && !opts.ShowAlternatePeakFills)
 				fill = PeakFillKind.None;
 

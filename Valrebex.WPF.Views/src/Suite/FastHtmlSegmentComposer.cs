@@ -35,7 +35,7 @@ internal static class FastHtmlSegmentComposer
 		// No segments gives empty HTML and a null clipboard text.
 		if (segments == null || segments.Count == 0)
 		{
-			return new Fast.Model.HtmlContent("", (string?)null);
+			return new Fast.Model.HtmlContent("", null);
 		}
 		StringBuilder html = new StringBuilder();
 		List<string> clipboardParts = new List<string>();

@@ -36,7 +36,7 @@ namespace Valrebex.WPF.Views.Suite.Catalogs
         static ResponseView View(object row)
         {
             ResponseView view = new();
-            view.SetItem((Valrebex.Core.Models.Method.Response)row, (Valrebex.Core.DataTypes.CalBracket?)null);
+            view.SetItem((Valrebex.Core.Models.Method.Response)row, null);
             return view;
         }
 
