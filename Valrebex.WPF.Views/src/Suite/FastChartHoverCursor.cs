@@ -63,7 +63,7 @@ namespace Valrebex.WPF.Views.Suite
             // Identity key of the cell value; a different cell value rebinds the probe.
             var key = value switch
             {
-                AnalyteChromCell ac => (object)ac.Result,
+                AnalyteChromCell ac => ac.Result,
                 IstdChromCell ic => (ic.Result, "I"),
                 QualifierChromCell qc => (qc.Result, qc.QualifierSlot),
                 CalibrationCurveCell cc => cc.Result,

@@ -349,7 +349,7 @@ namespace Valrebex.WPF.Views.Suite
                 "Name" when source.Contains("Analyte", StringComparison.OrdinalIgnoreCase) =>
                     result.Compound?.Analyte?.Name ?? result.Quant?.Analyte?.Name,
                 "Response" when source == nameof(Result)
-                    => (object)result.Response,
+                    => result.Response,
                 "Concentration" when source == nameof(Result)
                     => result.Concentration,
                 "FinalConcentration" when source == nameof(Result)
@@ -556,8 +556,8 @@ namespace Valrebex.WPF.Views.Suite
             {
                 object quantValue = property switch
                 {
-                    nameof(Quant.CurveFit) => quant == null ? null : (CurveFit?)quant.CurveFit,
-                    nameof(Quant.CurveWeight) => quant == null ? null : (CurveWeight?)quant.CurveWeight,
+                    nameof(Quant.CurveFit) => quant == null ? null : quant.CurveFit,
+                    nameof(Quant.CurveWeight) => quant == null ? null : quant.CurveWeight,
                     _ => null
                 };
                 return FormatValue(quantValue, seg.FormatString);
@@ -573,9 +573,9 @@ namespace Valrebex.WPF.Views.Suite
                 "Formula" =>
                     Valrebex.GridViewModels.CurveFormulaFormatting.FormatForDisplay(bracket.CurveFormula),
                 "R2" =>
-                    (object)FiniteOrNull(bracket.CurveR2),
+                    FiniteOrNull(bracket.CurveR2),
                 "R" =>
-                    (object)FiniteOrNull(bracket.CurveR),
+                    FiniteOrNull(bracket.CurveR),
                 nameof(CalBracket.Coeff0) => FiniteOrNull(bracket.Coeff0),
                 nameof(CalBracket.Coeff1) => FiniteOrNull(bracket.Coeff1),
                 nameof(CalBracket.Coeff2) => FiniteOrNull(bracket.Coeff2),
@@ -609,7 +609,7 @@ namespace Valrebex.WPF.Views.Suite
 
         private static double? FiniteOrNull(double value)
         {
-            return double.IsNaN(value) || double.IsInfinity(value) ? null : (double?)value;
+            return double.IsNaN(value) || double.IsInfinity(value) ? null : value;
         }
 
         private static object FiniteOrInf(double value)
