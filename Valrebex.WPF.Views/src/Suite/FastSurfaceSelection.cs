@@ -45,11 +45,11 @@ public static class FastSurfaceSelection {
 	/// </summary>
 	public static void PublishGrid(Window window, GridControl grid, string viewClassName, string viewUserName, IReadOnlyList<FastColumnDefinition> catalog, FastFieldKey? field = null, bool activate = true) {
 		// Hover-only publish must not override an existing active surface (nested popups can steal focus).
-		if (!activate && ActiveSurface is not null && ActiveSurface != (FrameworkElement)grid) return;
+		if (!activate && ActiveSurface is not null && ActiveSurface != grid) return;
 		// Computed before the assignments below because it compares against the previous state.
 		// After them it would always be true. Catalog matches by reference only, so an equal but
 		// new list still raises Changed. The user name ignores case but the class name does not.
-		bool onlyField = ActiveSurface == (FrameworkElement)grid && Kind == FastSurfaceKind.Grid && ViewClassName == viewClassName && string.Equals(ViewUserName, viewUserName, StringComparison.OrdinalIgnoreCase) && Equals(ActiveField, field) && ReferenceEquals(Catalog, catalog);
+		bool onlyField = ActiveSurface == grid && Kind == FastSurfaceKind.Grid && ViewClassName == viewClassName && string.Equals(ViewUserName, viewUserName, StringComparison.OrdinalIgnoreCase) && Equals(ActiveField, field) && ReferenceEquals(Catalog, catalog);
 		// State is written even when the event is suppressed, so a change of window alone updates
 		// ActiveWindow without notifying.
 		ActiveWindow = window;
