@@ -330,7 +330,7 @@ internal static partial class QualifierChromChartHost
          // A result-level quant chromatogram needs at least two points to be used. Otherwise the
          // lookup falls back to the compound's primary quant channel, then to any equivalent live
          // channel.
-         var fromResult = ResultGridRecordCompounds.TryGetQuantChromatogramSignal(targetResult) as Signal;
+         var fromResult = ResultGridRecordCompounds.TryGetQuantChromatogramSignal(targetResult);
          if (fromResult?.SignalPoints is { PointCount: > 1 })
             return fromResult;
       }
@@ -563,7 +563,7 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
    {
       var c = _cell;
       if (c is null) return;
-      var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot) as Signal;
+      var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot);
       // The chart is rebound only when the commit reports a change, so a rejected edit keeps the
       // current view.
       if (FastChromIntegrationCommit.CommitManual(c.Result, signal, region))
@@ -574,7 +574,7 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
    {
       var c = _cell;
       if (c is null) return;
-      var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot) as Signal;
+      var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot);
       if (FastChromIntegrationCommit.CommitSplit(c.Result, signal, splitX))
          RebindEditorChart();
    }
@@ -583,7 +583,7 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
    {
       var c = _cell;
       if (c is null) return;
-      var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot) as Signal;
+      var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot);
       if (FastChromIntegrationCommit.CommitReset(c.Result, signal))
          RebindEditorChart();
    }
@@ -592,7 +592,7 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
    {
       var c = _cell;
       if (c is null) return;
-      var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot) as Signal;
+      var signal = ResultGridRecordCompounds.TryGetQualifierChromatogramSignal(c.Result, c.QualifierSlot);
       if (FastChromIntegrationCommit.CommitSelectPeak(c.Result, signal, x))
          RebindEditorChart();
    }
