@@ -140,8 +140,7 @@ namespace Valrebex.WPF.Views.Report.Designer {
             var rowSelection = context.ActiveSheet?.Selection;
             if (rowSelection != null &&
                 TryGetContiguousSelectedRows(rowSelection, clickedRow, out int firstRow, out int rowCount)) {
-                var span = new RowSpan(firstRow, rowCount);
-                return span;
+                return new RowSpan(firstRow, rowCount);
             }
 
             var newSpan = new RowSpan(clickedRow, 1);
@@ -211,8 +210,7 @@ namespace Valrebex.WPF.Views.Report.Designer {
             var colSel = context.ActiveSheet?.Selection;
             if (colSel != null &&
                 TryGetContiguousSelectedColumns(colSel, clickedColumn, out int firstCol, out int colCount)) {
-                var span = new ColSpan(firstCol, colCount);
-                return span;
+                return new ColSpan(firstCol, colCount);
             }
 
             var newSpan = new ColSpan(clickedColumn, 1);
@@ -277,8 +275,7 @@ namespace Valrebex.WPF.Views.Report.Designer {
         }
 
         internal static string? ResolveSheetName(SpreadDesignerContext context, SpreadHitInfo hit) {
-            var sheet = ResolveSheet(context, hit);
-            return sheet?.Name;
+            return ResolveSheet(context, hit)?.Name;
         }
 
         /// <summary>

@@ -58,8 +58,7 @@ internal static class SpreadDesignerContextMenus
         }
 
         // An area the hit test cannot place keeps the built-in menu.
-        SpreadDesignerContext context = _context;
-        ContextMenu? menu = SpreadDesignerHitTest.TryGet(e, _spread) is { } hit ? CreateMenu(context, hit) : null;
+        ContextMenu? menu = SpreadDesignerHitTest.TryGet(e, _spread) is { } hit ? CreateMenu(_context, hit) : null;
         if (menu != null)
         {
             e.ContextMenu = menu;

@@ -115,8 +115,7 @@ namespace Valrebex.WPF.Views.Report.Designer
                 }
 
                 var property = type.GetProperty(name, _anyMembers);
-                var propertyCommand = property?.GetValue(obj: null) as ICommand;
-                return propertyCommand;
+                return property?.GetValue(obj: null) as ICommand;
             }
             catch
             {
