@@ -614,9 +614,7 @@ internal static class FastChromIntegrationCommit
 
     private static bool CalibrationPointCoordinatesMatch(double concentration, double responseValue, double x, double y)
     {
-        var expectedConcentration = concentration;
-        var expectedResponse = responseValue;
-        return Close(expectedConcentration, x) && Close(expectedResponse, y);
+        return Close(concentration, x) && Close(responseValue, y);
 
         static bool Close(double a, double b) =>
             Math.Abs(a - b) <= 1e-9 + 1e-6 * Math.Max(Math.Abs(a), Math.Abs(b));

@@ -498,8 +498,7 @@ internal static partial class RepeatingFieldExpansion
 
     private static string CanonicalPropertyRankKey(FastFieldKey key)
     {
-        var canonical = ToCanonical(key);
-        return canonical.PropertyName;
+        return ToCanonical(key).PropertyName;
     }
 
     private static string InstanceRankKey(FastFieldKey key)

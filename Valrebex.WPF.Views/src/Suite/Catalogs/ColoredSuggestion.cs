@@ -49,8 +49,7 @@ namespace Valrebex.WPF.Views.Suite.Catalogs
         {
             if (Enum.TryParse(name, true, out Core.Enums.SampleType sampleType))
             {
-                string c = SampleTypeColors.DefaultFor(sampleType);
-                return FromDisplayColor(c);
+                return FromDisplayColor(SampleTypeColors.DefaultFor(sampleType));
             }
 
             return FromDisplayColor("PaleGreen");
