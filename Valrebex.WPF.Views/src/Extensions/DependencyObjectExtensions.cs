@@ -312,8 +312,8 @@ namespace Valrebex.WPF.Views.Extensions
         {
             // If no BaseView ancestor exists the view name part is empty and only the text plus a
             // trailing space is logged.
-            DependencyObject xi = depObj.GetParentOfType<BaseView>();
-            string description = text + " " + xi?.GetName();
+            DependencyObject view = depObj.GetParentOfType<BaseView>();
+            string description = text + " " + view?.GetName();
             Logging.Info(description);
         }
     }
