@@ -39,7 +39,7 @@ namespace Valrebex.WPF.Views.Suite
             double userZoom = ctx.Zoom > 0 ? ctx.Zoom : 1.0;
             // The 2-pixel border is in device terms, so its logical width shrinks as grid zoom
             // grows; e.g. zoom 2 gives 1.
-            double bwDip = 2.0 / userZoom;
+            double bwDip = SampleTicChartHost.EditorCellInset / userZoom;
             double layoutHeightPx = ctx.CellLogicalHeight - 2.0 * bwDip;
             // When the border would leave under 10 units, the full cell size is used.
             if (layoutHeightPx < 10) layoutHeightPx = ctx.CellLogicalHeight;

@@ -49,7 +49,7 @@ namespace Valrebex.WPF.Views.Suite
             // pixels.
             double pixelsPerDip = devScale / deviceScale;
 
-            double bwDip = 2.0;
+            double bwDip = SampleTicChartHost.EditorCellInset;
             // Offsetting by the 2-dip border then rounding keeps the image edge on a device pixel
             // boundary; e.g. left 10.3 at ratio 1.5 gives round(17.45) = 17, so left is about 11.33.
             double leftDevSnap = Math.Round(bounds.Left * pixelsPerDip + bwDip);
