@@ -34,7 +34,7 @@ public sealed class FastGridAppearance
     public bool AllowColumnDragReorder { get; set; }
     public bool IsReadOnly { get; set; }
     public string RepeatingColumnGroupMode { get; set; } = "BySource";
-    public int MaxRepeatingColumns { get; set; } = 1000;
+    public int MaxRepeatingColumns { get; set; } = RepeatingFieldExpansion.DefaultMaxRepeatingColumns;
 
     public FastGridAppearance Clone()
     {
@@ -95,7 +95,7 @@ public sealed class FastGridAppearance
             AllowColumnDragReorder = config.AllowColumnDragReorder,
             IsReadOnly = config.IsReadOnly,
             RepeatingColumnGroupMode = "BySource",
-            MaxRepeatingColumns = 1000
+            MaxRepeatingColumns = RepeatingFieldExpansion.DefaultMaxRepeatingColumns
         };
 
         return appearance;

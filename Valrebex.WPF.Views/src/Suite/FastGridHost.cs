@@ -364,7 +364,7 @@ public sealed class FastGridHost
                 doc.Appearance.MaxRepeatingColumns);
         }
 
-        return 1000;
+        return RepeatingFieldExpansion.DefaultMaxRepeatingColumns;
     }
 
     private void TryApplyLayoutReload(string viewUserName, string viewClassName)
