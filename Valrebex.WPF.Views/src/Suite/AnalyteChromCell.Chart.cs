@@ -157,7 +157,7 @@ public sealed class AnalyteChromCellEditor : ICellEditor, IFastChartCellEditor
         // A zero or negative zoom is treated as 1 so the border maths never divides by zero.
         var zoom          = ctx.Zoom > 0 ? ctx.Zoom : 1.0;
         // Keeps the 2-pixel border constant on screen; at zoom 2 it costs 1 logical unit per side.
-        var borderLogical = 2.0 / zoom;
+        var borderLogical = FastCompactChartSupport.EditorCellInset / zoom;
         var paddedHeight  = ctx.CellLogicalHeight - (2 * borderLogical);
         // If removing the border leaves under 10 units, the unpadded size is used instead so the
         // chart never collapses.

@@ -37,7 +37,7 @@ namespace Valrebex.WPF.Views.Suite
             double zoom              = ctx.Zoom > 0 ? ctx.Zoom : 1d;
             // Two device pixels expressed in logical units. At zoom 2 the border is 1 logical
             // unit, and a 40-unit cell leaves a 38-unit host.
-            double borderLogical     = 2d / zoom; // 1 full border in logical units
+            double borderLogical     = FastCompactChartSupport.EditorCellInset / zoom; // 1 full border in logical units
             double layoutHostHeight  = ctx.CellLogicalHeight - 2d * borderLogical;
             // If subtracting the borders would leave under 10 units, the full cell height is used
             // instead of a sliver.

@@ -157,7 +157,7 @@ public sealed class IstdChromCellEditor : ICellEditor, IFastChartCellEditor
 		// A zero or negative zoom falls back to 1 so the inset division stays finite.
 		double zoom = ctx.Zoom > 0 ? ctx.Zoom : 1.0;
 		// A 2-pixel on-screen inset in logical units, e.g. zoom 2 gives 1 per side.
-		double inset = 2 / zoom;
+		double inset = FastCompactChartSupport.EditorCellInset / zoom;
 		double logicalH = ctx.CellLogicalHeight - 2 * inset;
 		// Cells under 10 units after the inset keep their full size rather than shrinking further.
 		if (logicalH < 10)

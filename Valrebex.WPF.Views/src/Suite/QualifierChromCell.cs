@@ -432,7 +432,7 @@ public sealed class QualifierChromCellEditor : ICellEditor, IFastChartCellEditor
       // A zoom of zero or less is treated as 1, which keeps the border finite. The 2-pixel border
       // is converted to logical units.
       var zoom = ctx.Zoom > 0 ? ctx.Zoom : 1.0;
-      var border = 2.0 / zoom;
+      var border = FastCompactChartSupport.EditorCellInset / zoom;
       var innerH = ctx.CellLogicalHeight - 2 * border;
       // When the border would leave less than 10 units, the full cell size is used instead of a
       // negative or tiny inner area.
