@@ -76,8 +76,8 @@ internal static partial class RepeatingFieldExpansion
     public static int ResolveDisplayQualifierSlotCount(FastLayoutDocument? layout = null, IBatch? batch = null)
     {
         var maxRepeating = NormalizeMaxRepeatingColumns(layout?.Appearance?.MaxRepeatingColumns);
-        var method = ResolveQualifierSlotCount(batch, maxRepeating);
-        return CapQualifierSlots(method, layout, maxRepeating);
+        var methodSlots = ResolveQualifierSlotCount(batch, maxRepeating);
+        return CapQualifierSlots(methodSlots, layout, maxRepeating);
     }
 
     public static int CapQualifierSlots(int slots, FastLayoutDocument? layout, int maxRepeating)
