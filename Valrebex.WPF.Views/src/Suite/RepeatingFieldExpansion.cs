@@ -93,7 +93,7 @@ internal static partial class RepeatingFieldExpansion
     {
         // With no layout columns the default is 2 qualifiers.
         if (layout?.Columns is null)
-            return 2;
+            return FastFieldChartOptions.DefaultMaxQualifiers;
 
         foreach (var column in layout.Columns)
         {
@@ -105,7 +105,7 @@ internal static partial class RepeatingFieldExpansion
             return FastFieldChartOptions.NormalizeMaxQualifiers(column.Chart.MaxQualifiers);
         }
 
-        return 2;
+        return FastFieldChartOptions.DefaultMaxQualifiers;
     }
 
     public static int NormalizeMaxRepeatingColumns(int? value)
