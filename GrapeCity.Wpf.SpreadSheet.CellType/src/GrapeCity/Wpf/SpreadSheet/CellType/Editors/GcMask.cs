@@ -802,7 +802,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             GcMask ctrl = obj as GcMask;
             if (ctrl != null) 
             {
-                ctrl.m_czc();
+                ctrl.OnSpinButtonVisibilityChanged();
             }
         }
 
@@ -1025,7 +1025,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
                 if (this.Text != base.Editor.Text)
                 {
-                    this.m_hfe(base.Editor.Text);
+                    this.SetTextFromEditor(base.Editor.Text);
                 }
             }
         }
@@ -1148,11 +1148,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public bool IsLoading { get; set; }
         public bool p_gsc { get; set; }
         protected virtual void OnTextChanged(global::System.Windows.Controls.TextChangedEventArgs e) { }
-        public void m_czc() { }
+        public void OnSpinButtonVisibilityChanged() { }
         public void OnTextPropertyChanged(global::System.Windows.DependencyPropertyChangedEventArgs arg0) { }
         internal virtual void InitializeEditor() { }
-        public void m_hfe(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IText text) { }
-        public void m_hfe(string text) { }
+        public void SetTextFromEditor(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IText text) { }
+        public void SetTextFromEditor(string text) { }
     }
     
 }
