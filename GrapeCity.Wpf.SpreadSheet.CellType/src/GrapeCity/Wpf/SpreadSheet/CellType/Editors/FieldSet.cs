@@ -185,7 +185,7 @@ public abstract class FieldSet : DependencyObject
 
     internal virtual void AttachToRenderScope()
     {
-        if (IsAttachedToFieldsEditorControl && HasFields && _fieldsEditorControl.p_gav is FieldsInputContainer fieldsInputContainer)
+        if (IsAttachedToFieldsEditorControl && HasFields && _fieldsEditorControl.InputContainerElement is FieldsInputContainer fieldsInputContainer)
         {
             // Replays the whole list as one Add from index 0 so the display builds every field.
             fieldsInputContainer.OnFieldsCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, FieldsInternal, 0));
@@ -194,7 +194,7 @@ public abstract class FieldSet : DependencyObject
 
     internal virtual void DetachFromRenderScope()
     {
-        if (IsAttachedToFieldsEditorControl && HasFields && _fieldsEditorControl.p_gav is FieldsInputContainer fieldsInputContainer)
+        if (IsAttachedToFieldsEditorControl && HasFields && _fieldsEditorControl.InputContainerElement is FieldsInputContainer fieldsInputContainer)
         {
             // Reset tells the display to drop every field it holds.
             fieldsInputContainer.OnFieldsCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));

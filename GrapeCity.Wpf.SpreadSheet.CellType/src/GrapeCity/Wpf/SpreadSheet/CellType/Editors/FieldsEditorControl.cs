@@ -202,7 +202,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		/// </summary>
 		internal override void AttachFields() {
 			base.AttachFields();
-			if (InnerEditor.HasFields && p_gav != null) {
+			if (InnerEditor.HasFields && InputContainerElement != null) {
 				foreach (Field field in InnerEditor.Fields) {
 					// Only fields that have no editor yet are bound to it, so attaching twice does
 					// not bind a field twice.
@@ -218,7 +218,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 				// notification for the whole collection, starting at index 0.
 				Field[] itms = new Field[InnerEditor.Fields.Count];
 				InnerEditor.Fields.CopyTo(itms, 0);
-				(p_gav as FieldsInputContainer).OnFieldsCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, itms, 0));
+				(InputContainerElement as FieldsInputContainer).OnFieldsCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, itms, 0));
 				InnerEditor.UpdateSelectionVisual();
 				// The text and selection copy is posted at Background priority, so it runs after
 				// the current layout and input work. It reads Editor when it runs, not when it is
@@ -232,8 +232,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 						}));
 				}
 			}
-			if (p_gav != null) {
-				FieldsInputContainer container = p_gav as FieldsInputContainer;
+			if (InputContainerElement != null) {
+				FieldsInputContainer container = InputContainerElement as FieldsInputContainer;
 				if (container != null)
 					container.AttachWatermarkHolder();
 			}
@@ -245,7 +245,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		/// </summary>
 		internal override void DetachFields() {
 			base.DetachFields();
-			if (InnerEditor.HasFields && p_gav != null) {
+			if (InnerEditor.HasFields && InputContainerElement != null) {
 				foreach (Field field in InnerEditor.Fields) {
 					if (field is IListDropDown) {
 						(field as IListDropDown).DetachDropDown();
@@ -253,11 +253,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 				}
 				Field[] itms = new Field[InnerEditor.Fields.Count];
 				InnerEditor.Fields.CopyTo(itms, 0);
-				(p_gav as FieldsInputContainer).OnFieldsCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, itms, 0));
+				(InputContainerElement as FieldsInputContainer).OnFieldsCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, itms, 0));
 			}
 
-			if (p_gav != null) {
-				FieldsInputContainer container = p_gav as FieldsInputContainer;
+			if (InputContainerElement != null) {
+				FieldsInputContainer container = InputContainerElement as FieldsInputContainer;
 				if (container != null)
 					container.DetachWatermarkHolder();
 			}
@@ -654,7 +654,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 			FieldsPresenter field = this.ContentHost as FieldsPresenter;
 			if (field != null) {
 				if (field.Content == null) {
-					field.Content = p_gav;
+					field.Content = InputContainerElement;
 					return true;
 				} else {
 					this.m_gak();
@@ -763,7 +763,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		}
 
 		public object ContentVisual { get; set; }
-		public global::System.Windows.UIElement p_gav { get; set; }
+		public global::System.Windows.UIElement InputContainerElement { get; set; }
 		public object RenderScope { get; set; }
 		internal virtual bool HasPendingChanges { get; set; }
 		public bool TryGetStoredValue(global::System.Windows.DependencyProperty watermarkNullProperty, out object watermarkNull) { watermarkNull = default!; return default!; }
