@@ -684,7 +684,7 @@ internal abstract class CalendarHostBase:IDisposable,GrapeCity.Windows.Text.ISna
 	public int p_zg { get; set; }
 	public static int _wz { get; set; }
 	public static int _xa { get; set; }
-	public void m_za(int increment, bool up) { }
+	public void ApplySpin(int increment, bool up) { }
 	public global::INumericRange p_xk { get; set; }
 	public void m_xg(int arg0) { }
 }

@@ -60,7 +60,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 // value instead of writing to the holder, which stops the change feeding back on
                 // itself.
                 if (Segment.Text != value)
-                    m_gbh(value);
+                    SetSegmentText(value);
                 p_gbr = true;
                 // When p_dxx is set and p_dxy is not, Value is assigned from the holder directly.
                 // In every other case Value is re-coerced, and because p_gbr is set, that coercion
@@ -627,9 +627,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         internal override void UpdateCompositionRanges() //ドラグ入力のガイド色レイアウトを生成
         {
-            // p_gbu holds (start, length) ranges of xtmnx that show prompt or guide characters
+            // compositionRanges holds (start, length) ranges of xtmnx that show prompt or guide characters
             // rather than typed ones. It is rebuilt from scratch on every call.
-            p_gbu.Clear();
+            compositionRanges.Clear();
             var lay_str = xtmnx;
             var gcCal = this.DateEditor;
             if (string.IsNullOrEmpty(lay_str) || !(HasActiveEditor))
@@ -660,7 +660,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         }
                         if (SelectionStart > part1)
                         {
-                            p_gbu.Add(new Dimensions(part1, SelectionStart - part1));
+                            compositionRanges.Add(new Dimensions(part1, SelectionStart - part1));
                             part1 = start;
                         }
                         // In the current field the composition is drawn inline, so the following
@@ -671,7 +671,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         part1 += part3;
                         if (part1 < xtmnx.Length)
                         {
-                            p_gbu.Add(new Dimensions(part1, xtmnx.Length - part1));
+                            compositionRanges.Add(new Dimensions(part1, xtmnx.Length - part1));
                         }
                     }
                     else
@@ -690,20 +690,20 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         len = Segment.Text.Length - crt;
                         if (part4 > 0)
                         {
-                            p_gbu.Add(new Dimensions(0, len));
+                            compositionRanges.Add(new Dimensions(0, len));
                         }
                         else
                         {
                             if (end > 0)
                             {
-                                p_gbu.Add(new Dimensions(0, end));
+                                compositionRanges.Add(new Dimensions(0, end));
                                 part1 = end;
                             }
                             if (this == gcCal.CurrentInputField)
                                 part1 += compostionFtShow;
                             if (end < len)
                             {
-                                p_gbu.Add(new Dimensions(part1, len - end));
+                                compositionRanges.Add(new Dimensions(part1, len - end));
                             }
                         }
                     }
@@ -716,7 +716,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         var compositionLen = 0;
                         if (ss > 0)
                         {
-                            p_gbu.Add(new Dimensions(0, ss));
+                            compositionRanges.Add(new Dimensions(0, ss));
                         }
                         compositionLen = GetPromptText().Length - ss;
                         if (compositionLen > 0)
@@ -725,7 +725,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             {
                                 ss += compostionFtShow;
                             }
-                            p_gbu.Add(new Dimensions(ss, compositionLen));
+                            compositionRanges.Add(new Dimensions(ss, compositionLen));
                         }
                     }
                 }
@@ -741,17 +741,17 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     {
                         if (gcCal.EditMode == FieldsEditMode.LeftSide)
                         {
-                            p_gbu.Add(new Dimensions(crt, xtmnx.Length - crt));
+                            compositionRanges.Add(new Dimensions(crt, xtmnx.Length - crt));
                         }
                         else
                         {
-                            p_gbu.Add(new Dimensions(0, xtmnx.Length - crt));
+                            compositionRanges.Add(new Dimensions(0, xtmnx.Length - crt));
                         }
                     }
                 }
                 else if (crt == 0)
                 {
-                    p_gbu.Add(new Dimensions(0, xtmnx.Length));
+                    compositionRanges.Add(new Dimensions(0, xtmnx.Length));
                 }
             }
         }
@@ -762,7 +762,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 return;
 
             if (ValueHolder != null)
-                ValueHolder.m_za(increment, up);
+                ValueHolder.ApplySpin(increment, up);
         }
 
         internal virtual object CoerceHolderValue(object value)
@@ -1350,10 +1350,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public void StoreLocalValue(global::System.Windows.DependencyProperty @property, object newValue) { }
         public bool IsLoading { get; set; }
         public object CoerceTextValue(object value) => default!;
-        private void m_gbh(string value) { }
+        private void SetSegmentText(string value) { }
         internal int SelectionLength { get; set; }
         internal int SelectionStart { get; set; }
-        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDateInputFieldP_gbu p_gbu;
+        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDateInputFieldP_gbu compositionRanges;
         private bool p_gbt;
         private bool TryGetStoredValue(global::System.Windows.DependencyProperty valueProperty, out object o) { o = default!; return default!; }
     }

@@ -1257,7 +1257,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal override void UpdateTextRanges()
         {
             //don't use pre text.
-            p_gbu.Clear();
+            textRanges.Clear();
             if (!IsTextActive || string.IsNullOrEmpty(pendingText))
             {
                 return;
@@ -1271,7 +1271,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             if (value > 0)//A segment
             {
-                p_gbu.Add(new Dimensions(0, value));
+                textRanges.Add(new Dimensions(0, value));
             }
         }
 
@@ -1726,7 +1726,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         private bool p_gbt;
         internal int SelectionStart { get; set; }
         internal int SelectionLength { get; set; }
-        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gbu p_gbu;
+        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gbu textRanges;
         private bool TryGetStoredValue(global::System.Windows.DependencyProperty groupSeparatorProperty, out object value) { value = default!; return default!; }
         private bool IsLoading;
         private void UpdateStatus() { }
