@@ -29,7 +29,7 @@ internal class FiscalGregorianCalendar : GregorianEraCalendar
         if (firstFiscalMonth < 1 || firstFiscalMonth > 12)
             throw new ArgumentOutOfRangeException(nameof(firstFiscalMonth), SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", (object)nameof(firstFiscalMonth), (object)firstFiscalMonth.ToString(), (object)1, (object)12));
         // The era is looked up by date. Dates outside every era are rejected.
-        EraInfo era = this.m_gyd(dateTime);
+        EraInfo era = this.GetEraInfo(dateTime);
         if (era == null)
             throw new ArgumentOutOfRangeException(nameof(dateTime));
         // The fiscal year containing the era's end date. With April as the first month, an era
@@ -41,7 +41,7 @@ internal class FiscalGregorianCalendar : GregorianEraCalendar
     {
         if (firstFiscalMonth < 1 || firstFiscalMonth > 12)
             throw new ArgumentOutOfRangeException(nameof(firstFiscalMonth), SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", (object)nameof(firstFiscalMonth), (object)firstFiscalMonth.ToString(), (object)1, (object)12));
-        EraInfo era = this.m_gyd(dateTime);
+        EraInfo era = this.GetEraInfo(dateTime);
         if (era == null)
             throw new ArgumentOutOfRangeException(nameof(dateTime));
         // The fiscal year containing the era's start date, computed the same way as for the end
@@ -49,5 +49,5 @@ internal class FiscalGregorianCalendar : GregorianEraCalendar
         return era.StartDate.Month < firstFiscalMonth ? era.StartDate.Year - 1 : era.StartDate.Year;
     }
 
-    public global::EraInfo m_gyd(global::System.DateTime dateTime) => default!;
+    public global::EraInfo GetEraInfo(global::System.DateTime dateTime) => default!;
 }

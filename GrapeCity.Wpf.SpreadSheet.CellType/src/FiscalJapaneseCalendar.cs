@@ -11,7 +11,7 @@ internal class FiscalJapaneseCalendar : JapaneseEraCalendar
     {
         if (firstFiscalMonth < 1 || firstFiscalMonth > 12)
             throw new ArgumentOutOfRangeException("firstFiscalMonth", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", (object)"firstFiscalMonth", (object)firstFiscalMonth.ToString(), (object)1, (object)12));
-        EraInfo era = m_gyd(dateTime);
+        EraInfo era = GetEraInfo(dateTime);
         if (era != null)
         {
             // The date falls before the first fiscal month of the era's starting year, while the
@@ -30,7 +30,7 @@ internal class FiscalJapaneseCalendar : JapaneseEraCalendar
     {
         if (firstFiscalMonth < 1 || firstFiscalMonth > 12)
             throw new ArgumentOutOfRangeException("firstFiscalMonth", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", (object)"firstFiscalMonth", (object)firstFiscalMonth.ToString(), (object)1, (object)12));
-        EraInfo era = this.m_gyd(dateTime);
+        EraInfo era = this.GetEraInfo(dateTime);
         if (era != null)
         {
             if (dateTime.Year == era.StartDate.Year && era.StartDate.Month < firstFiscalMonth)
@@ -46,7 +46,7 @@ internal class FiscalJapaneseCalendar : JapaneseEraCalendar
     {
         if (firstFiscalMonth < 1 || firstFiscalMonth > 12)
             throw new ArgumentOutOfRangeException("firstFiscalMonth", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", (object)"firstFiscalMonth", (object)firstFiscalMonth.ToString(), (object)1, (object)12));
-        EraInfo eraInfo = m_gyd(era);
+        EraInfo eraInfo = GetEraInfo(era);
         if (eraInfo != null)
         {
             // A month before the first fiscal month, in the calendar year the era ends and after
@@ -54,10 +54,10 @@ internal class FiscalJapaneseCalendar : JapaneseEraCalendar
             if (eraInfo.EndDate.Year == year
              && eraInfo.EndDate.Month < firstFiscalMonth
              && month < firstFiscalMonth)
-                return m_wr(1, era + 1);
+                return ToGregorianYear(1, era + 1);
             // Months before the first fiscal month are placed in the next calendar year of the era
             // before converting.
-            return month < firstFiscalMonth ? m_wr(year + 1, era) : m_wr(year, era);
+            return month < firstFiscalMonth ? ToGregorianYear(year + 1, era) : ToGregorianYear(year, era);
         }
         throw new ArgumentOutOfRangeException();
     }
@@ -66,7 +66,7 @@ internal class FiscalJapaneseCalendar : JapaneseEraCalendar
     {
         if (firstFiscalMonth < 1 || firstFiscalMonth > 12)
             throw new ArgumentOutOfRangeException("firstFiscalMonth", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", (object)"firstFiscalMonth", (object)firstFiscalMonth.ToString(), (object)1, (object)12));
-        EraInfo eraInfo = m_gyd(era);
+        EraInfo eraInfo = GetEraInfo(era);
         if (eraInfo != null)
             return eraInfo.EndDate.Month < firstFiscalMonth ? m_gyg(era) - 1 : m_gyg(era);
         throw new ArgumentOutOfRangeException();
@@ -91,5 +91,5 @@ internal class FiscalJapaneseCalendar : JapaneseEraCalendar
     }
 
     public int m_gyg(int arg0) => default!;
-    public global::EraInfo m_gyd(int dateTime) => default!;
+    public global::EraInfo GetEraInfo(int era) => default!;
 }

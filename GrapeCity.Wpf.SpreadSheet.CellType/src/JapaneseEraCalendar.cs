@@ -6,7 +6,7 @@ using DayOfWeek = System.DayOfWeek;
 
 /// <summary>
 /// Japanese era calendar. Era boundaries come from EraArray, while day, month and leap arithmetic
-/// run on Gregorian years converted through m_wr.
+/// run on Gregorian years converted through ToGregorianYear.
 /// </summary>
 internal class JapaneseEraCalendar : CalendarBase
 {
@@ -100,27 +100,27 @@ internal class JapaneseEraCalendar : CalendarBase
     public override int GetDayOfYear(DateTime time) => this.GregorianCalendar.GetDayOfYear(time);
 
     /// <summary>
-    /// The era-relative year is converted to a Gregorian year with m_wr before the Gregorian
+    /// The era-relative year is converted to a Gregorian year with ToGregorianYear before the Gregorian
     /// lookup.
     /// </summary>
     public override int GetDaysInMonth(int year, int month, int era)
-  => this.GregorianCalendar.GetDaysInMonth(this.m_wr(year, era), month);
+  => this.GregorianCalendar.GetDaysInMonth(this.ToGregorianYear(year, era), month);
 
-    public override int GetDaysInYear(int year, int era) => this.GregorianCalendar.GetDaysInYear(this.m_wr(year, era));
+    public override int GetDaysInYear(int year, int era) => this.GregorianCalendar.GetDaysInYear(this.ToGregorianYear(year, era));
 
     public override int GetEra(DateTime time)
     {
-        EraInfo era = this.m_gyd(time);
+        EraInfo era = this.GetEraInfo(time);
         // Returns -1 when no era contains the date.
         return era == null ? -1 : era.Id;
     }
 
     [ComVisible(false)]
-    public override int GetLeapMonth(int year, int era) => this.GregorianCalendar.GetLeapMonth(this.m_wr(year, era));
+    public override int GetLeapMonth(int year, int era) => this.GregorianCalendar.GetLeapMonth(this.ToGregorianYear(year, era));
 
     public override int GetMonth(DateTime time) => this.GregorianCalendar.GetMonth(time);
 
-    public override int GetMonthsInYear(int year, int era) => this.GregorianCalendar.GetMonthsInYear(this.m_wr(year, era));
+    public override int GetMonthsInYear(int year, int era) => this.GregorianCalendar.GetMonthsInYear(this.ToGregorianYear(year, era));
 
     [ComVisible(false)]
     public override int GetWeekOfYear(DateTime time, CalendarWeekRule rule, DayOfWeek firstDayOfWeek)
@@ -128,18 +128,18 @@ internal class JapaneseEraCalendar : CalendarBase
 
     public override int GetYear(DateTime time)
     {
-        EraInfo era = this.m_gyd(time);
+        EraInfo era = this.GetEraInfo(time);
         // The first year of an era is year 1. For example, 2020 in an era starting in 2019 gives
         // 2. Dates in Id 0 ranges, or in no era, give -1.
         return era != null && era.Id != 0 ? time.Year - era.StartDate.Year + 1 : -1;
     }
 
     public override bool IsLeapDay(int year, int month, int day, int era)
-  => this.GregorianCalendar.IsLeapDay(this.m_wr(year, era), month, day);
+  => this.GregorianCalendar.IsLeapDay(this.ToGregorianYear(year, era), month, day);
 
-    public override bool IsLeapMonth(int year, int month, int era) => this.GregorianCalendar.IsLeapMonth(this.m_wr(year, era), month);
+    public override bool IsLeapMonth(int year, int month, int era) => this.GregorianCalendar.IsLeapMonth(this.ToGregorianYear(year, era), month);
 
-    public override bool IsLeapYear(int year, int era) => this.GregorianCalendar.IsLeapYear(this.m_wr(year, era));
+    public override bool IsLeapYear(int year, int era) => this.GregorianCalendar.IsLeapYear(this.ToGregorianYear(year, era));
 
     public override DateTime ToDateTime(
       int year,
@@ -151,9 +151,9 @@ internal class JapaneseEraCalendar : CalendarBase
       int millisecond,
       int era)
     {
-        return this.GregorianCalendar.ToDateTime(this.m_wr(year, era), month, day, hour, minute, second, millisecond);
+        return this.GregorianCalendar.ToDateTime(this.ToGregorianYear(year, era), month, day, hour, minute, second, millisecond);
     }
 
-    public int m_wr(int year, int era) => default!;
-    public global::EraInfo m_gyd(global::System.DateTime time) => default!;
+    public int ToGregorianYear(int year, int era) => default!;
+    public global::EraInfo GetEraInfo(global::System.DateTime time) => default!;
 }
