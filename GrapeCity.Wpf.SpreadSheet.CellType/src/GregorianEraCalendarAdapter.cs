@@ -9,9 +9,9 @@ internal abstract class GregorianEraCalendarAdapter : CalendarHostBase
     }
 
     /// <summary>
-    /// Null when p_hgk is not a TimeSegment.
+    /// Null when Settings is not a TimeSegment.
     /// </summary>
-    protected TimeSegment GregorianSettings => this.p_hgk as TimeSegment;
+    protected TimeSegment GregorianSettings => this.Settings as TimeSegment;
 
-    public object p_hgk { get; set; }
+    public object Settings { get; set; }
 }

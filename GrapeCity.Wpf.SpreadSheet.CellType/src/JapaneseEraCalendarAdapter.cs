@@ -9,11 +9,11 @@ internal abstract class JapaneseEraCalendarAdapter : CalendarHostBase
     }
 
     /// <summary>
-    /// Null when p_hgk is not a DateSegment.
+    /// Null when Settings is not a DateSegment.
     /// </summary>
-    protected DateSegment EraSettings => this.p_hgk as DateSegment;
+    protected DateSegment EraSettings => this.Settings as DateSegment;
 
-    public object p_hgk { get; set; }
+    public object Settings { get; set; }
     internal int ConvertToRecord() => default!;
     public int GetMaximum(global::FieldKind mode) => default!;
     public int GetMinimum(global::FieldKind mode) => default!;

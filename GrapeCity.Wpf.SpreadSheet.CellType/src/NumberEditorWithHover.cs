@@ -37,7 +37,7 @@ internal class NumberEditorWithHover : GcNumber, IBackgroundHoverSupport
 		this.EditorPresenter.Margin = new Thickness(3d, 1d, 3d, 1d);
 		this.EditorPresenter.Content = this.ValueTextBlock;
 		this.ValueTextBlock.UseLayoutRounding = false;
-		this.ValueTextBlock.Foreground = this.p_hhn;
+		this.ValueTextBlock.Foreground = this.ValueForeground;
 		this.SpinButtonPanel = (base.GetTemplateChild("SpinButtonPanel") as Panel);
 		// Only ShowAlways shows the spin panel. Every other setting collapses it when the template
 		// is applied.
@@ -121,6 +121,6 @@ internal class NumberEditorWithHover : GcNumber, IBackgroundHoverSupport
 	internal ToggleButton DropDownButton;
 	private IBackgroundHoverManager hoverManager;
 
-	public global::System.Windows.Media.Brush p_hhn { get; set; }
+	public global::System.Windows.Media.Brush ValueForeground { get; set; }
 	private object editorPresenterPartName;
 }
