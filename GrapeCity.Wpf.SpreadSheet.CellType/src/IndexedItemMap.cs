@@ -411,10 +411,9 @@ internal static class CalendarDateHelper
   public static global::System.DateTime AddOffset(global::System.DateTime focusedDay, global::System.Windows.Controls.CalendarMode displayMode, int arg2) => default!;
   public static bool ValidateDate(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDropDownCalendar arg0, ref global::System.DateTime today) => default!;
   public static void CoerceDate(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDropDownCalendar calendar, ref global::System.DateTime focusDate) { }
-  public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel m_bds(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarMode displayMode) => default!;
-  public static global::System.DateTime m_bdy(global::System.DateTime date, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level, int firstMonth) => default!;
+  public static global::System.DateTime GetPeriodStart(global::System.DateTime date, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level, int firstMonth) => default!;
   public static global::System.DateTime? m_bdv(global::System.DateTime date, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level, int arg2) => default!;
-  public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarMode m_bdt(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level) => default!;
+  public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarMode GetMode(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level) => default!;
   public static global::System.DateTime ShiftDate(object currentDate, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarMode shiftUnit, int index) => default!;
   public static int GetShiftCount(object focusAnchorDate, global::System.DateTime currentDate, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarMode displayMode, object focusedIndex) => default!;
   public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel GetLevel(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarMode displayMode) => default!;
@@ -423,7 +422,6 @@ internal static class CalendarDateHelper
   public static global::System.DateTime AddOffset(global::System.DateTime focusedDay, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarMode displayMode, int arg2) => default!;
   public static global::System.DateTime AddOffset(global::System.DateTime focusedDay, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel displayMode, int arg2) => default!;
   public static int GetOffset(global::System.DateTime focusedDay, global::System.DateTime displayedDate, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel displayMode, int first) => default!;
-  public static global::System.DateTime m_bdu(global::System.DateTime firstOfMonth, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level, int arg2) => default!;
-  public static global::DateRange m_bdz(global::System.DateTime date, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level) => default!;
+  public static global::DateRange GetPeriodRange(global::System.DateTime date, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CalendarLevel level) => default!;
   public static bool m_bea(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDropDownCalendar owner, ref global::System.DateTime day) => default!;
 }

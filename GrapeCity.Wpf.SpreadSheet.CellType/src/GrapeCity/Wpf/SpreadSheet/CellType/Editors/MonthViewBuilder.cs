@@ -104,7 +104,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
             for( int index = start; index < end; index++ )
             {
-                DateTime day = CalendarDateHelper.m_bdu( firstOfMonth, CalendarLevel.p_acj, ( index - leadingDays ) );
+                DateTime day = CalendarDateHelper.AddOffset( firstOfMonth, CalendarLevel.p_acj, ( index - leadingDays ) );
                 // Days the owner rejects are left as null cells, so callers must handle null
                 // entries.
                 if( CalendarDateHelper.m_bea( _owner, ref day ) )
@@ -150,7 +150,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 // Each row's first cell, counted back from day 1 by the leading days; for the
                 // first row this is in the previous month unless there are no leading days.
-                DateTime weekStart = CalendarDateHelper.m_bdu( firstOfMonth, CalendarLevel.p_acj, ( week * DaysPerWeek - leadingDays ) );
+                DateTime weekStart = CalendarDateHelper.AddOffset( firstOfMonth, CalendarLevel.p_acj, ( week * DaysPerWeek - leadingDays ) );
                 System.Globalization.Calendar calendar = CultureInfo.CurrentCulture.Calendar;
                 int weekNumber = 0;
                 // The current culture's calendar may not cover the whole DateTime range, so dates
@@ -215,7 +215,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         public HeaderInfo GetHeaderInfo( DateTime date )
         {
-            DateRange range = CalendarDateHelper.m_bdz( date, CalendarLevel.p_aci );
+            DateRange range = CalendarDateHelper.GetPeriodRange( date, CalendarLevel.p_aci );
             DateTime start = range.FirstDate;
             DateTime end = range.LastDate;
 
@@ -354,10 +354,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         public HeaderInfo BuildHeader( DateTime date )
         {
-            CalendarLevel level = CalendarDateHelper.m_bds( _owner.DisplayMode );
+            CalendarLevel level = CalendarDateHelper.GetLevel( _owner.DisplayMode );
             int firstMonth = 1;
             GetMonthLayout( out firstMonth );
-            DateTime minStart = CalendarDateHelper.m_bdy( DateTime.MinValue.Date, level, firstMonth );
+            DateTime minStart = CalendarDateHelper.GetPeriodStart( DateTime.MinValue.Date, level, firstMonth );
 
             DateRange range = GetRange( date, level, firstMonth );
             // In decade mode with a fiscal start after January, dates in the first two fiscal
@@ -388,8 +388,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         string FormatYearHeader( DateTime date, CalendarMode mode, int firstMonth )
         {
-            CalendarLevel level = CalendarDateHelper.m_bds( mode );
-            DateTime periodStart = CalendarDateHelper.m_bdy( date, level, firstMonth );
+            CalendarLevel level = CalendarDateHelper.GetLevel( mode );
+            DateTime periodStart = CalendarDateHelper.GetPeriodStart( date, level, firstMonth );
             int year = date.Year;
             // A date before its fiscal period start belongs to the previous fiscal year, so the
             // shown year drops by one.
@@ -408,12 +408,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         DateRange GetRange( DateTime date, CalendarLevel level, int firstMonth )
         {
-            DateTime start = CalendarDateHelper.m_bdy( date, level, firstMonth );
+            DateTime start = CalendarDateHelper.GetPeriodStart( date, level, firstMonth );
 
             DateTime? previous = CalendarDateHelper.m_bdv( date, level, -1 );
-            DateTime? previousStart = previous == null ? default( DateTime? ) : CalendarDateHelper.m_bdy( previous.Value, level, firstMonth );
+            DateTime? previousStart = previous == null ? default( DateTime? ) : CalendarDateHelper.GetPeriodStart( previous.Value, level, firstMonth );
             DateTime? next = CalendarDateHelper.m_bdv( date, level, 1 );
-            DateTime? nextStart = next == null ? default( DateTime? ) : CalendarDateHelper.m_bdy( next.Value, level, firstMonth );
+            DateTime? nextStart = next == null ? default( DateTime? ) : CalendarDateHelper.GetPeriodStart( next.Value, level, firstMonth );
             // At the ends of the DateTime range there is no neighbouring period, so the bounds are
             // clamped to MinValue and MaxValue dates.
             if( previousStart == null )
@@ -483,7 +483,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if( firstMonth == 1 )
                 return GetCalendarDecadeInfos( date );
 
-            DateTime fiscalStart = CalendarDateHelper.m_bdy( date, CalendarLevel._bdq, firstMonth );
+            DateTime fiscalStart = CalendarDateHelper.GetPeriodStart( date, CalendarLevel._bdq, firstMonth );
             int firstYear = -1;
             int lastYear = -1;
             GetDecadeBounds( date, out firstYear, out lastYear );
@@ -586,7 +586,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if( firstMonth == ( int )Month.January )
                 return GetCalendarYearInfos( date );//the Calender year is same with Fiscal year
 
-            DateTime fiscalStart = CalendarDateHelper.m_bdy( date, CalendarLevel.p_ach, firstMonth );
+            DateTime fiscalStart = CalendarDateHelper.GetPeriodStart( date, CalendarLevel.p_ach, firstMonth );
             int year = date.Year;
             if( date < fiscalStart )
                 year--;
@@ -631,7 +631,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         CalendarInfo CreateCalendarInfo( DateTime start, DateTime end, CalendarLevel level )
         {
-            CalendarMode itemMode = CalendarDateHelper.m_bdt( level );
+            CalendarMode itemMode = CalendarDateHelper.GetMode( level );
             CalendarMode displayMode = _owner.DisplayMode;
             bool isYearMode = ( displayMode == CalendarMode.Year );
             string format = isYearMode ? _owner.MonthFormat : _owner.YearFormat;
@@ -668,7 +668,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         CalendarInfo CreateCalendarInfo( DateTime start, DateTime end, CalendarLevel level, int firstMonth )
         {
-            CalendarMode itemMode = CalendarDateHelper.m_bdt( level );
+            CalendarMode itemMode = CalendarDateHelper.GetMode( level );
             bool isSelected = _owner.m_azf( start, end );
             string itemText = FormatItemText( start, itemMode, firstMonth );
             string text = null;
@@ -691,8 +691,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             CalendarMode displayMode = _owner.DisplayMode;
             bool isYearMode = ( displayMode == CalendarMode.Year );
             string format = isYearMode ? _owner.MonthFormat : _owner.YearFormat;
-            CalendarLevel level = CalendarDateHelper.m_bds( mode );
-            DateTime periodStart = CalendarDateHelper.m_bdy( date, level, firstMonth );
+            CalendarLevel level = CalendarDateHelper.GetLevel( mode );
+            DateTime periodStart = CalendarDateHelper.GetPeriodStart( date, level, firstMonth );
 
             int year = date.Year;
             if( date.CompareTo( periodStart ) < 0 )
