@@ -1044,14 +1044,14 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     public void SetSelectionRange(int anchorPosition, int activePosition)
     {
-        int num = Math.Min(anchorPosition, activePosition);
-        int num2 = Math.Max(anchorPosition, activePosition);
-        if (num < 0 || num2 > this._owner.p_gj.Count)
+        int low = Math.Min(anchorPosition, activePosition);
+        int high = Math.Max(anchorPosition, activePosition);
+        if (low < 0 || high > this._owner.p_gj.Count)
         {
             return;
         }
 
-        if (num > num2)
+        if (low > high)
         {
             return;
         }
@@ -1061,13 +1061,13 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         // The anchor keeps its side: a backwards request leaves the caret at the smaller position.
         if (anchorPosition <= activePosition)
         {
-            this._anchor = num;
-            this._caret = num2;
+            this._anchor = low;
+            this._caret = high;
         }
         else
         {
-            this._anchor = num2;
-            this._caret = num;
+            this._anchor = high;
+            this._caret = low;
         }
 
         UpdateCaret();
@@ -1081,7 +1081,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             return;
         }
 
-        UpdateSelectionState(num, num2);
+        UpdateSelectionState(low, high);
     }
 
     /// <summary>
@@ -1197,24 +1197,24 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             return NonEditableIndex;
         }
 
-        int num = (InputDirection == CharMaskInputDirection.RightToLeft) ? charIndex : 0;
-        int num2 = (InputDirection == CharMaskInputDirection.RightToLeft) ? (this._owner.p_gj.Count - 1) : charIndex;
-        if (num < 0)
+        int first = (InputDirection == CharMaskInputDirection.RightToLeft) ? charIndex : 0;
+        int last = (InputDirection == CharMaskInputDirection.RightToLeft) ? (this._owner.p_gj.Count - 1) : charIndex;
+        if (first < 0)
         {
-            num = 0;
+            first = 0;
         }
 
-        if (num2 >= this._owner.p_gj.Count)
+        if (last >= this._owner.p_gj.Count)
         {
-            num2 = this._owner.p_gj.Count - 1;
+            last = this._owner.p_gj.Count - 1;
         }
 
-        int num3 = 0;
-        for (int j = num; j <= num2; j++)
+        int editableCount = 0;
+        for (int j = first; j <= last; j++)
         {
             if (this._owner.p_gj[j].IsEditable)
             {
-                num3++;
+                editableCount++;
             }
         }
 
@@ -1222,13 +1222,13 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         // ordinal. For example, the third slot gives 2.
         if (InputDirection != CharMaskInputDirection.RightToLeft)
         {
-            return num3 - 1;
+            return editableCount - 1;
         }
 
         // Right-to-left counts slots from charIndex to the end and measures from MaskedLength. For
         // example, with MaskedLength 3, the second slot from the right gives 3 - 2 = 1. Unfilled
         // leading slots give negative offsets.
-        return MaskedLength - num3;
+        return MaskedLength - editableCount;
     }
 
     /// <summary>
@@ -1367,14 +1367,14 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             return string.Empty;
         }
 
-        int num = (start > end) ? end : start;
-        int num2 = (start > end) ? (start - end) : (end - start);
-        if (this._value.Length == 0 || this._value == null || num < 0 || num >= this._value.Length)
+        int offset = (start > end) ? end : start;
+        int length = (start > end) ? (start - end) : (end - start);
+        if (this._value.Length == 0 || this._value == null || offset < 0 || offset >= this._value.Length)
         {
             return string.Empty;
         }
 
-        return this._value.Substring(num, (num + num2 >= this._value.Length) ? (this._value.Length - num) : num2);
+        return this._value.Substring(offset, (offset + length >= this._value.Length) ? (this._value.Length - offset) : length);
     }
 
     /// <summary>
@@ -1384,10 +1384,10 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     public virtual bool TryReplaceRange(int start, int end, string value, out string newText)
     {
         string saved = this._value;
-        bool flag = ReplaceMaskedRange(start, end, value);
+        bool replaced = ReplaceMaskedRange(start, end, value);
         newText = Text;
         this._value = saved;
-        return flag;
+        return replaced;
     }
 
     /// <summary>

@@ -29,9 +29,9 @@ internal class NotifyingDateRangeList : DateRangeCollection
     {
         // The event fires even when the removal reports false, so listeners may be told of a
         // change that did not happen.
-        bool flag = base.RemoveRange(start, end);
+        bool removed = base.RemoveRange(start, end);
         this.OnRangesChanged(EventArgs.Empty);
-        return flag;
+        return removed;
     }
 
     protected override void ReplaceAt(int index, DateTime date)
