@@ -1,5 +1,5 @@
-// Stand-in for namespaces (of the engine and of GrapeCity.Wpf.SpreadSheet) that 014's files import but take no type from: declared so the using directives resolve.
-// They sit in 014's own compilation because a namespace without types leaves no trace in a referenced assembly.
+// Stand-in for namespaces (of the engine and of GrapeCity.Wpf.SpreadSheet) that GrapeCity.Wpf.SpreadSheet's files import but take no type from: declared so the using directives resolve.
+// They sit in GrapeCity.Wpf.SpreadSheet's own compilation because a namespace without types leaves no trace in a referenced assembly.
 #nullable disable
 namespace GC.BaseFrameworkLib.Events { }
 namespace GC.Spread.Calc { }

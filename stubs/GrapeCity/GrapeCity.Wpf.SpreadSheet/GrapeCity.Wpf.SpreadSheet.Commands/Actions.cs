@@ -1,5 +1,5 @@
 // Stand-in for GrapeCity.Wpf.SpreadSheet.Commands.Actions, a static class that WrapperCommand.cs imports with "using static"
-// (none of its members are used by 014).
+// (none of its members are used by GrapeCity.Wpf.SpreadSheet).
 #nullable disable
 namespace GrapeCity.Wpf.SpreadSheet.Commands
 {

@@ -1,4 +1,4 @@
-// Stand-in for GrapeCity.Wpf.SpreadSheet.Controls.Primitives.eWatermarkBehavior (enum), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Wpf.SpreadSheet.Controls.Primitives.eWatermarkBehavior (enum), a type of GrapeCity.Wpf.SpreadSheet that none of its own sources holds (compiled into its assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
 #nullable disable
 namespace GrapeCity.Wpf.SpreadSheet.Controls.Primitives
 {

@@ -1,4 +1,4 @@
-// Stand-in for members that 014's own classes use but that no piece of 014 holds:
+// Stand-in for members that GrapeCity.Wpf.SpreadSheet's own classes use but that none of its sources holds:
 // the IDialogControl.Command and Value piece of the partial InsertChart, ShapesLayer.ZoomScaleIncludeDpi, UILayer.IsNotDraggingBorderPainted and Pane.Viewport (the viewport of a SpreadsheetPane).
 #nullable disable
 using System.Windows.Input;

@@ -1,4 +1,4 @@
-// Stand-in for GrapeCity.Wpf.SpreadSheet.UI.WpfUIManager (class), a type of GrapeCity.Wpf.SpreadSheet that no part of 014 holds (compiled into 014's assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
+// Stand-in for GrapeCity.Wpf.SpreadSheet.UI.WpfUIManager (class), a type of GrapeCity.Wpf.SpreadSheet that none of its own sources holds (compiled into its assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet; not the engine itself.
 #nullable disable
 namespace GrapeCity.Wpf.SpreadSheet.UI
 {
@@ -15,7 +15,7 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
         public virtual void OnModelessClose() { }
         public global::GrapeCity.Wpf.SpreadSheet.UI.IDynamicArrayRange GetDynamicArrayRange(global::GrapeCity.Spreadsheet.Worksheet sh, int row, int column, bool arg3) => default!;
         public void InvalidateCell(global::GrapeCity.Spreadsheet.Worksheet worksheet, int activeRow1, int activeColumn1, int activeRow12, int activeColumn12) { }
-        // the notifications the report designer's UI manager (020) overrides, and the IUIManager members
+        // the notifications the report designer's UI manager (ReportDesigner) overrides, and the IUIManager members
         protected virtual void Awake() { }
         protected virtual void OnDataChanged(global::GrapeCity.Spreadsheet.IWorksheet worksheet, int row, int column, int row2, int column2, global::GrapeCity.Spreadsheet.UI.ActionCategory invalidateCategory = default) { }
         protected virtual void Invalidate(global::GrapeCity.Spreadsheet.IWorksheet changedWorksheet, int row, int column, int row2, int column2, global::GrapeCity.Spreadsheet.UI.ActionCategory category = default, object context = null) { }

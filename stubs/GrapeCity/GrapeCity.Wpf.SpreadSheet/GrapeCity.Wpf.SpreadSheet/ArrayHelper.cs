@@ -1,4 +1,4 @@
-// Stand-in for GrapeCity.Wpf.SpreadSheet.ArrayHelper, the array helper of 014's commands, dialogs and 3-D shapes.
+// Stand-in for GrapeCity.Wpf.SpreadSheet.ArrayHelper, the array helper of GrapeCity.Wpf.SpreadSheet's commands, dialogs and 3-D shapes.
 #nullable disable
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for the visual-tree helpers of GrapeCity.Wpf.SpreadSheet that 014's code calls but does not hold:
+// Stand-in for the visual-tree helpers of GrapeCity.Wpf.SpreadSheet that its own code calls but does not hold:
 // TreeHelper (in GrapeCity.Wpf.SpreadSheet), the missing FindVisualParrent piece of UI.Helper.TreeHelper,
 // Dialogs.MyHelper, and the FindChild / GetVisualParentOrSelf extension methods. They walk the WPF visual tree.
 #nullable disable
