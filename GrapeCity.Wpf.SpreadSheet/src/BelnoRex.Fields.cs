@@ -24,13 +24,13 @@ namespace GrapeCity.Wpf.SpreadSheet
         private const int MIN_HEIGHT = 200;
 
         internal const double TABSTRIPSPLITBOX_WIDTH = 6d;
-        internal const double OBSATOR_HorizontalScrollBarDefaultHeight = 18d;
-        internal const double OBSATOR_VerticalScrollBarDefaultWidth = 18d;
+        internal const double HorizontalScrollBarDefaultHeight = 18d;
+        internal const double VerticalScrollBarDefaultWidth = 18d;
         internal const double HORIZONTALSPLITBOX_WIDTH = 6d;
         internal const double VERTICALSPLITBOX_HEIGHT = 6d;
         internal const double HORIZONTALSPLITBAR_WIDTH = 6d;
         internal const double VERTICALSPLITBAR_HEIGHT = 6d;
-        private static readonly System.Windows.Size OBSATOR_DefaultSize = new System.Windows.Size(500.0, 500.0);
+        private static readonly System.Windows.Size DefaultSize = new System.Windows.Size(500.0, 500.0);
 
         private const int SCROLLBAR_MARGIN = 3;
         private const int DELAY_TOOLTIP = 100;
