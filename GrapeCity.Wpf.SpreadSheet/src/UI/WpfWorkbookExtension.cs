@@ -83,18 +83,18 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
 				writer.WriteAttributeString(_mergedCellSelectionPolicyAttr, ((int)mcsp).ToString(culture));
 			// Scroll modes and small-change steps are written under their own attribute names; the
 			// default step is 16.
-			var hsm = spread.VerticalScrollMode;
-			if (hsm != VerticalScrollMode.GrowAndShrink)
-				writer.WriteAttributeString(_verticalScrollModeAttr, ((int)hsm).ToString(culture));
+			var vsm = spread.VerticalScrollMode;
+			if (vsm != VerticalScrollMode.GrowAndShrink)
+				writer.WriteAttributeString(_verticalScrollModeAttr, ((int)vsm).ToString(culture));
 			var svsbc = spread.VerticalScrollBarSmallChange;
-			if (svsbc != 16)
+			if (svsbc != BelnoRex.SCROLLBAR_OFFSET_SMALL_CHANGE)
 				writer.WriteAttributeString(_verticalScrollBarSmallChangeAttr, svsbc.ToString(culture));
-			var vsm = spread.HorizontalScrollMode;
-			if (vsm != HorizontalScrollMode.GrowAndShrink)
-				writer.WriteAttributeString(_horizontalScrollModeAttr, ((int)vsm).ToString(culture));
-			var vsbc = spread.HorizontalScrollBarSmallChange;
-			if (vsbc != 16)
-				writer.WriteAttributeString(_horizontalScrollBarSmallChangeAttr, vsbc.ToString(culture));
+			var hsm = spread.HorizontalScrollMode;
+			if (hsm != HorizontalScrollMode.GrowAndShrink)
+				writer.WriteAttributeString(_horizontalScrollModeAttr, ((int)hsm).ToString(culture));
+			var hsbc = spread.HorizontalScrollBarSmallChange;
+			if (hsbc != BelnoRex.SCROLLBAR_OFFSET_SMALL_CHANGE)
+				writer.WriteAttributeString(_horizontalScrollBarSmallChangeAttr, hsbc.ToString(culture));
 			var ss = spread._selectionStyle;
 			if (ss != SelectionStyle.ThemedDefault)
 				writer.WriteAttributeString(_selectionStyleAttr, ((int)ss).ToString(culture));
