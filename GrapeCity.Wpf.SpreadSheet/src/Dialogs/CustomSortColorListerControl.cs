@@ -66,22 +66,22 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
       // Builds the grid once; a later call finds children already present and returns.
       if (gridCellColor == null || gridCellColor.Children.Count != 0)
         return;
-      bool flag = false;
+      bool hasNoColorButton = false;
       Brush[] brushes = this._brushes;
       if (brushes == null)
         return;
       // A null entry stands for "no colour"; its index is kept so that button can report it when
       // clicked.
-      flag = (this._specialColorIndex = Array.FindIndex<Brush>(brushes, (Predicate<Brush>) (x => x == null))) != -1;
+      hasNoColorButton = (this._specialColorIndex = Array.FindIndex<Brush>(brushes, (Predicate<Brush>) (x => x == null))) != -1;
       int length = brushes.Length;
-      int num1 = 5;
-      int num2 = flag ? 3 : 1;
+      int maxColumns = 5;
+      int minColumns = hasNoColorButton ? 3 : 1;
       // At most 5 columns; at least 3 when the "no colour" button is present so its wide button
       // has room. Example: 2 brushes with a null gives 3 columns.
-      int colCount = Math.Max(num2, Math.Min(num1, brushes.Length));
-      int num3 = 26;
-      int num4 = 18;
-      int num5 = 24;
+      int colCount = Math.Max(minColumns, Math.Min(maxColumns, brushes.Length));
+      int buttonWidth = 26;
+      int buttonHeight = 18;
+      int noColorButtonHeight = 24;
       for (int index = 0; index < colCount; ++index)
         gridCellColor.ColumnDefinitions.Add(new ColumnDefinition()
         {
@@ -89,20 +89,20 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         });
       // The "no colour" button takes a whole row of its own. Example: 8 brushes with one null and
       // 5 columns give ceil(7/5)+1 = 3 rows.
-      int num6 = (int) Math.Ceiling((double) (length - (flag ? 1 : 0)) / (double) colCount) + (flag ? 1 : 0);
-      for (int index = 0; index < num6; ++index)
+      int rowCount = (int) Math.Ceiling((double) (length - (hasNoColorButton ? 1 : 0)) / (double) colCount) + (hasNoColorButton ? 1 : 0);
+      for (int index = 0; index < rowCount; ++index)
         gridCellColor.RowDefinitions.Add(new RowDefinition()
         {
           Height = new GridLength(1.0, GridUnitType.Star)
         });
-      int index1 = 0;
-      if (flag)
+      int row = 0;
+      if (hasNoColorButton)
       {
         Button element = new Button()
         {
           Content = (object) SR<ResourceStrings>.GetString("Order_NoCellColor"),
-          Width = (double) (colCount * num3),
-          Height = (double) num5,
+          Width = (double) (colCount * buttonWidth),
+          Height = (double) noColorButtonHeight,
           Background = (Brush) new SolidColorBrush(System.Windows.Media.Color.FromRgb(byte.MaxValue, byte.MaxValue, byte.MaxValue))
         };
         // The Tag carries the brush index back to the click handler.
@@ -112,20 +112,20 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         Grid.SetColumnSpan((UIElement) element, colCount);
         Grid.SetColumn((UIElement) element, 0);
         gridCellColor.Children.Add((UIElement) element);
-        ++index1;
+        ++row;
       }
-      for (int index2 = 0; index2 < length; ++index2)
+      for (int brushIndex = 0; brushIndex < length; ++brushIndex)
       {
-        if (brushes[index2] != null)
+        if (brushes[brushIndex] != null)
         {
           Button element = new Button()
           {
-            Width = (double) num3,
-            Height = (double) num4,
-            Tag = (object) index2,
+            Width = (double) buttonWidth,
+            Height = (double) buttonHeight,
+            Tag = (object) brushIndex,
             Content = (object) new System.Windows.Shapes.Rectangle()
             {
-              Fill = brushes[index2],
+              Fill = brushes[brushIndex],
               Width = 20.0,
               Height = 12.0,
               Stroke = (Brush) Brushes.Gray,
@@ -136,12 +136,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
           // The column comes from the brush's index in the array, not from a count of placed
           // buttons, so after a null entry a row can start part way across; the row moves on only
           // when the last column is filled.
-          int num7 = index2 % colCount;
-          Grid.SetRow((UIElement) element, index1);
-          Grid.SetColumn((UIElement) element, num7);
+          int column = brushIndex % colCount;
+          Grid.SetRow((UIElement) element, row);
+          Grid.SetColumn((UIElement) element, column);
           gridCellColor.Children.Add((UIElement) element);
-          if (num7 == colCount - 1)
-            ++index1;
+          if (column == colCount - 1)
+            ++row;
         }
       }
       gridCellColor.UpdateLayout();
