@@ -70,9 +70,9 @@ internal class SelectionLayerConsumer : InteractionConsumer
         // more than one pane in that direction, otherwise 0.
         if (worksheet.View.FreezePanes)
         {
-            int num = ((worksheet.LayoutManager.GetVerticalPaneCount() > 1) ? 1 : 0);
-            int num2 = ((worksheet.LayoutManager.GetHorizontalPaneCount() > 1) ? 1 : 0);
-            viewport = ((SpreadsheetPane)viewport.Spread.GetPane(num, num2)).Viewport;
+            int paneRow = ((worksheet.LayoutManager.GetVerticalPaneCount() > 1) ? 1 : 0);
+            int paneColumn = ((worksheet.LayoutManager.GetHorizontalPaneCount() > 1) ? 1 : 0);
+            viewport = ((SpreadsheetPane)viewport.Spread.GetPane(paneRow, paneColumn)).Viewport;
         }
         bool freezePanes = worksheet.View.FreezePanes;
         Size renderSize = viewport.RenderSize;
@@ -82,7 +82,7 @@ internal class SelectionLayerConsumer : InteractionConsumer
             if (!viewport.ShowNewRow)
             {
                 double height = renderSize.Height;
-                bool flag = false;
+                bool lastRowIncluded = false;
                 if ((freezePanes && viewport.PaneRow == 1) || !freezePanes)
                 {
                     int row = viewport.Row2;
@@ -92,10 +92,10 @@ internal class SelectionLayerConsumer : InteractionConsumer
                     // pane row 1, so pane row 0 always uses Row2 - 1.
                     if (rowLayoutModel.GetSize(viewport.Row, viewport.Row2) > height || row == rowLayoutModel.Count - 1)
                     {
-                        flag = true;
+                        lastRowIncluded = true;
                     }
                 }
-                info.CurrentRow = (flag ? viewport.Row2 : (viewport.Row2 - 1));
+                info.CurrentRow = (lastRowIncluded ? viewport.Row2 : (viewport.Row2 - 1));
             }
         }
         else if (info.IncreaseRows < 0)
@@ -129,17 +129,17 @@ internal class SelectionLayerConsumer : InteractionConsumer
         {
             double width = renderSize.Width;
             LayoutModel columnLayoutModel = viewport.Spread.LayoutData.GetColumnLayoutModel(ViewportType.Cell);
-            bool flag2 = false;
+            bool lastColumnIncluded = false;
             if ((freezePanes && viewport.PaneColumn == 1) || !freezePanes)
             {
                 int column = viewport.Column2;
                 // Same overflow or last-column rule as for rows, applied to widths.
                 if (columnLayoutModel.GetSize(viewport.Column, viewport.Column2) > width || column == columnLayoutModel.Count - 1)
                 {
-                    flag2 = true;
+                    lastColumnIncluded = true;
                 }
             }
-            info.CurrentColumn = (flag2 ? viewport.Column2 : (viewport.Column2 - 1));
+            info.CurrentColumn = (lastColumnIncluded ? viewport.Column2 : (viewport.Column2 - 1));
         }
         else if (info.IncreaseColumns < 0)
         {
