@@ -1421,32 +1421,32 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         /// </summary>
         private bool UnionWithMergedCells(ref int row, ref int column, ref int row2, ref int column2)
         {
-            bool r_r = false;
+            bool changed = false;
             foreach (var dispC in this._displayMergedCells)
             {
                 if (row > dispC.Row)
                 {
                     row = dispC.Row;
-                    r_r = true;
+                    changed = true;
                 }
                 if (column > dispC.Column)
                 {
                     column = dispC.Column;
-                    r_r = true;
+                    changed = true;
                 }
                 if (row2 < dispC.Row2)
                 {
                     row2 = dispC.Row2;
-                    r_r = true;
+                    changed = true;
                 }
                 if (column2 < dispC.Column2)
                 {
                     column2 = dispC.Column2;
-                    r_r = true;
+                    changed = true;
                 }
 
             }
-            return r_r;
+            return changed;
         }
 
         private void IntersectWith(ref int row, ref int column, ref int row2, ref int column2)
@@ -1633,15 +1633,15 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 var columnLayoutModel = ld.GetColumnLayoutModel(ViewportType.Cell);
                 for (int i = 0; i < merged_cells.Length; i++)
                 {
-                    var _rs = merged_cells[i].Row;
-                    var _re = merged_cells[i].Row2;
-                    if (rowLayoutModel.GetViewIndexes(ref _rs, ref _re))
+                    var viewRow = merged_cells[i].Row;
+                    var viewRow2 = merged_cells[i].Row2;
+                    if (rowLayoutModel.GetViewIndexes(ref viewRow, ref viewRow2))
                     {
-                        var _cs = merged_cells[i].Column;
-                        var _ce = merged_cells[i].Column2;
-                        if (columnLayoutModel.GetViewIndexes(ref _cs, ref _ce))
+                        var viewColumn = merged_cells[i].Column;
+                        var viewColumn2 = merged_cells[i].Column2;
+                        if (columnLayoutModel.GetViewIndexes(ref viewColumn, ref viewColumn2))
                         {
-                            mergedCellStorage.Merge(_rs, _cs, _re, _ce);
+                            mergedCellStorage.Merge(viewRow, viewColumn, viewRow2, viewColumn2);
                         }
                     }
                 }
@@ -2432,27 +2432,27 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         internal bool TryGetModelMergeCell(int modelRow, int modelColumn, bool includeAutoMergedCells, ref GrapeCity.Spreadsheet.Reference mergeCell)
         {
-            UIReference[] p_m_c = _modelMergedCells;
+            UIReference[] mergedCells = _modelMergedCells;
 
-            if (p_m_c != null)
+            if (mergedCells != null)
             {
-                for (int i = 0; i < p_m_c.Length; i++)
+                for (int i = 0; i < mergedCells.Length; i++)
                 {
-                    if (p_m_c[i].Contains(modelRow, modelColumn))
+                    if (mergedCells[i].Contains(modelRow, modelColumn))
                     {
-                        mergeCell = p_m_c[i];
+                        mergeCell = mergedCells[i];
                         return true;
                     }
                 }
 
             }
-            if (includeAutoMergedCells && (p_m_c = this._modelAutoMergedCells) != null)
+            if (includeAutoMergedCells && (mergedCells = this._modelAutoMergedCells) != null)
             {
-                for (int i = 0; i < p_m_c.Length; i++)
+                for (int i = 0; i < mergedCells.Length; i++)
                 {
-                    if (p_m_c[i].Contains(modelRow, modelColumn))
+                    if (mergedCells[i].Contains(modelRow, modelColumn))
                     {
-                        mergeCell = p_m_c[i];
+                        mergeCell = mergedCells[i];
                         return true;
                     }
                 }
@@ -3466,9 +3466,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             var spread = this.Spread;
             if (!this.IsArrangeValid)
             {
-                Viewport _vp = ((SpreadsheetPane)spread.GetPane(this.PaneRow, this.PaneColumn)).Viewport;
-                if (_vp != this && _vp.IsArrangeValid)
-                    _vp.ProcessMouseDown(e);
+                Viewport paneViewport = ((SpreadsheetPane)spread.GetPane(this.PaneRow, this.PaneColumn)).Viewport;
+                if (paneViewport != this && paneViewport.IsArrangeValid)
+                    paneViewport.ProcessMouseDown(e);
                 return;
             }
             if (spread.IsEditing || spread.IsModelessSelecting || Pane.IsGrayArea(e))
