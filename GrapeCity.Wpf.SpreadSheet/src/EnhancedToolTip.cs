@@ -23,7 +23,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                 // The tooltip is in its own popup window by now because base.OnOpened has run, so
                 // the source has a window handle.
                 var hwndSource = (HwndSource)PresentationSource.FromVisual(this);
-                var val = (int)3/*DWMWCP_ROUNDSMALL*/;
+                var val = 3/*DWMWCP_ROUNDSMALL*/;
                 // The return code is ignored; on failure the tooltip keeps its default square
                 // corners.
                 DwmSetWindowAttribute(hwndSource.Handle, 33/*DWMWA_WINDOW_CORNER_PREFERENCE*/, ref val, Marshal.SizeOf<int>(val));

@@ -142,7 +142,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 
             var wrapper = parameter as Tuple<UIElement, UIElement, object, object>;
             var target = wrapper.Item1 as BelnoRex;
-            var targetelement = (UIElement)wrapper.Item2;
+            var targetelement = wrapper.Item2;
             var trueParameter = wrapper.Item3;
             var falseParameter = wrapper.Item4;
             if (target == null)

@@ -98,7 +98,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
                 // grand totals and data cells pass a null item.
                 var pivotItem = (pivotCell?.PivotCellType == PivotCellType.PivotItem) ? pivotCell.PivotItem : null;
 
-                PivotTableCellType type = (PivotTableCellType)(IPivotTableCellType)pivotTableCellType;
+                PivotTableCellType type = (PivotTableCellType)pivotTableCellType;
                 //Update BugID=362790
                 TextPadding = type.GetTextPadding(paintingContext, pivotItem, row, column, ref cellFormat);
 
@@ -304,11 +304,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
             // The sheet location is resolved from this visual rather than from the view indexes,
             // because the cell may be recycled between paints.
             CellLocation cellLocation = spread.GetCell(this, out int row, out int column);
-            var cell = spread.Workbook.ActiveSheet.Cells[(int)cellLocation.Row, (int)cellLocation.Column];
+            var cell = spread.Workbook.ActiveSheet.Cells[cellLocation.Row, cellLocation.Column];
 
             var pivotTable = cell.PivotTable;
             //Bug 205028
-            var pivotFields = PivotTableHelper.GetFilterPivotFields(spread.Workbook.ActiveSheet, (int)cellLocation.Row, (int)cellLocation.Column);
+            var pivotFields = PivotTableHelper.GetFilterPivotFields(spread.Workbook.ActiveSheet, cellLocation.Row, cellLocation.Column);
             if (pivotFields != null)
             {
                 int pivotFieldCount = pivotFields.Length;
@@ -1201,7 +1201,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
             var cell = spread.GetCell(cellVisualElement, out var row, out var column);
             if(cell.Area == ViewportArea.Body)
             {
-                var c = spread.Workbook.ActiveSheet.Cells[(int)cell.Row, (int)cell.Column];
+                var c = spread.Workbook.ActiveSheet.Cells[cell.Row, cell.Column];
                 if(ignoreSubTotal)
                 {
                     var cellType = c.PivotCell.PivotCellType;
@@ -1238,7 +1238,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
             {
                 // Passing true here lets double-click find a collapsible item even on cells where
                 // no drill button is drawn.
-                var pivotItem = PivotTableHelper.GetCollapsePivotItem(spread.Workbook.ActiveSheet, (int)cell.Row, (int)cell.Column, null, true);
+                var pivotItem = PivotTableHelper.GetCollapsePivotItem(spread.Workbook.ActiveSheet, cell.Row, cell.Column, null, true);
                 if(pivotItem != null)
                 {
                     ExpandCollapseButton.TogglePivotFieldItem(Spread, pivotItem);

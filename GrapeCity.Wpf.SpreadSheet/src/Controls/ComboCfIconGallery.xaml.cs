@@ -55,7 +55,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
 
         public object SelectedItem
         {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             // Bindings and SetValue calls skip this setter, so only assignments through it keep
             // comboColor in step and raise PropertyChanged.
             set
@@ -133,9 +133,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
             }
             else
             {
-                if ((object)SelectedItem is GrapeCity.Spreadsheet.Color)
+                if (SelectedItem is GrapeCity.Spreadsheet.Color)
                 {
-                    GrapeCity.Spreadsheet.Color gcColor = (GrapeCity.Spreadsheet.Color)(object)SelectedItem;
+                    GrapeCity.Spreadsheet.Color gcColor = (GrapeCity.Spreadsheet.Color)SelectedItem;
                     // This path reads the owner's SharedObjects, so AttachOwner must have been
                     // called first.
                     color = _spread.SharedObjects.GetColor(ref gcColor);

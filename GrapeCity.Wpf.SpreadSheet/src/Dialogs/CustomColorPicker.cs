@@ -67,7 +67,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
       // reference to the picker.
       if (!(d is CustomColorPicker customColorPicker) || CustomColorPicker.SelectedColorChangedEvent == null)
         return;
-      ((UIElement) customColorPicker).RaiseEvent((RoutedEventArgs) new RoutedEventArgs(CustomColorPicker.SelectedColorChangedEvent, (object) customColorPicker));
+      ((UIElement) customColorPicker).RaiseEvent(new RoutedEventArgs(CustomColorPicker.SelectedColorChangedEvent, (object) customColorPicker));
     }
 
     public event RoutedEventHandler SelectedColorChanged
@@ -217,7 +217,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
       // Choosing "no colour" while it is already selected would not change the property, so the
       // event is raised here to still report the choice.
       if (selectedColor.HasValue && selectedColor.Value.IsAutoColor() && CustomColorPicker.SelectedColorChangedEvent != null)
-        this.RaiseEvent((RoutedEventArgs) new RoutedEventArgs(CustomColorPicker.SelectedColorChangedEvent, (object) this));
+        this.RaiseEvent(new RoutedEventArgs(CustomColorPicker.SelectedColorChangedEvent, (object) this));
       this.SelectedColor = new Color?(Color.Auto);
     }
   }

@@ -70,9 +70,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             var oldRule = this._rule as TopBotomRuleData;
             if ((oldRule != null))
             {
-                this.comboTop10ConditionType.SelectedValue = ((TopBotomRuleData)oldRule)._type;
-                this.textBoxRank.Text = ((TopBotomRuleData)oldRule)._rank.ToString();
-                if ((((TopBotomRuleData)oldRule)._isPercent == true))
+                this.comboTop10ConditionType.SelectedValue = oldRule._type;
+                this.textBoxRank.Text = oldRule._rank.ToString();
+                if ((oldRule._isPercent == true))
                 {
                     // The checkbox is only ever set to true, never cleared. Its default state
                     // applies for non-percent rules.

@@ -495,7 +495,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Printing
         /// </summary>
         private TextBlock ScaleHeaderFooter(TextBlock left, int zoom, ref ScaleTransform scaleTransform)
         {
-            if (left != null && ((TextBlock)left).Inlines.Count > 0)
+            if (left != null && left.Inlines.Count > 0)
             {
                 if (zoom != 100)
                 {

@@ -290,7 +290,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls.Primitives
         {
             // Focus loss bubbles up from children. This reacts only when the source is one of this
             // group's own editor items and passes the item that lost focus.
-            if ((object)e.Source != (object)this && e.Source is EditorElement && Items.Contains((EditorElement)e.Source))
+            if (e.Source != (object)this && e.Source is EditorElement && Items.Contains((EditorElement)e.Source))
             {
                 OnFocusedItemChanged((EditorElement)e.Source);
             }

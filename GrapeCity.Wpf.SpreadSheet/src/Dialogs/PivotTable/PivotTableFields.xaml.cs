@@ -1170,24 +1170,24 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                     contextMenu.Items.Add(new Separator());
                     contextMenu.Items.Add(menuItem10);
                     grid.ContextMenu = contextMenu;
-                    ((ContextMenu)grid.ContextMenu).Closed += ContextMenu_Closed1;
+                    grid.ContextMenu.Closed += ContextMenu_Closed1;
 
                 }
                 int count = listBox.Items.Count;
-                MenuItem menuItemMoveToBegin = GetMenuItem(((ContextMenu)grid.ContextMenu), "MoveToBegin");
-                MenuItem menuItemMoveUp = GetMenuItem(((ContextMenu)grid.ContextMenu), "MoveUp");
+                MenuItem menuItemMoveToBegin = GetMenuItem(grid.ContextMenu, "MoveToBegin");
+                MenuItem menuItemMoveUp = GetMenuItem(grid.ContextMenu, "MoveUp");
                 menuItemMoveUp.IsEnabled = menuItemMoveToBegin.IsEnabled = (count > 1 && index > 0);
-                MenuItem menuItemMoveToEnd = GetMenuItem(((ContextMenu)grid.ContextMenu), "MoveToEnd");
-                MenuItem menuItemMoveDown = GetMenuItem(((ContextMenu)grid.ContextMenu), "MoveDown");
+                MenuItem menuItemMoveToEnd = GetMenuItem(grid.ContextMenu, "MoveToEnd");
+                MenuItem menuItemMoveDown = GetMenuItem(grid.ContextMenu, "MoveDown");
                 menuItemMoveDown.IsEnabled = menuItemMoveToEnd.IsEnabled = (count > 1 && index < (count - 1));
                 // The summation pseudo-field can go only to rows or columns, which matches the
                 // refusal in IsCanMoveField.
-                GetMenuItem(((ContextMenu)grid.ContextMenu), "MoveToFilter").IsEnabled = listBox != listFilters && !(item.FieldIndex == SUMMATION_FIELD_ID);
-                GetMenuItem(((ContextMenu)grid.ContextMenu), "MoveToRow").IsEnabled = listBox != listRows;
-                GetMenuItem(((ContextMenu)grid.ContextMenu), "MoveToColumn").IsEnabled = listBox != listColumns;
-                GetMenuItem(((ContextMenu)grid.ContextMenu), "MoveToValue").IsEnabled = listBox != listValues && !(item.FieldIndex == SUMMATION_FIELD_ID);
+                GetMenuItem(grid.ContextMenu, "MoveToFilter").IsEnabled = listBox != listFilters && !(item.FieldIndex == SUMMATION_FIELD_ID);
+                GetMenuItem(grid.ContextMenu, "MoveToRow").IsEnabled = listBox != listRows;
+                GetMenuItem(grid.ContextMenu, "MoveToColumn").IsEnabled = listBox != listColumns;
+                GetMenuItem(grid.ContextMenu, "MoveToValue").IsEnabled = listBox != listValues && !(item.FieldIndex == SUMMATION_FIELD_ID);
 
-                MenuItem menuItemFileSetting = GetMenuItem(((ContextMenu)grid.ContextMenu), "FieldSetting");
+                MenuItem menuItemFileSetting = GetMenuItem(grid.ContextMenu, "FieldSetting");
                 if (listBox == listValues)
                 {
                     ResourceManager resourceManager =
@@ -1604,7 +1604,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
         {
             int index = 1;
             string itemCaption = caption;
-            while (((ListBox)this.listValues).Items.Cast<PivotFieldItem>().Where(x => x.Caption == itemCaption).Count() > 0)
+            while (this.listValues.Items.Cast<PivotFieldItem>().Where(x => x.Caption == itemCaption).Count() > 0)
             {
                 index++;
                 itemCaption = caption + index.ToString();
