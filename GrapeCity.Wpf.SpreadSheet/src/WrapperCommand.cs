@@ -189,14 +189,14 @@ namespace GrapeCity.Wpf.SpreadSheet
 
         protected virtual bool CheckBeforeExecute(object parameter)
         {
-            if (ExtractTuple(parameter, out BelnoRex obsaTor, out object newParameter))
+            if (ExtractTuple(parameter, out BelnoRex spread, out object newParameter))
             {
-                if (obsaTor != null)
+                if (spread != null)
                 {
-                    Window window = Window.GetWindow(obsaTor);
+                    Window window = Window.GetWindow(spread);
                     // Assumes the active sheet is a Worksheet; any other sheet type throws on this
                     // cast.
-                    int selectionCount = ((Worksheet)obsaTor.Workbook.ActiveSheet).View.SelectionCount;
+                    int selectionCount = ((Worksheet)spread.Workbook.ActiveSheet).View.SelectionCount;
                     if (selectionCount > 1)
                     {
                         MessageBox.Show(window,
@@ -257,11 +257,11 @@ namespace GrapeCity.Wpf.SpreadSheet
 
         public void ExecuteCore(object parameter)
         {
-            if (ExtractTuple(parameter, out BelnoRex obsaTor, out object newParameter))
+            if (ExtractTuple(parameter, out BelnoRex spread, out object newParameter))
             {
-                if (obsaTor != null)
+                if (spread != null)
                 {
-                    IDialog openDialog = BuiltInDialogs.Sort(obsaTor, obsaTor.Workbook.ActiveSheet.Name, true, false);
+                    IDialog openDialog = BuiltInDialogs.Sort(spread, spread.Workbook.ActiveSheet.Name, true, false);
                     if (openDialog != null)
                     {
                         // NaN for both coordinates leaves positioning to the dialog. Cancelling
@@ -270,7 +270,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                         {
                             // Calls the two-argument Execute directly, bypassing the selection
                             // check that already ran.
-                            Execute(newParameter, obsaTor);
+                            Execute(newParameter, spread);
                         }
                     }
                 }

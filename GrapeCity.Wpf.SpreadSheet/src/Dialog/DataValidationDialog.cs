@@ -36,15 +36,15 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialog
         /// <summary>
         ///     Constructor
         /// </summary>
-        /// <param name="obsaTor">BelnoRex instance</param>
+        /// <param name="spread">BelnoRex instance</param>
         /// <param name="contextRow">Specify context row index</param>
         /// <param name="contextColumn">Specify context column index</param>
         /// <param name="autoYes">Determine whether to open the first valid cell.</param>
-        public DataValidationDialog(BelnoRex obsaTor, int contextRow, int contextColumn, bool autoYes = true)
+        public DataValidationDialog(BelnoRex spread, int contextRow, int contextColumn, bool autoYes = true)
         {
             // ReSharper disable once VirtualMemberCallInConstructor
             InitializeComponent();
-            _spread = obsaTor;
+            _spread = spread;
             _contextRow = contextRow;
             _contextColumn = contextColumn;
             _activeSheet = _spread.ActiveSheet;
@@ -190,7 +190,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialog
             return imeModeList;
         }
 
-        internal BelnoRex ObsaTor
+        internal BelnoRex Spread
         {
             get
             {
@@ -1422,11 +1422,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialog
             // Focus goes back to the sheet and a new arrange is requested only after the commands
             // have run, so the changed validation marks are drawn.
             result = Execute();
-            if (ObsaTor != null)
+            if (Spread != null)
             {
-                ObsaTor.Focus();
-                var workbook = ObsaTor.WorkbookInternal;
-                ObsaTor.InvalidateArrange();
+                Spread.Focus();
+                var workbook = Spread.WorkbookInternal;
+                Spread.InvalidateArrange();
             }
 
             return result;

@@ -9,7 +9,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
     {
         private bool _isAbove;
 
-        public AverageRuleFormatControl(BelnoRex obsaTor, Reference[] ranges,bool isAbove):base(obsaTor,ranges)
+        public AverageRuleFormatControl(BelnoRex spread, Reference[] ranges,bool isAbove):base(spread,ranges)
         {
             InitializeComponent();
             this._isAbove = isAbove;

@@ -24,17 +24,17 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         string _oldName;
         CellReference _contextCell;
 
-        public DefineNameControl(BelnoRex obsaTor, object objectName, CellReference contextCell, IRange range)
+        public DefineNameControl(BelnoRex spread, object objectName, CellReference contextCell, IRange range)
         {
             InitializeComponent();
             // The constructor branches on what it is given: an IName edits a defined name, an
             // ITable renames a table, and anything else starts a new name prefilled from the
             // range.
-            _spread = obsaTor;
+            _spread = spread;
             _contextCell = contextCell;
             LocalizeComponent();
             initComboboxScope();
-            ReferenceStyle refRstyle = obsaTor.WorkbookInternal.WorkbookSet.CalculationEngine.ReferenceStyle;
+            ReferenceStyle refRstyle = spread.WorkbookInternal.WorkbookSet.CalculationEngine.ReferenceStyle;
 
             // Editing keeps the name's original scope, so the scope row is disabled below; the old
             // name also marks the dialog as an edit.

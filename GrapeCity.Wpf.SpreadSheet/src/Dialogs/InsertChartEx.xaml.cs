@@ -293,9 +293,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         {
             // Every preview owns a copied workbook. Undoing the copy command kept in Tag releases
             // that workbook, so each preview must be undone exactly once before it is dropped.
-            if (SpreadPreview.Content is BelnoRex obsaTor)
+            if (SpreadPreview.Content is BelnoRex previewSpread)
             {
-                ((Command)obsaTor.Tag).Undo(false);
+                ((Command)previewSpread.Tag).Undo(false);
                 SpreadPreview.Content = null;
             }
             if (lsbChartTypesSub.ItemsSource is List<ListBoxItem> items)

@@ -11,8 +11,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
     {
         private ContainsOperator _ruleOperator = ContainsOperator.Contains;
 
-        public TextRulelFormatControl(BelnoRex obsaTor, ContainsOperator ruleOperator, Reference[] ranges)
-            : base(obsaTor, ranges)
+        public TextRulelFormatControl(BelnoRex spread, ContainsOperator ruleOperator, Reference[] ranges)
+            : base(spread, ranges)
         {
             this.InitializeComponent();
             this.InitResoucre();

@@ -42,7 +42,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             _autoFilter = autoFilter;            
             _columnIndex = columnIndex;
 
-            BelnoRex obsaTor = new BelnoRex();
+            BelnoRex spread = new BelnoRex();
             LocalizeGUIStrings();
 
             Loaded += Top10AutoFilterDialog_Loaded;

@@ -26,8 +26,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         FormatConditionOperator _ruleOperator = FormatConditionOperator.Between;
 
         public CellValueRuleFormatControl(
-            BelnoRex obsaTor, Reference[] ranges, FormatConditionOperator ruleOperator)
-            : base(obsaTor, ranges)
+            BelnoRex spread, Reference[] ranges, FormatConditionOperator ruleOperator)
+            : base(spread, ranges)
         {
             InitializeComponent();
 

@@ -179,19 +179,19 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         /// </summary>
         internal void HideAdorners(bool clearElement = false)
         {
-            var obsaTor = Viewport.Spread;
+            var spread = Viewport.Spread;
 
-            if (!obsaTor.ControlsCreated)
+            if (!spread.ControlsCreated)
                 return;
 
-            int rowViewportCount = obsaTor.RowViewportCount;
-            int columnViewportCount = obsaTor.ColumnViewportCount;
+            int rowViewportCount = spread.RowViewportCount;
+            int columnViewportCount = spread.ColumnViewportCount;
 
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     viewport.ShapesLayer.HideAdornersPrivate(clearElement);
                 }
@@ -357,14 +357,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         internal void InvalidateAllViewports(GrapeCity.Spreadsheet.Drawing.Shape shape)
         {
-            var obsaTor = Viewport.Spread;
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             for (var row = 0; row < rowViewportCount; row++)
             {
                 for (var column = 0; column < columnViewportCount; column++)
                 {
-                    var pane = (SpreadsheetPane)obsaTor.GetPane(row, column);
+                    var pane = (SpreadsheetPane)spread.GetPane(row, column);
                     var shapeLayer = pane.Viewport.ShapesLayer;
                     shapeLayer.Invalidate(shape);
                 }
@@ -717,14 +717,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         internal void ShowConnectionSites(GrapeCity.Spreadsheet.Drawing.Shape s)
         {
-            var obsaTor = Viewport.Spread;
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     viewport.ShapesLayer.ShowConnectionSitesPrivate(s);
                 }
@@ -740,14 +740,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         internal void VisibleHitTest(GrapeCity.Spreadsheet.Drawing.Shape shape, bool isVisible)
         {
-            var obsaTor = Viewport.Spread;
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
 
@@ -916,14 +916,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         /// </summary>
         internal void BeginMouseProcessing(ProcessingMouseAction processingMouseAction, UIElement capturedMouse)
         {
-            var obsaTor = Viewport.Spread;
-            int rowViewportCount = obsaTor.RowViewportCount;
-            int columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            int rowViewportCount = spread.RowViewportCount;
+            int columnViewportCount = spread.ColumnViewportCount;
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
                     shapeLayer._processingMouseAction = processingMouseAction;
@@ -947,16 +947,16 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         /// </summary>
         internal void EndMouseProcessing(bool clearPreviewShapes = true)
         {
-            var obsaTor = Viewport.Spread;
-            if (obsaTor.ControlsCreated)
+            var spread = Viewport.Spread;
+            if (spread.ControlsCreated)
             {
-                int rowViewportCount = obsaTor.RowViewportCount;
-                int columnViewportCount = obsaTor.ColumnViewportCount;
+                int rowViewportCount = spread.RowViewportCount;
+                int columnViewportCount = spread.ColumnViewportCount;
                 for (int i = 0; i < rowViewportCount; i++)
                 {
                     for (int j = 0; j < columnViewportCount; j++)
                     {
-                        var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                        var pane = spread.GetPane(i, j) as SpreadsheetPane;
                         var viewport = pane.Viewport;
                         var shapeLayer = viewport.ShapesLayer;
                         shapeLayer._processingMouseAction = ProcessingMouseAction.None;
@@ -975,8 +975,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         private void StopAutoScroll()
         {
-            var obsaTor = Spread;
-            var autoScrolling = obsaTor.AutoScrollManager;
+            var spread = Spread;
+            var autoScrolling = spread.AutoScrollManager;
             if (autoScrolling.IsAutoScrolling)
             {
                 // Both flags are cleared before stopping, so a tick already queued does not add
@@ -1001,17 +1001,17 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 horizontal = 0;
 
             double zoomScale = GrapeCity.Spreadsheet.Utils.ZoomScaleIncludeDpi(this);
-            var obsaTor = Viewport.Spread;
+            var spread = Viewport.Spread;
             bool ctrlPress = System.Windows.Input.Keyboard.Modifiers.HasFlag(ctrlKeyConst);
 
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
 
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
                     shapeLayer._processingShape = shape;
@@ -1091,7 +1091,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 {
                     for (int j = 0; j < columnViewportCount; j++)
                     {
-                        var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                        var pane = spread.GetPane(i, j) as SpreadsheetPane;
                         var viewport = pane.Viewport;
                         var shapeLayer = viewport.ShapesLayer;
 
@@ -1115,7 +1115,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 {
                     for (int j = 0; j < columnViewportCount; j++)
                     {
-                        var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                        var pane = spread.GetPane(i, j) as SpreadsheetPane;
                         var viewport = pane.Viewport;
                         var shapeLayer = viewport.ShapesLayer;
 
@@ -1163,9 +1163,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             const System.Windows.Input.ModifierKeys ctrlShiftKeyConst = System.Windows.Input.ModifierKeys.Shift | System.Windows.Input.ModifierKeys.Control;
             const System.Windows.Input.ModifierKeys ctrlKeyConst = System.Windows.Input.ModifierKeys.Control;
 
-            var obsaTor = Viewport.Spread;
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             bool ctrlPress = System.Windows.Input.Keyboard.Modifiers.HasFlag(ctrlKeyConst);
             bool shiftPress = (System.Windows.Input.Keyboard.Modifiers.HasFlag(System.Windows.Input.ModifierKeys.Shift) ||
                 System.Windows.Input.Keyboard.Modifiers.HasFlag(ctrlShiftKeyConst));
@@ -1174,7 +1174,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
 
@@ -1332,14 +1332,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 wb.WorkbookSet.CommandManager.Execute(command, wb, true);
             }
 
-            var obsaTor = Viewport.Spread;
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
 
@@ -1372,14 +1372,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             var targetShapes = Worksheet.Drawing.GetProcessingDrawingObjects();
             if (targetShapes != null)
             {
-                var obsaTor = Viewport.Spread;
-                var rowViewportCount = obsaTor.RowViewportCount;
-                var columnViewportCount = obsaTor.ColumnViewportCount;
+                var spread = Viewport.Spread;
+                var rowViewportCount = spread.RowViewportCount;
+                var columnViewportCount = spread.ColumnViewportCount;
                 for (int i = 0; i < rowViewportCount; i++)
                 {
                     for (int j = 0; j < columnViewportCount; j++)
                     {
-                        var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                        var pane = spread.GetPane(i, j) as SpreadsheetPane;
                         var viewport = pane.Viewport;
                         var shapeLayer = viewport.ShapesLayer;
 
@@ -1500,14 +1500,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         private void SaveCommand(Command command)
         {
-            var obsaTor = Viewport.Spread;
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
                     shapeLayer._backupCommand = command;
@@ -1527,14 +1527,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 // the affected shapes.
                 _backupCommand.Undo(true);
 
-                var obsaTor = Viewport.Spread;
-                var rowViewportCount = obsaTor.RowViewportCount;
-                var columnViewportCount = obsaTor.ColumnViewportCount;
+                var spread = Viewport.Spread;
+                var rowViewportCount = spread.RowViewportCount;
+                var columnViewportCount = spread.ColumnViewportCount;
                 for (int i = 0; i < rowViewportCount; i++)
                 {
                     for (int j = 0; j < columnViewportCount; j++)
                     {
-                        var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                        var pane = spread.GetPane(i, j) as SpreadsheetPane;
                         var viewport = pane.Viewport;
                         var shapeLayer = viewport.ShapesLayer;
                         shapeLayer._backupCommand = null;
@@ -1621,14 +1621,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         private void Invalidate()
         {
-            var obsaTor = Viewport.Spread;
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
                     shapeLayer.Clear();
@@ -1643,17 +1643,17 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         /// </summary>
         internal void ShowAdorner(bool updateZOrderOnly = false)
         {
-            var obsaTor = Viewport.Spread;
+            var spread = Viewport.Spread;
             // Plane not created yet
-            if (!obsaTor.ControlsCreated)
+            if (!spread.ControlsCreated)
                 return;
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             for (var i = 0; i < rowViewportCount; i++)
             {
                 for (var j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = (SpreadsheetPane)obsaTor.GetPane(i, j);
+                    var pane = (SpreadsheetPane)spread.GetPane(i, j);
                     var viewport = pane.Viewport;
                     if (updateZOrderOnly)
                         viewport.ShapesLayer.UpdateAdornerZOrder();
@@ -1792,8 +1792,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         /// </summary>
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
-            var obsaTor = Spread;
-            if (obsaTor.IsModelessSelecting)
+            var spread = Spread;
+            if (spread.IsModelessSelecting)
             {
                 e.Handled = true;
                 return;
@@ -1805,13 +1805,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             if (e.ChangedButton == MouseButton.Right)
             {
                 _chartBeforeRightClickHandled = false;
-                var rowViewportCount = obsaTor.RowViewportCount;
-                var columnViewportCount = obsaTor.ColumnViewportCount;
+                var rowViewportCount = spread.RowViewportCount;
+                var columnViewportCount = spread.ColumnViewportCount;
                 for (int i = 0; i < rowViewportCount; i++)
                 {
                     for (int j = 0; j < columnViewportCount; j++)
                     {
-                        var pane = (SpreadsheetPane)obsaTor.GetPane(i, j);
+                        var pane = (SpreadsheetPane)spread.GetPane(i, j);
                         var viewport = pane.Viewport;
                         var shapeLayer = viewport.ShapesLayer;
                         shapeLayer._processingRightMouse = true;
@@ -1853,14 +1853,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             }
 
             var result = false;
-            if (!obsaTor.IsFormulaSelecting || obsaTor.WorkingWorksheet == null ||
-                      obsaTor.WorkingWorksheet == obsaTor.ActiveSheet)
+            if (!spread.IsFormulaSelecting || spread.WorkingWorksheet == null ||
+                      spread.WorkingWorksheet == spread.ActiveSheet)
             {
                 // A cell editor is closed before shape handling. If the edit is refused the click
                 // is dropped, so the editor keeps focus.
-                if ((result = obsaTor.IsEditing) == true)
+                if ((result = spread.IsEditing) == true)
                 {
-                    var accepted = obsaTor.StopCellEditing(false);
+                    var accepted = spread.StopCellEditing(false);
                     if (accepted == StopEditingResult.Cancel)
                         return;
                 }
@@ -1891,7 +1891,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     else if (_processingRightMouse == false)
                         _selectShapeWhenMouseUp = true;
 
-                    obsaTor.InvalidateSelections(false);
+                    spread.InvalidateSelections(false);
                     PrepareAutoScrollConsummerInfo(viewportPoint, e.ChangedButton, e.ClickCount);
                     if (IsShapeTextEditing)
                         StopShapeEditing(false);
@@ -2111,7 +2111,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     if (result)
                     {
                         e.Handled = true;
-                        obsaTor.InvalidateSelections(false);
+                        spread.InvalidateSelections(false);
                         return;
                     }
 
@@ -2132,13 +2132,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     _processingMouseAction != ProcessingMouseAction.Move)
                 {
                     // ProcessingMouseDown for moving
-                    var rowViewportCount = obsaTor.RowViewportCount;
-                    var columnViewportCount = obsaTor.ColumnViewportCount;
+                    var rowViewportCount = spread.RowViewportCount;
+                    var columnViewportCount = spread.ColumnViewportCount;
                     for (int i = 0; i < rowViewportCount; i++)
                     {
                         for (int j = 0; j < columnViewportCount; j++)
                         {
-                            var pane = (SpreadsheetPane)obsaTor.GetPane(i, j);
+                            var pane = (SpreadsheetPane)spread.GetPane(i, j);
                             var spreadPane = pane;
                             var viewport = spreadPane.Viewport;
                             var shapeLayer = viewport.ShapesLayer;
@@ -2160,9 +2160,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 }
 
                 e.Handled = true;
-                obsaTor.InvalidateSelections(false);
+                spread.InvalidateSelections(false);
                 _lastHitTestResult = null;
-                obsaTor.HideToolTip();
+                spread.HideToolTip();
                 return;
             }
 
@@ -2689,7 +2689,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             _consummerInfo.IsAllowAutoVerticalScroll = false;
 
             // if the mouse position within some pixels on the boundary of the reference range, then perform the scroll
-            var obsaTor = Spread;
+            var spread = Spread;
             // Auto scroll starts when the pointer is within AUTO_SCROLLING_SIZE (10) px inside an
             // edge of the pane. Horizontal is tested first, and vertical only when horizontal did
             // not trigger, so one tick scrolls one axis.
@@ -2704,7 +2704,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     if (Viewport.PaneColumn == 0)
                         return;
 
-                    var leftViewport = obsaTor.GetPane(Viewport.PaneRow, Viewport.PaneColumn - 1) as SpreadsheetPane;
+                    var leftViewport = spread.GetPane(Viewport.PaneRow, Viewport.PaneColumn - 1) as SpreadsheetPane;
                     if (leftViewport.Viewport.Column2 == Viewport.Column - 1)
                         return;
                 }
@@ -2745,7 +2745,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                         if (Viewport.PaneRow == 0)
                             return;
 
-                        var topViewport = obsaTor.GetPane(Viewport.PaneRow - 1, Viewport.PaneColumn) as SpreadsheetPane;
+                        var topViewport = spread.GetPane(Viewport.PaneRow - 1, Viewport.PaneColumn) as SpreadsheetPane;
                         if (topViewport.Viewport.Row2 == Viewport.Row - 1)
                             return;
                     }
@@ -3018,7 +3018,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         {
             var clearOperation = false;
 
-            var obsaTor = Spread;
+            var spread = Spread;
             ContextMenu rightButtonContextMenu = null;
             if (e.ChangedButton == MouseButton.Right)
             {
@@ -3029,7 +3029,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 // menu instead of applying the move.
                 if (_overcamePrecision)
                 {
-                    rightButtonContextMenu = GetMoveContextMenu(obsaTor);
+                    rightButtonContextMenu = GetMoveContextMenu(spread);
                     rightButtonContextMenu.Closed += MoveCopyShapeMenuContext_Closed;
                 }
             }
@@ -3078,10 +3078,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 operation = true;
                 if (_processingMouseAction == ProcessingMouseAction.Move && clearOperation == false)
                 {
-                    var contentRect = new WpfRect(new WpfPoint(), obsaTor.RenderSize);
+                    var contentRect = new WpfRect(new WpfPoint(), spread.RenderSize);
                     // Releasing a move outside the control cancels it and restores the starting
                     // state.
-                    if (contentRect.Contains(e.GetPosition(obsaTor)) == false)
+                    if (contentRect.Contains(e.GetPosition(spread)) == false)
                     {
                         CancelAction();
                         operation = false;
@@ -3164,11 +3164,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             if (clearOperation && drawing.ContainsSelectedDrawingObjects)
             {
                 // The handler may replace or suppress the menu; a null result shows nothing.
-                var menu = obsaTor.OnBeforeRightClick(rightButtonContextMenu);
+                var menu = spread.OnBeforeRightClick(rightButtonContextMenu);
                 if (menu != null)
                 {
-                    WpfPoint position = e.GetPosition(obsaTor);
-                    obsaTor.OnContextMenu(position, menu);
+                    WpfPoint position = e.GetPosition(spread);
+                    spread.OnContextMenu(position, menu);
                 }
             }
 
@@ -3230,7 +3230,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         #region Context Menu For Move& Scale & Move/Copy
 
-        private ContextMenu GetMoveContextMenu(BelnoRex obsaTor)
+        private ContextMenu GetMoveContextMenu(BelnoRex spread)
         {
             // The menu is built once per layer and reused.
             if (_moveShapeContextmenu != null)
@@ -3261,7 +3261,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             menu.Items.Add(new Separator());
             menu.Items.Add(cancelMenuItem);
 
-            menu.PlacementTarget = obsaTor;
+            menu.PlacementTarget = spread;
             return _moveShapeContextmenu = menu;
         }
 
@@ -3413,14 +3413,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     BeginMouseProcessing(ProcessingMouseAction.Move, visualShape);
                 }
 
-                var obsaTor = Viewport.Spread;
-                int rowViewportCount = obsaTor.RowViewportCount;
-                int columnViewportCount = obsaTor.ColumnViewportCount;
+                var spread = Viewport.Spread;
+                int rowViewportCount = spread.RowViewportCount;
+                int columnViewportCount = spread.ColumnViewportCount;
                 for (int i = 0; i < rowViewportCount; i++)
                 {
                     for (int j = 0; j < columnViewportCount; j++)
                     {
-                        var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                        var pane = spread.GetPane(i, j) as SpreadsheetPane;
                         var viewport = pane.Viewport;
                         var shapeLayer = viewport.ShapesLayer;
 
@@ -3495,14 +3495,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         internal void CloneSelectedShapes()
         {
-            var obsaTor = Viewport.Spread;
-            int rowViewportCount = obsaTor.RowViewportCount;
-            int columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            int rowViewportCount = spread.RowViewportCount;
+            int columnViewportCount = spread.ColumnViewportCount;
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
 
@@ -3520,12 +3520,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             if (!_overcamePrecision)
                 return false;
 
-            var obsaTor = Viewport.Spread;
+            var spread = Viewport.Spread;
             bool ctrlPress = ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control);
-            int rowViewportCount = obsaTor.RowViewportCount;
-            int columnViewportCount = obsaTor.ColumnViewportCount;
+            int rowViewportCount = spread.RowViewportCount;
+            int columnViewportCount = spread.ColumnViewportCount;
 
-            obsaTor.ClearPreviewShapes();
+            spread.ClearPreviewShapes();
 
             // The undo state is captured again at the end of the drag, after preview changes.
             // RestoreData later undoes to this snapshot.
@@ -3555,13 +3555,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 RestoreData();
             }
 
-            if (obsaTor.ControlsCreated)
+            if (spread.ControlsCreated)
             {
                 for (int i = 0; i < rowViewportCount; i++)
                 {
                     for (int j = 0; j < columnViewportCount; j++)
                     {
-                        var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                        var pane = spread.GetPane(i, j) as SpreadsheetPane;
                         var viewport = pane.Viewport;
                         var shapeLayer = viewport.ShapesLayer;
                         shapeLayer._movingTranslateX = 0;
@@ -3596,9 +3596,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                 // Calculate viewport total size
                 const ViewportType viewportType = ViewportType.Cell;
-                var obsaTor = Viewport.Spread;
-                LayoutModel rowLayoutModel = obsaTor.LayoutData.GetRowLayoutModel(viewportType);
-                LayoutModel columnLayoutModel = obsaTor.LayoutData.GetColumnLayoutModel(viewportType);
+                var spread = Viewport.Spread;
+                LayoutModel rowLayoutModel = spread.LayoutData.GetRowLayoutModel(viewportType);
+                LayoutModel columnLayoutModel = spread.LayoutData.GetColumnLayoutModel(viewportType);
                 var totalSize = new WpfRect(new WpfPoint(), new WpfSize(
                     columnLayoutModel.TotalSize, rowLayoutModel.TotalSize));
 
@@ -3638,14 +3638,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             var workbook = Worksheet.Workbook;
             workbook.WorkbookSet.CommandManager.Execute(command, workbook, true);
 
-            var obsaTor = Viewport.Spread;
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var spread = Viewport.Spread;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (var j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
                     for (var index = 0; index < selectedShapes.Length; index++)
@@ -3676,7 +3676,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             var drawing = worksheet.Drawing;
             if (drawing.ContainsSelectedDrawingObjects)
             {
-                var obsaTor = Viewport.Spread;
+                var spread = Viewport.Spread;
                 Command command = null;
                 var workbook = worksheet.Workbook;
                 GrapeCity.Spreadsheet.Drawing.Shape[] shapes = drawing.GetProcessingDrawingObjects();
@@ -3704,7 +3704,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 switch (realKey)
                 {
                     case Key.Delete:
-                        obsaTor._spreadCommandManager.ExecuteCommand(BuiltInCommands.Delete, shapes.Clone(), e);
+                        spread._spreadCommandManager.ExecuteCommand(BuiltInCommands.Delete, shapes.Clone(), e);
                         e.Handled = true;
                         break;
 
@@ -3977,20 +3977,20 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         /// </summary>
         internal void CancelAction()
         {
-            var obsaTor = Viewport.Spread;
-            if (!obsaTor.ControlsCreated)
+            var spread = Viewport.Spread;
+            if (!spread.ControlsCreated)
                 return;
             // RestoreData runs before the fields are reset, because it relies on _backupCommand
             // still being set.
             RestoreData();
 
-            var rowViewportCount = obsaTor.RowViewportCount;
-            var columnViewportCount = obsaTor.ColumnViewportCount;
+            var rowViewportCount = spread.RowViewportCount;
+            var columnViewportCount = spread.ColumnViewportCount;
             for (int i = 0; i < rowViewportCount; i++)
             {
                 for (int j = 0; j < columnViewportCount; j++)
                 {
-                    var pane = obsaTor.GetPane(i, j) as SpreadsheetPane;
+                    var pane = spread.GetPane(i, j) as SpreadsheetPane;
                     var viewport = pane.Viewport;
                     var shapeLayer = viewport.ShapesLayer;
                     shapeLayer._overcamePrecision = false;

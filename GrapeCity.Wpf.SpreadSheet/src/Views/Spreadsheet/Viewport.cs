@@ -3892,8 +3892,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         internal void GetLayoutInfo(int row, int column, out double x, out double y, out double width, out double height, double offsetX, double offsetY)
         {
-            var obsaTor = this.Spread;
-            var ld = obsaTor.LayoutData;
+            var spread = this.Spread;
+            var ld = spread.LayoutData;
             var columnLayoutModel = ld.GetColumnLayoutModel(this.ViewportType);
             var rowLayoutModel = ld.GetRowLayoutModel(this.ViewportType);
             if (row > -1)
@@ -3901,7 +3901,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 if (row == Viewport.NEW_DATA_ROW)
                 {
                     var worksheet = this.GetMajorWorksheet();
-                    height = obsaTor.GetNewRowHeight(worksheet);
+                    height = spread.GetNewRowHeight(worksheet);
                     if (worksheet.DataManager.NewRowPosition == GrapeCity.Spreadsheet.NewRowPosition.Top)
                     {
                         y = -height;
