@@ -7,7 +7,7 @@ namespace GrapeCity.Core
         public bool IsTransparent() => default!;
         public void Export(global::System.Xml.XmlWriter writer, global::GrapeCity.Spreadsheet.IWorkbook workbook, object arg2) { }
         public void Import(global::System.Xml.XmlReader reader) { }
-        public static object CreateArgbColor(int fOCUS_COLOR_INIT_VALUE) => default!;
+        public static object CreateArgbColor(int argb) => default!;
         public static global::GrapeCity.Core.SchemeColor CreateThemeColor(global::GrapeCity.Spreadsheet.SchemeThemeColors background1) => default!;
         public double? GetColorTransform(global::GrapeCity.Core.ColorTransformType type) => default!;
     }
