@@ -707,7 +707,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                     for (int i = 0; i < verticalPaneCount; i++)
                         vscrollbar[i]?.Measure(constraint);
 
-                    // NOTE: Get this value must before #380796/#380817(bottomGrid.Measure), there desired size width wull convert.
+                    // NOTE: Get this value must before bottomGrid.Measure, there desired size width wull convert.
                     sizeBetweenHoriontalScrollbarAndVerticalScrollbar = vscrollbar[frozenHorizontalRow].DesiredSize.Width;
                 }
                 else
@@ -818,7 +818,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 
                 this._painting = false;
 
-                // #966050 Refresh range edit after Measure since the font size might be changed after zoom.
+                // Refresh range edit after Measure since the font size might be changed after zoom.
                 if (this.IsEditing || this.IsModelessSelecting)
                 {
                     if (this.FormulaSelectionFeauture.InputableRange)

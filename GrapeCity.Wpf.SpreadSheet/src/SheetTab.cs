@@ -49,7 +49,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                 ScrollViewer sv = this.Template.FindName("PART_ContentHost", this) as ScrollViewer;
                 if (sv != null && sv.Content != null && sv.Content is FrameworkElement)
                 {
-                    //#114618 Modify the margin of editbox to the same as the max margin
+                    // Modify the margin of editbox to the same as the max margin
                     FrameworkElement fe = sv.Content as FrameworkElement;
                     fe.Margin = new Thickness(1, 0, 0, 0);
                 }

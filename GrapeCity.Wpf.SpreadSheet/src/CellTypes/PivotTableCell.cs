@@ -41,7 +41,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
         /// </summary>
         public PivotTableCell(PaintingContext paintingContext, int viewRow, int viewColumn, object cellValue, ref CfExecutedResult cellFormat, IPivotTableCellType pivotTableCellType)
         {
-            var isPrint = (paintingContext.Spread.ViewMode == ViewMode.Print); //Bug 175682
+            var isPrint = (paintingContext.Spread.ViewMode == ViewMode.Print);
             var sheet = paintingContext.Worksheet; //BugID=D175301
             var pivotTable = pivotTableCellType.PivotTable; //BugID=D175301
             int row = paintingContext.RowLayoutModel.GetModelIndex(viewRow);//BugID=D175301
@@ -87,7 +87,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
                 // The button must be registered as a visual child, or it is never rendered or
                 // hit-tested. VisualChildrenCount and GetVisualChild must report the same
                 // children.
-                AddVisualChild(_filterButton); //Bug 175682
+                AddVisualChild(_filterButton);
                 _filterButton.IsEnabled = workbookProtected;
             }
             if (pivotTable.ShowDrillIndicators)
@@ -115,7 +115,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
                         // The button starts in the item's current ShowDetail state and is sized
                         // with the view zoom.
                         _expandCollapseButton = new ExpandCollapseButton(pivotItem.ShowDetail, paintingContext.ZoomScale, padding);
-                        AddVisualChild(_expandCollapseButton); //Bug 175682
+                        AddVisualChild(_expandCollapseButton);
                         _expandCollapseButton.IsEnabled = workbookProtected;
                     }
                 }
@@ -307,7 +307,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
             var cell = spread.Workbook.ActiveSheet.Cells[cellLocation.Row, cellLocation.Column];
 
             var pivotTable = cell.PivotTable;
-            //Bug 205028
             var pivotFields = PivotTableHelper.GetFilterPivotFields(spread.Workbook.ActiveSheet, cellLocation.Row, cellLocation.Column);
             if (pivotFields != null)
             {
