@@ -84,10 +84,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             {
                 if (base.Children[i] is AutoFilterControl auto)
                 {
-                    // 오른쪽 테이블에 이동 후, 오토필터 없어지는 문제(W23.12#I353) B185144 T671238 T772927 begin
+                    // 오른쪽 테이블에 이동 후, 오토필터 없어지는 문제 begin
                     if (auto.AutoFilter.Range.IsIntersected(row, column, row2, column2))
                     {
-                        // 오른쪽 테이블에 이동 후, 오토필터 없어지는 문제(W23.12#I353) B185144 T671238 T772927 end
+                        // 오른쪽 테이블에 이동 후, 오토필터 없어지는 문제 end
                         base.Children.RemoveAt(i);
                     }
                 }
@@ -432,7 +432,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                 e.Handled = true;
 
-                return; // spread.button-usercontrol 팝업 표시 방해 방지, bug B195196 W24.3#B023 aDialogBox aFilterDialogBox
+                return; // spread.button-usercontrol 팝업 표시 방해 방지, aDialogBox aFilterDialogBox
             }
 
             /* W22.5 Custom Module 개발 초안 구현 begin */
@@ -453,7 +453,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             {
                 e.Handled = true;
                 
-                return; // spread.button-usercontrol 팝업 표시 방해 방지, bug B195196 W24.3#B023 aDialogBox aFilterDialogBox
+                return; // spread.button-usercontrol 팝업 표시 방해 방지, aDialogBox aFilterDialogBox
             }
             //자동필터를 눌렀을 때 포커스를 최상단으로 조정해주는 작업(마우스 드래그에도 동일하게 동작)
             UILayer myLayer = TreeHelper.FindVisualParrent<UILayer>(this);
@@ -476,7 +476,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 // built-in menu is not opened here.
                 if (this._dropdownCommand != null) return; // W22.5 Custom Module 개발 초안 구현
 
-                // B238862 직접 오토필터 드랍다운 눌러도 이전 선택된 도형 선택 유지되던 문제 수정
+                // 직접 오토필터 드랍다운 눌러도 이전 선택된 도형 선택 유지되던 문제 수정
                 if (this._spread.IsProcessing)
                 {
                     return;
@@ -484,7 +484,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                 Worksheet ws = this._spread.ActiveSheet;
 
-                // B238862 직접 오토필터 드랍다운 눌러도 이전 선택된 도형 선택 유지되던 문제 수정
+                // 직접 오토필터 드랍다운 눌러도 이전 선택된 도형 선택 유지되던 문제 수정
                 if (ws.Drawing.ContainsSelectedDrawingObjects)
                 {
                     ws.LayoutManager.GetActivePane(out int rowPaneIndex, out int colPaneIndex);
@@ -997,7 +997,6 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             return Size.Empty;
         }
 
-        // 23.7#C646 begin, W23.8#A166, #A006 bug fix
         // activepane이 아닌 pane에도 autofilter button 그리게 수정
         protected void ArrangeFilterButtons(LayoutModel colLayout, double firstRowHeight)
         {
@@ -1020,7 +1019,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                         // screen.
                         if (colVIdx >= 0 && colVIdx >= colIndex && colVIdx <= colIndex2)
                         {
-                            // B232895 excel에서 aa열 28.38로 autofilter 버튼 상당히 잘리는 발견한 문제(W23.11#I131) 수정 begin
+                            // excel에서 aa열 28.38로 autofilter 버튼 상당히 잘리는 발견한 문제 수정 begin
                             double size = Math.Min(Math.Min(colLayout.GetEndPostion(colVIdx) - colLayout.GetStartPostion(colVIdx), 17), Math.Min(firstRowHeight, 17));
 
                             // The x position is measured from the filter's first visible column to
@@ -1028,7 +1027,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                             // size and a 1 px margin. The y position keeps a 2 px gap from the
                             // bottom of the row and never goes above 0.
                             Rect rect = new Rect(colLayout.GetSize(colMIdx, colVIdx) - size - marginRight, Math.Max(firstRowHeight - size - marginBottom, 0), size, size);
-                            // B232895 excel에서 aa열 28.38로 autofilter 버튼 상당히 잘리는 발견한 문제(W23.11#I131) 수정 end
+                            // excel에서 aa열 28.38로 autofilter 버튼 상당히 잘리는 발견한 문제 수정 end
 
                             filterButton.Arrange(rect);
                         }
@@ -1036,7 +1035,6 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 }
             }
         }
-        // 23.7#C646 end
 
 
         // All autofiltered columns(include hidden autofilter) are displayed arrow that form filter in first row.
