@@ -385,14 +385,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         public Int32 Row { get; set; }
 
-        /* W22.5 Custom Module 개발 초안 구현 begin */
         public FilterButton(BelnoRex spread, Worksheet worksheet, System.Windows.Input.ICommand dropdownCommand)
         {
             this._spread = spread;
             this._worksheet = worksheet;
             this._dropdownCommand = dropdownCommand;
         }
-        /* W22.5 Custom Module 개발 초안 구현 end */
 
         public FilterButton(BelnoRex spread, Worksheet worksheet, AutoFilter autoFilter, int row, int column, bool isFiltering = false, bool isSorting = false, SortOrder sortOrder = SortOrder.Ascending, CellData filterHeaderCellData = null)
         {
@@ -435,7 +433,6 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 return; // spread.button-usercontrol 팝업 표시 방해 방지, aDialogBox aFilterDialogBox
             }
 
-            /* W22.5 Custom Module 개발 초안 구현 begin */
             if (this._dropdownCommand != null && this._dropdownCommand.CanExecute(this))
             {
                 this.ReleaseMouseCapture();
@@ -444,7 +441,6 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                 e.Handled = true;
             }
-            /* W22.5 Custom Module 개발 초안 구현 end */
         }
 
         protected override void OnMouseDown(System.Windows.Input.MouseButtonEventArgs e)
@@ -474,7 +470,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                 // A custom dropdown command handles the button on mouse up instead, so the
                 // built-in menu is not opened here.
-                if (this._dropdownCommand != null) return; // W22.5 Custom Module 개발 초안 구현
+                if (this._dropdownCommand != null) return;
 
                 // 직접 오토필터 드랍다운 눌러도 이전 선택된 도형 선택 유지되던 문제 수정
                 if (this._spread.IsProcessing)
