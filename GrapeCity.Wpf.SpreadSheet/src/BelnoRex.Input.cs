@@ -432,17 +432,17 @@ namespace GrapeCity.Wpf.SpreadSheet
 				return;
 			}
 
-			const double DelayScale = 15d;
+			const double ZoomStepPercent = 15d;
 			bool zoom = _allowUserZoom
 				&& (Keyboard.Modifiers & ModifierKeys.Control) != 0;
 			if (zoom)
 			{
 				if (!IsProcessing)
 				{
-					// Zoom moves in steps of DelayScale percent measured from DELAY_TOOLTIP. The
+					// Zoom moves in steps of ZoomStepPercent measured from 100 percent. The
 					// current scale is converted to a fractional step count so that a scale
 					// between steps can snap to the nearest step in the wheel direction.
-					double currentZoomStep = (double)(sheet.View.ZoomScale - DELAY_TOOLTIP) / DelayScale;
+					double currentZoomStep = (double)(sheet.View.ZoomScale - 100) / ZoomStepPercent;
 
 					double roundedZoomStep = totalOffset < 0
 						? Math.Floor(currentZoomStep)
@@ -467,7 +467,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 					// The result is clamped to 10..400 percent. Note that the zoom branch never
 					// resets _remainingMouseWheelDelta, so the accumulated remainder stays as it
 					// was.
-					int zoomScale = DELAY_TOOLTIP + (int)(currentZoomStep * DelayScale);
+					int zoomScale = 100 + (int)(currentZoomStep * ZoomStepPercent);
 					// Check min and max scale.
 					if (zoomScale < 10)
 						zoomScale = 10;
