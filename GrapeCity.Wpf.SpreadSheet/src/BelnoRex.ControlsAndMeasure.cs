@@ -635,8 +635,8 @@ namespace GrapeCity.Wpf.SpreadSheet
         {
             // An unbounded constraint, for example inside a ScrollViewer, is replaced with 300 x
             // 200. Returning it unchanged would report an infinite desired size.
-            if (double.IsNaN(constraint.Width) || double.IsInfinity(constraint.Width)) constraint.Width = 300d;
-            if (double.IsNaN(constraint.Height) || double.IsInfinity(constraint.Height)) constraint.Height = 200d;
+            if (double.IsNaN(constraint.Width) || double.IsInfinity(constraint.Width)) constraint.Width = MIN_WIDTH;
+            if (double.IsNaN(constraint.Height) || double.IsInfinity(constraint.Height)) constraint.Height = MIN_HEIGHT;
 
             var spreadView = this.WorkbookInternal;
             var activeSheet = spreadView == null ? null : spreadView.ActiveSheet;
