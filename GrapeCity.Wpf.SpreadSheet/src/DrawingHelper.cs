@@ -123,15 +123,15 @@ namespace GrapeCity.Wpf.SpreadSheet
 
 			// A null base format counts as no capitalization.
 			TextCaps defaultCapitalization = baseFont?.Capitalization ?? TextCaps.None;
-			int num = textDoc.ParagraphCount;
+			int paragraphCount = textDoc.ParagraphCount;
 			// Rebuilds the text only when some format asks for capitals, so plain text keeps its
 			// original string and offsets.
-			if( num > 0 && ( defaultCapitalization >= TextCaps.SmallCaps || IsCapitalizationAvailable( textDoc ) ) )
+			if( paragraphCount > 0 && ( defaultCapitalization >= TextCaps.SmallCaps || IsCapitalizationAvailable( textDoc ) ) )
 			{
 				var start = 0;
 				var culture = spread.WorkbookInternal.WorkbookSet.Culture;
 				var builder = GrapeCity.CalcEngine.StringBuilderCache.Acquire();
-				for( int i = 0; i < num; i++ )
+				for( int i = 0; i < paragraphCount; i++ )
 				{
 					TextParagraph textParagraph = textDoc[i];
 					TextFormat textFormat = textParagraph.DefaultFormat;
@@ -181,7 +181,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 			}
 			// Paragraph separators stored as '\0' are turned into line breaks so wrapping works
 			// across paragraphs.
-			if( num > 1 )
+			if( paragraphCount > 1 )
 			{
 				text = text.Replace( "\0", "\n" );  // TextWrapping.WrapWithOverflow does not work with placeholder characters.
 			}
@@ -192,7 +192,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 			// otherwise the workbook's Normal style font is used.
 			if( baseFont is null || ReferenceEquals( baseFont, TextFormat.Empty ) )
 			{
-				if( num == 1 )
+				if( paragraphCount == 1 )
 				{
 					TextParagraph tp = textDoc[0];
 					if( tp.TextRunCount != 0 && tp.DefaultFormat != null )
@@ -241,8 +241,8 @@ namespace GrapeCity.Wpf.SpreadSheet
 
 		static FormattedText ToFormattedText( BelnoRex spread, TextDocument textDoc, Typeface defaultTypeface, FormattedText ft, double zoomScale = 1 )
 		{
-			int num = textDoc.ParagraphCount;
-			for( int i = 0; i < num; i++ )
+			int paragraphCount = textDoc.ParagraphCount;
+			for( int i = 0; i < paragraphCount; i++ )
 			{
 				TextParagraph textParagraph = textDoc[i];
 				// A paragraph format that yields a typeface becomes the fallback for its runs and
@@ -392,8 +392,8 @@ namespace GrapeCity.Wpf.SpreadSheet
 		/// </summary>
 		internal static double GetFontSize( UI.WpfWorkbook workbook, TextDocument txBody )
 		{
-			int num = txBody.ParagraphCount;
-			if( num == 0 )
+			int paragraphCount = txBody.ParagraphCount;
+			if( paragraphCount == 0 )
 			{
 				Spreadsheet.Font normalFont = workbook.Styles.GetNormalStyleRef().Font;
 				return normalFont.Size * POINTS_TO_EM;

@@ -108,11 +108,11 @@ namespace GrapeCity.Wpf.SpreadSheet
             list.Width = width;
             ScrollViewer.SetHorizontalScrollBarVisibility(list, ScrollBarVisibility.Hidden);
             list.ItemsSource = itemsSource;
-            bool flag = SystemParameters.MenuDropAlignment;
+            bool menuDropAlignment = SystemParameters.MenuDropAlignment;
             // MenuDropAlignment true means menus open to the right of the anchor, so the list's
             // left edge sits at the button's right; otherwise its right edge lines up with the
             // button's right edge. The extra 1 puts the list just below the button.
-            popup.Show(filterButton, new Point(flag ? size.Width : size.Width - width, size.Height + 1));
+            popup.Show(filterButton, new Point(menuDropAlignment ? size.Width : size.Width - width, size.Height + 1));
         }
 
         /// <summary>

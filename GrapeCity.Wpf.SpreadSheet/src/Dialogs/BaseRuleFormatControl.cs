@@ -120,8 +120,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             _StyleCollection.Add(ConditionalFormatting.GetString("ConditionalFormat_RedText"));
             _StyleCollection.Add(ConditionalFormatting.GetString("ConditionalFormat_RedBorder"));
             _StyleCollection.Add(ConditionalFormatting.GetString("ConditionalFormat_CustomFormat"));
-            int num = _StyleCollection.Count;
-            for(int i =0; i< num; i++) {
+            int styleCount = _StyleCollection.Count;
+            for(int i =0; i< styleCount; i++) {
                 comboBoxStyleInfos.Items.Add(_StyleCollection[i]);
             }
             comboBoxStyleInfos.DropDownClosed += ComboBoxStyleInfos_DropDownClosed;

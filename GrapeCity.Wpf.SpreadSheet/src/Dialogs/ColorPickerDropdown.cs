@@ -81,9 +81,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         {
             var adjust = themeAdjustColors;
             var colors = standarColors;
-            int num = COLOR_COLUMN_COUNT;
+            int columnCount = COLOR_COLUMN_COUNT;
             int rnum = COLOR_ROW_COUNT;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < columnCount; i++)
             {
                 var cs = new Spreadsheet.Color[rnum];
 
@@ -288,9 +288,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                     back.Background = SelectedBrush;
                 }
 
-                int num = COLOR_COLUMN_COUNT;
+                int columnCount = COLOR_COLUMN_COUNT;
                 int rnum = COLOR_ROW_COUNT;
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < columnCount; i++)
                 {
                     ColorButtonExtensions btn = null;
                     for (int n = 0; n < rnum - 1; n++)

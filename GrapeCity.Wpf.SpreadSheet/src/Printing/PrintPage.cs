@@ -434,13 +434,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Printing
             DataManager dataManager = printWorksheet.DataManager;
             int columnCount = printWorksheet.ColumnCount;
             IColumnHeader columnHeader = worksheet.ColumnHeader;
-            int num = columnHeader.RowCount - 1;
+            int lastHeaderRow = columnHeader.RowCount - 1;
             IRange cells = columnHeader.Cells;
             for (int i = 0; i < columnCount; i++)
             {
                 if (dataManager.IsColumnBound(i))
                 {
-                    cells[num, i].Value = dataManager.GetDataColumnCaption(i);
+                    cells[lastHeaderRow, i].Value = dataManager.GetDataColumnCaption(i);
                 }
             }
         }
@@ -501,8 +501,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Printing
                 {
                     if (scaleTransform == null)
                     {
-                        double num = (double)zoom / 100.0;
-                        scaleTransform = new ScaleTransform(num, num);
+                        double scale = (double)zoom / 100.0;
+                        scaleTransform = new ScaleTransform(scale, scale);
                     }
                     left.LayoutTransform = scaleTransform;
                 }

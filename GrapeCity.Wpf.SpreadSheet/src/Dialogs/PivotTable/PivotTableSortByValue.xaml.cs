@@ -270,7 +270,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                     IPivotItems? columnItems = pivotCell.ColumnItems;
                     if (columnItems != null && columnItems.Count > 0)
                     {
-                        bool flag = false;
+                        bool subtotalFound = false;
                         // Scans down from the table's top row, one row for each column field, in
                         // the clicked column. The first subtotal header found names the column
                         // instead of the joined captions.
@@ -286,14 +286,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                                 // The subtotal text fills the slot that otherwise receives the
                                 // joined captions.
                                 lblDesciption.Text = string.Format(format, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text, pivotCell3.Range.Text, caption);
-                                flag = true;
+                                subtotalFound = true;
                                 break;
                             }
                             i++;
                         }
                         // No subtotal header was found, so the column is described by its joined
                         // item captions.
-                        if (!flag)
+                        if (!subtotalFound)
                         {
                             string text4 = columnItems[0].Caption;
                             for (int j = 1; j < columnItems.Count; j++)

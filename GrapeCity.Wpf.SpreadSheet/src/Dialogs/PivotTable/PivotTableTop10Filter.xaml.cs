@@ -173,10 +173,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
             // The cast throws if no data field is selected; ValidateValue always returns true, so
             // nothing is checked beforehand.
             IPivotField field = ((KeyValuePair<IPivotField, string>)this.cboDataField.SelectedItem).Key;
-            int num = (int)numericUd.Value;
+            int itemCount = (int)numericUd.Value;
             // The field's Position selects the ranking data field, and the second criterion is
             // always null for a top/bottom filter.
-            Command cmd = PivotTableCommand.Filter(_pivotTable, this._pivotField.Index, filterType, num, null, ((IPivotField)this.cboDataField.SelectedValue).Position);
+            Command cmd = PivotTableCommand.Filter(_pivotTable, this._pivotField.Index, filterType, itemCount, null, ((IPivotField)this.cboDataField.SelectedValue).Position);
             var result = _spread.Workbook.WorkbookSet.CommandManager.Execute(cmd, _spread.Workbook);
             return result.Success;
         }
