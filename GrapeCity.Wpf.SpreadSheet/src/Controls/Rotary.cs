@@ -42,11 +42,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
         protected override void OnRender(DrawingContext drawingContext)
         {
             Size renderSize = this.RenderSize;
-            var tmp1 = renderSize.Width - 2 * PADDING;
-            var tmp2 = renderSize.Height - 2 * PADDING;
+            var innerWidth = renderSize.Width - 2 * PADDING;
+            var innerHeight = renderSize.Height - 2 * PADDING;
             // The half circle needs a full height of two radii but only one radius of width, so
             // the height is halved before taking the smaller value.
-            Radius = Math.Min(tmp1, tmp2 / 2);
+            Radius = Math.Min(innerWidth, innerHeight / 2);
             X = PADDING;
             // The centre is at the left padding, vertically centred; every drawn point and every
             // hit angle is measured from (X, Y).
