@@ -456,13 +456,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             dialog.Owner = Window.GetWindow(this);
             // A null or automatic background opens the colour dialog on white rather than on no
             // colour.
-            Spreadsheet.Color temp = this.backgrounColor.SelectedColor == null ? Spreadsheet.Color.Auto : this.backgrounColor.SelectedColor.Value;
-            var temp1 = temp;
-            if (this.IsAutoColor(temp))
+            Spreadsheet.Color currentColor = this.backgrounColor.SelectedColor == null ? Spreadsheet.Color.Auto : this.backgrounColor.SelectedColor.Value;
+            var startColor = currentColor;
+            if (this.IsAutoColor(currentColor))
             {
-                temp1 = Spreadsheet.Color.FromKnownColor(KnownColor.White);
+                startColor = Spreadsheet.Color.FromKnownColor(KnownColor.White);
             }
-            dialog.CurrentColor = _spread.SharedObjects.GetColor(ref temp1);
+            dialog.CurrentColor = _spread.SharedObjects.GetColor(ref startColor);
             dialog.SelectedColor = dialog.CurrentColor;
             dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             bool? ret = dialog.ShowDialog();
@@ -470,10 +470,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             {
                 if (dialog.SelectedColor != null)
                 {
-                    var temp2 = dialog.SelectedColor.Value;
+                    var pickedColor = dialog.SelectedColor.Value;
                     // Only red, green and blue are copied; the alpha of the picked colour is not
                     // carried over.
-                    var a = Spreadsheet.Color.FromArgb(temp2.R, temp2.G, temp2.B);
+                    var a = Spreadsheet.Color.FromArgb(pickedColor.R, pickedColor.G, pickedColor.B);
                     // This raises backgrounColor_SelectedColorChanged, which already sets the
                     // style background; the lines after it repeat that.
                     this.backgrounColor.SelectedColor = a;
