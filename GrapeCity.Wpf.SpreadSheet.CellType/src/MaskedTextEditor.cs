@@ -98,13 +98,13 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         CommandBindingHelper.m_brd(ownerType, ApplicationCommands.SelectAll, new ExecutedRoutedEventHandler(OnSelectAllExecuted), new CanExecuteRoutedEventHandler(OnSelectAllCanExecute), new InputGesture[1]{CommandBindingHelper.m_bre(SR.GetString("KeySelectAll"), SR.GetString("KeySelectAllDisplayString"))});
         CommandBindingHelper.m_brd(ownerType, System.Windows.Documents.EditingCommands.Backspace, Key.Back, new ExecutedRoutedEventHandler(OnDeleteExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
         CommandBindingHelper.m_brd(ownerType, System.Windows.Documents.EditingCommands.Delete, Key.Delete, new ExecutedRoutedEventHandler(OnDeleteExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
-        CommandBindingHelper.m_brd(ownerType, GcCharMask.p_gdd, Key.F2, ModifierKeys.None, new ExecutedRoutedEventHandler(OnClearExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
+        CommandBindingHelper.m_brd(ownerType, GcCharMask.ClearCommand, Key.F2, ModifierKeys.None, new ExecutedRoutedEventHandler(OnClearExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
         CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Copy, new ExecutedRoutedEventHandler(OnCopyExecuted)));
         CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Cut, new ExecutedRoutedEventHandler(OnCutExecuted)));
         CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(OnPasteExecuted)));
         CommandBindingHelper.m_brd(ownerType, GcTextBox.ApplyRecommendedValueCommand, new ExecutedRoutedEventHandler(OnApplyValueExecuted), new CanExecuteRoutedEventHandler(OnApplyValueCanExecute), Array.Empty<InputGesture>());
         CommandBindingHelper.m_brd(ownerType, TabNavigationCommand, new ExecutedRoutedEventHandler(OnTabNavigationExecuted), new InputGesture[2]{new KeyGesture(Key.Tab), new KeyGesture(Key.Tab, ModifierKeys.Shift)});
-        CommandBindingHelper.m_brd(ownerType, GcCharMask.p_gdc, new ExecutedRoutedEventHandler(OnApplyValueExecuted), new CanExecuteRoutedEventHandler(OnApplyValueCanExecute), new InputGesture[1]{CommandBindingHelper.m_brf(Key.Enter, ModifierKeys.Control)});
+        CommandBindingHelper.m_brd(ownerType, GcCharMask.ApplyRecommendedValueCommand, new ExecutedRoutedEventHandler(OnApplyValueExecuted), new CanExecuteRoutedEventHandler(OnApplyValueCanExecute), new InputGesture[1]{CommandBindingHelper.m_brf(Key.Enter, ModifierKeys.Control)});
         CommandBindingHelper.m_brd(ownerType, ControlNavigationCommands.NextControl, new ExecutedRoutedEventHandler(OnNextControlExecuted), new CanExecuteRoutedEventHandler(OnNavigateCanExecute), Array.Empty<InputGesture>());
         CommandBindingHelper.m_brd(ownerType, ControlNavigationCommands.PreviousControl, new ExecutedRoutedEventHandler(OnPreviousControlExecuted), new CanExecuteRoutedEventHandler(OnNavigateCanExecute), Array.Empty<InputGesture>());
         MaskedTextEditor.MouseEventRouter.RegisterMouseHandlers(ownerType, true);
@@ -325,9 +325,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             if (AutoConvert != value)
             {
                 Filter.AutoConvert = value;
-                if (this._owner.p_gda != null)
+                if (this._owner.Presenter != null)
                 {
-                    this._owner.p_gda.SyncCharBox();
+                    this._owner.Presenter.SyncCharBox();
                 }
             }
         }
@@ -460,7 +460,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 string text = Text;
                 this._textSnapshot = Text;
                 this._inputDirection = value;
-                string text2 = GetDisplayedSubstring(0, this._owner.p_gj.Count);
+                string text2 = GetDisplayedSubstring(0, this._owner.CharBoxes.Count);
                 if (text2 != text)
                 {
                     OnTextChanging(new TextChangingEventArgs(false, text2));
@@ -524,9 +524,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     NotifyPropertyChanged(new PropertyChangedEventArgs("Format"));
                 }
 
-                if (this._owner.p_gda != null)
+                if (this._owner.Presenter != null)
                 {
-                    this._owner.p_gda.SyncCharBox();
+                    this._owner.Presenter.SyncCharBox();
                 }
             }
         }
@@ -545,7 +545,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 return this._textSnapshot;
             }
 
-            return GetDisplayedSubstring(0, this._owner.p_gj.Count);
+            return GetDisplayedSubstring(0, this._owner.CharBoxes.Count);
         }
         set
         {
@@ -611,7 +611,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         }
                     }
 
-                    flag = InsertMaskedText(0, this._owner.p_gj.Count, value2);
+                    flag = InsertMaskedText(0, this._owner.CharBoxes.Count, value2);
                 }
                 else
                 {
@@ -958,7 +958,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         get
         {
-            return this._owner.p_gj;
+            return this._owner.CharBoxes;
         }
     }
 
@@ -1046,7 +1046,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         int low = Math.Min(anchorPosition, activePosition);
         int high = Math.Max(anchorPosition, activePosition);
-        if (low < 0 || high > this._owner.p_gj.Count)
+        if (low < 0 || high > this._owner.CharBoxes.Count)
         {
             return;
         }
@@ -1119,7 +1119,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     public int GetCharIndexFromPoint(Point p)
     {
-        for (int i = 0; i < this._owner.p_gj.Count; i++)
+        for (int i = 0; i < this._owner.CharBoxes.Count; i++)
         {
             Rect rectangle = GetCharBounds(i);
             if (p.X < rectangle.Left + rectangle.Width / 2.0)
@@ -1128,7 +1128,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
         }
 
-        return this._owner.p_gj.Count;
+        return this._owner.CharBoxes.Count;
     }
 
     /// <summary>
@@ -1137,7 +1137,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     public int GetCharIndexAtLeft(Point p)
     {
-        for (int i = 1; i < this._owner.p_gj.Count; i++)
+        for (int i = 1; i < this._owner.CharBoxes.Count; i++)
         {
             Rect rectangle = GetCharBounds(i);
             if (p.X < rectangle.Left)
@@ -1146,7 +1146,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
         }
 
-        return this._owner.p_gj.Count - 1;
+        return this._owner.CharBoxes.Count - 1;
     }
 
     /// <summary>
@@ -1166,7 +1166,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             return int.MinValue;
         }
 
-        if (position >= this._owner.p_gj.Count)
+        if (position >= this._owner.CharBoxes.Count)
         {
             return int.MaxValue;
         }
@@ -1186,33 +1186,33 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             return int.MinValue;
         }
 
-        if (charIndex >= this._owner.p_gj.Count)
+        if (charIndex >= this._owner.CharBoxes.Count)
         {
             return int.MaxValue;
         }
 
-        CharBoxBase charBox = this._owner.p_gj[charIndex];
+        CharBoxBase charBox = this._owner.CharBoxes[charIndex];
         if (!charBox.IsEditable)
         {
             return NonEditableIndex;
         }
 
         int first = (InputDirection == CharMaskInputDirection.RightToLeft) ? charIndex : 0;
-        int last = (InputDirection == CharMaskInputDirection.RightToLeft) ? (this._owner.p_gj.Count - 1) : charIndex;
+        int last = (InputDirection == CharMaskInputDirection.RightToLeft) ? (this._owner.CharBoxes.Count - 1) : charIndex;
         if (first < 0)
         {
             first = 0;
         }
 
-        if (last >= this._owner.p_gj.Count)
+        if (last >= this._owner.CharBoxes.Count)
         {
-            last = this._owner.p_gj.Count - 1;
+            last = this._owner.CharBoxes.Count - 1;
         }
 
         int editableCount = 0;
         for (int j = first; j <= last; j++)
         {
-            if (this._owner.p_gj[j].IsEditable)
+            if (this._owner.CharBoxes[j].IsEditable)
             {
                 editableCount++;
             }
@@ -1306,9 +1306,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
 
         int num3 = num;
-        for (int i = 0; i < this._owner.p_gj.Count; i++)
+        for (int i = 0; i < this._owner.CharBoxes.Count; i++)
         {
-            if (this._owner.p_gj[i].IsEditable)
+            if (this._owner.CharBoxes[i].IsEditable)
             {
                 if (num3 == index)
                 {
@@ -1333,7 +1333,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             return int.MinValue;
         }
 
-        if (charIndex >= this._owner.p_gj.Count)
+        if (charIndex >= this._owner.CharBoxes.Count)
         {
             return int.MaxValue;
         }
@@ -1348,7 +1348,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             charIndex = int.MinValue;
         }
 
-        if (charIndex > this._owner.p_gj.Count)
+        if (charIndex > this._owner.CharBoxes.Count)
         {
             charIndex = int.MaxValue;
         }
@@ -1468,9 +1468,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             start = 0;
         }
 
-        if (end > this._owner.p_gj.Count)
+        if (end > this._owner.CharBoxes.Count)
         {
-            end = this._owner.p_gj.Count;
+            end = this._owner.CharBoxes.Count;
         }
 
         if (start == end)
@@ -1607,7 +1607,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             int num = start < end ? start : end;
             int num2 = start < end ? end : start;
-            if (num < 0 || num2 > this._owner.p_gj.Count)
+            if (num < 0 || num2 > this._owner.CharBoxes.Count)
             {
                 return false;
             }
@@ -1637,9 +1637,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     for (int i = begin; i < num7; i++)
                     {
-                        if (!this._owner.p_gj[i].IsEditable && this._owner.p_gj[i].p_hht)
+                        if (!this._owner.CharBoxes[i].IsEditable && this._owner.CharBoxes[i].p_hht)
                         {
-                            string literal = this._owner.p_gj[i].kgful;
+                            string literal = this._owner.CharBoxes[i].kgful;
                             if (num8 + literal.Length > value.Length || value.Substring(num8, literal.Length) != literal)
                             {
                                 this._value = saved;
@@ -1655,9 +1655,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 int j = num7;
                 // Characters are placed one box at a time. position counts filled slots and stops
                 // the loop once it passes EditableCount.
-                while (num8 < value.Length && position <= EditableCount && j < this._owner.p_gj.Count)
+                while (num8 < value.Length && position <= EditableCount && j < this._owner.CharBoxes.Count)
                 {
-                    if (this._owner.p_gj[j].IsEditable)
+                    if (this._owner.CharBoxes[j].IsEditable)
                     {
                         string text2 = value.Substring(num8, 1);
                         if (Filter.Format != null && Filter.Format.Length != 0)
@@ -1688,9 +1688,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                         num8++;
                     }
-                    else if (this._owner.p_gj[j].p_hht)
+                    else if (this._owner.CharBoxes[j].p_hht)
                     {
-                        string literal2 = this._owner.p_gj[j].kgful;
+                        string literal2 = this._owner.CharBoxes[j].kgful;
                         if (num8 + literal2.Length <= value.Length)
                         {
                             if (value.Substring(num8, literal2.Length) == literal2)
@@ -1723,7 +1723,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 // characters consumed from the right.
                 int num9 = 0;
                 int num10 = 0;
-                foreach (CharBoxBase item in this._owner.p_gj)
+                foreach (CharBoxBase item in this._owner.CharBoxes)
                 {
                     if (item is CharBoxLiteral)
                     {
@@ -1744,9 +1744,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     for (int num11 = begin; num11 > num7; num11--)
                     {
-                        if (!this._owner.p_gj[num11].IsEditable && this._owner.p_gj[num11].p_hht)
+                        if (!this._owner.CharBoxes[num11].IsEditable && this._owner.CharBoxes[num11].p_hht)
                         {
-                            string literal3 = this._owner.p_gj[num11].kgful;
+                            string literal3 = this._owner.CharBoxes[num11].kgful;
                             if (num9 + literal3.Length > value.Length || value.Substring(value.Length - num9 - literal3.Length, literal3.Length) != literal3)
                             {
                                 this._value = saved;
@@ -1760,7 +1760,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                 for (int num12 = num7; num9 < value.Length; num12--)
                 {
-                    if (this._owner.p_gj[num12].IsEditable)
+                    if (this._owner.CharBoxes[num12].IsEditable)
                     {
                         string text3 = value.Substring(value.Length - num9 - 1, 1);
                         if (Filter.Format != null && Filter.Format.Length != 0)
@@ -1788,9 +1788,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                         num9++;
                     }
-                    else if (this._owner.p_gj[num12].p_hht)
+                    else if (this._owner.CharBoxes[num12].p_hht)
                     {
-                        string literal4 = this._owner.p_gj[num12].kgful;
+                        string literal4 = this._owner.CharBoxes[num12].kgful;
                         if (num9 + literal4.Length <= value.Length)
                         {
                             if (value.Substring(value.Length - num9 - literal4.Length, literal4.Length) == literal4)
@@ -1829,7 +1829,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     public Rect GetEditorBounds()
     {
-        Rect result = new Rect(0.0, 0.0, this._owner.p_gda.ActualWidth, this._owner.p_gda.ActualHeight);
+        Rect result = new Rect(0.0, 0.0, this._owner.Presenter.ActualWidth, this._owner.Presenter.ActualHeight);
         result.X = 0.0;
         result.Y = 0.0;
         result.Width = Math.Max(0.0, result.Width);
@@ -1858,9 +1858,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     public override void ScrollToCaret()
     {
         bool flag = false;
-        for (int i = 0; i < this._owner.p_gj.Count; i++)
+        for (int i = 0; i < this._owner.CharBoxes.Count; i++)
         {
-            if (this._owner.p_gj[i].p_hht)
+            if (this._owner.CharBoxes[i].p_hht)
             {
                 flag = true;
                 break;
@@ -1885,9 +1885,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
 
             int num = NormalizeIndex(CaretPosition, val);
-            if (num == int.MaxValue || num >= this._owner.p_gj.Count)
+            if (num == int.MaxValue || num >= this._owner.CharBoxes.Count)
             {
-                num = this._owner.p_gj.Count - 1;
+                num = this._owner.CharBoxes.Count - 1;
             }
             else if (num == int.MinValue || num < 0)
             {
@@ -1901,7 +1901,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 Rect rect3 = GetCaretRect();
                 if (!(rect2.Width == 0.0) && !(rect2.Height == 0.0) && (!rect2.Contains(rect) || !rect2.Contains(rect3)))
                 {
-                    double num2 = 0.0 - this._owner.p_gda.RealLayoutOffset;
+                    double num2 = 0.0 - this._owner.Presenter.RealLayoutOffset;
                     if (rect3.Left > rect2.Right || ((rect3.Right > rect2.Right || (rect.Right > rect2.Right && rect.Width < rect2.Width)) && CaretPosition != MoveCaretCommand.FindFirstCharStart(this)))
                     {
                         if (InputDirection == CharMaskInputDirection.RightToLeft)
@@ -1952,7 +1952,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     // left edge.
                     this._viewOffset.X = Math.Max(0.0 - num2, 0.0);
                     this._viewOffset.Y = 0.0 - num3;
-                    this._owner.p_gda.InvalidateArrange();
+                    this._owner.Presenter.InvalidateArrange();
                 }
             }
         }
@@ -2007,8 +2007,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     internal void MoveSelectionStart(int position)
     {
         bool leftToRight = InputDirection == CharMaskInputDirection.LeftToRight;
-        int num = leftToRight ? 0 : this._owner.p_gj.Count;
-        int num2 = leftToRight ? this._owner.p_gj.Count : 0;
+        int num = leftToRight ? 0 : this._owner.CharBoxes.Count;
+        int num2 = leftToRight ? this._owner.CharBoxes.Count : 0;
         int num3 = num;
         int num4 = num3;
         int num5 = leftToRight ? 1 : (-1);
@@ -2035,14 +2035,14 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     break;
                 }
 
-                num6 += this._owner.p_gj[NormalizeIndex(i, leftToRight ? global::_v._hv : global::_v._hw)].kgful.Length;
+                num6 += this._owner.CharBoxes[NormalizeIndex(i, leftToRight ? global::_v._hv : global::_v._hw)].kgful.Length;
                 i += num5;
             }
 
             int length2 = SelectedContent.Length;
             int num7 = num3;
             int num8 = 0;
-            for (int j = num3; j <= this._owner.p_gj.Count; j++)
+            for (int j = num3; j <= this._owner.CharBoxes.Count; j++)
             {
                 if (num4 + num8 >= length || num8 >= length2)
                 {
@@ -2050,7 +2050,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     break;
                 }
 
-                num8 += this._owner.p_gj[NormalizeIndex(j, global::_v._hw)].kgful.Length;
+                num8 += this._owner.CharBoxes[NormalizeIndex(j, global::_v._hw)].kgful.Length;
             }
 
             new ExtendSelectionCommand(num3, num7).Execute(this);
@@ -2068,7 +2068,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         int num2 = num;
         int length = this.Text.Length;
         int num3 = 0;
-        for (int i = num; i <= this._owner.p_gj.Count; i++)
+        for (int i = num; i <= this._owner.CharBoxes.Count; i++)
         {
             if (position2 + num3 >= length || position2 + num3 >= position)
             {
@@ -2076,7 +2076,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 break;
             }
 
-            num3 += this._owner.p_gj[this.NormalizeIndex(i, global::_v._hw)].kgful.Length;
+            num3 += this._owner.CharBoxes[this.NormalizeIndex(i, global::_v._hw)].kgful.Length;
         }
 
         new ExtendSelectionCommand(num, num2).Execute(this);
@@ -2090,7 +2090,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     internal int ComputeSelectionStart()
     {
         int num = 0;
-        foreach (CharBoxBase charBox in this._owner.p_gj)
+        foreach (CharBoxBase charBox in this._owner.CharBoxes)
         {
             if (charBox.p_hht)
             {
@@ -2118,7 +2118,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
 
         // Steps back over literals before the first slot so their text counts toward the offset.
-        while (num3 - 1 >= 0 && !this._owner.p_gj[num3 - 1].IsEditable)
+        while (num3 - 1 >= 0 && !this._owner.CharBoxes[num3 - 1].IsEditable)
         {
             num3--;
         }
@@ -2130,7 +2130,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         for (int i = num4; i < num5; i++)
         {
             int num7 = this.NormalizeIndex(i, global::_v._hv);
-            CharBoxBase charBox2 = this._owner.p_gj[num7];
+            CharBoxBase charBox2 = this._owner.CharBoxes[num7];
             num6 += charBox2.kgful.Length;
             if (num6 >= length)
             {
@@ -2165,7 +2165,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         bool flag = (stateKeys & ModifierKeys.Shift) == ModifierKeys.Shift;
         bool flag2 = (stateKeys & ModifierKeys.Control) == ModifierKeys.Control;
-        this._mouseDownPoint = e.GetPosition(this._owner.p_gda);
+        this._mouseDownPoint = e.GetPosition(this._owner.Presenter);
         this._outsideClick = this.IsOutsideEditor(this._mouseDownPoint);
         if (e.ChangedButton == MouseButton.Left)
         {
@@ -2218,14 +2218,14 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     FocusInput();
                 }
 
-                this._owner.p_gda.CaptureMouse();
+                this._owner.Presenter.CaptureMouse();
             }
         }
     }
 
     private bool IsOutsideEditor(Point currentPoint)
     {
-        if (!(currentPoint.X < 0.0) && !(currentPoint.X > this._owner.p_gda.ActualWidth) && !(currentPoint.Y < 0.0) && !(currentPoint.Y > this._owner.p_gda.ActualHeight))
+        if (!(currentPoint.X < 0.0) && !(currentPoint.X > this._owner.Presenter.ActualWidth) && !(currentPoint.Y < 0.0) && !(currentPoint.Y > this._owner.Presenter.ActualHeight))
         {
             return false;
         }
@@ -2248,7 +2248,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
             else
             {
-                Point position = e.GetPosition(this._owner.p_gda);
+                Point position = e.GetPosition(this._owner.Presenter);
                 int num = this.GetCharIndexFromPoint(position);
                 if (num != CaretPosition)
                 {
@@ -2482,7 +2482,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         if (this._owner.HideSelection)
         {
-            foreach (CharBoxBase charBox in this._owner.p_gj)
+            foreach (CharBoxBase charBox in this._owner.CharBoxes)
             {
                 if (charBox is CharBoxEditable)
                 {
@@ -2498,7 +2498,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     private void ShowSelectionVisual()
     {
-        foreach (CharBoxBase charBox in this._owner.p_gj)
+        foreach (CharBoxBase charBox in this._owner.CharBoxes)
         {
             if (charBox is CharBoxEditable)
             {
@@ -2521,9 +2521,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         int position = -1;
         bool needUpdate = true;
         this.GetCaretPosition(ref position, ref needUpdate);
-        if (this._owner.p_gda != null)
+        if (this._owner.Presenter != null)
         {
-            this._owner.p_gda.UpdateCaret(position, needUpdate);
+            this._owner.Presenter.UpdateCaret(position, needUpdate);
         }
     }
 
@@ -2586,7 +2586,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     public string GetCharAt(int index)
     {
         string result = string.Empty;
-        if (index < 0 || index >= this._owner.p_gj.Count)
+        if (index < 0 || index >= this._owner.CharBoxes.Count)
         {
             return result;
         }
@@ -2596,7 +2596,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             return string.Empty;
         }
 
-        CharBoxEditable val = this._owner.p_gj[index] as CharBoxEditable;
+        CharBoxEditable val = this._owner.CharBoxes[index] as CharBoxEditable;
         if (val == null || !string.IsNullOrEmpty(val.p_afa))
         {
             return string.Empty;
@@ -2613,7 +2613,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             int num = 0;
             for (int i = 0; i <= index; i++)
             {
-                if (this._owner.p_gj[i].IsEditable)
+                if (this._owner.CharBoxes[i].IsEditable)
                 {
                     num++;
                 }
@@ -2630,17 +2630,17 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
 
         int num2 = 0;
-        for (int num3 = this._owner.p_gj.Count - 1; num3 >= index; num3--)
+        for (int num3 = this._owner.CharBoxes.Count - 1; num3 >= index; num3--)
         {
-            if (this._owner.p_gj[num3].IsEditable)
+            if (this._owner.CharBoxes[num3].IsEditable)
             {
                 num2++;
             }
         }
 
-        if (text.Length > this._owner.p_gj.Count)
+        if (text.Length > this._owner.CharBoxes.Count)
         {
-            text = text.Substring(0, this._owner.p_gj.Count);
+            text = text.Substring(0, this._owner.CharBoxes.Count);
         }
 
         if (text.Length < num2)
@@ -2701,7 +2701,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         get
         {
-            if (ContentVisible && !IsInputRestricted() && this._owner.p_gj.Count > 0)
+            if (ContentVisible && !IsInputRestricted() && this._owner.CharBoxes.Count > 0)
             {
                 return true;
             }
@@ -2875,19 +2875,19 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     internal void OnQueryCursor(QueryCursorEventArgs e)
     {
-        if (this._owner == null || this._owner.p_gda == null)
+        if (this._owner == null || this._owner.Presenter == null)
         {
             return;
         }
 
-        Point position = e.GetPosition(this._owner.p_gda);
+        Point position = e.GetPosition(this._owner.Presenter);
         if (!this.IsOutsideEditor(position))
         {
-            this._owner.p_gda.Cursor = System.Windows.Input.Cursors.IBeam;
+            this._owner.Presenter.Cursor = System.Windows.Input.Cursors.IBeam;
         }
         else
         {
-            this._owner.p_gda.Cursor = null;
+            this._owner.Presenter.Cursor = null;
         }
     }
 
@@ -3038,10 +3038,10 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     internal void AttachHostEvents()
     {
-        this._owner.p_gda.SyncCharBox();
+        this._owner.Presenter.SyncCharBox();
         this._owner.p_gdb.UpdateCaret();
-        this._owner.p_gda.LostMouseCapture += new MouseEventHandler(OnLostMouseCapture);
-        this._owner.p_gda.MouseMove += new MouseEventHandler(this.OnHostMouseMove);
+        this._owner.Presenter.LostMouseCapture += new MouseEventHandler(OnLostMouseCapture);
+        this._owner.Presenter.MouseMove += new MouseEventHandler(this.OnHostMouseMove);
     }
 
     private void OnHostMouseMove(object sender, MouseEventArgs e)
@@ -3053,7 +3053,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         if (e.ChangedButton == MouseButton.Left)
         {
-            this._owner.p_gda.ReleaseMouseCapture();
+            this._owner.Presenter.ReleaseMouseCapture();
             this._mouseDown = false;
             this._suppressDrag = false;
         }
@@ -3061,12 +3061,12 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     private Rect GetCharBounds(int index)
     {
-        return this._owner.p_gj[index].p_fkj;
+        return this._owner.CharBoxes[index].p_fkj;
     }
 
     private Size GetLogicSize()
     {
-        return this._owner.p_gda.GetLogicSize();
+        return this._owner.Presenter.GetLogicSize();
     }
 
     private void UpdateContents()
@@ -5484,11 +5484,11 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
         private static CharBoxBase HitTestCharBox(MouseButtonEventArgs e, MaskedTextEditor editor)
         {
-            CharBoxCollection charBoxes = editor._owner.p_gj;
+            CharBoxCollection charBoxes = editor._owner.CharBoxes;
             CharBoxBase result = null;
             for (int i = 0; i < charBoxes.Count; i++)
             {
-                Point position = e.GetPosition(editor._owner.p_gda);
+                Point position = e.GetPosition(editor._owner.Presenter);
                 if (charBoxes[i].p_fkj.Contains(position))
                 {
                     result = charBoxes[i];

@@ -4,11 +4,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 {
     public class GcCharMask : global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.EditBase
     {
-        public static readonly global::System.Windows.Input.RoutedUICommand p_gdd = new global::System.Windows.Input.RoutedUICommand("p_gdd", "p_gdd", typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask));
-        public static readonly global::System.Windows.Input.RoutedUICommand p_gdc = new global::System.Windows.Input.RoutedUICommand("p_gdc", "p_gdc", typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask));
-        internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CMPresenter p_gda { get; set; }
+        public static readonly global::System.Windows.Input.RoutedUICommand ClearCommand = new global::System.Windows.Input.RoutedUICommand("ClearCommand", "ClearCommand", typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask));
+        public static readonly global::System.Windows.Input.RoutedUICommand ApplyRecommendedValueCommand = new global::System.Windows.Input.RoutedUICommand("ApplyRecommendedValueCommand", "ApplyRecommendedValueCommand", typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask));
+        internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CMPresenter Presenter { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ClipContent ClipContent { get; set; }
-        internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CharBoxCollection p_gj { get; set; }
         public void m_hfe(string text) { }
         public void m_dzl(string value) { }
         public string p_gcf { get; set; }
