@@ -1501,14 +1501,14 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     if (index >= first)
                     {
-                        value += charBox.p_afa;
+                        value += charBox.InputText;
                     }
 
                     count++;
                 }
-                else if (charBox.p_hht && index >= first)
+                else if (charBox.HasText && index >= first)
                 {
-                    value += charBox.kgful;
+                    value += charBox.Text;
                 }
 
                 index++;
@@ -1517,9 +1517,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             while (count <= EditableCount && index < CharBoxes.Count && index <= last && !CharBoxes[index].IsEditable)
             {
                 CharBoxBase charBox2 = CharBoxes[index];
-                if (charBox2.p_hht && index >= first)
+                if (charBox2.HasText && index >= first)
                 {
-                    value += charBox2.kgful;
+                    value += charBox2.Text;
                 }
 
                 index++;
@@ -1539,14 +1539,14 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     if (index < last)
                     {
-                        value = charBox.p_afa + value;
+                        value = charBox.InputText + value;
                     }
 
                     position--;
                 }
-                else if (charBox.p_hht && index < last)
+                else if (charBox.HasText && index < last)
                 {
-                    value = charBox.kgful + value;
+                    value = charBox.Text + value;
                 }
 
                 index--;
@@ -1555,9 +1555,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             while (position >= -1 && index >= 0 && index > first && !CharBoxes[index].IsEditable)
             {
                 CharBoxBase charBox2 = CharBoxes[index];
-                if (charBox2.p_hht && index < last)
+                if (charBox2.HasText && index < last)
                 {
-                    value = charBox2.kgful + value;
+                    value = charBox2.Text + value;
                 }
 
                 index--;
@@ -1637,9 +1637,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     for (int i = begin; i < num7; i++)
                     {
-                        if (!this._owner.CharBoxes[i].IsEditable && this._owner.CharBoxes[i].p_hht)
+                        if (!this._owner.CharBoxes[i].IsEditable && this._owner.CharBoxes[i].HasText)
                         {
-                            string literal = this._owner.CharBoxes[i].kgful;
+                            string literal = this._owner.CharBoxes[i].Text;
                             if (num8 + literal.Length > value.Length || value.Substring(num8, literal.Length) != literal)
                             {
                                 this._value = saved;
@@ -1688,9 +1688,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                         num8++;
                     }
-                    else if (this._owner.CharBoxes[j].p_hht)
+                    else if (this._owner.CharBoxes[j].HasText)
                     {
-                        string literal2 = this._owner.CharBoxes[j].kgful;
+                        string literal2 = this._owner.CharBoxes[j].Text;
                         if (num8 + literal2.Length <= value.Length)
                         {
                             if (value.Substring(num8, literal2.Length) == literal2)
@@ -1727,7 +1727,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     if (item is CharBoxLiteral)
                     {
-                        num10 += item.kgful.Length;
+                        num10 += item.Text.Length;
                     }
                 }
 
@@ -1744,9 +1744,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     for (int num11 = begin; num11 > num7; num11--)
                     {
-                        if (!this._owner.CharBoxes[num11].IsEditable && this._owner.CharBoxes[num11].p_hht)
+                        if (!this._owner.CharBoxes[num11].IsEditable && this._owner.CharBoxes[num11].HasText)
                         {
-                            string literal3 = this._owner.CharBoxes[num11].kgful;
+                            string literal3 = this._owner.CharBoxes[num11].Text;
                             if (num9 + literal3.Length > value.Length || value.Substring(value.Length - num9 - literal3.Length, literal3.Length) != literal3)
                             {
                                 this._value = saved;
@@ -1788,9 +1788,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                         num9++;
                     }
-                    else if (this._owner.CharBoxes[num12].p_hht)
+                    else if (this._owner.CharBoxes[num12].HasText)
                     {
-                        string literal4 = this._owner.CharBoxes[num12].kgful;
+                        string literal4 = this._owner.CharBoxes[num12].Text;
                         if (num9 + literal4.Length <= value.Length)
                         {
                             if (value.Substring(value.Length - num9 - literal4.Length, literal4.Length) == literal4)
@@ -1860,7 +1860,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         bool flag = false;
         for (int i = 0; i < this._owner.CharBoxes.Count; i++)
         {
-            if (this._owner.CharBoxes[i].p_hht)
+            if (this._owner.CharBoxes[i].HasText)
             {
                 flag = true;
                 break;
@@ -2035,7 +2035,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     break;
                 }
 
-                num6 += this._owner.CharBoxes[NormalizeIndex(i, leftToRight ? global::_v._hv : global::_v._hw)].kgful.Length;
+                num6 += this._owner.CharBoxes[NormalizeIndex(i, leftToRight ? global::_v._hv : global::_v._hw)].Text.Length;
                 i += num5;
             }
 
@@ -2050,7 +2050,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     break;
                 }
 
-                num8 += this._owner.CharBoxes[NormalizeIndex(j, global::_v._hw)].kgful.Length;
+                num8 += this._owner.CharBoxes[NormalizeIndex(j, global::_v._hw)].Text.Length;
             }
 
             new ExtendSelectionCommand(num3, num7).Execute(this);
@@ -2076,7 +2076,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 break;
             }
 
-            num3 += this._owner.CharBoxes[this.NormalizeIndex(i, global::_v._hw)].kgful.Length;
+            num3 += this._owner.CharBoxes[this.NormalizeIndex(i, global::_v._hw)].Text.Length;
         }
 
         new ExtendSelectionCommand(num, num2).Execute(this);
@@ -2092,7 +2092,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         int num = 0;
         foreach (CharBoxBase charBox in this._owner.CharBoxes)
         {
-            if (charBox.p_hht)
+            if (charBox.HasText)
             {
                 num++;
                 break;
@@ -2131,7 +2131,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             int num7 = this.NormalizeIndex(i, global::_v._hv);
             CharBoxBase charBox2 = this._owner.CharBoxes[num7];
-            num6 += charBox2.kgful.Length;
+            num6 += charBox2.Text.Length;
             if (num6 >= length)
             {
                 break;
@@ -2539,7 +2539,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         int num = 0;
         foreach (CharBoxBase charBox in this.CharBoxes)
         {
-            if (charBox.p_hht)
+            if (charBox.HasText)
             {
                 num++;
                 break;
@@ -2597,7 +2597,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
 
         CharBoxEditable val = this._owner.CharBoxes[index] as CharBoxEditable;
-        if (val == null || !string.IsNullOrEmpty(val.p_afa))
+        if (val == null || !string.IsNullOrEmpty(val.InputText))
         {
             return string.Empty;
         }
@@ -3061,7 +3061,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     private Rect GetCharBounds(int index)
     {
-        return this._owner.CharBoxes[index].p_fkj;
+        return this._owner.CharBoxes[index].Bounds;
     }
 
     private Size GetLogicSize()
@@ -3874,7 +3874,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                             num3++;
                         }
 
-                        if (editor.CharBoxes[num3].p_hht)
+                        if (editor.CharBoxes[num3].HasText)
                         {
                             break;
                         }
@@ -3895,7 +3895,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 bool flag2 = true;
                 for (int i = 0; i < editor.CharBoxes.Count; i++)
                 {
-                    if (editor.CharBoxes[i].p_hht)
+                    if (editor.CharBoxes[i].HasText)
                     {
                         flag2 = false;
                         break;
@@ -3925,7 +3925,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     for (int j = editor.NormalizeIndex(num, global::_v._hw); j < editor.CharBoxes.Count; j++)
                     {
                         CharBoxBase charBox = editor.CharBoxes[j];
-                        if (charBox is CharBoxEditable && charBox.kgful == string.Empty)
+                        if (charBox is CharBoxEditable && charBox.Text == string.Empty)
                         {
                             editor.SetInsertModeFlag(insertMode);
                             this.ExitAtEdge(editor, true);
@@ -4057,7 +4057,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                             }
                         }
 
-                        if (editor.CharBoxes[num4].p_hht || num == num2)
+                        if (editor.CharBoxes[num4].HasText || num == num2)
                         {
                             break;
                         }
@@ -4372,7 +4372,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             int num = 0;
             foreach (CharBoxBase charBox in editor.CharBoxes)
             {
-                if (charBox.p_hht)
+                if (charBox.HasText)
                 {
                     num++;
                     break;
@@ -4387,7 +4387,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             int num2 = editor.GetCharIndexAtLeft(this._point);
             global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
             int num4 = editor.AdvanceIndex(num2, val);
-            if (editor.EditableCount > 0 && editor.CharBoxes[num2].p_hht)
+            if (editor.EditableCount > 0 && editor.CharBoxes[num2].HasText)
             {
                 int end = MoveCaretCommand.ToCaretIndex(editor, (editor.InputDirection == CharMaskInputDirection.LeftToRight) ? editor.MaskedLength : 0, val);
                 if (val == global::_v._hw)
@@ -4404,7 +4404,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                 num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (num4 - 1) : num4);
             }
-            else if (!editor.CharBoxes[num2].p_hht)
+            else if (!editor.CharBoxes[num2].HasText)
             {
                 int num5 = (val == global::_v._hw) ? 1 : (-1);
                 bool flag = false;
@@ -4428,7 +4428,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         num2 = 0;
                     }
 
-                    if (editor.CharBoxes[num2].p_hht)
+                    if (editor.CharBoxes[num2].HasText)
                     {
                         if (!flag2)
                         {
@@ -4463,7 +4463,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                                 flag3 = false;
                             }
 
-                            if (charBox.p_hht)
+                            if (charBox.HasText)
                             {
                                 num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight && num12 != MoveCaretCommand.FindLastCharEnd(editor)) || (editor.InputDirection == CharMaskInputDirection.RightToLeft && num12 != MoveCaretCommand.FindLastCharEnd(editor))) ? num12 : (num12 - 1);
                                 break;
@@ -4710,7 +4710,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
             {
-                if (editor.CharBoxes[num].p_hht)
+                if (editor.CharBoxes[num].HasText)
                 {
                     return num + 1;
                 }
@@ -4736,7 +4736,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             for (int i = 0; i < editor.CharBoxes.Count; i++)
             {
-                if (editor.CharBoxes[i].p_hht)
+                if (editor.CharBoxes[i].HasText)
                 {
                     return i;
                 }
@@ -4903,7 +4903,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             int num = 0;
             foreach (CharBoxBase charBox in editor.CharBoxes)
             {
-                if (charBox.p_hht)
+                if (charBox.HasText)
                 {
                     num++;
                     break;
@@ -5004,7 +5004,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
             for (; first <= last; first++)
             {
-                if (editor.CharBoxes[first].p_hht && editor.CharBoxes[first].kgful != string.Empty)
+                if (editor.CharBoxes[first].HasText && editor.CharBoxes[first].Text != string.Empty)
                 {
                     return true;
                 }
@@ -5058,7 +5058,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         step = -step;
                     }
 
-                    if (editor.CharBoxes[charIndex].p_hht)
+                    if (editor.CharBoxes[charIndex].HasText)
                     {
                         if (index == FindFirstCharStart(editor))
                         {
@@ -5115,13 +5115,13 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     // An empty slot inside a range with text pulls the end back to the last text
                     // box before it, so the selection does not reach into unfilled slots.
-                    if (editor.CharBoxes[charIndex].kgful == string.Empty)
+                    if (editor.CharBoxes[charIndex].Text == string.Empty)
                     {
                         if (containsText)
                         {
                             int step = leftToRight ? -1 : 1;
                             charIndex += step;
-                            while (charIndex > 0 && charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].p_hht)
+                            while (charIndex > 0 && charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].HasText)
                             {
                                 charIndex += step;
                             }
@@ -5132,7 +5132,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         if (rightToLeft && !insert)
                         {
                             charIndex++;
-                            while (charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].p_hht)
+                            while (charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].HasText)
                             {
                                 charIndex++;
                             }
@@ -5179,12 +5179,12 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     direction = -direction;
                 }
 
-                if (editor.CharBoxes[charIndex].p_hht)
+                if (editor.CharBoxes[charIndex].HasText)
                 {
-                    if (rightToLeft && !insert && editor.CharBoxes[charIndex].IsEditable && editor.CharBoxes[charIndex].kgful == string.Empty)
+                    if (rightToLeft && !insert && editor.CharBoxes[charIndex].IsEditable && editor.CharBoxes[charIndex].Text == string.Empty)
                     {
                         charIndex++;
-                        while (charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].p_hht)
+                        while (charIndex < editor.CharBoxes.Count && !editor.CharBoxes[charIndex].HasText)
                         {
                             charIndex++;
                         }
@@ -5489,7 +5489,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             for (int i = 0; i < charBoxes.Count; i++)
             {
                 Point position = e.GetPosition(editor._owner.Presenter);
-                if (charBoxes[i].p_fkj.Contains(position))
+                if (charBoxes[i].Bounds.Contains(position))
                 {
                     result = charBoxes[i];
                     break;

@@ -9,10 +9,10 @@ public class CharBoxBase : global::System.Windows.DependencyObject
     internal virtual void OnHorizontalAlignmentChanged() { }
     internal virtual void OnVerticalAlignmentChanged() { }
     public bool IsEditable { get; set; }
-    public string p_afa { get; set; }
-    public bool p_hht { get; set; }
-    public string kgful { get; set; }
-    public global::System.Windows.Rect p_fkj { get; set; }
+    public string InputText { get; set; }
+    public bool HasText { get; set; }
+    public string Text { get; set; }
+    public global::System.Windows.Rect Bounds { get; set; }
     public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask Owner { get; set; }
     public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask OwnerControl { get; set; }
     internal virtual global::CharBoxBase Clone() => default!;
