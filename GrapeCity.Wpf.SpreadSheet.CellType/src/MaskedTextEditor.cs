@@ -95,18 +95,18 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             _registeredTypes.Add(ownerType);
         }
 
-        CommandBindingHelper.m_brd(ownerType, ApplicationCommands.SelectAll, new ExecutedRoutedEventHandler(OnSelectAllExecuted), new CanExecuteRoutedEventHandler(OnSelectAllCanExecute), new InputGesture[1]{CommandBindingHelper.m_bre(SR.GetString("KeySelectAll"), SR.GetString("KeySelectAllDisplayString"))});
-        CommandBindingHelper.m_brd(ownerType, System.Windows.Documents.EditingCommands.Backspace, Key.Back, new ExecutedRoutedEventHandler(OnDeleteExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
-        CommandBindingHelper.m_brd(ownerType, System.Windows.Documents.EditingCommands.Delete, Key.Delete, new ExecutedRoutedEventHandler(OnDeleteExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
-        CommandBindingHelper.m_brd(ownerType, GcCharMask.ClearCommand, Key.F2, ModifierKeys.None, new ExecutedRoutedEventHandler(OnClearExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
+        CommandBindingHelper.RegisterCommandHandler(ownerType, ApplicationCommands.SelectAll, new ExecutedRoutedEventHandler(OnSelectAllExecuted), new CanExecuteRoutedEventHandler(OnSelectAllCanExecute), new InputGesture[1]{CommandBindingHelper.CreateKeyGesture(SR.GetString("KeySelectAll"), SR.GetString("KeySelectAllDisplayString"))});
+        CommandBindingHelper.RegisterCommandHandler(ownerType, System.Windows.Documents.EditingCommands.Backspace, Key.Back, new ExecutedRoutedEventHandler(OnDeleteExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
+        CommandBindingHelper.RegisterCommandHandler(ownerType, System.Windows.Documents.EditingCommands.Delete, Key.Delete, new ExecutedRoutedEventHandler(OnDeleteExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
+        CommandBindingHelper.RegisterCommandHandler(ownerType, GcCharMask.ClearCommand, Key.F2, ModifierKeys.None, new ExecutedRoutedEventHandler(OnClearExecuted), new CanExecuteRoutedEventHandler(OnEditCanExecute));
         CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Copy, new ExecutedRoutedEventHandler(OnCopyExecuted)));
         CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Cut, new ExecutedRoutedEventHandler(OnCutExecuted)));
         CommandManager.RegisterClassCommandBinding(ownerType, new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(OnPasteExecuted)));
-        CommandBindingHelper.m_brd(ownerType, GcTextBox.ApplyRecommendedValueCommand, new ExecutedRoutedEventHandler(OnApplyValueExecuted), new CanExecuteRoutedEventHandler(OnApplyValueCanExecute), Array.Empty<InputGesture>());
-        CommandBindingHelper.m_brd(ownerType, TabNavigationCommand, new ExecutedRoutedEventHandler(OnTabNavigationExecuted), new InputGesture[2]{new KeyGesture(Key.Tab), new KeyGesture(Key.Tab, ModifierKeys.Shift)});
-        CommandBindingHelper.m_brd(ownerType, GcCharMask.ApplyRecommendedValueCommand, new ExecutedRoutedEventHandler(OnApplyValueExecuted), new CanExecuteRoutedEventHandler(OnApplyValueCanExecute), new InputGesture[1]{CommandBindingHelper.m_brf(Key.Enter, ModifierKeys.Control)});
-        CommandBindingHelper.m_brd(ownerType, ControlNavigationCommands.NextControl, new ExecutedRoutedEventHandler(OnNextControlExecuted), new CanExecuteRoutedEventHandler(OnNavigateCanExecute), Array.Empty<InputGesture>());
-        CommandBindingHelper.m_brd(ownerType, ControlNavigationCommands.PreviousControl, new ExecutedRoutedEventHandler(OnPreviousControlExecuted), new CanExecuteRoutedEventHandler(OnNavigateCanExecute), Array.Empty<InputGesture>());
+        CommandBindingHelper.RegisterCommandHandler(ownerType, GcTextBox.ApplyRecommendedValueCommand, new ExecutedRoutedEventHandler(OnApplyValueExecuted), new CanExecuteRoutedEventHandler(OnApplyValueCanExecute), Array.Empty<InputGesture>());
+        CommandBindingHelper.RegisterCommandHandler(ownerType, TabNavigationCommand, new ExecutedRoutedEventHandler(OnTabNavigationExecuted), new InputGesture[2]{new KeyGesture(Key.Tab), new KeyGesture(Key.Tab, ModifierKeys.Shift)});
+        CommandBindingHelper.RegisterCommandHandler(ownerType, GcCharMask.ApplyRecommendedValueCommand, new ExecutedRoutedEventHandler(OnApplyValueExecuted), new CanExecuteRoutedEventHandler(OnApplyValueCanExecute), new InputGesture[1]{CommandBindingHelper.CreateKeyGesture(Key.Enter, ModifierKeys.Control)});
+        CommandBindingHelper.RegisterCommandHandler(ownerType, ControlNavigationCommands.NextControl, new ExecutedRoutedEventHandler(OnNextControlExecuted), new CanExecuteRoutedEventHandler(OnNavigateCanExecute), Array.Empty<InputGesture>());
+        CommandBindingHelper.RegisterCommandHandler(ownerType, ControlNavigationCommands.PreviousControl, new ExecutedRoutedEventHandler(OnPreviousControlExecuted), new CanExecuteRoutedEventHandler(OnNavigateCanExecute), Array.Empty<InputGesture>());
         MaskedTextEditor.MouseEventRouter.RegisterMouseHandlers(ownerType, true);
     }
 
@@ -126,7 +126,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             if (_tabNavigationCommand == null)
             {
-                return CommandBindingHelper.m_bqz(ref _tabNavigationCommand, "TabNavigationCommand", "TabNavigationCommand", typeof(MaskedTextEditor));
+                return CommandBindingHelper.EnsureCommand(ref _tabNavigationCommand, "TabNavigationCommand", "TabNavigationCommand", typeof(MaskedTextEditor));
             }
             return _tabNavigationCommand;
         }

@@ -12,9 +12,6 @@ internal static class CommandBindingHelper
     public static RoutedUICommand EnsureCommand(ref RoutedUICommand command, string text, string name, Type ownerType)
         => Command(ref command, text, name, ownerType);
 
-    public static RoutedUICommand m_bqz(ref RoutedUICommand command, string text, string name, Type ownerType)
-        => Command(ref command, text, name, ownerType);
-
     public static InputGesture CreateKeyGesture(Key key, ModifierKeys modifiers) => new KeyGesture(key, modifiers);
 
     /// <summary>A gesture from its text (as "Ctrl+Delete"); null when the text is missing or is no key gesture.</summary>
@@ -33,8 +30,6 @@ internal static class CommandBindingHelper
     }
 
     public static InputGesture CreateKeyGesture(string gesture, string displayString) => ParseKeyGesture(gesture, displayString);
-    public static InputGesture m_bre(string gesture, string displayString) => ParseKeyGesture(gesture, displayString);
-    public static InputGesture m_brf(Key key, ModifierKeys modifiers) => new KeyGesture(key, modifiers);
 
     /// <summary>Registers the handlers of a command for every instance of the type, and the gestures that invoke it.</summary>
     public static void RegisterCommandHandler(Type ownerType, ICommand command, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute, params InputGesture[] gestures)
@@ -67,17 +62,11 @@ internal static class CommandBindingHelper
     public static void AddClassCommandBinding(Type ownerType, ICommand command, Key key, ModifierKeys modifiers, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute)
         => RegisterCommandHandler(ownerType, command, key, modifiers, executed, canExecute);
 
-    public static void m_brd(Type ownerType, ICommand command, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute, params InputGesture[] gestures)
-        => RegisterCommandHandler(ownerType, command, executed, canExecute, gestures);
-
-    public static void m_brd(Type ownerType, ICommand command, ExecutedRoutedEventHandler executed, params InputGesture[] gestures)
+    public static void RegisterCommandHandler(Type ownerType, ICommand command, ExecutedRoutedEventHandler executed, params InputGesture[] gestures)
         => RegisterCommandHandler(ownerType, command, executed, null, gestures);
 
-    public static void m_brd(Type ownerType, ICommand command, Key key, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute)
+    public static void RegisterCommandHandler(Type ownerType, ICommand command, Key key, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute)
         => RegisterCommandHandler(ownerType, command, key, ModifierKeys.None, executed, canExecute);
-
-    public static void m_brd(Type ownerType, ICommand command, Key key, ModifierKeys modifiers, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute)
-        => RegisterCommandHandler(ownerType, command, key, modifiers, executed, canExecute);
 
     /// <summary>Runs a routed command on a target when it can run there.</summary>
     public static void ExecuteCommand(RoutedCommand command, object parameter, System.Windows.IInputElement target)

@@ -306,12 +306,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
             #endregion
 
-            CommandBindingHelper.m_brd(type, FieldsEditingCommands.SpinUp,
+            CommandBindingHelper.RegisterCommandHandler(type, FieldsEditingCommands.SpinUp,
                 new ExecutedRoutedEventHandler(OnSpinUpExecuted),
                 new CanExecuteRoutedEventHandler(OnSpinUpCanExecute),
                 new InputGesture[] { new KeyGesture(Key.Up, ModifierKeys.None) });
 
-            CommandBindingHelper.m_brd(type, FieldsEditingCommands.SpinDown,
+            CommandBindingHelper.RegisterCommandHandler(type, FieldsEditingCommands.SpinDown,
                 new ExecutedRoutedEventHandler(OnSpinDownExecuted),
                 new CanExecuteRoutedEventHandler(OnSpinDownCanExecute),
                 new InputGesture[] { new KeyGesture(Key.Down, ModifierKeys.None) });

@@ -1289,28 +1289,28 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 s_registeredTypes.Add(type);
             }
 
-            CommandBindingHelper.m_brd(type, FieldsEditingCommands.Clear, Key.F2, ModifierKeys.None,
+            CommandBindingHelper.RegisterCommandHandler(type, FieldsEditingCommands.Clear, Key.F2, ModifierKeys.None,
                 new ExecutedRoutedEventHandler(OnClearCommandExecuted),
                 new CanExecuteRoutedEventHandler(OnClearCommandCanExecute));
-            CommandBindingHelper.m_brd(type, GcDateTime.SetNowCommand, Key.F5, ModifierKeys.None,
+            CommandBindingHelper.RegisterCommandHandler(type, GcDateTime.SetNowCommand, Key.F5, ModifierKeys.None,
                 new ExecutedRoutedEventHandler(OnSetNowExecuted), new CanExecuteRoutedEventHandler(OnSetNowCanExecute));
 
             // Ctrl+Up and Ctrl+Down toggle a field's own drop-down (era or month); Alt+Up,
             // Alt+Down and F4 below toggle the whole control's drop-down.
-            CommandBindingHelper.m_brd(type, DateEraField.p_dgm,
+            CommandBindingHelper.RegisterCommandHandler(type, DateEraField.p_dgm,
                 new ExecutedRoutedEventHandler(OnDropDownExecuted),
                 new CanExecuteRoutedEventHandler(OnDropDownCanExecute),
                 new KeyGesture(Key.Up, ModifierKeys.Control),
                 new KeyGesture(Key.Down, ModifierKeys.Control));
 
-            CommandBindingHelper.m_brd(type, DateMonthField.SwitchDropDownCommand,
+            CommandBindingHelper.RegisterCommandHandler(type, DateMonthField.SwitchDropDownCommand,
                 new ExecutedRoutedEventHandler(OnDropDownExecuted),
                 new CanExecuteRoutedEventHandler(OnDropDownCanExecute),
                 new KeyGesture(Key.Up, ModifierKeys.Control),
                 new KeyGesture(Key.Down, ModifierKeys.Control));
 
 
-            CommandBindingHelper.m_brd(type, GcDateTime.SwitchDropDownCommand,
+            CommandBindingHelper.RegisterCommandHandler(type, GcDateTime.SwitchDropDownCommand,
                 new ExecutedRoutedEventHandler(OnSwitchDropDownExecuted),
                 new CanExecuteRoutedEventHandler(OnSwitchDropDownCanExecute),
                 new KeyGesture(Key.Up, ModifierKeys.Alt),
@@ -1318,9 +1318,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 new KeyGesture(Key.F4));
 
 
-            CommandBindingHelper.m_brd(type, GcDateTime.ApplyRecommendedValueCommand,
+            CommandBindingHelper.RegisterCommandHandler(type, GcDateTime.ApplyRecommendedValueCommand,
                               new ExecutedRoutedEventHandler(OnApplyRecommendedExecuted), new CanExecuteRoutedEventHandler(OnApplyRecommendedCanExecute),
-                              CommandBindingHelper.m_brf(Key.Enter, ModifierKeys.Control));
+                              CommandBindingHelper.CreateKeyGesture(Key.Enter, ModifierKeys.Control));
 
         }
 

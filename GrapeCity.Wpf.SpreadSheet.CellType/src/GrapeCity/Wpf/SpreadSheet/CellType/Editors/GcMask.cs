@@ -865,7 +865,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 // Created lazily on first access and cached in the static field.
                 if (applyRecommendedValueCommand == null)
                 {
-                    return global::CommandBindingHelper.m_bqz(ref applyRecommendedValueCommand, SR.GetString("GcMask.ApplyRecommendedValueCommandText"), "ApplyRecommendedValueCommand", typeof(GcMask));
+                    return global::CommandBindingHelper.EnsureCommand(ref applyRecommendedValueCommand, SR.GetString("GcMask.ApplyRecommendedValueCommandText"), "ApplyRecommendedValueCommand", typeof(GcMask));
                 }
                 return applyRecommendedValueCommand;
             }

@@ -64,10 +64,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.Journal,
                 new PropertyChangedCallback(OnValueChanged), new CoerceValueCallback(OnCoerceValue),
                 true, System.Windows.Data.UpdateSourceTrigger.LostFocus));
-            CommandBindingHelper.m_brd(typeNumberIntegerPartField, FieldsEditingCommands.SpinUp,
+            CommandBindingHelper.RegisterCommandHandler(typeNumberIntegerPartField, FieldsEditingCommands.SpinUp,
                 new ExecutedRoutedEventHandler(ExecuteSpinUp), new CanExecuteRoutedEventHandler(CanExecuteSpin),
                 new InputGesture[] { new KeyGesture(Key.Up) });
-            CommandBindingHelper.m_brd(typeNumberIntegerPartField, FieldsEditingCommands.SpinDown,
+            CommandBindingHelper.RegisterCommandHandler(typeNumberIntegerPartField, FieldsEditingCommands.SpinDown,
                 new ExecutedRoutedEventHandler(ExecuteSpinDown), new CanExecuteRoutedEventHandler(CanExecuteSpin),
                 new InputGesture[] { new KeyGesture(Key.Down) });
         }
