@@ -32,7 +32,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 {
                     DateSystemFormatDisplayField field = new DateSystemFormatDisplayField();
 
-                    DependencyHelper.m_brt(field, DateSystemFormatDisplayField.PatternProperty,
+                    DependencyHelper.SetPropertyValue(field, DateSystemFormatDisplayField.PatternProperty,
                         typeof(DateSystemFormatDisplayField), format);
                     fields.Add(field);
 
@@ -56,7 +56,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         {
                             DateLiteralDisplayField field = new DateLiteralDisplayField();
 
-                            DependencyHelper.m_brt(field, DateLiteralDisplayField.TextProperty,
+                            DependencyHelper.SetPropertyValue(field, DateLiteralDisplayField.TextProperty,
                                 typeof(DateLiteralDisplayField), literalText.ToString());
                             fields.Add(field);
 
@@ -68,54 +68,54 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.UnfixedTwoDigitYear)
                         {
                             DateYearDisplayField field = new DateYearDisplayField();
-                            DependencyHelper.m_brt(field, DateYearDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateYearDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateYearDisplayField), false);
-                            DependencyHelper.m_brt(field, DateYearDisplayField.YearDigitProperty,
+                            DependencyHelper.SetPropertyValue(field, DateYearDisplayField.YearDigitProperty,
                                 typeof(DateYearDisplayField), YearDigitType.TwoDigitYear);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedTwoDigitYear)
                         {
                             DateYearDisplayField field = new DateYearDisplayField();
-                            DependencyHelper.m_brt(field, DateYearDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateYearDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateYearDisplayField), true);
-                            DependencyHelper.m_brt(field, DateYearDisplayField.YearDigitProperty,
+                            DependencyHelper.SetPropertyValue(field, DateYearDisplayField.YearDigitProperty,
                                 typeof(DateYearDisplayField), YearDigitType.TwoDigitYear);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.UnfixedFourDigitYear)
                         {
                             DateYearDisplayField field = new DateYearDisplayField();
-                            DependencyHelper.m_brt(field, DateYearDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateYearDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateYearDisplayField), false);
-                            DependencyHelper.m_brt(field, DateYearDisplayField.YearDigitProperty,
+                            DependencyHelper.SetPropertyValue(field, DateYearDisplayField.YearDigitProperty,
                                 typeof(DateYearDisplayField), YearDigitType.FourDigitYear);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedFourDigitYear)
                         {
                             DateYearDisplayField field = new DateYearDisplayField();
-                            DependencyHelper.m_brt(field, DateYearDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateYearDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateYearDisplayField), true);
-                            DependencyHelper.m_brt(field, DateYearDisplayField.YearDigitProperty,
+                            DependencyHelper.SetPropertyValue(field, DateYearDisplayField.YearDigitProperty,
                                 typeof(DateYearDisplayField), YearDigitType.FourDigitYear);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.UnfixedDigitMonth)
                         {
                             DateMonthDisplayField field = new DateMonthDisplayField();
-                            DependencyHelper.m_brt(field, DateMonthDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMonthDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateMonthDisplayField), false);
-                            DependencyHelper.m_brt(field, DateMonthDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMonthDisplayField.PatternProperty,
                                 typeof(DateMonthDisplayField), MonthPattern.Number);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedDigitMonth)
                         {
                             DateMonthDisplayField field = new DateMonthDisplayField();
-                            DependencyHelper.m_brt(field, DateMonthDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMonthDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateMonthDisplayField), true);
-                            DependencyHelper.m_brt(field, DateMonthDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMonthDisplayField.PatternProperty,
                                 typeof(DateMonthDisplayField), MonthPattern.Number);
                             fields.Add(field);
                         }
@@ -124,64 +124,64 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             // Month names never show a leading zero, so it is set to false for
                             // both name forms.
                             DateMonthDisplayField field = new DateMonthDisplayField();
-                            DependencyHelper.m_brt(field, DateMonthDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMonthDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateMonthDisplayField), false);
-                            DependencyHelper.m_brt(field, DateMonthDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMonthDisplayField.PatternProperty,
                                 typeof(DateMonthDisplayField), MonthPattern.AbbreviatedMonthName);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.LiteralMonth)
                         {
                             DateMonthDisplayField field = new DateMonthDisplayField();
-                            DependencyHelper.m_brt(field, DateMonthDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMonthDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateMonthDisplayField), false);
-                            DependencyHelper.m_brt(field, DateMonthDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMonthDisplayField.PatternProperty,
                                 typeof(DateMonthDisplayField), MonthPattern.MonthName);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.AbbreviativeWeekDay)
                         {
                             DateWeekdayDisplayField field = new DateWeekdayDisplayField();
-                            DependencyHelper.m_brt(field, DateWeekdayDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateWeekdayDisplayField.PatternProperty,
                                 typeof(DateWeekdayDisplayField), WeekdayPattern.AbbreviatedWeekdayName);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.WeekDay)
                         {
                             DateWeekdayDisplayField field = new DateWeekdayDisplayField();
-                            DependencyHelper.m_brt(field, DateWeekdayDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateWeekdayDisplayField.PatternProperty,
                                 typeof(DateWeekdayDisplayField), WeekdayPattern.WeekdayName);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.UnfixedDay)
                         {
                             DateDayDisplayField field = new DateDayDisplayField();
-                            DependencyHelper.m_brt(field, DateDayDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateDayDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateDayDisplayField), false);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedDay)
                         {
                             DateDayDisplayField field = new DateDayDisplayField();
-                            DependencyHelper.m_brt(field, DateDayDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateDayDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateDayDisplayField), true);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.UnfixedHour)
                         {
                             DateHourDisplayField field = new DateHourDisplayField();
-                            DependencyHelper.m_brt(field, DateHourDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateHourDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateHourDisplayField), false);
-                            DependencyHelper.m_brt(field, DateHourDisplayField.MidnightAs24Property,
+                            DependencyHelper.SetPropertyValue(field, DateHourDisplayField.MidnightAs24Property,
                                 typeof(DateHourDisplayField), false);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedHour)
                         {
                             DateHourDisplayField field = new DateHourDisplayField();
-                            DependencyHelper.m_brt(field, DateHourDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateHourDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateHourDisplayField), true);
-                            DependencyHelper.m_brt(field, DateHourDisplayField.MidnightAs24Property,
+                            DependencyHelper.SetPropertyValue(field, DateHourDisplayField.MidnightAs24Property,
                                 typeof(DateHourDisplayField), false);
                             fields.Add(field);
                         }
@@ -189,117 +189,117 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         {
                             // Both 12-hour forms map hour 0 to 12.
                             DateShortHourDisplayField field = new DateShortHourDisplayField();
-                            DependencyHelper.m_brt(field, DateShortHourDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateShortHourDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateShortHourDisplayField), false);
-                            DependencyHelper.m_brt(field, DateShortHourDisplayField.Hour12ModeProperty,
+                            DependencyHelper.SetPropertyValue(field, DateShortHourDisplayField.Hour12ModeProperty,
                                 typeof(DateShortHourDisplayField), Hour12Mode.Hour0As12);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedShortHour)
                         {
                             DateShortHourDisplayField field = new DateShortHourDisplayField();
-                            DependencyHelper.m_brt(field, DateShortHourDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateShortHourDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateShortHourDisplayField), true);
-                            DependencyHelper.m_brt(field, DateShortHourDisplayField.Hour12ModeProperty,
+                            DependencyHelper.SetPropertyValue(field, DateShortHourDisplayField.Hour12ModeProperty,
                                 typeof(DateShortHourDisplayField), Hour12Mode.Hour0As12);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.UnfixedMinute)
                         {
                             DateMinuteDisplayField field = new DateMinuteDisplayField();
-                            DependencyHelper.m_brt(field, DateMinuteDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMinuteDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateMinuteDisplayField), false);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedMinute)
                         {
                             DateMinuteDisplayField field = new DateMinuteDisplayField();
-                            DependencyHelper.m_brt(field, DateMinuteDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateMinuteDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateMinuteDisplayField), true);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.UnfixedSecond)
                         {
                             DateSecondDisplayField field = new DateSecondDisplayField();
-                            DependencyHelper.m_brt(field, DateSecondDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateSecondDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateSecondDisplayField), false);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedSecond)
                         {
                             DateSecondDisplayField field = new DateSecondDisplayField();
-                            DependencyHelper.m_brt(field, DateSecondDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateSecondDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateSecondDisplayField), true);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.AbbreviativeAmPm)
                         {
                             DateAmPmDisplayField field = new DateAmPmDisplayField();
-                            DependencyHelper.m_brt(field, DateAmPmDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateAmPmDisplayField.PatternProperty,
                                 typeof(DateAmPmDisplayField), AmPmPattern.AbbreviatedAmPmDesignator);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.AmPm)
                         {
                             DateAmPmDisplayField field = new DateAmPmDisplayField();
-                            DependencyHelper.m_brt(field, DateAmPmDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateAmPmDisplayField.PatternProperty,
                                 typeof(DateAmPmDisplayField), AmPmPattern.AmPmDesignator);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.SymbolEra)
                         {
                             DateEraDisplayField field = new DateEraDisplayField();
-                            DependencyHelper.m_brt(field, DateEraDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraDisplayField.PatternProperty,
                                 typeof(DateEraDisplayField), EraPattern.Symbol);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.AbbreviativeLiteralEra)
                         {
                             DateEraDisplayField field = new DateEraDisplayField();
-                            DependencyHelper.m_brt(field, DateEraDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraDisplayField.PatternProperty,
                                 typeof(DateEraDisplayField), EraPattern.AbbreviatedEraName);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.LiteralEra)
                         {
                             DateEraDisplayField field = new DateEraDisplayField();
-                            DependencyHelper.m_brt(field, DateEraDisplayField.PatternProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraDisplayField.PatternProperty,
                                 typeof(DateEraDisplayField), EraPattern.EraName);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.UnfixedEraYear)
                         {
                             DateEraYearDisplayField field = new DateEraYearDisplayField();
-                            DependencyHelper.m_brt(field, DateEraYearDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraYearDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateEraYearDisplayField), false);
-                            DependencyHelper.m_brt(field, DateEraYearDisplayField.ShowTraditionalFirstYearProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraYearDisplayField.ShowTraditionalFirstYearProperty,
                                 typeof(DateEraYearDisplayField), false);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedEraYear)
                         {
                             DateEraYearDisplayField field = new DateEraYearDisplayField();
-                            DependencyHelper.m_brt(field, DateEraYearDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraYearDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateEraYearDisplayField), true);
-                            DependencyHelper.m_brt(field, DateEraYearDisplayField.ShowTraditionalFirstYearProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraYearDisplayField.ShowTraditionalFirstYearProperty,
                                 typeof(DateEraYearDisplayField), false);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.UnFixedEraYearFirstAsStart)
                         {
                             DateEraYearDisplayField field = new DateEraYearDisplayField();
-                            DependencyHelper.m_brt(field, DateEraYearDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraYearDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateEraYearDisplayField), false);
-                            DependencyHelper.m_brt(field, DateEraYearDisplayField.ShowTraditionalFirstYearProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraYearDisplayField.ShowTraditionalFirstYearProperty,
                                 typeof(DateEraYearDisplayField), true);
                             fields.Add(field);
                         }
                         else if (tokens[i].cimoo == DateFormatCodes.DateTokenNames.FixedEraYearFirstAsStart)
                         {
                             DateEraYearDisplayField field = new DateEraYearDisplayField();
-                            DependencyHelper.m_brt(field, DateEraYearDisplayField.ShowLeadingZeroProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraYearDisplayField.ShowLeadingZeroProperty,
                                 typeof(DateEraYearDisplayField), true);
-                            DependencyHelper.m_brt(field, DateEraYearDisplayField.ShowTraditionalFirstYearProperty,
+                            DependencyHelper.SetPropertyValue(field, DateEraYearDisplayField.ShowTraditionalFirstYearProperty,
                                 typeof(DateEraYearDisplayField), true);
                             fields.Add(field);
                         }
@@ -321,7 +321,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 {
                     DateLiteralDisplayField field = new DateLiteralDisplayField();
 
-                    DependencyHelper.m_brt(field, DateLiteralDisplayField.TextProperty,
+                    DependencyHelper.SetPropertyValue(field, DateLiteralDisplayField.TextProperty,
                         typeof(DateLiteralDisplayField), literalText.ToString());
 
                     fields.Add(field);

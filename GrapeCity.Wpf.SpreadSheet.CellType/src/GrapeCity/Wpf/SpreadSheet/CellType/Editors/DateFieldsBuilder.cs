@@ -46,7 +46,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         if (literalSB.Length != 0)
                         {
                             var field = new DateLiteralField();
-                            DependencyHelper.m_brt(field, DateLiteralField.TextProperty,
+                            DependencyHelper.SetPropertyValue(field, DateLiteralField.TextProperty,
                                 typeof(DateLiteralField), literalSB.ToString());
                             lst.Add(field);
                             // The buffer is cleared after each flush so that later text is not
@@ -59,14 +59,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     if (items[i].cimoo == DateTokenRules.DateTokenNames.FourDigitYear)
                     {
                         var field = new DateYearField();
-                        DependencyHelper.m_brt(field, DateYearField.YearDigitProperty,
+                        DependencyHelper.SetPropertyValue(field, DateYearField.YearDigitProperty,
                             typeof(DateYearField), YearDigitType.FourDigitYear);
                         lst.Add(field);
                     }
                     else if (items[i].cimoo == DateTokenRules.DateTokenNames.TwoDigitYear)
                     {
                         var field = new DateYearField();
-                        DependencyHelper.m_brt(field, DateYearField.YearDigitProperty,
+                        DependencyHelper.SetPropertyValue(field, DateYearField.YearDigitProperty,
                             typeof(DateYearField), YearDigitType.TwoDigitYear);
                         lst.Add(field);
                     }
@@ -74,21 +74,21 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     else if (items[i].cimoo == DateTokenRules.DateTokenNames.DigitMonth)
                     {
                         var field = new DateMonthField();
-                        DependencyHelper.m_brt(field, DateMonthField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, DateMonthField.PatternProperty,
                             typeof(DateMonthField), MonthPattern.Number);
                         lst.Add(field);
                     }
                     else if (items[i].cimoo == DateTokenRules.DateTokenNames.AbbreviativeLiteralMonth)
                     {
                         var field = new DateMonthField();
-                        DependencyHelper.m_brt(field, DateMonthField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, DateMonthField.PatternProperty,
                             typeof(DateMonthField), MonthPattern.AbbreviatedMonthName);
                         lst.Add(field);
                     }
                     else if (items[i].cimoo == DateTokenRules.DateTokenNames.LiteralMonth)
                     {
                         var field = new DateMonthField();
-                        DependencyHelper.m_brt(field, DateMonthField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, DateMonthField.PatternProperty,
                             typeof(DateMonthField), MonthPattern.MonthName);
                         lst.Add(field);
                     }
@@ -123,14 +123,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     else if (items[i].cimoo == DateTokenRules.DateTokenNames.AbbreviativeAmPm)
                     {
                         var field = new DateAmPmField();
-                        DependencyHelper.m_brt(field, DateAmPmField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, DateAmPmField.PatternProperty,
                             typeof(DateAmPmField), AmPmPattern.AbbreviatedAmPmDesignator);
                         lst.Add(field);
                     }
                     else if (items[i].cimoo == DateTokenRules.DateTokenNames.AmPm)
                     {
                         var field = new DateAmPmField();
-                        DependencyHelper.m_brt(field, DateAmPmField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, DateAmPmField.PatternProperty,
                             typeof(DateAmPmField), AmPmPattern.AmPmDesignator);
                         lst.Add(field);
                     }
@@ -138,21 +138,21 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     else if (items[i].cimoo == DateTokenRules.DateTokenNames.SymbolEra)
                     {
                         var field = new DateEraField();
-                        DependencyHelper.m_brt(field, DateEraField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, DateEraField.PatternProperty,
                             typeof(DateEraField), EraPattern.Symbol);
                         lst.Add(field);
                     }
                     else if (items[i].cimoo == DateTokenRules.DateTokenNames.AbbreviativeLiteralEra)
                     {
                         var field = new DateEraField();
-                        DependencyHelper.m_brt(field, DateEraField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, DateEraField.PatternProperty,
                             typeof(DateEraField), EraPattern.AbbreviatedEraName);
                         lst.Add(field);
                     }
                     else if (items[i].cimoo == DateTokenRules.DateTokenNames.LiteralEra)
                     {
                         var field = new DateEraField();
-                        DependencyHelper.m_brt(field, DateEraField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, DateEraField.PatternProperty,
                             typeof(DateEraField), EraPattern.EraName);
                         lst.Add(field);
                     }
@@ -175,7 +175,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (literalSB.Length != 0)
                 {
                     var field = new DateLiteralField();
-                    DependencyHelper.m_brt(field, DateLiteralField.TextProperty,
+                    DependencyHelper.SetPropertyValue(field, DateLiteralField.TextProperty,
                         typeof(DateLiteralField), literalSB.ToString());
                     lst.Add(field);
                     literalSB.Remove(0, literalSB.Length);

@@ -42,7 +42,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         if (literalSB.Length != 0)
                         {
                             var field = new MaskLiteralField();
-                            DependencyHelper.m_brt(field, MaskField.TextProperty,
+                            DependencyHelper.SetPropertyValue(field, MaskField.TextProperty,
                                 typeof(MaskField), literalSB.ToString());
                             literalSB.Remove(0, literalSB.Length);
                             lst.Add(field);
@@ -70,11 +70,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             }
                         }
                         var field = new MaskPatternField();
-                        DependencyHelper.m_brt(field, MaskPatternField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, MaskPatternField.PatternProperty,
                             typeof(MaskPatternField), pattern);
-                        DependencyHelper.m_brt(field, MaskPatternField.MaxLengthProperty,
+                        DependencyHelper.SetPropertyValue(field, MaskPatternField.MaxLengthProperty,
                             typeof(MaskPatternField), maxLength);
-                        DependencyHelper.m_brt(field, MaskPatternField.MinLengthProperty,
+                        DependencyHelper.SetPropertyValue(field, MaskPatternField.MinLengthProperty,
                             typeof(MaskPatternField), minLength);
                         lst.Add(field);
                     }
@@ -96,7 +96,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (literalSB.Length != 0)
                 {
                     var field = new MaskLiteralField();
-                    DependencyHelper.m_brt(field, MaskField.TextProperty,
+                    DependencyHelper.SetPropertyValue(field, MaskField.TextProperty,
                         typeof(MaskField), literalSB.ToString());
                     literalSB.Remove(0, literalSB.Length);
                     lst.Add(field);

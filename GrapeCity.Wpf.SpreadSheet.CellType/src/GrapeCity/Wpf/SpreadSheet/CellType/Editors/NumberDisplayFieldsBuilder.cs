@@ -73,9 +73,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (!(string.IsNullOrEmpty(positivePrefix) && string.IsNullOrEmpty(negativePrefix)))
                 {
                     NumberSignDisplayField field = new NumberSignDisplayField();
-                    DependencyHelper.m_brt(field, NumberSignDisplayField.PositivePatternProperty,
+                    DependencyHelper.SetPropertyValue(field, NumberSignDisplayField.PositivePatternProperty,
                             typeof(NumberSignDisplayField), positivePrefix);
-                    DependencyHelper.m_brt(field, NumberSignDisplayField.NegativePatternProperty,
+                    DependencyHelper.SetPropertyValue(field, NumberSignDisplayField.NegativePatternProperty,
                             typeof(NumberSignDisplayField), negativePrefix);
 
                     fields.Add(field);
@@ -85,7 +85,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (pattern == "[DBNum1]G")
                 {
                     NumberDecimalGeneralFormatDisplayField field = new NumberDecimalGeneralFormatDisplayField();
-                    DependencyHelper.m_brt(field, NumberDecimalGeneralFormatDisplayField.PatternProperty,
+                    DependencyHelper.SetPropertyValue(field, NumberDecimalGeneralFormatDisplayField.PatternProperty,
                             typeof(NumberDecimalGeneralFormatDisplayField), DecimalGeneralFormat.DBNum1_G);
 
                     fields.Add(field);
@@ -93,7 +93,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 else if (pattern == "[DBNum2]G")
                 {
                     NumberDecimalGeneralFormatDisplayField field = new NumberDecimalGeneralFormatDisplayField();
-                    DependencyHelper.m_brt(field, NumberDecimalGeneralFormatDisplayField.PatternProperty,
+                    DependencyHelper.SetPropertyValue(field, NumberDecimalGeneralFormatDisplayField.PatternProperty,
                             typeof(NumberDecimalGeneralFormatDisplayField), DecimalGeneralFormat.DBNum2_G);
 
                     fields.Add(field);
@@ -102,7 +102,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 else if (pattern == "[DBNum3]G")
                 {
                     NumberDecimalGeneralFormatDisplayField field = new NumberDecimalGeneralFormatDisplayField();
-                    DependencyHelper.m_brt(field, NumberDecimalGeneralFormatDisplayField.PatternProperty,
+                    DependencyHelper.SetPropertyValue(field, NumberDecimalGeneralFormatDisplayField.PatternProperty,
                             typeof(NumberDecimalGeneralFormatDisplayField), DecimalGeneralFormat.DBNum3_G);
 
                     fields.Add(field);
@@ -110,7 +110,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 else if (pattern == "[DBNum4]G")
                 {
                     NumberDecimalGeneralFormatDisplayField field = new NumberDecimalGeneralFormatDisplayField();
-                    DependencyHelper.m_brt(field, NumberDecimalGeneralFormatDisplayField.PatternProperty,
+                    DependencyHelper.SetPropertyValue(field, NumberDecimalGeneralFormatDisplayField.PatternProperty,
                             typeof(NumberDecimalGeneralFormatDisplayField), DecimalGeneralFormat.DBNum4_G);
 
                     fields.Add(field);
@@ -121,7 +121,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     if (parser.p_acf)
                     {
                         NumberMoneyPatternDisplayField field = new NumberMoneyPatternDisplayField();
-                        DependencyHelper.m_brt(field, NumberMoneyPatternDisplayField.PatternProperty,
+                        DependencyHelper.SetPropertyValue(field, NumberMoneyPatternDisplayField.PatternProperty,
                                 typeof(NumberMoneyPatternDisplayField), pattern);
 
                         fields.Add(field);
@@ -138,9 +138,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (!(string.IsNullOrEmpty(positiveSuffix) && string.IsNullOrEmpty(negativeSuffix)))
                 {
                     NumberSignDisplayField field = new NumberSignDisplayField();
-                    DependencyHelper.m_brt(field, NumberSignDisplayField.PositivePatternProperty,
+                    DependencyHelper.SetPropertyValue(field, NumberSignDisplayField.PositivePatternProperty,
                             typeof(NumberSignDisplayField), positiveSuffix);
-                    DependencyHelper.m_brt(field, NumberSignDisplayField.NegativePatternProperty,
+                    DependencyHelper.SetPropertyValue(field, NumberSignDisplayField.NegativePatternProperty,
                             typeof(NumberSignDisplayField), negativeSuffix);
 
                     fields.Add(field);
@@ -170,7 +170,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             List<NumberDisplayField> fields = new List<NumberDisplayField>();
 
             NumberIntegerPartDisplayField intPartField = new NumberIntegerPartDisplayField();
-            DependencyHelper.m_brt(intPartField, NumberIntegerPartDisplayField.MinDigitsProperty,
+            DependencyHelper.SetPropertyValue(intPartField, NumberIntegerPartDisplayField.MinDigitsProperty,
                 typeof(NumberIntegerPartDisplayField), minIntDigits);
             System.Collections.ObjectModel.ObservableCollection<IntegerItem> integers =
                 new System.Collections.ObjectModel.ObservableCollection<IntegerItem>();
