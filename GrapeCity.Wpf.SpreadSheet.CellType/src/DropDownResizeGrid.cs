@@ -124,7 +124,7 @@ internal class DropDownResizeGrid : Grid
         
     protected override Size ArrangeOverride(Size finalSize)
     {
-        // When the decorator arranged a size that m_brl matches, use its desired size instead and
+        // When the decorator arranged a size that AreClose matches, use its desired size instead and
         // store it as the new explicit size and drag base.
         var window = (VisualParent as SizeTrackingDecorator);
         if (window != null)
@@ -132,14 +132,14 @@ internal class DropDownResizeGrid : Grid
             double width = finalSize.Width;
             double height = finalSize.Height;
 
-            if (MeasureHelper.m_brl(width, window.ArrangedSize.Width))
+            if (MeasureHelper.AreClose(width, window.ArrangedSize.Width))
             {
                 width = window.DesiredSize.Width;
                 this.Width = width;
                 _dragWidth = width;
             }
 
-            if (MeasureHelper.m_brl(height, window.ArrangedSize.Height))
+            if (MeasureHelper.AreClose(height, window.ArrangedSize.Height))
             {
                 height = window.DesiredSize.Height;
                 this.Height = height;

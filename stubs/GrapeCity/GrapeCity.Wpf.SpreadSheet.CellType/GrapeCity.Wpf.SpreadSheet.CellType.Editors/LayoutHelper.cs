@@ -4,10 +4,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 {
     public class LayoutHelper
     {
-        public static bool m_brw(global::System.Windows.UIElement ownerListBox) => default!;
-        public static bool m_brv(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcListBox ownerListBox) => default!;
-        public static void m_bru(global::System.Windows.Controls.ContentControl arg0, global::System.Windows.Style style) { }
+        public static bool IsAutoHeight(global::System.Windows.UIElement ownerListBox) => default!;
+        public static bool IsAutoWidth(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcListBox ownerListBox) => default!;
+        public static void ApplyStyle(global::System.Windows.Controls.ContentControl arg0, global::System.Windows.Style style) { }
         public static global::System.Windows.Point? m_bbc(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListHeader arg0, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListHeadersPresenter listHeadersPresenter, global::System.Windows.Point position) => default!;
-        public static bool m_brw(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItem ownerListBox) => default!;
+        public static bool IsAutoHeight(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItem ownerListBox) => default!;
     }
 }

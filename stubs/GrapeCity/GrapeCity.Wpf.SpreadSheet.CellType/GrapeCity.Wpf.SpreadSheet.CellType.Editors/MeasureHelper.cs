@@ -4,7 +4,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 {
     public class MeasureHelper
     {
-        public static bool m_brl(double width, double width2) => default!;
+        public static bool AreClose(double value1, double value2) => default!;
         public static bool m_brj(double y, double height) => default!;
         public static bool m_brk(double y, double height) => default!;
     }

@@ -216,7 +216,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				headerStyle = OwnerListBox.HeaderStyle;
 			}
-			LayoutHelper.m_bru(this, headerStyle);
+			LayoutHelper.ApplyStyle(this, headerStyle);
 		}
 
 		internal void UpdateSeparatorForColumn(ListColumn column)

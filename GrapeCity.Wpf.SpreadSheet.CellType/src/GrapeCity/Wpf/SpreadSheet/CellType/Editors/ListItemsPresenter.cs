@@ -457,7 +457,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             // Owner sizes itself to content: the height shrinks to the rows unless the list is
             // scrolled from item 0, or the owner flag below allows it. In the selection-centred
             // mode it is further capped by the owner's height limit.
-            if (LayoutHelper.m_brw(OwnerListBox))
+            if (LayoutHelper.IsAutoHeight(OwnerListBox))
             {
                 double height = availableSize.Height;
                 if (_firstIndex == 0 || OwnerListBox.p_ero)
@@ -466,14 +466,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         Math.Min(_desiredSize.Height, OwnerListBox.p_erd) : _desiredSize.Height;
                 }
 
-                if (LayoutHelper.m_brv(OwnerListBox))
+                if (LayoutHelper.IsAutoWidth(OwnerListBox))
                     return new Size(_desiredSize.Width, height);
                 else
                     return new Size(availableSize.Width, height);
             }
             else
             {
-                if (LayoutHelper.m_brv(OwnerListBox))
+                if (LayoutHelper.IsAutoWidth(OwnerListBox))
                     return new Size(_desiredSize.Width, availableSize.Height);
                 else
                     return availableSize;
@@ -608,7 +608,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     if (item == null)
                         break;
                     InsertChild(item);
-                    var autoMeasureItemHeight = LayoutHelper.m_brw(item);
+                    var autoMeasureItemHeight = LayoutHelper.IsAutoHeight(item);
                     double itemHeight = double.PositiveInfinity;
                     if (!autoMeasureItemHeight)
                     {
@@ -728,7 +728,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     {
                         if (!Children.Contains(remainItem))
                             InsertChild(remainItem);
-                        var autoMeasureItemHeight = LayoutHelper.m_brw(remainItem);
+                        var autoMeasureItemHeight = LayoutHelper.IsAutoHeight(remainItem);
                         double remainItemHeight = 0;
                         if (!autoMeasureItemHeight)
                         {
@@ -772,7 +772,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     if (item == null)
                         break;
                     InsertChild(item);
-                    var autoMeasureItemHeight = LayoutHelper.m_brw(item);
+                    var autoMeasureItemHeight = LayoutHelper.IsAutoHeight(item);
                     double itemHeight = double.PositiveInfinity;
                     if (!autoMeasureItemHeight)
                     {
@@ -902,7 +902,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     if (item == null)
                         break;
                     InsertChild(item);
-                    var autoMeasureItemHeight = LayoutHelper.m_brw(item);
+                    var autoMeasureItemHeight = LayoutHelper.IsAutoHeight(item);
                     double itemHeight = double.PositiveInfinity;
                     if (!autoMeasureItemHeight)
                     {
@@ -936,7 +936,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         if (item == null)
                             break;
                         InsertChild(item);
-                        var autoMeasureItemHeight = LayoutHelper.m_brw(item);
+                        var autoMeasureItemHeight = LayoutHelper.IsAutoHeight(item);
                         double itemHeight = double.PositiveInfinity;
                         if (!autoMeasureItemHeight)
                         {
@@ -1055,7 +1055,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
             }
 
-            var autoMeasureItemHeight = LayoutHelper.m_brw(item);
+            var autoMeasureItemHeight = LayoutHelper.IsAutoHeight(item);
             double itemHeight = double.PositiveInfinity;
             if (!autoMeasureItemHeight)
             {
@@ -1721,7 +1721,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             // The owner sizes itself to content and its horizontal scrollbar is Auto and currently
             // collapsed. If the content is wider than the width left, the bar would appear, so its
             // height is taken from the free space.
-            if (LayoutHelper.m_brw(OwnerListBox)
+            if (LayoutHelper.IsAutoHeight(OwnerListBox)
                 && ScrollInfo.ScrollOwner != null
                 && ScrollInfo.ScrollOwner.HorizontalScrollBarVisibility == ScrollBarVisibility.Auto
                 && OwnerListBox.p_ere != null

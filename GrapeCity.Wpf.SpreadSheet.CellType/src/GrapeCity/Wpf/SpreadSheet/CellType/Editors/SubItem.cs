@@ -129,7 +129,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 					style = this.Column.SubItemStyle;
 				if(style == null && this.Owner != null)
 					style = this.Owner.SubItemStyle;
-				LayoutHelper.m_bru(this, style);
+				LayoutHelper.ApplyStyle(this, style);
 			}
 		}
 		#endregion

@@ -78,7 +78,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
 			// When this check is true the row height comes from the tallest sub-item instead of
 			// Item.Height, and children are measured with unbounded height.
-			bool flag = LayoutHelper.m_brw(Item);
+			bool flag = LayoutHelper.IsAutoHeight(Item);
 
 			double ourHeight = Item.Height;
 			double height = Item.Height;
