@@ -35,7 +35,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.FieldRenderScope FieldRenderScope { get; set; }
         internal global::GrapeCity.Windows.Views.FieldsEditor Editor { get; set; }
         public bool GetCaretBoundOnField(out global::System.Windows.Rect caretBoundOnField) { caretBoundOnField = default!; return default!; }
-        internal void m_gah(global::GrapeCity.Windows.Views.FieldsEditor innerEditor) { }
         public string SegmentText { get; set; }
         public void caehg() { }
         public global::System.Windows.FrameworkElement Visual { get; set; }
@@ -64,7 +63,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public string ApplyMaskString(string fullComposition) => default!;
         internal virtual void UpdateVisualState(bool animate) { }
         internal void UpdateVisualState() => UpdateVisualState(true);
-        public int p_hhx { get; set; }
         internal void OnPropertyChanged(global::System.Windows.DependencyProperty property, object newValue) { }
     }
 }

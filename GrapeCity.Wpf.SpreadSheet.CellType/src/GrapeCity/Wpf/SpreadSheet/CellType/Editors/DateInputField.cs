@@ -918,7 +918,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     // ended in this field, it collapses to this field's editable end.
                     if (context.OriginalText != target.Text)
                     {
-                        if (end.SegmentIndex == this.p_hhx)
+                        if (end.SegmentIndex == this.SegmentIndex)
                         {
                             end = new CharPosition(end.SegmentIndex, this.GetEditableLength());
                             start = end;

@@ -247,7 +247,7 @@ public abstract class FieldSet : DependencyObject
         // list.
         foreach (Field field2 in _fields)
         {
-            field2.m_gah(innerEditor);
+            field2.AttachTo(innerEditor);
         }
         innerEditor.SegmentsActionExecutor.m_akg();
         // Refreshes the shown text once, after all fields are attached.

@@ -207,7 +207,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 					// Only fields that have no editor yet are bound to it, so attaching twice does
 					// not bind a field twice.
 					if (field.Editor == null) {
-						field.m_gah(InnerEditor);
+						field.AttachTo(InnerEditor);
 						field.m_hex();
 					}
 					if (field is IListDropDown) {

@@ -1221,7 +1221,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     var end = Editor.Segments.SelectionStart > Editor.Segments.SelectionEnd ? Editor.Segments.SelectionStart : Editor.Segments.SelectionEnd;
                     // A selection that starts before this field and reaches into it puts the IME
                     // selection start at 0.
-                    if (start.SegmentIndex < p_hhx && end.SegmentIndex >= p_hhx)
+                    if (start.SegmentIndex < SegmentIndex && end.SegmentIndex >= SegmentIndex)
                     {//if there is a selection that include current field.
                         return 0;
                     }
@@ -1245,7 +1245,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         Editor.Segments.SelectionStart : Editor.Segments.SelectionEnd;
                     var end = Editor.Segments.SelectionStart > Editor.Segments.SelectionEnd ?
                         Editor.Segments.SelectionStart : Editor.Segments.SelectionEnd;
-                    if (start.SegmentIndex < p_hhx && end.SegmentIndex >= p_hhx)
+                    if (start.SegmentIndex < SegmentIndex && end.SegmentIndex >= SegmentIndex)
                     {//if there is a selection that include current field.
                         return SelectionLength + DisplayText.Length - Segment.Length;
                     }
@@ -1478,7 +1478,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             // text.
                             if (context.OriginalText != segs.Text)
                             {
-                                if (selEnd.SegmentIndex == p_hhx)
+                                if (selEnd.SegmentIndex == SegmentIndex)
                                 {
                                     selEnd = new CharPosition(selEnd.SegmentIndex, GetSegmentLength());
                                     selStart = selEnd;
