@@ -36,7 +36,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal global::GrapeCity.Windows.Views.FieldsEditor Editor { get; set; }
         public bool GetCaretBoundOnField(out global::System.Windows.Rect caretBoundOnField) { caretBoundOnField = default!; return default!; }
         public string SegmentText { get; set; }
-        public void caehg() { }
+        public void DetachFromEditor() { }
         public global::System.Windows.FrameworkElement Visual { get; set; }
         public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IAffectsRefresh AffectsRefresh { get; set; }
         public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IAffectsCurrentState AffectsCurrentState { get; set; }
@@ -44,20 +44,20 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IIsFormatBlankProperty IsFormatBlankProperty { get; set; }
         public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IIsFormatLiteralProperty IsFormatLiteralProperty { get; set; }
         public static global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IIsFormatUnderlineProperty IsFormatUnderlineProperty { get; set; }
-        public static void m_gbg(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.Field arg0, global::System.Windows.DependencyProperty valueProperty) { }
+        public static void ClearBinding(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.Field arg0, global::System.Windows.DependencyProperty valueProperty) { }
         public void kbmji() { }
         internal virtual void OnAttached() { }
         public static void EnsureTypeInitialized() { }
         public void m_hex() { }
         public void DetachFromRenderScope() { }
         public static void ClearLocalValue(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NumberDecimalPartField arg0, global::System.Windows.DependencyProperty valueProperty) { }
-        public string xtmnx { get; set; }
+        public string ShownText { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gav p_gav { get; set; }
         internal virtual string TextInternal { get; set; }
         internal virtual void UpdateEditorState() { }
         internal virtual void RefreshEditorState() { }
         public string _text { get; set; }
-        public static bool m_gbj(global::System.Windows.BaseValueSource source) => default!;
+        public static bool IsInheritedValueSource(global::System.Windows.BaseValueSource source) => default!;
         internal virtual int GetEditableLength() => default!;
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IWatermarkVisual WatermarkVisual { get; set; }
         public string ApplyMaskString(string fullComposition) => default!;

@@ -627,10 +627,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         internal override void UpdateCompositionRanges() //ドラグ入力のガイド色レイアウトを生成
         {
-            // compositionRanges holds (start, length) ranges of xtmnx that show prompt or guide characters
+            // compositionRanges holds (start, length) ranges of ShownText that show prompt or guide characters
             // rather than typed ones. It is rebuilt from scratch on every call.
             compositionRanges.Clear();
-            var lay_str = xtmnx;
+            var lay_str = ShownText;
             var gcCal = this.DateEditor;
             if (string.IsNullOrEmpty(lay_str) || !(HasActiveEditor))
             {
@@ -669,9 +669,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             part1 += compostionFtShow;
 
                         part1 += part3;
-                        if (part1 < xtmnx.Length)
+                        if (part1 < ShownText.Length)
                         {
-                            compositionRanges.Add(new Dimensions(part1, xtmnx.Length - part1));
+                            compositionRanges.Add(new Dimensions(part1, ShownText.Length - part1));
                         }
                     }
                     else
@@ -737,21 +737,21 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     // Outside composition, a numeric segment marks its untyped positions: to the
                     // right of the typed characters in LeftSide mode and to the left of them
                     // otherwise.
-                    if (crt < xtmnx.Length)
+                    if (crt < ShownText.Length)
                     {
                         if (gcCal.EditMode == FieldsEditMode.LeftSide)
                         {
-                            compositionRanges.Add(new Dimensions(crt, xtmnx.Length - crt));
+                            compositionRanges.Add(new Dimensions(crt, ShownText.Length - crt));
                         }
                         else
                         {
-                            compositionRanges.Add(new Dimensions(0, xtmnx.Length - crt));
+                            compositionRanges.Add(new Dimensions(0, ShownText.Length - crt));
                         }
                     }
                 }
                 else if (crt == 0)
                 {
-                    compositionRanges.Add(new Dimensions(0, xtmnx.Length));
+                    compositionRanges.Add(new Dimensions(0, ShownText.Length));
                 }
             }
         }
@@ -1042,17 +1042,17 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             if (HasActiveEditor)
             {
-                xtmnx = DisplayText;
+                ShownText = DisplayText;
             }
             else //ドラグ入力
             {
-                if (xtmnx != Text)
+                if (ShownText != Text)
                 {
-                    xtmnx = Segment.Text;
+                    ShownText = Segment.Text;
                 }
                 else
                 {
-                    if (xtmnx.Length == 0 && p_gav != null)
+                    if (ShownText.Length == 0 && p_gav != null)
                     {
                         p_gav.InvalidateMeasure();
                     }
@@ -1133,7 +1133,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
         internal override void RegisterValueField()
         {
-            Field.m_gbg(this, DateInputField.ValueProperty);
+            Field.ClearBinding(this, DateInputField.ValueProperty);
         }
 
         internal override AdornedTarget CreateAutomationPeer()
@@ -1186,7 +1186,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         // segment inherits follows where the value came from.
                         calendar.Segment.InheritPromptChar = true;
                         calendar.Segment.PromptChar = (char)e.NewValue;
-                        calendar.Segment.InheritPromptChar = Field.m_gbj(source);
+                        calendar.Segment.InheritPromptChar = Field.IsInheritedValueSource(source);
                     };
                     calendar.p_gau.m_ajx(applyPromptChar, false, true, false);
                 }
@@ -1194,7 +1194,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 {
                     calendar.Segment.InheritPromptChar = true;
                     calendar.Segment.PromptChar = (char)e.NewValue;
-                    calendar.Segment.InheritPromptChar = Field.m_gbj(source);
+                    calendar.Segment.InheritPromptChar = Field.IsInheritedValueSource(source);
                 }
                 if (calendar.p_gav != null)
                 {

@@ -283,7 +283,7 @@ public abstract class FieldSet : DependencyObject
         // Runs even with no owner, so fields are always released from the editor.
         foreach (Field field in _fields)
         {
-            field.caehg();
+            field.DetachFromEditor();
         }
     }
 

@@ -1532,7 +1532,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 foreach (Field field in Fields)
                 {
-                    if (field.IsInputable && string.IsNullOrEmpty(field.xtmnx) &&
+                    if (field.IsInputable && string.IsNullOrEmpty(field.ShownText) &&
                         field.p_gav != null)
                     {
                         field.p_gav.InvalidateMeasure();
@@ -2371,7 +2371,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     // left by the width of the missing prompt characters before mapping it to a
                     // position. Numeric segments count from the maximum length, others from the
                     // minimum.
-                    int fieldInvisibleLen = (tempField.Segment is NumericSegment)? tempField.Segment.MaximumLength - tempField.xtmnx.Length : tempField.Segment.MinimumLength - tempField.xtmnx.Length;
+                    int fieldInvisibleLen = (tempField.Segment is NumericSegment)? tempField.Segment.MaximumLength - tempField.ShownText.Length : tempField.Segment.MinimumLength - tempField.ShownText.Length;
                     if (fieldInvisibleLen > 0)
                     {
                         string displayCharText = new string(tempField.PromptChar, fieldInvisibleLen);

@@ -717,7 +717,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
         internal override void ClearValueBinding()
         {
-            Field.m_gbg(this, ValueProperty);
+            Field.ClearBinding(this, ValueProperty);
         }
         internal override int GetSegmentLength()
         {
@@ -1131,7 +1131,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
         internal override void UpdateTextInternal()
         {
-            string preText = xtmnx;
+            string preText = ShownText;
 
             if (Editor!=null && Editor.IsInIMEProcessing)
             {
@@ -1142,14 +1142,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 if (IsTextActive && HostEditor.UiScope.IsActive)
                 {
-                    xtmnx = DisplayText;
+                    ShownText = DisplayText;
                 }
                 else
                 {
                     base.UpdateTextInternal();
                 }
             }
-            if ((xtmnx == preText) && (ContentVisual != null))
+            if ((ShownText == preText) && (ContentVisual != null))
             {
                 ContentVisual.m_vw();
             }
