@@ -6,7 +6,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     {
         public bool IsActive { get; set; }
         public bool IsSelected { get; set; }
-        public void noyz() { }
+        public void Release() { }
         public void m_ezi() { }
     }
 }

@@ -73,7 +73,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal void ClearItems()
         {
             foreach (ListItemBase item in Children)
-                item.noyz();
+                item.Release();
             RemoveInternalChildRange(0, Children.Count);
             ResetLayoutState();
             ClearValue(UIElement.VisibilityProperty);
@@ -1447,7 +1447,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     // Children of a multi-column list are released before removal; single-column
                     // children are removed as they are.
                     if (OwnerListBox.UseMultipleColumn)
-                        item.noyz();
+                        item.Release();
                     RemoveInternalChildRange(index, 1);
                 }
             }
