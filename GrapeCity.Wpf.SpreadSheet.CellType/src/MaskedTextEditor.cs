@@ -3028,7 +3028,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     private void FocusInput()
     {
-        this._owner.p_gsa.Focus();
+        this._owner.InputContainer.Focus();
     }
 
     public virtual void RaiseTextChanging(TextChangingEventArgs e)

@@ -51,6 +51,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public bool IsUnloading { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.EditMode EditMode { get; set; }
         public void Select(int start, int length) { }
-        internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.InputContainer p_gsa { get; set; }
     }
 }

@@ -240,9 +240,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		/// </summary>
 		void IEditElementInternal.ForceUpdateBinding(bool a)
 		{
-			if (this.p_gsa != null)
+			if (this.InputContainer != null)
 			{
-				this.p_gsa.CompleteTextInput();
+				this.InputContainer.CompleteTextInput();
 			}
 		}
 

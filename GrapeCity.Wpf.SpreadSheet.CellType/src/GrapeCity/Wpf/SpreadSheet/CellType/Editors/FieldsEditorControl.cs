@@ -223,12 +223,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 				// The text and selection copy is posted at Background priority, so it runs after
 				// the current layout and input work. It reads Editor when it runs, not when it is
 				// posted.
-				if (p_gsa.Text != Editor.Text) {
+				if (InputContainer.Text != Editor.Text) {
 					Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background,
 						new Action(() => {
-							p_gsa.SetText(Editor.Text);
-							p_gsa.SelectionStart = Editor.SelectionStart;
-							p_gsa.SelectionLength = Editor.SelectionLength;
+							InputContainer.SetText(Editor.Text);
+							InputContainer.SelectionStart = Editor.SelectionStart;
+							InputContainer.SelectionLength = Editor.SelectionLength;
 						}));
 				}
 			}

@@ -102,7 +102,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             base.OnApplyTemplate();
             // Moves focus from the control to its inner text part.
-            VisualTreeFinder.TransferFocus(this, this.p_gsa);
+            VisualTreeFinder.TransferFocus(this, this.InputContainer);
         }
 
         /// <summary>
@@ -220,8 +220,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         void IEditElementInternal.ForceUpdateBinding(bool force)
         {
-            if (p_gsa != null)
-                p_gsa.CompleteTextInput();
+            if (InputContainer != null)
+                InputContainer.CompleteTextInput();
         }
 
         void IAllowSpinElement.SpinUp()

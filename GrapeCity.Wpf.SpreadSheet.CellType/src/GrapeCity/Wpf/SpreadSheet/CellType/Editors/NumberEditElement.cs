@@ -135,7 +135,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             // Null when the template has no DropDownWindow part; arrange then skips popup
             // placement.
             this._popup = (GetTemplateChild("PART_Popup") as DropDownWindow);
-            VisualTreeFinder.TransferFocus(this, this.p_gsa);
+            VisualTreeFinder.TransferFocus(this, this.InputContainer);
         }
 
         bool ITextEditor.CanGetCharacterIndexFromPoint
@@ -250,8 +250,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         void IEditElementInternal.ForceUpdateBinding(bool force)
         {
-            if (this.p_gsa != null)
-                this.p_gsa.CompleteTextInput();
+            if (this.InputContainer != null)
+                this.InputContainer.CompleteTextInput();
         }
 
         public FrameworkElement Element

@@ -108,7 +108,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            VisualTreeFinder.TransferFocus(this, this.p_gsa);
+            VisualTreeFinder.TransferFocus(this, this.InputContainer);
         }
 
         /// <summary>
@@ -160,8 +160,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
         void IEditElementInternal.ForceUpdateBinding(bool force)
         {
-            if (this.p_gsa != null)
-                this.p_gsa.CompleteTextInput();
+            if (this.InputContainer != null)
+                this.InputContainer.CompleteTextInput();
         }
 
         public FrameworkElement Element
