@@ -11,7 +11,7 @@ internal sealed class FractionSegment : AbstractSegment
 
     private DigitFormatter _owner;
     private int _minDigits;
-    private int _maxDigits = DigitFormatter.m_ago;
+    private int _maxDigits = DigitFormatter.MaxAllowedDigits;
     private string _digits = string.Empty;
 
     public FractionSegment(DigitFormatter owner)
@@ -90,10 +90,10 @@ internal sealed class FractionSegment : AbstractSegment
                             SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument",
                                 "MinDigits", value.ToString(), 0, MaxDigits));
 
-                if (value > DigitFormatter.m_ago - Owner.p_ahn.MinDigits)
+                if (value > DigitFormatter.MaxAllowedDigits - Owner.p_ahn.MinDigits)
                     throw new ArgumentOutOfRangeException("MinDigits",
                             SR.GetString("ArgumentOutOfRangeException.InvalidHighBoundArgument",
-                                "MinDigits", value.ToString(), (DigitFormatter.m_ago - Owner.p_ahn.MinDigits)));
+                                "MinDigits", value.ToString(), (DigitFormatter.MaxAllowedDigits - Owner.p_ahn.MinDigits)));
 
                 SetDigitBounds(value, _maxDigits);
             }
@@ -105,19 +105,19 @@ internal sealed class FractionSegment : AbstractSegment
         get
         {
             if (Owner.p_ahn.Value != null)
-                return Math.Min(DigitFormatter.m_ago - Owner.p_ahn.Digits.Length, _maxDigits);
+                return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.p_ahn.Digits.Length, _maxDigits);
 
-            return Math.Min(DigitFormatter.m_ago - Owner.p_ahn.MinDigits, _maxDigits);
+            return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.p_ahn.MinDigits, _maxDigits);
         }
 
         set
         {
             if (value != _maxDigits)
             {
-                if (value < MinDigits || value > DigitFormatter.m_ago)
+                if (value < MinDigits || value > DigitFormatter.MaxAllowedDigits)
                     throw new ArgumentOutOfRangeException("MaxDigits",
                             SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument",
-                                "MaxDigits", value.ToString(), MinDigits, DigitFormatter.m_ago));
+                                "MaxDigits", value.ToString(), MinDigits, DigitFormatter.MaxAllowedDigits));
 
                 SetDigitBounds(_minDigits, value);
             }

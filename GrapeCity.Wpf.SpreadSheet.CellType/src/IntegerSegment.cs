@@ -21,7 +21,7 @@ internal sealed class IntegerSegment : AbstractSegment
     /// </summary>
     private char _groupSeparator = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberGroupSeparator[0];
     private int[] _groupSizes = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberGroupSizes;
-    private int _maxDigits = DigitFormatter.m_ago;
+    private int _maxDigits = DigitFormatter.MaxAllowedDigits;
     private string _digits = string.Empty;
 
     public IntegerSegment(DigitFormatter owner)
@@ -153,12 +153,12 @@ internal sealed class IntegerSegment : AbstractSegment
                             SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument",
                                 "MinDigits", value.ToString(), 0, MaxDigits));
 
-                // Integer and fraction minimums together may not exceed m_ago digits.
-                if (value > DigitFormatter.m_ago - Owner.p_ahp.MinDigits)
+                // Integer and fraction minimums together may not exceed MaxAllowedDigits digits.
+                if (value > DigitFormatter.MaxAllowedDigits - Owner.p_ahp.MinDigits)
                     throw new ArgumentOutOfRangeException("MinDigits",
                             SR.GetString("ArgumentOutOfRangeException.InvalidHighBoundArgument",
                                 "MinDigits", value.ToString(),
-                                    (DigitFormatter.m_ago - Owner.p_ahp.MinDigits)));
+                                    (DigitFormatter.MaxAllowedDigits - Owner.p_ahp.MinDigits)));
 
                 SetDigitBounds(value, _maxDigits);
             }
@@ -172,19 +172,19 @@ internal sealed class IntegerSegment : AbstractSegment
             // The integer limit shrinks by the fraction digits already typed, or by the fraction
             // minimum when there is no value.
             if (Owner.p_ahp.Value != null)
-                return Math.Min(DigitFormatter.m_ago - Owner.p_ahp.Digits.Length, _maxDigits);
+                return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.p_ahp.Digits.Length, _maxDigits);
 
-            return Math.Min(DigitFormatter.m_ago - Owner.p_ahp.MinDigits, _maxDigits);
+            return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.p_ahp.MinDigits, _maxDigits);
         }
 
         set
         {
             if (value != _maxDigits)
             {
-                if (value < MinDigits || value > DigitFormatter.m_ago)
+                if (value < MinDigits || value > DigitFormatter.MaxAllowedDigits)
                     throw new ArgumentOutOfRangeException("MaxDigits",
                             SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument",
-                                "MaxDigits", value.ToString(), MinDigits, DigitFormatter.m_ago));
+                                "MaxDigits", value.ToString(), MinDigits, DigitFormatter.MaxAllowedDigits));
 
                 // Integer and fraction maximums together must reach at least m_agp.
                 if (value + Owner.p_ahp.MaxDigits < DigitFormatter.m_agp)

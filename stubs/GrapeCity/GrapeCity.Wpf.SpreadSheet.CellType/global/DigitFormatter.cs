@@ -3,7 +3,6 @@
 public class DigitFormatter : global::OperationTarget
 {
     public object FormatFill(char fillChar, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState signState) => default!;
-    public static int m_ago { get; set; }
     public static string m_ahl(string digits, int[] groupSizes, char groupSeparator) => default!;
     public global::IP_aho p_aho { get; set; }
     public global::IP_ahn p_ahn { get; set; }
@@ -23,7 +22,6 @@ public class DigitFormatter : global::OperationTarget
     public global::GrapeCity.Windows.Text.OperationResult ValidateRange(global::OperationOptions? runtimeValidateAction, bool arg1) => default!;
     public global::GrapeCity.Windows.Text.ISegment p_ahq { get; set; }
     public global::GrapeCity.Windows.Text.ISegment p_ahm { get; set; }
-    public bool m_ahh(decimal? arg0, bool arg1) => default!;
     public static int MaxAllowedDigits { get; set; }
     internal void SetSelection(global::GrapeCity.Windows.Text.CharPosition selIndex, global::GrapeCity.Windows.Text.CharPosition selIndex2) { }
     internal global::IntegerSegment IntegerSegment { get; set; }
@@ -32,7 +30,6 @@ public class DigitFormatter : global::OperationTarget
     public global::DecimalSegment DecimalSegment { get; set; }
     public static object FormatGroups(string arg0, object groupSizeArray, object groupSeparator) => default!;
     public void SetSignState(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState positive) { }
-    public void m_ahg(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState positive) { }
     public static int m_agp { get; set; }
     public static int MaxTotalDigits { get; set; }
 }

@@ -13,7 +13,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public NumberDecimalPartDisplayField()
         {
             _minDigits = 0;
-            _maxDigits = global::DigitFormatter.m_ago;
+            _maxDigits = global::DigitFormatter.MaxAllowedDigits;
         }
         public int MinDigits
         {
@@ -55,12 +55,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             get => _maxDigits;
             set
             {
-                // MaxDigits must stay between MinDigits and DigitFormatter.m_ago.
-                if (value < MinDigits || value > global::DigitFormatter.m_ago)
+                // MaxDigits must stay between MinDigits and DigitFormatter.MaxAllowedDigits.
+                if (value < MinDigits || value > global::DigitFormatter.MaxAllowedDigits)
                 {
                     throw new ArgumentException(
                         SR.GetString(
-                            "ArgumentOutOfRangeException.InvalidBoundArgument", "MaxDigits", value, MinDigits, global::DigitFormatter.m_ago
+                            "ArgumentOutOfRangeException.InvalidBoundArgument", "MaxDigits", value, MinDigits, global::DigitFormatter.MaxAllowedDigits
                             ),
                         "MaxDigits");
                 }

@@ -399,9 +399,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
                 if (Editor != null)
                 {
-                    // The upper bound is DigitFormatter.m_ago, and MaxDigits may not fall below
+                    // The upper bound is DigitFormatter.MaxAllowedDigits, and MaxDigits may not fall below
                     // MinDigits.
-                    if ((value < 0) || (value > DigitFormatter.m_ago))
+                    if ((value < 0) || (value > DigitFormatter.MaxAllowedDigits))
                     {
                         throw new ArgumentException(SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument",
                             "MaxDigits", value.ToString(), MinDigits, 28), "MaxDigits");
@@ -489,7 +489,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             // isMaxDigitsDefault is set back to true after the assignment because the setter's
             // range update clears it.
-            MaxDigits = DigitFormatter.m_ago;
+            MaxDigits = DigitFormatter.MaxAllowedDigits;
             isMaxDigitsDefault = true;
         }
 
@@ -665,30 +665,30 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     // A fractional Value is dropped to zero rather than rounded, so 3.7 becomes 0.
                     // Only a whole number is combined with the existing fractional part.
                     value = (value.Value - decimal.Truncate(value.Value) == decimal.Zero) ? value : decimal.Zero;
-                    _succeed = _segment.m_ahh(value.Value + (_segment.p_ahp.Value ?? decimal.Zero), false);
+                    _succeed = _segment.SetNumbers(value.Value + (_segment.p_ahp.Value ?? decimal.Zero), false);
                     if (_succeed)
                     {
                         if (HostEditor.Value != null)
                         {
                             if (HostEditor.Value >= decimal.Zero)
                             {
-                                _segment.m_ahg(SignState.Positive);
+                                _segment.SetSignState(SignState.Positive);
                             }
                             else
                             {
-                                _segment.m_ahg(SignState.Negative);
+                                _segment.SetSignState(SignState.Negative);
                             }
                         }
                     }
                     else
                     {
                         //将外观中的正负号抹去。
-                        _segment.m_ahg(SignState.None);
+                        _segment.SetSignState(SignState.None);
                     }
                 }
                 else
                 {
-                    _succeed = _segment.m_ahh(null, false);
+                    _succeed = _segment.SetNumbers(null, false);
                 }
             }
             if (SegmentsExecutor != null)
@@ -931,11 +931,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 if (value >= 0)
                 {
-                    HostEditor.TypedSegments.m_ahg(SignState.Positive);
+                    HostEditor.TypedSegments.SetSignState(SignState.Positive);
                 }
                 else
                 {
-                    HostEditor.TypedSegments.m_ahg(SignState.Negative);
+                    HostEditor.TypedSegments.SetSignState(SignState.Negative);
                 }
                 // Only the magnitude of the integer part goes into the text; the sign is carried
                 // separately through the sign state set above.
@@ -1032,12 +1032,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     }
                     var tmp = segtext.Replace(GroupSeparator.ToString(), "");
                     // When the integer digits plus the decimal field's editing length exceed
-                    // DigitFormatter.m_ago, the excess leading digits are cut off. Separators are
+                    // DigitFormatter.MaxAllowedDigits, the excess leading digits are cut off. Separators are
                     // skipped during the count, and leading zeros and separators are then trimmed.
-                    if (tmp.Length + dfield.EditingLength > DigitFormatter.m_ago)
+                    if (tmp.Length + dfield.EditingLength > DigitFormatter.MaxAllowedDigits)
                     {
                         //removes first chars, to avoid text overflow
-                        var len = tmp.Length + dfield.EditingLength - DigitFormatter.m_ago;
+                        var len = tmp.Length + dfield.EditingLength - DigitFormatter.MaxAllowedDigits;
                         var index = -1;
                         while (len >= 0 && index < segtext.Length)
                         {
@@ -1440,30 +1440,30 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             if (value.HasValue)
                             {
                                 value = (value.Value - decimal.Truncate(value.Value) == decimal.Zero) ? value : decimal.Zero;
-                                _succeed = seg.m_ahh(value.Value + (seg.p_ahp.Value ?? decimal.Zero), false);
+                                _succeed = seg.SetNumbers(value.Value + (seg.p_ahp.Value ?? decimal.Zero), false);
                                 if (_succeed)
                                 {
                                     if (HostEditor.Value != null)
                                     {
                                         if (HostEditor.Value >= decimal.Zero)
                                         {
-                                            seg.m_ahg(SignState.Positive);
+                                            seg.SetSignState(SignState.Positive);
                                         }
                                         else
                                         {
-                                            seg.m_ahg(SignState.Negative);
+                                            seg.SetSignState(SignState.Negative);
                                         }
                                     }
                                 }
                                 else
                                 {
                                     //将外观中的正负号抹去。
-                                    seg.m_ahg(SignState.None);
+                                    seg.SetSignState(SignState.None);
                                 }
                             }
                             else
                             {
-                                _succeed = seg.m_ahh(null, false);
+                                _succeed = seg.SetNumbers(null, false);
                             }
                         }
                         //Raise validating event of segments.
@@ -1574,30 +1574,30 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                                 // value, so writing 42 while the fraction holds 0.75 stores 42.75
                                 // in the segments.
                                 newValue = (newValue.Value - decimal.Truncate(newValue.Value) == decimal.Zero) ? newValue : decimal.Zero;
-                                _succeed = seg.m_ahh(newValue.Value + (seg.p_ahp.Value ?? decimal.Zero), false);
+                                _succeed = seg.SetNumbers(newValue.Value + (seg.p_ahp.Value ?? decimal.Zero), false);
                                 if (_succeed)
                                 {
                                     if (HostEditor.Value != null)
                                     {
                                         if (HostEditor.Value >= decimal.Zero)
                                         {
-                                            seg.m_ahg(SignState.Positive);
+                                            seg.SetSignState(SignState.Positive);
                                         }
                                         else
                                         {
-                                            seg.m_ahg(SignState.Negative);
+                                            seg.SetSignState(SignState.Negative);
                                         }
                                     }
                                 }
                                 else
                                 {
                                     //将外观中的正负号抹去。
-                                    seg.m_ahg(SignState.None);
+                                    seg.SetSignState(SignState.None);
                                 }
                             }
                             else
                             {
-                                _succeed = seg.m_ahh(newValue, false);
+                                _succeed = seg.SetNumbers(newValue, false);
                             }
                             //Raise validating event of segments.
                             oc.OperationResult |= HostEditor.RaiseSegmentsMaxMinValidateEvnet(true);
