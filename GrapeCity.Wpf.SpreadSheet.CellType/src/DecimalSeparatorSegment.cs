@@ -53,7 +53,7 @@ internal sealed class DecimalSeparatorSegment : AbstractSegment
         get
         {
             // Full follows the integer part's value, since the separator has no value of its own.
-            return (Owner.p_ahn.Value.HasValue) ?
+            return (Owner.IntegerPartSegment.Value.HasValue) ?
                 SegmentStatus.Full :
                     SegmentStatus.Empty;
         }
@@ -85,14 +85,14 @@ internal sealed class DecimalSeparatorSegment : AbstractSegment
         {
             if (value != _decimalSeparator)
             {
-                if (value == 0 || !DigitFormatter.m_ahj("0123456789+-", value.ToString()))
+                if (value == 0 || !DigitFormatter.ContainsOnly("0123456789+-", value.ToString()))
                     throw new ArgumentException("DecimalSeparator is invalid.");
 
                 _decimalSeparator = value;
                 // When the decimal separator is set to the current group separator, grouping is
                 // switched off by setting the group separator to '\0'.
-                if (value == Owner.p_ahn.GroupSeparator)
-                    Owner.p_ahn.GroupSeparator = '\0';
+                if (value == Owner.IntegerPartSegment.GroupSeparator)
+                    Owner.IntegerPartSegment.GroupSeparator = '\0';
             }
         }
     }
@@ -103,10 +103,10 @@ internal sealed class DecimalSeparatorSegment : AbstractSegment
         {
             // With no fraction digits allowed, the point never shows. It is forced on when there
             // is a value and a fraction minimum.
-            if (Owner.p_ahp.MaxDigits <= 0)
+            if (Owner.FractionPartSegment.MaxDigits <= 0)
                 return false;
 
-            if (Owner.p_ahn.Value.HasValue && Owner.p_ahp.MinDigits > 0)
+            if (Owner.IntegerPartSegment.Value.HasValue && Owner.FractionPartSegment.MinDigits > 0)
                 return true;
 
             return _decimalPointShown;
@@ -136,7 +136,7 @@ internal sealed class DecimalSeparatorSegment : AbstractSegment
     public override OperationResult Remove()
     {
         // Deleting the point only hides it when there are no fraction digits left.
-        if (string.IsNullOrEmpty(Owner.p_ahp.Text))
+        if (string.IsNullOrEmpty(Owner.FractionPartSegment.Text))
             DecimalPointShown = false;
         SelectCore(0, 0);
         return OperationResult.Success;

@@ -58,7 +58,7 @@ internal sealed class FractionSegment : AbstractSegment
     {
         get
         {
-            return (Owner.p_ahn.Value.HasValue) ?
+            return (Owner.IntegerPartSegment.Value.HasValue) ?
                 SegmentStatus.Full :
                     SegmentStatus.Empty;
         }
@@ -90,10 +90,10 @@ internal sealed class FractionSegment : AbstractSegment
                             SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument",
                                 "MinDigits", value.ToString(), 0, MaxDigits));
 
-                if (value > DigitFormatter.MaxAllowedDigits - Owner.p_ahn.MinDigits)
+                if (value > DigitFormatter.MaxAllowedDigits - Owner.IntegerPartSegment.MinDigits)
                     throw new ArgumentOutOfRangeException("MinDigits",
                             SR.GetString("ArgumentOutOfRangeException.InvalidHighBoundArgument",
-                                "MinDigits", value.ToString(), (DigitFormatter.MaxAllowedDigits - Owner.p_ahn.MinDigits)));
+                                "MinDigits", value.ToString(), (DigitFormatter.MaxAllowedDigits - Owner.IntegerPartSegment.MinDigits)));
 
                 SetDigitBounds(value, _maxDigits);
             }
@@ -104,10 +104,10 @@ internal sealed class FractionSegment : AbstractSegment
     {
         get
         {
-            if (Owner.p_ahn.Value != null)
-                return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.p_ahn.Digits.Length, _maxDigits);
+            if (Owner.IntegerPartSegment.Value != null)
+                return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.IntegerPartSegment.Digits.Length, _maxDigits);
 
-            return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.p_ahn.MinDigits, _maxDigits);
+            return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.IntegerPartSegment.MinDigits, _maxDigits);
         }
 
         set
@@ -145,7 +145,7 @@ internal sealed class FractionSegment : AbstractSegment
         get
         {
             // Hidden fraction digits are kept but reported as empty while the point is not shown.
-            if (Owner.p_aho.DecimalPointShown)
+            if (Owner.DecimalPoint.DecimalPointShown)
                 return _digits;
 
             return string.Empty;
@@ -172,7 +172,7 @@ internal sealed class FractionSegment : AbstractSegment
                 return value;
 
             // When the integer part has a value, an empty fraction counts as zero.
-            if (Owner.p_ahn.Value != null)
+            if (Owner.IntegerPartSegment.Value != null)
                 return decimal.Zero;
 
             return null;
@@ -238,7 +238,7 @@ internal sealed class FractionSegment : AbstractSegment
     public override void Clear()
     {
         Digits = null;
-        Owner.p_aho.DecimalPointShown = false;
+        Owner.DecimalPoint.DecimalPointShown = false;
         SelectCore(0, 0);
     }
 
@@ -271,7 +271,7 @@ internal sealed class FractionSegment : AbstractSegment
         var retVal = OperationResult.Success;
         int position = SelectionEnd;
         // Typing a digit in the fraction makes the point appear.
-        Owner.p_aho.DecimalPointShown = true;
+        Owner.DecimalPoint.DecimalPointShown = true;
 
         // The caret position counts as digits already in use, since the fraction has no
         // separators.
@@ -332,13 +332,13 @@ internal sealed class FractionSegment : AbstractSegment
         {
             if (Owner.Value != null)
             {
-                Owner.p_aho.DecimalPointShown = true;
+                Owner.DecimalPoint.DecimalPointShown = true;
                 return;
             }
         }
 
         if (Digits.Length <= 0)
-            Owner.p_aho.DecimalPointShown = false;
+            Owner.DecimalPoint.DecimalPointShown = false;
     }
 
     public override object CreateState()

@@ -81,7 +81,7 @@ internal sealed class IntegerSegment : AbstractSegment
             // Digits are stored without separators; grouping is applied only when the text is
             // rendered.
             return (ShowPromptChar) ?
-                DigitFormatter.m_ahl(Digits, GroupSizes, GroupSeparator) :
+                DigitFormatter.GroupDigits(Digits, GroupSizes, GroupSeparator) :
                     string.Empty;
         }
     }
@@ -99,7 +99,7 @@ internal sealed class IntegerSegment : AbstractSegment
             {
                 // The separator must not be a digit, a sign or the decimal separator, or the
                 // digits could not be parsed back out of the text.
-                if (!DigitFormatter.m_ahj("0123456789+-" + Owner.p_aho.DecimalSeparator, value.ToString()))
+                if (!DigitFormatter.ContainsOnly("0123456789+-" + Owner.DecimalPoint.DecimalSeparator, value.ToString()))
                     throw new ArgumentException("GroupSeparator is invalid.");
 
                 _groupSeparator = value;
@@ -154,11 +154,11 @@ internal sealed class IntegerSegment : AbstractSegment
                                 "MinDigits", value.ToString(), 0, MaxDigits));
 
                 // Integer and fraction minimums together may not exceed MaxAllowedDigits digits.
-                if (value > DigitFormatter.MaxAllowedDigits - Owner.p_ahp.MinDigits)
+                if (value > DigitFormatter.MaxAllowedDigits - Owner.FractionPartSegment.MinDigits)
                     throw new ArgumentOutOfRangeException("MinDigits",
                             SR.GetString("ArgumentOutOfRangeException.InvalidHighBoundArgument",
                                 "MinDigits", value.ToString(),
-                                    (DigitFormatter.MaxAllowedDigits - Owner.p_ahp.MinDigits)));
+                                    (DigitFormatter.MaxAllowedDigits - Owner.FractionPartSegment.MinDigits)));
 
                 SetDigitBounds(value, _maxDigits);
             }
@@ -171,10 +171,10 @@ internal sealed class IntegerSegment : AbstractSegment
         {
             // The integer limit shrinks by the fraction digits already typed, or by the fraction
             // minimum when there is no value.
-            if (Owner.p_ahp.Value != null)
-                return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.p_ahp.Digits.Length, _maxDigits);
+            if (Owner.FractionPartSegment.Value != null)
+                return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.FractionPartSegment.Digits.Length, _maxDigits);
 
-            return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.p_ahp.MinDigits, _maxDigits);
+            return Math.Min(DigitFormatter.MaxAllowedDigits - Owner.FractionPartSegment.MinDigits, _maxDigits);
         }
 
         set
@@ -187,11 +187,11 @@ internal sealed class IntegerSegment : AbstractSegment
                                 "MaxDigits", value.ToString(), MinDigits, DigitFormatter.MaxAllowedDigits));
 
                 // Integer and fraction maximums together must reach at least m_agp.
-                if (value + Owner.p_ahp.MaxDigits < DigitFormatter.m_agp)
+                if (value + Owner.FractionPartSegment.MaxDigits < DigitFormatter.m_agp)
                     throw new ArgumentOutOfRangeException("MaxDigits",
                             SR.GetString("ArgumentOutOfRangeException.InvalidLowBoundArgument",
                                 "MaxDigits", value.ToString(),
-                                    (DigitFormatter.m_agp - Owner.p_ahp.MaxDigits)));
+                                    (DigitFormatter.m_agp - Owner.FractionPartSegment.MaxDigits)));
 
                 SetDigitBounds(_minDigits, value);
             }

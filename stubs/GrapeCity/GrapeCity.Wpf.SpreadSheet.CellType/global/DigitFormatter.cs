@@ -3,12 +3,12 @@
 public class DigitFormatter : global::OperationTarget
 {
     public object FormatFill(char fillChar, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.SignState signState) => default!;
-    public static string m_ahl(string digits, int[] groupSizes, char groupSeparator) => default!;
-    public global::IP_aho p_aho { get; set; }
-    public global::IP_ahn p_ahn { get; set; }
+    public static string GroupDigits(string digits, int[] groupSizes, char groupSeparator) => default!;
+    public global::IDecimalPoint DecimalPoint { get; set; }
+    public global::IIntegerPartSegment IntegerPartSegment { get; set; }
     public global::GrapeCity.Windows.Text.OperationResult SetValue(decimal? arg0, bool arg1) => default!;
-    public global::IP_ahp p_ahp { get; set; }
-    public static bool m_ahj(string arg0, string toString) => default!;
+    public global::IFractionPartSegment FractionPartSegment { get; set; }
+    public static bool ContainsOnly(string allowedChars, string text) => default!;
     public decimal? Value { get; set; }
     public global::IIntegerFormat IntegerFormat { get; set; }
     public global::IDecimalFormat DecimalFormat { get; set; }
@@ -20,8 +20,8 @@ public class DigitFormatter : global::OperationTarget
     public event global::System.Action<object, global::OperationEventArgs> ValueValidating;
     public void ResetSelection() { }
     public global::GrapeCity.Windows.Text.OperationResult ValidateRange(global::OperationOptions? runtimeValidateAction, bool arg1) => default!;
-    public global::GrapeCity.Windows.Text.ISegment p_ahq { get; set; }
-    public global::GrapeCity.Windows.Text.ISegment p_ahm { get; set; }
+    public global::GrapeCity.Windows.Text.ISegment SignSuffixSegment { get; set; }
+    public global::GrapeCity.Windows.Text.ISegment SignPrefixSegment { get; set; }
     public static int MaxAllowedDigits { get; set; }
     internal void SetSelection(global::GrapeCity.Windows.Text.CharPosition selIndex, global::GrapeCity.Windows.Text.CharPosition selIndex2) { }
     internal global::IntegerSegment IntegerSegment { get; set; }

@@ -665,7 +665,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     // A fractional Value is dropped to zero rather than rounded, so 3.7 becomes 0.
                     // Only a whole number is combined with the existing fractional part.
                     value = (value.Value - decimal.Truncate(value.Value) == decimal.Zero) ? value : decimal.Zero;
-                    _succeed = _segment.SetNumbers(value.Value + (_segment.p_ahp.Value ?? decimal.Zero), false);
+                    _succeed = _segment.SetNumbers(value.Value + (_segment.FractionPartSegment.Value ?? decimal.Zero), false);
                     if (_succeed)
                     {
                         if (HostEditor.Value != null)
@@ -1093,7 +1093,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 if (Editor != null)
                 {
-                    return HostContainer.p_ahn;
+                    return HostContainer.IntegerPartSegment;
                 }
                 return null;
             }
@@ -1119,7 +1119,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 return false;
             }
             // Rejects digits and plus or minus signs as separators, as well as newline characters.
-            if (!DigitFormatter.m_ahj("0123456789+-", value.ToString()))
+            if (!DigitFormatter.ContainsOnly("0123456789+-", value.ToString()))
             {
                 return false;
             }
@@ -1429,7 +1429,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         var _succeed = true;
                         // When both the new value and the segment value are null there is nothing
                         // to write, and the field just pulls its Value from the segment.
-                        if (value == null && seg.p_ahp.Value == null)
+                        if (value == null && seg.FractionPartSegment.Value == null)
                         {
                             SyncValueWithEditor();
                             return;
@@ -1440,7 +1440,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             if (value.HasValue)
                             {
                                 value = (value.Value - decimal.Truncate(value.Value) == decimal.Zero) ? value : decimal.Zero;
-                                _succeed = seg.SetNumbers(value.Value + (seg.p_ahp.Value ?? decimal.Zero), false);
+                                _succeed = seg.SetNumbers(value.Value + (seg.FractionPartSegment.Value ?? decimal.Zero), false);
                                 if (_succeed)
                                 {
                                     if (HostEditor.Value != null)
@@ -1574,7 +1574,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                                 // value, so writing 42 while the fraction holds 0.75 stores 42.75
                                 // in the segments.
                                 newValue = (newValue.Value - decimal.Truncate(newValue.Value) == decimal.Zero) ? newValue : decimal.Zero;
-                                _succeed = seg.SetNumbers(newValue.Value + (seg.p_ahp.Value ?? decimal.Zero), false);
+                                _succeed = seg.SetNumbers(newValue.Value + (seg.FractionPartSegment.Value ?? decimal.Zero), false);
                                 if (_succeed)
                                 {
                                     if (HostEditor.Value != null)
@@ -1603,7 +1603,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             oc.OperationResult |= HostEditor.RaiseSegmentsMaxMinValidateEvnet(true);
                             // The coerced result is read back from the segment, so any adjustment
                             // the segment makes wins over the requested value.
-                            newValue = seg.p_ahn.Value;
+                            newValue = seg.IntegerPartSegment.Value;
                         }, context);
                     }
                     catch

@@ -162,7 +162,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		{
 			// A decimal separator may not be a digit, plus or minus, a newline or the null
 			// character, since any of these would make formatted text ambiguous.
-			if(value == null || !DigitFormatter.m_ahj("0123456789+-", value.ToString()) || value.ToString().IndexOfAny(NewLineFilter.NewLineChars.ToArray()) != -1 || (char)value == 0)
+			if(value == null || !DigitFormatter.ContainsOnly("0123456789+-", value.ToString()) || value.ToString().IndexOfAny(NewLineFilter.NewLineChars.ToArray()) != -1 || (char)value == 0)
 			{
 				return false;
 			}
@@ -181,7 +181,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		private static bool ValidateGroupSeparator(object value)
 		{
 			// Same rule as the decimal separator except that the null character is allowed here.
-			if(value == null || !DigitFormatter.m_ahj("0123456789+-", value.ToString()) || value.ToString().IndexOfAny(NewLineFilter.NewLineChars.ToArray()) != -1)
+			if(value == null || !DigitFormatter.ContainsOnly("0123456789+-", value.ToString()) || value.ToString().IndexOfAny(NewLineFilter.NewLineChars.ToArray()) != -1)
 			{
 				return false;
 			}

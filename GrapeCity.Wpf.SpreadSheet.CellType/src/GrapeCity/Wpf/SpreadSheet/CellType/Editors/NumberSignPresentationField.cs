@@ -90,7 +90,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			get
 			{
 				if(Editor != null)
-					return HostContainer.p_ahm;
+					return HostContainer.SignPrefixSegment;
 				return null;
 			}
 		}
@@ -186,7 +186,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			get
 			{
 				if(Editor != null)
-					return HostContainer.p_ahq;
+					return HostContainer.SignSuffixSegment;
 				return null;
 			}
 		}

@@ -1,0 +1,7 @@
+// Stand-in for IDecimalPoint (interface), a type of the maker's input-control library that no part of GrapeCity.Wpf.SpreadSheet.CellType holds (compiled into its assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+public interface IDecimalPoint
+{
+    object DecimalSeparator { get; }
+    bool DecimalPointShown { get; set; }
+}

@@ -1,9 +1,0 @@
-// Stand-in for IP_ahn (interface), a type of the maker's input-control library that no part of GrapeCity.Wpf.SpreadSheet.CellType holds (compiled into its assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
-#nullable disable
-public interface IP_ahn : global::GrapeCity.Windows.Text.ISegment
-{
-    decimal? Value { get; }
-    int MinDigits { get; }
-    char GroupSeparator { get; set; }
-    global::IDigits2 Digits { get; }
-}

@@ -1,7 +1,0 @@
-// Stand-in for IP_aho (interface), a type of the maker's input-control library that no part of GrapeCity.Wpf.SpreadSheet.CellType holds (compiled into its assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
-#nullable disable
-public interface IP_aho
-{
-    object DecimalSeparator { get; }
-    bool DecimalPointShown { get; set; }
-}
