@@ -1353,7 +1353,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         private void SetSegmentText(string value) { }
         internal int SelectionLength { get; set; }
         internal int SelectionStart { get; set; }
-        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IDateInputFieldP_gbu compositionRanges;
+        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ITextRangeList compositionRanges;
         private bool p_gbt;
         private bool TryGetStoredValue(global::System.Windows.DependencyProperty valueProperty, out object o) { o = default!; return default!; }
     }

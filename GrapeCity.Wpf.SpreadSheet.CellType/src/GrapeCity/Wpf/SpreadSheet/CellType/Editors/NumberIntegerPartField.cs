@@ -1726,7 +1726,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         private bool p_gbt;
         internal int SelectionStart { get; set; }
         internal int SelectionLength { get; set; }
-        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_gbu textRanges;
+        private global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ITextRangeList textRanges;
         private bool TryGetStoredValue(global::System.Windows.DependencyProperty groupSeparatorProperty, out object value) { value = default!; return default!; }
         private bool IsLoading;
         private void UpdateStatus() { }
