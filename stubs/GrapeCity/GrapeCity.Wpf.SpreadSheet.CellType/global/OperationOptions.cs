@@ -7,7 +7,7 @@ public enum OperationOptions
     None,
     Clear,
     Accept,
-    _vf,
-    _ftd,
-    _fte,
+    Keep,
+    AdjustToMinMax,
+    Restore,
 }

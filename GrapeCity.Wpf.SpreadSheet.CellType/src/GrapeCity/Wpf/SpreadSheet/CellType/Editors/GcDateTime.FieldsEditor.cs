@@ -173,10 +173,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		#region Value //pub-prop
 
 		/// <summary>
-		/// Defaults to "keep" (_vf), under which ValidateRange reports success for any value until
+		/// Defaults to Keep, under which ValidateRange reports success for any value until
 		/// a range validator selects another action.
 		/// </summary>
-		OperationOptions m_rangeActionMode = OperationOptions._vf;
+		OperationOptions m_rangeActionMode = OperationOptions.Keep;
 
 		public DateTime? Value
 		{
@@ -1753,7 +1753,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         internal OperationResult ValidateRange(DateTime? value, bool ignoreKeyValue, OperationOptions keyValue)
         {
-            if (keyValue == OperationOptions._vf)
+            if (keyValue == OperationOptions.Keep)
             {
                 return OperationResult.Success;
             }
@@ -1829,7 +1829,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 // Adjust: an out-of-range value is moved to the nearer bound; a value already in
                 // range is left alone.
-                case OperationOptions._ftd:                            
+                case OperationOptions.AdjustToMinMax:                            
                     if (value < MinDateTime)                           // Max min control
                     {
                         ApplyRangeValue(new DateTime?(MinDateTime), value, preserverLevel);
@@ -1844,7 +1844,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     break;
                 // Restore falls back to the last in-range value, which may be null and so clear
                 // the input.
-                case OperationOptions._fte:
+                case OperationOptions.Restore:
                     ApplyRangeValue(RecommendedDateValue, value, preserverLevel);
                     break;
             }
@@ -1895,7 +1895,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal void CheckValueRange(DateTime? value, bool preserverLevel)
         {
             OperationOptions keyValue = RangeActionMode;
-            if (keyValue == OperationOptions._vf)
+            if (keyValue == OperationOptions.Keep)
             {
                 return;
             }
@@ -2115,16 +2115,16 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             switch (action)
             {
                 case ValueProcessAction.AdjustToMinMax:
-                    m_rangeActionMode = OperationOptions._ftd;
+                    m_rangeActionMode = OperationOptions.AdjustToMinMax;
                     break;
                 case ValueProcessAction.Clear:
                     m_rangeActionMode = OperationOptions.Clear;
                     break;
                 case ValueProcessAction.Keep:
-                    m_rangeActionMode = OperationOptions._vf;
+                    m_rangeActionMode = OperationOptions.Keep;
                     break;
                 case ValueProcessAction.Restore:
-                    m_rangeActionMode = OperationOptions._fte;
+                    m_rangeActionMode = OperationOptions.Restore;
                     break;
             }
         }
@@ -2156,7 +2156,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             if (!NeedsRangeMonitoring)
             {
-                return OperationOptions._vf;
+                return OperationOptions.Keep;
             }
             return RangeActionMode;
         }
