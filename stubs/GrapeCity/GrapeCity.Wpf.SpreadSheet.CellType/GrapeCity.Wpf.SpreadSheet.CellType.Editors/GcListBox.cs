@@ -11,7 +11,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public global::System.Windows.Controls.SelectionMode SelectionMode { get; set; }
         public bool IsActive { get; set; }
         public void RaiseSelectionChanged(global::System.Collections.Generic.List<global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItemBase> removedList, global::System.Collections.Generic.List<global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItemBase> addList) { }
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItemsPresenter p_erj { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItemsPresenter ItemsPresenter { get; set; }
         public global::System.Windows.Controls.ScrollContentPresenter ScrollContentPresenter { get; set; }
         public double[] m_eoy() => default!;
         public double[] m_eoz() => default!;
@@ -25,8 +25,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public bool p_erc { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IGcListBoxColumns Columns { get; set; }
         public bool p_ero { get; set; }
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_ern p_ern { get; set; }
-        public double p_erg { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IItemsGenerator ItemsGenerator { get; set; }
+        public double MaxItemWidth { get; set; }
         public bool m_emq(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItemBase lastRealizedItem) => default!;
         public bool m_emr(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItemBase firstRealizedItem) => default!;
         public int SelectedIndex { get; set; }
@@ -38,8 +38,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public void m_epk(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItemBase item, bool extendSelection) { }
         public int m_eoq() => default!;
         public int m_emw(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ListItemBase item) => default!;
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_ere p_ere { get; set; }
-        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IP_erf p_erf { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IHorizontalScrollBar HorizontalScrollBar { get; set; }
+        public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.IVerticalScrollBar VerticalScrollBar { get; set; }
         public void m_eox() { }
         public global::System.Windows.Style SubItemStyle { get; set; }
         public global::System.Windows.Style ItemCheckBoxStyle { get; set; }

@@ -168,7 +168,7 @@ namespace GrapeCity.Windows.InputMan.Internal
         /// </summary>
         public void RefreshCore()
         {
-            if (OwnerListBox == null || OwnerListBox.p_erj == null)
+            if (OwnerListBox == null || OwnerListBox.ItemsPresenter == null)
             {
                 return;
             }

@@ -337,12 +337,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 OwnerListBox = VisualTreeUtilities.FindAncestor<GcListBox>(this);
                 if (OwnerListBox == null)
                     return base.MeasureOverride(availableSize);
-                if (OwnerListBox.p_erj != null)
+                if (OwnerListBox.ItemsPresenter != null)
                 {
-                    OwnerListBox.p_erj.ClearChildren();
-                    OwnerListBox.p_erj.OwnerListBox = null;
+                    OwnerListBox.ItemsPresenter.ClearChildren();
+                    OwnerListBox.ItemsPresenter.OwnerListBox = null;
                 }
-                OwnerListBox.p_erj = this;
+                OwnerListBox.ItemsPresenter = this;
             }
 
             bool proceedToIdealState = false;
@@ -591,7 +591,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         private bool MeasureForward(Size availableSize, bool allowFallback)
         {
             var children = new List<UIElement>();
-            var itemsGenerator = OwnerListBox.p_ern;
+            var itemsGenerator = OwnerListBox.ItemsGenerator;
             int startingIndex = (int)_firstIndex;
             ListItemBase item = null;
             double y = 0;
@@ -633,7 +633,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             y += itemHeight;
                         }
                         // Grows the widest-row width kept by the owner. It never shrinks here.
-                        OwnerListBox.p_erg = Math.Max(OwnerListBox.p_erg, itemDesiredSize.Width);
+                        OwnerListBox.MaxItemWidth = Math.Max(OwnerListBox.MaxItemWidth, itemDesiredSize.Width);
                         if (availableSize.Height == 0)
                             break;
                     }
@@ -679,7 +679,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
 
             _scrollMode = ScrollMode.None;
-            _desiredSize = new Size(OwnerListBox.p_erg, y);
+            _desiredSize = new Size(OwnerListBox.MaxItemWidth, y);
             if (double.IsInfinity(availableSize.Height))
             {
                 _viewportSize = new Size(availableSize.Width, y);
@@ -760,7 +760,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             var children = new List<UIElement>();
             var endingIndex = GetLastRealizedIndex();
-            var itemsGenerator = OwnerListBox.p_ern;
+            var itemsGenerator = OwnerListBox.ItemsGenerator;
             int startingIndex = endingIndex;
             ListItemBase item = null;
             double y = 0;
@@ -787,7 +787,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         if (autoMeasureItemHeight)
                             itemHeight = itemDesiredSize.Height;
                         y += itemHeight;
-                        OwnerListBox.p_erg = Math.Max(OwnerListBox.p_erg, itemDesiredSize.Width);
+                        OwnerListBox.MaxItemWidth = Math.Max(OwnerListBox.MaxItemWidth, itemDesiredSize.Width);
                         if (availableSize.Height == 0)
                             break;
                     }
@@ -806,7 +806,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
 
             _scrollMode = ScrollMode.None;
-            _desiredSize = new Size(OwnerListBox.p_erg, y);
+            _desiredSize = new Size(OwnerListBox.MaxItemWidth, y);
             if (double.IsInfinity(availableSize.Height))
             {
                 _viewportSize = new Size(availableSize.Width, y);
@@ -884,7 +884,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         private bool MeasureAroundSelection(Size availableSize)
         {
             var children = new List<UIElement>();
-            var itemsGenerator = OwnerListBox.p_ern;
+            var itemsGenerator = OwnerListBox.ItemsGenerator;
             ListItemBase item = null;
             int startingIndex = (OwnerListBox.SelectedIndex >= 0) ?
                 (int)OwnerListBox.SelectedIndex : 0;
@@ -917,7 +917,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         if (autoMeasureItemHeight)
                             itemHeight = itemDesiredSize.Height;
                         y += itemHeight;
-                        OwnerListBox.p_erg = Math.Max(OwnerListBox.p_erg, itemDesiredSize.Width);
+                        OwnerListBox.MaxItemWidth = Math.Max(OwnerListBox.MaxItemWidth, itemDesiredSize.Width);
                         if (availableSize.Height == 0)
                             break;
                     }
@@ -951,7 +951,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             if (autoMeasureItemHeight)
                                 itemHeight = itemDesiredSize.Height;
                             y += itemHeight;
-                            OwnerListBox.p_erg = Math.Max(OwnerListBox.p_erg, itemDesiredSize.Width);
+                            OwnerListBox.MaxItemWidth = Math.Max(OwnerListBox.MaxItemWidth, itemDesiredSize.Width);
                         }
                     }
                 }
@@ -989,7 +989,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
 
             _scrollMode = ScrollMode.None;
-            _desiredSize = new Size(OwnerListBox.p_erg, y);
+            _desiredSize = new Size(OwnerListBox.MaxItemWidth, y);
             // The viewport is only as tall as the rows, up to the cap. MeasureOverride uses this
             // as the available size.
             _viewportSize = new Size(availableSize.Width, Math.Min(y, proposedHeight));
@@ -1724,8 +1724,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if (LayoutHelper.IsAutoHeight(OwnerListBox)
                 && ScrollInfo.ScrollOwner != null
                 && ScrollInfo.ScrollOwner.HorizontalScrollBarVisibility == ScrollBarVisibility.Auto
-                && OwnerListBox.p_ere != null
-                && OwnerListBox.p_ere.Visibility == Visibility.Collapsed)
+                && OwnerListBox.HorizontalScrollBar != null
+                && OwnerListBox.HorizontalScrollBar.Visibility == Visibility.Collapsed)
             {
                 double contentWidth = 0;
                 if (OwnerListBox.UseMultipleColumn)
@@ -1736,15 +1736,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 // When a vertical scrollbar is about to appear as well (there are items above the
                 // top), its width is taken first.
                 if (ScrollInfo.ScrollOwner.VerticalScrollBarVisibility == ScrollBarVisibility.Auto
-                    && OwnerListBox.p_erf != null
-                    && OwnerListBox.p_erf.Visibility == Visibility.Collapsed
+                    && OwnerListBox.VerticalScrollBar != null
+                    && OwnerListBox.VerticalScrollBar.Visibility == Visibility.Collapsed
                     && OwnerListBox.m_emp((int)_firstIndex, GeneratorDirection.Backward, false) != null)
                 {
-                    width -= OwnerListBox.p_erf.Width;
+                    width -= OwnerListBox.VerticalScrollBar.Width;
                 }
                 if (contentWidth > width)
                 {
-                    num -= OwnerListBox.p_ere.Height;
+                    num -= OwnerListBox.HorizontalScrollBar.Height;
                 }
             }
             return num;

@@ -1,0 +1,10 @@
+// Stand-in for GrapeCity.Wpf.SpreadSheet.CellType.Editors.IHorizontalScrollBar (interface), a type of the maker's input-control library that no part of GrapeCity.Wpf.SpreadSheet.CellType holds (compiled into its assembly): declarations written from the callers in GrapeCity.Wpf.SpreadSheet.CellType; not the library itself.
+#nullable disable
+namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
+{
+    public interface IHorizontalScrollBar
+    {
+        global::System.Windows.Visibility Visibility { get; }
+        double Height { get; }
+    }
+}
