@@ -6,7 +6,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     {
         public static bool IsValidEnumValue(global::System.Type arg0, object value) => default!;
         public static bool IsEnumDefined(global::System.Type arg0, object value) => default!;
-        public static bool m_emk(global::System.Type arg0, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.YearDigitType yearDigit) => default!;
+        public static bool IsValidEnumValue(global::System.Type arg0, global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.YearDigitType value) => default!;
         public static bool IsValidEnumMember(global::System.Type arg0, object value) => default!;
         public static global::System.Windows.PropertyChangedCallback m_czd { get; set; }
         public static bool isValidEnum(global::System.Type arg0, global::System.Windows.Visibility value) => default!;
@@ -16,6 +16,5 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal virtual void ChangeVisualState(bool useTransitions) { }
         internal virtual void OnRestructureTemplate() { }
         internal virtual void OnPostApplyTemplate() { }
-        public static bool m_emk(global::System.Type arg0, object yearDigit) => default!;
     }
 }

@@ -5,5 +5,4 @@ public class EnumHelper
     public static bool IsValidEnum(global::System.Type arg0, object value) => default!;
     public static bool IsEnumValid(global::System.Enum value, int intValue, int minValue, int maxValue) => default!;
     public static bool IsDefined(global::System.Type arg0, object value) => default!;
-    public static bool m_emk(global::System.Type arg0, object value) => default!;
 }

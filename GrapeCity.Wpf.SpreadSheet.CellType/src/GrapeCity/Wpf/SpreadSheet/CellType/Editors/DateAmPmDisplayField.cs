@@ -69,7 +69,7 @@ dateAmPmDisplayField.OnEditorAttached();
 }
 }
 private static bool IsValidPattern(object value){
-return ControlBase.m_emk(typeof(AmPmPattern),value);
+return ControlBase.IsValidEnumValue(typeof(AmPmPattern),value);
 }
 private static void OnAMDesignatorChanged(DependencyObject d,DependencyPropertyChangedEventArgs e){
 if(d is DateAmPmDisplayField dateAmPmDisplayField){

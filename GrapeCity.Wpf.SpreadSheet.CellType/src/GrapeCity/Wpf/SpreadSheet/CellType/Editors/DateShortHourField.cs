@@ -144,7 +144,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         private static bool IsValidHour12Mode(object value)
         {
-            return ControlBase.m_emk(typeof(Hour12Mode), value);
+            return ControlBase.IsValidEnumValue(typeof(Hour12Mode), value);
         }
 
         #endregion

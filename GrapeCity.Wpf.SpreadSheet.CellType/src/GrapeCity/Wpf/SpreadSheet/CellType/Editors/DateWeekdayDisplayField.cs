@@ -104,7 +104,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
         private static bool IsValidPattern(object value)
         {
-            return ControlBase.m_emk(typeof(WeekdayPattern), value);
+            return ControlBase.IsValidEnumValue(typeof(WeekdayPattern), value);
         }
 
         #endregion

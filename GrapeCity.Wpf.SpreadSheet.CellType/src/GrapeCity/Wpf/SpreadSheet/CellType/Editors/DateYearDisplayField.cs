@@ -185,7 +185,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         }
         private static bool IsValidYearDigit(object value)
         {
-            return ControlBase.m_emk(typeof(YearDigitType), value);
+            return ControlBase.IsValidEnumValue(typeof(YearDigitType), value);
         }
         #endregion
         #region Methods Overrides

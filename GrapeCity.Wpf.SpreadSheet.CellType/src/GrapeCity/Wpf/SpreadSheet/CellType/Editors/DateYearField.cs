@@ -41,7 +41,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             // This check runs before the segment is built, so an undefined enum value never leaves
             // a half-built field.
-            if (!ControlBase.m_emk(typeof(YearDigitType), yearDigit))
+            if (!ControlBase.IsValidEnumValue(typeof(YearDigitType), yearDigit))
             {
                 // The message shows the bad value as an unsigned number.
                 throw new ArgumentException(SR.GetString("InvalidEnumValue", typeof(YearDigitType).Name, ((ulong)((int)yearDigit)).ToString()), "yearDigit");
@@ -238,7 +238,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         private static bool IsValidYearDigit(object value)
         {
-            return ControlBase.m_emk(typeof(YearDigitType), value);
+            return ControlBase.IsValidEnumValue(typeof(YearDigitType), value);
         }
 
         private static void OnTwoDigitYearMaxChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -331,7 +331,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 				editor.ClipContent = (ClipContent)e.NewValue;
 		}
 		internal static bool IsValidTabAction(object value) {
-			return ControlBase.m_emk(typeof(TabAction), value);
+			return ControlBase.IsValidEnumValue(typeof(TabAction), value);
 		}
 		internal static void HandleTabActionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
 			FieldsEditorControl target = d as FieldsEditorControl;
@@ -343,13 +343,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 				editor.TabAction = (TabAction)e.NewValue;
 		}
 		private static bool IsValidClipContent(object value) {
-			return ControlBase.m_emk(typeof(ClipContent), value);
+			return ControlBase.IsValidEnumValue(typeof(ClipContent), value);
 		}
 		internal static bool IsValidHighlightText(object value) {
-			return ControlBase.m_emk(typeof(HighlightText), value);
+			return ControlBase.IsValidEnumValue(typeof(HighlightText), value);
 		}
 		internal static bool IsValidShowLiterals(object value) {
-			return ControlBase.m_emk(typeof(ShowLiterals), value);
+			return ControlBase.IsValidEnumValue(typeof(ShowLiterals), value);
 		}
 		private static void HandleSpinIncrementChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
 			FieldsEditorControl target = d as FieldsEditorControl;
@@ -493,7 +493,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		/// for this type, which is Left.
 		/// </summary>
 		internal static object CoerceHorizontalAlignment(DependencyObject d, object value) {
-			if (!ControlBase.m_emk(typeof(HorizontalAlignment), value)) {
+			if (!ControlBase.IsValidEnumValue(typeof(HorizontalAlignment), value)) {
 				PropertyMetadata metadata = Control.HorizontalContentAlignmentProperty.GetMetadata(d);
 				if (metadata != null)
 					return metadata.DefaultValue;
@@ -512,7 +512,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 		/// this type, which is Top.
 		/// </summary>
 		internal static object CoerceVerticalAlignment(DependencyObject d, object value) {
-			if (!ControlBase.m_emk(typeof(VerticalAlignment), value)) {
+			if (!ControlBase.IsValidEnumValue(typeof(VerticalAlignment), value)) {
 				PropertyMetadata metadata = Control.VerticalContentAlignmentProperty.GetMetadata(d);
 				if (metadata != null)
 					return metadata.DefaultValue;

@@ -787,7 +787,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         private static bool IsValidButtonVisibilityValue(object value)
         {
-            return global::EnumHelper.m_emk(typeof(ButtonVisibility), value);
+            return global::EnumHelper.IsValidEnum(typeof(ButtonVisibility), value);
         }
 
         public ButtonVisibility SpinButtonVisibility
