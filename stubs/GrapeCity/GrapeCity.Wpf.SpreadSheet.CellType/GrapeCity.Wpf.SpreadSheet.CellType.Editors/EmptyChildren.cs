@@ -6,7 +6,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     {
         public static readonly EmptyChildren Instance = new EmptyChildren();
         public static EmptyChildren Enumerator => Instance;
-        public static EmptyChildren p_brp => Instance;
 
         private EmptyChildren() { }
 

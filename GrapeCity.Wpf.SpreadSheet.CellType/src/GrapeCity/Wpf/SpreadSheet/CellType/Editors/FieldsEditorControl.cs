@@ -131,7 +131,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors {
 			get {
 				// Logical children come from the inner editor. With no FieldsEditor attached, an
 				// empty enumerator is returned.
-				return InnerEditor == null ? EmptyChildren.p_brp : InnerEditor.GetLogicalChildren();
+				return InnerEditor == null ? EmptyChildren.Instance : InnerEditor.GetLogicalChildren();
 			}
 		}
 		internal void AddContentChild(UIElement child) {

@@ -2444,7 +2444,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             // A shared empty enumerator is returned when there are no children, instead of a new
             // list.
             if (al.Count == 0)
-                return EmptyChildren.p_brp;
+                return EmptyChildren.Instance;
             else
                 return (IEnumerator)al.GetEnumerator();
         }
