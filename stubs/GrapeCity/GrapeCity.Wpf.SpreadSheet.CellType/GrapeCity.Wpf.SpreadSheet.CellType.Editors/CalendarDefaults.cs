@@ -11,11 +11,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public static JapaneseCalendarDefaults JapaneseCalendar { get; set; }
         public static bool IsRangeDate(global::System.DateTime date, global::System.DateTime date2, global::System.DateTime date3) => default!;
         public static long Day(global::System.DateTime arg0) => default!;
-        public static global::IP_bko p_bko { get; set; }
+        public static global::IEraCalendar EraCalendar { get; set; }
         public static global::IP_bkq p_bkq { get; set; }
-        public static int p_bkp { get; set; }
+        public static int MaxEraYearDigits { get; set; }
         public static int p_bkm { get; set; }
-        public static P_bkn p_bkn { get; set; }
+        public static DayNameSet DayNameInfo { get; set; }
 
         internal sealed class JapaneseCalendarDefaults
         {
@@ -25,10 +25,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             public global::EraInfo GetEra(global::System.DateTime date) => default!;
         }
 
-        internal sealed class P_bkn
+        internal sealed class DayNameSet
         {
-            public string[] p_aat { get; set; }
-            public string[] p_aar { get; set; }
+            public string[] AbbreviatedDayNames { get; set; }
+            public string[] DayNames { get; set; }
         }
     }
 }

@@ -108,7 +108,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         {
                             if (!controller.p_mr)
                             {
-                                int result; if ((result = CalendarDefaults.p_bko.GetYear(this.EditorModel.Value.Value)) != -1)
+                                int result; if ((result = CalendarDefaults.EraCalendar.GetYear(this.EditorModel.Value.Value)) != -1)
                                     return result == 1;
                             }
                         }
@@ -118,7 +118,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
         }
 
-        internal override int MaxDigits => CalendarDefaults.p_bkp;
+        internal override int MaxDigits => CalendarDefaults.MaxEraYearDigits;
 
         /// <summary>
         /// Null when there is no model or value, or when GetYear returns -1, so callers can fall
@@ -134,7 +134,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     {
                         // The -1 result is excluded by the pattern, so it never reaches the text
                         // as a year.
-                        if (CalendarDefaults.p_bko.GetYear(this.EditorModel.Value.Value) is var result and not -1)
+                        if (CalendarDefaults.EraCalendar.GetYear(this.EditorModel.Value.Value) is var result and not -1)
                             return result;
                     }
                 }

@@ -20,9 +20,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         public DateEraYearField()
         {
-            // The segment accepts 0 up to the largest number with p_bkp digits; for example, 2
+            // The segment accepts 0 up to the largest number with MaxEraYearDigits digits; for example, 2
             // digits gives 0 to 99.
-            this._segment = new NumericSegment(CalendarDefaults.p_bkp, 0, (int)(Math.Pow(10.0, CalendarDefaults.p_bkp) - 1.0));
+            this._segment = new NumericSegment(CalendarDefaults.MaxEraYearDigits, 0, (int)(Math.Pow(10.0, CalendarDefaults.MaxEraYearDigits) - 1.0));
         }
 
         internal override ISegment Segment

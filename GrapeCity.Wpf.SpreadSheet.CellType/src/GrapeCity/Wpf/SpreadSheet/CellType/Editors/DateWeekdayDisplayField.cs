@@ -127,7 +127,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             
             // Abbreviated names come from one list and full names from the other, and both are
             // indexed by day of week.
-            string[] array = (Pattern == WeekdayPattern.AbbreviatedWeekdayName) ? CalendarDefaults.p_bkn.p_aat : CalendarDefaults.p_bkn.p_aar;
+            string[] array = (Pattern == WeekdayPattern.AbbreviatedWeekdayName) ? CalendarDefaults.DayNameInfo.AbbreviatedDayNames : CalendarDefaults.DayNameInfo.DayNames;
             if (this.Value != null)
             {
                 // For example, a Monday has index 1 and shows the second entry of the chosen list.
