@@ -32,11 +32,11 @@ internal class SelectSegmentCommand : EditAction2
             return;
         }
 
-        // The constructor cannot check the upper bound, so an index at or past p_hgq.Count is only
+        // The constructor cannot check the upper bound, so an index at or past SegmentList.Count is only
         // rejected here, when the command runs.
-        if (_segmentIndex < target.p_hgq.Count)
+        if (_segmentIndex < target.SegmentList.Count)
         {
-            target.m_hae(new CharPosition(_segmentIndex, 0), new CharPosition(_segmentIndex, target.p_hgq[_segmentIndex].Length));
+            target.m_hae(new CharPosition(_segmentIndex, 0), new CharPosition(_segmentIndex, target.SegmentList[_segmentIndex].Length));
         }
         else
         {

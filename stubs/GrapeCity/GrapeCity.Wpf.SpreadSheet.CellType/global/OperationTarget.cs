@@ -9,7 +9,7 @@ public class OperationTarget
     internal global::GrapeCity.Windows.Text.CharPosition SelectionEnd { get; set; }
     public bool IsPlainTextMode { get; set; }
     public int Length { get; set; }
-    public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NotifyCollection<global::GrapeCity.Windows.Text.ISegment> p_hgq { get; set; }
+    public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.NotifyCollection<global::GrapeCity.Windows.Text.ISegment> SegmentList { get; set; }
     public string GetSelectedText(bool arg0) => default!;
     internal void SetSelection(global::GrapeCity.Windows.Text.CharPosition position, global::GrapeCity.Windows.Text.CharPosition position2, bool arg2 = default) { }
     public global::GrapeCity.Windows.Text.SegmentStatus Status { get; set; }

@@ -228,7 +228,7 @@ public abstract class FieldSet : DependencyObject
         {
             innerEditor.SegmentsActionExecutor.m_ajz(delegate
             {
-                NotifyCollection<ISegment> segmentCollection = innerEditor.Segments.p_hgq;
+                NotifyCollection<ISegment> segmentCollection = innerEditor.Segments.SegmentList;
                 // A locked segment list is unlocked only for this add and locked again, so it
                 // stays as the caller left it.
                 if (segmentCollection.IsLocked)
@@ -266,7 +266,7 @@ public abstract class FieldSet : DependencyObject
             // Clears every segment in the editor, not only this set's own segments.
             innerEditor.SegmentsActionExecutor.m_ajz(delegate
             {
-                NotifyCollection<ISegment> segmentCollection = innerEditor.Segments.p_hgq;
+                NotifyCollection<ISegment> segmentCollection = innerEditor.Segments.SegmentList;
                 // As when attaching, a locked list is unlocked just for the clear and relocked.
                 if (segmentCollection.IsLocked)
                 {
