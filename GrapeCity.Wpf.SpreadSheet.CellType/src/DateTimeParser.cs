@@ -159,7 +159,7 @@ internal class DateTimeParser
 		{
 			int value = 0;
 			// A letter that has no limit in maxRepeatCounts makes the token invalid.
-			if (!maxRepeatCounts.TryGetValue(item.p_c, out value))
+			if (!maxRepeatCounts.TryGetValue(item.Key, out value))
 			{
 				return false;
 			}

@@ -3,6 +3,6 @@
 public class CharCount<T1, T2>
 {
     public CharCount(char key, int count) { }
-    public T1 p_c { get; set; }
+    public T1 Key { get; set; }
     public T2 Count { get; set; }
 }
