@@ -1486,14 +1486,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 // The flag is raised only while the child is attached and is always cleared in
                 // finally, even when the insert throws.
-                listItem.p_eyg = true;
+                listItem.IsAttaching = true;
                 try
                 {
                     AddInternalChild(item);
                 }
                 finally
                 {
-                    listItem.p_eyg = false;
+                    listItem.IsAttaching = false;
                 }
             }
             else
@@ -1507,14 +1507,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             var listItem = item as ListItem;
             if (listItem != null)
             {
-                listItem.p_eyg = true;
+                listItem.IsAttaching = true;
                 try
                 {
                     InsertInternalChild(index, item);
                 }
                 finally
                 {
-                    listItem.p_eyg = false;
+                    listItem.IsAttaching = false;
                 }
             }
             else
