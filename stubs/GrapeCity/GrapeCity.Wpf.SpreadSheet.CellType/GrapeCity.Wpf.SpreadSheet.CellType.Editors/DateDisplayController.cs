@@ -5,6 +5,6 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
     public class DateDisplayController : global::DisplayController2
     {
         internal DateDisplayController(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DateTimeFieldsEditor arg0) { }
-        public bool p_mr { get; set; }
+        public bool IsTextStateActive { get; set; }
     }
 }

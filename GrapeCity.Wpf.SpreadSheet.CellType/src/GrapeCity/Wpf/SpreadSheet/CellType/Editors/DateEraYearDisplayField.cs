@@ -93,7 +93,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         /// <summary>
         /// True only when a model and a value exist, the display controller is a
-        /// DateDisplayController with p_mr false, and the year is 1. A result of -1 from GetYear is
+        /// DateDisplayController with IsTextStateActive false, and the year is 1. A result of -1 from GetYear is
         /// treated as no year, so this returns false.
         /// </summary>
         private bool IsFirstYear
@@ -106,7 +106,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     {
                         if (DateEditor.DisplayController is DateDisplayController controller)
                         {
-                            if (!controller.p_mr)
+                            if (!controller.IsTextStateActive)
                             {
                                 int result; if ((result = CalendarDefaults.EraCalendar.GetYear(this.EditorModel.Value.Value)) != -1)
                                     return result == 1;

@@ -162,7 +162,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             get
             {
                 DateDisplayController controller = DisplayController as DateDisplayController;
-                return controller != null && controller.p_mr;
+                return controller != null && controller.IsTextStateActive;
             }
         }
 
@@ -2273,7 +2273,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             if (IsInIMEProcessing)
             {
-                if (!Value.HasValue || ((DisplayController as DateDisplayController).p_mr))
+                if (!Value.HasValue || ((DisplayController as DateDisplayController).IsTextStateActive))
                 {
                     if (DisplayAlternateTextManager.p_v.IsAlternateTextActive)
                     {
@@ -2285,7 +2285,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             if (DisplayController.p_mj && !UiScope.IsActive && m_owner.p_ebz != null && m_owner.p_ebz.Count > 0)
             {
-                if (!Value.HasValue || ((DisplayController as DateDisplayController).p_mr))
+                if (!Value.HasValue || ((DisplayController as DateDisplayController).IsTextStateActive))
                 {
                     if (DisplayAlternateTextManager.p_v.IsAlternateTextActive)
                     {
