@@ -2666,11 +2666,11 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             int length2 = RecommendedValue.Length;
             if (length > 0 && length2 > 0)
             {
-                this.UndoBuffer.m_vi(EditAction.Paste, 0, length2, value);
+                this.UndoBuffer.RecordEdit(EditAction.Paste, 0, length2, value);
             }
             else if (length2 > 0)
             {
-                this.UndoBuffer.m_vi(EditAction.Insert, 0, length2, string.Empty);
+                this.UndoBuffer.RecordEdit(EditAction.Insert, 0, length2, string.Empty);
             }
 
             int num = MoveCaretCommand.FindLastCharEnd(this);
@@ -5444,15 +5444,15 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             int length2 = this._text.Length;
             if (length > 0 && length2 > 0)
             {
-                undo.m_vi(EditAction.Paste, position, length2, text);
+                undo.RecordEdit(EditAction.Paste, position, length2, text);
             }
             else if (length > 0)
             {
-                undo.m_vi(EditAction.Delete, position, length, text);
+                undo.RecordEdit(EditAction.Delete, position, length, text);
             }
             else if (length2 > 0)
             {
-                undo.m_vi(EditAction.Insert, position, length2, string.Empty);
+                undo.RecordEdit(EditAction.Insert, position, length2, string.Empty);
             }
         }
     }

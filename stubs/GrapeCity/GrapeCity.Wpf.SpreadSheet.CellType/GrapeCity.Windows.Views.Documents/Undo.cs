@@ -6,7 +6,7 @@ namespace GrapeCity.Windows.Views.Documents
     {
         public bool CanUndo { get; set; }
         public void m_vh() { }
-        internal void m_vi(global::EditAction paste, int arg1, int length2, string value) { }
+        internal void RecordEdit(global::EditAction action, int position, int length, string text) { }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.UndoAction m_vj() => default!;
     }
 }
