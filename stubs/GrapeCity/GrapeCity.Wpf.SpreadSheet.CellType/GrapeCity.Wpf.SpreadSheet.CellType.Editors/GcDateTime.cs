@@ -53,7 +53,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public void OnDisplayFieldsCollectionChanged(global::System.Collections.Specialized.NotifyCollectionChangedEventArgs e) { }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.DateDisplayFieldSet DisplayFieldSet { get; set; }
         public string WatermarkDisplayEmptyEra { get; set; }
-        public global::System.Collections.ICollection p_ebz { get; set; }
+        public global::System.Collections.ICollection DisplayFields { get; set; }
         public static readonly global::System.Windows.DependencyProperty FieldSetProperty = global::System.Windows.DependencyProperty.RegisterAttached("FieldSet", typeof(object), typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDateTime));
         public object DefaultActiveFieldIndex { get; set; }
         public static readonly global::System.Windows.Input.RoutedUICommand SetNowCommand = new global::System.Windows.Input.RoutedUICommand("SetNowCommand", "SetNowCommand", typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcDateTime));

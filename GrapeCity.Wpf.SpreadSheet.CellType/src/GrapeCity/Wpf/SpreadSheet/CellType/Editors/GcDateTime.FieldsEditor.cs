@@ -1176,9 +1176,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         internal void UpdateDisplayFields()
         {
-            if (m_owner.p_ebz != null)
+            if (m_owner.DisplayFields != null)
             {
-                foreach (DisplayField df in m_owner.p_ebz)
+                foreach (DisplayField df in m_owner.DisplayFields)
                 {
                     df.OnEditorAttached();
                 }
@@ -2220,7 +2220,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 this.DisplayController.m_mh();
             else if (!this.IsTyping)
                 this.DisplayController.m_mi();
-            foreach (DisplayField df in m_owner.p_ebz)
+            foreach (DisplayField df in m_owner.DisplayFields)
             {
                 df.OnEditorAttached();
             }
@@ -2254,7 +2254,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             GcDateTime date = UiScope as GcDateTime;
             if (date != null && !date.IsActive && date.DisplayFieldSet != null)
             {
-                foreach (DisplayField df in date.p_ebz)
+                foreach (DisplayField df in date.DisplayFields)
                 {
                     if (df.ContentVisual != null)
                     {
@@ -2283,7 +2283,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 base.UpdateVisual();
                 return;
             }
-            if (DisplayController.p_mj && !UiScope.IsActive && m_owner.p_ebz != null && m_owner.p_ebz.Count > 0)
+            if (DisplayController.p_mj && !UiScope.IsActive && m_owner.DisplayFields != null && m_owner.DisplayFields.Count > 0)
             {
                 if (!Value.HasValue || ((DisplayController as DateDisplayController).IsTextStateActive))
                 {
@@ -2318,7 +2318,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 displayFieldsContainer.InvalidateMeasure();
                 displayFieldsContainer.InvalidateArrange();
 
-                foreach (DisplayField df in m_owner.p_ebz)
+                foreach (DisplayField df in m_owner.DisplayFields)
                 {
                     if (df.ContentVisual != null)
                     {
@@ -2436,9 +2436,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             while (enumerator.MoveNext())
                 al.Add(enumerator.Current);
 
-            if (m_owner.p_ebz != null)
+            if (m_owner.DisplayFields != null)
             {
-                al.AddRange(m_owner.p_ebz);
+                al.AddRange(m_owner.DisplayFields);
             }
 
             // A shared empty enumerator is returned when there are no children, instead of a new
