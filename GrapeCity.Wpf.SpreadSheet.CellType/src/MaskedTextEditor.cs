@@ -561,7 +561,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     OnTextChanging(textChangingEventArgs);
                     if (textChangingEventArgs.Cancel)
                     {
-                        this._owner.m_hfe(text);
+                        this._owner.SetTextFromEditor(text);
                         return;
                     }
                 }
@@ -605,7 +605,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                             OnTextChanging(textChangingEventArgs2);
                             if (textChangingEventArgs2.Cancel)
                             {
-                                this._owner.m_hfe(text);
+                                this._owner.SetTextFromEditor(text);
                                 return;
                             }
                         }
@@ -617,7 +617,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 {
                     if (value2 != Text)
                     {
-                        this._owner.m_hfe(Text);
+                        this._owner.SetTextFromEditor(Text);
                     }
 
                     return;
@@ -628,7 +628,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             // equal.
             if (this._owner.Text != Text && (this._owner.Text != null || !(Text == string.Empty)))
             {
-                this._owner.m_hfe(Text);
+                this._owner.SetTextFromEditor(Text);
             }
 
             if (flag && text != Text)
@@ -656,7 +656,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
             else if (value != Value)
             {
-                this._owner.m_dzl(Value);
+                this._owner.SetValueFromEditor(Value);
             }
         }
     }
@@ -2986,7 +2986,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     // as in the Format setter.
                     if (textChangingEventArgs.Cancel & apply)
                     {
-                        this._owner.m_dzl(value2);
+                        this._owner.SetValueFromEditor(value2);
                         return false;
                     }
                 }
@@ -3111,7 +3111,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         this.UpdateContents();
         if (this.SyncWithHost && !this.StringEquals(this._owner.Value, this.Value))
         {
-            this._owner.m_dzl(this.Value);
+            this._owner.SetValueFromEditor(this.Value);
         }
 
         if (this.ValueChanged != null && this.RaiseChangeEvents)
@@ -3125,7 +3125,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         this.UpdateContents();
         if (this.SyncWithHost && !this.StringEquals(this._owner.Text, this.Text))
         {
-            this._owner.m_hfe(this.Text);
+            this._owner.SetTextFromEditor(this.Text);
         }
 
         if (this.RaiseChangeEvents)

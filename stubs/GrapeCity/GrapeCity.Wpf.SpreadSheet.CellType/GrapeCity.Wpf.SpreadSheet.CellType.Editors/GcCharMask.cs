@@ -8,8 +8,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public static readonly global::System.Windows.Input.RoutedUICommand ApplyRecommendedValueCommand = new global::System.Windows.Input.RoutedUICommand("ApplyRecommendedValueCommand", "ApplyRecommendedValueCommand", typeof(global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.GcCharMask));
         internal global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.CMPresenter Presenter { get; set; }
         public global::GrapeCity.Wpf.SpreadSheet.CellType.Editors.ClipContent ClipContent { get; set; }
-        public void m_hfe(string text) { }
-        public void m_dzl(string value) { }
+        public void SetTextFromEditor(string text) { }
+        public void SetValueFromEditor(string value) { }
         public string p_gcf { get; set; }
         public bool HighlightText { get; set; }
         public void m_gcy() { }

@@ -42,10 +42,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         public global::System.DateTime MaxDate { get; set; }
         public global::System.DateTime MinDate { get; set; }
         protected virtual void OnValueChanged(global::System.Windows.RoutedEventArgs a) { }
-        public void m_dzl(global::System.DateTime? value) { }
+        public void SetValueFromEditor(global::System.DateTime? value) { }
         public bool p_gse { get; set; }
         public long Number { get; set; }
-        public void m_dzn(long number) { }
+        public void SetNumberFromEditor(long number) { }
         public bool IsInvalidText { get; set; }
         public bool p_ecb { get; set; }
         public bool p_ech { get; set; }

@@ -27,7 +27,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		#region fields
 		/// <summary>
 		/// Host control that owns this editor; value and number changes are pushed back to it
-		/// through m_dzl and m_dzn.
+		/// through SetValueFromEditor and SetNumberFromEditor.
 		/// </summary>
 		readonly GcDateTime m_owner;
 		/// <summary>
@@ -48,12 +48,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		DateDisplayController m_dateDisplayController;
 		AlternateTextDisplay m_alternateTextDisplay;
 		/// <summary>
-		/// Set only around the m_dzl call in SyncValueToOwner, so that code reacting to the owner's
+		/// Set only around the SetValueFromEditor call in SyncValueToOwner, so that code reacting to the owner's
 		/// change can recognise it as coming from this editor.
 		/// </summary>
 		bool m_isSyncingFromEditor;
 		/// <summary>
-		/// Set only around the m_dzn call in SyncValueToOwner, for the same reason as
+		/// Set only around the SetNumberFromEditor call in SyncValueToOwner, for the same reason as
 		/// IsSyncingFromEditor.
 		/// </summary>
 		bool m_isUpdatingNumber;
@@ -197,7 +197,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				}
 				catch
 				{
-					m_owner.m_dzl(Value);
+					m_owner.SetValueFromEditor(Value);
 				}
 				finally
 				{
@@ -251,12 +251,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 // notifications.
                 if (Value != m_owner.Value)
                 {
-                    m_owner.m_dzl(Value);
+                    m_owner.SetValueFromEditor(Value);
                 }
 
                 if (Number != m_owner.Number)
                 {
-                    m_owner.m_dzn(Number);
+                    m_owner.SetNumberFromEditor(Number);
                 }
             }
             UpdateDisplayFields();
@@ -395,14 +395,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 if (Editor.Value != Value)
                 {
                     IsSyncingFromEditor = true;
-                    Editor.m_dzl(Value);
+                    Editor.SetValueFromEditor(Value);
                     IsSyncingFromEditor = false;
                 }
 
                 if (Editor.Number != Number)
                 {
                     IsUpdatingNumber = true;
-                    Editor.m_dzn(Number);
+                    Editor.SetNumberFromEditor(Number);
                     IsUpdatingNumber = false;
                 }
             }
