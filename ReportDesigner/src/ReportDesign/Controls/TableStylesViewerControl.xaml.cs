@@ -177,45 +177,45 @@ namespace ReportDesign.Controls
       // The unstyled preview takes slot 0 of the first Light band, so Light1 starts in slot 1 at
       // column 9.
       this.CreateTable(new Reference(row + 1, column, row + 7, column + 4), (ITableStyle) null);
-      int num = column + 7;
+      int slotColumn = column + 7;
       // BuiltInTableStyles values double as indexes into the workbook's TableStyles and into
       // builtInTables.
-      foreach (int num1 in Enum.GetValues(typeof (BuiltInTableStyles)))
+      foreach (int styleValue in Enum.GetValues(typeof (BuiltInTableStyles)))
       {
-        switch ((BuiltInTableStyles) num1)
+        switch ((BuiltInTableStyles) styleValue)
         {
           case BuiltInTableStyles.TableStyleLight1:
             row = 3;
-            num = 9;
+            slotColumn = 9;
             this.activeSheet.Cells[1, 0, 1, 50].Merge(false, true, false);
             this.activeSheet.Cells[1, 0].Text = ResourceHelper.GetString("TableStylesViewer_Label_Light", false);
             this.activeSheet.Cells[1, 0].Font.Name = "Calibri";
             break;
           case BuiltInTableStyles.TableStyleMedium1:
             row = 44;
-            num = 2;
+            slotColumn = 2;
             this.activeSheet.Cells[42, 0, 42, 50].Merge(false, true, false);
             this.activeSheet.Cells[42, 0].Text = ResourceHelper.GetString("TableStylesViewer_Label_Medium", false);
             this.activeSheet.Cells[42, 0].Font.Name = "Calibri";
             break;
           case BuiltInTableStyles.TableStyleDark1:
             row = 85;
-            num = 2;
+            slotColumn = 2;
             this.activeSheet.Cells[83, 0, 83, 50].Merge(false, true, false);
             this.activeSheet.Cells[83, 0].Text = ResourceHelper.GetString("TableStylesViewer_Label_Dark", false);
             this.activeSheet.Cells[83, 0].Font.Name = "Calibri";
             break;
         }
-        this.builtInTables[num1] = this.CreateTable(new Reference(row, num, row + 6, num + 4), this.activeSheet.Workbook.TableStyles[num1]);
+        this.builtInTables[styleValue] = this.CreateTable(new Reference(row, slotColumn, row + 6, slotColumn + 4), this.activeSheet.Workbook.TableStyles[styleValue]);
         // Columns 2, 9, ..., 44 are the seven slot origins. After the seventh, the next band
         // starts 10 rows down.
-        if (num >= 44)
+        if (slotColumn >= 44)
         {
-          num = 2;
+          slotColumn = 2;
           row += this.TABLEROWCOUNT;
         }
         else
-          num += 7;
+          slotColumn += 7;
       }
       this.newButtonText.Content = (object) ResourceHelper.GetString("Ribbon_Table_NewTableStyle", false);
       this.clearButtonText.Content = (object) ResourceHelper.GetString("Ribbon_Home_Editing_ClearFilter", false);
@@ -344,7 +344,7 @@ namespace ReportDesign.Controls
         return;
       // Batches all the table and row-height changes into one update.
       this.spread.Workbook.WorkbookSet.BeginUpdate();
-      int num = this.activeSheet.Tables[0].Range.Column;
+      int firstTableColumn = this.activeSheet.Tables[0].Range.Column;
       for (int index = 0; index < this.activeSheet.Tables.Count; ++index)
       {
         ITable tables = this.activeSheet.Tables[index];
@@ -355,7 +355,7 @@ namespace ReportDesign.Controls
         // Row heights are sheet-wide, so only tables in the column of Tables[0] adjust them.
         // Hiding either the header row or the first data row, and either the totals row or the
         // last data row, keeps every block at 50 px.
-        if (tables.Range.Column == num)
+        if (tables.Range.Column == firstTableColumn)
         {
           if (this._showHeaderRow)
           {
@@ -466,11 +466,11 @@ namespace ReportDesign.Controls
           this.AddTableStyle(tableStyles[index]);
       }
       // Example: 8 custom styles need 2 bands, so the height grows from 585 by 20 + 100 to 705.
-      int num = (int) Math.Ceiling((double) this.customTables.Count / 7.0) * this.TABLEHEIGHT;
-      if (num <= 0)
+      int customBandsHeight = (int) Math.Ceiling((double) this.customTables.Count / 7.0) * this.TABLEHEIGHT;
+      if (customBandsHeight <= 0)
         return;
       this.SpreadHeight += 20;
-      this.SpreadHeight += num;
+      this.SpreadHeight += customBandsHeight;
     }
 
     private ITable CreateTable(Reference tableRange, ITableStyle tableStyle)
@@ -563,29 +563,29 @@ namespace ReportDesign.Controls
 
     public void SetSelection(ITableStyle tableStyle)
     {
-      int num1 = 0;
+      int customSectionHeight = 0;
       bool found = false;
       if (this.customTables.Count > 0)
       {
         // With custom styles present, every built-in position moves down by their bands plus the
         // Custom label. For example, 8 custom styles add 2 * 50 + 25 = 125.
-        num1 = (int) Math.Ceiling((double) this.customTables.Count / 7.0) * this.TABLEHEIGHT + this.LABELHEIGHT;
+        customSectionHeight = (int) Math.Ceiling((double) this.customTables.Count / 7.0) * this.TABLEHEIGHT + this.LABELHEIGHT;
         if (tableStyle != null)
         {
-          int num2 = -1;
+          int customIndex = -1;
           for (int index = 0; index < this.customTables.Count; ++index)
           {
             if (this.customTables[index].TableStyle.Name == tableStyle.Name)
             {
-              num2 = index;
+              customIndex = index;
               break;
             }
           }
-          if (num2 != -1)
+          if (customIndex != -1)
           {
             // Custom slot i sits at x = 20 + (i % 7) * 68 and y = 25 + (i / 7) * 50 below the
             // Custom label. For example, i = 9 gives (156, 75).
-            this.selectionRectangle.Margin = new Thickness((double) (20 + num2 % 7 * 68), (double) (this.PADDING + (int) ((double) num2 / 7.0) * this.TABLEHEIGHT), 0.0, 0.0);
+            this.selectionRectangle.Margin = new Thickness((double) (20 + customIndex % 7 * 68), (double) (this.PADDING + (int) ((double) customIndex / 7.0) * this.TABLEHEIGHT), 0.0, 0.0);
             found = true;
           }
         }
@@ -595,7 +595,7 @@ namespace ReportDesign.Controls
         if (tableStyle == null)
         {
           // A null style selects the unstyled preview, slot 0 of the first Light band.
-          this.selectionRectangle.Margin = new Thickness(20.0, (double) (this.LABELHEIGHT + num1), 0.0, 0.0);
+          this.selectionRectangle.Margin = new Thickness(20.0, (double) (this.LABELHEIGHT + customSectionHeight), 0.0, 0.0);
         }
         else
         {
@@ -603,39 +603,39 @@ namespace ReportDesign.Controls
           // button unchanged.
           if (!tableStyle.BuiltIn)
             return;
-          int num3 = -1;
-          foreach (int num4 in Enum.GetValues(typeof (BuiltInTableStyles)))
+          int styleValue = -1;
+          foreach (int candidate in Enum.GetValues(typeof (BuiltInTableStyles)))
           {
             // Built-in styles are matched by their name equalling a BuiltInTableStyles member
             // name.
-            if (tableStyle.Name == Enum.GetName(typeof (BuiltInTableStyles), num4))
-              num3 = num4;
+            if (tableStyle.Name == Enum.GetName(typeof (BuiltInTableStyles), candidate))
+              styleValue = candidate;
           }
-          if (num3 == -1)
+          if (styleValue == -1)
             return;
-          int num5;
-          if ((num5 = num3 - 49) >= 0)
+          int darkSlot;
+          if ((darkSlot = styleValue - 49) >= 0)
           {
             // Dark starts at 475 = 25 + 4 * 50 + 25 + 4 * 50 + 25, the three labels plus the Light
             // and Medium bands. Medium starts at 250 = 25 + 200 + 25.
-            this.selectionRectangle.Margin = new Thickness((double) (20 + num5 % 7 * 68), (double) (475 + num1 + (int) ((double) num5 / 7.0) * this.TABLEHEIGHT), 0.0, 0.0);
+            this.selectionRectangle.Margin = new Thickness((double) (20 + darkSlot % 7 * 68), (double) (475 + customSectionHeight + (int) ((double) darkSlot / 7.0) * this.TABLEHEIGHT), 0.0, 0.0);
           }
           else
           {
-            int num6;
-            if ((num6 = num3 - 21) >= 0)
+            int mediumSlot;
+            if ((mediumSlot = styleValue - 21) >= 0)
             {
-              this.selectionRectangle.Margin = new Thickness((double) (20 + num6 % 7 * 68), (double) (250 + num1 + (int) ((double) num6 / 7.0) * this.TABLEHEIGHT), 0.0, 0.0);
+              this.selectionRectangle.Margin = new Thickness((double) (20 + mediumSlot % 7 * 68), (double) (250 + customSectionHeight + (int) ((double) mediumSlot / 7.0) * this.TABLEHEIGHT), 0.0, 0.0);
             }
             else
             {
-              int num7;
-              if ((num7 = num3) >= 0)
+              int lightValue;
+              if ((lightValue = styleValue) >= 0)
               {
                 // Light slots shift by one because slot 0 is the unstyled preview. For example,
                 // value 6 goes to slot 7, which is band 1, column 0, at (20, 75).
-                int num8 = num7 + 1;
-                this.selectionRectangle.Margin = new Thickness((double) (20 + num8 % 7 * 68), (double) (this.LABELHEIGHT + num1 + (int) ((double) num8 / 7.0) * this.TABLEHEIGHT), 0.0, 0.0);
+                int lightSlot = lightValue + 1;
+                this.selectionRectangle.Margin = new Thickness((double) (20 + lightSlot % 7 * 68), (double) (this.LABELHEIGHT + customSectionHeight + (int) ((double) lightSlot / 7.0) * this.TABLEHEIGHT), 0.0, 0.0);
               }
             }
           }
@@ -766,13 +766,13 @@ namespace ReportDesign.Controls
 
     private bool HitAtPoint(Point point, bool noScroll = false, bool scrollOnly = false)
     {
-      int num1 = 0;
+      int yOffset = 0;
       // The hover outline is cleared first, so any miss leaves nothing highlighted.
       // ResetHoverStyle and Border_MouseLeave rely on (0, 0) always missing, since X is below 20.
       this.rectangle.Stroke = new SolidColorBrush(Colors.Transparent);
       this.rectangle.Width = 0.0;
       this.rectangle.Height = 0.0;
-      point.Y += (double) num1;
+      point.Y += (double) yOffset;
       this.rectangle.Focusable = false;
       int x;
       int y;
@@ -782,41 +782,41 @@ namespace ReportDesign.Controls
         return false;
       if (!noScroll)
       {
-        int num2 = y - num1;
-        int num3 = 0;
+        int slotTop = y - yOffset;
+        int sectionTop = 0;
         if (tableHovered == null || tableHovered.BuiltIn)
         {
-          // num3 is the top of the hovered item's section label. It is 0 for custom styles, and
+          // sectionTop is the top of the hovered item's section label. It is 0 for custom styles, and
           // for Light when no custom styles exist. Custom bands push it down, then 4 * 50 + 25
           // more reaches Medium, or 8 * 50 + 50 reaches Dark.
           if (this.customTables.Count > 0)
-            num3 = this.LABELHEIGHT + (int) Math.Ceiling((double) this.customTables.Count / 7.0) * this.TABLEHEIGHT;
+            sectionTop = this.LABELHEIGHT + (int) Math.Ceiling((double) this.customTables.Count / 7.0) * this.TABLEHEIGHT;
           if (builtInIndex >= 21)
           {
             if (builtInIndex < 49)
-              num3 += 4 * this.TABLEHEIGHT + this.LABELHEIGHT * 1;
+              sectionTop += 4 * this.TABLEHEIGHT + this.LABELHEIGHT * 1;
             else
-              num3 += 8 * this.TABLEHEIGHT + this.LABELHEIGHT * 2;
+              sectionTop += 8 * this.TABLEHEIGHT + this.LABELHEIGHT * 2;
           }
         }
-        double num4 = (double) (num2 + 51);
+        double slotBottom = (double) (slotTop + 51);
         double actualHeight = this.spreadScroll.ActualHeight;
         double verticalOffset = scrollOnly ? 0.0 : this.spreadScroll.VerticalOffset;
-        double num5 = actualHeight + verticalOffset;
-        bool flag;
+        double viewportBottom = actualHeight + verticalOffset;
+        bool belowViewport;
         // Scrolls when the slot's bottom edge (y + 51) lies below the viewport, or when the
         // section label is above the current offset. In scrollOnly mode the bottom test ignores
         // the current offset.
-        if ((flag = num4 > num5) || (double) num3 < this.spreadScroll.VerticalOffset)
+        if ((belowViewport = slotBottom > viewportBottom) || (double) sectionTop < this.spreadScroll.VerticalOffset)
         {
           // Scrolling moves content under a still pointer. safeScroll makes spread_MouseMove
           // ignore moves until the parent's MouseMove handler clears it. The current pointer is
           // also recorded so it is not taken as a new move.
           this.safeScroll = true;
-          if (flag)
-            this.spreadScroll.ScrollToVerticalOffset((double) (num2 + 51) - this.spreadScroll.ActualHeight);
+          if (belowViewport)
+            this.spreadScroll.ScrollToVerticalOffset((double) (slotTop + 51) - this.spreadScroll.ActualHeight);
           else
-            this.spreadScroll.ScrollToVerticalOffset((double) num3);
+            this.spreadScroll.ScrollToVerticalOffset((double) sectionTop);
           Point mousePosition = Mouse.GetPosition((IInputElement) this.spread);
           this._lastMouseX = mousePosition.X;
           this._lastMouseY = mousePosition.Y;
@@ -824,7 +824,7 @@ namespace ReportDesign.Controls
       }
       if (scrollOnly)
         return true;
-      this.rectangle.Margin = new Thickness((double) x, (double) (y - num1), 0.0, 0.0);
+      this.rectangle.Margin = new Thickness((double) x, (double) (y - yOffset), 0.0, 0.0);
       this.rectangle.Width = 69.0;
       this.rectangle.Height = 51.0;
       this.rectangle.Focusable = true;
@@ -887,69 +887,69 @@ namespace ReportDesign.Controls
       tableX = 0;
       tableY = 0;
       builtInIndex = -1;
-      bool flag = false;
-      int num1 = 20;
-      tableX = num1;
+      bool inLight = false;
+      int slotsLeft = 20;
+      tableX = slotsLeft;
       // Preview slots start 20 px in and repeat every 68 px (4 + 5 * 12 + 4 from the column
       // layout), seven to a band, so the last slot ends at 20 + 7 * 68 = 496. Example: X = 160
       // gives column 2 and tableX = 156.
-      if (point.X < (double) num1 || point.X >= 496.0)
+      if (point.X < (double) slotsLeft || point.X >= 496.0)
         return false;
-      int num2 = (int) ((point.X - 20.0) / 68.0);
-      int num3 = num2 * 68 + 20;
-      tableX = num3;
+      int slotColumn = (int) ((point.X - 20.0) / 68.0);
+      int slotLeft = slotColumn * 68 + 20;
+      tableX = slotLeft;
       if (this.customTables.Count > 0)
       {
-        int num4 = 0;
+        int customTop = 0;
         if (point.Y < (double) this.LABELHEIGHT)
           return false;
         point.Y -= (double) this.LABELHEIGHT;
         tableY = tableY + this.LABELHEIGHT;
-        int num5;
+        int customBandsHeight;
         // Custom bands come first. A slot past the last custom table in a partly filled band is a
         // miss.
-        if (point.Y < (double) (num5 = num4 + (int) Math.Ceiling((double) this.customTables.Count / 7.0) * this.TABLEHEIGHT))
+        if (point.Y < (double) (customBandsHeight = customTop + (int) Math.Ceiling((double) this.customTables.Count / 7.0) * this.TABLEHEIGHT))
         {
-          int num6 = (int) (point.Y / (double) this.TABLEHEIGHT);
-          tableY = tableY + num6 * this.TABLEHEIGHT;
-          int index = num6 * 7 + num2;
+          int customBand = (int) (point.Y / (double) this.TABLEHEIGHT);
+          tableY = tableY + customBand * this.TABLEHEIGHT;
+          int index = customBand * 7 + slotColumn;
           if (index >= this.customTables.Count)
             return false;
           tableHovered = this.customTables[index].TableStyle;
           return true;
         }
-        tableY = tableY + num5;
-        point.Y -= (double) num5;
+        tableY = tableY + customBandsHeight;
+        point.Y -= (double) customBandsHeight;
       }
       if (tableHovered == null)
       {
-        int num7 = 0;
+        int builtInTop = 0;
         if (point.Y < (double) this.LABELHEIGHT)
           return false;
         point.Y -= (double) this.LABELHEIGHT;
         tableY = tableY + this.LABELHEIGHT;
-        int num8;
-        if (point.Y < (double) (num8 = num7 + this.TABLEHEIGHT * 4))
+        int lightEnd;
+        if (point.Y < (double) (lightEnd = builtInTop + this.TABLEHEIGHT * 4))
         {
-          flag = true;
+          inLight = true;
         }
         else
         {
-          if (point.Y >= (double) num8 && point.Y < (double) (num8 + this.LABELHEIGHT))
+          if (point.Y >= (double) lightEnd && point.Y < (double) (lightEnd + this.LABELHEIGHT))
             return false;
           point.Y -= (double) this.LABELHEIGHT;
           tableY = tableY + this.LABELHEIGHT;
-          int num9;
-          if (point.Y >= (double) (num9 = num8 + this.TABLEHEIGHT * 4))
+          int mediumEnd;
+          if (point.Y >= (double) (mediumEnd = lightEnd + this.TABLEHEIGHT * 4))
           {
-            if (point.Y >= (double) num9 && point.Y < (double) (num9 + this.LABELHEIGHT))
+            if (point.Y >= (double) mediumEnd && point.Y < (double) (mediumEnd + this.LABELHEIGHT))
               return false;
             point.Y -= (double) this.LABELHEIGHT;
             tableY = tableY + this.LABELHEIGHT;
-            int num10;
-            if (point.Y >= (double) (num10 = num9 + this.TABLEHEIGHT * 2))
+            int darkEnd;
+            if (point.Y >= (double) (darkEnd = mediumEnd + this.TABLEHEIGHT * 2))
             {
-              if (point.Y >= (double) num10 && point.Y < (double) (num10 + this.LABELHEIGHT))
+              if (point.Y >= (double) darkEnd && point.Y < (double) (darkEnd + this.LABELHEIGHT))
                 return false;
               point.Y -= (double) this.LABELHEIGHT;
               tableY = tableY + this.LABELHEIGHT;
@@ -959,33 +959,33 @@ namespace ReportDesign.Controls
         // The labels have been subtracted, so Y now counts 50-px bands straight through the
         // built-in sections: bands 0..3 are Light, 4..7 Medium and 8..9 Dark. The slot is band * 7
         // + column, and slot 0 is the unstyled preview.
-        int num11 = (int) (point.Y / (double) this.TABLEHEIGHT);
-        int num12 = num11 * this.TABLEHEIGHT;
-        tableY = tableY + num12;
-        int num13 = num11 * 7 + num2;
-        if (num13 == 0)
+        int bandIndex = (int) (point.Y / (double) this.TABLEHEIGHT);
+        int bandTop = bandIndex * this.TABLEHEIGHT;
+        tableY = tableY + bandTop;
+        int slotIndex = bandIndex * 7 + slotColumn;
+        if (slotIndex == 0)
         {
           tableHovered = (ITableStyle) null;
         }
         else
         {
-          int num14;
+          int styleValue;
           // Slot minus one is the BuiltInTableStyles value. Light has 21 styles, but its four
           // bands hold 27 slots after the unstyled one. Values 21..26 inside Light are empty and
           // miss, and from Medium on six is subtracted. Example: band 4, column 0 gives slot 28,
           // and 27 - 6 = 21 (Medium1). Band 8, column 0 gives 55 - 6 = 49.
-          if ((num14 = num13 - 1) >= 21)
+          if ((styleValue = slotIndex - 1) >= 21)
           {
-            if (flag)
+            if (inLight)
               return false;
-            num14 -= 6;
+            styleValue -= 6;
           }
-          if (num14 >= this.builtInTables.Length)
+          if (styleValue >= this.builtInTables.Length)
             return false;
-          builtInIndex = num14;
+          builtInIndex = styleValue;
           // Built-in previews hold copies named KEY + name, so stripping the KEY prefix gives the
           // workbook's original style.
-          tableHovered = this.activeSheet.Workbook.TableStyles[this.builtInTables[num14].TableStyle.Name.Remove(0, this.KEY.Length)];
+          tableHovered = this.activeSheet.Workbook.TableStyles[this.builtInTables[styleValue].TableStyle.Name.Remove(0, this.KEY.Length)];
         }
       }
       return true;
@@ -1127,7 +1127,7 @@ namespace ReportDesign.Controls
       if (this._lastX == -1 || this._lastY == -1)
         return;
       // Horizontal wrap limit: seven 68-px slots plus PADDING, 501.
-      int num = 68 * 7 + this.PADDING;
+      int wrapX = 68 * 7 + this.PADDING;
       switch (e.Key)
       {
         case Key.Tab:
@@ -1141,7 +1141,7 @@ namespace ReportDesign.Controls
           {
             this._lastX -= 68;
             if (this._lastX < 0)
-              this._lastX = num;
+              this._lastX = wrapX;
           }
           while (!this.HitAtPoint(new Point((double) (this._lastX - 68), (double) this._lastY)));
           break;
@@ -1168,7 +1168,7 @@ namespace ReportDesign.Controls
           do
           {
             this._lastX += 68;
-            if (this._lastX > num)
+            if (this._lastX > wrapX)
               this._lastX = 0;
           }
           while (!this.HitAtPoint(new Point((double) (this._lastX + 68), (double) this._lastY)));
