@@ -428,14 +428,14 @@ namespace DevComponents.WPF.Controls
 
 		private void DoExtendedSelection(ColumnDefinition col1, ColumnDefinition col2)
 		{
-			int num = col1.IndexInParent;
-			int num2 = col2.IndexInParent;
+			int startIndex = col1.IndexInParent;
+			int endIndex = col2.IndexInParent;
 			// Every column in the collection is assigned, so anything outside the range is
 			// deselected. The range is inclusive and does not depend on direction. For example,
 			// col1 at index 5 and col2 at index 2 select indices 2 through 5.
 			foreach (ColumnDefinition item in col1.ParentCollection)
 			{
-				bool isSelected = num >= num2 ? (item.IndexInParent <= num && item.IndexInParent >= num2) : (item.IndexInParent >= num && item.IndexInParent <= num2);
+				bool isSelected = startIndex >= endIndex ? (item.IndexInParent <= startIndex && item.IndexInParent >= endIndex) : (item.IndexInParent >= startIndex && item.IndexInParent <= endIndex);
 				item.IsSelected = isSelected;
 			}
 		}
@@ -580,33 +580,33 @@ namespace DevComponents.WPF.Controls
 			{
 				VisualStateManager.GoToState(this, "NotPinned", useTransitions: true);
 			}
-			ColumnPresenter columnPresenter = null;
-			bool flag = false;
+			ColumnPresenter lastLeftPinned = null;
+			bool rightPinnedSeen = false;
 			// Order follows ParentColumns.ColumnPresenters. For pins L, L, none, R, R the states
 			// become PinnedLeft, PinnedLeftLast, unchanged, PinnedRightFirst, PinnedRight.
-			foreach (ColumnPresenter columnPresenter2 in ParentColumns.ColumnPresenters)
+			foreach (ColumnPresenter presenter in ParentColumns.ColumnPresenters)
 			{
-				if (columnPresenter2.Pin == ColumnPin.Left)
+				if (presenter.Pin == ColumnPin.Left)
 				{
-					columnPresenter2.GoToPinState("PinnedLeft");
-					columnPresenter = columnPresenter2;
+					presenter.GoToPinState("PinnedLeft");
+					lastLeftPinned = presenter;
 				}
-				else if (columnPresenter2.Pin == ColumnPin.Right)
+				else if (presenter.Pin == ColumnPin.Right)
 				{
-					if (!flag)
+					if (!rightPinnedSeen)
 					{
-						columnPresenter2.GoToPinState("PinnedRightFirst");
+						presenter.GoToPinState("PinnedRightFirst");
 					}
 					else
 					{
-						columnPresenter2.GoToPinState("PinnedRight");
+						presenter.GoToPinState("PinnedRight");
 					}
-					flag = true;
+					rightPinnedSeen = true;
 				}
 			}
 			// Every left-pinned column first gets PinnedLeft, then the last one is overwritten
 			// here so the edge can be styled.
-			columnPresenter?.GoToPinState("PinnedLeftLast");
+			lastLeftPinned?.GoToPinState("PinnedLeftLast");
 			OnPinChanged();
 		}
 
@@ -624,28 +624,28 @@ namespace DevComponents.WPF.Controls
 
 		private void HandleResizeThumbDragDelta(object sender, DragDeltaEventArgs e)
 		{
-			double num = base.ActualWidth;
+			double newWidth = base.ActualWidth;
 			Thumb thumb = (Thumb)e.OriginalSource;
 			// A right-side thumb grows the column as it drags right. A left-side thumb grows it as
 			// it drags left. For example, width 100 with a left thumb moved by -20 gives 120. Any
 			// other alignment keeps the current width.
 			if (thumb.HorizontalAlignment == HorizontalAlignment.Right)
 			{
-				num += e.HorizontalChange;
+				newWidth += e.HorizontalChange;
 			}
 			else if (thumb.HorizontalAlignment == HorizontalAlignment.Left)
 			{
-				num -= e.HorizontalChange;
+				newWidth -= e.HorizontalChange;
 			}
 			// The width is clamped to MinWidth and is never allowed below it. There is no upper
 			// bound.
-			if (num < base.MinWidth)
+			if (newWidth < base.MinWidth)
 			{
-				num = base.MinWidth;
+				newWidth = base.MinWidth;
 			}
 			// The width is written to the definition, not to this element, so it survives the
 			// presenter being recreated.
-			ColumnDefinition.UserSetPixelWidth(num);
+			ColumnDefinition.UserSetPixelWidth(newWidth);
 		}
 
 		private void SetPropertiesFromDefinition()
