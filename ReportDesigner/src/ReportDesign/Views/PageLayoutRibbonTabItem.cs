@@ -530,7 +530,7 @@ namespace ReportDesign.Views
                     // A fresh list is built on every open, so a custom entry from an earlier open
                     // is dropped and recomputed.
                     List<PrintMarginsCombBoxItem> list = PrintMarginsCombBoxItem.GetList();
-                    int num = -1;
+                    int matchIndex = -1;
                     for (int i = 0; i < list.Count; i++)
                     {
                         PrintMarginsCombBoxItem printMarginsCombBoxItem = list[i];
@@ -547,7 +547,7 @@ namespace ReportDesign.Views
                                     {
                                         if (PageSetupHelper.IsEqual(Math.Round(UnitConverter.PixelsToInches(printMarginsCombBoxItem.Margin.Bottom), 2), pageSetup.BottomMargin))
                                         {
-                                            num = i;
+                                            matchIndex = i;
                                             break;
                                         }
                                     }
@@ -557,15 +557,15 @@ namespace ReportDesign.Views
                     }
                     // When no preset matches, the sheet's current margins are appended as a custom
                     // entry. Index 4 assumes that GetList returned exactly four presets.
-                    if (num == -1)
+                    if (matchIndex == -1)
                     {
-                        PrintMarginsCombBoxItem printMarginsCombBoxItem2 = new PrintMarginsCombBoxItem();
-                        PageSetupHelper.UpdateCustomMarginsItem(ref printMarginsCombBoxItem2, pageSetup);
-                        list.Add(printMarginsCombBoxItem2);
-                        num = 4;
+                        PrintMarginsCombBoxItem customMarginsItem = new PrintMarginsCombBoxItem();
+                        PageSetupHelper.UpdateCustomMarginsItem(ref customMarginsItem, pageSetup);
+                        list.Add(customMarginsItem);
+                        matchIndex = 4;
                     }
                     this.InitMarginsItems(list);
-                    gallery.SelectedIndex = num;
+                    gallery.SelectedIndex = matchIndex;
                     return;
 
                 case "orientationGallery":
@@ -586,13 +586,13 @@ namespace ReportDesign.Views
 
                 case "sizeGallery":
                     {
-                        List<PaperSizeCombBoxItem> list2 = PaperSizeCombBoxItem.GetList();
+                        List<PaperSizeCombBoxItem> paperSizes = PaperSizeCombBoxItem.GetList();
                         int i = 0;
-                        while (i < list2.Count)
+                        while (i < paperSizes.Count)
                         {
                             // If the paper size is not in the list, the gallery selection is left
                             // as it was.
-                            if (pageSetup.PaperSize == list2[i].PaperSize)
+                            if (pageSetup.PaperSize == paperSizes[i].PaperSize)
                             {
                                 gallery.SelectedIndex = i;
                                 return;
