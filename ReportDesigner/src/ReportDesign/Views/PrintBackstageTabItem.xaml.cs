@@ -258,9 +258,9 @@ namespace ReportDesign.Views
             List<PrintMarginsCombBoxItem> marginList = PrintMarginsCombBoxItem.GetList();
             
             // 从列表末尾向前搜索，找到匹配的配置
-            for (int i2 = marginList.Count - 1; i2 >= 0; i2--)
+            for (int marginIndex = marginList.Count - 1; marginIndex >= 0; marginIndex--)
             {
-                PrintMarginsCombBoxItem item = marginList[i2];
+                PrintMarginsCombBoxItem item = marginList[marginIndex];
                 if (PageSetupHelper.IsEqual(item.HeaderMargin, 
                         UnitConverter.InchesToPixels(_pageSetup.HeaderMargin, 96.0)) && 
                     PageSetupHelper.IsEqual(item.FooterMargin, 
@@ -274,7 +274,7 @@ namespace ReportDesign.Views
                     PageSetupHelper.IsEqual(item.Margin.Bottom, 
                         UnitConverter.InchesToPixels(_pageSetup.BottomMargin, 96.0)))
                 {
-                    selectedMarginIndex = i2;
+                    selectedMarginIndex = marginIndex;
                     selectedMarginItem = item;
                     break;
                 }
@@ -316,14 +316,14 @@ namespace ReportDesign.Views
             }
             else
             {
-                List<IconHeaderContentCombBoxItem> list2 = (List<IconHeaderContentCombBoxItem>)PrintScaling.ItemsSource;
-                if (list2.Count > 4)
+                List<IconHeaderContentCombBoxItem> scalingItems = (List<IconHeaderContentCombBoxItem>)PrintScaling.ItemsSource;
+                if (scalingItems.Count > 4)
                 {
-                    list2.RemoveAt(4);
+                    scalingItems.RemoveAt(4);
                 }
-                if (list2.Count == 4)
+                if (scalingItems.Count == 4)
                 {
-                    list2.Add(new IconHeaderContentCombBoxItem
+                    scalingItems.Add(new IconHeaderContentCombBoxItem
                     {
                         Icon   = "pack://application:,,,/ReportDesigner;component\\Images\\Print32.png",
                         Header = ResourceHelper.GetString("Print_Scaling_Custom_ITEM")
