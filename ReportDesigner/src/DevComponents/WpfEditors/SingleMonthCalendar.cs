@@ -1225,7 +1225,7 @@ namespace DevComponents.WpfEditors
             int offset = (int)firstDay.DayOfWeek - start;
             if (offset < 0)
                 offset = 7 + offset;
-            int index2 = 0;
+            int labelIndex = 0;
 
             if (offset > 0)
             {
@@ -1239,7 +1239,7 @@ namespace DevComponents.WpfEditors
                 }
                 catch { }
 
-                for (int i = index2; i < (index2 + offset); i++)
+                for (int i = labelIndex; i < (labelIndex + offset); i++)
                 {
                     MonthCalendarDayLabel day1 = _DayLabels[i];
                     day1.Date = d1;
@@ -1293,7 +1293,7 @@ namespace DevComponents.WpfEditors
                     d1 = d1.AddDays(1);
                 }
 
-                index2 += offset;
+                labelIndex += offset;
             }
 
             Style weekLabelStyle = null;
@@ -1307,10 +1307,10 @@ namespace DevComponents.WpfEditors
             // dayInWeek is the column of the 1st within the week row. It starts at the offset, and
             // when it reaches 6 it marks the end of a row, where the week-number label for that
             // row is filled.
-            int dayInWeek = index2 % 7;
+            int dayInWeek = labelIndex % 7;
             // The loop always fills up to cell 42. After the last day of the month it keeps going
             // into the next month, and those days are flagged as trailing.
-            for (int i = index2; i < 42; i++)
+            for (int i = labelIndex; i < 42; i++)
             {
                 MonthCalendarDayLabel day = _DayLabels[i];
                 day.Date = firstDay;
