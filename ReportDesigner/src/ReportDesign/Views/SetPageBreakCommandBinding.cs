@@ -64,18 +64,18 @@ internal class SetPageBreakCommandBinding : SpreadCommandBinding
         {
             // A selection of whole rows below the first row acts on rows only; a selection of
             // whole columns right of the first column acts on columns only.
-            bool flag = (worksheet.Selection.Row > 0) & (worksheet.Selection.ColumnCount == worksheet.ColumnCount);
-            bool flag2 = (worksheet.Selection.Column > 0) & (worksheet.Selection.RowCount == worksheet.RowCount);
-            // If both are true, the row branch runs with flag2 set, so whole-row selection takes
+            bool wholeRows = (worksheet.Selection.Row > 0) & (worksheet.Selection.ColumnCount == worksheet.ColumnCount);
+            bool wholeColumns = (worksheet.Selection.Column > 0) & (worksheet.Selection.RowCount == worksheet.RowCount);
+            // If both are true, the row branch runs with wholeColumns set, so whole-row selection takes
             // priority.
-            if (flag)
+            if (wholeRows)
             {
-                RowColumnActionsCommand commandRow = new RowColumnActionsCommand(flag2, worksheet2, new Reference[] { new Reference(worksheet.ActiveCell.Row, -1, -1, -1) }, breaktype);
+                RowColumnActionsCommand commandRow = new RowColumnActionsCommand(wholeColumns, worksheet2, new Reference[] { new Reference(worksheet.ActiveCell.Row, -1, -1, -1) }, breaktype);
                 worksheet2.WorkbookSet.CommandManager.Execute(commandRow, worksheet2.Workbook, true);
             }
-            else if (flag2)
+            else if (wholeColumns)
             {
-                RowColumnActionsCommand commandRow = new RowColumnActionsCommand(flag2, worksheet2, new Reference[] { new Reference(-1, worksheet.ActiveCell.Column, -1, -1) }, breaktype);
+                RowColumnActionsCommand commandRow = new RowColumnActionsCommand(wholeColumns, worksheet2, new Reference[] { new Reference(-1, worksheet.ActiveCell.Column, -1, -1) }, breaktype);
                 worksheet2.WorkbookSet.CommandManager.Execute(commandRow, worksheet2.Workbook, true);
             }
             else
