@@ -234,20 +234,20 @@ internal class RecentFileHelper
         EditingContext.Instance.Items.GetValue<CurrentRecentFile>().RecentFile.Insert(recentFileInfo);
         RecentPlaceInfo recentPlaceInfo = new RecentPlaceInfo(directoryInfo.Name, directoryInfo.FullName);
         PinnedRecentPlace pinnedRecentPlace = EditingContext.Instance.Items.GetValue<CurrentPinnedPlace>().PinnedPlace;
-        bool flag = false;
+        bool isPinned = false;
         foreach (RecentPlaceInfo item in pinnedRecentPlace.RecentPlaceInfos)
         {
             // Paths are compared with ordinal string equality, so two spellings of the same folder
             // that differ in case or separators count as different.
             if (item.DirectoryPath == recentPlaceInfo.DirectoryPath)
             {
-                flag = true;
+                isPinned = true;
                 break;
             }
         }
         // The file entry has already been inserted by this point, so skipping the place keeps the
         // file while avoiding a pinned folder also appearing as recent.
-        if (flag)
+        if (isPinned)
         {
             return;
         }
