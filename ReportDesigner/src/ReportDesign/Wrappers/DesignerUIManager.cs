@@ -166,9 +166,9 @@ namespace ReportDesign.Wrappers
     /// <summary>
     /// The only member here that can clear the dirty flag; every override only sets it to true.
     /// </summary>
-    internal void SetDirty(bool flag)
+    internal void SetDirty(bool isDirty)
     {
-      _designerWindow.IsDirtied = flag;
+      _designerWindow.IsDirtied = isDirty;
     }
   }
 }
