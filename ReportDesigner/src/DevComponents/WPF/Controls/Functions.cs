@@ -38,20 +38,20 @@ namespace DevComponents.WPF.Controls
                 // Coercion clamps the hour rather than rejecting it: negative values become 0, and
                 // the upper limit is 23 in 24-hour mode or 12 otherwise. Is24Hour is read at
                 // coercion time, so changing it later does not coerce Hours again by itself.
-                var val = (int)v;
-                if (val < 0)
+                var hours = (int)v;
+                if (hours < 0)
                     return 0;
 
                 var value = s.GetValue(Is24HourProperty);
                 if (true.Equals(value))
                 {
-                    if (val > 23)
+                    if (hours > 23)
                         return 23;
                 }
-                else if (val > 12)
+                else if (hours > 12)
                     return 12;
 
-                return val;
+                return hours;
             })));
         /// <summary>
         /// Identifies the IsReadOnly dependency property.
