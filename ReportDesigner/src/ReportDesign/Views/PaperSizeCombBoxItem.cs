@@ -110,26 +110,26 @@ namespace ReportDesign.Views
         /// otherwise. For example, 8.5 in gives 21.59 and 210 mm gives 21.0. The 2.54f literal is a
         /// float, so the product can carry float error before the two-place rounding.
         /// </summary>
-        private static double ToCM(double num, bool isInch)
+        private static double ToCM(double length, bool isInch)
         {
             if (isInch)
             {
-                return Math.Round(num * 2.54f, 2);
+                return Math.Round(length * 2.54f, 2);
             }
-            return Math.Round(num / 10, 2);
+            return Math.Round(length / 10, 2);
         }
 
         /// <summary>
         /// Converts to inches. Inch input is only rounded. Millimetres are divided by 25.4 (a float
         /// literal). For example, 210 mm gives 8.27.
         /// </summary>
-        private static double ToInch(double num, bool isInch)
+        private static double ToInch(double length, bool isInch)
         {
             if (isInch)
             {
-                return Math.Round(num, 2);
+                return Math.Round(length, 2);
             }
-            return Math.Round(num / 25.4f, 2);
+            return Math.Round(length / 25.4f, 2);
         }
 
         /// <summary>
