@@ -12,18 +12,18 @@ namespace ReportDesign
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            double val = (double)value;
-            if(val < 120)
+            double sliderValue = (double)value;
+            if(sliderValue < 120)
             {
-                return (val / 12 * 5 + 50) / 100;
+                return (sliderValue / 12 * 5 + 50) / 100;
             }
 
-            if(!(val > 140))
+            if(!(sliderValue > 140))
             {
                 return 1d;
             }
 
-            return ((val - 140) * 2.5 + 100) / 100;
+            return ((sliderValue - 140) * 2.5 + 100) / 100;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
