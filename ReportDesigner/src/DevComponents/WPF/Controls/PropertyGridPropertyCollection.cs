@@ -475,12 +475,12 @@ namespace DevComponents.WPF.Controls
                         comparedProperties.RemoveAt(j);
                     else
                     {
-                        object val1 = prop.GetValue(targets[0]);
-                        object val2 = prop.GetValue(targets[i]);
+                        object firstValue = prop.GetValue(targets[0]);
+                        object otherValue = prop.GetValue(targets[i]);
 
                         // This is a null-safe equality check. Two nulls count as equal, and a null
                         // compared with a non-null value counts as different.
-                        if ((val1 != null && !val1.Equals(val2)) || (val1 == null && val2 != null))
+                        if ((firstValue != null && !firstValue.Equals(otherValue)) || (firstValue == null && otherValue != null))
                             differentValues.Add(prop);
                     }
                 }
