@@ -359,10 +359,10 @@ namespace ReportDesign.Views
 
         protected override void OnDrop(DragEventArgs e)
         {
-            DataObject obj;
-            if (ribbonView.LastIsRuntimeTab || ((obj = e.Data as DataObject) == null || !obj.ContainsFileDropList()))
+            DataObject dataObject;
+            if (ribbonView.LastIsRuntimeTab || ((dataObject = e.Data as DataObject) == null || !dataObject.ContainsFileDropList()))
                 return;
-            var files = obj.GetFileDropList();
+            var files = dataObject.GetFileDropList();
             if (files.Count != 1) return;
             OpenFile(files[0], false, false);
         }
