@@ -30,11 +30,11 @@ namespace DevComponents.WpfEditors
         {
             // The callback is static, so only CombCell instances are handled; any other owner is
             // ignored.
-            CombCell obj = o as CombCell;
-            if (obj == null)
+            CombCell cell = o as CombCell;
+            if (cell == null)
                 return;
 
-            obj.OnColorChanged((Color)e.OldValue,(Color) e.NewValue);
+            cell.OnColorChanged((Color)e.OldValue,(Color) e.NewValue);
         }
 
         /// <summary>
