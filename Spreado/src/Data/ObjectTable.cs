@@ -24,11 +24,11 @@ internal sealed class ObjectTable
 
     public string GetString(int row, int col)
     {
-        var obj = GetObject(row, col);
+        var value = GetObject(row, col);
         // Formula errors read as empty text rather than the error's string form.
-        if (obj is GrapeCity.CalcEngine.CalcError)
+        if (value is GrapeCity.CalcEngine.CalcError)
             return string.Empty;
-        return Convert.ToString(obj) ?? string.Empty;
+        return Convert.ToString(value) ?? string.Empty;
     }
 
     /// <summary>Row-major snapshot.</summary>
