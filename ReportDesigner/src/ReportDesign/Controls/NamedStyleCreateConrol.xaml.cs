@@ -529,21 +529,21 @@ namespace ReportDesign.Controls
                 _style = _spread.Workbook.Styles[BuiltInStyle.Normal];
             _styleFormat = ((Workbook)_spread.Workbook).Styles.GetStyleFormat(_style);
 
-            string str;
+            string initialName;
             if (_action == NamedStyleCreateAction.Modify)
             {
                 // Built-in styles keep their names on Modify. A disabled text box also makes
                 // ValidateValue skip the name checks.
                 txtStyleName.IsEnabled = !_style.BuiltIn;
-                str = _style.Name;
+                initialName = _style.Name;
             }
             else
             {
                 txtStyleName.IsEnabled = true;
-                str = GetNewStyleName(_style, _action);
+                initialName = GetNewStyleName(_style, _action);
             }
 
-            txtStyleName.Text = str;
+            txtStyleName.Text = initialName;
             // Summaries must be built before the ContentUpdate calls below, because those calls
             // read the cached text.
             UpdateFormatText(_styleFormat);
