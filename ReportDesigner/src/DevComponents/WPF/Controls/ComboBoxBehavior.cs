@@ -44,7 +44,7 @@ namespace DevComponents.WPF.Controls
               }
 
               // knows of a WPF bug where IsKeyboardFocusWithin not raised if the control wasn't newly focused but there is no elegant work-around, could use MouseOver but that is a tad aggressive
-              fe.IsKeyboardFocusWithinChanged += ( param1, param2 ) =>
+              fe.IsKeyboardFocusWithinChanged += ( sender, args ) =>
               {
                 if ( fe.IsKeyboardFocusWithin )
                 {
@@ -55,7 +55,7 @@ namespace DevComponents.WPF.Controls
                   VisualStateManager.GoToState( toggle, "Normal", true );
                 }
               };
-              toggle.MouseLeave += ( param1, param2 ) => // toggle does this internally, so restore state if we still have focus
+              toggle.MouseLeave += ( sender, args ) => // toggle does this internally, so restore state if we still have focus
               {
                 if ( !fe.IsKeyboardFocusWithin ) return;
                 VisualStateManager.GoToState( toggle, "MouseOver", true );
@@ -66,9 +66,9 @@ namespace DevComponents.WPF.Controls
               if ( comboBox.IsEditable )
                 return;
 
-              fe.MouseEnter += ( param1, param2 ) => VisualStateManager.GoToState( toggle, "MouseOver", true );
-              fe.MouseMove += ( param1, param2 ) => VisualStateManager.GoToState( toggle, "MouseOver", true );
-              fe.MouseLeave += ( param1, param2 ) =>
+              fe.MouseEnter += ( sender, args ) => VisualStateManager.GoToState( toggle, "MouseOver", true );
+              fe.MouseMove += ( sender, args ) => VisualStateManager.GoToState( toggle, "MouseOver", true );
+              fe.MouseLeave += ( sender, args ) =>
               {
                 if ( fe.IsKeyboardFocusWithin ) return;
                 VisualStateManager.GoToState( toggle, "Normal", true );
@@ -78,7 +78,7 @@ namespace DevComponents.WPF.Controls
               // click toggling is added.
               if ( toggle.ClickMode == ClickMode.Press )
               {
-                fe.MouseLeftButtonDown += ( param1, param2 ) =>
+                fe.MouseLeftButtonDown += ( sender, args ) =>
                 {
                   toggle.IsChecked = !toggle.IsChecked;
                   VisualStateManager.GoToState( toggle, "MouseOver", true );
@@ -86,7 +86,7 @@ namespace DevComponents.WPF.Controls
               }
               else if ( toggle.ClickMode == ClickMode.Release )
               {
-                fe.MouseLeftButtonUp += ( param1, param2 ) =>
+                fe.MouseLeftButtonUp += ( sender, args ) =>
                 {
                   toggle.IsChecked = !toggle.IsChecked;
                   VisualStateManager.GoToState( toggle, "MouseOver", true );
