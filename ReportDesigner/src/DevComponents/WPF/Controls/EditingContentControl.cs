@@ -696,13 +696,13 @@ namespace DevComponents.WPF.Controls
             {
                 if (content == null && settings.CreateNewIfNull && settings.PropertyType != null)
                 {
-                    var ctor2 = settings.PropertyType.GetConstructor(Type.EmptyTypes);
-                    if (ctor2 != null)
+                    var contentCtor = settings.PropertyType.GetConstructor(Type.EmptyTypes);
+                    if (contentCtor != null)
                     {
                         // Creating the default object is not an edit, so the guard keeps the
                         // Content change from being tracked or committed.
                         _Updating = true;
-                        Content = content = ctor2.Invoke(null);
+                        Content = content = contentCtor.Invoke(null);
                         _Updating = false;
                     }
                 }
