@@ -1326,10 +1326,10 @@ namespace DevComponents.WPF.Controls
             if (_ValueDirty)
             {
                 _ValueDirty = false;
-                BindingExpression exp1 = GetBindingExpression(PropertyGridEditor.ValueProperty);
-                if (exp1 != null) exp1.UpdateTarget();
-                BindingExpression exp2 = GetBindingExpression(PropertyGridEditor.ValueStringProperty);
-                if (exp2 != null) exp2.UpdateTarget();
+                BindingExpression valueExpression = GetBindingExpression(PropertyGridEditor.ValueProperty);
+                if (valueExpression != null) valueExpression.UpdateTarget();
+                BindingExpression valueStringExpression = GetBindingExpression(PropertyGridEditor.ValueStringProperty);
+                if (valueStringExpression != null) valueStringExpression.UpdateTarget();
 
                 if (IsKeyboardFocusWithin)
 				{
