@@ -202,16 +202,16 @@ namespace ReportDesign.ViewModels
             linkedList.AddLast(viewModel);
             while (linkedList.Count > 0)
             {
-                ViewModel viewModel1 = linkedList.First.Value;
-                if (viewModel1.Children.Count > 0)
+                ViewModel current = linkedList.First.Value;
+                if (current.Children.Count > 0)
                 {
-                    foreach (ViewModel item in viewModel1.Children)
+                    foreach (ViewModel item in current.Children)
                     {
                         linkedList.AddLast(item);
                     }
                 }
 
-                this.AddIntoContainer(viewModel1);
+                this.AddIntoContainer(current);
                 linkedList.RemoveFirst();
             }
         }
@@ -233,16 +233,16 @@ namespace ReportDesign.ViewModels
             linkedList.AddLast(viewModel);
             while (linkedList.Count > 0)
             {
-                ViewModel viewModel1 = linkedList.First.Value;
-                if (viewModel1.Children.Count > 0)
+                ViewModel current = linkedList.First.Value;
+                if (current.Children.Count > 0)
                 {
-                    foreach (ViewModel item in viewModel1.Children)
+                    foreach (ViewModel item in current.Children)
                     {
                         linkedList.AddLast(item);
                     }
                 }
 
-                this.RemoveFromContainer(viewModel1);
+                this.RemoveFromContainer(current);
                 linkedList.RemoveFirst();
             }
         }
