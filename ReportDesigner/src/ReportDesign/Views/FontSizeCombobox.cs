@@ -111,10 +111,10 @@ namespace ReportDesign.Views
                 case Key.Escape:
                     InSilentMode = true;
                     Text = _backUpText;
-                    double size1;
-                    if (double.TryParse(Text, out size1))
+                    double restoredSize;
+                    if (double.TryParse(Text, out restoredSize))
                     {
-                        this.SelectedValue = size1;
+                        this.SelectedValue = restoredSize;
                     }
                     InSilentMode = false;
                     return;
