@@ -63,11 +63,11 @@ namespace ReportDesign.Views
             border.Child = _functionPanel;
             StackPanel stackPanel = new StackPanel();
             stackPanel.Children.Add(_functionListBox);
-            Border border2 = new Border();
-            border2.BorderBrush = new SolidColorBrush(Colors.Black);
-            border2.BorderThickness = new Thickness(1d);
-            border2.Background = Resources["ScreenTipBackgroundBrush"] as Brush;
-            border2.Child = _descriptionTextBlock;
+            Border descriptionBorder = new Border();
+            descriptionBorder.BorderBrush = new SolidColorBrush(Colors.Black);
+            descriptionBorder.BorderThickness = new Thickness(1d);
+            descriptionBorder.Background = Resources["ScreenTipBackgroundBrush"] as Brush;
+            descriptionBorder.Child = _descriptionTextBlock;
             _descriptionTextBlock.MinHeight = 20.0;
             _descriptionTextBlock.TextWrapping = TextWrapping.Wrap;
             _descriptionTextBlock.VerticalAlignment = VerticalAlignment.Center;
