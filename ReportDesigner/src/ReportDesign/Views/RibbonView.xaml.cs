@@ -751,9 +751,9 @@ namespace ReportDesign.Views
 
             if (tableCell.Length == 0 && sheet.AutoFilter != null)
             {
-                Sort sort2 = ws.AutoFilter.Sort;
-                if (sort2 != null)
-                    return ((ISort)sort2).SortFields.Count > 0;
+                Sort autoFilterSort = ws.AutoFilter.Sort;
+                if (autoFilterSort != null)
+                    return ((ISort)autoFilterSort).SortFields.Count > 0;
             }
 
             return false;
