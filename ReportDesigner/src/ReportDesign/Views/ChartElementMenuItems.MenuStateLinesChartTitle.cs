@@ -391,20 +391,20 @@ internal partial class ChartElementMenuItems : UserControl
         // the first series is used.
         if (selectedElement != null)
         {
-            var series1 = selectedElement.Series;
-            if (series1 != null)
+            var selectedSeries = selectedElement.Series;
+            if (selectedSeries != null)
             {
                 // A negative DataPointIndex means the whole series is selected rather than one
                 // point.
                 if (selectedElement.DataPointIndex >= 0)
                 {
-                    dataLabelPosition = series1.DataLabels[selectedElement.DataPointIndex].Position;
-                    showDataLabel = series1.Points[selectedElement.DataPointIndex].ShowDataLabel;
+                    dataLabelPosition = selectedSeries.DataLabels[selectedElement.DataPointIndex].Position;
+                    showDataLabel = selectedSeries.Points[selectedElement.DataPointIndex].ShowDataLabel;
                 }
                 else
                 {
-                    dataLabelPosition = series1.DataLabels.Position;
-                    showDataLabel = series1.ShowDataLabels;
+                    dataLabelPosition = selectedSeries.DataLabels.Position;
+                    showDataLabel = selectedSeries.ShowDataLabels;
                 }
             }
             else
@@ -415,9 +415,9 @@ internal partial class ChartElementMenuItems : UserControl
         }
         else
         {
-            var series2 = series[0];
-            dataLabelPosition = series2.DataLabels.Position;
-            showDataLabel = series2.ShowDataLabels;
+            var firstSeries = series[0];
+            dataLabelPosition = firstSeries.DataLabels.Position;
+            showDataLabel = firstSeries.ShowDataLabels;
         }
 
         // When the plain Show entry is visible it stands for every shown label regardless of
