@@ -500,8 +500,8 @@ namespace ReportDesign.Views
 
                 case NamedStyleModifyAction.SetAsDefault:
                     Workbook wb = (Workbook)workbook;
-                    var command2 = TableStyleCommand.SetAsDefault(wb, processingStyle.Name, true);
-                    wb.WorkbookSet.CommandManager.Execute(command2, null, true);
+                    var setAsDefaultCommand = TableStyleCommand.SetAsDefault(wb, processingStyle.Name, true);
+                    wb.WorkbookSet.CommandManager.Execute(setAsDefaultCommand, null, true);
                     this.MainWindow.IsDirtied = true;
                     break;
             }
