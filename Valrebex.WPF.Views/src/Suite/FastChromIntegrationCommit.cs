@@ -294,9 +294,9 @@ internal static class FastChromIntegrationCommit
         {
             // The effective response is used first, so a point already replaced by a bracket
             // replacement is matched on the value shown in the table.
-            var response2 = candidatePoint.EffectiveResponse ?? candidatePoint.SourceResponse;
-            if (response2 is not null
-                && ResultCalibrationRows.TryGetNormalizedCoeff2Oordinates(response2, out var x, out var y)
+            var candidateResponse = candidatePoint.EffectiveResponse ?? candidatePoint.SourceResponse;
+            if (candidateResponse is not null
+                && ResultCalibrationRows.TryGetNormalizedCoeff2Oordinates(candidateResponse, out var x, out var y)
                 && CalibrationPointCoordinatesMatch(concentration, response, x, y))
             {
                 point = candidatePoint;
