@@ -76,10 +76,10 @@ internal static class FastGridRowMap
 		CellRef current = grid.Selection.Current;
 		if (current.Row >= 0 && current.Column >= 0)
 		{
-			int modelRow2 = model.ViewToModelRow(current.Row);
-			if (modelRow2 >= 0 && current.Column < model.ColumnCount)
+			int currentModelRow = model.ViewToModelRow(current.Row);
+			if (currentModelRow >= 0 && current.Column < model.ColumnCount)
 			{
-				yield return new SelectedCell(model.GetCellValue(modelRow2, current.Column), model.GetRowItem(modelRow2), modelRow2, current.Column);
+				yield return new SelectedCell(model.GetCellValue(currentModelRow, current.Column), model.GetRowItem(currentModelRow), currentModelRow, current.Column);
 			}
 		}
 	}
