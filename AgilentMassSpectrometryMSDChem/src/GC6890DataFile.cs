@@ -379,18 +379,18 @@ namespace Agilent.MassSpectrometry.MSDChem
                     case 0:
                         break;
                     case 1:
-                        int t1;
-                        if (pState.D2X > 0) t1 = pState.D2X;
-                        else t1 = -pState.D2X;
+                        int absSecondDifference;
+                        if (pState.D2X > 0) absSecondDifference = pState.D2X;
+                        else absSecondDifference = -pState.D2X;
 
-                        double t2;
-                        if (pState.dDX > 0) t2 = pState.dDX;
-                        else t2 = -pState.dDX;
+                        double absSlope;
+                        if (pState.dDX > 0) absSlope = pState.dDX;
+                        else absSlope = -pState.dDX;
 
                         // Flags a point whose slope is over ten times the current second
                         // difference. It then rolls back the last slope so the glitch does not
                         // carry into later values.
-                        if (t2 > (10 * t1 * pState.dScale))
+                        if (absSlope > (10 * absSecondDifference * pState.dScale))
                         {
                             // This is a bad point
                             pState.dDX = 0;            // remove the past
