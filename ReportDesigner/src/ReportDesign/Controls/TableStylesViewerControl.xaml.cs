@@ -500,21 +500,21 @@ namespace ReportDesign.Controls
         // Element types 1 and 2 are skipped. Every set border in indices 5..12 becomes Thin, and
         // bold, italic, strikethrough and underline are removed, so all previews draw with the
         // same weight.
-        for (int index1 = 0; index1 <= 14; ++index1)
+        for (int elementValue = 0; elementValue <= 14; ++elementValue)
         {
-          if (index1 != 1 && index1 != 2)
+          if (elementValue != 1 && elementValue != 2)
           {
-            TableStyleElementType index2 = (TableStyleElementType) index1;
-            if (((ITableStyleElements) iTableStyle)[index2] != null)
+            TableStyleElementType elementType = (TableStyleElementType) elementValue;
+            if (((ITableStyleElements) iTableStyle)[elementType] != null)
             {
-              IBorders borders = ((ITableStyleElements) iTableStyle)[index2].Borders;
-              for (int index3 = 5; index3 <= 12; ++index3)
+              IBorders borders = ((ITableStyleElements) iTableStyle)[elementType].Borders;
+              for (int borderValue = 5; borderValue <= 12; ++borderValue)
               {
-                BordersIndex borderIndex = (BordersIndex) index3;
+                BordersIndex borderIndex = (BordersIndex) borderValue;
                 if ((int) borders[borderIndex].LineStyle != 128 && borders[borderIndex].LineStyle != BorderLineStyle.None)
                   borders[borderIndex].LineStyle = BorderLineStyle.Thin;
               }
-              IFont font = ((ITableStyleElements) iTableStyle)[index2].Font;
+              IFont font = ((ITableStyleElements) iTableStyle)[elementType].Font;
               if (font.Bold)
                 font.Bold = false;
               if (font.Italic)
