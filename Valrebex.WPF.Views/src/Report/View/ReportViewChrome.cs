@@ -180,8 +180,8 @@ internal static class ReportViewChrome {
     /// </summary>
     private static bool TryGetShowFormulaBar(object target, out bool visible) {
         object? value = target.GetType().GetProperty("ShowFormulaBar", _instanceMembers)?.GetValue(target);
-        if (value is bool flag) {
-            visible = flag;
+        if (value is bool shown) {
+            visible = shown;
             return true;
         }
 
