@@ -347,35 +347,35 @@ namespace ReportDesign.Controls
       int firstTableColumn = this.activeSheet.Tables[0].Range.Column;
       for (int index = 0; index < this.activeSheet.Tables.Count; ++index)
       {
-        ITable tables = this.activeSheet.Tables[index];
-        tables.ShowTableStyleColumnStripes = this._showBandedColumns;
-        tables.ShowTableStyleRowStripes = this._showBandedRows;
-        tables.ShowTableStyleFirstColumn = this._showFirstColumn;
-        tables.ShowTableStyleLastColumn = this._showLastColumn;
-        // Row heights are sheet-wide, so only tables in the column of Tables[0] adjust them.
+        ITable table = this.activeSheet.Tables[index];
+        table.ShowTableStyleColumnStripes = this._showBandedColumns;
+        table.ShowTableStyleRowStripes = this._showBandedRows;
+        table.ShowTableStyleFirstColumn = this._showFirstColumn;
+        table.ShowTableStyleLastColumn = this._showLastColumn;
+        // Row heights are sheet-wide, so only table in the column of Tables[0] adjust them.
         // Hiding either the header row or the first data row, and either the totals row or the
         // last data row, keeps every block at 50 px.
-        if (tables.Range.Column == firstTableColumn)
+        if (table.Range.Column == firstTableColumn)
         {
           if (this._showHeaderRow)
           {
-            this.activeSheet.Rows[tables.Range.Row].RowHeight = this.TABLEROWHEIGHT;
-            this.activeSheet.Rows[tables.Range.Row + 1].RowHeight = 0;
+            this.activeSheet.Rows[table.Range.Row].RowHeight = this.TABLEROWHEIGHT;
+            this.activeSheet.Rows[table.Range.Row + 1].RowHeight = 0;
           }
           else
           {
-            this.activeSheet.Rows[tables.Range.Row].RowHeight = 0;
-            this.activeSheet.Rows[tables.Range.Row + 1].RowHeight = this.TABLEROWHEIGHT;
+            this.activeSheet.Rows[table.Range.Row].RowHeight = 0;
+            this.activeSheet.Rows[table.Range.Row + 1].RowHeight = this.TABLEROWHEIGHT;
           }
           if (this._showTotalRow)
           {
-            this.activeSheet.Rows[tables.TotalsRowRange.Row].RowHeight = this.TABLEROWHEIGHT;
-            this.activeSheet.Rows[tables.TotalsRowRange.Row - 1].RowHeight = 0;
+            this.activeSheet.Rows[table.TotalsRowRange.Row].RowHeight = this.TABLEROWHEIGHT;
+            this.activeSheet.Rows[table.TotalsRowRange.Row - 1].RowHeight = 0;
           }
           else
           {
-            this.activeSheet.Rows[tables.TotalsRowRange.Row - 1].RowHeight = this.TABLEROWHEIGHT;
-            this.activeSheet.Rows[tables.TotalsRowRange.Row].RowHeight = 0;
+            this.activeSheet.Rows[table.TotalsRowRange.Row - 1].RowHeight = this.TABLEROWHEIGHT;
+            this.activeSheet.Rows[table.TotalsRowRange.Row].RowHeight = 0;
           }
         }
       }
@@ -1017,15 +1017,15 @@ namespace ReportDesign.Controls
       {
         for (int index = 0; index < this.activeSheet.Tables.Count; ++index)
         {
-          ITable tables = this.activeSheet.Tables[index];
-          if (!tables.ShowTotals)
+          ITable table = this.activeSheet.Tables[index];
+          if (!table.ShowTotals)
           {
-            IRange range = tables.Range;
-            tables.Resize(this.activeSheet.Range(new Reference(range.Row, range.Column, range.Row + 4, range.Column2)));
+            IRange range = table.Range;
+            table.Resize(this.activeSheet.Range(new Reference(range.Row, range.Column, range.Row + 4, range.Column2)));
             this.activeSheet.Range(new Reference(range.Row + 5, range.Column, range.Row + 5, range.Column2));
-            tables.ShowTotals = true;
-            if (tables.TotalsRowRange != null)
-              tables.TotalsRowRange.Value = (object) this.SPECIAL_CHAR;
+            table.ShowTotals = true;
+            if (table.TotalsRowRange != null)
+              table.TotalsRowRange.Value = (object) this.SPECIAL_CHAR;
           }
         }
       }
@@ -1033,12 +1033,12 @@ namespace ReportDesign.Controls
       {
         for (int index = 0; index < this.activeSheet.Tables.Count; ++index)
         {
-          ITable tables = this.activeSheet.Tables[index];
-          if (tables.ShowTotals)
+          ITable table = this.activeSheet.Tables[index];
+          if (table.ShowTotals)
           {
-            IRange range = tables.Range;
-            tables.ShowTotals = false;
-            tables.Resize(this.activeSheet.Range(new Reference(range.Row, range.Column, range.Row + 5, range.Column2)));
+            IRange range = table.Range;
+            table.ShowTotals = false;
+            table.Resize(this.activeSheet.Range(new Reference(range.Row, range.Column, range.Row + 5, range.Column2)));
           }
         }
       }
