@@ -277,20 +277,20 @@ namespace ReportDesign.Views
         {
             // ToArgb packs the colour into a 32-bit ARGB integer and FromArgb reads it back,
             // giving yellow for fill and red for font.
-            GrapeCity.Spreadsheet.Color color = GrapeCity.Spreadsheet.Color.FromArgb(System.Drawing.Color.Yellow.ToArgb());
-            GrapeCity.Spreadsheet.Color color1 = GrapeCity.Spreadsheet.Color.FromArgb(System.Drawing.Color.Red.ToArgb());
+            GrapeCity.Spreadsheet.Color fillColor = GrapeCity.Spreadsheet.Color.FromArgb(System.Drawing.Color.Yellow.ToArgb());
+            GrapeCity.Spreadsheet.Color fontColor = GrapeCity.Spreadsheet.Color.FromArgb(System.Drawing.Color.Red.ToArgb());
             // The colour collections are generated before SelectedColor is set, and each gallery
             // and its split button receive the same initial colour.
             ColorGallery_Loaded(btnFillColorGallery);
             ColorGallery_Loaded(btnFontColorGallery);
             cmbFontName.Text = GetDefaultFont(Spread.Workbook);
-            this.btnFillColorGallery.SelectedColor = color;
-            this.buttonFillColor.SelectedColor = color;
+            this.btnFillColorGallery.SelectedColor = fillColor;
+            this.buttonFillColor.SelectedColor = fillColor;
             buttonFillColor.PreviewKeyDown += ButtonFillColor_PreviewKeyDown;
             buttonFontColor.PreviewKeyDown += ButtonFontColor_PreviewKeyDown;
-            this.btnFontColorGallery.SelectedColor = color1;
+            this.btnFontColorGallery.SelectedColor = fontColor;
             this.btnFontColorGallery.IsForeColor = true;
-            this.buttonFontColor.SelectedColor = color1;
+            this.buttonFontColor.SelectedColor = fontColor;
         }
 
 
@@ -972,8 +972,8 @@ namespace ReportDesign.Views
                 // different edge. For example, "thickbox" sends Thick, Thick, Thick, Thick and
                 // then six None.
                 var borderList = new List<GrapeCity.Spreadsheet.BorderLineStyle> { l1, t1, r1, b1, h1, h7, l7, t7, r7, b7 };
-                var command1 = new DirectlyExecuteCommand(BuiltInCommands.FontCommand, Spread, closeDropdown);
-                command1.Execute(new Tuple<string, object>(tag, borderList));
+                var borderCommand = new DirectlyExecuteCommand(BuiltInCommands.FontCommand, Spread, closeDropdown);
+                borderCommand.Execute(new Tuple<string, object>(tag, borderList));
                 if (hasMergedCel)
                 {
                     GrapeCity.Spreadsheet.ICell cell = worksheet.Cells[mergeRange.Row, mergeRange.Column];
@@ -1495,26 +1495,26 @@ namespace ReportDesign.Views
                 {
                     var workbook = para.Item1.Workbook;
 
-                    ReportDesign.Controls.NamedStyleInfo info1 = (ReportDesign.Controls.NamedStyleInfo)dlg.DialogControl.Value;
+                    ReportDesign.Controls.NamedStyleInfo styleInfo = (ReportDesign.Controls.NamedStyleInfo)dlg.DialogControl.Value;
                     // Flags start at 0 and each Include option adds one. For example, font and
                     // border checked gives Font | Border, and nothing checked sends 0.
                     GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle includes = 0;
-                    if (info1.IncludeAlignment) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Alignment;
-                    if (info1.IncludeBorder) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Border;
-                    if (info1.IncludeFont) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Font;
-                    if (info1.IncludeNumber) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.NumberFormat;
-                    if (info1.IncludePatterns) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Pattern;
-                    if (info1.IncludeProtection) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Protection;                    
+                    if (styleInfo.IncludeAlignment) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Alignment;
+                    if (styleInfo.IncludeBorder) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Border;
+                    if (styleInfo.IncludeFont) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Font;
+                    if (styleInfo.IncludeNumber) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.NumberFormat;
+                    if (styleInfo.IncludePatterns) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Pattern;
+                    if (styleInfo.IncludeProtection) includes |= GrapeCity.Spreadsheet.Commands.CellStyleCommand.IncludeStyle.Protection;                    
 
-                    GrapeCity.Spreadsheet.Commands.Command command1 = new GrapeCity.Spreadsheet.Commands.CellStyleCommand(workbook, namedStyleControl._styleName, info1.StyleFormat, namedStyleControl.txtStyleName.Text, includes);
-                    workbook.WorkbookSet.CommandManager.Execute(command1, workbook, true);
+                    GrapeCity.Spreadsheet.Commands.Command designCommand = new GrapeCity.Spreadsheet.Commands.CellStyleCommand(workbook, namedStyleControl._styleName, styleInfo.StyleFormat, namedStyleControl.txtStyleName.Text, includes);
+                    workbook.WorkbookSet.CommandManager.Execute(designCommand, workbook, true);
 
                     //HACK: namedStyleViewControl 的 workbook 与design的workbook不一致
                     var book = namedStyleViewControl.spread.Workbook;
                     // The same CellStyleCommand is executed on both workbooks so the style list
                     // and the design sheet show the same definition.
-                    GrapeCity.Spreadsheet.Commands.Command command2 = new GrapeCity.Spreadsheet.Commands.CellStyleCommand(book, namedStyleControl._styleName, info1.StyleFormat, namedStyleControl.txtStyleName.Text, includes);
-                    book.WorkbookSet.CommandManager.Execute(command2, book, true);
+                    GrapeCity.Spreadsheet.Commands.Command styleListCommand = new GrapeCity.Spreadsheet.Commands.CellStyleCommand(book, namedStyleControl._styleName, styleInfo.StyleFormat, namedStyleControl.txtStyleName.Text, includes);
+                    book.WorkbookSet.CommandManager.Execute(styleListCommand, book, true);
                 }
                 else
                 {
