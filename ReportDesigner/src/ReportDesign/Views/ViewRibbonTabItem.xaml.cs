@@ -78,25 +78,25 @@ namespace ReportDesign.Views
             this.grpShow.Header = ResourceHelper.GetString("Ribbon_View_ShowHide");
             this.grpShow.ToolTip = new EnhancedToolTip { Content = ResourceHelper.GetString("Ribbon_View_ShowHide") };
             this.chkGridLines.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_Gridlines");
-            var tooltip1 = this.chkGridLines.ToolTip as ScreenTip;
-            if (tooltip1 != null)
+            var gridLinesTip = this.chkGridLines.ToolTip as ScreenTip;
+            if (gridLinesTip != null)
             {
-                tooltip1.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_Gridlines_ToolTip_Title");
-                tooltip1.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_Gridlines_ToolTip_Text");
+                gridLinesTip.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_Gridlines_ToolTip_Title");
+                gridLinesTip.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_Gridlines_ToolTip_Text");
             }
             this.chkFormulaBar.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_FormulaBar");
-            var tooltip2 = this.chkFormulaBar.ToolTip as ScreenTip;
-            if (tooltip2 != null)
+            var formulaBarTip = this.chkFormulaBar.ToolTip as ScreenTip;
+            if (formulaBarTip != null)
             {
-                tooltip2.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_FormulaBar");
-                tooltip2.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_FormulaBar_ToolTip_Text");
+                formulaBarTip.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_FormulaBar");
+                formulaBarTip.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_FormulaBar_ToolTip_Text");
             }
             this.chkHeadings.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_Headings");
-            var tooltip3 = this.chkHeadings.ToolTip as ScreenTip;
-            if (tooltip3 != null)
+            var headingsTip = this.chkHeadings.ToolTip as ScreenTip;
+            if (headingsTip != null)
             {
-                tooltip3.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_Headings_ToolTip_Title");
-                tooltip3.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_Headings_ToolTip_Text");
+                headingsTip.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_Headings_ToolTip_Title");
+                headingsTip.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_Headings_ToolTip_Text");
             }
             this.btnGridlinesColor.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_GridlinesColor");
             var colorScreenTip = this.btnGridlinesColor.ToolTip as ScreenTip;
@@ -107,66 +107,66 @@ namespace ReportDesign.Views
             }
             lblGridLinesColor.Content = ResourceHelper.GetString("Ribbon_View_ShowHide_GridlinesColor");
             this.chkSheetTabs.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_SheetTabs");
-            var tooltip5 = this.chkSheetTabs.ToolTip as ScreenTip;
-            if (tooltip5 != null)
+            var sheetTabsTip = this.chkSheetTabs.ToolTip as ScreenTip;
+            if (sheetTabsTip != null)
             {
-                tooltip5.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_SheetTabs");
-                tooltip5.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_SheetTabs_ToolTip_Text");
+                sheetTabsTip.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_SheetTabs");
+                sheetTabsTip.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_SheetTabs_ToolTip_Text");
             }
             this.chkHorScrollbars.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_HorScrollbars");
-            var tooltip6 = this.chkHorScrollbars.ToolTip as ScreenTip;
-            if (tooltip6 != null)
+            var horScrollbarsTip = this.chkHorScrollbars.ToolTip as ScreenTip;
+            if (horScrollbarsTip != null)
             {
-                tooltip6.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_HorScrollbars");
-                tooltip6.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_HorScrollbars_ToolTip_Text");
+                horScrollbarsTip.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_HorScrollbars");
+                horScrollbarsTip.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_HorScrollbars_ToolTip_Text");
             }
             this.chkVerScrollbars.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_VerScrollbars");
-            var tooltip7 = this.chkVerScrollbars.ToolTip as ScreenTip;
-            if (tooltip7 != null)
+            var verScrollbarsTip = this.chkVerScrollbars.ToolTip as ScreenTip;
+            if (verScrollbarsTip != null)
             {
-                tooltip7.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_VerScrollbars");
-                tooltip7.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_VerScrollbars_ToolTip_Text");
+                verScrollbarsTip.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_VerScrollbars");
+                verScrollbarsTip.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_VerScrollbars_ToolTip_Text");
             }
 
             this.chkDisplayZero.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_DisplayZero");
-            var tooltip8 = this.chkDisplayZero.ToolTip as ScreenTip;
-            if (tooltip8 != null)
+            var displayZeroTip = this.chkDisplayZero.ToolTip as ScreenTip;
+            if (displayZeroTip != null)
             {
-                tooltip8.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_DisplayZero");
-                tooltip8.Text = ResourceHelper.GetString("Ribbon_View_Display_Zeros_ToolTip_Text");
+                displayZeroTip.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_DisplayZero");
+                displayZeroTip.Text = ResourceHelper.GetString("Ribbon_View_Display_Zeros_ToolTip_Text");
             }
 
             this.btnFocusCell.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell");
-            var tooltip9 = this.btnFocusCell.ToolTip as ScreenTip;
-            if (tooltip9 != null)
+            var focusCellTip = this.btnFocusCell.ToolTip as ScreenTip;
+            if (focusCellTip != null)
             {
-                tooltip9.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell");
-                tooltip9.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell_ToolTip_Text");
+                focusCellTip.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell");
+                focusCellTip.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell_ToolTip_Text");
             }
             this.btnFocusCell_Child.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell_Child");
-            var tooltip10 = this.btnFocusCell_Child.ToolTip as ScreenTip;
-            if (tooltip10 != null)
+            var focusCellChildTip = this.btnFocusCell_Child.ToolTip as ScreenTip;
+            if (focusCellChildTip != null)
             {
-                tooltip10.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell");
-                tooltip10.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell_ToolTip_Text");
+                focusCellChildTip.Title = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell");
+                focusCellChildTip.Text = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCell_ToolTip_Text");
             }
             this.btnFocusCellColor.Header = ResourceHelper.GetString("Ribbon_View_ShowHide_FocusCellColor");
 
             this.grpWindow.Header = ResourceHelper.GetString("Ribbon_View_Windows");
             this.grpWindow.ToolTip = new EnhancedToolTip() { Content = ResourceHelper.GetString("Ribbon_View_Windows") };
             this.btnFreeze.Header = ResourceHelper.GetString("Ribbon_View_Freeze");
-            var tooltip11 = this.btnFreeze.ToolTip as ScreenTip;
-            if (tooltip11 != null)
+            var freezeTip = this.btnFreeze.ToolTip as ScreenTip;
+            if (freezeTip != null)
             {
-                tooltip11.Title = ResourceHelper.GetString("Ribbon_View_Freeze");
-                tooltip11.Text = ResourceHelper.GetString("Ribbon_View_Freeze_Tooltip");
+                freezeTip.Title = ResourceHelper.GetString("Ribbon_View_Freeze");
+                freezeTip.Text = ResourceHelper.GetString("Ribbon_View_Freeze_Tooltip");
             }
             this.btnSplit.Header = ResourceHelper.GetString("Ribbon_View_Window_Split");
-            var tooltip12 = this.btnSplit.ToolTip as ScreenTip;
-            if (tooltip12 != null)
+            var splitTip = this.btnSplit.ToolTip as ScreenTip;
+            if (splitTip != null)
             {
-                tooltip12.Title = ResourceHelper.GetString("Ribbon_View_Window_Split");
-                tooltip12.Text = ResourceHelper.GetString("Ribbon_View_Window_Split_ToolTip_Text");
+                splitTip.Title = ResourceHelper.GetString("Ribbon_View_Window_Split");
+                splitTip.Text = ResourceHelper.GetString("Ribbon_View_Window_Split_ToolTip_Text");
             }
         }
 
