@@ -100,33 +100,33 @@ namespace ReportDesign.Views
             {
                 Content = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup", false)
             };
-            ScreenTip screenTip = this.grpPageSetup.LauncherToolTip as ScreenTip;
-            if (screenTip != null)
+            ScreenTip pageSetupLauncherTip = this.grpPageSetup.LauncherToolTip as ScreenTip;
+            if (pageSetupLauncherTip != null)
             {
-                screenTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup", false);
-                screenTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_ToolTip", false);
+                pageSetupLauncherTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup", false);
+                pageSetupLauncherTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_ToolTip", false);
             }
             this.btnMargin.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Margins", false);
-            ScreenTip screenTip2 = this.btnMargin.ToolTip as ScreenTip;
-            if (screenTip2 != null)
+            ScreenTip marginTip = this.btnMargin.ToolTip as ScreenTip;
+            if (marginTip != null)
             {
-                screenTip2.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Margins", false);
-                screenTip2.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Margins_ToolTip", false);
+                marginTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Margins", false);
+                marginTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Margins_ToolTip", false);
             }
             this.marginMenuItem.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Margins_Custom", false);
             this.btnOrientation.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Orientation", false);
-            ScreenTip screenTip3 = this.btnOrientation.ToolTip as ScreenTip;
-            if (screenTip3 != null)
+            ScreenTip orientationTip = this.btnOrientation.ToolTip as ScreenTip;
+            if (orientationTip != null)
             {
-                screenTip3.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Orientation_ToolTip_Title", false);
-                screenTip3.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Orientation_ToolTip_Text", false);
+                orientationTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Orientation_ToolTip_Title", false);
+                orientationTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Orientation_ToolTip_Text", false);
             }
             this.btnPageSize.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Size", false);
-            ScreenTip screenTip4 = this.btnPageSize.ToolTip as ScreenTip;
-            if (screenTip4 != null)
+            ScreenTip pageSizeTip = this.btnPageSize.ToolTip as ScreenTip;
+            if (pageSizeTip != null)
             {
-                screenTip4.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Size_ToolTip_Title", false);
-                screenTip4.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Size_ToolTip_Text", false);
+                pageSizeTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Size_ToolTip_Title", false);
+                pageSizeTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Size_ToolTip_Text", false);
             }
             this.sizeMenuItem.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Size_MoreSize", false);
             this.sizeMenuItem.ToolTip = new EnhancedToolTip
@@ -134,62 +134,62 @@ namespace ReportDesign.Views
                 Content = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Size_More_Page_Sizes_ToolTip_Title", false)
             };
             this.btnPrintArea.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintAreaText", false);
-            ScreenTip screenTip5 = this.btnPrintArea.ToolTip as ScreenTip;
-            if (screenTip5 != null)
+            ScreenTip printAreaTip = this.btnPrintArea.ToolTip as ScreenTip;
+            if (printAreaTip != null)
             {
-                screenTip5.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintAreaText", false);
-                screenTip5.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintArea_ToolTip_Text", false);
+                printAreaTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintAreaText", false);
+                printAreaTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintArea_ToolTip_Text", false);
             }
             this.btnSetPrintArea.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_SetPrintArea", false);
             this.btnClearPrintArea.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_nClearPrintArea", false);
             this.btnAddToPrintArea.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_AddToPrintArea", false);
             this.btnBreaks.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Breaks", false);
-            ScreenTip screenTip6 = this.btnBreaks.ToolTip as ScreenTip;
-            if (screenTip6 != null)
+            ScreenTip breaksTip = this.btnBreaks.ToolTip as ScreenTip;
+            if (breaksTip != null)
             {
-                screenTip6.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Breaks", false);
-                screenTip6.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Breaks_ToolTip_Text", false);
+                breaksTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Breaks", false);
+                breaksTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_Breaks_ToolTip_Text", false);
             }
             this.btnInsertPageBreak.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_InsertPageBreak", false);
             this.btnRemovePageBreak.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_RemovePageBreak", false);
             this.btnResetAllPageBreaks.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_ResetAllPageBreaks", false);
             this.btnPrintTitles.Header = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintTitles", false);
-            ScreenTip screenTip7 = this.btnPrintTitles.ToolTip as ScreenTip;
-            if (screenTip7 != null)
+            ScreenTip printTitlesTip = this.btnPrintTitles.ToolTip as ScreenTip;
+            if (printTitlesTip != null)
             {
-                screenTip7.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintTitles", false);
-                screenTip7.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintTitles_ToolTip_Text", false);
+                printTitlesTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintTitles", false);
+                printTitlesTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_PrintTitles_ToolTip_Text", false);
             }
             this.grpScaletoFit.Header = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit", false);
             this.grpScaletoFit.ToolTip = new EnhancedToolTip
             {
                 Content = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit", false)
             };
-            ScreenTip screenTip8 = this.grpScaletoFit.LauncherToolTip as ScreenTip;
-            if (screenTip8 != null)
+            ScreenTip scaletoFitLauncherTip = this.grpScaletoFit.LauncherToolTip as ScreenTip;
+            if (scaletoFitLauncherTip != null)
             {
-                screenTip8.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup", false);
-                screenTip8.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_ToolTip", false);
+                scaletoFitLauncherTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup", false);
+                scaletoFitLauncherTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_PageSetup_ToolTip", false);
             }
             this.widthTextBlock.Text = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit_Width", false) + ":";
-            ScreenTip toolTip = new ScreenTip
+            ScreenTip widthTip = new ScreenTip
             {
                 Title = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit_Width", false),
                 Text = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit_Width_ToolTip", false)
             };
-            this.widthImage.ToolTip = toolTip;
-            this.widthTextBlock.ToolTip = toolTip;
-            this.cmbWidth.ToolTip = toolTip;
+            this.widthImage.ToolTip = widthTip;
+            this.widthTextBlock.ToolTip = widthTip;
+            this.cmbWidth.ToolTip = widthTip;
             this.mniWidth.Header = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit_Height_MorePages", false);
             this.heightTextBlock.Text = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit_Height", false) + ":";
-            ScreenTip toolTip2 = new ScreenTip
+            ScreenTip heightTip = new ScreenTip
             {
                 Title = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit_Height", false),
                 Text = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit_Height_ToolTip", false)
             };
-            this.heightImage.ToolTip = toolTip2;
-            this.heightTextBlock.ToolTip = toolTip2;
-            this.cmbHeight.ToolTip = toolTip2;
+            this.heightImage.ToolTip = heightTip;
+            this.heightTextBlock.ToolTip = heightTip;
+            this.cmbHeight.ToolTip = heightTip;
             this.mniHeight.Header = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit_Height_MorePages", false);
             this.scaleTextBlock.Text = ResourceHelper.GetString("Ribbon_PageLayout_ScaletoFit_Scale", false) + ":";
             this.Row_Scale.ToolTip = new ScreenTip
@@ -202,45 +202,45 @@ namespace ReportDesign.Views
             {
                 Content = ResourceHelper.GetString("Ribbon_PageLayout_SheetOptionsText", false)
             };
-            ScreenTip screenTip9 = this.grpOptions.LauncherToolTip as ScreenTip;
-            if (screenTip9 != null)
+            ScreenTip optionsLauncherTip = this.grpOptions.LauncherToolTip as ScreenTip;
+            if (optionsLauncherTip != null)
             {
-                screenTip9.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_ToolTip_Title", false);
-                screenTip9.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_ToolTip_Text", false);
+                optionsLauncherTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_ToolTip_Title", false);
+                optionsLauncherTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_ToolTip_Text", false);
             }
             this.lblGridlines.Content = ResourceHelper.GetString("Ribbon_PageLayout_Options_Gridlines", false);
             this.chkViewGridlines.Header = ResourceHelper.GetString("Ribbon_PageLayout_Options_View", false);
-            ScreenTip screenTip10 = this.chkViewGridlines.ToolTip as ScreenTip;
-            if (screenTip10 != null)
+            ScreenTip viewGridlinesTip = this.chkViewGridlines.ToolTip as ScreenTip;
+            if (viewGridlinesTip != null)
             {
-                screenTip10.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_ViewGridlines_ToolTip_Title", false);
-                screenTip10.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_ViewGridlines_ToolTip_Text", false);
+                viewGridlinesTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_ViewGridlines_ToolTip_Title", false);
+                viewGridlinesTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_ViewGridlines_ToolTip_Text", false);
             }
             this.chkPrintGridlines.Header = ResourceHelper.GetString("Ribbon_PageLayout_Options_Print", false);
-            ScreenTip screenTip11 = this.chkPrintGridlines.ToolTip as ScreenTip;
-            if (screenTip11 != null)
+            ScreenTip printGridlinesTip = this.chkPrintGridlines.ToolTip as ScreenTip;
+            if (printGridlinesTip != null)
             {
-                screenTip11.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_PrintGridlines_ToolTip_Title", false);
-                screenTip11.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_PrintGridlines_ToolTip_Text", false);
+                printGridlinesTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_PrintGridlines_ToolTip_Title", false);
+                printGridlinesTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_PrintGridlines_ToolTip_Text", false);
             }
             this.lblHeadings.Content = ResourceHelper.GetString("Ribbon_PageLayout_Options_Headings", false);
             this.chkViewHeadings.Header = ResourceHelper.GetString("Ribbon_PageLayout_Options_View", false);
-            ScreenTip screenTip12 = this.chkViewHeadings.ToolTip as ScreenTip;
-            if (screenTip12 != null)
+            ScreenTip viewHeadingsTip = this.chkViewHeadings.ToolTip as ScreenTip;
+            if (viewHeadingsTip != null)
             {
-                screenTip12.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_ViewHeadings_ToolTip_Title", false);
-                screenTip12.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_ViewHeadings_ToolTip_Text", false);
+                viewHeadingsTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_ViewHeadings_ToolTip_Title", false);
+                viewHeadingsTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_ViewHeadings_ToolTip_Text", false);
             }
             this.chkPrintHeadings.Header = ResourceHelper.GetString("Ribbon_PageLayout_Options_Print", false);
-            ScreenTip screenTip13 = this.chkPrintHeadings.ToolTip as ScreenTip;
+            ScreenTip printHeadingsTip = this.chkPrintHeadings.ToolTip as ScreenTip;
             // The last tooltip ends the method, so any new resource setup belongs above this
             // check.
-            if (screenTip13 == null)
+            if (printHeadingsTip == null)
             {
                 return;
             }
-            screenTip13.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_PrintHeadings_ToolTip_Title", false);
-            screenTip13.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_PrintHeadings_ToolTip_Text", false);
+            printHeadingsTip.Title = ResourceHelper.GetString("Ribbon_PageLayout_Options_PrintHeadings_ToolTip_Title", false);
+            printHeadingsTip.Text = ResourceHelper.GetString("Ribbon_PageLayout_Options_PrintHeadings_ToolTip_Text", false);
         }
 
         private void InitMarginsItems(List<PrintMarginsCombBoxItem> printMarginsList)
