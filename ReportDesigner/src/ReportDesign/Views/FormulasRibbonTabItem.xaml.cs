@@ -42,10 +42,10 @@ namespace ReportDesign.Views
             }
 
             this.btnFormulasDefineName.Header = ResourceHelper.GetString("Ribbon_Formulas_DefineName");
-            if (this.btnFormulasDefineName.ToolTip is ScreenTip tip1)
+            if (this.btnFormulasDefineName.ToolTip is ScreenTip defineNameTip)
             {
-                tip1.Title = ResourceHelper.GetString("Ribbon_Formulas_DefineName");
-                tip1.Text = ResourceHelper.GetString("Ribbon_Formulas_DefineNameTooltipText");
+                defineNameTip.Title = ResourceHelper.GetString("Ribbon_Formulas_DefineName");
+                defineNameTip.Text = ResourceHelper.GetString("Ribbon_Formulas_DefineNameTooltipText");
             }
 
 
@@ -54,34 +54,34 @@ namespace ReportDesign.Views
             this.grpFormulaCalculation.ToolTip = new EnhancedToolTip { Content = ResourceHelper.GetString("Ribbon_Formulas_Calculation") };
 
             this.btnCalculationOptions.Header = ResourceHelper.GetString("Ribbon_Formulas_CalculationOptions");
-            if (this.btnCalculationOptions.ToolTip is ScreenTip tip2)
+            if (this.btnCalculationOptions.ToolTip is ScreenTip calculationOptionsTip)
             {
-                tip2.Title = ResourceHelper.GetString("Ribbon_Formulas_CalculationOptions");
-                tip2.Text = ResourceHelper.GetString("Ribbon_Formulas_CalculationOptionsTooltipText");
+                calculationOptionsTip.Title = ResourceHelper.GetString("Ribbon_Formulas_CalculationOptions");
+                calculationOptionsTip.Text = ResourceHelper.GetString("Ribbon_Formulas_CalculationOptionsTooltipText");
             }
             this.btnbtnCalculationAuto.Header = ResourceHelper.GetString("Ribbon_Formulas_CalculationAuto");
             this.btnCalculationManual.Header = ResourceHelper.GetString("Ribbon_Formulas_CalculationManual");
 
             this.btnCalculationNow.Header = ResourceHelper.GetString("Ribbon_Formulas_CalculationNow");
-            if (this.btnCalculationNow.ToolTip is ScreenTip tip3)
+            if (this.btnCalculationNow.ToolTip is ScreenTip calculationNowTip)
             {
-                tip3.Title = ResourceHelper.GetString("Ribbon_Formulas_CalculationNowTooltipTitle");
-                tip3.Text = ResourceHelper.GetString("Ribbon_Formulas_CalculationNowTooltipText");
+                calculationNowTip.Title = ResourceHelper.GetString("Ribbon_Formulas_CalculationNowTooltipTitle");
+                calculationNowTip.Text = ResourceHelper.GetString("Ribbon_Formulas_CalculationNowTooltipText");
             }
             this.btnCalculationSheet.Header = ResourceHelper.GetString("Ribbon_Formulas_CalculationSheet");
-            if (this.btnCalculationSheet.ToolTip is ScreenTip tip4)
+            if (this.btnCalculationSheet.ToolTip is ScreenTip calculationSheetTip)
             {
-                tip4.Title = ResourceHelper.GetString("Ribbon_Formulas_CalculationSheetTooltipTitle");
-                tip4.Text = ResourceHelper.GetString("Ribbon_Formulas_CalculationSheetTooltipText");
+                calculationSheetTip.Title = ResourceHelper.GetString("Ribbon_Formulas_CalculationSheetTooltipTitle");
+                calculationSheetTip.Text = ResourceHelper.GetString("Ribbon_Formulas_CalculationSheetTooltipText");
             }
 
             this.grpFormulaCalculationEngine.Header = ResourceHelper.GetString("Ribbon_Formulas_CalculationEngine");
             this.grpFormulaCalculationEngine.ToolTip = new EnhancedToolTip { Content = ResourceHelper.GetString("Ribbon_Formulas_CalculationEngine") };
             this.btnDynamicArray.Header = ResourceHelper.GetString("Ribbon_Formulas_CalculationDynamicArray");
-            if (this.btnDynamicArray.ToolTip is ScreenTip tip5)
+            if (this.btnDynamicArray.ToolTip is ScreenTip dynamicArrayTip)
             {
-                tip5.Title = ResourceHelper.GetString("Ribbon_Formulas_CalculationDynamicArray");
-                tip5.Text = ResourceHelper.GetString("Ribbon_Formulas_CalculationDynamicArrayTooltipText");
+                dynamicArrayTip.Title = ResourceHelper.GetString("Ribbon_Formulas_CalculationDynamicArray");
+                dynamicArrayTip.Text = ResourceHelper.GetString("Ribbon_Formulas_CalculationDynamicArrayTooltipText");
             }
         }
 
