@@ -399,9 +399,9 @@ namespace ReportDesign.Views
                 for (int i = 0; i < childrenCount; i++)
                 {
                     DependencyObject child = VisualTreeHelper.GetChild(dObject, i);
-                    if (child is Border border2 && border2.Name == borderName)
+                    if (child is Border childBorder && childBorder.Name == borderName)
                     {
-                        border = border2;
+                        border = childBorder;
                         return true;
                     }
                     if (FindNamedBorder(child, borderName, ref border))
