@@ -68,8 +68,8 @@ internal static class FastQuantChannelCatalog
                     // the flag unchanged.
                     if (value is bool b)
                         Row(row).UseGeneralAreaThreshold = b;
-                    else if (value is string s && bool.TryParse(s, out var b2))
-                        Row(row).UseGeneralAreaThreshold = b2;
+                    else if (value is string s && bool.TryParse(s, out var parsed))
+                        Row(row).UseGeneralAreaThreshold = parsed;
                     onEdited?.Invoke();
                 },
                 tooltip: "When checked (default), use the method general area threshold. Uncheck to set Area thr on this channel."),
@@ -129,8 +129,8 @@ internal static class FastQuantChannelCatalog
                 {
                     if (value is bool b)
                         Row(row).UseGeneralTolerance = b;
-                    else if (value is string s && bool.TryParse(s, out var b2))
-                        Row(row).UseGeneralTolerance = b2;
+                    else if (value is string s && bool.TryParse(s, out var parsed))
+                        Row(row).UseGeneralTolerance = parsed;
                     onEdited?.Invoke();
                 }),
             Num(nameof(QuantChannelRow.Tolerance), "Tol %", 56, "QualifierPercent",
