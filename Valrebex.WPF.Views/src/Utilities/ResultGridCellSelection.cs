@@ -72,9 +72,9 @@ internal static class ResultGridCellSelection
         }
 
         // When the saved current cell no longer resolves, the last restored cell becomes current.
-        var current = TryViewCell(grid, snapshot.Current, rowIndex, colIndex, out var current1) ? current1 : new CellRef(ranges[^1].Top, ranges[^1].Left);
+        var current = TryViewCell(grid, snapshot.Current, rowIndex, colIndex, out var restoredCurrent) ? restoredCurrent : new CellRef(ranges[^1].Top, ranges[^1].Left);
         // A missing anchor collapses onto current, giving a one-cell anchor-to-current span.
-        var anchor = TryViewCell(grid, snapshot.Anchor, rowIndex, colIndex, out var anchor1) ? anchor1 : current;
+        var anchor = TryViewCell(grid, snapshot.Anchor, rowIndex, colIndex, out var restoredAnchor) ? restoredAnchor : current;
         grid.Selection.Restore(current, anchor, ranges, snapshot.Kind);
         return true;
     }
