@@ -848,12 +848,12 @@ namespace ReportDesign.Views
             {
                 for (int i = 0; i < this.marginsGallery.Items.Count; i++)
                 {
-                    if (this.marginsGallery.ItemContainerGenerator.ContainerFromIndex(i) is GalleryItem galleryItem)
+                    if (this.marginsGallery.ItemContainerGenerator.ContainerFromIndex(i) is GalleryItem marginItem)
                     {
-                        Border border = galleryItem.Template.FindName("pressedBorder", galleryItem) as Border;
-                        if (border != null)
+                        Border marginBorder = marginItem.Template.FindName("pressedBorder", marginItem) as Border;
+                        if (marginBorder != null)
                         {
-                            border.Opacity = 0.0;
+                            marginBorder.Opacity = 0.0;
                             marginPressedNoChange = true;
                         }
                     }
@@ -863,12 +863,12 @@ namespace ReportDesign.Views
             {
                 for (int j = 0; j < this.orientationGallery.Items.Count; j++)
                 {
-                    if (this.orientationGallery.ItemContainerGenerator.ContainerFromIndex(j) is GalleryItem galleryItem2)
+                    if (this.orientationGallery.ItemContainerGenerator.ContainerFromIndex(j) is GalleryItem orientationItem)
                     {
-                        Border border2 = galleryItem2.Template.FindName("pressedBorder", galleryItem2) as Border;
-                        if (border2 != null)
+                        Border orientationBorder = orientationItem.Template.FindName("pressedBorder", orientationItem) as Border;
+                        if (orientationBorder != null)
                         {
-                            border2.Opacity = 0.0;
+                            orientationBorder.Opacity = 0.0;
                             orientationPressedNoChange = true;
                         }
                     }
@@ -878,13 +878,13 @@ namespace ReportDesign.Views
             {
                 for (int k = 0; k < this.sizeGallery.Items.Count; k++)
                 {
-                    GalleryItem galleryItem3 = this.sizeGallery.ItemContainerGenerator.ContainerFromIndex(k) as GalleryItem;
-                    if (galleryItem3 != null)
+                    GalleryItem sizeItem = this.sizeGallery.ItemContainerGenerator.ContainerFromIndex(k) as GalleryItem;
+                    if (sizeItem != null)
                     {
-                        Border border3 = galleryItem3.Template.FindName("pressedBorder", galleryItem3) as Border;
-                        if (border3 != null)
+                        Border sizeBorder = sizeItem.Template.FindName("pressedBorder", sizeItem) as Border;
+                        if (sizeBorder != null)
                         {
-                            border3.Opacity = 0.0;
+                            sizeBorder.Opacity = 0.0;
                             sizePressedNoChange = true;
                         }
                     }
