@@ -375,8 +375,8 @@ namespace Valrebex.WPF.Views.Report.Designer
                 ThemeNames = new[] { _name };
 
                 // Only use the workbook provider when it actually has a Light flavor.
-                _xlsx = source is Fast.Config.XlsxThemeProvider source0 && source0.ThemeNames.Any(n => string.Equals(n, _name, StringComparison.OrdinalIgnoreCase))
-                    ? source0
+                _xlsx = source is Fast.Config.XlsxThemeProvider xlsxSource && xlsxSource.ThemeNames.Any(n => string.Equals(n, _name, StringComparison.OrdinalIgnoreCase))
+                    ? xlsxSource
                     : null;
             }
 
