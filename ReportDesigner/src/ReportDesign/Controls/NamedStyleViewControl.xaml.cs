@@ -821,7 +821,7 @@ namespace ReportDesign.Controls
                 }
 
                 // 2
-                string cat0 = ReportDesign.Common.ResourceHelper.GetString("Ribbon_Home_NamedStyle_DataModel", false);
+                string dataModelCategory = ReportDesign.Common.ResourceHelper.GetString("Ribbon_Home_NamedStyle_DataModel", false);
 
                 if (styles[BuiltInStyle.Calculation] != null && !Styles.IsHidden(styles[BuiltInStyle.Calculation]!))
                 {
@@ -857,12 +857,12 @@ namespace ReportDesign.Controls
                 }
                 if (builtInStyles.Count > 0)
                 {
-                    _builtStyles.Add(new Tuple<string, List<BuiltInStyle>, List<string>>(cat0, builtInStyles, new List<string>()));
+                    _builtStyles.Add(new Tuple<string, List<BuiltInStyle>, List<string>>(dataModelCategory, builtInStyles, new List<string>()));
                     builtInStyles = new List<BuiltInStyle>();
                 }
 
                 // 3
-                string cat1 = ReportDesign.Common.ResourceHelper.GetString("Ribbon_Home_NamedStyle_TitlesHeadings", false);
+                string titlesHeadingsCategory = ReportDesign.Common.ResourceHelper.GetString("Ribbon_Home_NamedStyle_TitlesHeadings", false);
 
                 if (styles[BuiltInStyle.Heading1] != null && !Styles.IsHidden(styles[BuiltInStyle.Heading1]!))
                 {
@@ -890,12 +890,12 @@ namespace ReportDesign.Controls
                 }
                 if (builtInStyles.Count > 0)
                 {
-                    _builtStyles.Add(new Tuple<string, List<BuiltInStyle>, List<string>>(cat1, builtInStyles, new List<string>()));
+                    _builtStyles.Add(new Tuple<string, List<BuiltInStyle>, List<string>>(titlesHeadingsCategory, builtInStyles, new List<string>()));
                     builtInStyles = new List<BuiltInStyle>();
                 }
 
                 // 4
-                string cat2 = ReportDesign.Common.ResourceHelper.GetString("Ribbon_Home_NamedStyle_ThemedCellStyles", false);
+                string themedCellStylesCategory = ReportDesign.Common.ResourceHelper.GetString("Ribbon_Home_NamedStyle_ThemedCellStyles", false);
 
                 if (styles[BuiltInStyle.Accent1_20] != null && !Styles.IsHidden(styles[BuiltInStyle.Accent1_20]!))
                 {
@@ -995,12 +995,12 @@ namespace ReportDesign.Controls
                 }
                 if (builtInStyles.Count > 0)
                 {
-                    _builtStyles.Add(new Tuple<string, List<BuiltInStyle>, List<string>>(cat2, builtInStyles, new List<string>()));
+                    _builtStyles.Add(new Tuple<string, List<BuiltInStyle>, List<string>>(themedCellStylesCategory, builtInStyles, new List<string>()));
                     builtInStyles = new List<BuiltInStyle>();
                 }
 
                 // 5
-                string cat3 = ReportDesign.Common.ResourceHelper.GetString("Ribbon_Home_NamedStyle_NumberFormat", false);
+                string numberFormatCategory = ReportDesign.Common.ResourceHelper.GetString("Ribbon_Home_NamedStyle_NumberFormat", false);
 
                 if (styles[BuiltInStyle.Comma] != null && !Styles.IsHidden(styles[BuiltInStyle.Comma]!))
                 {
@@ -1024,7 +1024,7 @@ namespace ReportDesign.Controls
                 }
                 if (builtInStyles.Count > 0)
                 {
-                    _builtStyles.Add(new Tuple<string, List<BuiltInStyle>, List<string>>(cat3, builtInStyles, new List<string>()));
+                    _builtStyles.Add(new Tuple<string, List<BuiltInStyle>, List<string>>(numberFormatCategory, builtInStyles, new List<string>()));
                     builtInStyles = new List<BuiltInStyle>();
                 }
             }
