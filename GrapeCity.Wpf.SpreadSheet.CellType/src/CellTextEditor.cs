@@ -124,24 +124,24 @@ internal class CellTextEditor : GcTextBox, ITextEditor, IEditElement, ICellEdito
     add
     {
       EventHandler eventHandler = _dirtyStateChanged;
-      EventHandler eventHandler2;
+      EventHandler previous;
       do
       {
-        eventHandler2 = eventHandler;
-        var value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-        eventHandler = System.Threading.Interlocked.CompareExchange(ref _dirtyStateChanged, value2, eventHandler2);
-      } while (eventHandler != eventHandler2);
+        previous = eventHandler;
+        var updated = (EventHandler)Delegate.Combine(previous, value);
+        eventHandler = System.Threading.Interlocked.CompareExchange(ref _dirtyStateChanged, updated, previous);
+      } while (eventHandler != previous);
     }
     remove
     {
       EventHandler eventHandler = _dirtyStateChanged;
-      EventHandler eventHandler2;
+      EventHandler previous;
       do
       {
-        eventHandler2 = eventHandler;
-        var value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-        eventHandler = System.Threading.Interlocked.CompareExchange(ref _dirtyStateChanged, value2, eventHandler2);
-      } while (eventHandler != eventHandler2);
+        previous = eventHandler;
+        var updated = (EventHandler)Delegate.Remove(previous, value);
+        eventHandler = System.Threading.Interlocked.CompareExchange(ref _dirtyStateChanged, updated, previous);
+      } while (eventHandler != previous);
     }
   }
 

@@ -174,12 +174,12 @@ internal class DateTimeCellEditor : GrapeCity.Wpf.SpreadSheet.CellType.Editors.G
 	{
 		// The spin and drop-down buttons show an arrow cursor rather than inheriting the editor's
 		// text cursor.
-		System.Windows.Style value = new System.Windows.Style(typeof(GrapeCity.Wpf.SpreadSheet.CellType.Editors.SpinButton));
-		value.Setters.Add(new System.Windows.Setter(System.Windows.FrameworkElement.CursorProperty, System.Windows.Input.Cursors.Arrow));
-		Resources.Add(typeof(GrapeCity.Wpf.SpreadSheet.CellType.Editors.SpinButton), value);
-		System.Windows.Style value2 = new System.Windows.Style(typeof(GrapeCity.Wpf.SpreadSheet.CellType.Editors.DropDownButton));
-		value2.Setters.Add(new System.Windows.Setter(System.Windows.FrameworkElement.CursorProperty, System.Windows.Input.Cursors.Arrow));
-		Resources.Add(typeof(GrapeCity.Wpf.SpreadSheet.CellType.Editors.DropDownButton), value2);
+		System.Windows.Style spinButtonStyle = new System.Windows.Style(typeof(GrapeCity.Wpf.SpreadSheet.CellType.Editors.SpinButton));
+		spinButtonStyle.Setters.Add(new System.Windows.Setter(System.Windows.FrameworkElement.CursorProperty, System.Windows.Input.Cursors.Arrow));
+		Resources.Add(typeof(GrapeCity.Wpf.SpreadSheet.CellType.Editors.SpinButton), spinButtonStyle);
+		System.Windows.Style dropDownButtonStyle = new System.Windows.Style(typeof(GrapeCity.Wpf.SpreadSheet.CellType.Editors.DropDownButton));
+		dropDownButtonStyle.Setters.Add(new System.Windows.Setter(System.Windows.FrameworkElement.CursorProperty, System.Windows.Input.Cursors.Arrow));
+		Resources.Add(typeof(GrapeCity.Wpf.SpreadSheet.CellType.Editors.DropDownButton), dropDownButtonStyle);
 		BorderThickness = new System.Windows.Thickness(0.0);
 		// The drop-down stays closed on ordinary input and opens only through ShowDropDown.
 		AllowDropDownOpen = false;
@@ -314,28 +314,28 @@ internal class DateTimeCellEditor : GrapeCity.Wpf.SpreadSheet.CellType.Editors.G
 		add
 		{
 			System.EventHandler eventHandler = textChanged;
-			System.EventHandler eventHandler2;
+			System.EventHandler previous;
 			// Lock-free add: the combine is retried until no other thread has replaced the
 			// delegate in between.
 			do
 			{
-				eventHandler2 = eventHandler;
-				System.EventHandler value2 = (System.EventHandler)System.Delegate.Combine(eventHandler2, value);
-				eventHandler = System.Threading.Interlocked.CompareExchange(ref textChanged, value2, eventHandler2);
+				previous = eventHandler;
+				System.EventHandler updated = (System.EventHandler)System.Delegate.Combine(previous, value);
+				eventHandler = System.Threading.Interlocked.CompareExchange(ref textChanged, updated, previous);
 			}
-			while ((object)eventHandler != eventHandler2);
+			while ((object)eventHandler != previous);
 		}
 		remove
 		{
 			System.EventHandler eventHandler = textChanged;
-			System.EventHandler eventHandler2;
+			System.EventHandler previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				System.EventHandler value2 = (System.EventHandler)System.Delegate.Remove(eventHandler2, value);
-				eventHandler = System.Threading.Interlocked.CompareExchange(ref textChanged, value2, eventHandler2);
+				previous = eventHandler;
+				System.EventHandler updated = (System.EventHandler)System.Delegate.Remove(previous, value);
+				eventHandler = System.Threading.Interlocked.CompareExchange(ref textChanged, updated, previous);
 			}
-			while ((object)eventHandler != eventHandler2);
+			while ((object)eventHandler != previous);
 		}
 	}
 	protected override void OnTextChanged(System.Windows.Controls.TextChangedEventArgs e)
