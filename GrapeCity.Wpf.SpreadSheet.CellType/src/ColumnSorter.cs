@@ -143,10 +143,10 @@ internal class ColumnSorter
 
     private object GetColValue(int idx)
     {
-        var val = Host.Items[idx];
+        var item = Host.Items[idx];
         // Reads the column of the operation currently running, so this is valid only during a
         // sort.
-        var colValue = this._requestProcess.Column.GetValueOrDefault(val);
+        var colValue = this._requestProcess.Column.GetValueOrDefault(item);
         return colValue;
     }
 

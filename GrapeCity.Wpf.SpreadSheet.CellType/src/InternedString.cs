@@ -65,27 +65,27 @@ internal struct InternedString
             name = string.Empty;
         }
         // Looks up without a lock first; the lock is taken only when the name has to be added.
-        object obj1 = _nameTable[name];
-        if (obj1 == null)
+        object interned = _nameTable[name];
+        if (interned == null)
         {
             // Not found (the look up was thread safe)
             lock (_nameTable)
             {
                 // Confirm not found in a thread-safe way (using a lock)
-                obj1 = _nameTable[name];
-                if (obj1 == null)
+                interned = _nameTable[name];
+                if (interned == null)
                 {
                     // Generate the identifier and keep track of its name
-                    obj1 = new InternedString(_nextIndex++);
+                    interned = new InternedString(_nextIndex++);
                     // The new name is appended at the position equal to its index, since indexes
                     // start at 1 after the reserved entry.
                     _names.Add(name);
                     // Allocate the given name
-                    _nameTable[name] = obj1;
+                    _nameTable[name] = interned;
                 }
             }
         }
-        return (InternedString)obj1;
+        return (InternedString)interned;
     }
     #endregion
 

@@ -78,11 +78,11 @@ internal class ItemContainerManager2
         }
         int genIndex = Sorter.ToSourceIndex(index);
 
-        DependencyObject obj = ItemContainerGeneratorInternal.ContainerFromIndex(genIndex);
+        DependencyObject container = ItemContainerGeneratorInternal.ContainerFromIndex(genIndex);
 
-        if (obj != null || !generateIfNotCreatedYet)
+        if (container != null || !generateIfNotCreatedYet)
         {
-            return obj;
+            return container;
         }
 
         _IG gen = ItemContainerGenerator;
@@ -95,22 +95,22 @@ internal class ItemContainerManager2
 
             for (int j = 0; j < RealizedHalfExtent; ++j)
             {
-                obj = gen.GenerateNext(out newlyRealized);
-                if (obj == null)
+                container = gen.GenerateNext(out newlyRealized);
+                if (container == null)
                 {
                     break;
                 }
                 // Only newly realised containers are prepared; reused ones already are.
                 if (newlyRealized)
                 {
-                    gen.PrepareItemContainer(obj);
+                    gen.PrepareItemContainer(container);
                 }
             }
         }
         // The container is read again after generation because the last generated object may be a
         // later item, not the one requested.
-        obj = ItemContainerGeneratorInternal.ContainerFromIndex(genIndex);
-        return obj;
+        container = ItemContainerGeneratorInternal.ContainerFromIndex(genIndex);
+        return container;
     }
 
     /// <summary>

@@ -835,14 +835,14 @@ internal class ItemListSegment : AbstractSegment, INumericRange
                 if (!autoConvert)
                     return false;
 
-                CharSetBase item1 = CharSetBase.m_adc(source, sourceIndex);
+                CharSetBase sourceCharSet = CharSetBase.m_adc(source, sourceIndex);
 
-                CharSetBase item2 = CharSetBase.m_adc(input, inputIndex);
+                CharSetBase inputCharSet = CharSetBase.m_adc(input, inputIndex);
 
-                if (item1 == item2)
+                if (sourceCharSet == inputCharSet)
                 {
-                    sourceIndex += item1.p_hgo.Length;
-                    inputIndex += item2.p_hgo.Length;
+                    sourceIndex += sourceCharSet.p_hgo.Length;
+                    inputIndex += inputCharSet.p_hgo.Length;
                     return true;
                 }
             }

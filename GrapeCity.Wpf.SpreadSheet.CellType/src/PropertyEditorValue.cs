@@ -51,8 +51,8 @@ internal class PropertyEditorValue
         }
         else if (!string.IsNullOrEmpty(text))
         {
-            object obj = Activator.CreateInstance(this.ParentProperty.PropertyType, text);
-            return obj;
+            object instance = Activator.CreateInstance(this.ParentProperty.PropertyType, text);
+            return instance;
         }
         return null;
     }

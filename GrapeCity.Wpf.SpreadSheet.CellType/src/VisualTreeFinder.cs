@@ -196,12 +196,12 @@ internal static class VisualTreeFinder
 
 		foreach (var visual in resultList)
 		{
-			for (DependencyObject obj = visual; obj != null; obj = VisualTreeHelper.GetParent(obj))
+			for (DependencyObject current = visual; current != null; current = VisualTreeHelper.GetParent(current))
 			{
-				if (obj is T)
+				if (current is T)
 				{
-					point = pElement.TransformToVisual(obj as Visual).Transform(point);
-					return obj as T;
+					point = pElement.TransformToVisual(current as Visual).Transform(point);
+					return current as T;
 				}
 			}
 		}
