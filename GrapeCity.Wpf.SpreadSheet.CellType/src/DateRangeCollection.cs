@@ -129,18 +129,18 @@ internal class DateRangeCollection : IList, ICollection, IEnumerable, IList<Date
     public bool Remove(DateTime date)
     {
       date = date.Date;
-      bool flag = this.RemoveRange(date, date);
+      bool removed = this.RemoveRange(date, date);
       this.Normalize();
-      return flag;
+      return removed;
     }
 
     public bool RemovePeriod(DateTime dateStart, DateTime dateEnd)
     {
       dateStart = dateStart.Date;
       dateEnd = dateEnd.Date;
-      bool flag = this.RemoveRange(dateStart, dateEnd);
+      bool removed = this.RemoveRange(dateStart, dateEnd);
       this.Normalize();
-      return flag;
+      return removed;
     }
 
     /// <summary>
@@ -149,29 +149,29 @@ internal class DateRangeCollection : IList, ICollection, IEnumerable, IList<Date
     /// </summary>
     protected virtual bool RemoveRange(DateTime dateStart, DateTime dateEnd)
     {
-      DateRange range1 = new DateRange(dateStart, dateEnd);
+      DateRange span = new DateRange(dateStart, dateEnd);
       // Leftover pieces are gathered apart and appended only after the loop, so the loop never
       // sees them; Normalize later sorts them back in.
       DateRangeCollection collection = new DateRangeCollection();
-      bool flag = false;
+      bool removed = false;
       for (int index = this.Ranges.Count - 1; index >= 0; --index)
       {
-        if (this.Ranges[index].IsIntersectsWith(range1))
+        if (this.Ranges[index].IsIntersectsWith(span))
         {
-          flag = true;
-          DateRange range2 = this.Ranges[index];
+          removed = true;
+          DateRange existing = this.Ranges[index];
           this.Ranges.RemoveAt(index);
-          if (!range1.Contains(range2))
+          if (!span.Contains(existing))
           {
-            if (range2.DateStart < range1.DateStart && range2.DateEnd > range1.DateEnd)
+            if (existing.DateStart < span.DateStart && existing.DateEnd > span.DateEnd)
             {
-              collection.AddPeriod(range2.DateStart, range1.DateStart - DateRangeCollection.OneDay);
-              collection.AddPeriod(range1.DateEnd + DateRangeCollection.OneDay, range2.DateEnd);
+              collection.AddPeriod(existing.DateStart, span.DateStart - DateRangeCollection.OneDay);
+              collection.AddPeriod(span.DateEnd + DateRangeCollection.OneDay, existing.DateEnd);
             }
-            else if (range2.DateStart >= range1.DateStart)
-              collection.AddPeriod(range1.DateEnd + DateRangeCollection.OneDay, range2.DateEnd);
+            else if (existing.DateStart >= span.DateStart)
+              collection.AddPeriod(span.DateEnd + DateRangeCollection.OneDay, existing.DateEnd);
             else
-              collection.AddPeriod(range2.DateStart, range1.DateStart - DateRangeCollection.OneDay);
+              collection.AddPeriod(existing.DateStart, span.DateStart - DateRangeCollection.OneDay);
           }
         }
       }
@@ -179,7 +179,7 @@ internal class DateRangeCollection : IList, ICollection, IEnumerable, IList<Date
       // only partly present.
       for (int index = 0; index < collection.Ranges.Count; ++index)
         this.Ranges.Add(new DateRange(collection.Ranges[index].DateStart, collection.Ranges[index].DateEnd));
-      return flag;
+      return removed;
     }
 
     public void SetAt(int index, DateTime date)
@@ -194,30 +194,30 @@ internal class DateRangeCollection : IList, ICollection, IEnumerable, IList<Date
     /// </summary>
     protected virtual void ReplaceAt(int index, DateTime date)
     {
-      DateRange range1 = new DateRange(this[index], this[index]);
+      DateRange removed = new DateRange(this[index], this[index]);
       DateRangeCollection collection = new DateRangeCollection();
-      for (int index1 = this.Ranges.Count - 1; index1 >= 0; --index1)
+      for (int rangeIndex = this.Ranges.Count - 1; rangeIndex >= 0; --rangeIndex)
       {
-        if (this.Ranges[index1].IsIntersectsWith(range1))
+        if (this.Ranges[rangeIndex].IsIntersectsWith(removed))
         {
-          DateRange range2 = this.Ranges[index1];
-          this.Ranges.RemoveAt(index1);
-          if (!range1.Contains(range2))
+          DateRange existing = this.Ranges[rangeIndex];
+          this.Ranges.RemoveAt(rangeIndex);
+          if (!removed.Contains(existing))
           {
-            if (range2.DateStart < range1.DateStart && range2.DateEnd > range1.DateEnd)
+            if (existing.DateStart < removed.DateStart && existing.DateEnd > removed.DateEnd)
             {
-              collection.AddPeriod(range2.DateStart, range1.DateStart - DateRangeCollection.OneDay);
-              collection.AddPeriod(range1.DateEnd + DateRangeCollection.OneDay, range2.DateEnd);
+              collection.AddPeriod(existing.DateStart, removed.DateStart - DateRangeCollection.OneDay);
+              collection.AddPeriod(removed.DateEnd + DateRangeCollection.OneDay, existing.DateEnd);
             }
-            else if (range2.DateStart >= range1.DateStart)
-              collection.AddPeriod(range1.DateEnd + DateRangeCollection.OneDay, range2.DateEnd);
+            else if (existing.DateStart >= removed.DateStart)
+              collection.AddPeriod(removed.DateEnd + DateRangeCollection.OneDay, existing.DateEnd);
             else
-              collection.AddPeriod(range2.DateStart, range1.DateStart - DateRangeCollection.OneDay);
+              collection.AddPeriod(existing.DateStart, removed.DateStart - DateRangeCollection.OneDay);
           }
         }
       }
-      for (int index2 = 0; index2 < collection.Ranges.Count; ++index2)
-        this.Ranges.Add(new DateRange(collection.Ranges[index2].DateStart, collection.Ranges[index2].DateEnd));
+      for (int pieceIndex = 0; pieceIndex < collection.Ranges.Count; ++pieceIndex)
+        this.Ranges.Add(new DateRange(collection.Ranges[pieceIndex].DateStart, collection.Ranges[pieceIndex].DateEnd));
       this.Ranges.Add(new DateRange(date.Date, date.Date));
     }
 
@@ -268,10 +268,10 @@ internal class DateRangeCollection : IList, ICollection, IEnumerable, IList<Date
     {
       get
       {
-        int num = 0;
+        int count = 0;
         for (int index = 0; index < this.Ranges.Count; ++index)
-          num += this.Ranges[index].Count;
-        return num;
+          count += this.Ranges[index].Count;
+        return count;
       }
     }
 
@@ -451,11 +451,11 @@ internal class DateRangeCollection : IList, ICollection, IEnumerable, IList<Date
       {
         if (this.Ranges[index].IsIntersectsWith(this.Ranges[index - 1]))
         {
-          DateRange range1 = this.Ranges[index];
-          DateRange range2 = this.Ranges[index - 1];
+          DateRange later = this.Ranges[index];
+          DateRange earlier = this.Ranges[index - 1];
           this.Ranges.RemoveAt(index);
-          DateTime min = ((range1.DateStart < range2.DateStart) ? range1.DateStart : range2.DateStart);
-          DateTime max = ((range1.DateEnd > range2.DateEnd) ? range1.DateEnd : range2.DateEnd);
+          DateTime min = ((later.DateStart < earlier.DateStart) ? later.DateStart : earlier.DateStart);
+          DateTime max = ((later.DateEnd > earlier.DateEnd) ? later.DateEnd : earlier.DateEnd);
           // The merged range takes the earlier start and the later end, which keeps the list
           // sorted.
           this.Ranges[index - 1] = new DateRange(min, max);
