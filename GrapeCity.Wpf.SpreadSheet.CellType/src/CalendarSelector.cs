@@ -298,23 +298,23 @@ internal class CalendarSelector
     /// </summary>
     private void GetOrderedRanges(DateRange rng, out DateRange first, out DateRange second)
     {
-        bool flag1 = false;
-        bool flag2 = false;
+        bool clickedAfter = false;
+        bool clickedBefore = false;
         bool overlap = false;
         if (rng.m_azs(this.CurrentRange))
             overlap = true;
         int comparison = rng.CompareTo(this.CurrentRange);
         if (comparison < 0 && !overlap)
-            flag2 = true;
+            clickedBefore = true;
         else if (comparison > 0 && !overlap)
-            flag1 = true;
+            clickedAfter = true;
         first = this.CurrentRange;
         second = rng;
         if (overlap)
             first = second;
-        if (flag1)
+        if (clickedAfter)
             return;
-        if (flag2)
+        if (clickedBefore)
         {
             first = rng;
             second = this.CurrentRange;
@@ -661,8 +661,8 @@ internal class CalendarSelector
     /// </summary>
     internal bool IsRangeSelected(DateTime startDate, DateTime endDate)
     {
-        bool? flag = this.Selection.ContainsRange(startDate, endDate);
-        return !flag.HasValue || flag.Value;
+        bool? contained = this.Selection.ContainsRange(startDate, endDate);
+        return !contained.HasValue || contained.Value;
     }
     internal bool IsDateSelected(DateTime dateTime)
     {
@@ -677,8 +677,8 @@ internal class CalendarSelector
     /// </summary>
     public bool ContainsRangeInRanges(DateTime startDate, DateTime endDate)
     {
-        bool? flag = this.SelectedRanges.ContainsRange(startDate, endDate);
-        return !flag.HasValue || flag.Value;
+        bool? contained = this.SelectedRanges.ContainsRange(startDate, endDate);
+        return !contained.HasValue || contained.Value;
     }
     /// <summary>
     /// Lock-free add and remove: retries the compare-exchange until no other thread changed the
