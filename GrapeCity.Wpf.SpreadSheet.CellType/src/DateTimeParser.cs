@@ -23,23 +23,23 @@ internal class DateTimeParser
 	}
 	public object ParseDate(object value)
 	{
-		double num = (double.NaN);
+		double serial = (double.NaN);
 		// Text that parses as a date is used first. Otherwise the text is read as an
 		// invariant-culture number. The NaN sentinel tells the two cases apart.
-		if (System.DateTime.TryParse(value.ToString(), out var result) || double.TryParse(value.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out num))
+		if (System.DateTime.TryParse(value.ToString(), out var result) || double.TryParse(value.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out serial))
 		{
-			num = (double.IsNaN(num) ? result.ToOADate() : num);
+			serial = (double.IsNaN(serial) ? result.ToOADate() : serial);
 			if (Uses1904DateSystem)
 			{
 				// 1462 days is the offset between the 1904 and 1900 date systems. Serial 0 in the
 				// 1904 system becomes 1462.
-				num += 1462.0;
+				serial += 1462.0;
 			}
 			// Only values inside the range DateTime.FromOADate accepts are converted; anything
 			// outside is returned unchanged.
-			if (num > -657435.0 && num < 2958466.0)
+			if (serial > -657435.0 && serial < 2958466.0)
 			{
-				System.DateTime dateTime = System.DateTime.FromOADate(num);
+				System.DateTime dateTime = System.DateTime.FromOADate(serial);
 				// Dates in January and February 1900 are moved forward one day to undo the
 				// leap-year shift. This keeps them in step with ToSerialDate's matching backward
 				// shift.
@@ -65,17 +65,17 @@ internal class DateTimeParser
 		// only a bracketed section is not a date format.
 		if (pattern[0] == '[')
 		{
-			int num = pattern.IndexOf(']');
-			if (num == -1 || num == pattern.Length - 1)
+			int closeBracket = pattern.IndexOf(']');
+			if (closeBracket == -1 || closeBracket == pattern.Length - 1)
 			{
 				return false;
 			}
-			pattern = pattern.Substring(num + 1);
+			pattern = pattern.Substring(closeBracket + 1);
 		}
 		int startIndex = -1;
-		int num2 = 0;
-		bool flag = false;
-		bool? flag2 = default(bool?);
+		int tokenLength = 0;
+		bool inToken = false;
+		bool? allTokensValid = default(bool?);
 		int i = 0;
 		for (; i < pattern.Length; i++)
 		{
@@ -90,24 +90,24 @@ internal class DateTimeParser
 				}
 				break;
 			default:
-				flag = false;
+				inToken = false;
 				// Once every token so far is valid, a space ends the check early with success.
-				if (c == ' ' && flag2.HasValue && flag2.Value)
+				if (c == ' ' && allTokensValid.HasValue && allTokensValid.Value)
 				{
 					return true;
 				}
-				if (num2 != 0)
+				if (tokenLength != 0)
 				{
-					string text = pattern.Substring(startIndex, num2);
+					string text = pattern.Substring(startIndex, tokenLength);
 					startIndex = i;
-					num2 = 0;
-					if (!flag2.HasValue)
+					tokenLength = 0;
+					if (!allTokensValid.HasValue)
 					{
-						flag2 = IsValidDateToken(text);
+						allTokensValid = IsValidDateToken(text);
 					}
 					else
 					{
-						flag2 = flag2.Value & IsValidDateToken(text);
+						allTokensValid = allTokensValid.Value & IsValidDateToken(text);
 					}
 				}
 				break;
@@ -116,33 +116,33 @@ internal class DateTimeParser
 			case 'M':
 			case 'H':
 			case 'S':
-				if (!flag)
+				if (!inToken)
 				{
-					flag = true;
+					inToken = true;
 					startIndex = i;
-					num2 = 1;
+					tokenLength = 1;
 				}
 				else
 				{
-					num2++;
+					tokenLength++;
 				}
 				break;
 			}
 		}
 		// Without this step, a token that runs to the end of the pattern would never be checked.
-		if (num2 != 0 && i == pattern.Length)
+		if (tokenLength != 0 && i == pattern.Length)
 		{
-			string format = pattern.Substring(startIndex, num2);
-			if (!flag2.HasValue)
+			string format = pattern.Substring(startIndex, tokenLength);
+			if (!allTokensValid.HasValue)
 			{
-				flag2 = IsValidDateToken(format);
+				allTokensValid = IsValidDateToken(format);
 			}
 			else
 			{
-				flag2 = flag2.Value & IsValidDateToken(format);
+				allTokensValid = allTokensValid.Value & IsValidDateToken(format);
 			}
 		}
-		if (flag2.HasValue && flag2.Value)
+		if (allTokensValid.HasValue && allTokensValid.Value)
 		{
 			return true;
 		}
