@@ -203,12 +203,12 @@ internal class MaskedSegment : AbstractSegment, ITextValueSetter
 			this.Select(0, 0);
 			return OperationResult.Success;
 		}
-		var num = 0;
+		var position = 0;
 		var stringBuilder = new StringBuilder();
-		while (num < input.Length && stringBuilder.Length < this.MaximumLength)
+		while (position < input.Length && stringBuilder.Length < this.MaximumLength)
 		{
-			// Check advances num past whatever it examined, even when it returns no text.
-			var text = this.CharacterFilter.Check(input, ref num);
+			// Check advances position past whatever it examined, even when it returns no text.
+			var text = this.CharacterFilter.Check(input, ref position);
 			int length;
 			if (text != null && (length = text.Length) > 0)
 			{
@@ -223,12 +223,12 @@ internal class MaskedSegment : AbstractSegment, ITextValueSetter
 			else
 			{
 				// A prompt or blank character in the input fills one position with BlankChar.
-				if (input[num] == prompt || input[num] == BlankChar)
+				if (input[position] == prompt || input[position] == BlankChar)
 				{
 					if (stringBuilder.Length + 1 <= this.MaximumLength)
 					{
 						stringBuilder.Append(BlankChar);
-						num++;
+						position++;
 						continue;
 					}
 				}
@@ -245,7 +245,7 @@ internal class MaskedSegment : AbstractSegment, ITextValueSetter
 		}
 		// Only the consumed prefix is removed from the input, so the caller can pass the rest to
 		// the next segment.
-		input = input.Remove(0, num);
+		input = input.Remove(0, position);
 		this.buffer = new StringBuilder(stringBuilder.ToString().TrimEnd(BlankChar));
 		this.Select(this.buffer.Length, this.buffer.Length);
 		return OperationResult.Success;
@@ -313,13 +313,13 @@ internal class MaskedSegment : AbstractSegment, ITextValueSetter
 		if (!string.IsNullOrEmpty(text))
 		{
 			var start = Math.Min(this.SelectionStart, this.SelectionEnd);
-			var num = Math.Abs(this.SelectionStart - this.SelectionEnd);
+			var length = Math.Abs(this.SelectionStart - this.SelectionEnd);
 			// The selection is limited to the buffer, so the prompt padding shown in Text is never
 			// returned.
-			num = Math.Min(num, this.CurrentLength - start);
-			if (num > 0)
+			length = Math.Min(length, this.CurrentLength - start);
+			if (length > 0)
 			{
-				text = text.Substring(start, num);
+				text = text.Substring(start, length);
 				var stringBuilder = new StringBuilder();
 				for (var i = 0; i < text.Length; i++)
 				{
@@ -366,49 +366,49 @@ internal class MaskedSegment : AbstractSegment, ITextValueSetter
 	// 将文本插入点的分段。
 	public override OperationResult Insert(ref string text)
 	{
-		var num = this.SelectionEnd;
+		var caret = this.SelectionEnd;
 		// Input at or past the maximum length is ignored and reported as success.
-		if (string.IsNullOrEmpty(text) || num >= this.MaximumLength)
+		if (string.IsNullOrEmpty(text) || caret >= this.MaximumLength)
 		{
 			return OperationResult.Success;
 		}
 		var operationResult = OperationResult.Success;
-		var num2 = 0;
-		var flag = false;
-		var text2 = this.CollectFiltered(ref text, out num2, out flag);
-		if (flag)
+		var consumed = 0;
+		var hasInvalid = false;
+		var accepted = this.CollectFiltered(ref text, out consumed, out hasInvalid);
+		if (hasInvalid)
 		{
 			operationResult |= OperationResult.HasInvalid;
 		}
-		if (string.IsNullOrEmpty(text2))
+		if (string.IsNullOrEmpty(accepted))
 		{
 			// When nothing passes the filter, the call succeeds only with the caret at or past
 			// both the text end and the minimum length, and the rejected input is consumed.
 			// Otherwise it is a Fail and the input is left as is.
-			if (num >= Math.Max(this.Text.Length, this.MinimumLength))
+			if (caret >= Math.Max(this.Text.Length, this.MinimumLength))
 			{
-				text = text.Remove(0, num2);
+				text = text.Remove(0, consumed);
 				return operationResult;
 			}
 			return OperationResult.Fail;
 		}
 		else
 		{
-			text = text.Remove(0, num2);
+			text = text.Remove(0, consumed);
 			var stringBuilder = new StringBuilder(this.buffer.ToString());
 			// Padding to the minimum lets an insert past the current end land at the caret's
 			// index. For example, with a minimum of 4, buffer "ab", caret 3 and input "x", the
 			// result is "ab\0x".
 			stringBuilder = new StringBuilder(stringBuilder.ToString().PadRight(this.MinimumLength, BlankChar));
-			stringBuilder.Insert(num, text2);
-			var text3 = stringBuilder.ToString();
+			stringBuilder.Insert(caret, accepted);
+			var newText = stringBuilder.ToString();
 			// An insert can push existing characters past the maximum, and those are cut off.
-			if (text3.Length > this.MaximumLength)
+			if (newText.Length > this.MaximumLength)
 			{
-				text3 = text3.Substring(0, this.MaximumLength);
+				newText = newText.Substring(0, this.MaximumLength);
 			}
-			this.buffer = new StringBuilder(text3.TrimEnd(BlankChar));
-			this.Select(num + text2.Length, num + text2.Length);
+			this.buffer = new StringBuilder(newText.TrimEnd(BlankChar));
+			this.Select(caret + accepted.Length, caret + accepted.Length);
 			return operationResult;
 		}
 	}
@@ -441,19 +441,19 @@ internal class MaskedSegment : AbstractSegment, ITextValueSetter
 				}
 				if (selectionEnd + stringBuilder.Length > this.MaximumLength)
 				{
-					var text3 = stringBuilder.ToString().Substring(this.MaximumLength - selectionEnd);
-					input = input.Insert(consumed, text3);
+					var excess = stringBuilder.ToString().Substring(this.MaximumLength - selectionEnd);
+					input = input.Insert(consumed, excess);
 					stringBuilder = new StringBuilder(stringBuilder.ToString().Substring(0, this.MaximumLength - selectionEnd));
 					break;
 				}
 			}
 			else
 			{
-				var flag = selectionEnd >= this.buffer.Length;
+				var atTextEnd = selectionEnd >= this.buffer.Length;
 				// A rejected character stops collection when the caret is at the text end and the
 				// minimum is met, or when the maximum is reached. Otherwise it is skipped and
 				// marked invalid.
-				if ((selectionEnd + stringBuilder.Length >= this.MinimumLength && flag) || selectionEnd + stringBuilder.Length >= this.MaximumLength)
+				if ((selectionEnd + stringBuilder.Length >= this.MinimumLength && atTextEnd) || selectionEnd + stringBuilder.Length >= this.MaximumLength)
 				{
 					break;
 				}
@@ -480,10 +480,10 @@ internal class MaskedSegment : AbstractSegment, ITextValueSetter
 		{
 			return operationResult;
 		}
-		var num = 0;
-		var flag = false;
-		var text = this.CollectFiltered(ref input, out num, out flag);
-		if (flag)
+		var consumed = 0;
+		var hasInvalid = false;
+		var text = this.CollectFiltered(ref input, out consumed, out hasInvalid);
+		if (hasInvalid)
 		{
 			operationResult |= OperationResult.HasInvalid;
 		}
@@ -492,23 +492,23 @@ internal class MaskedSegment : AbstractSegment, ITextValueSetter
 			// Same empty-result rule as Insert, measured from the start of the removed selection.
 			if (selectionStart >= Math.Max(this.Text.Length, this.MinimumLength))
 			{
-				input = input.Remove(0, num);
+				input = input.Remove(0, consumed);
 				return operationResult;
 			}
 			return OperationResult.Fail;
 		}
 		else
 		{
-			input = input.Remove(0, num);
+			input = input.Remove(0, consumed);
 			var stringBuilder = new StringBuilder(this.buffer.ToString());
 			stringBuilder = new StringBuilder(stringBuilder.ToString().PadRight(this.MinimumLength, BlankChar));
 			stringBuilder.Insert(selectionStart, text);
-			var text2 = stringBuilder.ToString();
-			if (text2.Length > this.MaximumLength)
+			var newText = stringBuilder.ToString();
+			if (newText.Length > this.MaximumLength)
 			{
-				text2 = text2.Substring(0, this.MaximumLength);
+				newText = newText.Substring(0, this.MaximumLength);
 			}
-			this.buffer = new StringBuilder(text2.TrimEnd(BlankChar));
+			this.buffer = new StringBuilder(newText.TrimEnd(BlankChar));
 			this.Select(selectionStart + text.Length, selectionStart + text.Length);
 			return operationResult;
 		}
@@ -518,12 +518,12 @@ internal class MaskedSegment : AbstractSegment, ITextValueSetter
 	public override OperationResult Remove()
 	{
 		var start = Math.Min(this.SelectionStart, this.SelectionEnd);
-		var num = Math.Abs(this.SelectionStart - this.SelectionEnd);
-		if (num > 0 && start < this.buffer.Length)
+		var length = Math.Abs(this.SelectionStart - this.SelectionEnd);
+		if (length > 0 && start < this.buffer.Length)
 		{
 			// The removal is clamped to the buffer, so a selection reaching into the prompt
 			// padding removes only real characters.
-			var text = this.buffer.ToString().Remove(start, Math.Min(num, this.buffer.Length - start));
+			var text = this.buffer.ToString().Remove(start, Math.Min(length, this.buffer.Length - start));
 			this.buffer = new StringBuilder(text.TrimEnd(BlankChar));
 		}
 		this.Select(start, start);
