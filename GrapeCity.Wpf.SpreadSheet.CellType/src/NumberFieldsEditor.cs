@@ -119,7 +119,7 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 			return;
 		}
 
-		var flag = false;
+		var fieldsChanged = false;
 		decimal originalValue = storedValue;
 
 		try {
@@ -144,7 +144,7 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 				if (signPrefix.Segment != null) {
 					if (signPrefix.CachedSignState != signPrefix.SignState) {
 						signPrefix.CachedSignState = signPrefix.SignState;
-						flag = true;
+						fieldsChanged = true;
 					}
 				}
 				var sgmtInteger = integerPart.Segment as IntegerSegment;
@@ -153,7 +153,7 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 					integerPart.DisplayText = sgmtInteger.Text;
 					integerPart.CachedValue = sgmtInteger.Value.HasValue ? sgmtInteger.Value.Value : 0m;
 					if (integerPart.DisplayText != str) {
-						flag = true;
+						fieldsChanged = true;
 					}
 				}
 
@@ -163,14 +163,14 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 					decimalPart.EditingText = sgmtDecimal.Text;
 					decimalPart.PendingDecimalValue = sgmtDecimal.Value.HasValue ? sgmtDecimal.Value.Value : 0m;
 					if (decimalPart.EditingText != str) {
-						flag = true;
+						fieldsChanged = true;
 					}
 				}
 
 				if (signSuffix.Segment != null) {
 					if (signSuffix.CachedSignState != signSuffix.SignState) {
 						signSuffix.CachedSignState = signSuffix.SignState;
-						flag = true;
+						fieldsChanged = true;
 					}
 				}
 				// The result is forced to Fail after the fields are synced. With a Fail result,
@@ -179,11 +179,11 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 				context.OperationResult = OperationResult.Fail;
 			}), true, false);
 		} catch {
-			flag = true;
+			fieldsChanged = true;
 		} finally {
 			SegmentsActionExecutor.Unlock();
 			isSettingStoredValue = false;
-			var dummy = flag; //just to eliminate compile warning
+			var dummy = fieldsChanged; //just to eliminate compile warning
 		}
 	}
 
@@ -382,27 +382,27 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 			}
 		}
 		set {
-			decimal value2;
+			decimal maxValue;
 			var str = new string('9', TypedSegments.IntegerFormat.MaxDigits) + "." + new string('9', Math.Min(DigitFormatter.MaxTotalDigits - TypedSegments.IntegerFormat.MaxDigits, TypedSegments.DecimalFormat.MaxDigits));
-			if (!decimal.TryParse(str, out value2)) {
-				value2 = decimal.MaxValue;
+			if (!decimal.TryParse(str, out maxValue)) {
+				maxValue = decimal.MaxValue;
 			}
 			// A requested maximum below the format limit is taken only if it is not below
 			// MinValue. Below MinValue it is raised to MinValue. At or above the format limit the
 			// format limit is kept. Example: format limit 999.99, MinValue 10, request 5, stored
 			// 10.
-			if (value < value2 && value >= MinValue) {
-				value2 = value;
+			if (value < maxValue && value >= MinValue) {
+				maxValue = value;
 			} else if (value < MinValue) {
-				value2 = MinValue;
+				maxValue = MinValue;
 			}
 
 			//设置最大值尽量使用大值
-			if (value2 > MaxDecimalLimit) {
-				value2 = MaxDecimalLimit;
+			if (maxValue > MaxDecimalLimit) {
+				maxValue = MaxDecimalLimit;
 			}
 
-			currentMaxValue = value2;
+			currentMaxValue = maxValue;
 		}
 	}
 	public decimal MinValue {
@@ -429,33 +429,33 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 			}
 		}
 		set {
-			decimal value2;
+			decimal minValue;
 			var str = "-" + new string('9', TypedSegments.IntegerFormat.MaxDigits) + "." + new string('9', Math.Min(DigitFormatter.MaxTotalDigits - TypedSegments.IntegerFormat.MaxDigits, TypedSegments.DecimalFormat.MaxDigits));
-			if (!decimal.TryParse(str, out value2)) {
-				value2 = decimal.MinValue;
+			if (!decimal.TryParse(str, out minValue)) {
+				minValue = decimal.MinValue;
 			}
 			// This mirrors the MaxValue setter. A requested minimum above MaxValue is lowered to
 			// MaxValue.
-			if (value > value2 && value <= MaxValue) {
-				value2 = value;
+			if (value > minValue && value <= MaxValue) {
+				minValue = value;
 			} else if (value > MaxValue) {
-				value2 = MaxValue;
+				minValue = MaxValue;
 			}
 
 			//设置最小值尽量使用小值
-			if (value2 < MinDecimalLimit) {
-				value2 = MinDecimalLimit;
+			if (minValue < MinDecimalLimit) {
+				minValue = MinDecimalLimit;
 			}
 
-			currentMinValue = value2;
+			currentMinValue = minValue;
 		}
 	}
 
 	public decimal? IntegerPart {
 		get {
-			var val = Value;
-			if (val.HasValue) {
-				return decimal.Truncate(val.Value);
+			var currentValue = Value;
+			if (currentValue.HasValue) {
+				return decimal.Truncate(currentValue.Value);
 			} else {
 				return null;
 			}
@@ -464,9 +464,9 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 
 	public decimal? FractionPart {
 		get {
-			var val = Value;
-			if (val.HasValue) {
-				return val.Value - decimal.Truncate(val.Value);
+			var currentValue = Value;
+			if (currentValue.HasValue) {
+				return currentValue.Value - decimal.Truncate(currentValue.Value);
 			} else {
 				return null;
 			}
@@ -619,26 +619,26 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 
 	//spin operation control
 	internal override bool CanSpin(bool byIncrement) {
-		bool flag = false;
+		bool canSpin = false;
 		SpinnableField fieldSpinable = GetSpinableField();
 		switch (NumberSpin.SpinMode) {
 			case NumberSpinMode.Digits:
-				flag = CanSpinDigits(fieldSpinable, byIncrement);
+				canSpin = CanSpinDigits(fieldSpinable, byIncrement);
 				break;
 			case NumberSpinMode.Field:
 				if (fieldSpinable != null) {
 					// In Field mode the step is the field's own SpinIncrement, not the spin
 					// settings Increment.
-					flag = CanSpinField(fieldSpinable, ((fieldSpinable as NumberIntegerPartField) != null ?
+					canSpin = CanSpinField(fieldSpinable, ((fieldSpinable as NumberIntegerPartField) != null ?
 												(fieldSpinable as NumberIntegerPartField).SpinIncrement :
 												(fieldSpinable as NumberDecimalPartField).SpinIncrement), byIncrement);
 				}
 				break;
 			case NumberSpinMode.Value:
-				flag = CanSpinValue(NumberSpin.Increment, byIncrement);
+				canSpin = CanSpinValue(NumberSpin.Increment, byIncrement);
 				break;
 		}
-		return flag;
+		return canSpin;
 	}
 
 	private bool CanSpinValue(decimal value, bool byIncrement) {
@@ -647,65 +647,65 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 		decimal minValue, maxValue;
 		var canRangeEnabled = TryGetSpinRange(out minValue, out maxValue);
 
-		var flag = true;
+		var canSpin = true;
 		// An empty range never spins. Without wrap, spinning stops at the bound in that direction,
 		// while an empty value can always spin.
 		if (canRangeEnabled) {
 			if (!Spin.Wrap) {
 				if (Value != null) {
 					if (value > 0 && Value == maxValue || value < 0 && Value == minValue) {
-						flag = false;
+						canSpin = false;
 					}
 				}
 			}
 		} else {
-			flag = false;
+			canSpin = false;
 		}
 
-		return flag;
+		return canSpin;
 	}
 
-	internal bool CanSpinField(SpinnableField val, decimal increment, bool byIncrement) {
-		if (val != null) {
+	internal bool CanSpinField(SpinnableField field, decimal increment, bool byIncrement) {
+		if (field != null) {
 			decimal minValue, maxValue;
 			var canRangeEnabled = TryGetSpinRange(out minValue, out maxValue);
 
-			var flag = true;
+			var canSpin = true;
 			if (canRangeEnabled) {
 				increment = byIncrement ? increment : -increment;
 				if (!Spin.Wrap) {
 					if (Value != null) {
 						if (increment > 0 && Value == maxValue || increment < 0 && Value == minValue) {
-							flag = false;
+							canSpin = false;
 						}
 					}
 				}
 				// A field with no digits cannot spin, even when the range allows it.
-				if (!HasSpinDigits(val)) {
-					flag = false;
+				if (!HasSpinDigits(field)) {
+					canSpin = false;
 				}
 			} else {
-				flag = false;
+				canSpin = false;
 			}
 
-			return flag;
+			return canSpin;
 		}
 		return false;
 	}
 
-	internal bool CanSpinDigits(SpinnableField val, bool byIncrement) {
-		return (val != null) && HasSpinDigits(val);
+	internal bool CanSpinDigits(SpinnableField field, bool byIncrement) {
+		return (field != null) && HasSpinDigits(field);
 	}
 
-	private bool HasSpinDigits(SpinnableField val) {
-		if (val != null) {
-			var flag = false;
-			if (val as NumberIntegerPartField != null) {
-				flag = (val as NumberIntegerPartField).MaxDigits > 0;
-			} else if (val as NumberDecimalPartField != null) {
-				flag = (val as NumberDecimalPartField).MaxDigits > 0;
+	private bool HasSpinDigits(SpinnableField field) {
+		if (field != null) {
+			var hasDigits = false;
+			if (field as NumberIntegerPartField != null) {
+				hasDigits = (field as NumberIntegerPartField).MaxDigits > 0;
+			} else if (field as NumberDecimalPartField != null) {
+				hasDigits = (field as NumberDecimalPartField).MaxDigits > 0;
 			}
-			return flag;
+			return hasDigits;
 		}
 		return false;
 	}
@@ -747,11 +747,11 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 		}
 
 		if (e.Context.NotifyTextChanging || e.Context.OriginalText != this.TypedSegments.Text) {
-			var val = Value;
+			var currentValue = Value;
 			// ValueChanged is raised only when the executor is unlocked. Locked sections such as
 			// the Value setter and ApplyStoredValue report changes themselves or not at all.
-			if (lastValue != val && SegmentsActionExecutor.IsUnlocked) {
-				lastValue = val;
+			if (lastValue != currentValue && SegmentsActionExecutor.IsUnlocked) {
+				lastValue = currentValue;
 				RaiseValueChanged(EventArgs.Empty);
 			}
 		}
@@ -2035,8 +2035,8 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 	private void AttachRangeValidator(ControlValidatorCollection collection) {
 		// Only the first RangeValidator in the collection is hooked. GetValueProcessAction and
 		// UpdateAdjustOnFocus read the same one.
-		foreach (ControlValidator obj in collection) {
-			var validator = obj as RangeValidator;
+		foreach (ControlValidator controlValidator in collection) {
+			var validator = controlValidator as RangeValidator;
 			if (validator != null) {
 				validator.ValueProcessActionChanged += OnRangeValidatorValueProcessActionPropertyChanged;
 				validator.AdjustValueOnFocusChanged += OnRangeValidatorAdjustValueOnFocusPropertyChanged;
@@ -2046,8 +2046,8 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 	}
 
 	private void DetachRangeValidator(ControlValidatorCollection collection) {
-		foreach (ControlValidator obj in collection) {
-			var validator = obj as RangeValidator;
+		foreach (ControlValidator controlValidator in collection) {
+			var validator = controlValidator as RangeValidator;
 			if (validator != null) {
 				validator.ValueProcessActionChanged -= OnRangeValidatorValueProcessActionPropertyChanged;
 				validator.AdjustValueOnFocusChanged -= OnRangeValidatorAdjustValueOnFocusPropertyChanged;
@@ -2072,8 +2072,8 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 
 	private ValueProcessAction GetValueProcessAction() {
 		if (numberControl.ControlValidatorSet != null) {
-			foreach (ControlValidator obj in numberControl.ControlValidatorSet.ControlValidators) {
-				var validator = obj as RangeValidator;
+			foreach (ControlValidator controlValidator in numberControl.ControlValidatorSet.ControlValidators) {
+				var validator = controlValidator as RangeValidator;
 				if (validator != null) {
 					return validator.ValueProcessAction;
 				}
@@ -2107,8 +2107,8 @@ internal class NumberFieldsEditor : GrapeCity.Windows.Views.FieldsEditor {
 
 	internal void UpdateAdjustOnFocus() {
 		if (numberControl.ControlValidatorSet != null) {
-			foreach (ControlValidator obj in numberControl.ControlValidatorSet.ControlValidators) {
-				var validator = obj as RangeValidator;
+			foreach (ControlValidator controlValidator in numberControl.ControlValidatorSet.ControlValidators) {
+				var validator = controlValidator as RangeValidator;
 				if (validator != null) {
 					adjustValueOnFocus = validator.AdjustValueOnFocus;
 					return;
