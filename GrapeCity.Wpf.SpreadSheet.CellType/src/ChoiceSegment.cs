@@ -24,25 +24,25 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 		// This throws on a null or empty array, and ValidateItem throws on any null or empty
 		// entry, so every item has at least one character.
 		this.ValidateItems(choices);
-		var num = 0;
-		var num2 = int.MaxValue;
+		var longest = 0;
+		var shortest = int.MaxValue;
 		foreach (var text in choices)
 		{
 			this.ValidateItem(text);
-			if (text.Length > num)
+			if (text.Length > longest)
 			{
-				num = text.Length;
+				longest = text.Length;
 			}
-			if (text.Length < num2)
+			if (text.Length < shortest)
 			{
-				num2 = text.Length;
+				shortest = text.Length;
 			}
 		}
 		this.items = new List<string>(choices);
 		// The length bounds come from the longest and shortest items. For example, {"AM", "PM",
 		// "Noon"} gives a maximum of 4 and a minimum of 2.
-		this.maximumLength = ((num == 0) ? int.MaxValue : num);
-		this.minimumLength = ((num2 == int.MaxValue) ? 0 : num2);
+		this.maximumLength = ((longest == 0) ? int.MaxValue : longest);
+		this.minimumLength = ((shortest == int.MaxValue) ? 0 : shortest);
 	}
 	// 获取或设置段的多个选项列表。
 	public string[] Items 
@@ -51,23 +51,23 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 		set
 		{
 			this.ValidateItems(value);
-			var num = 0;
-			var num2 = int.MaxValue;
+			var longest = 0;
+			var shortest = int.MaxValue;
 			foreach (var text in value)
 			{
 				this.ValidateItem(text);
-				if (text.Length > num)
+				if (text.Length > longest)
 				{
-					num = text.Length;
+					longest = text.Length;
 				}
-				if (text.Length < num2)
+				if (text.Length < shortest)
 				{
-					num2 = text.Length;
+					shortest = text.Length;
 				}
 			}
 			this.items = new List<string>(value);
-			this.maximumLength = ((num == 0) ? int.MaxValue : num);
-			this.minimumLength = ((num2 == int.MaxValue) ? 0 : num2);
+			this.maximumLength = ((longest == 0) ? int.MaxValue : longest);
+			this.minimumLength = ((shortest == int.MaxValue) ? 0 : shortest);
 			// The old index may not fit the new list, so the selection is dropped and the caret
 			// goes to the start.
 			this.ResetSelection();
@@ -112,8 +112,8 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 				this.selectedIndex = value;
 				// The caret is clamped so that it never lies past the text of the newly selected
 				// item.
-				var num = Math.Min(base.SelectionEnd, base.Length);
-				this.Select(num, num);
+				var caret = Math.Min(base.SelectionEnd, base.Length);
+				this.Select(caret, caret);
 			}
 		}
 	}
@@ -140,12 +140,12 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 		{
 			return false;
 		}
-		var num = CharSetBase.Parse(source, sourceIndex);
-		var num2 = CharSetBase.Parse(input, inputIndex);
-		if (num == num2)
+		var sourceCharSet = CharSetBase.Parse(source, sourceIndex);
+		var inputCharSet = CharSetBase.Parse(input, inputIndex);
+		if (sourceCharSet == inputCharSet)
 		{
-			sourceIndex += num.Characters.Length;
-			inputIndex += num2.Characters.Length;
+			sourceIndex += sourceCharSet.Characters.Length;
+			inputIndex += inputCharSet.Characters.Length;
 			return true;
 		}
 		return false;
@@ -164,36 +164,36 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 			return;
 		}
 		var count = this.items.Count;
-		var num = this.selectedIndex;
+		var index = this.selectedIndex;
 		// With nothing selected, moving forward picks the first item and moving backward picks the
 		// last.
-		if (num == -1)
+		if (index == -1)
 		{
 			if (offset > 0)
 			{
-				num = 0;
+				index = 0;
 			}
 			else
 			{
-				num = count - 1;
+				index = count - 1;
 			}
 		}
-		else if (num == 0 && offset < 0)
+		else if (index == 0 && offset < 0)
 		{
 			if (wrap)
 			{
-				num = count - 1;
+				index = count - 1;
 			}
 			else
 			{
 				return;
 			}
 		}
-		else if (num == count - 1 && offset > 0)
+		else if (index == count - 1 && offset > 0)
 		{
 			if (wrap)
 			{
-				num = 0;
+				index = 0;
 			}
 			else
 			{
@@ -204,17 +204,17 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 		{
 			// Moves in the middle of the list clamp instead of wrapping. For example, with 5 items
 			// at index 3 and an offset of 4, the result is index 4.
-			num += offset;
-			if (num < 0)
+			index += offset;
+			if (index < 0)
 			{
-				num = 0;
+				index = 0;
 			}
-			else if (num >= count)
+			else if (index >= count)
 			{
-				num = count - 1;
+				index = count - 1;
 			}
 		}
-		this.selectedIndex = num;
+		this.selectedIndex = index;
 		if (SelectionEnd > Text.Length)
 		{
 			Select(Text.Length, Text.Length);
@@ -343,12 +343,12 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 		if (operationResult == OperationResult.Success)
 		{
 			var length = base.Length;
-			var text2 = input;
-			var operationResult2 = this.MatchInput(ref text2, this.PromptChar);
-			if (operationResult2 == OperationResult.Success && base.Length > length)
+			var convertedInput = input;
+			var convertedResult = this.MatchInput(ref convertedInput, this.PromptChar);
+			if (convertedResult == OperationResult.Success && base.Length > length)
 			{
-				input = text2;
-				return operationResult2;
+				input = convertedInput;
+				return convertedResult;
 			}
 			this.autoConvert = false;
 			text = input;
@@ -376,12 +376,12 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 			return this.MatchInput(ref input, ' ');
 		}
 		var length = base.Length;
-		var text2 = input;
-		var operationResult2 = this.MatchInput(ref text2, ' ');
-		if (operationResult2 == OperationResult.Success && base.Length > length)
+		var convertedInput = input;
+		var convertedResult = this.MatchInput(ref convertedInput, ' ');
+		if (convertedResult == OperationResult.Success && base.Length > length)
 		{
-			input = text2;
-			return operationResult2;
+			input = convertedInput;
+			return convertedResult;
 		}
 		this.autoConvert = false;
 		text = input;
@@ -394,53 +394,53 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 	// 执行设置文本的操作
 	protected OperationResult MatchInput(ref string input, char prompt)
 	{
-		var array = new int[this.items.Count];
-		var array2 = new int[this.items.Count];
-		var array3 = new bool[this.items.Count];
-		int num;
+		var inputIndexes = new int[this.items.Count];
+		var itemIndexes = new int[this.items.Count];
+		var mismatched = new bool[this.items.Count];
+		int best;
 		OperationResult operationResult;
 		for (var i = 0; i < this.items.Count; i++)
 		{
-			array[i] = 0;
-			array2[i] = 0;
-			array3[i] = false;
+			inputIndexes[i] = 0;
+			itemIndexes[i] = 0;
+			mismatched[i] = false;
 		}
 
-		num = -1;
+		best = -1;
 		for (var j = 0; j < this.items.Count; j++)
 		{
 			var text = this.items[j];
-			while (array2[j] < text.Length)
+			while (itemIndexes[j] < text.Length)
 			{
-				if (!this.MatchStep(text, ref array2[j], input, ref array[j], this.AutoConvert))
+				if (!this.MatchStep(text, ref itemIndexes[j], input, ref inputIndexes[j], this.AutoConvert))
 				{
-					array3[j] = true;
+					mismatched[j] = true;
 					break;
 				}
-				if (array[j] >= input.Length && array2[j] < text.Length)
+				if (inputIndexes[j] >= input.Length && itemIndexes[j] < text.Length)
 				{
-					array3[j] = true;
+					mismatched[j] = true;
 					break;
 				}
 			}
-			if (!array3[j])
+			if (!mismatched[j])
 			{
-				if (num == -1 || this.items[j].Length > this.items[num].Length)
+				if (best == -1 || this.items[j].Length > this.items[best].Length)
 				{
-					num = j;
+					best = j;
 				}
 			}
 		}
 
 		operationResult = OperationResult.Success;
-		if (num == -1)
+		if (best == -1)
 		{
 			// With no match, a run of MinimumLength prompt or blank characters counts as an empty
 			// segment. It is consumed and the segment is cleared. Any other input is reported as
 			// invalid and left unconsumed.
-			var value = new string(prompt, this.MinimumLength);
-			var value2 = new string(MaskedSegment.BlankChar, this.MinimumLength);
-			if (input.StartsWith(value) || input.StartsWith(value2))
+			var promptRun = new string(prompt, this.MinimumLength);
+			var blankRun = new string(MaskedSegment.BlankChar, this.MinimumLength);
+			if (input.StartsWith(promptRun) || input.StartsWith(blankRun))
 			{
 				input = input.Substring(this.MinimumLength);
 				this.Clear();
@@ -452,10 +452,10 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 		}
 		else
 		{
-			// array[num] holds how many input characters the winning item consumed.
-			input = input.Substring(array[num]);
-			this.selectedIndex = num;
-			this.Select(this.items[num].Length, this.items[num].Length);
+			// inputIndexes[best] holds how many input characters the winning item consumed.
+			input = input.Substring(inputIndexes[best]);
+			this.selectedIndex = best;
+			this.Select(this.items[best].Length, this.items[best].Length);
 		}
 		return operationResult;
 	}
@@ -468,9 +468,9 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 		{
 			return OperationResult.Success;
 		}
-		bool flag;
-		var text2 = this.ResolveInsert(ref selectionStart, ref text, out flag);
-		if (text2 == string.Empty)
+		bool hasInvalid;
+		var chosen = this.ResolveInsert(ref selectionStart, ref text, out hasInvalid);
+		if (chosen == string.Empty)
 		{
 			// No match while the caret is inside the existing text is a Fail. At or past the end,
 			// it is either Success or HasInvalid.
@@ -478,7 +478,7 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 			{
 				return OperationResult.Fail;
 			}
-			if (!flag)
+			if (!hasInvalid)
 			{
 				return OperationResult.Success;
 			}
@@ -486,9 +486,9 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 		}
 		else
 		{
-			this.selectedIndex = this.items.IndexOf(text2);
+			this.selectedIndex = this.items.IndexOf(chosen);
 			this.Select(selectionStart, selectionStart);
-			if (!flag)
+			if (!hasInvalid)
 			{
 				return OperationResult.Success;
 			}
@@ -507,75 +507,75 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 	protected virtual string ResolveInsert(ref int position, ref string input, out bool hasInvalid)
 	{
 		hasInvalid = false;
-		var num = position;
-		var text = string.Empty;
+		var start = position;
+		var prefix = string.Empty;
 		if (this.selectedIndex == -1)
 		{
 			// With no current choice, matching always starts from the beginning of every item.
-			num = 0;
+			start = 0;
 		}
-		if (num != 0)
+		if (start != 0)
 		{
-			text = this.Text.Substring(0, num);
+			prefix = this.Text.Substring(0, start);
 		}
-		var num2 = -1;
-		var num3 = 0;
-		var array = new int[this.items.Count];
-		var array2 = new int[this.items.Count];
-		var array3 = new bool[this.items.Count];
+		var chosenIndex = -1;
+		var candidateCount = 0;
+		var inputIndexes = new int[this.items.Count];
+		var itemIndexes = new int[this.items.Count];
+		var candidates = new bool[this.items.Count];
 		for (var i = 0; i < this.items.Count; i++)
 		{
-			array[i] = 0;
-			array2[i] = num;
-			array3[i] = this.items[i].StartsWith(text, this.AutoConvert, null);
+			inputIndexes[i] = 0;
+			itemIndexes[i] = start;
+			candidates[i] = this.items[i].StartsWith(prefix, this.AutoConvert, null);
 		}
 
-		var flag = false;
-		while (!flag)
+		var inputUsedUp = false;
+		while (!inputUsedUp)
 		{
-			flag = true;
-			var num4 = 0;
-			var array4 = new bool[this.items.Count];
-			array3.CopyTo(array4, 0);
+			inputUsedUp = true;
+			var matchedCount = 0;
+			var nextCandidates = new bool[this.items.Count];
+			candidates.CopyTo(nextCandidates, 0);
 			for (var j = this.items.Count - 1; j >= 0; j--)
 			{
-				if (array3[j])
+				if (candidates[j])
 				{
-					var text2 = this.items[j];
+					var candidate = this.items[j];
 					// A candidate already matched to its end, and past the starting position,
 					// stays counted without consuming input.
-					if (array2[j] >= text2.Length && array2[j] > position)
+					if (itemIndexes[j] >= candidate.Length && itemIndexes[j] > position)
 					{
-						num4++;
-						num2 = j;
+						matchedCount++;
+						chosenIndex = j;
 					}
-					else if (this.MatchStep(text2, ref array2[j], input, ref array[j], this.AutoConvert))
+					else if (this.MatchStep(candidate, ref itemIndexes[j], input, ref inputIndexes[j], this.AutoConvert))
 					{
-						array4[j] = true;
-						num4++;
-						num2 = j;
-						if (array[j] < input.Length)
+						nextCandidates[j] = true;
+						matchedCount++;
+						chosenIndex = j;
+						if (inputIndexes[j] < input.Length)
 						{
-							flag = false;
+							inputUsedUp = false;
 						}
 					}
 					else
 					{
-						array4[j] = false;
+						nextCandidates[j] = false;
 						// A mismatched input character is skipped for this candidate only, and the
 						// candidate is dropped for the next round.
-						array[j]++;
-						if (array[j] < input.Length)
+						inputIndexes[j]++;
+						if (inputIndexes[j] < input.Length)
 						{
-							flag = false;
+							inputUsedUp = false;
 						}
 					}
 				}
 			}
 
-			if (num4 == 0)
+			if (matchedCount == 0)
 			{
-				if (num3 == 1)
+				if (candidateCount == 1)
 				{
 					break;
 				}
@@ -583,27 +583,27 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 			}
 			else
 			{
-				if (num4 == 1)
+				if (matchedCount == 1)
 				{
-					num3 = 1;
+					candidateCount = 1;
 					break;
 				}
-				num3 = num4;
-				array4.CopyTo(array3, 0);
+				candidateCount = matchedCount;
+				nextCandidates.CopyTo(candidates, 0);
 			}
 		}
 
-		if (num3 <= 0)
+		if (candidateCount <= 0)
 		{
 			return string.Empty;
 		}
-		if (num3 == 1)
+		if (candidateCount == 1)
 		{
-			var text3 = this.items[num2];
-			position = text3.Length;
+			var chosen = this.items[chosenIndex];
+			position = chosen.Length;
 			// A single remaining candidate absorbs as much of the following input as it matches,
 			// and the caret goes to its end.
-			while (this.MatchStep(text3, ref array2[num2], input, ref array[num2], this.AutoConvert))
+			while (this.MatchStep(chosen, ref itemIndexes[chosenIndex], input, ref inputIndexes[chosenIndex], this.AutoConvert))
 			{
 			}
 		}
@@ -612,24 +612,24 @@ internal class ChoiceSegment : AbstractSegment, ITextValueSetter
 			// With several candidates left, the one preferred is fully matched and advanced at
 			// least as far as the others. The scan runs from the back, so ties go to the earlier
 			// item.
-			for (var k = array3.Length - 1; k >= 0; k--)
+			for (var k = candidates.Length - 1; k >= 0; k--)
 			{
-				if (array3[k] && array2[k] >= this.items[k].ToString().Length && array2[k] >= array2[num2])
+				if (candidates[k] && itemIndexes[k] >= this.items[k].ToString().Length && itemIndexes[k] >= itemIndexes[chosenIndex])
 				{
-					num2 = k;
+					chosenIndex = k;
 				}
 			}
-			position = array2[num2];
+			position = itemIndexes[chosenIndex];
 		}
-		if (array[num2] >= input.Length)
+		if (inputIndexes[chosenIndex] >= input.Length)
 		{
 			input = string.Empty;
 		}
 		else
 		{
-			input = input.Substring(array[num2]);
+			input = input.Substring(inputIndexes[chosenIndex]);
 		}
-		return this.items[num2];
+		return this.items[chosenIndex];
 	}
 
 	public override OperationResult PasteText(ref string input)
