@@ -381,7 +381,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             if (this._editMode != value)
             {
                 this._editMode = value;
-                bool flag = InsertMode;
+                bool wasInsertMode = InsertMode;
                 if (this._editMode == EditMode.FixedInsert || this._editMode == EditMode.Insert)
                 {
                     InsertMode = true;
@@ -391,7 +391,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     InsertMode = false;
                 }
 
-                if (flag != InsertMode)
+                if (wasInsertMode != InsertMode)
                 {
                     base.ChangeEditStatus(!OverWrite);
                 }
@@ -460,10 +460,10 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 string text = Text;
                 this._textSnapshot = Text;
                 this._inputDirection = value;
-                string text2 = GetDisplayedSubstring(0, this._owner.CharBoxes.Count);
-                if (text2 != text)
+                string displayedText = GetDisplayedSubstring(0, this._owner.CharBoxes.Count);
+                if (displayedText != text)
                 {
-                    OnTextChanging(new TextChangingEventArgs(false, text2));
+                    OnTextChanging(new TextChangingEventArgs(false, displayedText));
                     RaiseTextChanged(EventArgs.Empty);
                 }
 
@@ -503,23 +503,23 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             {
                 ClearUndo();
                 Filter.Format = value;
-                string arg = this._value;
+                string oldValue = this._value;
                 string text = string.Empty;
                 int index = 0;
                 // Check may consume several characters. i jumps to index - 1 so the loop resumes
                 // just after them; rejected characters are skipped.
-                for (int i = 0; i < arg.Length; i++)
+                for (int i = 0; i < oldValue.Length; i++)
                 {
                     index = i;
-                    string text2 = Filter.Check(arg, ref index);
-                    if (text2 != null && text2.Length != 0)
+                    string accepted = Filter.Check(oldValue, ref index);
+                    if (accepted != null && accepted.Length != 0)
                     {
-                        text += text2;
+                        text += accepted;
                         i = index - 1;
                     }
                 }
 
-                if ((arg.Length != text.Length || !arg.Equals(text)) && SetValue(text, apply: false, editting: false))
+                if ((oldValue.Length != text.Length || !oldValue.Equals(text)) && SetValue(text, apply: false, editting: false))
                 {
                     NotifyPropertyChanged(new PropertyChangedEventArgs("Format"));
                 }
@@ -549,7 +549,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
         set
         {
-            bool flag = false;
+            bool changed = false;
             string text = Text;
             // Setting null or empty clears the value. A cancelled TextChanging pushes the old text
             // back to the owner instead.
@@ -567,39 +567,39 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 }
 
                 this._value = string.Empty;
-                flag = true;
+                changed = true;
             }
             else
             {
-                string value2 = string.Empty;
+                string strippedValue = string.Empty;
                 // Carriage returns, line feeds and tabs are stripped before any matching. None of
                 // them can occupy a slot.
-                value2 = RemoveChars(value, new char[3]
+                strippedValue = RemoveChars(value, new char[3]
                 {
                 '\r',
                 '\n',
                 '\t'
                 });
-                string text2 = value2;
+                string formatted = strippedValue;
                 if (Filter.Format == null || Filter.Format.Length == 0)
                 {
-                    text2 = value2;
+                    formatted = strippedValue;
                 }
                 else
                 {
-                    text2 = ApplyFormat(value2);
+                    formatted = ApplyFormat(strippedValue);
                 }
 
                 // When the formatted text already equals the display, nothing is stored. Only the
                 // owner's copy is corrected if the raw input differed.
-                if (text2 != Text)
+                if (formatted != Text)
                 {
                     if (IsChangeNotifying)
                     {
                         // Previews the result with TryInsertRange so handlers see the actual new
                         // text, not the raw input.
-                        bool num = TryInsertRange(0, Text.Length, value2, out string newText);
-                        if (num && newText != text)
+                        bool canInsert = TryInsertRange(0, Text.Length, strippedValue, out string newText);
+                        if (canInsert && newText != text)
                         {
                             TextChangingEventArgs textChangingEventArgs2 = new TextChangingEventArgs(false, newText);
                             OnTextChanging(textChangingEventArgs2);
@@ -611,11 +611,11 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         }
                     }
 
-                    flag = InsertMaskedText(0, this._owner.CharBoxes.Count, value2);
+                    changed = InsertMaskedText(0, this._owner.CharBoxes.Count, strippedValue);
                 }
                 else
                 {
-                    if (value2 != Text)
+                    if (strippedValue != Text)
                     {
                         this._owner.SetTextFromEditor(Text);
                     }
@@ -631,7 +631,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 this._owner.SetTextFromEditor(Text);
             }
 
-            if (flag && text != Text)
+            if (changed && text != Text)
             {
                 NotifyPropertyChanged(new PropertyChangedEventArgs("Text"));
             }
@@ -740,9 +740,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 throw new ArgumentOutOfRangeException("SelectionLength", GrapeCity.Wpf.SpreadSheet.CellType.Editors.SR.GetString("ArgumentOutOfRangeException.InvalidLowBoundArgument", "SelectionLength", value.ToString(), 0));
             }
 
-            int num = ComputeSelectionStart();
-            MoveSelectionStart(num);
-            MoveSelectionEnd(num + value);
+            int selectionStart = ComputeSelectionStart();
+            MoveSelectionStart(selectionStart);
+            MoveSelectionEnd(selectionStart + value);
         }
     }
 
@@ -1013,12 +1013,12 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     public override void Select(int start, int length)
     {
-        int num = start + length;
-        if (num < start)
+        int end = start + length;
+        if (end < start)
         {
-            int num2 = num;
-            num = start;
-            start = num2;
+            int swap = end;
+            end = start;
+            start = swap;
         }
 
         if (start < 0)
@@ -1030,7 +1030,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             BeginSelectionBatch();
             MoveSelectionStart(start);
-            MoveSelectionEnd(num);
+            MoveSelectionEnd(end);
         }
         finally
         {
@@ -1098,8 +1098,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
         else
         {
-            int num = (InputDirection == CharMaskInputDirection.LeftToRight) ? int.MinValue : int.MaxValue;
-            new ExtendSelectionCommand(num, num).Execute(this);
+            int edge = (InputDirection == CharMaskInputDirection.LeftToRight) ? int.MinValue : int.MaxValue;
+            new ExtendSelectionCommand(edge, edge).Execute(this);
         }
     }
 
@@ -1293,29 +1293,29 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         // Right-to-left ordinals start at MaskedLength - EditableCount, so they may be negative.
         // For example, with 5 slots and 3 filled, ordinals -2..2 map to the five slots from the
         // left.
-        int num = (InputDirection != CharMaskInputDirection.RightToLeft) ? 0 : (MaskedLength - EditableCount);
-        int num2 = (InputDirection != CharMaskInputDirection.RightToLeft) ? (EditableCount - 1) : (MaskedLength - 1);
-        if (index < num)
+        int firstOrdinal = (InputDirection != CharMaskInputDirection.RightToLeft) ? 0 : (MaskedLength - EditableCount);
+        int lastOrdinal = (InputDirection != CharMaskInputDirection.RightToLeft) ? (EditableCount - 1) : (MaskedLength - 1);
+        if (index < firstOrdinal)
         {
             return int.MinValue;
         }
 
-        if (index > num2)
+        if (index > lastOrdinal)
         {
             return int.MaxValue;
         }
 
-        int num3 = num;
+        int ordinal = firstOrdinal;
         for (int i = 0; i < this._owner.CharBoxes.Count; i++)
         {
             if (this._owner.CharBoxes[i].IsEditable)
             {
-                if (num3 == index)
+                if (ordinal == index)
                 {
                     return i;
                 }
 
-                num3++;
+                ordinal++;
             }
         }
 
@@ -1409,9 +1409,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
         if (start > end)
         {
-            int num = end;
+            int swap = end;
             end = start;
-            start = num;
+            start = swap;
         }
 
         if (start < 0)
@@ -1480,9 +1480,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
         if (start > end)
         {
-            int num3 = start;
+            int swap = start;
             start = end;
-            end = num3;
+            end = swap;
         }
 
         int first = NormalizeIndex(start, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
@@ -1574,10 +1574,10 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     public virtual bool TryInsertRange(int start, int end, string value, out string newText)
     {
         string saved = this._value;
-        bool flag = InsertMaskedText(start, end, value);
+        bool inserted = InsertMaskedText(start, end, value);
         newText = Text;
         this._value = saved;
-        return flag;
+        return inserted;
     }
 
     /// <summary>
@@ -1596,8 +1596,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             string text = Text;
             if (!string.IsNullOrEmpty(text))
             {
-                string value2 = text.Substring((InputDirection != CharMaskInputDirection.RightToLeft) ? 0 : (text.Length - value.Length), value.Length);
-                if (value2 != value)
+                string displayedPart = text.Substring((InputDirection != CharMaskInputDirection.RightToLeft) ? 0 : (text.Length - value.Length), value.Length);
+                if (displayedPart != value)
                 {
                     return false;
                 }
@@ -1605,9 +1605,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
         else
         {
-            int num = start < end ? start : end;
-            int num2 = start < end ? end : start;
-            if (num < 0 || num2 > this._owner.CharBoxes.Count)
+            int rangeStart = start < end ? start : end;
+            int rangeEnd = start < end ? end : start;
+            if (rangeStart < 0 || rangeEnd > this._owner.CharBoxes.Count)
             {
                 return false;
             }
@@ -1615,65 +1615,65 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             string saved = this._value;
             // The start uses _hw affinity and the end uses _hv. A range lying wholly inside a run
             // of literals maps to an empty span in _value, so nothing is removed.
-            int num3 = MoveCaretCommand.ToDisplayIndex(this, num, global::_v._hw);
-            int num4 = MoveCaretCommand.ToDisplayIndex(this, num2, global::_v._hv);
-            int index = num3 > 0 ? num3 : 0;
-            if (num3 < num4 && num4 > 0)
+            int valueStart = MoveCaretCommand.ToDisplayIndex(this, rangeStart, global::_v._hw);
+            int valueEnd = MoveCaretCommand.ToDisplayIndex(this, rangeEnd, global::_v._hv);
+            int index = valueStart > 0 ? valueStart : 0;
+            if (valueStart < valueEnd && valueEnd > 0)
             {
-                this._value = this._value.Remove(index, (num4 - index > this._value.Length) ? (this._value.Length - index) : (num4 - index));
+                this._value = this._value.Remove(index, (valueEnd - index > this._value.Length) ? (this._value.Length - index) : (valueEnd - index));
             }
 
             global::_v affinity = (InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
-            int num6 = MoveCaretCommand.ToCaretIndex(this, index, affinity);
-            int begin = NormalizeIndex((InputDirection != CharMaskInputDirection.RightToLeft) ? num : num2, affinity);
-            int num7 = NormalizeIndex(num6, affinity);
-            int num8 = 0;
+            int caretIndex = MoveCaretCommand.ToCaretIndex(this, index, affinity);
+            int begin = NormalizeIndex((InputDirection != CharMaskInputDirection.RightToLeft) ? rangeStart : rangeEnd, affinity);
+            int startBox = NormalizeIndex(caretIndex, affinity);
+            int consumed = 0;
             int position;
             if (InputDirection != CharMaskInputDirection.RightToLeft)
             {
                 // The caret may sit before a run of literals that precedes the first free slot.
                 // Those literals must appear at the head of value before any character is placed.
-                if (num6 != num)
+                if (caretIndex != rangeStart)
                 {
-                    for (int i = begin; i < num7; i++)
+                    for (int i = begin; i < startBox; i++)
                     {
                         if (!this._owner.CharBoxes[i].IsEditable && this._owner.CharBoxes[i].HasText)
                         {
                             string literal = this._owner.CharBoxes[i].Text;
-                            if (num8 + literal.Length > value.Length || value.Substring(num8, literal.Length) != literal)
+                            if (consumed + literal.Length > value.Length || value.Substring(consumed, literal.Length) != literal)
                             {
                                 this._value = saved;
                                 return false;
                             }
 
-                            num8 += literal.Length;
+                            consumed += literal.Length;
                         }
                     }
                 }
 
                 position = MaskedLength;
-                int j = num7;
+                int j = startBox;
                 // Characters are placed one box at a time. position counts filled slots and stops
                 // the loop once it passes EditableCount.
-                while (num8 < value.Length && position <= EditableCount && j < this._owner.CharBoxes.Count)
+                while (consumed < value.Length && position <= EditableCount && j < this._owner.CharBoxes.Count)
                 {
                     if (this._owner.CharBoxes[j].IsEditable)
                     {
-                        string text2 = value.Substring(num8, 1);
+                        string slotText = value.Substring(consumed, 1);
                         if (Filter.Format != null && Filter.Format.Length != 0)
                         {
                             // A character the filter drops becomes empty. The j-- then keeps the
                             // same box for the next input character, so rejected characters are
                             // skipped rather than leaving a gap.
-                            text2 = ApplyFormat(text2);
+                            slotText = ApplyFormat(slotText);
                         }
 
-                        if (text2.Length > 0)
+                        if (slotText.Length > 0)
                         {
-                            // Each accepted character is inserted at num8 + index. num8 also
+                            // Each accepted character is inserted at consumed + index. consumed also
                             // counts literal characters already consumed, so it is the offset into
                             // value, not the slot count.
-                            if (!ReplaceMaskedRange(num8 + index, num8 + index, text2))
+                            if (!ReplaceMaskedRange(consumed + index, consumed + index, slotText))
                             {
                                 this._value = saved;
                                 return false;
@@ -1686,16 +1686,16 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                             j--;
                         }
 
-                        num8++;
+                        consumed++;
                     }
                     else if (this._owner.CharBoxes[j].HasText)
                     {
                         string literal2 = this._owner.CharBoxes[j].Text;
-                        if (num8 + literal2.Length <= value.Length)
+                        if (consumed + literal2.Length <= value.Length)
                         {
-                            if (value.Substring(num8, literal2.Length) == literal2)
+                            if (value.Substring(consumed, literal2.Length) == literal2)
                             {
-                                num8 += literal2.Length;
+                                consumed += literal2.Length;
                             }
                             else
                             {
@@ -1703,9 +1703,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                                 return false;
                             }
                         }
-                        else if (literal2.StartsWith(value.Substring(num8, value.Length - num8)))
+                        else if (literal2.StartsWith(value.Substring(consumed, value.Length - consumed)))
                         {
-                            num8 += literal2.Length;
+                            consumed += literal2.Length;
                         }
                         else
                         {
@@ -1719,61 +1719,61 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
             else
             {
-                // Right-to-left input is matched from the end of value backwards. num9 counts
+                // Right-to-left input is matched from the end of value backwards. consumedFromEnd counts
                 // characters consumed from the right.
-                int num9 = 0;
-                int num10 = 0;
+                int consumedFromEnd = 0;
+                int capacity = 0;
                 foreach (CharBoxBase item in this._owner.CharBoxes)
                 {
                     if (item is CharBoxLiteral)
                     {
-                        num10 += item.Text.Length;
+                        capacity += item.Text.Length;
                     }
                 }
 
                 // The most text that can fit is every literal's length plus every editable slot.
                 // For example, two one-character literals and six slots allow eight characters;
                 // the rest is cut from the end.
-                num10 += EditableCount;
-                if (value.Length > num10)
+                capacity += EditableCount;
+                if (value.Length > capacity)
                 {
-                    value = value.Substring(0, num10);
+                    value = value.Substring(0, capacity);
                 }
 
-                if (num6 != num2)
+                if (caretIndex != rangeEnd)
                 {
-                    for (int num11 = begin; num11 > num7; num11--)
+                    for (int boxIndex = begin; boxIndex > startBox; boxIndex--)
                     {
-                        if (!this._owner.CharBoxes[num11].IsEditable && this._owner.CharBoxes[num11].HasText)
+                        if (!this._owner.CharBoxes[boxIndex].IsEditable && this._owner.CharBoxes[boxIndex].HasText)
                         {
-                            string literal3 = this._owner.CharBoxes[num11].Text;
-                            if (num9 + literal3.Length > value.Length || value.Substring(value.Length - num9 - literal3.Length, literal3.Length) != literal3)
+                            string literal3 = this._owner.CharBoxes[boxIndex].Text;
+                            if (consumedFromEnd + literal3.Length > value.Length || value.Substring(value.Length - consumedFromEnd - literal3.Length, literal3.Length) != literal3)
                             {
                                 this._value = saved;
                                 return false;
                             }
 
-                            num9 += literal3.Length;
+                            consumedFromEnd += literal3.Length;
                         }
                     }
                 }
 
-                for (int num12 = num7; num9 < value.Length; num12--)
+                for (int boxIndex = startBox; consumedFromEnd < value.Length; boxIndex--)
                 {
-                    if (this._owner.CharBoxes[num12].IsEditable)
+                    if (this._owner.CharBoxes[boxIndex].IsEditable)
                     {
-                        string text3 = value.Substring(value.Length - num9 - 1, 1);
+                        string slotText = value.Substring(value.Length - consumedFromEnd - 1, 1);
                         if (Filter.Format != null && Filter.Format.Length != 0)
                         {
-                            text3 = ApplyFormat(text3);
+                            slotText = ApplyFormat(slotText);
                         }
 
-                        if (text3.Length > 0)
+                        if (slotText.Length > 0)
                         {
                             // Each character is inserted at the same index. Because the walk runs
                             // from the end of value, earlier characters push later ones right and
                             // the original order is kept.
-                            if (!ReplaceMaskedRange(index, index, text3))
+                            if (!ReplaceMaskedRange(index, index, slotText))
                             {
                                 this._value = saved;
                                 return false;
@@ -1781,21 +1781,21 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                         }
                         else
                         {
-                            // A filtered-out character leaves num12 on the same box for the next
+                            // A filtered-out character leaves boxIndex on the same box for the next
                             // character. This mirrors the left-to-right branch.
-                            num12++;
+                            boxIndex++;
                         }
 
-                        num9++;
+                        consumedFromEnd++;
                     }
-                    else if (this._owner.CharBoxes[num12].HasText)
+                    else if (this._owner.CharBoxes[boxIndex].HasText)
                     {
-                        string literal4 = this._owner.CharBoxes[num12].Text;
-                        if (num9 + literal4.Length <= value.Length)
+                        string literal4 = this._owner.CharBoxes[boxIndex].Text;
+                        if (consumedFromEnd + literal4.Length <= value.Length)
                         {
-                            if (value.Substring(value.Length - num9 - literal4.Length, literal4.Length) == literal4)
+                            if (value.Substring(value.Length - consumedFromEnd - literal4.Length, literal4.Length) == literal4)
                             {
-                                num9 += literal4.Length;
+                                consumedFromEnd += literal4.Length;
                             }
                             else
                             {
@@ -1808,10 +1808,10 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                             // Input that runs out partway through a literal is accepted if it is a
                             // suffix of that literal, the right-to-left counterpart of the prefix
                             // rule above.
-                            string text4 = value.Substring(0, value.Length - num9);
-                            if (text4 == literal4.Substring(literal4.Length - text4.Length, text4.Length))
+                            string remaining = value.Substring(0, value.Length - consumedFromEnd);
+                            if (remaining == literal4.Substring(literal4.Length - remaining.Length, remaining.Length))
                             {
-                                num9 += literal4.Length;
+                                consumedFromEnd += literal4.Length;
                             }
                             else
                             {
@@ -1857,101 +1857,101 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     public override void ScrollToCaret()
     {
-        bool flag = false;
+        bool hasText = false;
         for (int i = 0; i < this._owner.CharBoxes.Count; i++)
         {
             if (this._owner.CharBoxes[i].HasText)
             {
-                flag = true;
+                hasText = true;
                 break;
             }
         }
 
-        if (flag)
+        if (hasText)
         {
-            global::_v val = (InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            global::_v affinity = (InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
             // Same right-to-left overwrite rule as CaretBias: at or past the end of the value the
             // caret refers to the box after it.
             if (InputDirection == CharMaskInputDirection.RightToLeft && !InsertMode)
             {
                 if (CaretPosition >= MoveCaretCommand.ToCaretIndex(this, MaskedLength, global::_v._hw))
                 {
-                    val = global::_v._hv;
+                    affinity = global::_v._hv;
                 }
                 else
                 {
-                    val = global::_v._hw;
+                    affinity = global::_v._hw;
                 }
             }
 
-            int num = NormalizeIndex(CaretPosition, val);
-            if (num == int.MaxValue || num >= this._owner.CharBoxes.Count)
+            int boxIndex = NormalizeIndex(CaretPosition, affinity);
+            if (boxIndex == int.MaxValue || boxIndex >= this._owner.CharBoxes.Count)
             {
-                num = this._owner.CharBoxes.Count - 1;
+                boxIndex = this._owner.CharBoxes.Count - 1;
             }
-            else if (num == int.MinValue || num < 0)
+            else if (boxIndex == int.MinValue || boxIndex < 0)
             {
-                num = 0;
+                boxIndex = 0;
             }
 
-            Rect rect = GetCharBounds(num);
-            if (!(rect.Width == 0.0) && !(rect.Height == 0.0))
+            Rect charRect = GetCharBounds(boxIndex);
+            if (!(charRect.Width == 0.0) && !(charRect.Height == 0.0))
             {
-                Rect rect2 = GetEditorBounds();
-                Rect rect3 = GetCaretRect();
-                if (!(rect2.Width == 0.0) && !(rect2.Height == 0.0) && (!rect2.Contains(rect) || !rect2.Contains(rect3)))
+                Rect editorRect = GetEditorBounds();
+                Rect caretRect = GetCaretRect();
+                if (!(editorRect.Width == 0.0) && !(editorRect.Height == 0.0) && (!editorRect.Contains(charRect) || !editorRect.Contains(caretRect)))
                 {
-                    double num2 = 0.0 - this._owner.Presenter.RealLayoutOffset;
-                    if (rect3.Left > rect2.Right || ((rect3.Right > rect2.Right || (rect.Right > rect2.Right && rect.Width < rect2.Width)) && CaretPosition != MoveCaretCommand.FindFirstCharStart(this)))
+                    double layoutOffset = 0.0 - this._owner.Presenter.RealLayoutOffset;
+                    if (caretRect.Left > editorRect.Right || ((caretRect.Right > editorRect.Right || (charRect.Right > editorRect.Right && charRect.Width < editorRect.Width)) && CaretPosition != MoveCaretCommand.FindFirstCharStart(this)))
                     {
                         if (InputDirection == CharMaskInputDirection.RightToLeft)
                         {
-                            num2 -= rect.Right - rect2.Right;
+                            layoutOffset -= charRect.Right - editorRect.Right;
                         }
                         else if (CaretPosition != MoveCaretCommand.FindLastCharEnd(this))
                         {
-                            if (rect.Width >= rect2.Width)
+                            if (charRect.Width >= editorRect.Width)
                             {
-                                num2 -= rect.Left - rect2.Left;
+                                layoutOffset -= charRect.Left - editorRect.Left;
                             }
                             else
                             {
-                                num2 -= rect.Right - rect2.Right;
+                                layoutOffset -= charRect.Right - editorRect.Right;
                             }
                         }
                         else
                         {
-                            num2 -= rect.Right - rect2.Right;
+                            layoutOffset -= charRect.Right - editorRect.Right;
                         }
                     }
-                    else if (rect3.Right < rect2.Left || rect3.Left < rect2.Left || (rect.Left < rect2.Left && rect.Width < rect2.Width && CaretPosition != MoveCaretCommand.FindFirstCharStart(this)))
+                    else if (caretRect.Right < editorRect.Left || caretRect.Left < editorRect.Left || (charRect.Left < editorRect.Left && charRect.Width < editorRect.Width && CaretPosition != MoveCaretCommand.FindFirstCharStart(this)))
                     {
                         if (InputDirection == CharMaskInputDirection.LeftToRight)
                         {
-                            num2 += rect2.Left - rect.Left;
+                            layoutOffset += editorRect.Left - charRect.Left;
                         }
                         else if (CaretPosition != MoveCaretCommand.FindFirstCharStart(this))
                         {
-                            if (rect.Width >= rect2.Width)
+                            if (charRect.Width >= editorRect.Width)
                             {
-                                num2 += rect2.Right - rect.Right;
+                                layoutOffset += editorRect.Right - charRect.Right;
                             }
                             else
                             {
-                                num2 += rect2.Left - rect.Left;
+                                layoutOffset += editorRect.Left - charRect.Left;
                             }
                         }
                         else
                         {
-                            num2 += rect2.Left - rect.Left;
+                            layoutOffset += editorRect.Left - charRect.Left;
                         }
                     }
 
-                    double num3 = 0.0 - this._viewOffset.Y;
+                    double verticalOffset = 0.0 - this._viewOffset.Y;
                     // The horizontal offset is never negative, so the view cannot scroll past the
                     // left edge.
-                    this._viewOffset.X = Math.Max(0.0 - num2, 0.0);
-                    this._viewOffset.Y = 0.0 - num3;
+                    this._viewOffset.X = Math.Max(0.0 - layoutOffset, 0.0);
+                    this._viewOffset.Y = 0.0 - verticalOffset;
                     this._owner.Presenter.InvalidateArrange();
                 }
             }
@@ -2007,53 +2007,53 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     internal void MoveSelectionStart(int position)
     {
         bool leftToRight = InputDirection == CharMaskInputDirection.LeftToRight;
-        int num = leftToRight ? 0 : this._owner.CharBoxes.Count;
-        int num2 = leftToRight ? this._owner.CharBoxes.Count : 0;
-        int num3 = num;
-        int num4 = num3;
-        int num5 = leftToRight ? 1 : (-1);
-        int num6 = 0;
+        int firstBox = leftToRight ? 0 : this._owner.CharBoxes.Count;
+        int lastBox = leftToRight ? this._owner.CharBoxes.Count : 0;
+        int startBox = firstBox;
+        int startOffset = startBox;
+        int step = leftToRight ? 1 : (-1);
+        int passedLength = 0;
         int length = Text.Length;
         if (length > 0)
         {
-            int i = num;
-            while (leftToRight ? (i <= num2) : (i >= num2))
+            int i = firstBox;
+            while (leftToRight ? (i <= lastBox) : (i >= lastBox))
             {
                 if (leftToRight)
                 {
-                    if (!(num6 < position && num6 < length))
+                    if (!(passedLength < position && passedLength < length))
                     {
-                        num3 = i;
-                        num4 = num6;
+                        startBox = i;
+                        startOffset = passedLength;
                         break;
                     }
                 }
-                else if (num6 >= length || length - num6 <= position)
+                else if (passedLength >= length || length - passedLength <= position)
                 {
-                    num3 = i;
-                    num4 = length - num6;
+                    startBox = i;
+                    startOffset = length - passedLength;
                     break;
                 }
 
-                num6 += this._owner.CharBoxes[NormalizeIndex(i, leftToRight ? global::_v._hv : global::_v._hw)].Text.Length;
-                i += num5;
+                passedLength += this._owner.CharBoxes[NormalizeIndex(i, leftToRight ? global::_v._hv : global::_v._hw)].Text.Length;
+                i += step;
             }
 
-            int length2 = SelectedContent.Length;
-            int num7 = num3;
-            int num8 = 0;
-            for (int j = num3; j <= this._owner.CharBoxes.Count; j++)
+            int selectedLength = SelectedContent.Length;
+            int endBox = startBox;
+            int extendedLength = 0;
+            for (int j = startBox; j <= this._owner.CharBoxes.Count; j++)
             {
-                if (num4 + num8 >= length || num8 >= length2)
+                if (startOffset + extendedLength >= length || extendedLength >= selectedLength)
                 {
-                    num7 = j;
+                    endBox = j;
                     break;
                 }
 
-                num8 += this._owner.CharBoxes[NormalizeIndex(j, global::_v._hw)].Text.Length;
+                extendedLength += this._owner.CharBoxes[NormalizeIndex(j, global::_v._hw)].Text.Length;
             }
 
-            new ExtendSelectionCommand(num3, num7).Execute(this);
+            new ExtendSelectionCommand(startBox, endBox).Execute(this);
         }
     }
 
@@ -2063,23 +2063,23 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     internal void MoveSelectionEnd(int position)
     {
-        int position2 = this.ComputeSelectionStart();
-        int num = this.AnchorPosition;
-        int num2 = num;
+        int selectionStart = this.ComputeSelectionStart();
+        int anchor = this.AnchorPosition;
+        int endBox = anchor;
         int length = this.Text.Length;
-        int num3 = 0;
-        for (int i = num; i <= this._owner.CharBoxes.Count; i++)
+        int extendedLength = 0;
+        for (int i = anchor; i <= this._owner.CharBoxes.Count; i++)
         {
-            if (position2 + num3 >= length || position2 + num3 >= position)
+            if (selectionStart + extendedLength >= length || selectionStart + extendedLength >= position)
             {
-                num2 = i;
+                endBox = i;
                 break;
             }
 
-            num3 += this._owner.CharBoxes[this.NormalizeIndex(i, global::_v._hw)].Text.Length;
+            extendedLength += this._owner.CharBoxes[this.NormalizeIndex(i, global::_v._hw)].Text.Length;
         }
 
-        new ExtendSelectionCommand(num, num2).Execute(this);
+        new ExtendSelectionCommand(anchor, endBox).Execute(this);
     }
 
     /// <summary>
@@ -2089,56 +2089,56 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     internal int ComputeSelectionStart()
     {
-        int num = 0;
+        int textBoxCount = 0;
         foreach (CharBoxBase charBox in this._owner.CharBoxes)
         {
             if (charBox.HasText)
             {
-                num++;
+                textBoxCount++;
                 break;
             }
         }
 
-        if (num <= 0)
+        if (textBoxCount <= 0)
         {
             return 0;
         }
 
-        global::_v val = (this.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
-        int num2 = MoveCaretCommand.ToCaretIndex(this, int.MinValue, val);
+        global::_v affinity = (this.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+        int firstCaret = MoveCaretCommand.ToCaretIndex(this, int.MinValue, affinity);
         if (this.IsAtMaxLength && this.InputDirection == CharMaskInputDirection.RightToLeft)
         {
-            num2 = MoveCaretCommand.FindFirstCharStart(this);
+            firstCaret = MoveCaretCommand.FindFirstCharStart(this);
         }
 
-        int num3 = this.NormalizeIndex(num2, global::_v._hw);
-        if (num3 == int.MinValue || num3 == int.MaxValue)
+        int firstBox = this.NormalizeIndex(firstCaret, global::_v._hw);
+        if (firstBox == int.MinValue || firstBox == int.MaxValue)
         {
-            num3 = 0;
+            firstBox = 0;
         }
 
         // Steps back over literals before the first slot so their text counts toward the offset.
-        while (num3 - 1 >= 0 && !this._owner.CharBoxes[num3 - 1].IsEditable)
+        while (firstBox - 1 >= 0 && !this._owner.CharBoxes[firstBox - 1].IsEditable)
         {
-            num3--;
+            firstBox--;
         }
 
-        int num4 = num3;
-        int num5 = Math.Min(this.AnchorPosition, this.CaretPosition);
-        int num6 = 0;
+        int fromBox = firstBox;
+        int toBox = Math.Min(this.AnchorPosition, this.CaretPosition);
+        int offset = 0;
         int length = this.Text.Length;
-        for (int i = num4; i < num5; i++)
+        for (int i = fromBox; i < toBox; i++)
         {
-            int num7 = this.NormalizeIndex(i, global::_v._hv);
-            CharBoxBase charBox2 = this._owner.CharBoxes[num7];
-            num6 += charBox2.Text.Length;
-            if (num6 >= length)
+            int boxIndex = this.NormalizeIndex(i, global::_v._hv);
+            CharBoxBase charBox2 = this._owner.CharBoxes[boxIndex];
+            offset += charBox2.Text.Length;
+            if (offset >= length)
             {
                 break;
             }
         }
 
-        return num6;
+        return offset;
     }
 
     private void BeginSelectionBatch()
