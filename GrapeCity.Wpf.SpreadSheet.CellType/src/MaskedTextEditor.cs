@@ -2163,8 +2163,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     internal void OnMouseDown(MouseButtonEventArgs e, ModifierKeys stateKeys)
     {
-        bool flag = (stateKeys & ModifierKeys.Shift) == ModifierKeys.Shift;
-        bool flag2 = (stateKeys & ModifierKeys.Control) == ModifierKeys.Control;
+        bool shift = (stateKeys & ModifierKeys.Shift) == ModifierKeys.Shift;
+        bool control = (stateKeys & ModifierKeys.Control) == ModifierKeys.Control;
         this._mouseDownPoint = e.GetPosition(this._owner.Presenter);
         this._outsideClick = this.IsOutsideEditor(this._mouseDownPoint);
         if (e.ChangedButton == MouseButton.Left)
@@ -2174,14 +2174,14 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
         if ((e.ChangedButton & MouseButton.Left) == MouseButton.Left)
         {
-            if (!flag2)
+            if (!control)
             {
-                if (!flag && e.ClickCount > 1 && !this._outsideClick)
+                if (!shift && e.ClickCount > 1 && !this._outsideClick)
                 {
                     // ClickCount 2 gives 1 and places the caret; ClickCount 3 gives 2 and selects
                     // all.
-                    int num = e.ClickCount - 1;
-                    if (num % 2 == 0)
+                    int extraClicks = e.ClickCount - 1;
+                    if (extraClicks % 2 == 0)
                     {
                         this.OnDoubleClick(EventArgs.Empty);
                     }
@@ -2204,13 +2204,13 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             {
                 if (!this._outsideClick)
                 {
-                    // overWriteValue holds the previous insert flag despite its name.
+                    // overWriteValue holds the previous insert shift despite its name.
                     bool overWriteValue = InsertMode;
                     SetInsertModeFlag(overWriteValue: true);
                     MouseDragCommand command2 = new MouseDragCommand(stateKeys, _mouseDownPoint);
                     command2.Execute(this);
                     // Restored through the property, so InsertMode change notification fires if
-                    // the drag command altered the flag.
+                    // the drag command altered the shift.
                     InsertMode = overWriteValue;
                 }
                 else
@@ -2249,10 +2249,10 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             else
             {
                 Point position = e.GetPosition(this._owner.Presenter);
-                int num = this.GetCharIndexFromPoint(position);
-                if (num != CaretPosition)
+                int charIndex = this.GetCharIndexFromPoint(position);
+                if (charIndex != CaretPosition)
                 {
-                    SelectRangeCommand command = new SelectRangeCommand(AnchorPosition, num);
+                    SelectRangeCommand command = new SelectRangeCommand(AnchorPosition, charIndex);
                     command.Execute(this);
                 }
             }
@@ -2290,7 +2290,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             return;
         }
 
-        bool flag = (stateKeys & ModifierKeys.Shift) == ModifierKeys.Shift;
+        bool shift = (stateKeys & ModifierKeys.Shift) == ModifierKeys.Shift;
         e.Handled = true;
         if (e.Key == Key.Back)
         {
@@ -2299,7 +2299,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         }
         else if (e.Key == Key.Delete)
         {
-            if (flag && CaretPosition - AnchorPosition != 0)
+            if (shift && CaretPosition - AnchorPosition != 0)
             {
                 this.Cut();
                 return;
@@ -2344,18 +2344,18 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     private void ProcessInput(string text, ModifierKeys stateKeys)
     {
-        string text2 = text;
-        for (int i = 0; i < text2.Length; i++)
+        string input = text;
+        for (int i = 0; i < input.Length; i++)
         {
-            if (!char.IsControl(text2[i]))
+            if (!char.IsControl(input[i]))
             {
                 char? c = null;
-                if (i + 1 < text2.Length)
+                if (i + 1 < input.Length)
                 {
-                    c = text2[i + 1];
+                    c = input[i + 1];
                 }
 
-                CharInputCommand command = new CharInputCommand(stateKeys, text2[i], c);
+                CharInputCommand command = new CharInputCommand(stateKeys, input[i], c);
                 command.Execute(this);
                 if (command.SecondConsumed)
                 {
@@ -2416,10 +2416,10 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     private Rect GetCaretRect()
     {
         int position = -1;
-        bool flag = true;
-        GetCaretPosition(ref position, ref flag);
+        bool needUpdate = true;
+        GetCaretPosition(ref position, ref needUpdate);
         Rect result = GetCharBounds(position);
-        if (flag)
+        if (needUpdate)
         {
             result.Width = 4.0;
         }
@@ -2440,9 +2440,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     protected override void OnHideSelectionChanged(EventArgs e)
     {
-        int num = Math.Min(AnchorPosition, CaretPosition);
-        int num2 = Math.Max(AnchorPosition, CaretPosition);
-        UpdateSelectionState(num, num2);
+        int selectionStart = Math.Min(AnchorPosition, CaretPosition);
+        int selectionEnd = Math.Max(AnchorPosition, CaretPosition);
+        UpdateSelectionState(selectionStart, selectionEnd);
     }
 
     internal void OnLostFocus(RoutedEventArgs e, ModifierKeys stateKeys)
@@ -2468,8 +2468,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         base.OnKeyboardFocusChanged(e);
         if (e.RoutedEvent == Keyboard.LostKeyboardFocusEvent)
         {
-            UIElement val = Keyboard.FocusedElement as UIElement;
-            this._focusInDropDown = (val != null && DropDownWindow.m_dkh(base.UiScope, val));
+            UIElement focusedElement = Keyboard.FocusedElement as UIElement;
+            this._focusInDropDown = (focusedElement != null && DropDownWindow.m_dkh(base.UiScope, focusedElement));
         }
 
         if (!this._focusInDropDown)
@@ -2536,17 +2536,17 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         position = -1;
         needUpdate = true;
-        int num = 0;
+        int textBoxCount = 0;
         foreach (CharBoxBase charBox in this.CharBoxes)
         {
             if (charBox.HasText)
             {
-                num++;
+                textBoxCount++;
                 break;
             }
         }
 
-        if (num != 0)
+        if (textBoxCount != 0)
         {
             int anchor = this.AnchorPosition;
             int caret = this.CaretPosition;
@@ -2596,8 +2596,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             return string.Empty;
         }
 
-        CharBoxEditable val = this._owner.CharBoxes[index] as CharBoxEditable;
-        if (val == null || !string.IsNullOrEmpty(val.InputText))
+        CharBoxEditable editableBox = this._owner.CharBoxes[index] as CharBoxEditable;
+        if (editableBox == null || !string.IsNullOrEmpty(editableBox.InputText))
         {
             return string.Empty;
         }
@@ -2610,31 +2610,31 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
         if (InputDirection == CharMaskInputDirection.LeftToRight)
         {
-            int num = 0;
+            int slotNumber = 0;
             for (int i = 0; i <= index; i++)
             {
                 if (this._owner.CharBoxes[i].IsEditable)
                 {
-                    num++;
+                    slotNumber++;
                 }
             }
 
-            if (text.Length < num)
+            if (text.Length < slotNumber)
             {
                 return string.Empty;
             }
 
             // Left-to-right: the Nth slot takes the Nth raw character. Right-to-left below takes
             // the Nth from the right.
-            return text.Substring(num - 1, 1);
+            return text.Substring(slotNumber - 1, 1);
         }
 
-        int num2 = 0;
-        for (int num3 = this._owner.CharBoxes.Count - 1; num3 >= index; num3--)
+        int slotFromRight = 0;
+        for (int boxIndex = this._owner.CharBoxes.Count - 1; boxIndex >= index; boxIndex--)
         {
-            if (this._owner.CharBoxes[num3].IsEditable)
+            if (this._owner.CharBoxes[boxIndex].IsEditable)
             {
-                num2++;
+                slotFromRight++;
             }
         }
 
@@ -2643,12 +2643,12 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             text = text.Substring(0, this._owner.CharBoxes.Count);
         }
 
-        if (text.Length < num2)
+        if (text.Length < slotFromRight)
         {
             return string.Empty;
         }
 
-        return text.Substring(text.Length - num2, 1);
+        return text.Substring(text.Length - slotFromRight, 1);
     }
 
     /// <summary>
@@ -2673,8 +2673,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 this.UndoBuffer.RecordEdit(EditAction.Insert, 0, length2, string.Empty);
             }
 
-            int num = MoveCaretCommand.FindLastCharEnd(this);
-            MoveCaretCommand command = new MoveCaretCommand(num, num);
+            int lastCharEnd = MoveCaretCommand.FindLastCharEnd(this);
+            MoveCaretCommand command = new MoveCaretCommand(lastCharEnd, lastCharEnd);
             command.Execute(this);
             if (ExitOnLastChar && IsAtMaxLength)
             {
@@ -2731,30 +2731,30 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 return text;
             }
 
-            int num = this.CountEditableChars();
-            if (this._value.Length >= text.Length || this._value.Length >= num)
+            int editableCount = this.CountEditableChars();
+            if (this._value.Length >= text.Length || this._value.Length >= editableCount)
             {
                 return this._value;
             }
 
             if (InputDirection == CharMaskInputDirection.LeftToRight)
             {
-                if (text.Length > num)
+                if (text.Length > editableCount)
                 {
-                    text = text.Substring(0, num);
+                    text = text.Substring(0, editableCount);
                 }
 
                 // Left-to-right example: 5 slots, typed "ab", raw "12345" gives "ab345".
                 return this._value + text.Substring(this._value.Length);
             }
 
-            if (text.Length > num)
+            if (text.Length > editableCount)
             {
-                text = text.Substring(text.Length - num);
+                text = text.Substring(text.Length - editableCount);
             }
 
             // Right-to-left example: 5 slots, typed "ab", raw "12345" gives "123ab". The raw value
-            // is first cut to its last num characters.
+            // is first cut to its last editableCount characters.
             return text.Substring(0, text.Length - this._value.Length) + this._value;
         }
     }
@@ -2773,11 +2773,11 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         this._editableCount = this.CountEditableChars();
         string saved = this._value;
-        bool flag = false;
+        bool trimmed = false;
         if (this._value.Length > this.EditableCount)
         {
             this._value = this._value.Substring(0, this.EditableCount);
-            flag = true;
+            trimmed = true;
         }
 
         if (this.IsChangeNotifying && this._textSnapshot != Text)
@@ -2804,7 +2804,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             this.RaiseTextChanged(EventArgs.Empty);
         }
 
-        if (flag)
+        if (trimmed)
         {
             this.RaiseValueChanged(EventArgs.Empty);
         }
@@ -2948,37 +2948,37 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// </summary>
     private bool SetValue(string value, bool apply, bool editting)
     {
-        string empty = string.Empty;
-        string value2 = Value;
+        string newValue = string.Empty;
+        string oldValue = Value;
         if (editting)
         {
-            empty = value;
+            newValue = value;
         }
         else if (Filter.Format == null || Filter.Format.Length == 0 || value == null)
         {
-            empty = value;
+            newValue = value;
         }
         else if (MaskedLength != value.Length || Text != value)
         {
-            empty = ApplyFormat(value);
+            newValue = ApplyFormat(value);
         }
         else
         {
-            empty = value;
+            newValue = value;
         }
 
-        empty = RemoveChars(empty, new char[3]
+        newValue = RemoveChars(newValue, new char[3]
         {
             '\r',
             '\n',
             '\t'
         });
-        if (empty != Value)
+        if (newValue != Value)
         {
             if (IsChangeNotifying)
             {
-                bool num = TryReplaceRange(0, MaskedLength, empty, out string newText);
-                if (num)
+                bool canReplace = TryReplaceRange(0, MaskedLength, newValue, out string newText);
+                if (canReplace)
                 {
                     TextChangingEventArgs textChangingEventArgs = new TextChangingEventArgs(false, newText);
                     OnTextChanging(textChangingEventArgs);
@@ -2986,13 +2986,13 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     // as in the Format setter.
                     if (textChangingEventArgs.Cancel & apply)
                     {
-                        this._owner.SetValueFromEditor(value2);
+                        this._owner.SetValueFromEditor(oldValue);
                         return false;
                     }
                 }
             }
 
-            ReplaceMaskedRange(0, MaskedLength, empty);
+            ReplaceMaskedRange(0, MaskedLength, newValue);
             return true;
         }
 
@@ -3001,16 +3001,16 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
     private int CountEditableChars()
     {
-        int num = 0;
+        int count = 0;
         foreach (CharBoxBase charBox in this.CharBoxes)
         {
             if (charBox.IsEditable)
             {
-                num++;
+                count++;
             }
         }
 
-        return num;
+        return count;
     }
 
     /// <summary>
@@ -3205,14 +3205,14 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     /// Filter removes every CR and LF. Cut keeps only the text before the first CR or LF; for
     /// example, "ab\r\ncd" gives "ab". Other modes return s unchanged.
     /// </summary>
-    private static string FilterCrLf(string s, CrLfMode acceptsCrLf_o)
+    private static string FilterCrLf(string s, CrLfMode mode)
     {
         if (string.IsNullOrEmpty(s))
         {
             return s;
         }
 
-        switch (acceptsCrLf_o)
+        switch (mode)
         {
             case CrLfMode.Filter:
                 s = s.Replace("\r", string.Empty);
@@ -3220,9 +3220,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 break;
             case CrLfMode.Cut:
                 {
-                    string value2 = "\r\n";
-                    string[] array = s.Split(value2.ToCharArray());
-                    s = ((array.Length != 0) ? array[0] : string.Empty);
+                    string lineBreaks = "\r\n";
+                    string[] lines = s.Split(lineBreaks.ToCharArray());
+                    s = ((lines.Length != 0) ? lines[0] : string.Empty);
                     break;
                 }
         }
