@@ -3325,8 +3325,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 for (int i = 0; i < text.Length; i++)
                 {
                     int position = i;
-                    string text2 = editor.Filter.Check(text, ref position);
-                    if (text2 == null || text2.Length == 0)
+                    string accepted = editor.Filter.Check(text, ref position);
+                    if (accepted == null || accepted.Length == 0)
                     {
                         e.Context |= EditOptions.Second;
                         this.OnInvalidInput2(editor, e);
@@ -3339,7 +3339,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     }
                     else
                     {
-                        stringBuilder.Append(text2);
+                        stringBuilder.Append(accepted);
                         i = position - 1;
                     }
                 }
@@ -3348,8 +3348,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
             else
             {
-                int position2 = 0;
-                text = editor.Filter.Check(text, ref position2);
+                int checkIndex = 0;
+                text = editor.Filter.Check(text, ref checkIndex);
                 if (text == null || text.Length == 0)
                 {
                     e.Context |= EditOptions.Second;
@@ -3358,64 +3358,64 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 }
             }
 
-            int num = (editor.AnchorPosition > editor.CaretPosition) ? editor.CaretPosition : editor.AnchorPosition;
-            int num2 = (editor.AnchorPosition > editor.CaretPosition) ? editor.AnchorPosition : editor.CaretPosition;
+            int rangeStart = (editor.AnchorPosition > editor.CaretPosition) ? editor.CaretPosition : editor.AnchorPosition;
+            int rangeEnd = (editor.AnchorPosition > editor.CaretPosition) ? editor.AnchorPosition : editor.CaretPosition;
             // In overwrite mode with no selection over existing text, the range is widened to one
             // slot at the caret so the typed character replaces that slot.
             if (!editor.InsertMode)
             {
-                global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+                global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
                 if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
                 {
                     if (editor.CaretPosition > MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hw))
                     {
-                        val = global::_v._hv;
+                        affinity = global::_v._hv;
                     }
                     else
                     {
-                        val = global::_v._hw;
+                        affinity = global::_v._hw;
                     }
                 }
 
-                int num6 = MoveCaretCommand.ToDisplayIndex(editor, num, val);
+                int displayIndex = MoveCaretCommand.ToDisplayIndex(editor, rangeStart, affinity);
                 // In right-to-left input, a caret at or before the first text box targets the head
                 // of the value.
-                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && num <= MoveCaretCommand.FindFirstCharStart(editor))
+                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && rangeStart <= MoveCaretCommand.FindFirstCharStart(editor))
                 {
-                    num6 = 0;
+                    displayIndex = 0;
                 }
 
-                string text3 = editor.GetMaskedSubstring(num6, MoveCaretCommand.ToDisplayIndex(editor, num2, val));
-                if (num6 < 0 || num6 > editor.EditableCount)
+                string covered = editor.GetMaskedSubstring(displayIndex, MoveCaretCommand.ToDisplayIndex(editor, rangeEnd, affinity));
+                if (displayIndex < 0 || displayIndex > editor.EditableCount)
                 {
                     return false;
                 }
 
-                int num7 = MoveCaretCommand.ToCaretIndex(editor, num6, val);
-                if (text3.Length == 0)
+                int caretIndex = MoveCaretCommand.ToCaretIndex(editor, displayIndex, affinity);
+                if (covered.Length == 0)
                 {
-                    num = num7;
-                    num2 = num + 1;
+                    rangeStart = caretIndex;
+                    rangeEnd = rangeStart + 1;
                 }
             }
 
-            CaretBias command = new CaretBias(num, num2, text);
+            CaretBias command = new CaretBias(rangeStart, rangeEnd, text);
             bool result = command.Execute(editor);
-            int num8 = FindLastEditableIndex(editor) + 1;
+            int lastSlotEnd = FindLastEditableIndex(editor) + 1;
             if (editor.ExitOnLastChar)
             {
                 // The cell is left only when the mask is full, the caret ended past the last slot,
                 // and the selection was not just that final slot.
-                if (editor.IsAtMaxLength && editor.CaretPosition >= num8 && editor.AnchorPosition != num8 - 1)
+                if (editor.IsAtMaxLength && editor.CaretPosition >= lastSlotEnd && editor.AnchorPosition != lastSlotEnd - 1)
                 {
                     if (editor.InputDirection == CharMaskInputDirection.RightToLeft)
                     {
-                        if (result || editor.GetDisplayedSubstring(num, num2).Length > 0 && num - 1 < num8)
+                        if (result || editor.GetDisplayedSubstring(rangeStart, rangeEnd).Length > 0 && rangeStart - 1 < lastSlotEnd)
                         {
                             editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.CharInput));
                         }
                     }
-                    else if (num < num8)
+                    else if (rangeStart < lastSlotEnd)
                     {
                         editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.CharInput));
                     }
@@ -3430,11 +3430,11 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         private int FindLastEditableIndex(MaskedTextEditor editor)
         {
             int result = 0;
-            for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
+            for (int boxIndex = editor.CharBoxes.Count - 1; boxIndex >= 0; boxIndex--)
             {
-                if (editor.CharBoxes[num].IsEditable)
+                if (editor.CharBoxes[boxIndex].IsEditable)
                 {
-                    result = num;
+                    result = boxIndex;
                     break;
                 }
             }
@@ -3490,9 +3490,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     CaretBias command = new CaretBias(editor.AnchorPosition, editor.CaretPosition, text);
                     // Counts characters that survive outside the selection. If these plus the
                     // paste reach EditableCount, the cell is left once the paste succeeds.
-                    int num = editor.MaskedLength - editor.GetDisplayedSubstring(editor.AnchorPosition, editor.CaretPosition).Length;
+                    int keptLength = editor.MaskedLength - editor.GetDisplayedSubstring(editor.AnchorPosition, editor.CaretPosition).Length;
                     bool result = command.Execute(editor);
-                    if (editor.ExitOnLastChar && result && (num > 0 ? num : 0) + text.Length >= editor.EditableCount)
+                    if (editor.ExitOnLastChar && result && (keptLength > 0 ? keptLength : 0) + text.Length >= editor.EditableCount)
                     {
                         editor.RaiseKeyExit(new KeyExitEventArgs(ExitKey.CharInput));
                     }
@@ -3509,11 +3509,11 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         private int FindLastEditableIndex(MaskedTextEditor editor)
         {
             int result = 0;
-            for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
+            for (int boxIndex = editor.CharBoxes.Count - 1; boxIndex >= 0; boxIndex--)
             {
-                if (editor.CharBoxes[num].IsEditable)
+                if (editor.CharBoxes[boxIndex].IsEditable)
                 {
-                    result = num;
+                    result = boxIndex;
                     break;
                 }
             }
@@ -3537,39 +3537,39 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             if (!editor.ReadOnly)
             {
-                global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+                global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
                 if (editor.CaretPosition - editor.AnchorPosition != 0)
                 {
                     if (Modifiers == ModifierKeys.None || Modifiers == ModifierKeys.Control || Modifiers == ModifierKeys.Shift)
                     {
-                        int num2 = editor.AnchorPosition;
-                        int num3 = editor.CaretPosition;
-                        if (num2 > num3)
+                        int start = editor.AnchorPosition;
+                        int end = editor.CaretPosition;
+                        if (start > end)
                         {
-                            int num4 = num2;
-                            num2 = num3;
-                            num3 = num4;
+                            int swap = start;
+                            start = end;
+                            end = swap;
                         }
 
                         // A selection covering only literals deletes nothing and returns false.
-                        int num5 = num2;
-                        int num6 = num3 - 1;
-                        while (num5 <= num6 && num5 < editor.CharBoxes.Count && !editor.CharBoxes[num5].IsEditable)
+                        int box = start;
+                        int lastBox = end - 1;
+                        while (box <= lastBox && box < editor.CharBoxes.Count && !editor.CharBoxes[box].IsEditable)
                         {
-                            num5++;
+                            box++;
                         }
 
-                        if (num5 > num6)
+                        if (box > lastBox)
                         {
                             return false;
                         }
 
-                        CaretBias command = new CaretBias(num2, num3, string.Empty);
+                        CaretBias command = new CaretBias(start, end, string.Empty);
                         if (command.Execute(editor))
                         {
                             // After deleting up to the last slot in right-to-left overwrite, the
                             // caret is re-seated at the head of the value.
-                            if (val == global::_v._hw && !editor.InsertMode && num3 == MoveCaretCommand.FindLastEditableEnd(editor))
+                            if (affinity == global::_v._hw && !editor.InsertMode && end == MoveCaretCommand.FindLastEditableEnd(editor))
                             {
                                 editor.EnsureCaretValid();
                             }
@@ -3591,22 +3591,22 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                     if (Modifiers == ModifierKeys.Control)
                     {
-                        int num9 = MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, val);
-                        if (editor.CaretPosition <= num9)
+                        int valueEnd = MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, affinity);
+                        if (editor.CaretPosition <= valueEnd)
                         {
-                            CaretBias command4 = new CaretBias(editor.CaretPosition, num9, string.Empty);
+                            CaretBias command4 = new CaretBias(editor.CaretPosition, valueEnd, string.Empty);
                             if (command4.Execute(editor))
                             {
                                 return true;
                             }
                         }
                     }
-                    else if (editor.CaretPosition < MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, val))
+                    else if (editor.CaretPosition < MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, affinity))
                     {
-                        // num10 is the caret boundary of the slot at the anchor. Deleting num10 +
-                        // 1 .. num10 removes exactly that one slot.
-                        int num10 = MoveCaretCommand.ToCaretIndex(editor, MoveCaretCommand.ToDisplayIndex(editor, editor.AnchorPosition, global::_v._hw), global::_v._hw);
-                        CaretBias command5 = new CaretBias(num10 + 1, num10, string.Empty);
+                        // slotCaret is the caret boundary of the slot at the anchor. Deleting slotCaret +
+                        // 1 .. slotCaret removes exactly that one slot.
+                        int slotCaret = MoveCaretCommand.ToCaretIndex(editor, MoveCaretCommand.ToDisplayIndex(editor, editor.AnchorPosition, global::_v._hw), global::_v._hw);
+                        CaretBias command5 = new CaretBias(slotCaret + 1, slotCaret, string.Empty);
                         if (command5.Execute(editor))
                         {
                             return true;
@@ -3654,23 +3654,23 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
             if (editor.CaretPosition - editor.AnchorPosition != 0)
             {
-                int num = editor.AnchorPosition;
-                int num2 = editor.CaretPosition;
-                if (num > num2)
+                int selStart = editor.AnchorPosition;
+                int selEnd = editor.CaretPosition;
+                if (selStart > selEnd)
                 {
-                    int num3 = num2;
-                    num2 = num;
-                    num = num3;
+                    int swap = selEnd;
+                    selEnd = selStart;
+                    selStart = swap;
                 }
 
-                int num4 = num;
-                int num5 = num2 - 1;
-                while (num4 <= num5 && num4 < editor.CharBoxes.Count && !editor.CharBoxes[num4].IsEditable)
+                int box = selStart;
+                int lastBox = selEnd - 1;
+                while (box <= lastBox && box < editor.CharBoxes.Count && !editor.CharBoxes[box].IsEditable)
                 {
-                    num4++;
+                    box++;
                 }
 
-                if (num4 > num5)
+                if (box > lastBox)
                 {
                     return false;
                 }
@@ -3678,7 +3678,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 CaretBias command = new CaretBias(editor.AnchorPosition, editor.CaretPosition, string.Empty);
                 if (command.Execute(editor))
                 {
-                    if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num2 == MoveCaretCommand.FindLastEditableEnd(editor))
+                    if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && selEnd == MoveCaretCommand.FindLastEditableEnd(editor))
                     {
                         editor.EnsureCaretValid();
                     }
@@ -3688,10 +3688,10 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
             else if (Modifiers == ModifierKeys.Control)
             {
-                int num6 = MoveCaretCommand.FindFirstCharStart(editor);
-                if (editor.CaretPosition >= num6)
+                int firstCharStart = MoveCaretCommand.FindFirstCharStart(editor);
+                if (editor.CaretPosition >= firstCharStart)
                 {
-                    CaretBias command2 = new CaretBias(num6, editor.CaretPosition, string.Empty);
+                    CaretBias command2 = new CaretBias(firstCharStart, editor.CaretPosition, string.Empty);
                     if (command2.Execute(editor))
                     {
                         return true;
@@ -3701,12 +3701,12 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             else
             {
                 global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
-                int num8 = MoveCaretCommand.ToDisplayIndex(editor, editor.AnchorPosition, affinity);
+                int displayIndex = MoveCaretCommand.ToDisplayIndex(editor, editor.AnchorPosition, affinity);
                 // At value index 0 there is nothing before the caret to delete.
-                if (num8 > 0)
+                if (displayIndex > 0)
                 {
-                    int begin = MoveCaretCommand.ToCaretIndex(editor, num8, affinity);
-                    int end = MoveCaretCommand.ToCaretIndex(editor, num8 - 1, affinity);
+                    int begin = MoveCaretCommand.ToCaretIndex(editor, displayIndex, affinity);
+                    int end = MoveCaretCommand.ToCaretIndex(editor, displayIndex - 1, affinity);
                     CaretBias command3 = new CaretBias(begin, end, string.Empty);
                     if (command3.Execute(editor))
                     {
@@ -3733,20 +3733,20 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 UndoAction undoAction = editor.UndoBuffer.m_vj();
                 int position = undoAction.p_vm;
                 global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
-                int position2 = MoveCaretCommand.ToCaretIndex(editor, position, affinity);
+                int begin = MoveCaretCommand.ToCaretIndex(editor, position, affinity);
                 int end = MoveCaretCommand.ToCaretIndex(editor, position + undoAction.p_ts, affinity);
                 MaskedTextEditor.CaretBias command = null;
                 switch (undoAction.p_vb)
                 {
                     case EditAction.Delete:
-                        command = new MaskedTextEditor.CaretBias(position2, position2, undoAction.Text);
+                        command = new MaskedTextEditor.CaretBias(begin, begin, undoAction.Text);
                         break;
                     case EditAction.Insert:
-                        command = new MaskedTextEditor.CaretBias(position2, end, string.Empty);
+                        command = new MaskedTextEditor.CaretBias(begin, end, string.Empty);
                         break;
                     case EditAction.Replace:
                     case EditAction.Paste:
-                        command = new MaskedTextEditor.CaretBias(position2, end, undoAction.Text);
+                        command = new MaskedTextEditor.CaretBias(begin, end, undoAction.Text);
                         break;
                 }
 
@@ -3788,40 +3788,40 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
             if (editor.CaretPosition - editor.AnchorPosition != 0)
             {
-                int num = editor.AnchorPosition;
-                int num2 = editor.CaretPosition;
-                if (num > num2)
+                int selStart = editor.AnchorPosition;
+                int selEnd = editor.CaretPosition;
+                if (selStart > selEnd)
                 {
-                    int num3 = num;
-                    num = num2;
-                    num2 = num3;
+                    int swap = selStart;
+                    selStart = selEnd;
+                    selEnd = swap;
                 }
 
                 if (editor.ClipContent == ClipContent.Value)
                 {
-                    CopyToClipboard(editor, editor.GetDisplayedSubstring(num, num2));
+                    CopyToClipboard(editor, editor.GetDisplayedSubstring(selStart, selEnd));
                 }
                 else
                 {
                     global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
-                    int start = MoveCaretCommand.ToDisplayIndex(editor, num, affinity);
-                    int end = MoveCaretCommand.ToDisplayIndex(editor, num2, affinity);
+                    int start = MoveCaretCommand.ToDisplayIndex(editor, selStart, affinity);
+                    int end = MoveCaretCommand.ToDisplayIndex(editor, selEnd, affinity);
                     CopyToClipboard(editor, editor.GetMaskedSubstring(start, end));
                 }
 
-                int num5 = num;
-                int num6 = num2 - 1;
-                while (num5 <= num6 && num5 < editor.CharBoxes.Count && !editor.CharBoxes[num5].IsEditable)
+                int box = selStart;
+                int lastBox = selEnd - 1;
+                while (box <= lastBox && box < editor.CharBoxes.Count && !editor.CharBoxes[box].IsEditable)
                 {
-                    num5++;
+                    box++;
                 }
 
-                if (num5 > num6)
+                if (box > lastBox)
                 {
                     return false;
                 }
 
-                CaretBias command = new CaretBias(num, num2, string.Empty);
+                CaretBias command = new CaretBias(selStart, selEnd, string.Empty);
                 if (command.Execute(editor))
                 {
                     return true;
