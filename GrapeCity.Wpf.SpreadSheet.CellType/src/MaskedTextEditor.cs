@@ -3853,76 +3853,76 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             if ((Modifiers & ModifierKeys.Alt) == 0)
             {
-                bool flag = false;
-                int num = editor.CaretPosition - 1;
-                int num2 = 0;
+                bool atEdge = false;
+                int target = editor.CaretPosition - 1;
+                int offset = 0;
                 bool insertMode = editor.InsertMode;
                 editor.SetInsertModeFlag(overWriteValue: true);
-                global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode) ? global::_v._hw : global::_v._hv;
+                global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode) ? global::_v._hw : global::_v._hv;
                 while (true)
                 {
-                    int num3 = editor.NormalizeIndex(num + num2, val);
-                    if (num3 < 0 || num3 >= editor.CharBoxes.Count)
+                    int boxIndex = editor.NormalizeIndex(target + offset, affinity);
+                    if (boxIndex < 0 || boxIndex >= editor.CharBoxes.Count)
                     {
                         break;
                     }
 
                     if ((Modifiers & ModifierKeys.Shift) != 0)
                     {
-                        if (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode && num3 < editor.CharBoxes.Count - 1)
+                        if (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode && boxIndex < editor.CharBoxes.Count - 1)
                         {
-                            num3++;
+                            boxIndex++;
                         }
 
-                        if (editor.CharBoxes[num3].HasText)
+                        if (editor.CharBoxes[boxIndex].HasText)
                         {
                             break;
                         }
                     }
-                    else if (editor.CharBoxes[num3].IsEditable || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num >= MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv) && num3 - 1 > 0 && editor.CharBoxes[num3 - 1].IsEditable))
+                    else if (editor.CharBoxes[boxIndex].IsEditable || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && target >= MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv) && boxIndex - 1 > 0 && editor.CharBoxes[boxIndex - 1].IsEditable))
                     {
                         break;
                     }
 
-                    num2--;
+                    offset--;
                 }
 
-                num += num2;
-                // num4 is the leftmost caret boundary; num5 below is the first text box. Positions
-                // left of these are clamped, and the edge flag records that the caret was already
+                target += offset;
+                // leftmostCaret is the leftmost caret boundary; firstCharStart below is the first text box. Positions
+                // left of these are clamped, and the edge atEdge records that the caret was already
                 // there.
-                int num4 = MoveCaretCommand.ToCaretIndex(editor, int.MinValue, global::_v._hw);
-                bool flag2 = true;
+                int leftmostCaret = MoveCaretCommand.ToCaretIndex(editor, int.MinValue, global::_v._hw);
+                bool noText = true;
                 for (int i = 0; i < editor.CharBoxes.Count; i++)
                 {
                     if (editor.CharBoxes[i].HasText)
                     {
-                        flag2 = false;
+                        noText = false;
                         break;
                     }
                 }
 
-                if (flag2)
+                if (noText)
                 {
                     editor.SetInsertModeFlag(insertMode);
                     return false;
                 }
 
-                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num == num4 && editor.MaskedLength == 0)
+                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && target == leftmostCaret && editor.MaskedLength == 0)
                 {
                     if (editor.AnchorPosition == editor.CaretPosition)
                     {
                         this.ExitAtEdge(editor, true);
                         return false;
                     }
-                    num = editor.CaretPosition;
+                    target = editor.CaretPosition;
                 }
 
                 // In right-to-left insert mode, an empty slot to the right of the caret means the
                 // value cannot grow left, so the key leaves the cell instead of moving.
-                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode && num <= num4 && num != -1 && editor.AnchorPosition == editor.CaretPosition && (Modifiers & ModifierKeys.Shift) == 0)
+                if (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode && target <= leftmostCaret && target != -1 && editor.AnchorPosition == editor.CaretPosition && (Modifiers & ModifierKeys.Shift) == 0)
                 {
-                    for (int j = editor.NormalizeIndex(num, global::_v._hw); j < editor.CharBoxes.Count; j++)
+                    for (int j = editor.NormalizeIndex(target, global::_v._hw); j < editor.CharBoxes.Count; j++)
                     {
                         CharBoxBase charBox = editor.CharBoxes[j];
                         if (charBox is CharBoxEditable && charBox.Text == string.Empty)
@@ -3934,37 +3934,37 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     }
                 }
 
-                if (num < num4 || num4 == int.MinValue)
+                if (target < leftmostCaret || leftmostCaret == int.MinValue)
                 {
-                    int num5 = MoveCaretCommand.FindFirstCharStart(editor);
-                    if (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.IsAtMaxLength && editor.CaretPosition == num5)
+                    int firstCharStart = MoveCaretCommand.FindFirstCharStart(editor);
+                    if (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.IsAtMaxLength && editor.CaretPosition == firstCharStart)
                     {
-                        flag = true;
+                        atEdge = true;
                     }
 
-                    if (num < num5 && editor.AnchorPosition == editor.CaretPosition && editor.CaretPosition == num5)
+                    if (target < firstCharStart && editor.AnchorPosition == editor.CaretPosition && editor.CaretPosition == firstCharStart)
                     {
-                        flag = true;
+                        atEdge = true;
                     }
 
                     if (editor.InputDirection == CharMaskInputDirection.LeftToRight || (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.IsAtMaxLength))
                     {
                         if ((Modifiers & ModifierKeys.Shift) == 0)
                         {
-                            num = num5;
+                            target = firstCharStart;
                         }
                     }
                     else if ((Modifiers & ModifierKeys.Shift) == 0)
                     {
-                        num = num4;
+                        target = leftmostCaret;
                     }
                 }
 
                 if ((Modifiers & ModifierKeys.Shift) != 0)
                 {
-                    if (num != editor.CaretPosition && num >= MoveCaretCommand.FindFirstCharStart(editor))
+                    if (target != editor.CaretPosition && target >= MoveCaretCommand.FindFirstCharStart(editor))
                     {
-                        new ExtendSelectionCommand(editor.AnchorPosition, num).Execute(editor);
+                        new ExtendSelectionCommand(editor.AnchorPosition, target).Execute(editor);
                     }
                 }
                 else if (editor.CaretPosition - editor.AnchorPosition != 0)
@@ -3974,16 +3974,16 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 }
                 else
                 {
-                    if (num == MoveCaretCommand.FindFirstCharStart(editor))
+                    if (target == MoveCaretCommand.FindFirstCharStart(editor))
                     {
-                        editor.SetSelectionRange(num, num);
+                        editor.SetSelectionRange(target, target);
                     }
                     else
                     {
-                        new MoveCaretCommand(num, num).Execute(editor);
+                        new MoveCaretCommand(target, target).Execute(editor);
                     }
 
-                    this.ExitAtEdge(editor, flag);
+                    this.ExitAtEdge(editor, atEdge);
                 }
 
                 editor.ScrollToCaret();
@@ -4028,21 +4028,21 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         {
             if ((Modifiers & ModifierKeys.Alt) == 0)
             {
-                bool flag = false;
-                int num = editor.CaretPosition + 1;
-                int num2 = MoveCaretCommand.FindLastCharEnd(editor);
-                if (num2 < 0)
+                bool atEdge = false;
+                int target = editor.CaretPosition + 1;
+                int lastCharEnd = MoveCaretCommand.FindLastCharEnd(editor);
+                if (lastCharEnd < 0)
                 {
                     return false;
                 }
 
                 bool insertMode = editor.InsertMode;
                 editor.SetInsertModeFlag(overWriteValue: true);
-                int num3 = 0;
+                int offset = 0;
                 while (true)
                 {
-                    int num4 = editor.NormalizeIndex(num + num3, (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode) ? global::_v._hw : global::_v._hv);
-                    if (num4 < 0 || num4 >= editor.CharBoxes.Count)
+                    int boxIndex = editor.NormalizeIndex(target + offset, (editor.InputDirection == CharMaskInputDirection.RightToLeft && editor.InsertMode) ? global::_v._hw : global::_v._hv);
+                    if (boxIndex < 0 || boxIndex >= editor.CharBoxes.Count)
                     {
                         break;
                     }
@@ -4051,65 +4051,65 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     {
                         if (editor.InputDirection == CharMaskInputDirection.LeftToRight || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode))
                         {
-                            if (num4 > 0)
+                            if (boxIndex > 0)
                             {
-                                num4--;
+                                boxIndex--;
                             }
                         }
 
-                        if (editor.CharBoxes[num4].HasText || num == num2)
+                        if (editor.CharBoxes[boxIndex].HasText || target == lastCharEnd)
                         {
                             break;
                         }
 
-                        if (num > num2)
+                        if (target > lastCharEnd)
                         {
                             editor.SetInsertModeFlag(insertMode);
                             return false;
                         }
                     }
-                    else if (editor.CharBoxes[num4].IsEditable || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && num == MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv)))
+                    else if (editor.CharBoxes[boxIndex].IsEditable || (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode && target == MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hv)))
                     {
                         break;
                     }
 
-                    num3++;
+                    offset++;
                 }
 
-                num += num3;
-                int num5 = MoveCaretCommand.ToCaretIndex(editor, int.MaxValue, (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv);
-                if (num > num5 || num == int.MaxValue)
+                target += offset;
+                int rightmostCaret = MoveCaretCommand.ToCaretIndex(editor, int.MaxValue, (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv);
+                if (target > rightmostCaret || target == int.MaxValue)
                 {
                     // Left-to-right input that is not yet full treats the end of the typed value
                     // as the edge, so Right leaves the cell there.
                     if (editor.InputDirection == CharMaskInputDirection.LeftToRight && !editor.IsAtMaxLength)
                     {
-                        flag = true;
+                        atEdge = true;
                     }
 
-                    if (num > num2 && editor.AnchorPosition == editor.CaretPosition && editor.CaretPosition == num2)
+                    if (target > lastCharEnd && editor.AnchorPosition == editor.CaretPosition && editor.CaretPosition == lastCharEnd)
                     {
-                        flag = true;
+                        atEdge = true;
                     }
 
                     if (editor.InputDirection == CharMaskInputDirection.RightToLeft || (editor.InputDirection == CharMaskInputDirection.LeftToRight && editor.IsAtMaxLength))
                     {
                         if ((Modifiers & ModifierKeys.Shift) != ModifierKeys.Shift)
                         {
-                            num = num2;
+                            target = lastCharEnd;
                         }
                     }
                     else
                     {
-                        num = num5;
+                        target = rightmostCaret;
                     }
                 }
 
                 if ((Modifiers & ModifierKeys.Shift) != 0)
                 {
-                    if (num != editor.CaretPosition && num <= num2 && num >= MoveCaretCommand.FindFirstCharStart(editor))
+                    if (target != editor.CaretPosition && target <= lastCharEnd && target >= MoveCaretCommand.FindFirstCharStart(editor))
                     {
-                        new ExtendSelectionCommand(editor.AnchorPosition, num).Execute(editor);
+                        new ExtendSelectionCommand(editor.AnchorPosition, target).Execute(editor);
                     }
                 }
                 else if (editor.CaretPosition - editor.AnchorPosition != 0)
@@ -4119,12 +4119,12 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 }
                 else
                 {
-                    if (num != editor.CaretPosition)
+                    if (target != editor.CaretPosition)
                     {
-                        editor.SetSelectionRange(num, num);
+                        editor.SetSelectionRange(target, target);
                     }
 
-                    this.ExitAtEdge(editor, flag);
+                    this.ExitAtEdge(editor, atEdge);
                 }
 
                 editor.ScrollToCaret();
@@ -4190,22 +4190,22 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     position = target;
                 }
 
-                bool flag = false;
+                bool moved = false;
                 if ((Modifiers & ModifierKeys.Shift) != 0)
                 {
                     if (position != editor.CaretPosition)
                     {
                         editor.SetSelectionRange(editor.AnchorPosition, position);
-                        flag = true;
+                        moved = true;
                     }
                 }
                 else if (position != editor.CaretPosition || editor.AnchorPosition != editor.CaretPosition)
                 {
                     editor.SetSelectionRange(position, position);
-                    flag = true;
+                    moved = true;
                 }
 
-                if (flag)
+                if (moved)
                 {
                     editor.ScrollToCaret();
                     editor.UpdateCaret();
@@ -4253,22 +4253,22 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                     position = target;
                 }
 
-                bool flag = false;
+                bool moved = false;
                 if ((Modifiers & ModifierKeys.Shift) != 0)
                 {
                     if (position != editor.CaretPosition)
                     {
                         editor.SetSelectionRange(editor.AnchorPosition, position);
-                        flag = true;
+                        moved = true;
                     }
                 }
                 else if (position != editor.CaretPosition || editor.AnchorPosition != editor.CaretPosition)
                 {
                     editor.SetSelectionRange(position, position);
-                    flag = true;
+                    moved = true;
                 }
 
-                if (flag)
+                if (moved)
                 {
                     editor.ScrollToCaret();
                     editor.UpdateCaret();
@@ -4369,107 +4369,107 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         /// </summary>
         public virtual bool Execute(MaskedTextEditor editor)
         {
-            int num = 0;
+            int textBoxCount = 0;
             foreach (CharBoxBase charBox in editor.CharBoxes)
             {
                 if (charBox.HasText)
                 {
-                    num++;
+                    textBoxCount++;
                     break;
                 }
             }
 
-            if (num <= 0)
+            if (textBoxCount <= 0)
             {
                 return false;
             }
 
-            int num2 = editor.GetCharIndexAtLeft(this._point);
-            global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
-            int num4 = editor.AdvanceIndex(num2, val);
-            if (editor.EditableCount > 0 && editor.CharBoxes[num2].HasText)
+            int boxIndex = editor.GetCharIndexAtLeft(this._point);
+            global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            int caret = editor.AdvanceIndex(boxIndex, affinity);
+            if (editor.EditableCount > 0 && editor.CharBoxes[boxIndex].HasText)
             {
-                int end = MoveCaretCommand.ToCaretIndex(editor, (editor.InputDirection == CharMaskInputDirection.LeftToRight) ? editor.MaskedLength : 0, val);
-                if (val == global::_v._hw)
+                int end = MoveCaretCommand.ToCaretIndex(editor, (editor.InputDirection == CharMaskInputDirection.LeftToRight) ? editor.MaskedLength : 0, affinity);
+                if (affinity == global::_v._hw)
                 {
-                    if (end < num4 && !editor.IsAtMaxLength)
+                    if (end < caret && !editor.IsAtMaxLength)
                     {
-                        num4 = end;
+                        caret = end;
                     }
                 }
-                else if (end > num4 && !editor.IsAtMaxLength)
+                else if (end > caret && !editor.IsAtMaxLength)
                 {
-                    num4 = end;
+                    caret = end;
                 }
 
-                num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (num4 - 1) : num4);
+                caret = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (caret - 1) : caret);
             }
-            else if (!editor.CharBoxes[num2].HasText)
+            else if (!editor.CharBoxes[boxIndex].HasText)
             {
-                int num5 = (val == global::_v._hw) ? 1 : (-1);
-                bool flag = false;
-                bool flag2 = false;
+                int step = (affinity == global::_v._hw) ? 1 : (-1);
+                bool hitStart = false;
+                bool hitEnd = false;
                 // Scans outward in one direction, bouncing once at each end. It stops when both
                 // ends have been reached with no text box found.
-                while (!(flag && flag2))
+                while (!(hitStart && hitEnd))
                 {
-                    num2 += num5;
-                    if (num2 >= editor.CharBoxes.Count)
+                    boxIndex += step;
+                    if (boxIndex >= editor.CharBoxes.Count)
                     {
-                        flag2 = true;
-                        num5 = -num5;
-                        num2 = editor.CharBoxes.Count - 1;
+                        hitEnd = true;
+                        step = -step;
+                        boxIndex = editor.CharBoxes.Count - 1;
                     }
 
-                    if (num2 < 0)
+                    if (boxIndex < 0)
                     {
-                        flag = true;
-                        num5 = -num5;
-                        num2 = 0;
+                        hitStart = true;
+                        step = -step;
+                        boxIndex = 0;
                     }
 
-                    if (editor.CharBoxes[num2].HasText)
+                    if (editor.CharBoxes[boxIndex].HasText)
                     {
-                        if (!flag2)
+                        if (!hitEnd)
                         {
-                            val = (val == global::_v._hw) ? global::_v._hv : global::_v._hw;
+                            affinity = (affinity == global::_v._hw) ? global::_v._hv : global::_v._hw;
                         }
 
                         if (editor.EditableCount == 0)
                         {
-                            num4 = editor.AdvanceIndex(num2, val);
+                            caret = editor.AdvanceIndex(boxIndex, affinity);
                             break;
                         }
 
-                        global::_v val2 = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
-                        int num8 = MoveCaretCommand.ToCaretIndex(editor, MoveCaretCommand.ToDisplayIndex(editor, num4, val2), val2);
-                        int num9 = num4;
-                        if (!editor.IsAtMaxLength && ((editor.InputDirection == CharMaskInputDirection.LeftToRight && num8 < num9) || (editor.InputDirection == CharMaskInputDirection.RightToLeft && num8 > num9)))
+                        global::_v valueAffinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+                        int valueCaret = MoveCaretCommand.ToCaretIndex(editor, MoveCaretCommand.ToDisplayIndex(editor, caret, valueAffinity), valueAffinity);
+                        int startCaret = caret;
+                        if (!editor.IsAtMaxLength && ((editor.InputDirection == CharMaskInputDirection.LeftToRight && valueCaret < startCaret) || (editor.InputDirection == CharMaskInputDirection.RightToLeft && valueCaret > startCaret)))
                         {
-                            num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (num8 - 1) : num8);
+                            caret = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (valueCaret - 1) : valueCaret);
                             break;
                         }
 
-                        int num10 = ((num9 > num8) ? (-1) : 1);
-                        bool flag3 = true;
-                        val2 = (num9 > num8) ? global::_v._hw : global::_v._hv;
-                        int num12 = num9;
-                        while (flag3)
+                        int walkStep = ((startCaret > valueCaret) ? (-1) : 1);
+                        bool walking = true;
+                        valueAffinity = (startCaret > valueCaret) ? global::_v._hw : global::_v._hv;
+                        int walkCaret = startCaret;
+                        while (walking)
                         {
-                            CharBoxBase charBox = editor.CharBoxes[editor.NormalizeIndex(num12, val2)];
-                            if (num12 == num8 || charBox.IsEditable)
+                            CharBoxBase charBox = editor.CharBoxes[editor.NormalizeIndex(walkCaret, valueAffinity)];
+                            if (walkCaret == valueCaret || charBox.IsEditable)
                             {
-                                num4 = num8;
-                                flag3 = false;
+                                caret = valueCaret;
+                                walking = false;
                             }
 
                             if (charBox.HasText)
                             {
-                                num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight && num12 != MoveCaretCommand.FindLastCharEnd(editor)) || (editor.InputDirection == CharMaskInputDirection.RightToLeft && num12 != MoveCaretCommand.FindLastCharEnd(editor))) ? num12 : (num12 - 1);
+                                caret = ((editor.InputDirection == CharMaskInputDirection.LeftToRight && walkCaret != MoveCaretCommand.FindLastCharEnd(editor)) || (editor.InputDirection == CharMaskInputDirection.RightToLeft && walkCaret != MoveCaretCommand.FindLastCharEnd(editor))) ? walkCaret : (walkCaret - 1);
                                 break;
                             }
 
-                            num12 += num10;
+                            walkCaret += walkStep;
                         }
 
                         break;
@@ -4478,20 +4478,20 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
             else
             {
-                num4 = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (num4 - 1) : num4);
+                caret = ((editor.InputDirection == CharMaskInputDirection.LeftToRight) ? (caret - 1) : caret);
             }
 
             // A valid position selects one box from it.
-            if (num4 > -1 && num4 <= editor.CharBoxes.Count)
+            if (caret > -1 && caret <= editor.CharBoxes.Count)
             {
                 // The selection spans one box from the computed position.
-                new ExtendSelectionCommand(num4, num4 + 1).Execute(editor);
+                new ExtendSelectionCommand(caret, caret + 1).Execute(editor);
                 editor.ScrollToCaret();
                 editor.UpdateCaret();
                 return true;
             }
 
-            ExtendSelectionCommand command = new ExtendSelectionCommand(num4, num4);
+            ExtendSelectionCommand command = new ExtendSelectionCommand(caret, caret);
             command.Execute(editor);
             return false;
         }
@@ -4528,8 +4528,8 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 return true;
             }
 
-            int num = editor.GetCharIndexFromPoint(this._point);
-            ExtendSelectionCommand command = ((Modifiers & ModifierKeys.Shift) == 0) ? new ExtendSelectionCommand(num, num) : new ExtendSelectionCommand(editor.AnchorPosition, num);
+            int charIndex = editor.GetCharIndexFromPoint(this._point);
+            ExtendSelectionCommand command = ((Modifiers & ModifierKeys.Shift) == 0) ? new ExtendSelectionCommand(charIndex, charIndex) : new ExtendSelectionCommand(editor.AnchorPosition, charIndex);
             bool result = command.Execute(editor);
             editor.FocusInput();
             return result;
@@ -4609,89 +4609,89 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 return false;
             }
 
-            global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
             if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
             {
                 if (this.CaretIndex >= ToCaretIndex(editor, editor.MaskedLength, global::_v._hw))
                 {
-                    val = global::_v._hv;
+                    affinity = global::_v._hv;
                 }
                 else
                 {
-                    val = global::_v._hw;
+                    affinity = global::_v._hw;
                 }
             }
 
-            int begin = ToCaretIndex(editor, ToDisplayIndex(editor, AnchorIndex, val), val);
-            int end = ToCaretIndex(editor, ToDisplayIndex(editor, this.CaretIndex, val), val);
+            int begin = ToCaretIndex(editor, ToDisplayIndex(editor, AnchorIndex, affinity), affinity);
+            int end = ToCaretIndex(editor, ToDisplayIndex(editor, this.CaretIndex, affinity), affinity);
             // Right-to-left overwrite keeps the caret on a filled slot. Positions before the end
             // of the value are pushed right past literals onto the next slot.
             if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
             {
-                int num = editor.CaretPosition;
-                if (num < editor.AnchorPosition)
+                int selectionRight = editor.CaretPosition;
+                if (selectionRight < editor.AnchorPosition)
                 {
-                    num = editor.AnchorPosition;
+                    selectionRight = editor.AnchorPosition;
                 }
 
-                int num2 = ToCaretIndex(editor, editor.MaskedLength, global::_v._hv);
-                if (num != num2)
+                int valueEnd = ToCaretIndex(editor, editor.MaskedLength, global::_v._hv);
+                if (selectionRight != valueEnd)
                 {
                     if (begin < ToCaretIndex(editor, editor.MaskedLength, global::_v._hv))
                     {
-                        int num3 = editor.NormalizeIndex(begin, global::_v._hw);
-                        while (!editor.CharBoxes[num3].IsEditable && num3 < editor.CharBoxes.Count)
+                        int beginBox = editor.NormalizeIndex(begin, global::_v._hw);
+                        while (!editor.CharBoxes[beginBox].IsEditable && beginBox < editor.CharBoxes.Count)
                         {
-                            num3++;
+                            beginBox++;
                         }
 
-                        begin = editor.AdvanceIndex(num3, global::_v._hv);
+                        begin = editor.AdvanceIndex(beginBox, global::_v._hv);
                     }
 
                     if (end < ToCaretIndex(editor, editor.MaskedLength, global::_v._hv))
                     {
-                        int num4 = editor.NormalizeIndex(end, global::_v._hw);
-                        while (!editor.CharBoxes[num4].IsEditable && num4 < editor.CharBoxes.Count)
+                        int endBox = editor.NormalizeIndex(end, global::_v._hw);
+                        while (!editor.CharBoxes[endBox].IsEditable && endBox < editor.CharBoxes.Count)
                         {
-                            num4++;
+                            endBox++;
                         }
 
-                        end = editor.AdvanceIndex(num4, global::_v._hv);
+                        end = editor.AdvanceIndex(endBox, global::_v._hv);
                     }
                 }
-                else if (this.CaretIndex == num)
+                else if (this.CaretIndex == selectionRight)
                 {
-                    end = (begin = num);
+                    end = (begin = selectionRight);
                 }
                 else
                 {
-                    int num5 = editor.NormalizeIndex(this.CaretIndex, global::_v._hw);
-                    if (num5 >= editor.CharBoxes.Count || num5 < 0)
+                    int box = editor.NormalizeIndex(this.CaretIndex, global::_v._hw);
+                    if (box >= editor.CharBoxes.Count || box < 0)
                     {
-                        begin = num;
+                        begin = selectionRight;
                     }
                     else
                     {
-                        bool flag = true;
+                        bool searchRight = true;
                         // Searches right for a slot and, on running past the end, turns back left.
                         // The mask is assumed to contain at least one slot, which the
                         // EditableCount check above ensures.
-                        while (!editor.CharBoxes[num5].IsEditable)
+                        while (!editor.CharBoxes[box].IsEditable)
                         {
-                            num5 += (flag ? 1 : (-1));
-                            if (num5 >= editor.CharBoxes.Count)
+                            box += (searchRight ? 1 : (-1));
+                            if (box >= editor.CharBoxes.Count)
                             {
-                                flag = false;
-                                num5 = editor.CharBoxes.Count - 1;
+                                searchRight = false;
+                                box = editor.CharBoxes.Count - 1;
                             }
 
-                            if (num5 < 0)
+                            if (box < 0)
                             {
-                                flag = true;
+                                searchRight = true;
                             }
                         }
 
-                        begin = (end = editor.AdvanceIndex(num5, global::_v._hv));
+                        begin = (end = editor.AdvanceIndex(box, global::_v._hv));
                     }
                 }
             }
