@@ -4708,11 +4708,11 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         /// </summary>
         internal static int FindLastCharEnd(MaskedTextEditor editor)
         {
-            for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
+            for (int i = editor.CharBoxes.Count - 1; i >= 0; i--)
             {
-                if (editor.CharBoxes[num].HasText)
+                if (editor.CharBoxes[i].HasText)
                 {
-                    return num + 1;
+                    return i + 1;
                 }
             }
 
@@ -4721,11 +4721,11 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
         internal static int FindLastEditableEnd(MaskedTextEditor editor)
         {
-            for (int num = editor.CharBoxes.Count - 1; num >= 0; num--)
+            for (int i = editor.CharBoxes.Count - 1; i >= 0; i--)
             {
-                if (editor.CharBoxes[num].IsEditable)
+                if (editor.CharBoxes[i].IsEditable)
                 {
-                    return num + 1;
+                    return i + 1;
                 }
             }
 
@@ -4752,55 +4752,55 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         /// </summary>
         public static int ToDisplayIndex(MaskedTextEditor editor, int position, global::_v affinity)
         {
-            int position2 = editor.NormalizeIndex(position, affinity);
-            int item = position2;
-            int num = editor.GetEditableOffset(position2);
-            if (num == int.MinValue)
+            int normalized = editor.NormalizeIndex(position, affinity);
+            int box = normalized;
+            int editableOffset = editor.GetEditableOffset(normalized);
+            if (editableOffset == int.MinValue)
             {
                 return 0;
             }
 
-            if (num == int.MaxValue)
+            if (editableOffset == int.MaxValue)
             {
                 return editor.MaskedLength;
             }
 
-            if (num == MaskedTextEditor.NonEditableIndex)
+            if (editableOffset == MaskedTextEditor.NonEditableIndex)
             {
-                global::_v val = affinity;
-                // item may briefly equal CharBoxes.Count. GetEditableOffset turns that into
+                global::_v direction = affinity;
+                // box may briefly equal CharBoxes.Count. GetEditableOffset turns that into
                 // int.MaxValue, which ends the walk.
-                while (item >= 0 && item <= editor.CharBoxes.Count)
+                while (box >= 0 && box <= editor.CharBoxes.Count)
                 {
-                    if (num == int.MinValue)
+                    if (editableOffset == int.MinValue)
                     {
                         return 0;
                     }
 
-                    if (num == int.MaxValue)
+                    if (editableOffset == int.MaxValue)
                     {
                         return editor.MaskedLength;
                     }
 
-                    if (num != MaskedTextEditor.NonEditableIndex)
+                    if (editableOffset != MaskedTextEditor.NonEditableIndex)
                     {
                         break;
                     }
 
-                    if (val == global::_v._hw)
+                    if (direction == global::_v._hw)
                     {
-                        item++;
+                        box++;
                     }
                     else
                     {
-                        item--;
+                        box--;
                     }
 
-                    num = editor.GetEditableOffset(item);
+                    editableOffset = editor.GetEditableOffset(box);
                 }
             }
 
-            return editor.ToBoundaryIndex(num, affinity);
+            return editor.ToBoundaryIndex(editableOffset, affinity);
         }
 
         /// <summary>
@@ -4809,20 +4809,20 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         /// </summary>
         public static int ToCaretIndex(MaskedTextEditor editor, int charIndex, global::_v affinity)
         {
-            int num = charIndex;
-            if (num == int.MaxValue)
+            int index = charIndex;
+            if (index == int.MaxValue)
             {
-                num = editor.MaskedLength;
+                index = editor.MaskedLength;
             }
 
-            if (num == int.MinValue)
+            if (index == int.MinValue)
             {
-                num = 0;
+                index = 0;
             }
 
-            int num2 = editor.FindCharIndexAt(editor.ResolveEditableIndex(num, affinity));
-            int num3 = 0;
-            int i = num2;
+            int boxIndex = editor.FindCharIndexAt(editor.ResolveEditableIndex(index, affinity));
+            int literalsCrossed = 0;
+            int i = boxIndex;
             if (i == int.MinValue)
             {
                 i = 0;
@@ -4834,56 +4834,56 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
             if (editor.EditableCount > 0)
             {
-                // Walks from the resolved box across literals in the affinity's direction. num3
+                // Walks from the resolved box across literals in the affinity's direction. literalsCrossed
                 // counts how many were crossed so the left-to-right result can be pulled back over
                 // them.
                 while (i >= 0 && i < editor.CharBoxes.Count)
                 {
                     if (!editor.CharBoxes[i].IsEditable)
                     {
-                        num3++;
+                        literalsCrossed++;
                         i = ((affinity == global::_v._hw) ? (i - 1) : (i + 1));
                         continue;
                     }
 
-                    num2 = i;
+                    boxIndex = i;
                     break;
                 }
 
                 // The _hw affinity is dropped for positions inside the filled part, except at
                 // index 0 of a full mask. There the leading edge must stay before the first slot.
                 bool keepAffinity = affinity == global::_v._hw && (i != 0 || !editor.IsAtMaxLength || charIndex != 0);
-                if (!keepAffinity && num < editor.EditableCount)
+                if (!keepAffinity && index < editor.EditableCount)
                 {
                     affinity = global::_v._hw;
                 }
             }
 
-            int num5 = editor.AdvanceIndex(num2, affinity);
+            int caret = editor.AdvanceIndex(boxIndex, affinity);
             if (editor.InputDirection == CharMaskInputDirection.LeftToRight)
             {
-                return num5 - num3;
+                return caret - literalsCrossed;
             }
 
             // In a full right-to-left mask, index 0 maps no further right than the first slot, so
             // the caret cannot land after leading literals.
             if (editor.IsAtMaxLength && charIndex == 0)
             {
-                int num6 = 0;
-                while (num6 < editor.CharBoxes.Count && !editor.CharBoxes[num6].IsEditable)
+                int firstSlot = 0;
+                while (firstSlot < editor.CharBoxes.Count && !editor.CharBoxes[firstSlot].IsEditable)
                 {
-                    num6++;
+                    firstSlot++;
                 }
 
-                if (num5 <= num6)
+                if (caret <= firstSlot)
                 {
-                    return num5;
+                    return caret;
                 }
 
-                return num6;
+                return firstSlot;
             }
 
-            return num5;
+            return caret;
         }
     }
 
@@ -4900,17 +4900,17 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         /// </summary>
         public override bool Execute(MaskedTextEditor editor)
         {
-            int num = 0;
+            int textBoxCount = 0;
             foreach (CharBoxBase charBox in editor.CharBoxes)
             {
                 if (charBox.HasText)
                 {
-                    num++;
+                    textBoxCount++;
                     break;
                 }
             }
 
-            if (num <= 0)
+            if (textBoxCount <= 0)
             {
                 return false;
             }
@@ -5265,74 +5265,74 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 return false;
             }
 
-            global::_v val = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
-            // Right-to-left overwrite uses _hv once the caret is at or past the end of the value,
+            global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            // Right-to-left overwrite uses _hv once the caret is at or past the end of the oldValue,
             // and _hw before it. This picks which neighbouring slot the position refers to.
             if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
             {
                 if (editor.CaretPosition >= MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hw))
                 {
-                    val = global::_v._hv;
+                    affinity = global::_v._hv;
                 }
                 else
                 {
-                    val = global::_v._hw;
+                    affinity = global::_v._hw;
                 }
             }
 
-            int num = MoveCaretCommand.ToDisplayIndex(editor, this._start, val);
+            int startIndex = MoveCaretCommand.ToDisplayIndex(editor, this._start, affinity);
             // In right-to-left input, a start at or before the first text box always means the
-            // head of the value.
+            // head of the oldValue.
             if (editor.InputDirection == CharMaskInputDirection.RightToLeft && this._start <= MoveCaretCommand.FindFirstCharStart(editor))
             {
-                num = 0;
+                startIndex = 0;
             }
 
-            int num2 = MoveCaretCommand.ToDisplayIndex(editor, this._end, val);
-            int num3 = (num > num2) ? num2 : num;
-            int num4 = (num > num2) ? num : num2;
-            if (num3 == int.MaxValue)
+            int endIndex = MoveCaretCommand.ToDisplayIndex(editor, this._end, affinity);
+            int rangeStart = (startIndex > endIndex) ? endIndex : startIndex;
+            int rangeEnd = (startIndex > endIndex) ? startIndex : endIndex;
+            if (rangeStart == int.MaxValue)
             {
-                num3 = editor.MaskedLength;
+                rangeStart = editor.MaskedLength;
             }
-            else if (num3 == int.MinValue)
+            else if (rangeStart == int.MinValue)
             {
-                num3 = 0;
-            }
-
-            if (num4 == int.MaxValue)
-            {
-                num4 = editor.MaskedLength;
-            }
-            else if (num4 == int.MinValue)
-            {
-                num4 = 0;
+                rangeStart = 0;
             }
 
-            string value = editor.Value;
-            string text = editor.GetMaskedSubstring(num3, num4);
-            int num5 = int.MaxValue;
-            bool flag = false;
+            if (rangeEnd == int.MaxValue)
+            {
+                rangeEnd = editor.MaskedLength;
+            }
+            else if (rangeEnd == int.MinValue)
+            {
+                rangeEnd = 0;
+            }
+
+            string oldValue = editor.Value;
+            string text = editor.GetMaskedSubstring(rangeStart, rangeEnd);
+            int insertEnd = int.MaxValue;
+            bool truncated = false;
             // The text is cut so the final length stays within EditableCount. For example, with 5
             // slots, 4 filled, 1 being replaced and "xyz" typed, 4 - 1 + 3 = 6 > 5, so only "xy"
-            // goes in and num5 is num3 + 2.
+            // goes in and insertEnd is rangeStart + 2.
             if (editor.MaskedLength - text.Length + this._text.Length > editor.EditableCount)
             {
-                num5 = num3 + editor.EditableCount - editor.MaskedLength + text.Length;
+                insertEnd = rangeStart + editor.EditableCount - editor.MaskedLength + text.Length;
                 this._text = this._text.Substring(0, editor.EditableCount - editor.MaskedLength + text.Length);
-                flag = true;
+                truncated = true;
             }
             else
             {
-                num5 = num3 + this._text.Length;
+                insertEnd = rangeStart + this._text.Length;
             }
 
             // Handlers see the would-be text before the change. A cancel stops the edit only while
             // CanCancel is set.
             if (editor.IsChangeNotifying)
             {
-                bool num6 = editor.TryReplaceRange(num3, num4, this._text, out string newText);
-                if (num6 && value != newText)
+                bool canReplace = editor.TryReplaceRange(rangeStart, rangeEnd, this._text, out string newText);
+                if (canReplace && oldValue != newText)
                 {
                     TextChangingEventArgs textChangingEventArgs = new TextChangingEventArgs(false, newText);
                     this.RaiseTextChangingCore(editor, textChangingEventArgs);
@@ -5343,45 +5343,45 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 }
             }
 
-            bool num7 = editor.ReplaceMaskedRange(num3, num4, this._text);
+            bool changed = editor.ReplaceMaskedRange(rangeStart, rangeEnd, this._text);
             // A truncated edit that also changed nothing is reported as invalid input and not
             // applied.
-            if (flag && !num7)
+            if (truncated && !changed)
             {
                 e.Context |= EditOptions.First;
                 this.OnInvalidInput(editor, e);
                 return false;
             }
 
-            global::_v val2 = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
+            global::_v caretAffinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
             if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
             {
                 if (editor.CaretPosition >= MoveCaretCommand.ToCaretIndex(editor, editor.MaskedLength, global::_v._hw))
                 {
-                    val2 = global::_v._hv;
+                    caretAffinity = global::_v._hv;
                 }
                 else if (editor.Text.Length != 0)
                 {
-                    val2 = global::_v._hw;
+                    caretAffinity = global::_v._hw;
                 }
                 else
                 {
-                    val2 = global::_v._hv;
+                    caretAffinity = global::_v._hv;
                 }
             }
 
-            int num8 = MoveCaretCommand.ToCaretIndex(editor, num5, val2);
-            // Undo, the Modified flag and the change events fire only when Value actually changed.
+            int newCaret = MoveCaretCommand.ToCaretIndex(editor, insertEnd, caretAffinity);
+            // Undo, the Modified truncated and the change events fire only when Value actually changed.
             // Clear does not set Modified.
-            if (value != editor.Value)
+            if (oldValue != editor.Value)
             {
-                this.AddUndo(num3, text, editor.UndoBuffer);
+                this.AddUndo(rangeStart, text, editor.UndoBuffer);
                 if (!this._isClear)
                 {
                     editor.Modified = true;
                 }
 
-                if (flag)
+                if (truncated)
                 {
                     e.Context |= EditOptions.First;
                     this.OnInvalidInput(editor, e);
@@ -5390,22 +5390,22 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 this.RaiseTextChanged(editor);
                 this.RaiseValueChanged(editor);
             }
-            else if (flag)
+            else if (truncated)
             {
                 e.Context |= EditOptions.First;
                 this.OnInvalidInput(editor, e);
             }
 
             // A left-to-right edit that fills exactly up to the last slot puts the caret after the
-            // last text box. Any other edit moves it to num8, just after the inserted text.
-            if (editor.EditableCount != num5 || editor.InputDirection != CharMaskInputDirection.LeftToRight)
+            // last text box. Any other edit moves it to newCaret, just after the inserted text.
+            if (editor.EditableCount != insertEnd || editor.InputDirection != CharMaskInputDirection.LeftToRight)
             {
-                new MoveCaretCommand(num8, num8).Execute(editor);
+                new MoveCaretCommand(newCaret, newCaret).Execute(editor);
             }
-            else if (!flag | num7)
+            else if (!truncated | changed)
             {
-                int num9 = MoveCaretCommand.FindLastCharEnd(editor);
-                editor.SetSelectionRange(num9, num9);
+                int lastCharEnd = MoveCaretCommand.FindLastCharEnd(editor);
+                editor.SetSelectionRange(lastCharEnd, lastCharEnd);
             }
 
             editor.ScrollToCaret();
@@ -5440,19 +5440,19 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
         /// </summary>
         private void AddUndo(int position, string text, GrapeCity.Windows.Views.Documents.Undo undo)
         {
-            int length = text.Length;
-            int length2 = this._text.Length;
-            if (length > 0 && length2 > 0)
+            int removedLength = text.Length;
+            int insertedLength = this._text.Length;
+            if (removedLength > 0 && insertedLength > 0)
             {
-                undo.RecordEdit(EditAction.Paste, position, length2, text);
+                undo.RecordEdit(EditAction.Paste, position, insertedLength, text);
             }
-            else if (length > 0)
+            else if (removedLength > 0)
             {
-                undo.RecordEdit(EditAction.Delete, position, length, text);
+                undo.RecordEdit(EditAction.Delete, position, removedLength, text);
             }
-            else if (length2 > 0)
+            else if (insertedLength > 0)
             {
-                undo.RecordEdit(EditAction.Insert, position, length2, string.Empty);
+                undo.RecordEdit(EditAction.Insert, position, insertedLength, string.Empty);
             }
         }
     }
@@ -5461,9 +5461,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
     {
         [SecuritySafeCritical]
         [SecurityCritical]
-        public static void RegisterMouseHandlers(System.Type ownerType, bool flag)
+        public static void RegisterMouseHandlers(System.Type ownerType, bool register)
         {
-            if (flag)
+            if (register)
             {
                 EventManager.RegisterClassHandler(ownerType, Mouse.MouseDownEvent, new MouseButtonEventHandler(OnMouseDownClass));
                 EventManager.RegisterClassHandler(ownerType, Mouse.MouseUpEvent, new MouseButtonEventHandler(OnMouseUpClass));
