@@ -688,27 +688,27 @@ internal class CalendarSelector
     {
         add
         {
-            EventHandler eventHandler1 = this._rangesChanged;
-            EventHandler eventHandler2;
+            EventHandler eventHandler = this._rangesChanged;
+            EventHandler previous;
             do
             {
-                eventHandler2 = eventHandler1;
-                EventHandler eventHandler3 = (EventHandler)Delegate.Combine((Delegate)eventHandler2, (Delegate)value);
-                eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref this._rangesChanged, eventHandler3, eventHandler2);
+                previous = eventHandler;
+                EventHandler updated = (EventHandler)Delegate.Combine((Delegate)previous, (Delegate)value);
+                eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._rangesChanged, updated, previous);
             }
-            while (eventHandler1 != eventHandler2);
+            while (eventHandler != previous);
         }
         remove
         {
-            EventHandler eventHandler1 = this._rangesChanged;
-            EventHandler eventHandler2;
+            EventHandler eventHandler = this._rangesChanged;
+            EventHandler previous;
             do
             {
-                eventHandler2 = eventHandler1;
-                EventHandler eventHandler3 = (EventHandler)Delegate.Remove((Delegate)eventHandler2, (Delegate)value);
-                eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref this._rangesChanged, eventHandler3, eventHandler2);
+                previous = eventHandler;
+                EventHandler updated = (EventHandler)Delegate.Remove((Delegate)previous, (Delegate)value);
+                eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._rangesChanged, updated, previous);
             }
-            while (eventHandler1 != eventHandler2);
+            while (eventHandler != previous);
         }
     }
 }

@@ -41,27 +41,27 @@ internal class DateTimeInput : GrapeCity.Windows.Text.ISnapable
   {
     add
     {
-      EventHandler eventHandler1 = this._changed;
+      EventHandler eventHandler = this._changed;
       EventHandler comparand;
       do
       {
-        comparand = eventHandler1;
-        EventHandler eventHandler2 = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
-        eventHandler1 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this._changed, eventHandler2, comparand);
+        comparand = eventHandler;
+        EventHandler updated = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+        eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this._changed, updated, comparand);
       }
-      while (eventHandler1 != comparand);
+      while (eventHandler != comparand);
     }
     remove
     {
-      EventHandler eventHandler1 = this._changed;
+      EventHandler eventHandler = this._changed;
       EventHandler comparand;
       do
       {
-        comparand = eventHandler1;
-        EventHandler eventHandler2 = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
-        eventHandler1 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this._changed, eventHandler2, comparand);
+        comparand = eventHandler;
+        EventHandler updated = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+        eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this._changed, updated, comparand);
       }
-      while (eventHandler1 != comparand);
+      while (eventHandler != comparand);
     }
   }
 
