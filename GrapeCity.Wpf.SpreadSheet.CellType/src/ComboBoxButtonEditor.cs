@@ -81,11 +81,11 @@ internal class ComboBoxButtonEditor : GcComboBox, IBackgroundHoverSupport
   {
     base.OnMouseMove(a);
     HitTestResult result = VisualTreeHelper.HitTest((Visual) this, a.GetPosition((IInputElement) this));
-    if (TreeHelper.FindVisualParrent<DropDownButton>(result.VisualHit) is DropDownButton parrent1)
+    if (TreeHelper.FindVisualParrent<DropDownButton>(result.VisualHit) is DropDownButton dropDownButton)
     {
       // Buttons that belong to a nested control are ignored; hover is only reported for this
       // editor's own buttons.
-      if (!TreeHelper.IsBelongTo((DependencyObject) this, (DependencyObject) parrent1))
+      if (!TreeHelper.IsBelongTo((DependencyObject) this, (DependencyObject) dropDownButton))
         return;
       // hoverManager must be assigned before the pointer reaches a button, or this call fails.
       hoverManager.Highlight((IBackgroundHoverSupport) this);
@@ -93,7 +93,7 @@ internal class ComboBoxButtonEditor : GcComboBox, IBackgroundHoverSupport
     }
     else
     {
-      if (!(TreeHelper.FindVisualParrent<SpinButton>(result.VisualHit) is SpinButton parrent2) || !TreeHelper.IsBelongTo((DependencyObject) this, (DependencyObject) parrent2))
+      if (!(TreeHelper.FindVisualParrent<SpinButton>(result.VisualHit) is SpinButton spinButton) || !TreeHelper.IsBelongTo((DependencyObject) this, (DependencyObject) spinButton))
         return;
       hoverManager.Highlight((IBackgroundHoverSupport) this);
       a.Handled = true;

@@ -36,9 +36,9 @@ internal class ComboBoxEditor : GcComboBox, IAllowDropDownElement, IAllowSpinEle
     ExitOnLeftRightKey = ExitOnLeftRightKey.None;
     Loaded += new RoutedEventHandler(OnLoaded);
     SetValue(KeyboardNavigation.DirectionalNavigationProperty, KeyboardNavigationMode.Contained);
-    Style resource1 = new Style(typeof (DropDownButton));
-    resource1.Setters.Add(new Setter(FrameworkElement.CursorProperty, Cursors.Arrow));
-    Resources.Add((object) typeof (DropDownButton), (object) resource1);
+    Style dropDownButtonStyle = new Style(typeof (DropDownButton));
+    dropDownButtonStyle.Setters.Add(new Setter(FrameworkElement.CursorProperty, Cursors.Arrow));
+    Resources.Add((object) typeof (DropDownButton), (object) dropDownButtonStyle);
     // F2 is bound to NotACommand, so the key is consumed here instead of reaching the grid's own
     // F2 handling.
     InputBindings.Add(new InputBinding((ICommand) ApplicationCommands.NotACommand, (InputGesture) new KeyGesture(Key.F2)));
@@ -63,8 +63,8 @@ internal class ComboBoxEditor : GcComboBox, IAllowDropDownElement, IAllowSpinEle
     dropDownWindow = GetTemplateChild("PART_Popup") as DropDownWindow;
     if (IsEditable)
       return;
-    if (GetTemplateChild("PART_DropDownToggle") is ToggleButton templateChild2)
-      templateChild2.FocusVisualStyle = (Style) null;
+    if (GetTemplateChild("PART_DropDownToggle") is ToggleButton dropDownToggle)
+      dropDownToggle.FocusVisualStyle = (Style) null;
   }
 
   private void RestorePendingText()

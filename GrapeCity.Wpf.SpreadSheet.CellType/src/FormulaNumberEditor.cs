@@ -19,12 +19,12 @@ internal class FormulaNumberEditor : GcNumber, IAllowSpinElement, IAllowDropDown
 		this.AllowDropDownOpen = false;
 		// Keying these styles by type makes them implicit, so every spin and drop-down button
 		// inside this editor shows the arrow cursor.
-		var style = new Style(typeof(SpinButton));
-		style.Setters.Add(new Setter(CursorProperty, Cursors.Arrow));
-		this.Resources.Add(typeof(SpinButton), style);
-		var style2 = new Style(typeof(DropDownButton));
-		style2.Setters.Add(new Setter(CursorProperty, Cursors.Arrow));
-		this.Resources.Add(typeof(DropDownButton), style2);
+		var spinButtonStyle = new Style(typeof(SpinButton));
+		spinButtonStyle.Setters.Add(new Setter(CursorProperty, Cursors.Arrow));
+		this.Resources.Add(typeof(SpinButton), spinButtonStyle);
+		var dropDownButtonStyle = new Style(typeof(DropDownButton));
+		dropDownButtonStyle.Setters.Add(new Setter(CursorProperty, Cursors.Arrow));
+		this.Resources.Add(typeof(DropDownButton), dropDownButtonStyle);
 		BorderThickness = new Thickness(0);
 		// F2 maps to a command that does nothing, so the key has no behaviour of its own in this
 		// editor.

@@ -149,18 +149,18 @@ sealed class KeyedSectionHandler : IConfigurationSectionHandler
                 switch (nodeName)
                 {
                     case AddKeyword:
-                        var instance2 = _checkAttribute(section.ChildNodes[i], attributesList);
+                        var addAttributes = _checkAttribute(section.ChildNodes[i], attributesList);
                         // A duplicate key replaces the earlier entry; later elements override
                         // earlier ones.
-                        currentData[instance2[_keyAttr]] = instance2;
+                        currentData[addAttributes[_keyAttr]] = addAttributes;
                         break;
                     case RemoveKeyword:
-                        var instance3 = _checkAttribute(section.ChildNodes[i], keyAttrList);
-                        currentData.Remove(instance3[_keyAttr]);
+                        var removeAttributes = _checkAttribute(section.ChildNodes[i], keyAttrList);
+                        currentData.Remove(removeAttributes[_keyAttr]);
                         break;
                     case ClearKeyword:
                         // The null list means clear accepts no attributes at all.
-                        var instance4 = _checkAttribute(section.ChildNodes[i], clearAttrList);
+                        var clearAttributes = _checkAttribute(section.ChildNodes[i], clearAttrList);
                         currentData.Clear();
                         break;
                     default:

@@ -133,8 +133,8 @@ internal static class VisualTreeUtilities
 
       for (var i = 0; i < childrenCount; i++)
       {
-        var child2 = System.Windows.Media.VisualTreeHelper.GetChild(root, i);
-        result.AddRange(child2.FindDescendantsMatching<T>(false, firstOnly));
+        var child = System.Windows.Media.VisualTreeHelper.GetChild(root, i);
+        result.AddRange(child.FindDescendantsMatching<T>(false, firstOnly));
         if (firstOnly && result.Count > 0)
         {
           return result;
@@ -170,10 +170,10 @@ internal static class VisualTreeUtilities
       var childrenCount = System.Windows.Media.VisualTreeHelper.GetChildrenCount(root);
       for (var i = 0; i < childrenCount; ++i)
       {
-        var frameworkElement2 = System.Windows.Media.VisualTreeHelper.GetChild(root, i) as FrameworkElement;
-        if (frameworkElement2 != null)
+        var childElement = System.Windows.Media.VisualTreeHelper.GetChild(root, i) as FrameworkElement;
+        if (childElement != null)
         {
-          frameworkElement = frameworkElement2.FindNamedElement(name);
+          frameworkElement = childElement.FindNamedElement(name);
           if (frameworkElement != null)
           {
             return frameworkElement;
