@@ -759,9 +759,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 return GetDisplayedSubstring(AnchorPosition, CaretPosition);
             }
 
-            int count = MoveCaretCommand.ToDisplayIndex(this, AnchorPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
-            int count2 = MoveCaretCommand.ToDisplayIndex(this, CaretPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
-            return GetMaskedSubstring(count, count2);
+            int start = MoveCaretCommand.ToDisplayIndex(this, AnchorPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+            int end = MoveCaretCommand.ToDisplayIndex(this, CaretPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+            return GetMaskedSubstring(start, end);
         }
         set
         {
@@ -803,9 +803,9 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
                 return GetDisplayedSubstring(AnchorPosition, CaretPosition);
             }
 
-            int count = MoveCaretCommand.ToDisplayIndex(this, AnchorPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
-            int count2 = MoveCaretCommand.ToDisplayIndex(this, CaretPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
-            return GetMaskedSubstring(count, count2);
+            int start = MoveCaretCommand.ToDisplayIndex(this, AnchorPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+            int end = MoveCaretCommand.ToDisplayIndex(this, CaretPosition, InputDirection == CharMaskInputDirection.RightToLeft ? global::_v._hw : global::_v._hv);
+            return GetMaskedSubstring(start, end);
         }
         set
         {
