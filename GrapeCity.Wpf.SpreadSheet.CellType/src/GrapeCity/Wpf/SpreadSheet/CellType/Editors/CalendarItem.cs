@@ -809,9 +809,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				var buttons = item.Value;
 				if (buttons != null)
 				{
-					foreach (var item2 in buttons)
+					foreach (var button in buttons)
 					{
-						item2.SetValue(StyleProperty, style);
+						button.SetValue(StyleProperty, style);
 					}
 				}
 			}
@@ -824,9 +824,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				var buttons = item.Value;
 				if (buttons != null)
 				{
-					foreach (var item2 in buttons)
+					foreach (var button in buttons)
 					{
-						item2.ClearValue(StyleProperty);
+						button.ClearValue(StyleProperty);
 					}
 				}
 			}
@@ -990,9 +990,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				var buttons = item.Value;
 				if (buttons != null)
 				{
-					foreach (var item2 in buttons)
+					foreach (var button in buttons)
 					{
-						item2.ClearValue(StyleProperty);
+						button.ClearValue(StyleProperty);
 					}
 				}
 			}
@@ -1005,9 +1005,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				var numbers = item.Value;
 				if (numbers != null)
 				{
-					foreach (var item2 in numbers)
+					foreach (var number in numbers)
 					{
-						item2.ClearValue(StyleProperty);
+						number.ClearValue(StyleProperty);
 					}
 				}
 			}
@@ -1020,9 +1020,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				var titles = item.Value;
 				if (titles != null)
 				{
-					foreach (var item2 in titles)
+					foreach (var title in titles)
 					{
-						item2.ClearValue(StyleProperty);
+						title.ClearValue(StyleProperty);
 					}
 				}
 			}
@@ -1035,9 +1035,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				var buttons = item.Value;
 				if (buttons != null)
 				{
-					foreach (var item2 in buttons)
+					foreach (var button in buttons)
 					{
-						item2.SetValue(StyleProperty, style);
+						button.SetValue(StyleProperty, style);
 					}
 				}
 			}
@@ -1050,9 +1050,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				var numbers = item.Value;
 				if (numbers != null)
 				{
-					foreach (var item2 in numbers)
+					foreach (var number in numbers)
 					{
-						item2.SetValue(StyleProperty, style);
+						number.SetValue(StyleProperty, style);
 					}
 				}
 			}
@@ -1065,9 +1065,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				var titles = item.Value;
 				if (titles != null)
 				{
-					foreach (var item2 in titles)
+					foreach (var title in titles)
 					{
-						item2.SetValue(StyleProperty, style);
+						title.SetValue(StyleProperty, style);
 					}
 				}
 			}
@@ -1135,13 +1135,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				foreach (var item in DayButtonMap)
 				{
-					foreach (var item2 in item.Value)
+					foreach (var button in item.Value)
 					{
 						// The removals use the same method groups as AttachDayButtonHandlers, so
 						// each delegate matches the one that was added.
-						item2.RemoveHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(OnDayButtonMouseDown));
-						item2.RemoveHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(OnDayButtonMouseUp));
-						item2.RemoveHandler(Mouse.MouseEnterEvent, new MouseEventHandler(OnDayButtonMouseEnter));
+						button.RemoveHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(OnDayButtonMouseDown));
+						button.RemoveHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(OnDayButtonMouseUp));
+						button.RemoveHandler(Mouse.MouseEnterEvent, new MouseEventHandler(OnDayButtonMouseEnter));
 					}
 				}
 			}
@@ -1153,13 +1153,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				foreach (var item in DayButtonMap)
 				{
-					foreach (var item2 in item.Value)
+					foreach (var button in item.Value)
 					{
 						// Passing true for handledEventsToo keeps these handlers running even when
 						// the button has already marked the mouse event handled.
-						item2.AddHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(OnDayButtonMouseDown), true);
-						item2.AddHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(OnDayButtonMouseUp), true);
-						item2.AddHandler(Mouse.MouseEnterEvent, new MouseEventHandler(OnDayButtonMouseEnter), true);
+						button.AddHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(OnDayButtonMouseDown), true);
+						button.AddHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(OnDayButtonMouseUp), true);
+						button.AddHandler(Mouse.MouseEnterEvent, new MouseEventHandler(OnDayButtonMouseEnter), true);
 					}
 				}
 
@@ -1175,11 +1175,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				foreach (var item in YearButtons)
 				{
-					foreach (var item2 in item.Value)
+					foreach (var button in item.Value)
 					{
-						item2.RemoveHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(OnCalendarButtonMouseDown));
-						item2.RemoveHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(OnCalendarButtonMouseUp));
-						item2.RemoveHandler(Mouse.MouseEnterEvent, new MouseEventHandler(OnCalendarButtonMouseEnter));
+						button.RemoveHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(OnCalendarButtonMouseDown));
+						button.RemoveHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(OnCalendarButtonMouseUp));
+						button.RemoveHandler(Mouse.MouseEnterEvent, new MouseEventHandler(OnCalendarButtonMouseEnter));
 					}
 				}
 			}
@@ -1191,11 +1191,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				foreach (var item in YearButtons)
 				{
-					foreach (var item2 in item.Value)
+					foreach (var button in item.Value)
 					{
-						item2.AddHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(OnCalendarButtonMouseDown), true);
-						item2.AddHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(OnCalendarButtonMouseUp), true);
-						item2.AddHandler(Mouse.MouseEnterEvent, new MouseEventHandler(OnCalendarButtonMouseEnter), true);
+						button.AddHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(OnCalendarButtonMouseDown), true);
+						button.AddHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(OnCalendarButtonMouseUp), true);
+						button.AddHandler(Mouse.MouseEnterEvent, new MouseEventHandler(OnCalendarButtonMouseEnter), true);
 					}
 				}
 
@@ -1249,9 +1249,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				List<CalendarButton> buttons;
 				if (YearButtons.TryGetValue(i, out buttons))
 				{
-					foreach (var item2 in buttons)
+					foreach (var button in buttons)
 					{
-						item2.SetCalendarInfo(calendarInfos[i]);
+						button.SetCalendarInfo(calendarInfos[i]);
 					}
 				}
 			}
@@ -1382,12 +1382,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				List<CalendarDayButton> buttons;
 				if (DayButtonMap.TryGetValue(i, out buttons))
 				{
-					foreach (var item2 in buttons)
+					foreach (var button in buttons)
 					{
-						item2.SetDayInfo(dayInfos[i]);
+						button.SetDayInfo(dayInfos[i]);
 						// The button state is refreshed after the new day info is set, so the
 						// visuals reflect the new date's flags.
-						Calendar.UpdateDayButtonState(item2);
+						Calendar.UpdateDayButtonState(button);
 					}
 				}
 			}
