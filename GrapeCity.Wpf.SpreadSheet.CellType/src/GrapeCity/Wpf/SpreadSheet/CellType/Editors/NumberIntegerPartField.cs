@@ -180,12 +180,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         var list = new List<int>(count);
                         for (var i = 0; i < count; i++)
                         {
-                            var num = (int)value[i];
+                            var groupSize = (int)value[i];
                             // Zero entries are dropped except in the last position, where a
                             // trailing 0 is kept. For example, {3,0,2,0} becomes {3,2,0}.
-                            if (num != 0 || i == (count - 1))
+                            if (groupSize != 0 || i == (count - 1))
                             {
-                                list.Add(num);
+                                list.Add(groupSize);
                             }
                         }
                         GroupSizeArray = list.ToArray();
@@ -221,8 +221,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 var list = new List<int>(count);
                 for (var i = 0; i < count; i++)
                 {
-                    var num = (int)groupSizesItems[i];
-                    if (num != 0 || i == (count - 1))
+                    var groupSize = (int)groupSizesItems[i];
+                    if (groupSize != 0 || i == (count - 1))
                     {
                         list.Add((int)groupSizesItems[i]);
                     }
@@ -613,16 +613,16 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 return false;
             }
             bool result = true;
-            var val = Segment as IntegerSegment;
+            var integerSegment = Segment as IntegerSegment;
             // When the Value has a value and the MaxDigits is greater than MinDigits, the specific group separator
             // should be filtered in text segments.
-            if (Value.HasValue && val.MaxDigits > val.MinDigits)
+            if (Value.HasValue && integerSegment.MaxDigits > integerSegment.MinDigits)
             {
                 var sepCount = 0;
                 var sepIdx = 0;
                 while (sepIdx < Segment.Text.Length)
                 {
-                    sepIdx = Segment.Text.IndexOf(val.GroupSeparator, sepIdx);
+                    sepIdx = Segment.Text.IndexOf(integerSegment.GroupSeparator, sepIdx);
                     if (sepIdx == -1)
                     {
                         break;
@@ -634,7 +634,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
                 // When the value is equal to MinValue or MaxValue, the max digits should be the length of the text
                 // without the group separator.
-                result = (val.MaxDigits == (Segment.Text.Length - sepCount));
+                result = (integerSegment.MaxDigits == (Segment.Text.Length - sepCount));
             }
             else if (!Value.HasValue)
             {
@@ -953,14 +953,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         private decimal AddIncrement(decimal value, int increment)
         {
-            decimal val = decimal.Truncate(value);
-            decimal decVal = value - val;
-            val += increment;
-            if (val >= 0)
+            decimal integerPart = decimal.Truncate(value);
+            decimal decVal = value - integerPart;
+            integerPart += increment;
+            if (integerPart >= 0)
             {
-                return Math.Abs(val) + Math.Abs(decVal);
+                return Math.Abs(integerPart) + Math.Abs(decVal);
             }
-            return decimal.Negate(Math.Abs(val) + Math.Abs(decVal));
+            return decimal.Negate(Math.Abs(integerPart) + Math.Abs(decVal));
         }
         #endregion
         #region Properties.
@@ -970,8 +970,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 if (HostEditor != null && HostEditor.FieldsActive && HostEditor.UiScope.IsActive)
                 {
-                    string val = DisplayText;
-                    if (string.IsNullOrEmpty(val))
+                    string displayText = DisplayText;
+                    if (string.IsNullOrEmpty(displayText))
                         return false;
                     return true;
                 }
@@ -996,11 +996,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             get
             {
                 var text = DisplayText ?? string.Empty;
-                var text2 = text.Replace(GroupSeparator.ToString(), "");
-                decimal num;
-                if (decimal.TryParse(text2, out num))
+                var plainText = text.Replace(GroupSeparator.ToString(), "");
+                decimal number;
+                if (decimal.TryParse(plainText, out number))
                 {
-                    return num;
+                    return number;
                 }
                 if (this.Value == null)
                 {
@@ -1296,24 +1296,24 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 if (HasLocalEdits || !(Editor.UiScope as GcNumber).p_hhm)
                 {
-                    object value1;
-                    var res = TryGetStoredValue(ValueProperty, out value1);
+                    object storedValue;
+                    var hasStoredValue = TryGetStoredValue(ValueProperty, out storedValue);
                     if (HasLocalEdits)
                     {
                         (Editor.UiScope as GcNumber).HighlightPending = true;
-                        if (res)
+                        if (hasStoredValue)
                         {
                             // SetValue with an equal value raises no change callback, so
                             // OnValueChanged is invoked directly to push the value into the
                             // segments.
-                            if (Value != (decimal?)value1)
+                            if (Value != (decimal?)storedValue)
                             {
-                                SetValue(ValueProperty, value1);
+                                SetValue(ValueProperty, storedValue);
                             }
-                            //leaving this branch, Value may not equal to value1. 
+                            //leaving this branch, Value may not equal to storedValue. 
                             else
                             {
-                                OnValueChanged(this, new DependencyPropertyChangedEventArgs(ValueProperty, null, value1));
+                                OnValueChanged(this, new DependencyPropertyChangedEventArgs(ValueProperty, null, storedValue));
                             }
                         }
                         if (!IsSetValue(ValueProperty))
@@ -1325,16 +1325,16 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             SetValue(NumberField.TextProperty, Text);
                         }
                     }
-                    else if (res)
+                    else if (hasStoredValue)
                     {
-                        if (Value != (decimal?)value1)
+                        if (Value != (decimal?)storedValue)
                         {
                             CoerceValue(ValueProperty);
                         }
-                        //leaving this branch, Value may not equal to value1. 
+                        //leaving this branch, Value may not equal to storedValue. 
                         else
                         {
-                            OnValueChanged(this, new DependencyPropertyChangedEventArgs(ValueProperty, null, value1));
+                            OnValueChanged(this, new DependencyPropertyChangedEventArgs(ValueProperty, null, storedValue));
                         }
                     }
                 }
@@ -1361,19 +1361,19 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             var elem = d as NumberIntegerPartField;
             if (elem != null)
             {
-                var val = (char)e.NewValue;
+                var separator = (char)e.NewValue;
                 if (elem.SegmentsExecutor != null)
                 {
                     elem.SegmentsExecutor.m_ajx(delegate (OperationTarget segs, OperationContext context)
                     {
-                        elem.ApplyGroupSeparator(val);
+                        elem.ApplyGroupSeparator(separator);
                     }, false, true, false);
                 }
                 else
                 {
                     // Without an executor, the separator is stored to be applied later when
                     // attaching, through InitializeGroupSeparator.
-                    elem.StoreLocalValue(GroupSeparatorProperty, val);
+                    elem.StoreLocalValue(GroupSeparatorProperty, separator);
                 }
                 if (elem.HostEditor != null)
                 {
