@@ -347,7 +347,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         private object CoerceSpinIncrementValue(object value)
         {
-            int val = (int)value;
+            int increment = (int)value;
             // While attaching (p_gbr is set), a SpinIncrement still at its default takes the
             // editor's spin amount. Any value is then clamped to the range -32768 to 32767, for
             // example 40000 becomes 32767.
@@ -355,14 +355,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 var propSource = DependencyPropertyHelper.GetValueSource(this, DateInputField.SpinIncrementProperty);
                 if (propSource.BaseValueSource == BaseValueSource.Default)
-                    val = this.Editor.Spin.p_axr;
+                    increment = this.Editor.Spin.p_axr;
             }
-            if (val < -32768)
+            if (increment < -32768)
                 return (-32768);
-            else if (val > 32767)
+            else if (increment > 32767)
                 return (32767);
             else
-                return (val);
+                return (increment);
         }
 
         internal static void InitializeDateFieldType()
@@ -780,19 +780,19 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     return (HolderValue >= 0 ? HolderValue : new Nullable<int>());
                 }
             }
-            Nullable<int> val = (Nullable<int>)value;
+            Nullable<int> newValue = (Nullable<int>)value;
             // When p_dxx is set and p_dxy is not, a new Value is written into the holder inside an
             // undoable operation. A value outside MinValue to MaxValue is written as the empty
             // sentinel _wz.
             if (this.p_dxx && !this.p_dxy)
             {
-                if (val != this.HolderValue && p_gau != null)
+                if (newValue != this.HolderValue && p_gau != null)
                 {
                     var op = p_gau.m_akc(true, true, true);
-                    if (val.HasValue)
+                    if (newValue.HasValue)
                     {
-                        if (val.Value < ValueHolder.MinValue || val.Value > ValueHolder.MaxValue)
-                            val = new Nullable<int>();
+                        if (newValue.Value < ValueHolder.MinValue || newValue.Value > ValueHolder.MaxValue)
+                            newValue = new Nullable<int>();
                     }
 
                     global::OperationCallback ccp = delegate (global::OperationTarget target, OperationContext context)
@@ -800,20 +800,20 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         // When the holder is in the _xa sentinel state, clearing it resets it to
                         // _wz. A write that leaves the holder in _xa marks the operation as
                         // failed.
-                        if (!val.HasValue && this.ValueHolder.Value == CalendarHostBase._xa)
+                        if (!newValue.HasValue && this.ValueHolder.Value == CalendarHostBase._xa)
                         {
                             this.ValueHolder.m_xg(CalendarHostBase._wz);
                         }
                         else
                         {
-                            this.ValueHolder.m_xg(val.HasValue ? val.Value : CalendarHostBase._wz);
+                            this.ValueHolder.m_xg(newValue.HasValue ? newValue.Value : CalendarHostBase._wz);
                             if (this.ValueHolder.Value == CalendarHostBase._xa)
                             {
                                 context.OperationResult |= GrapeCity.Windows.Text.OperationResult.Fail;
                             }
                         }
                         context.OperationResult |= DateEditor.RaiseSegmentsMaxMinValidateEvnet(true);
-                        val = this.HolderValue;
+                        newValue = this.HolderValue;
                     };
                     // Exceptions raised by the write are swallowed. The Fail flag and the Canceled
                     // flag on op decide the outcome instead.
@@ -836,7 +836,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             this.ValueHolder.m_xg(CalendarHostBase._wz);
                         };
                         p_gau.m_hal(ccp1, op);
-                        val = new Nullable<int>();
+                        newValue = new Nullable<int>();
                     }
 
                     // A canceled operation refreshes the editor's input status and returns the
@@ -851,13 +851,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     }
                     else
                     {
-                        return val;
+                        return newValue;
                     }
 
                 }
                 return (this.HolderValue);
             }
-            return val;
+            return newValue;
         }
 
         internal virtual void OnHolderValueChanged(DependencyPropertyChangedEventArgs e)
@@ -879,25 +879,25 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 this.CoerceValue(e.Property);
             }
 
-            Nullable<int> val = (Nullable<int>)e.NewValue;
-            if (val != this.HolderValue && p_gau != null)
+            Nullable<int> newValue = (Nullable<int>)e.NewValue;
+            if (newValue != this.HolderValue && p_gau != null)
             {
                 OperationContext op = null;
-                if (val.HasValue)
+                if (newValue.HasValue)
                 {
-                    if (val.Value < ValueHolder.MinValue || val.Value > ValueHolder.MaxValue)
-                        val = new Nullable<int>();
+                    if (newValue.Value < ValueHolder.MinValue || newValue.Value > ValueHolder.MaxValue)
+                        newValue = new Nullable<int>();
                 }
 
                 global::OperationCallback ccp = delegate (global::OperationTarget target, OperationContext context)
                 {
-                    if (!val.HasValue && this.ValueHolder.Value == CalendarHostBase._xa)
+                    if (!newValue.HasValue && this.ValueHolder.Value == CalendarHostBase._xa)
                     {
                         this.ValueHolder.m_xg(CalendarHostBase._wz);
                     }
                     else
                     {
-                        this.ValueHolder.m_xg(val.HasValue ? val.Value : CalendarHostBase._wz);
+                        this.ValueHolder.m_xg(newValue.HasValue ? newValue.Value : CalendarHostBase._wz);
                         if (this.ValueHolder.Value == CalendarHostBase._xa)
                         {
                             context.OperationResult |= GrapeCity.Windows.Text.OperationResult.Fail;
@@ -986,13 +986,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 var es = DependencyPropertyHelper.GetValueSource(this, ValueProperty);
                 if (es.BaseValueSource != BaseValueSource.Default)
                 {
-                    Nullable<int> val = this.Value;
-                    if (val.HasValue)
+                    Nullable<int> currentValue = this.Value;
+                    if (currentValue.HasValue)
                     {
-                        if (val.Value < this.ValueHolder.MinValue || val.Value > this.ValueHolder.MaxValue)
-                            val = new Nullable<int>();
+                        if (currentValue.Value < this.ValueHolder.MinValue || currentValue.Value > this.ValueHolder.MaxValue)
+                            currentValue = new Nullable<int>();
                     }
-                    this.ValueHolder.m_xg(val.HasValue ? val.Value : CalendarHostBase._wz);
+                    this.ValueHolder.m_xg(currentValue.HasValue ? currentValue.Value : CalendarHostBase._wz);
                 }
 
                 if (clearedValue ^ this.DateEditor.Value.HasValue)
@@ -1091,9 +1091,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             if (Editor != null)
             {
-                // With HasLocalValue, a Value that differs from the stored value o is reapplied,
+                // With HasLocalValue, a Value that differs from the stored value is reapplied,
                 // and an equal one only replays the change notification. Without a local value, a
-                // differing o re-coerces Value instead.
+                // differing stored value re-coerces Value instead.
                 if (!((Editor.UiScope as GcDateTime).cdsqm))
                 {
                     if (!(HasLocalValue) && ((Editor.UiScope as GcDateTime).p_hhm))
