@@ -99,15 +99,15 @@ public class PropertyCondition : SelectorCondition
             bool result = false;
             object value = GetValue(TargetProperty);
             var tt = ((value != null) ? value.GetType() : _targetType);
-            object value2 = Value;
-            var vt = ((value2 != null) ? value2.GetType() : _targetType);
+            object conditionValue = Value;
+            var vt = ((conditionValue != null) ? conditionValue.GetType() : _targetType);
             // Lets Value be written as an enum name, such as "Saturday", when the bound property
             // is an enum. A name that does not parse counts as no match instead of throwing.
-            if (tt.IsEnum && value2 is string)
+            if (tt.IsEnum && conditionValue is string)
             {
                 try
                 {
-                    value2 = Enum.Parse(tt, (string)value2);
+                    conditionValue = Enum.Parse(tt, (string)conditionValue);
                     vt = tt;
                 }
                 catch
@@ -117,11 +117,11 @@ public class PropertyCondition : SelectorCondition
             }
             if (vt.Equals(tt))
             {
-                result = _CompareEquals(value, value2);
+                result = _CompareEquals(value, conditionValue);
             }
             else
             {
-                result = _Compare(value, value2);
+                result = _Compare(value, conditionValue);
             }
             return result;
         }
@@ -185,10 +185,10 @@ public class PropertyCondition : SelectorCondition
         {
             try
             {
-                object obj = convertible.ToType(type, System.Globalization.CultureInfo.InvariantCulture);
-                if (obj != null)
+                object converted = convertible.ToType(type, System.Globalization.CultureInfo.InvariantCulture);
+                if (converted != null)
                 {
-                    return _CompareEquals(value1, obj);
+                    return _CompareEquals(value1, converted);
                 }
             }
             catch
@@ -223,30 +223,30 @@ public class PropertyCondition : SelectorCondition
         {
             DayInfo day = item as DayInfo;
             WeekTitleInfo weekTitle = item as WeekTitleInfo;
-            bool flag = false;
+            bool sourceKindChanged = false;
             if (day != null)
             {
-                if (_Source is DayInfo day2)
+                if (_Source is DayInfo sourceDay)
                 {
-                    _CloneDayInfo(day2, day);
+                    _CloneDayInfo(sourceDay, day);
                 }
                 else
                 {
-                    flag = true;
+                    sourceKindChanged = true;
                 }
             }
             else if (weekTitle != null)
             {
-                if (_Source is WeekTitleInfo weekTitle2)
+                if (_Source is WeekTitleInfo sourceWeekTitle)
                 {
-                    _CloneWeekTitleInfo(weekTitle2, weekTitle);
+                    _CloneWeekTitleInfo(sourceWeekTitle, weekTitle);
                 }
                 else
                 {
-                    flag = true;
+                    sourceKindChanged = true;
                 }
             }
-            if (flag)
+            if (sourceKindChanged)
             {
                 _flag = false;
                 return MatchesStyle(item, targetStyle);
