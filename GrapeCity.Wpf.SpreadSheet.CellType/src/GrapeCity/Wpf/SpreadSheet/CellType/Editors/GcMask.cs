@@ -336,15 +336,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if (index >= 0 && this.FieldSet != null) 
             {
                 MaskFieldCollection fields = this.FieldSet.Fields;
-                int num = -1;
-                for (int i = 0; i < fields.Count && num <= index; i++) 
+                int inputableIndex = -1;
+                for (int i = 0; i < fields.Count && inputableIndex <= index; i++) 
                 {
-                    MaskField field2 = fields[i];
-                    if (field2.IsInputable) 
+                    MaskField field = fields[i];
+                    if (field.IsInputable) 
                     {
-                        item = field2;
-                        num++;
-                        if (num == index) 
+                        item = field;
+                        inputableIndex++;
+                        if (inputableIndex == index) 
                         {
                             break;
                         }
