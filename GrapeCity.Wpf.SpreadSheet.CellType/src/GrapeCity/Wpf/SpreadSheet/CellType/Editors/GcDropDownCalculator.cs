@@ -625,10 +625,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
                 try
                 {
-                    string num = m_Calculator.Text;
+                    string engineText = m_Calculator.Text;
 
                     // An empty engine text yields null rather than zero.
-                    if (string.IsNullOrEmpty(num))
+                    if (string.IsNullOrEmpty(engineText))
                     {
                         return null;
                     }
@@ -636,7 +636,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     // The text is parsed with the invariant culture, so the engine text must use
                     // '.' as its separator; for example, "12.5" gives 12.5. Any parse or overflow
                     // failure is swallowed and yields null.
-                    result = new decimal?(Convert.ToDecimal(num, CultureInfo.InvariantCulture));
+                    result = new decimal?(Convert.ToDecimal(engineText, CultureInfo.InvariantCulture));
                 }
                 catch
                 {
@@ -698,30 +698,30 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 return baseValue;
             }
 
-            decimal? val = (decimal?)baseValue;
-            if (val != null)
+            decimal? coercedValue = (decimal?)baseValue;
+            if (coercedValue != null)
             {
                 // The engine is reloaded whenever the value comes from outside. During an internal
                 // write (m_IsSetting set by m_UpdateData) it is reloaded only if the value differs
                 // from the number the engine already shows, so writing the engine's own result
                 // back into Value does not feed it into the engine a second time.
-                if (val != calculator.ParsedValue || !calculator.m_IsSetting)
+                if (coercedValue != calculator.ParsedValue || !calculator.m_IsSetting)
                 {
                     // The engine holds a double, so a decimal with more significant digits than a
                     // double keeps loses the tail. For example, 1.2345678901234567890123456789
                     // comes back with only about 15 to 17 significant digits.
-                    calculator.m_Calculator.Value = Convert.ToDouble(val.Value);
+                    calculator.m_Calculator.Value = Convert.ToDouble(coercedValue.Value);
                     calculator.SetValue(m_historyPropKey, calculator.m_Calculator.History);
                     // The coerced value is read back from the engine text rather than passed
                     // through. Value therefore always matches the display after the
                     // decimal-to-double-to-text round trip, and it becomes null if the engine text
                     // is empty or does not parse.
-                    val = calculator.ParsedValue;
+                    coercedValue = calculator.ParsedValue;
 
                     calculator.m_UpdateData(true);
                 }
             }
-            return val;
+            return coercedValue;
         }
 
         /// <summary>
@@ -1730,10 +1730,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             else
             {
                 CalculatorOperation operation = CalculatorOperation.None;
-                var obj = Dispatcher.Invoke(new KeyOperationFunc(m_GetKeyGestureMatchOperation));
-                if (obj != null)
+                var invokeResult = Dispatcher.Invoke(new KeyOperationFunc(m_GetKeyGestureMatchOperation));
+                if (invokeResult != null)
                 {
-                    operation = (CalculatorOperation)obj;
+                    operation = (CalculatorOperation)invokeResult;
                 }
                 return operation;
             }
@@ -1753,7 +1753,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         private CalculatorOperation m_GetMatchKeyGesture(KeyEventArgs e)
         {
             CalculatorOperation operation = CalculatorOperation.None;
-            bool flag = false;
+            bool matched = false;
             // Instance InputBindings are searched first, and the first one whose gesture matches
             // decides the result. If that binding is neither ProcessCommand nor RepeatCommand, the
             // key maps to None and the class-level list is not consulted.
@@ -1764,7 +1764,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     if ((input.Command == ProcessCommand) && this.TryGetOperation(input.CommandParameter, out operation))
                     {
                         this.m_lastGesture = input.Gesture as KeyGesture;
-                        flag = true;
+                        matched = true;
                     }
                     else if (input.Command == RepeatCommand && input.Gesture != null && input.Gesture.Matches(this, e))
                     {
@@ -1772,10 +1772,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                         // buttons that operation would.
                         operation = m_lastOperation;
                         this.m_lastGesture = input.Gesture as KeyGesture;
-                        flag = true;
+                        matched = true;
                     }
 
-                    if (flag)
+                    if (matched)
                     {
                         return operation;
                     }
@@ -1787,7 +1787,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
             }
 
-            if (!flag)
+            if (!matched)
             {
                 // Class input bindings registered through CommandManager do not appear in
                 // InputBindings, so this list repeats them for lookup. The loop does not stop at
@@ -1798,18 +1798,18 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     {
                         operation = (CalculatorOperation)input.CommandParameter;
                         this.m_lastGesture = input.Gesture as KeyGesture;
-                        flag = true;
+                        matched = true;
                     }
                     else if (input.Command == RepeatCommand && input.Gesture != null && input.Gesture.Matches(this, e))
                     {
                         operation = m_lastOperation;
                         this.m_lastGesture = input.Gesture as KeyGesture;
-                        flag = true;
+                        matched = true;
                     }
                 }
             }
 
-            if (flag)
+            if (matched)
             {
                 return operation;
             }
