@@ -389,8 +389,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             m_originalValue = Value;
             // Sync is skipped when the owner's p_ech or p_eci flag is set and the owner already
             // shows the same value and number.
-            bool flag = (Editor.p_ech || Editor.p_eci) && Editor.Value == Value && Editor.Number == Number;
-            if (!flag)
+            bool skipSync = (Editor.p_ech || Editor.p_eci) && Editor.Value == Value && Editor.Number == Number;
+            if (!skipSync)
             {
                 if (Editor.Value != Value)
                 {
@@ -761,13 +761,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             else
             {
                 DateTime min, max;
-                bool flag = GetSpinLimits(out min, out max);
+                bool hasLimits = GetSpinLimits(out min, out max);
                 // Whether this field is the outermost one of its chain (era or two-digit year),
                 // where hitting the limit means wrap or stop rather than carry.
-                bool flag2 = IsCycleEndField(field as DateInputField);
+                bool isCycleEnd = IsCycleEndField(field as DateInputField);
                 bool findMinuteValue = false;
 
-                if (flag)
+                if (hasLimits)
                 {
                     bool moveToNext = true;
                     int n = up ? increment : -increment;
@@ -783,7 +783,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                                 }
                                 else if (Value.Value == max || ValueHolder.IsAtMaximum)
                                 {
-                                    if (flag2)
+                                    if (isCycleEnd)
                                     {
                                         if (Spin.p_axt)
                                         {
@@ -826,7 +826,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                                 }
                                 else if (Value.Value == min || ValueHolder.IsAtMinimum)
                                 {
-                                    if (flag2)
+                                    if (isCycleEnd)
                                     {
                                         if (Spin.p_axt)
                                         {
@@ -1013,13 +1013,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     {
                         if (Value.HasValue && IsCycleEndField(field as DateInputField))
                         {
-                            DateTime val = Value.Value;
-                            if (val > max || val < min)
+                            DateTime currentValue = Value.Value;
+                            if (currentValue > max || currentValue < min)
                             {
                                 canSpin = true;
                             }
-                            else if ((value > 0 && (val == max || ValueHolder.IsAtMaximum)) ||
-                                     (value < 0 && (val == min || ValueHolder.IsAtMinimum)))
+                            else if ((value > 0 && (currentValue == max || ValueHolder.IsAtMaximum)) ||
+                                     (value < 0 && (currentValue == min || ValueHolder.IsAtMinimum)))
                             {
                                 canSpin = false;
                             }
@@ -1051,7 +1051,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             if (field == null)
                 return false;
 
-            bool flag = true;
+            bool isCycleEnd = true;
             if (field != null)
             {
                 CalendarHostBase segmentEndField;
@@ -1065,33 +1065,33 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
                 if (segmentEndField == null)
                 {
-                    flag = false;
+                    isCycleEnd = false;
                 }
 
                 if (segmentEndField is EraField)
                 {
                     if (!segmentEndField.Target.p_abn || !segmentEndField.Target.p_abo)
                     {
-                        flag = false;
+                        isCycleEnd = false;
                     }
                 }
                 else
                 {
                     if (!(segmentEndField is TwoDigitYearField))
                     {
-                        flag = false;
+                        isCycleEnd = false;
                     }
                     else
                     {
                         if (!segmentEndField.Target.p_abn || !segmentEndField.Target.p_abo)
                         {
-                            flag = false;
+                            isCycleEnd = false;
                         }
                     }
                 }
             }
 
-            return flag;
+            return isCycleEnd;
         }
 
         /// <summary>
