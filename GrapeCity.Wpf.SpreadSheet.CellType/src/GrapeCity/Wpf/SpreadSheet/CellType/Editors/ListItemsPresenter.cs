@@ -1003,12 +1003,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         private double GetViewportItemCount(double first, double last)
         {
-            double num = last - first + 1.0;
-            if (0.0 < num && num < 1.0)
+            double itemCount = last - first + 1.0;
+            if (0.0 < itemCount && itemCount < 1.0)
             {
-                num = 1.0;
+                itemCount = 1.0;
             }
-            return num;
+            return itemCount;
         }
         private double GetViewportItemCount()
         {
@@ -1324,8 +1324,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             bool flag = false;
             for (int j = 0; j < Children.Count; j++)
             {
-                int num = OwnerListBox.m_nk(Children[j] as ListItemBase);
-                if (i < num)
+                int childIndex = OwnerListBox.m_nk(Children[j] as ListItemBase);
+                if (i < childIndex)
                 {
                     InsertChildAt(j, item);
                     return;
@@ -1616,8 +1616,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 return;
             }
             // Otherwise focus just moves to the last visible row without scrolling.
-            ListItemBase item1 = FindItemForPageDown((int)_lastIndex);
-            OwnerListBox.m_epk(item1, extendSelection);
+            ListItemBase lastVisibleItem = FindItemForPageDown((int)_lastIndex);
+            OwnerListBox.m_epk(lastVisibleItem, extendSelection);
         }
 
         internal void PageUpToIndex(int index, bool extendSelection)
@@ -1636,8 +1636,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }));
                 return;
             }
-            ListItemBase item1 = FindItemForPageUp((int)_firstIndex);
-            OwnerListBox.m_epk(item1, extendSelection);
+            ListItemBase firstVisibleItem = FindItemForPageUp((int)_firstIndex);
+            OwnerListBox.m_epk(firstVisibleItem, extendSelection);
         }
 
         private ListItemBase FindItemForPageDown(int index)
@@ -1717,7 +1717,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         private double GetAvailableHeight(
             Size actualListBoxSize, double usedHeight)
         {
-            double num = actualListBoxSize.Height - usedHeight;
+            double availableHeight = actualListBoxSize.Height - usedHeight;
             // The owner sizes itself to content and its horizontal scrollbar is Auto and currently
             // collapsed. If the content is wider than the width left, the bar would appear, so its
             // height is taken from the free space.
@@ -1744,10 +1744,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
                 if (contentWidth > width)
                 {
-                    num -= OwnerListBox.HorizontalScrollBar.Height;
+                    availableHeight -= OwnerListBox.HorizontalScrollBar.Height;
                 }
             }
-            return num;
+            return availableHeight;
         }
         #endregion
 
