@@ -193,12 +193,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             Array array = Enum.GetValues(typeof(ImeConversionModeValues));
             foreach (object o in array)
             {
-                ImeConversionModeValues val = (ImeConversionModeValues)o;
+                ImeConversionModeValues modeValue = (ImeConversionModeValues)o;
                 // A zero-valued member passes this test for every mode, so any zero member is
                 // always ticked along with the preset's flags.
-                if ((mode & val) == val)
+                if ((mode & modeValue) == modeValue)
                 {
-                    imeConversionModeItems.Add(val.ToString());
+                    imeConversionModeItems.Add(modeValue.ToString());
                 }
             }
 
@@ -255,22 +255,22 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             Array array = Enum.GetValues(typeof(ImeSentenceModeValues));
             foreach (object o in array)
             {
-                ImeSentenceModeValues val = (ImeSentenceModeValues)o;
+                ImeSentenceModeValues modeValue = (ImeSentenceModeValues)o;
                 // None is zero and would match every mode under the flag test, so it is ticked
                 // only when the whole mode is None.
-                if (val == ImeSentenceModeValues.None)
+                if (modeValue == ImeSentenceModeValues.None)
                 {
-                    if (mode == val)
+                    if (mode == modeValue)
                     {
-                        imeSentenceItems.Add(val.ToString());
+                        imeSentenceItems.Add(modeValue.ToString());
                         // Stops the scan once None is recorded, so no other flag can be ticked
                         // alongside it.
                         break;
                     }
                 }
-                else if ((mode & val) == val)
+                else if ((mode & modeValue) == modeValue)
                 {
-                    imeSentenceItems.Add(val.ToString());
+                    imeSentenceItems.Add(modeValue.ToString());
                 }
             }
 
