@@ -61,16 +61,16 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog {
         // a null Tag or missing constructor throws and ends in the warning box.
         ComboBoxItem item = editor.selectCombo.SelectedItem as ComboBoxItem;
         Type type = item.Tag as Type;
-        object obj = Activator.CreateInstance(type);
+        object instance = Activator.CreateInstance(type);
         // The object goes into the collection before a list entry exists, so a failing Add leaves
         // the list unchanged.
-        editor.Collection.Add(obj);
+        editor.Collection.Add(instance);
 
         ListBoxItem newItem = new ListBoxItem();
-        newItem.Content = obj.GetType().Name;
+        newItem.Content = instance.GetType().Name;
         // The Tag keeps the instance itself; move and delete find the collection entry through
         // this reference.
-        newItem.Tag = obj;
+        newItem.Tag = instance;
 
         editor.itemList.Items.Add(newItem);
         editor.itemList.SelectedIndex = editor.itemList.Items.Count - 1;

@@ -1211,7 +1211,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             // ContentString is a two-way string view of this control's own Content. Converter and
             // ConverterParameter come from the current settings. An explicit trigger means typed
             // text reaches Content only through UpdateContentStringSource.
-            var b = new Binding("Content")
+            var contentBinding = new Binding("Content")
             {
                 Source = this,
                 UpdateSourceTrigger = UpdateSourceTrigger.Explicit,
@@ -1226,7 +1226,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             // With no settings, the binding has no converter and no validation rule, so any text
             // is accepted as the string Content.
             if (editorSettings != null)
-                b.ValidationRules.Add(new ContentStringValidationRule(this.EditorSettings));
+                contentBinding.ValidationRules.Add(new ContentStringValidationRule(this.EditorSettings));
 
             // we need to reset our binding here to ensure that the data bindings
             // established previously are cleared, otherwise the new binding will
@@ -1234,7 +1234,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             this.ClearValue(ContentStringProperty);
             // The binding is rebuilt whenever the settings change, so the converter and validation
             // rule always match the current settings.
-            this.SetBinding(ContentStringProperty, b);
+            this.SetBinding(ContentStringProperty, contentBinding);
         }
 
         // Summary:
