@@ -101,7 +101,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			this.IsEnabledChanged += this.OnIsEnabledChanged;
 		}
 
-		private void OnIsEnabledChanged(object a, DependencyPropertyChangedEventArgs b)
+		private void OnIsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
 			this.UpdateContentForeground();
 		}
@@ -196,40 +196,40 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				return (bool)base.GetValue(CalendarButton.IsHighlightedProperty);
 			}
 		}
-		internal void SetIsInactive(bool a)
+		internal void SetIsInactive(bool value)
 		{
-			base.SetValue(CalendarButton.IsInactivePropertyKey, a);
+			base.SetValue(CalendarButton.IsInactivePropertyKey, value);
 		}
-		internal void SetCalendarInfo(CalendarInfo a)
+		internal void SetCalendarInfo(CalendarInfo value)
 		{
-			base.SetValue(CalendarButton.CalendarInfoPropertyKey, a);
+			base.SetValue(CalendarButton.CalendarInfoPropertyKey, value);
 		}
-		internal void SetHasSelectedDays(bool a)
+		internal void SetHasSelectedDays(bool value)
 		{
-			base.SetValue(CalendarButton.HasSelectedDaysPropertyKey, a);
+			base.SetValue(CalendarButton.HasSelectedDaysPropertyKey, value);
 		}
 		internal void ClearHasSelectedDays()
 		{
 			base.ClearValue(CalendarButton.HasSelectedDaysPropertyKey);
 		}
-		internal void SetIsHighlighted(bool a)
+		internal void SetIsHighlighted(bool value)
 		{
-			base.SetValue(CalendarButton.IsHighlightedPropertyKey, a);
+			base.SetValue(CalendarButton.IsHighlightedPropertyKey, value);
 		}
 
 		// Summary:
 		//     Applies the state of the new calendar information to the button.
 		//
 		// Parameters:
-		//   a:
+		//   d:
 		//     The CalendarButton object whose CalendarInfo changed.
 		//
-		//   b:
+		//   e:
 		//     Event data for the event.
 		[SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "1", Justification = "Only internal listener - argument has already been validated")]
-		private static void OnCalendarInfoChanged(DependencyObject a, DependencyPropertyChangedEventArgs b)
+		private static void OnCalendarInfoChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			CalendarButton calendarButton = a as CalendarButton;
+			CalendarButton calendarButton = d as CalendarButton;
 			if (calendarButton != null)
 			{
 				// The state flags are changed inside an update scope so that each one does not
@@ -255,13 +255,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				calendarButton.RefreshVisualStates();
 				// Moves the PropertyChanged subscription to the new info, so the old info no
 				// longer updates this button.
-				calendarButton.UpdateCalendarInfoSubscription(b);
+				calendarButton.UpdateCalendarInfoSubscription(e);
 			}
 		}
-		private void UpdateCalendarInfoSubscription(DependencyPropertyChangedEventArgs a)
+		private void UpdateCalendarInfoSubscription(DependencyPropertyChangedEventArgs e)
 		{
-			CalendarInfo oldInfo = a.OldValue as CalendarInfo;
-			CalendarInfo newInfo = a.NewValue as CalendarInfo;
+			CalendarInfo oldInfo = e.OldValue as CalendarInfo;
+			CalendarInfo newInfo = e.NewValue as CalendarInfo;
 			if (oldInfo != null)
 			{
 				((INotifyPropertyChanged)oldInfo).PropertyChanged -= this.OnCalendarInfoPropertyChanged;
@@ -271,16 +271,16 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				((INotifyPropertyChanged)newInfo).PropertyChanged += this.OnCalendarInfoPropertyChanged;
 			}
 		}
-		private void OnCalendarInfoPropertyChanged(object a, PropertyChangedEventArgs b)
+		private void OnCalendarInfoPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
-			CalendarInfo calendarInfo = a as CalendarInfo;
+			CalendarInfo calendarInfo = sender as CalendarInfo;
 			if (calendarInfo != null)
 			{
 				this.UpdateScope.m_bvk();
-				int num = -1;
-				if (CalendarButton._propertyKinds.TryGetValue(b.PropertyName, out num))
+				int propertyKind = -1;
+				if (CalendarButton._propertyKinds.TryGetValue(e.PropertyName, out propertyKind))
 				{
-					switch (num)
+					switch (propertyKind)
 					{
 						case 1:
 							base.SetValue(CalendarButton.IsInactivePropertyKey, calendarInfo.IsTrailing);
@@ -311,32 +311,32 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		/// text colour last so it is applied over what the states set. Each two-name list probably
 		/// gives the states to try in order, ending with the fallback.
 		/// </summary>
-		internal void UpdateVisualStates(bool a)
+		internal void UpdateVisualStates(bool useTransitions)
 		{
 			this.UpdateVisibility();
 			if (this.HasSelectedDays || this.IsHighlighted)
 			{
-				VisualStateHelper.m_bhw(this, a, new string[] { "Selected", "Unselected" });
+				VisualStateHelper.m_bhw(this, useTransitions, new string[] { "Selected", "Unselected" });
 			}
 			else
 			{
-				VisualStateManager.GoToState(this, "Unselected", a);
+				VisualStateManager.GoToState(this, "Unselected", useTransitions);
 			}
 			if (!this.IsInactive)
 			{
-				VisualStateHelper.m_bhw(this, a, new string[] { "Active", "Inactive" });
+				VisualStateHelper.m_bhw(this, useTransitions, new string[] { "Active", "Inactive" });
 			}
 			else
 			{
-				VisualStateManager.GoToState(this, "Inactive", a);
+				VisualStateManager.GoToState(this, "Inactive", useTransitions);
 			}
 			if (base.IsKeyboardFocused)
 			{
-				VisualStateHelper.m_bhw(this, a, new string[] { "CalendarButtonFocused", "CalendarButtonUnfocused" });
+				VisualStateHelper.m_bhw(this, useTransitions, new string[] { "CalendarButtonFocused", "CalendarButtonUnfocused" });
 			}
 			else
 			{
-				VisualStateManager.GoToState(this, "CalendarButtonUnfocused", a);
+				VisualStateManager.GoToState(this, "CalendarButtonUnfocused", useTransitions);
 			}
 			this.UpdateContentForeground();
 		}
@@ -344,20 +344,20 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		/// Refreshes only when UpdateScope.p_bvm allows it. Changes made inside an open scope wait
 		/// for the refresh made after it closes.
 		/// </summary>
-		internal void RefreshVisualStates(bool a)
+		internal void RefreshVisualStates(bool useTransitions)
 		{
 			if (this.UpdateScope.p_bvm)
 			{
-				this.UpdateVisualStates(a);
+				this.UpdateVisualStates(useTransitions);
 			}
 		}
 		internal void RefreshVisualStates()
 		{
 			this.RefreshVisualStates(true);
 		}
-		internal static void OnStateFlagChanged(DependencyObject a, DependencyPropertyChangedEventArgs b)
+		internal static void OnStateFlagChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			CalendarButton calendarButton = a as CalendarButton;
+			CalendarButton calendarButton = d as CalendarButton;
 			if (calendarButton != null)
 			{
 				calendarButton.RefreshVisualStates();
@@ -377,9 +377,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "1", Justification = "Only internal listener - argument has already been validated")]
-		private static void OnShowTrailingChanged(DependencyObject a, DependencyPropertyChangedEventArgs b)
+		private static void OnShowTrailingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			CalendarButton calendarButton = a as CalendarButton;
+			CalendarButton calendarButton = d as CalendarButton;
 			if (calendarButton != null)
 			{
 				calendarButton.RefreshVisualStates();
@@ -399,20 +399,20 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "1", Justification = "Only internal listener - argument has already been validated")]
-		private static void OnCalendarSelectionBackgroundChanged(DependencyObject a, DependencyPropertyChangedEventArgs b)
+		private static void OnCalendarSelectionBackgroundChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			CalendarButton calendarButton = a as CalendarButton;
+			CalendarButton calendarButton = d as CalendarButton;
 			if (calendarButton != null)
 			{
-				calendarButton.ApplySelectionBackground(b);
+				calendarButton.ApplySelectionBackground(e);
 			}
 		}
 
-		private void ApplySelectionBackground(DependencyPropertyChangedEventArgs a)
+		private void ApplySelectionBackground(DependencyPropertyChangedEventArgs e)
 		{
 			if (this._selectedBackground != null)
 			{
-				Brush brush = a.NewValue as Brush;
+				Brush brush = e.NewValue as Brush;
 				if (brush != null)
 				{
 					this._selectedBackground.Fill = brush;
