@@ -293,13 +293,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				if (CanUIResize(position))
 				{
 					_lastMousePoint = LayoutHelper.m_bbc(this, OwnerListBox.ListHeadersPresenter, position);
-					double num = position.X;
-					double num2 = ActualWidth - num;
+					double distanceFromLeft = position.X;
+					double distanceFromRight = ActualWidth - distanceFromLeft;
 					ListColumn previousVisibleColumn = GetPreviousVisibleColumn();
 					// Within 2 px of the right edge, the column returned by m_gnj resizes the
 					// column from m_gni instead, if there is one. Example: ActualWidth 100 and X
-					// 98.5 gives num2 1.5.
-					if (_action == HeaderAction.Sorting && _resizingColumn == null && num2 <= 2.0)
+					// 98.5 gives distanceFromRight 1.5.
+					if (_action == HeaderAction.Sorting && _resizingColumn == null && distanceFromRight <= 2.0)
 					{
 						if (listColumn == OwnerListBox.Columns.m_gnj())
 						{
@@ -318,11 +318,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 							handled = BeginResize(listColumn);
 						}
 					}
-					else if (_action == HeaderAction.Sorting && _resizingColumn == null && 2.0 < num2 && num2 <= 5.0)
+					else if (_action == HeaderAction.Sorting && _resizingColumn == null && 2.0 < distanceFromRight && distanceFromRight <= 5.0)
 					{
 						handled = BeginResize(listColumn);
 					}
-					else if (_action == HeaderAction.Sorting && _resizingColumn == null && num <= 5.0 && previousVisibleColumn != null)
+					else if (_action == HeaderAction.Sorting && _resizingColumn == null && distanceFromLeft <= 5.0 && previousVisibleColumn != null)
 					{
 						handled = BeginResize(previousVisibleColumn);
 					}
@@ -440,10 +440,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				// Example: start X 50, current X 80, start width 100 gives 130, then clamped to
 				// EffectiveMinWidth and EffectiveMaxWidth.
-				double num = position.X - _resizeStartPoint.Value.X;
-				double num2 = _resizeStartWidth + num;
-				num2 = Math.Min(_resizingColumn.EffectiveMaxWidth, Math.Max(_resizingColumn.EffectiveMinWidth, num2));
-				_resizingColumn.Width = new ListBoxLength(num2);
+				double offset = position.X - _resizeStartPoint.Value.X;
+				double newWidth = _resizeStartWidth + offset;
+				newWidth = Math.Min(_resizingColumn.EffectiveMaxWidth, Math.Max(_resizingColumn.EffectiveMinWidth, newWidth));
+				_resizingColumn.Width = new ListBoxLength(newWidth);
 			}
 		}
 
@@ -461,12 +461,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				return false;
 			}
 			double x = a.X;
-			double num = ActualWidth - x;
+			double distanceFromRight = ActualWidth - x;
 			ListColumn listColumn = OwnerColumn;
 			ListColumn previousVisibleColumn = GetPreviousVisibleColumn();
 			// The right edge of the header is tested first, so on a header 10 px wide or less the
 			// own column wins over the previous one.
-			if (num <= 5.0 && listColumn != null)
+			if (distanceFromRight <= 5.0 && listColumn != null)
 			{
 				return listColumn.CanUserResize;
 			}
