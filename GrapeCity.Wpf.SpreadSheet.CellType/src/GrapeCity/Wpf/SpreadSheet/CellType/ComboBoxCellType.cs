@@ -140,7 +140,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 				comboBox.ApplyTemplate();
 			}
 			comboBox.DropDownButtonVisibility = EditBaseCellType.ToButtonVisibility(DropDownButtonVisibility, false);
-			double val = BuiltinCellTypeBase.FormatVersion;
+			double extent = BuiltinCellTypeBase.FormatVersion;
 			Size size 
 				= measureWidth ? new Size(double.PositiveInfinity, constraint) : new Size(constraint, double.PositiveInfinity);
 			TextBox textBox = comboBox.editHostControl as TextBox;
@@ -150,7 +150,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 					= ValueToText(cellData.Value, out _ );
 				textBox.Text = text;
 				textBox.Measure(size);
-				val += Math.Ceiling( measureWidth ? textBox.DesiredSize.Width : textBox.DesiredSize.Height );
+				extent += Math.Ceiling( measureWidth ? textBox.DesiredSize.Width : textBox.DesiredSize.Height );
 			}
 			if ( comboBox.spinButtonPanel != null && comboBox.spinButtonPanel.Visibility == Visibility.Visible )
 			{
@@ -159,11 +159,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 				// the tallest part counts.
 				if ( measureWidth )
 				{
-					val += Math.Ceiling(comboBox.spinButtonPanel.DesiredSize.Width);
+					extent += Math.Ceiling(comboBox.spinButtonPanel.DesiredSize.Width);
 				}
 				else
 				{
-					val = Math.Max(val, comboBox.spinButtonPanel.DesiredSize.Height);
+					extent = Math.Max(extent, comboBox.spinButtonPanel.DesiredSize.Height);
 				}
 			}
 			if ( comboBox.dropDownButtonPanel != null && comboBox.dropDownButtonPanel.Visibility == Visibility.Visible )
@@ -171,20 +171,20 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 				comboBox.dropDownButtonPanel.Measure(size);
 				if ( measureWidth )
 				{
-					val += Math.Ceiling(comboBox.dropDownButtonPanel.DesiredSize.Width);
+					extent += Math.Ceiling(comboBox.dropDownButtonPanel.DesiredSize.Width);
 				}
 				else
 				{
-					val = Math.Max(val, comboBox.dropDownButtonPanel.DesiredSize.Height);
+					extent = Math.Max(extent, comboBox.dropDownButtonPanel.DesiredSize.Height);
 				}
 			}
 			if (scaled)
 			{
-				val /= paintingContext.ZoomScale;
+				extent /= paintingContext.ZoomScale;
 			}
 			// The result is rounded up, so a fractional size never clips the text. For example,
 			// 60.2 becomes 61.
-			return (int)Math.Ceiling(val);
+			return (int)Math.Ceiling(extent);
 		}
 
 		internal override void SetValue(string propertyName, object value)
@@ -2247,9 +2247,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 
 		public override object Parse(string s)
 		{
-			bool b;
+			bool isValid;
 			// The validity flag is ignored. TextToValue always reports the text as valid.
-			return TextToValue(s, out b);
+			return TextToValue(s, out isValid);
 		}
 	}
 }
