@@ -107,25 +107,25 @@ internal override void OnEditorAttached(){
 // The abbreviated pattern keeps only the first character of each designator, so "AM" becomes "A".
 // An empty designator stays empty instead of throwing from Substring.
 string[]designators=((Pattern!=AmPmPattern.AbbreviatedAmPmDesignator)?new string[2]{AMDesignator,PMDesignator}:new string[2]{string.IsNullOrEmpty(AMDesignator)?string.Empty:AMDesignator.Substring(0,1),string.IsNullOrEmpty(PMDesignator)?string.Empty:PMDesignator.Substring(0,1)});
-int?val=Value;
-if(val.HasValue){
-int?val2=Value;
-TextContent=designators[val2.Value];
+int?value=Value;
+if(value.HasValue){
+int?designatorIndex=Value;
+TextContent=designators[designatorIndex.Value];
 return;
 }
 // With no value, the prompt is as long as the shortest non-empty designator, so "AM" and "PM" give
 // two prompt characters. When both designators are empty, MinDigits is used.
-int num=int.MaxValue;
+int promptLength=int.MaxValue;
 string[]array=designators;
 foreach(string text in array){
-if(!string.IsNullOrEmpty(text)&&num>=text.Length){
-num=text.Length;
+if(!string.IsNullOrEmpty(text)&&promptLength>=text.Length){
+promptLength=text.Length;
 }
 }
-if(num==int.MaxValue){
-num=MinDigits;
+if(promptLength==int.MaxValue){
+promptLength=MinDigits;
 }
-TextContent=new string(PromptChar,num);
+TextContent=new string(PromptChar,promptLength);
 }
 /// <summary>
 /// ReadXmlContent matches attributes by name, so the order written here does not matter when

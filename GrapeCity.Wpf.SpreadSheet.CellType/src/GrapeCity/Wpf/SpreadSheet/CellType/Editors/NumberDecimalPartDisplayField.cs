@@ -84,15 +84,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         {
             get
             {
-                var val = HostEditor.Value;
-                if (val.HasValue)
+                var hostValue = HostEditor.Value;
+                if (hostValue.HasValue)
                 {
-                    val = HostEditor.Value;
+                    hostValue = HostEditor.Value;
                     // Returns the fraction with its sign dropped, so -3.75 gives 0.75.
-                    return Math.Abs(val.Value - decimal.Truncate(val.Value));
+                    return Math.Abs(hostValue.Value - decimal.Truncate(hostValue.Value));
                 }
-                val = null;
-                return val;
+                hostValue = null;
+                return hostValue;
             }
         }
 
@@ -105,14 +105,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 // Rounds before formatting so the shown digits never exceed MaxDigits. Midpoints
                 // go away from zero: with MaxDigits 2, 1.235 becomes 1.24 and -1.235 becomes
                 // -1.24, which Abs then turns into 1.24.
-                decimal num2 = decimal.Round(value.Value, MaxDigits, MidpointRounding.AwayFromZero);
-                var text = Math.Abs(num2).ToString(CultureInfo.CurrentCulture);
-                var num = text.IndexOf(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator[0]);
-                if (num != -1)
+                decimal rounded = decimal.Round(value.Value, MaxDigits, MidpointRounding.AwayFromZero);
+                var text = Math.Abs(rounded).ToString(CultureInfo.CurrentCulture);
+                var separatorIndex = text.IndexOf(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator[0]);
+                if (separatorIndex != -1)
                 {
                     // Drops trailing zeros, then pads back up to MinDigits. For example, "1.50"
                     // gives "5", and with MinDigits 3 that becomes "500".
-                    text = text.Substring(num + 1).TrimEnd(new char[] {
+                    text = text.Substring(separatorIndex + 1).TrimEnd(new char[] {
                         '0'
                     }).PadRight(MinDigits, '0');
                     if (text.Length > MaxDigits)
