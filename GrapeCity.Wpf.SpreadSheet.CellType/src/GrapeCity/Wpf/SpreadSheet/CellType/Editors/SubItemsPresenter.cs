@@ -78,11 +78,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
 			// When this check is true the row height comes from the tallest sub-item instead of
 			// Item.Height, and children are measured with unbounded height.
-			bool flag = LayoutHelper.IsAutoHeight(Item);
+			bool isAutoHeight = LayoutHelper.IsAutoHeight(Item);
 
 			double ourHeight = Item.Height;
 			double height = Item.Height;
-			if(flag)
+			if(isAutoHeight)
 			{
 				ourHeight = 0;
 				height = double.PositiveInfinity;
@@ -129,8 +129,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
 				Size sz = Size.Empty;
 				// If the column width is auto or size to subitems, then measure them at the maximum width
-				bool flag2 = col.Width.IsAuto || col.Width.IsSizeToSubItems;
-				if(flag2)
+				bool isAutoWidth = col.Width.IsAuto || col.Width.IsSizeToSubItems;
+				if(isAutoWidth)
 				{
 					// Auto-sized columns measure at their maximum width and report the result to
 					// the owner, which may widen the column before the rendered width is updated.
@@ -154,7 +154,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 					minWidth += col.RenderedWidth;
 				}
 
-				if(flag)
+				if(isAutoHeight)
 				{
 					ourHeight = Math.Max(ourHeight, sz.Height);
 				}
@@ -170,7 +170,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
 			ourWidth += widthToUse;
 			minWidth += heightToUse;
-			if(flag)
+			if(isAutoHeight)
 			{
 				ourHeight = Math.Max(ourHeight, maxHeightFromXCols);
 			}
@@ -280,8 +280,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		{
 			// Only the first visible column holds the indent and check box, so only its sub-item
 			// is measured with them.
-			bool flag = subItem.Column == this.Owner.Columns.m_gmz(new Visibility[] { Visibility.Visible });
-			if(flag)
+			bool isFirstVisibleColumn = subItem.Column == this.Owner.Columns.m_gmz(new Visibility[] { Visibility.Visible });
+			if(isFirstVisibleColumn)
 			{
 				return this.MeasureFirstSubItem(availableSize, subItem);
 			}
@@ -324,8 +324,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
 		private void ArrangeSubItem(Rect rect, SubItem subitem)
 		{
-			bool flag = subitem.Column == this.Owner.Columns.m_gmz(new Visibility[] { Visibility.Visible });
-			if(flag)
+			bool isFirstVisibleColumn = subitem.Column == this.Owner.Columns.m_gmz(new Visibility[] { Visibility.Visible });
+			if(isFirstVisibleColumn)
 			{
 				this.ArrangeFirstSubItem(rect, subitem);
 				return;
