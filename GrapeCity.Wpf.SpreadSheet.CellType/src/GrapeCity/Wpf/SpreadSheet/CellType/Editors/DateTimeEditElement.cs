@@ -93,7 +93,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		/// </summary>
 		protected override Size ArrangeOverride(Size a)
 		{
-			Size b = base.ArrangeOverride(a);
+			Size arrangedSize = base.ArrangeOverride(a);
 			if (((ITextEditor)this).MouseEventArgs != null)
 			{
 				CaretPlacement.StartMouseCaretPlacement(this, this._mouseEventArgs);
@@ -109,7 +109,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				// layout pass has finished.
 				base.Dispatcher.BeginInvoke(new Action(UpdatePopupPlacement), DispatcherPriority.Send);
 			}
-			return b;
+			return arrangedSize;
 		}
 
 		/// <summary>
@@ -133,7 +133,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		/// Focuses the drop-down's child control only when focus is not already inside it, which
 		/// keeps focus on a nested element that already holds it.
 		/// </summary>
-		void FocusDropDownChild(object a, EventArgs b)
+		void FocusDropDownChild(object sender, EventArgs e)
 		{
 			if (this.IsDropDownOpen && this.DropDownWindow != null)
 			{
@@ -309,7 +309,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			base.OnTextChanged(a);
 			this.RaiseDirtyStateChanged(EventArgs.Empty);
 		}
-		void OnInnerTextChanged(object a, RoutedEventArgs b)
+		void OnInnerTextChanged(object sender, RoutedEventArgs e)
 		{
 			RaiseDirtyStateChanged(EventArgs.Empty);
 		}
