@@ -60,9 +60,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
         }
 
-        private static object OnCoerceAutoConvert(DependencyObject arg1, object value)
+        private static object OnCoerceAutoConvert(DependencyObject d, object value)
         {
-            var source = arg1 as MaskPatternField;
+            var source = d as MaskPatternField;
             if (source != null && source.isInitialized && source.Editor != null)
             {
                 // Without a local value, the field takes its AutoConvert from the editor's
@@ -114,9 +114,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             return IsValidNumber("MaxLength", arg);
         }
 
-        private static object OnCoerceMaxLength(DependencyObject arg1, object value)
+        private static object OnCoerceMaxLength(DependencyObject d, object value)
         {
-            MaskPatternField element = arg1 as MaskPatternField;
+            MaskPatternField element = d as MaskPatternField;
             if (element != null)
             {
                 // MaxLength can never fall below the larger of MinLength and the segment's minimum
@@ -276,15 +276,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         #endregion
 
-        private static object OnCoercePromptChar(DependencyObject arg1, object value)
+        private static object OnCoercePromptChar(DependencyObject d, object value)
         {
-            var source = arg1 as MaskPatternField;
+            var source = d as MaskPatternField;
             if (source != null
                 && source.isInitialized
                 && source.Editor != null)
             {
                 // A default PromptChar is taken from the editor's segments during initialization.
-                if (DependencyPropertyHelper.GetValueSource(arg1, PromptCharProperty).BaseValueSource == BaseValueSource.Default)
+                if (DependencyPropertyHelper.GetValueSource(d, PromptCharProperty).BaseValueSource == BaseValueSource.Default)
                 {
                     return source.Editor.Segments.PromptChar;
                 }
