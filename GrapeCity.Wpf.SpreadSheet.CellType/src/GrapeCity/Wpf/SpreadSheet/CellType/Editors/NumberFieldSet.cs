@@ -49,12 +49,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         internal NumberFieldSet(GcNumber editControl)
             : base(editControl)
         {
-            bool flag = editControl != null;
-            AddField(new NumberSignPrefixField() { _ignoreControlStates = flag });
-            AddField(new NumberIntegerPartField() { _ignoreControlStates = flag });
-            AddField(new NumberDecimalSeparatorField() { _ignoreControlStates = flag });
-            AddField(new NumberDecimalPartField() { _ignoreControlStates = flag });
-            AddField(new NumberSignSuffixField() { _ignoreControlStates = flag });
+            bool hasEditControl = editControl != null;
+            AddField(new NumberSignPrefixField() { _ignoreControlStates = hasEditControl });
+            AddField(new NumberIntegerPartField() { _ignoreControlStates = hasEditControl });
+            AddField(new NumberDecimalSeparatorField() { _ignoreControlStates = hasEditControl });
+            AddField(new NumberDecimalPartField() { _ignoreControlStates = hasEditControl });
+            AddField(new NumberSignSuffixField() { _ignoreControlStates = hasEditControl });
             // Sets a default of at least one integer digit. SetFields with a non-empty pattern
             // replaces it.
             IntegerPart.MinDigits = 1;

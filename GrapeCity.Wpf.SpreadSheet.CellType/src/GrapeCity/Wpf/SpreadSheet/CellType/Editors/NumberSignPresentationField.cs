@@ -66,17 +66,17 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		internal override void RefreshPatternProperties()
 		{
 			base.RefreshPatternProperties();
-			object obj;
+			object storedPattern;
 			// When a stored value exists and differs, SetValue triggers the change callback
 			// itself; otherwise the callback is fired by hand so dependents still refresh.
-			if(this.TryGetStoredValue(NumberSignField.NegativePatternProperty, out obj))
+			if(this.TryGetStoredValue(NumberSignField.NegativePatternProperty, out storedPattern))
 			{
-				if((string)obj != this.NegativePattern)
+				if((string)storedPattern != this.NegativePattern)
 				{
-					this.SetValue(NumberSignField.NegativePatternProperty, obj);
+					this.SetValue(NumberSignField.NegativePatternProperty, storedPattern);
 					return;
 				}
-				NumberSignField.NegativePatternChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.NegativePatternProperty, this.NegativePattern, obj));
+				NumberSignField.NegativePatternChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.NegativePatternProperty, this.NegativePattern, storedPattern));
 				return;
 			}
 			// With no stored value, the change is raised as going from empty to "-", the prefix
