@@ -136,20 +136,20 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
             // With no value, the placeholder is as long as the shortest non-empty name, so its
             // width is close to that of a real name.
-            int num = 2147483647;
+            int promptLength = 2147483647;
             foreach (string text in array)
             {
-                if (!string.IsNullOrEmpty(text) && num > text.Length)
+                if (!string.IsNullOrEmpty(text) && promptLength > text.Length)
                 {
-                    num = text.Length;
+                    promptLength = text.Length;
                 }
             }
             // If every name is empty, the length falls back to MinDigits.
-            if (num == 2147483647)
+            if (promptLength == 2147483647)
             {
-                num = this.MinDigits;
+                promptLength = this.MinDigits;
             }
-            this.TextContent = new string(this.PromptChar, num);
+            this.TextContent = new string(this.PromptChar, promptLength);
         }
 
         #endregion

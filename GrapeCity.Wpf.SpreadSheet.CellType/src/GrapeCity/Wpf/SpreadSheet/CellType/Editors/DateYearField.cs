@@ -260,26 +260,26 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             DateYearField dateYearField = d as DateYearField;
             if (dateYearField != null)
             {
-                var num = (int) baseValue;
+                var year = (int) baseValue;
                 // The upper bound is 9999, the largest year a DateTime can hold.
-                if (num > MaxYear)
+                if (year > MaxYear)
                 {
                     return MaxYear;
                 }
                 // Any value below 99 is raised to 99, for example 50 becomes 99.
-                if (num < MinTwoDigitYearMax)
+                if (year < MinTwoDigitYearMax)
                 {
                     return MinTwoDigitYearMax;
                 }
-                return num;
+                return year;
             }
             return baseValue;
         }
 
         private static bool IsValidTwoDigitYearMax(object value)
         {
-            int num = (int)value;
-            return num >= MinTwoDigitYearMax && num <= MaxYear;
+            int year = (int)value;
+            return year >= MinTwoDigitYearMax && year <= MaxYear;
         }
 
         #endregion
