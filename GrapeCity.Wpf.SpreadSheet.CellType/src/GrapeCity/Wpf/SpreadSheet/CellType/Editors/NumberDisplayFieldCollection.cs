@@ -122,28 +122,28 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         private void EnsureSingleDecimalPart(NumberDisplayField excluded, NumberDisplayField[] newItems)
         {
-            int num = 0;
+            int decimalPartCount = 0;
             for (int i = 0; i < newItems.Length; i++)
             {
                 if (newItems[i] is NumberDecimalPartDisplayField)
                 {
-                    num++;
+                    decimalPartCount++;
                 }
             }
 
             // The existing items are counted only when the new batch holds a decimal part, e.g.
             // one new plus one existing gives 2 and throws.
-            if (num > 0)
+            if (decimalPartCount > 0)
             {
                 for (int j = 0; j < base.Items.Count; j++)
                 {
                     if (base.Items[j] is NumberDecimalPartDisplayField numberDecimalPartDisplayField && numberDecimalPartDisplayField != excluded)
                     {
-                        num++;
+                        decimalPartCount++;
                     }
                 }
 
-                if (num > 1)
+                if (decimalPartCount > 1)
                 {
                     throw new InvalidOperationException(SR.GetString("InvalidOperationException.ExistTheSameTypeInCollection", "NumberDecimalPartDisplayField"));
                 }
