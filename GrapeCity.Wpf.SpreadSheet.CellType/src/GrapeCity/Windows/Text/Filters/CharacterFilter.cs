@@ -65,11 +65,11 @@ namespace GrapeCity.Windows.Text.Filters
 		public virtual string Check(string text, ref int index)
 		{
 			// index must lie within text.
-			bool flag = IsMatchingChar(text[index]);
+			bool isMatch = IsMatchingChar(text[index]);
 
 			// With Include set, matching characters are accepted. With Include cleared,
 			// non-matching characters are accepted instead.
-			if (flag && this.Include || !flag && !this.Include)
+			if (isMatch && this.Include || !isMatch && !this.Include)
 			{
 				// An accepted character is returned on its own, and index moves forward by exactly
 				// one.
@@ -112,26 +112,26 @@ namespace GrapeCity.Windows.Text.Filters
 	        ITokenizer tokenizer = charSet.m_gzr();
 			while (tokenizer.IsValid())
 			{
-				bool flag = false;
+				bool allAccepted = false;
 				char[] chars = tokenizer.Separators;
 				for (int i = 0; i < chars.Length; i++)
 				{
 					if (this.Include)
 					{
-						flag = IsMatchingChar(chars[i]);
+						allAccepted = IsMatchingChar(chars[i]);
 					}
 					else
 					{
-						flag = !IsMatchingChar(chars[i]);
+						allAccepted = !IsMatchingChar(chars[i]);
 					}
 
-					if (!flag)
+					if (!allAccepted)
 					{
 						break;
 					}
 				}
 
-				if (flag)
+				if (allAccepted)
 				{
 					// index moves forward by the length of the source, not the length of the
 					// returned text, because the two can differ.
