@@ -187,16 +187,16 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 {
                     throw new FormatException(SR.GetString("FormatException.ValueIsNotVaild", "Format", format));
                 }
-                bool flag = false;
+                bool hasNonLiteral = false;
                 for (int j = 0; j < lst.Count; j++)
                 {
                     if (!(lst[j] is DateLiteralField))
                     {
-                        flag = true;
+                        hasNonLiteral = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!hasNonLiteral)
                 {
                     throw new FormatException(SR.GetString("FormatException.ValueIsNotVaild", "Format", format));
                 }
