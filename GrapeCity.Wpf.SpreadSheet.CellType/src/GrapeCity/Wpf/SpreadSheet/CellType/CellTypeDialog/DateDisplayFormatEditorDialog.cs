@@ -92,10 +92,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
                 // shows the error state.
                 var t = PropertyValue.FormatSettingDefinition.PropertyType;
                 var startup = t.GetConstructor(new[] { typeof(string) });
-                var obj = startup.Invoke(new object[] { pattern });
+                var displayFieldSet = startup.Invoke(new object[] { pattern });
                 // Here the result goes to DisplayFieldSet, which the date input dialog does not
                 // set; that one uses FieldSet.
-                _cellType.GetType().GetProperty("DisplayFieldSet").SetValue(_cellType, obj, null);
+                _cellType.GetType().GetProperty("DisplayFieldSet").SetValue(_cellType, displayFieldSet, null);
                 _cellType.UpdateProperties();
                 PreviewControl.Refresh();
                 HideErrorIcon();

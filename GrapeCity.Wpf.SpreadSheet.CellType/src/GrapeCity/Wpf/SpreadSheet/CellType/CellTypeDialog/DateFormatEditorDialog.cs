@@ -89,10 +89,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
                 var startup = t.GetConstructor(new[] { typeof(string) });
                 // Reflection builds the field set from the pattern using a string constructor on
                 // the property type; any failure falls through to the error path.
-                var obj = startup.Invoke(new object[] { pattern });
+                var fieldSet = startup.Invoke(new object[] { pattern });
                 // The input pattern goes to FieldSet, while the display-format dialog sets
                 // DisplayFieldSet.
-                _cellType.GetType().GetProperty("FieldSet").SetValue(_cellType, obj, null);
+                _cellType.GetType().GetProperty("FieldSet").SetValue(_cellType, fieldSet, null);
                 _cellType.UpdateProperties();
                 PreviewControl.Refresh();
                 HideErrorIcon();

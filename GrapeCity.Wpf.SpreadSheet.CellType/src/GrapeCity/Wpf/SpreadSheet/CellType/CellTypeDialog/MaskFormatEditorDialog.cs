@@ -78,9 +78,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
                 var startup = t.GetConstructor(new[] { typeof(string) });
                 // Built from the box text rather than from the argument, so an ignored empty
                 // pattern still rebuilds the existing mask.
-                var obj = startup.Invoke(new object[] { _formatTextBox.Text });
+                var fieldSet = startup.Invoke(new object[] { _formatTextBox.Text });
 
-                _cellType.GetType().GetProperty("FieldSet").SetValue(_cellType, obj, null);
+                _cellType.GetType().GetProperty("FieldSet").SetValue(_cellType, fieldSet, null);
                 // When the flag is set, the edited property's current value replaces the
                 // just-built field set once, and the flag is then cleared so later updates use the
                 // typed pattern.
