@@ -125,7 +125,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
          if (this.DataType == null && this.Data != null)
             this.DataType = this.Data.GetType();
 
-         this.Loaded += (a, b) =>
+         this.Loaded += (sender, e) =>
          {
             // Data is created only for a type with a public parameterless constructor. Without
             // one, Data stays null and the form shows no fields.

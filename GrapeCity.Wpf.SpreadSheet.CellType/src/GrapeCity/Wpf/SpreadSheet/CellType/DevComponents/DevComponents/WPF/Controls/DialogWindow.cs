@@ -22,7 +22,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 			// Close is routed with a string parameter: "Ok" accepts, and any other value cancels.
 			CommandBindings.Add(new CommandBinding(ApplicationCommands.Close, ApplicationCloseCommandExecuted, ApplicationCloseCommandCanExecute));
 
-			Loaded += (a, b) =>
+			Loaded += (sender, e) =>
 				{
 					var contentPresenter = GetTemplateChild("ContentPresenter") as FrameworkElement;
 					if (contentPresenter != null)

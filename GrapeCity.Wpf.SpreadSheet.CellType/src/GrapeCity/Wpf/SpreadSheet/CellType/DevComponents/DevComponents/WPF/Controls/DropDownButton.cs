@@ -203,14 +203,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 			{
 				// Positioning is deferred to ContextIdle so the popup child has been measured and
 				// laid out before its sizes are read.
-				_Popup.Opened += (a, b) => { Dispatcher.BeginInvoke(new Action(SetPopupPosition), System.Windows.Threading.DispatcherPriority.ContextIdle); };
+				_Popup.Opened += (sender, e) => { Dispatcher.BeginInvoke(new Action(SetPopupPosition), System.Windows.Threading.DispatcherPriority.ContextIdle); };
 			}
 
 
 			// The initial state is set here because visual states can only be applied once the
 			// template exists; later changes follow IsEnabled.
 			VisualStateManager.GoToState(this, IsEnabled ? "Normal" : "Disabled", true);
-			IsEnabledChanged += (a, b) => { VisualStateManager.GoToState(this, IsEnabled ? "Normal" : "Disabled", true); };
+			IsEnabledChanged += (sender, e) => { VisualStateManager.GoToState(this, IsEnabled ? "Normal" : "Disabled", true); };
 
 			// Placement states are skipped until the template is applied, since GoToState before
 			// then has nothing to act on.

@@ -123,12 +123,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 
             // Repopulating on Loaded covers a Collection that was set after the template was
             // applied.
-            _TextBox.Loaded += (a, b) =>
+            _TextBox.Loaded += (sender, e) =>
                                    {
                                        PopulateTextBox();
                                    };
 
-            _TextBox.LostFocus += (a, b) =>
+            _TextBox.LostFocus += (sender, e) =>
                                       {
                                           if (_IsDirty)
                                               WriteCollection();
@@ -136,7 +136,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
 
             // Any text change marks the editor dirty, including text set by PopulateTextBox
             // itself, which is why that method clears the flag afterwards.
-            _TextBox.TextChanged += (a, b) => _IsDirty = true;
+            _TextBox.TextChanged += (sender, e) => _IsDirty = true;
 
             PopulateTextBox();
         }

@@ -45,7 +45,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
             // Reload is deferred through the dispatcher so it runs after the grid has finished
             // applying the new selection; the check skips the work when the selection already
             // matches Target.
-            Grid.SelectedObjectChanged += (a, b) =>
+            Grid.SelectedObjectChanged += (sender, e) =>
             {
                 if (Target != Grid.SelectedObject)
                 {
@@ -56,7 +56,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                     }));
                 }
             };
-            Grid.SelectedObjectsChanged += (a, b) =>
+            Grid.SelectedObjectsChanged += (sender, e) =>
             {
                 // A single selected object that already equals Target needs no reload; any other
                 // count, including zero or several, triggers one.
