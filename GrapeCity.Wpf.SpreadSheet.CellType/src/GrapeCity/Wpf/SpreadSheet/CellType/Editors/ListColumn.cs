@@ -738,9 +738,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			return GetValue(item);
 		}
 
-		internal object GetValue(object a)
+		internal object GetValue(object item)
 		{
-			ListItem listItem = a as ListItem;
+			ListItem listItem = item as ListItem;
 			if (listItem != null)
 			{
 				// A list item with ItemFlag set stands for a bound data item, so the value is read
@@ -748,7 +748,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				// returned.
 				if (listItem.ItemFlag)
 				{
-					a = _owner.GetDataItem(listItem);
+					item = _owner.GetDataItem(listItem);
 				}
 
 				else
@@ -764,19 +764,19 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 					}
 				}
 			}
-			return GetMemberValue(a, MemberPath);
+			return GetMemberValue(item, MemberPath);
 		}
 
-		internal SubItem FindSubItemForItem(ListItem a, bool b)
+		internal SubItem FindSubItemForItem(ListItem item, bool b)
 		{
 			SubItem sub = null;
 			if (b)
 			{
-				sub = ((IEnumerable<SubItem>)a.GetAllSubItems()).Where(IsOwnedSubItem).FirstOrDefault();
+				sub = ((IEnumerable<SubItem>)item.GetAllSubItems()).Where(IsOwnedSubItem).FirstOrDefault();
 			}
 			else
 			{
-				sub = ((IEnumerable<SubItem>)a.SubItems).Where(IsOwnedListSubItem).FirstOrDefault();
+				sub = ((IEnumerable<SubItem>)item.SubItems).Where(IsOwnedListSubItem).FirstOrDefault();
 			}
 			return sub;
 		}
@@ -800,14 +800,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			return null;
 		}
 
-		private bool IsOwnedSubItem(SubItem a)
+		private bool IsOwnedSubItem(SubItem subItem)
 		{
-			return a.Column == this;
+			return subItem.Column == this;
 		}
 
-		private bool IsOwnedListSubItem(SubItem a)
+		private bool IsOwnedListSubItem(SubItem subItem)
 		{
-			return a.Column == this;
+			return subItem.Column == this;
 		}
 
 		internal virtual bool IsSortable
@@ -885,9 +885,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				_owner.CallColumnEvent(this, eventName);
 			}
 		}
-		internal FrameworkElement CreateElement(SubItem a)
+		internal FrameworkElement CreateElement(SubItem subItem)
 		{
-			return GenerateElement(a);
+			return GenerateElement(subItem);
 		}
 
 		internal virtual ListHeader CreateHeader()
@@ -901,14 +901,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 		/// Fills in the calculated and display values of a length that lacks them, against the
 		/// current owner and limits, and returns a new length; the argument itself is not changed.
 		/// </summary>
-		internal ListBoxLength ResolveWidth(ListBoxLength a)
+		internal ListBoxLength ResolveWidth(ListBoxLength length)
 		{
-			double calculatedValue = a.CalculatedValue;
+			double calculatedValue = length.CalculatedValue;
 			// A calculated value already present is kept as is; only a missing one (NaN) is worked
 			// out here.
 			if (double.IsNaN(calculatedValue))
 			{
-				if (a.IsStar && _owner != null)
+				if (length.IsStar && _owner != null)
 				{
 					// A star share is split in proportion to the star weights already in the list.
 					// For example, star columns of 1* and 3* with calculated widths summing to 400
@@ -940,14 +940,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 					}
 					else
 					{
-						calculatedValue = (totalCalculatedWidthOfStarColumn * a.Value) / totalStarColumnWidth;
+						calculatedValue = (totalCalculatedWidthOfStarColumn * length.Value) / totalStarColumnWidth;
 					}
 				}
 				else
 				{
-					if (a.IsAbsolute)
+					if (length.IsAbsolute)
 					{
-						calculatedValue = a.Value;
+						calculatedValue = length.Value;
 					}
 					else
 					{
@@ -956,7 +956,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				}
 			}
 
-			double displayValue = a.DisplayValue;
+			double displayValue = length.DisplayValue;
 			if (double.IsNaN(displayValue))
 			{
 				displayValue = calculatedValue;
@@ -970,28 +970,28 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			// An absolute width takes the clamped display value as its own value, so a fixed width
 			// of 500 with a maximum of 300 is stored as 300; star and auto widths keep their
 			// original value and only carry the clamped display value.
-			if (a.IsAbsolute)
+			if (length.IsAbsolute)
 			{
-				return new ListBoxLength(displayValue, a.UnitType, calculatedValue, displayValue);
+				return new ListBoxLength(displayValue, length.UnitType, calculatedValue, displayValue);
 			}
 
-			return new ListBoxLength(a.Value, a.UnitType, calculatedValue, displayValue);
+			return new ListBoxLength(length.Value, length.UnitType, calculatedValue, displayValue);
 		}
 
-		internal void SetResolvedWidth(double a)
+		internal void SetResolvedWidth(double calculatedWidth)
 		{
-			_userWidth = new ListBoxLength(Width.Value, Width.UnitType, a, Width.DisplayValue);
+			_userWidth = new ListBoxLength(Width.Value, Width.UnitType, calculatedWidth, Width.DisplayValue);
 		}
 
-		internal void SetDisplayWidth(double a)
+		internal void SetDisplayWidth(double displayWidth)
 		{
 			// An infinite display width would break layout arithmetic, so it is capped at the
 			// fixed star column maximum.
-			if (double.IsInfinity(a))
+			if (double.IsInfinity(displayWidth))
 			{
-				a = MAX_WIDTH_OF_STAR_COLUMN;
+				displayWidth = MAX_WIDTH_OF_STAR_COLUMN;
 			}
-			_userWidth = new ListBoxLength(Width.Value, Width.UnitType, Width.CalculatedValue, a);
+			_userWidth = new ListBoxLength(Width.Value, Width.UnitType, Width.CalculatedValue, displayWidth);
 		}
 
 		internal virtual void OnElementPrepared(FrameworkElement element, string memberPath)
