@@ -333,10 +333,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			subitem.Arrange(rect);
 		}
 
-		private void ArrangeFirstSubItem(Rect a, SubItem c)
+		private void ArrangeFirstSubItem(Rect rect, SubItem subItem)
 		{
-			double x = a.Left;
-			double remainingWidth = a.Width;
+			double x = rect.Left;
+			double remainingWidth = rect.Width;
 			double width = 0.0;
 
 			// Each part takes its desired width cut to what is left, so in a narrow column the
@@ -346,7 +346,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				// going to assume no margins
 				width = this.IndentRect.DesiredSize.Width;
 				width = Math.Min(remainingWidth, width);
-				this.IndentRect.Arrange(new Rect(x, a.Top, width, a.Height));
+				this.IndentRect.Arrange(new Rect(x, rect.Top, width, rect.Height));
 				x += width;
 				remainingWidth -= width;
 				if(remainingWidth < 0.0)
@@ -358,7 +358,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				width = this.CheckBox.DesiredSize.Width;
 				width = Math.Min(remainingWidth, width);
-				this.CheckBox.Arrange(new Rect(x, a.Top, width, a.Height));
+				this.CheckBox.Arrange(new Rect(x, rect.Top, width, rect.Height));
 				x += width;
 				remainingWidth -= width;
 				if(remainingWidth < 0.0)
@@ -367,7 +367,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				}
 			}
 
-			c.Arrange(new Rect(x, a.Top, remainingWidth, a.Height));
+			subItem.Arrange(new Rect(x, rect.Top, remainingWidth, rect.Height));
 		}
 
 		internal void ResetState()
