@@ -643,9 +643,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			return this.MemberwiseClone();
 		}
 
-		Months GetMonth(int a)
+		Months GetMonth(int month)
 		{
-			switch(a)
+			switch(month)
 			{
 				case 1:
 					return Months.January;
@@ -672,7 +672,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				case 12:
 					return Months.December;
 				default:
-					throw new ArgumentOutOfRangeException("Month", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", "Month", a, 1, 12));
+					throw new ArgumentOutOfRangeException("Month", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", "Month", month, 1, 12));
 			}
 		}
 
@@ -1004,9 +1004,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			return this.MemberwiseClone();
 		}
 
-		Months GetMonth(int a)
+		Months GetMonth(int month)
 		{
-			switch(a)
+			switch(month)
 			{
 				case 1:
 					return Months.January;
@@ -1033,7 +1033,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				case 12:
 					return Months.December;
 				default:
-					throw new ArgumentOutOfRangeException("Month", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", "Month", a, 1, 12));
+					throw new ArgumentOutOfRangeException("Month", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", "Month", month, 1, 12));
 			}
 		}
 
@@ -1361,9 +1361,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			return this.MemberwiseClone();
 		}
 
-		Months GetMonth(int a)
+		Months GetMonth(int month)
 		{
-			switch(a)
+			switch(month)
 			{
 				case 1:
 					return Months.January;
@@ -1390,7 +1390,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				case 12:
 					return Months.December;
 				default:
-					throw new ArgumentOutOfRangeException("Month", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", "Month", a, 1, 12));
+					throw new ArgumentOutOfRangeException("Month", SR.GetString("ArgumentOutOfRangeException.InvalidBoundArgument", "Month", month, 1, 12));
 			}
 		}
 
