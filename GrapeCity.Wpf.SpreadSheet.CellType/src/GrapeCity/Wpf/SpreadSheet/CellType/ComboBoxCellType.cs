@@ -74,15 +74,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 			editProperties.Add("VerticalGridLineBrush", GcComboBox.VerticalGridLineBrushProperty );
 		}
 
-		private protected ComboBoxCellType(ComboBoxCellType a)
-			: base(a)
+		private protected ComboBoxCellType(ComboBoxCellType source)
+			: base(source)
 		{
 			// The clone gets its own collection filled with the same item references. Adding or
 			// removing items on one cell type does not affect the other.
-			if ( a.Items != null)
+			if ( source.Items != null)
 			{
 				SetValue("Items", new ObservableCollection<object>());
-				foreach ( object item in a.Items)
+				foreach ( object item in source.Items)
 				{
 					Items.Add(item);
 				}

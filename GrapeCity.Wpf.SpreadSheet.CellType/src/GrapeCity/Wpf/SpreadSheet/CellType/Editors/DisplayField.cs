@@ -60,14 +60,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
         }
 
-        internal static bool ContainsSpecialCharacter(string a)
+        internal static bool ContainsSpecialCharacter(string text)
         {
             // Null or empty text contains no special characters.
-            if (string.IsNullOrEmpty(a))
+            if (string.IsNullOrEmpty(text))
             {
                 return false;
             }
-            else if (a.IndexOfAny(NewLineFilter.NewLineChars.ToArray()) != -1)
+            else if (text.IndexOfAny(NewLineFilter.NewLineChars.ToArray()) != -1)
             {
                 return true;
             }
