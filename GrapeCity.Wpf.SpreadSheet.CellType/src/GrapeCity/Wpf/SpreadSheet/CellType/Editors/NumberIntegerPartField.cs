@@ -1510,10 +1510,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
         /// </summary>
         private static object OnCoerceValue(DependencyObject d, object baseValue)
         {
-            var v = d as NumberIntegerPartField;
-            if (v != null && !v.IsValueSyncing)
+            var integerPartField = d as NumberIntegerPartField;
+            if (integerPartField != null && !integerPartField.IsValueSyncing)
             {
-                return v.CoerceValueCore(baseValue);
+                return integerPartField.CoerceValueCore(baseValue);
             }
             return baseValue;
         }

@@ -469,19 +469,19 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 
         internal override void RefreshPatternProperties()
         {
-            object v;
+            object initialPattern;
             // A queried initial value that differs goes through SetValue; an equal one would raise
             // no change, so the change handler is called directly to push the value into the
             // segment.
-            if (this.QueryInitValue(NumberSignField.PositivePatternProperty, out v))
+            if (this.QueryInitValue(NumberSignField.PositivePatternProperty, out initialPattern))
             {
-                if ((string)v != this.PositivePattern)
+                if ((string)initialPattern != this.PositivePattern)
                 {
-                    this.SetValue(NumberSignField.PositivePatternProperty, v);
+                    this.SetValue(NumberSignField.PositivePatternProperty, initialPattern);
                 }
                 else
                 {
-                    NumberSignField.PositivePatternPropertyChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.PositivePatternProperty, this.PositivePattern, v));
+                    NumberSignField.PositivePatternPropertyChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.PositivePatternProperty, this.PositivePattern, initialPattern));
                 }
             }
             else
@@ -492,15 +492,15 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             }
 
             // The negative pattern is refreshed by the same rules as the positive one.
-            if (this.QueryInitValue(NumberSignField.NegativePatternProperty, out v))
+            if (this.QueryInitValue(NumberSignField.NegativePatternProperty, out initialPattern))
             {
-                if ((string)v != this.NegativePattern)
+                if ((string)initialPattern != this.NegativePattern)
                 {
-                    this.SetValue(NumberSignField.NegativePatternProperty, v);
+                    this.SetValue(NumberSignField.NegativePatternProperty, initialPattern);
                 }
                 else
                 {
-                    NumberSignField.NegativePatternChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.NegativePatternProperty, this.NegativePattern, v));
+                    NumberSignField.NegativePatternChanged(this, new DependencyPropertyChangedEventArgs(NumberSignField.NegativePatternProperty, this.NegativePattern, initialPattern));
                 }
             }
             else
