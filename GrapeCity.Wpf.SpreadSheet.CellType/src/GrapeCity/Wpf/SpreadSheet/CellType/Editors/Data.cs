@@ -284,10 +284,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 return this.NullString;
             }
 
-            object res;
-            if (TryFormatDate(value, culture, out res))
+            object formatted;
+            if (TryFormatDate(value, culture, out formatted))
             {
-                return res;
+                return formatted;
             }
 
             // With ErrorString null the original value is returned as is, so the binding still
@@ -743,10 +743,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 return this.NullString;
             }
-            object res;
-            if (TryFormatNumber(value, culture, out res))
+            object formatted;
+            if (TryFormatNumber(value, culture, out formatted))
             {
-                return res;
+                return formatted;
             }
             // With ErrorString null the original value is returned as is, so the binding still
             // shows something.

@@ -252,12 +252,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			this.ThrowIfReentrant();
 			this.RaiseItemChanged(CollectionAction.Add, value);
 
-			int index2 = 0;
+			int addedCount = 0;
 			// The items are appended with Items.Add at the end, so this is only correct when index
 			// equals Count, as AddRange passes it.
 			foreach (var item in value)
 			{
-				index2++;
+				addedCount++;
 				Items.Add(item);
 			}
 
@@ -269,7 +269,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 			{
 				// Rollback removes the appended items from the last back to the first: with index
 				// 3 and 2 items it removes 4, then 3.
-				for (int i = index + index2 - 1; i >= index; i--)
+				for (int i = index + addedCount - 1; i >= index; i--)
 				{
 					Items.RemoveAt(i);
 				}
