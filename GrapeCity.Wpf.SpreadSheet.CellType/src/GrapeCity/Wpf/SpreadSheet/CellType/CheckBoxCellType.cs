@@ -465,8 +465,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
                 foreach (SetterBase setter in DisplayElementStyle.Setters)
                 {
                     style.Setters.Add(setter);
-                    Setter setter2 = setter as Setter;
-                    if (setter2 != null && setter2.Property.PropertyType == typeof(Cursor))
+                    Setter propertySetter = setter as Setter;
+                    if (propertySetter != null && propertySetter.Property.PropertyType == typeof(Cursor))
                     {
                         // If the style sets a cursor, the local cursor is cleared so the style's
                         // value is used.
@@ -574,8 +574,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
                 foreach (SetterBase setter in DisplayElementStyle.Setters)
                 {
                     style.Setters.Add(setter);
-                    Setter setter2 = setter as Setter;
-                    if (setter2 != null && setter2.Property.PropertyType == typeof(Cursor))
+                    Setter propertySetter = setter as Setter;
+                    if (propertySetter != null && propertySetter.Property.PropertyType == typeof(Cursor))
                     {
                         ApplyCursor(editor, null);
                     }
@@ -599,10 +599,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
             var size = horizontal ? new Size(double.PositiveInfinity, extent) : new Size(extent, double.PositiveInfinity);
             editor.Style = style;
             editor.Measure(size);
-            var f3 = horizontal ? editor.Margin.Left + editor.Margin.Right : editor.Margin.Top + editor.Margin.Bottom;
+            var margin = horizontal ? editor.Margin.Left + editor.Margin.Right : editor.Margin.Top + editor.Margin.Bottom;
             // The margins are added because DesiredSize excludes them, and the result is rounded
             // up. For example, 17.2 plus a margin of 2 gives 20.
-            return (int)Math.Ceiling((horizontal ? editor.DesiredSize.Width : editor.DesiredSize.Height) + f3);
+            return (int)Math.Ceiling((horizontal ? editor.DesiredSize.Width : editor.DesiredSize.Height) + margin);
         }
 
         private class CheckBoxCommand : ICellTypeCommand

@@ -353,11 +353,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
 			// is added on top of it.
 			double result = BuiltinCellTypeBase.FormatVersion;
 			Size sz = getWidth ? new Size(double.PositiveInfinity, size) : new Size(size, double.PositiveInfinity);
-			var textBlock2 = number.ValueTextBlock;
-			textBlock2.Style = style;
+			var valueTextBlock = number.ValueTextBlock;
+			valueTextBlock.Style = style;
 
-			Brush tmp261;
-			textBlock2.Text = ValueToText(data.Value, out tmp261);
+			Brush foreground;
+			valueTextBlock.Text = ValueToText(data.Value, out foreground);
 			var input = number.EditorPresenter;
 			input.Measure(sz);
 			// In width mode the widths of the parts add up. In height mode the tallest part wins,
