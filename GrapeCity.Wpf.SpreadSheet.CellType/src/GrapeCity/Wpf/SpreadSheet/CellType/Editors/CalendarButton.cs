@@ -136,12 +136,12 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				Source = this._ownerCalendar
 			};
 			base.SetBinding(CalendarButton.ShowTrailingProperty, binding);
-			Binding binding2 = new Binding("CalendarSelectionBackground")
+			Binding selectionBackgroundBinding = new Binding("CalendarSelectionBackground")
 			{
 				Mode = BindingMode.OneWay,
 				Source = this._ownerCalendar
 			};
-			base.SetBinding(CalendarButton.CalendarSelectionBackgroundProperty, binding2);
+			base.SetBinding(CalendarButton.CalendarSelectionBackgroundProperty, selectionBackgroundBinding);
 		}
 
 		// Summary:

@@ -212,10 +212,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     // Window, if one exists.
                     if (sender is DependencyObject dpo)
                     {
-                        var container2 = VisualTreeUtilities.FindAncestor<Window>(dpo);
-                        if (container2 != null)
+                        var window = VisualTreeUtilities.FindAncestor<Window>(dpo);
+                        if (window != null)
                         {
-                            e.Handled = container2.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                            e.Handled = window.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                         }
                     }
                 }
@@ -248,10 +248,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 {
                     if (sender is DependencyObject dpo)
                     {
-                        var container2 = VisualTreeUtilities.FindAncestor<Window>(dpo);
-                        if (container2 != null)
+                        var window = VisualTreeUtilities.FindAncestor<Window>(dpo);
+                        if (window != null)
                         {
-                            e.Handled = container2.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                            e.Handled = window.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
                         }
                     }
                 }
