@@ -380,9 +380,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
 				{
 					// Position is taken relative to the headers presenter, because this header
 					// moves as its column's width changes.
-					Point point2 = e.GetPosition(OwnerListBox.ListHeadersPresenter);
-					ResizeColumn(point2);
-					_lastMousePoint = point2;
+					Point presenterPoint = e.GetPosition(OwnerListBox.ListHeadersPresenter);
+					ResizeColumn(presenterPoint);
+					_lastMousePoint = presenterPoint;
 				}
 			}
 		}

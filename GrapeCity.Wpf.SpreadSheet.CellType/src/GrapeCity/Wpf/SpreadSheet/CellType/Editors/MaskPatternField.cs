@@ -804,16 +804,16 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                 }
                 for (var index = 0; index < FilledPositions.Count; index++)
                 {
-                    var i1 = FilledPositions[index];
-                    if (i1 >= SelectionStart)
+                    var filledPosition = FilledPositions[index];
+                    if (filledPosition >= SelectionStart)
                     {
                         // Mask positions at or after the selection start move right by the
                         // composition length, while earlier positions stay where they are.
-                        CaretPositionService.Add(new Dimensions(i1 + start, 1));
+                        CaretPositionService.Add(new Dimensions(filledPosition + start, 1));
                     }
                     else
                     {
-                        CaretPositionService.Add(new Dimensions(i1, 1));
+                        CaretPositionService.Add(new Dimensions(filledPosition, 1));
                     }
                 }
             }
