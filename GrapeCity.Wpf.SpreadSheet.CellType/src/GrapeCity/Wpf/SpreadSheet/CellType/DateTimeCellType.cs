@@ -563,8 +563,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
                     var editField = edit.FieldSet.Fields[i] as DateMonthField;
                     var thisField = this.FieldSet.Fields[i] as DateMonthField;
 
-                    var editField2 = edit.FieldSet.Fields[i] as DateEraField;
-                    var thisField2 = this.FieldSet.Fields[i] as DateEraField;
+                    var editEraField = edit.FieldSet.Fields[i] as DateEraField;
+                    var thisEraField = this.FieldSet.Fields[i] as DateEraField;
                     if (editField != null && thisField != null)
                     {
                         editField.AllowDropDownOpen = thisField.AllowDropDownOpen;
@@ -578,14 +578,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType
                             }
                         }
                     }
-                    if (editField2 != null && thisField2 != null)
+                    if (editEraField != null && thisEraField != null)
                     {
-                        editField2.AllowDropDownOpen = thisField2.AllowDropDownOpen;
-                        if (editField2 == defField)
+                        editEraField.AllowDropDownOpen = thisEraField.AllowDropDownOpen;
+                        if (editEraField == defField)
                         {
-                            if (editField2.AllowDropDownOpen && editField2.AutoOpenDropDown)
+                            if (editEraField.AllowDropDownOpen && editEraField.AutoOpenDropDown)
                             {
-                                editField2.IsDropDownOpen = true;
+                                editEraField.IsDropDownOpen = true;
                             }
                         }
                     }

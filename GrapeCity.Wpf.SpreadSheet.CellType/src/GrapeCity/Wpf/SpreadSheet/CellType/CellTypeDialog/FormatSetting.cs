@@ -32,8 +32,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
         public static FormatSetting[] Parse(string xmlFormatSetting)
         {
             // read the xml format setting
-            StringReader reader1 = new StringReader(xmlFormatSetting);
-            XmlReader reader = new XmlTextReader(reader1) { DtdProcessing = DtdProcessing.Prohibit };
+            StringReader stringReader = new StringReader(xmlFormatSetting);
+            XmlReader reader = new XmlTextReader(stringReader) { DtdProcessing = DtdProcessing.Prohibit };
             try
             {
                 return Parse(reader);
@@ -47,14 +47,14 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
         public static FormatSetting[] Parse(Stream xmlFormatSetting)
         {
             // read the xml format setting
-            XmlReader reader1 = XmlReader.Create(xmlFormatSetting);
+            XmlReader reader = XmlReader.Create(xmlFormatSetting);
             try
             {
-                return Parse(reader1);
+                return Parse(reader);
             }
             finally
             {
-                reader1.Close();
+                reader.Close();
             }
         }
         /// <summary>

@@ -245,9 +245,9 @@ public abstract class FieldSet : DependencyObject
         }
         // Each field is told about the editor only after its segment is in the editor's segment
         // list.
-        foreach (Field field2 in _fields)
+        foreach (Field field in _fields)
         {
-            field2.AttachTo(innerEditor);
+            field.AttachTo(innerEditor);
         }
         innerEditor.SegmentsActionExecutor.m_akg();
         // Refreshes the shown text once, after all fields are attached.
