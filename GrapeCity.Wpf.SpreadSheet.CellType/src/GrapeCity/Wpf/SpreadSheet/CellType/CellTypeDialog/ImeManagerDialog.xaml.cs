@@ -115,25 +115,25 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             ContextMenu _cmnuImeSentenceMode = this.FindResource("cmnuImeSentenceMode") as ContextMenu;
             if (_cmnuImeSentenceMode != null)
             {
-                MenuItem menu2 = new MenuItem();
-                menu2.Header = this.strGeneral;
-                menu2.Click += new RoutedEventHandler(ImeSentencePattern_Click);
-                _cmnuImeSentenceMode.Items.Add(menu2);
+                MenuItem menu = new MenuItem();
+                menu.Header = this.strGeneral;
+                menu.Click += new RoutedEventHandler(ImeSentencePattern_Click);
+                _cmnuImeSentenceMode.Items.Add(menu);
 
-                menu2 = new MenuItem();
-                menu2.Header = this.strBiasForNamesPattern;
-                menu2.Click += new RoutedEventHandler(ImeSentencePattern_Click);
-                _cmnuImeSentenceMode.Items.Add(menu2);
+                menu = new MenuItem();
+                menu.Header = this.strBiasForNamesPattern;
+                menu.Click += new RoutedEventHandler(ImeSentencePattern_Click);
+                _cmnuImeSentenceMode.Items.Add(menu);
 
-                menu2 = new MenuItem();
-                menu2.Header = this.strBiasForSpeechPattern;
-                menu2.Click += new RoutedEventHandler(ImeSentencePattern_Click);
-                _cmnuImeSentenceMode.Items.Add(menu2);
+                menu = new MenuItem();
+                menu.Header = this.strBiasForSpeechPattern;
+                menu.Click += new RoutedEventHandler(ImeSentencePattern_Click);
+                _cmnuImeSentenceMode.Items.Add(menu);
 
-                menu2 = new MenuItem();
-                menu2.Header = this.strNoConversionPattern;
-                menu2.Click += new RoutedEventHandler(ImeSentencePattern_Click);
-                _cmnuImeSentenceMode.Items.Add(menu2);
+                menu = new MenuItem();
+                menu.Header = this.strNoConversionPattern;
+                menu.Click += new RoutedEventHandler(ImeSentencePattern_Click);
+                _cmnuImeSentenceMode.Items.Add(menu);
 
                 _cmnuImeSentenceMode.PlacementTarget = this.sentenceModeButton;
             }

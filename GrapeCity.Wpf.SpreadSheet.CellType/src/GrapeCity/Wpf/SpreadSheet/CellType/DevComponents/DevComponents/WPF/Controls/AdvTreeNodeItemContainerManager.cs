@@ -84,9 +84,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.DevComponents.DevComponents.WPF.Con
                     // on screen in depth-first order.
                     if (child.IsExpanded)
                     {
-                        foreach (AdvTreeNode child2 in ((AdvTreeNodeItemContainerManager)child.ItemContainerManager).ExistingDescendentNodes)
+                        foreach (AdvTreeNode descendant in ((AdvTreeNodeItemContainerManager)child.ItemContainerManager).ExistingDescendentNodes)
                         {
-                            yield return child2;
+                            yield return descendant;
                         }
                     }
                 }
