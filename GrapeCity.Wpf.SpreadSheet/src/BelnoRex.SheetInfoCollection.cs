@@ -117,7 +117,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             var index = sheets.Count;
             var sheet = sheets.Add(null, -1);
             var sheetInfo = new SheetInfo();
-            sheetInfo.AttachTo(sheet);
+            sheetInfo.AttachTo((Spreadsheet.Worksheet)sheet);
             _list.Add(sheetInfo);
             return index;
         }

@@ -98,7 +98,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
                 // grand totals and data cells pass a null item.
                 var pivotItem = (pivotCell?.PivotCellType == PivotCellType.PivotItem) ? pivotCell.PivotItem : null;
 
-                PivotTableCellType type = (PivotTableCellType)pivotTableCellType;
+                PivotTableCellType type = (PivotTableCellType)(IPivotTableCellType)pivotTableCellType;
                 //Update BugID=362790
                 TextPadding = type.GetTextPadding(paintingContext, pivotItem, row, column, ref cellFormat);
 
@@ -304,10 +304,10 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
             // The sheet location is resolved from this visual rather than from the view indexes,
             // because the cell may be recycled between paints.
             CellLocation cellLocation = spread.GetCell(this, out int row, out int column);
-            var cell = spread.Workbook.ActiveSheet.Cells[cellLocation.Row, cellLocation.Column];
+            var cell = spread.Workbook.ActiveSheet.Cells[(int)cellLocation.Row, (int)cellLocation.Column];
 
             var pivotTable = cell.PivotTable;
-            var pivotFields = PivotTableHelper.GetFilterPivotFields(spread.Workbook.ActiveSheet, cellLocation.Row, cellLocation.Column);
+            var pivotFields = PivotTableHelper.GetFilterPivotFields(spread.Workbook.ActiveSheet, (int)cellLocation.Row, (int)cellLocation.Column);
             if (pivotFields != null)
             {
                 int pivotFieldCount = pivotFields.Length;
@@ -1200,7 +1200,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
             var cell = spread.GetCell(cellVisualElement, out var row, out var column);
             if(cell.Area == ViewportArea.Body)
             {
-                var c = spread.Workbook.ActiveSheet.Cells[cell.Row, cell.Column];
+                var c = spread.Workbook.ActiveSheet.Cells[(int)cell.Row, (int)cell.Column];
                 if(ignoreSubTotal)
                 {
                     var cellType = c.PivotCell.PivotCellType;
@@ -1237,7 +1237,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
             {
                 // Passing true here lets double-click find a collapsible item even on cells where
                 // no drill button is drawn.
-                var pivotItem = PivotTableHelper.GetCollapsePivotItem(spread.Workbook.ActiveSheet, cell.Row, cell.Column, null, true);
+                var pivotItem = PivotTableHelper.GetCollapsePivotItem(spread.Workbook.ActiveSheet, (int)cell.Row, (int)cell.Column, null, true);
                 if(pivotItem != null)
                 {
                     ExpandCollapseButton.TogglePivotFieldItem(Spread, pivotItem);

@@ -307,7 +307,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 				backupData = null;
 			}
 
-			Spreadsheet.Worksheet worksheet = _worksheet;
+			Spreadsheet.Worksheet worksheet = (Spreadsheet.Worksheet)(_worksheet);
 			Spreadsheet.Commands.CommandResult result = worksheet.WorkbookSet.CommandManager.Execute(cmd, worksheet.Workbook, true);
 			return true;
 		}

@@ -373,7 +373,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 PatternType? t = this.patternStyle.SelectedItem as PatternType?;
                 if (t != null && ((PatternType)t) != PatternType.None)
                 {
-                    patternType = t.Value;
+                    patternType = (PatternType)t.Value;
                 }
                 if (this.IsAutoColor(backColor) == false && patternType == PatternType.Solid)
                 {

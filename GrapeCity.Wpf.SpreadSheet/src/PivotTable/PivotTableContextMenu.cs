@@ -1130,7 +1130,7 @@ namespace GrapeCity.Wpf.SpreadSheet.PivotTable
         {
             var workbook = spread.Workbook;
             var worksheet = workbook.ActiveSheet;
-            if(worksheet.ProtectionMode!= ProtectionMode.None)
+            if(((Worksheet)worksheet).ProtectionMode!= ProtectionMode.None)
             {
                 string message = StringResource.GetString("PivotTableOptionsProtected");
                 MessageBox.Show(message, ResourceManagers.Constants.DefaultDialogTitle

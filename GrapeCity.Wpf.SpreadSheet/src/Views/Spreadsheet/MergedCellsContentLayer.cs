@@ -189,7 +189,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet {
             Worksheet owner;
             LayoutData? ld;
             if (drawSelection) {
-                owner = (Worksheet)vp.Worksheet.Owner!;
+                owner = (Worksheet)((Worksheet)vp.Worksheet).Owner!;
                 ld = spread.LayoutData;
             } else {
                 // These are only read when drawSelection is true.
@@ -427,7 +427,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet {
             var vp = this.Viewport;
             var vpType = vp.ViewportType;
             bool isCell = vpType != ViewportType.Corner;
-            var worksheet = isCell ? (Worksheet)vp.Worksheet.Owner! : vp.Worksheet;
+            var worksheet = isCell ? (Worksheet)((Worksheet)vp.Worksheet).Owner! : vp.Worksheet;
             bool isColumnHeader = vpType == ViewportType.ColumnHeader;
             var ld = vp.Spread.LayoutData;
             var rowLM = ld.GetRowLayoutModel(vpType);
@@ -514,7 +514,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet {
 
             var vpType = vp.ViewportType;
             bool isCell = vpType != ViewportType.Corner;
-            var worksheet = (isCell ? (Worksheet)vp.Worksheet.Owner! : vp.Worksheet);
+            var worksheet = (isCell ? (Worksheet)((Worksheet)vp.Worksheet).Owner! : vp.Worksheet);
             bool isColumnHeader = vpType == ViewportType.ColumnHeader;
 
             var ld = vp.Spread.LayoutData;
