@@ -829,37 +829,37 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             StyleFormat TempStyle = StyleFormat.Empty;
             StyleFormat normal = this._spread.Workbook.Styles.NormalStyle;
             Font font = normal.Font;
-            object obj = selection.GetPropertyValue(TextElement.FontFamilyProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)
+            object propertyValue = selection.GetPropertyValue(TextElement.FontFamilyProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
             {
-                font.Name = ((FontFamily)obj).Source;
+                font.Name = ((FontFamily)propertyValue).Source;
             }
 
-            obj = selection.GetPropertyValue(TextElement.FontWeightProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)//加粗
+            propertyValue = selection.GetPropertyValue(TextElement.FontWeightProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)//加粗
             {
-                font.Bold = ((FontWeight)obj == FontWeights.Bold) ? true : false;
+                font.Bold = ((FontWeight)propertyValue == FontWeights.Bold) ? true : false;
             }
 
-            obj = selection.GetPropertyValue(TextElement.FontStyleProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)//斜体
+            propertyValue = selection.GetPropertyValue(TextElement.FontStyleProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)//斜体
             {
-                font.Italic = ((FontStyle)obj == FontStyles.Italic) ? true : false;
+                font.Italic = ((FontStyle)propertyValue == FontStyles.Italic) ? true : false;
             }
 
-            obj = selection.GetPropertyValue(TextElement.FontSizeProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)
+            propertyValue = selection.GetPropertyValue(TextElement.FontSizeProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
             {
                 Double fontSize = 0;
-                Double.TryParse(obj.ToString(), out fontSize);
+                Double.TryParse(propertyValue.ToString(), out fontSize);
                 font.Size = Math.Round(unitConverter.PixelsToPoints((int)fontSize), MidpointRounding.AwayFromZero);
             }
 
             //UnderLine
-            obj = selection.GetPropertyValue(Inline.TextDecorationsProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)
+            propertyValue = selection.GetPropertyValue(Inline.TextDecorationsProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
             {
-                System.Windows.TextDecorationCollection decorations = obj as System.Windows.TextDecorationCollection;
+                System.Windows.TextDecorationCollection decorations = propertyValue as System.Windows.TextDecorationCollection;
                 if (decorations != null)
                 {
                     font.Underline = UnderlineStyle.None;
@@ -889,10 +889,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             }
 
             //Color
-            obj = selection.GetPropertyValue(TextElement.ForegroundProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)
+            propertyValue = selection.GetPropertyValue(TextElement.ForegroundProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
             {
-                SolidColorBrush color = (SolidColorBrush)obj;
+                SolidColorBrush color = (SolidColorBrush)propertyValue;
                 if (color != null)
                 {
                     font.Color = GrapeCity.Spreadsheet.Color.FromArgb(color.Color.A, color.Color.R, color.Color.G, color.Color.B);
@@ -900,10 +900,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             }
 
             //VerticalAlign
-            obj = selection.GetPropertyValue(Inline.BaselineAlignmentProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)
+            propertyValue = selection.GetPropertyValue(Inline.BaselineAlignmentProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
             {
-                BaselineAlignment baseline = (BaselineAlignment)obj;
+                BaselineAlignment baseline = (BaselineAlignment)propertyValue;
                 if (baseline == BaselineAlignment.Subscript)
                 {
                     font.VerticalAlign = VerticalTextAlignment.Subscript;
@@ -1194,31 +1194,31 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             // The selection's current font values build the typeface for the double underline. If
             // a value is mixed or unset, the normal weight, style and stretch are used instead.
             System.Windows.Media.FontFamily fontFamily = null;
-            object obj = selection.GetPropertyValue(TextElement.FontFamilyProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)
+            object propertyValue = selection.GetPropertyValue(TextElement.FontFamilyProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
             {
-                fontFamily = (FontFamily)obj;
+                fontFamily = (FontFamily)propertyValue;
             }
 
             FontStyle fontStyle = FontStyles.Normal;
-            obj = selection.GetPropertyValue(TextElement.FontStyleProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)
+            propertyValue = selection.GetPropertyValue(TextElement.FontStyleProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
             {
-                fontStyle = (FontStyle)obj;
+                fontStyle = (FontStyle)propertyValue;
             }
 
             FontWeight fontWeight = FontWeights.Normal;
-            obj = selection.GetPropertyValue(TextElement.FontWeightProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)
+            propertyValue = selection.GetPropertyValue(TextElement.FontWeightProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
             {
-                fontWeight = (FontWeight)obj;
+                fontWeight = (FontWeight)propertyValue;
             }
 
             FontStretch fontStretch = FontStretches.Normal;
-            obj = selection.GetPropertyValue(TextElement.FontStretchProperty);
-            if (obj != null && obj != DependencyProperty.UnsetValue)
+            propertyValue = selection.GetPropertyValue(TextElement.FontStretchProperty);
+            if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
             {
-                fontStretch = (FontStretch)obj;
+                fontStretch = (FontStretch)propertyValue;
             }
 
             ApplyTextDecorations(ref selection, font, fontFamily, fontStyle, fontWeight, fontStretch);
@@ -1257,12 +1257,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             if (font.IsSet(FontAttributes.Underline) || font.IsSet(FontAttributes.Strikethrough))
             {
                 System.Windows.TextDecorationCollection textDecorations = null;
-                object obj = selection.GetPropertyValue(Inline.TextDecorationsProperty);
-                if (obj != null && obj != DependencyProperty.UnsetValue)
+                object propertyValue = selection.GetPropertyValue(Inline.TextDecorationsProperty);
+                if (propertyValue != null && propertyValue != DependencyProperty.UnsetValue)
                 {
                     // The current decorations are cloned so they can be edited, since the
                     // collection read from the selection may be frozen or shared.
-                    textDecorations = ((obj as System.Windows.TextDecorationCollection) as System.Windows.TextDecorationCollection).Clone();
+                    textDecorations = ((propertyValue as System.Windows.TextDecorationCollection) as System.Windows.TextDecorationCollection).Clone();
                 }
 
                 Typeface typeface = fontFamily != null ? new Typeface(fontFamily, fontStyle, fontWeight, fontStretch) : null;
