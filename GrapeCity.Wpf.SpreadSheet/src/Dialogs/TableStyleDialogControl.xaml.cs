@@ -1080,12 +1080,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         [Obfuscation(Exclude = true)]
         private void tableStyleTypeListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!(tableStyleTypeListView.SelectedItem is TableStyleListViewItem obj))
+            if (!(tableStyleTypeListView.SelectedItem is TableStyleListViewItem selectedItem))
             {
                 return;
             }
-            UpdateStylePropertiesText(obj);
-            switch (obj.ElementType)
+            UpdateStylePropertiesText(selectedItem);
+            switch (selectedItem.ElementType)
             {
                 case TableStyleElementType.FirstRowStripe:
                 case TableStyleElementType.SecondRowStripe:
@@ -1095,7 +1095,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                     lblStripeSize.Visibility = Visibility.Visible;
                     // The combobox holds sizes 1 to 9 at indices 0 to 8. Out-of-range sizes show
                     // no selection, and changing the index here fires the stripe handler.
-                    int selectedIndex = this._tableStylePreview.TableStyleElements[obj.ElementType].StripeSize - 1;
+                    int selectedIndex = this._tableStylePreview.TableStyleElements[selectedItem.ElementType].StripeSize - 1;
                     if (selectedIndex >= 0 && selectedIndex < 9)
                     {
                         this.stripSizeCombobox.SelectedIndex = selectedIndex;
@@ -1111,7 +1111,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                     lblStripeSize.Visibility = Visibility.Collapsed;
                     break;
             }
-            btnClear.IsEnabled = obj.IsSet;
+            btnClear.IsEnabled = selectedItem.IsSet;
         }
 
         /// <summary>
@@ -1252,16 +1252,16 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         [Obfuscation(Exclude = true)]
         private void btnClear_Click(object sender, RoutedEventArgs e)
         {
-            if (tableStyleTypeListView.SelectedItem is TableStyleListViewItem obj && _tableStylePreview != null)
+            if (tableStyleTypeListView.SelectedItem is TableStyleListViewItem selectedItem && _tableStylePreview != null)
             {
                 ITableStyleElement element;
                 if (_isPivotTable)
                 {
-                    element = previewSpread.Workbook.Worksheets[0].PivotTables[0].TableStyle.TableStyleElements[obj.ElementType];
+                    element = previewSpread.Workbook.Worksheets[0].PivotTables[0].TableStyle.TableStyleElements[selectedItem.ElementType];
                 }
                 else
                 {
-                    element = previewSpread.ActiveSheet.Tables[0].TableStyle.TableStyleElements[obj.ElementType];
+                    element = previewSpread.ActiveSheet.Tables[0].TableStyle.TableStyleElements[selectedItem.ElementType];
                 }
 
                 // Both the live element and the preview copy's formatting are reset, and the
@@ -1273,12 +1273,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 if (_isPivotTable)
                 {
                     TableStyle tableStyle = _tableStylePreview as TableStyle;
-                    tableStyle[obj.ElementType].Formatting.Clear();
+                    tableStyle[selectedItem.ElementType].Formatting.Clear();
                     InitPreviewPivotTableWorksheet(previewSpread.Workbook.Worksheets[1]);
                     // Setting index 0 fires the stripe handler before IsSet is cleared. Index 0 is
                     // size 1, consistent with the reset above.
                     stripSizeCombobox.SelectedIndex = 0;
-                    obj.IsSet = false;
+                    selectedItem.IsSet = false;
                     foreach (TableStyleElementType elementType in Enum.GetValues(typeof(TableStyleElementType)))
                     {
                         UpdatePreviewTable(elementType);
@@ -1286,10 +1286,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 }
                 else
                 {
-                    previewSpread.ActiveSheet.Tables[0].TableStyle[obj.ElementType].Formatting.Clear();
+                    previewSpread.ActiveSheet.Tables[0].TableStyle[selectedItem.ElementType].Formatting.Clear();
                     stripSizeCombobox.SelectedIndex = 0;
-                    obj.IsSet = false;
-                    UpdatePreviewTable(obj.ElementType);
+                    selectedItem.IsSet = false;
+                    UpdatePreviewTable(selectedItem.ElementType);
                 }
             }
 
