@@ -172,7 +172,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
             // the sort applied come from the same inputs.
             FarPoint.Win.Spread.PivotTableHelper.GetSortData(pivotTable, pivotCell, this._sortOrientation, out pivotFieldIndex, out pivotFieldIndexByDataField, out sortType, out isGrandTotal);
             // Localized word for the chosen order, inserted into every description format below.
-            string text = this.resources.GetString((fieldSortType == FieldSortType.Ascending) ? "lblAscending" : "lblDescending")!;
+            string orderText = this.resources.GetString((fieldSortType == FieldSortType.Ascending) ? "lblAscending" : "lblDescending")!;
             // -2 sends the text to the branch keyed only by the data field. Every other value is
             // used below as an index into PivotFields.
             if (pivotFieldIndex == -2)
@@ -183,82 +183,82 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                     // the order word can be shown.
                     if (pivotFieldIndexByDataField == -1)
                     {
-                        lblDesciption.Text = string.Format(resources.GetString("lblDescriptionColumnSummary")!, text);
+                        lblDesciption.Text = string.Format(resources.GetString("lblDescriptionColumnSummary")!, orderText);
                         return;
                     }
                     IPivotItems? columnItems = pivotCell.ColumnItems;
-                    string text2 = "";
+                    string itemCaptions = "";
                     // The literal "Values" stands in as the field name in the format arguments for
                     // this branch.
-                    string arg = "Values";
+                    string valuesFieldName = "Values";
                     string caption = pivotTable.DataFields[pivotFieldIndexByDataField].Caption;
                     if (columnItems != null && columnItems.Count > 0)
                     {
                         // Item captions are joined outer to inner with ':'. For example, items
                         // "East" and "Q1" give "East:Q1".
-                        text2 = columnItems[0].Caption;
+                        itemCaptions = columnItems[0].Caption;
                         for (int i = 1; i < columnItems.Count; i++)
                         {
-                            text2 = text2 + ":" + columnItems[i].Caption;
+                            itemCaptions = itemCaptions + ":" + columnItems[i].Caption;
                         }
                         string format = this.resources.GetString("lblDescriptionRow")!;
-                        lblDesciption.Text = string.Format(format, caption, text, text2, arg);
+                        lblDesciption.Text = string.Format(format, caption, orderText, itemCaptions, valuesFieldName);
                         return;
                     }
                     // With no column items, a grand-total cell describes a sort on the total of
                     // the data field. The caption fills two format slots.
                     if (isGrandTotal)
                     {
-                        string text3 = pivotTable.DataFields[pivotFieldIndexByDataField].Caption;
+                        string dataFieldCaption = pivotTable.DataFields[pivotFieldIndexByDataField].Caption;
                         string format2 = this.resources.GetString("lblDescriptionSortTotalFor")!;
-                        lblDesciption.Text = string.Format(format2, text3, text3, text, arg);
+                        lblDesciption.Text = string.Format(format2, dataFieldCaption, dataFieldCaption, orderText, valuesFieldName);
                         return;
                     }
                     string format3 = this.resources.GetString("lblDescriptionTopBottom")!;
-                    lblDesciption.Text = string.Format(format3, arg, caption, text);
+                    lblDesciption.Text = string.Format(format3, valuesFieldName, caption, orderText);
                     return;
                 }
                 else
                 {
                     if (pivotFieldIndexByDataField == -1)
                     {
-                        lblDesciption.Text = string.Format(resources.GetString("lblDescriptionColumnSummary")!, text);
+                        lblDesciption.Text = string.Format(resources.GetString("lblDescriptionColumnSummary")!, orderText);
                         return;
                     }
-                    string arg2 = "Values";
+                    string valuesFieldName = "Values";
                     string caption = pivotTable.DataFields[pivotFieldIndexByDataField].Caption;
                     IPivotItems? rowItems = pivotCell.RowItems;
-                    string text2 = "";
+                    string itemCaptions = "";
                     if (rowItems != null && rowItems.Count > 0)
                     {
                         // Reads the cell in the table's first column on the clicked row. If that
                         // cell is a subtotal, its displayed text names the row instead of the
                         // joined item captions.
-                        IPivotCell pivotCell2 = worksheet.Cells[pivotCell.Range.Row, this._pivotTable.TableRange1.Column].PivotCell;
-                        if (pivotCell2.PivotCellType == PivotCellType.Subtotal)
+                        IPivotCell rowLabelCell = worksheet.Cells[pivotCell.Range.Row, this._pivotTable.TableRange1.Column].PivotCell;
+                        if (rowLabelCell.PivotCellType == PivotCellType.Subtotal)
                         {
                             string format = this.resources.GetString("lblDescriptionColumn")!;
-                            lblDesciption.Text = string.Format(format, caption, text, pivotCell2.Range.Text, arg2);
+                            lblDesciption.Text = string.Format(format, caption, orderText, rowLabelCell.Range.Text, valuesFieldName);
                             return;
                         }
-                        text2 = rowItems[0].Caption;
+                        itemCaptions = rowItems[0].Caption;
                         for (int i = 1; i < rowItems.Count; i++)
                         {
-                            text2 = text2 + ":" + rowItems[i].Caption;
+                            itemCaptions = itemCaptions + ":" + rowItems[i].Caption;
                         }
                         string format2 = this.resources.GetString("lblDescriptionColumn")!;
-                        lblDesciption.Text = string.Format(format2, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text, text2, arg2);
+                        lblDesciption.Text = string.Format(format2, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText, itemCaptions, valuesFieldName);
                         return;
                     }
                     else if (isGrandTotal)
                     {
-                        string text3 = pivotTable.DataFields[pivotFieldIndexByDataField].Caption;
+                        string dataFieldCaption = pivotTable.DataFields[pivotFieldIndexByDataField].Caption;
                         string format3 = this.resources.GetString("lblDescriptionSortTotalFor")!;
-                        lblDesciption.Text = string.Format(format3, text3, text3, text, arg2);
+                        lblDesciption.Text = string.Format(format3, dataFieldCaption, dataFieldCaption, orderText, valuesFieldName);
                         return;
                     }
                     string format4 = this.resources.GetString("lblDescriptionTopBottom")!;
-                    lblDesciption.Text = string.Format(format4, arg2, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text);
+                    lblDesciption.Text = string.Format(format4, valuesFieldName, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText);
                     return;
                 }
             }
@@ -279,13 +279,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         int count = this._pivotTable.ColumnFields.Count;
                         while (i < count)
                         {
-                            IPivotCell pivotCell3 = worksheet.Cells[row + i, pivotCell.Range.Column].PivotCell;
-                            if (pivotCell3.PivotCellType == PivotCellType.Subtotal)
+                            IPivotCell columnHeaderCell = worksheet.Cells[row + i, pivotCell.Range.Column].PivotCell;
+                            if (columnHeaderCell.PivotCellType == PivotCellType.Subtotal)
                             {
                                 string format = this.resources.GetString("lblDescriptionRow")!;
                                 // The subtotal text fills the slot that otherwise receives the
                                 // joined captions.
-                                lblDesciption.Text = string.Format(format, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text, pivotCell3.Range.Text, caption);
+                                lblDesciption.Text = string.Format(format, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText, columnHeaderCell.Range.Text, caption);
                                 subtotalFound = true;
                                 break;
                             }
@@ -295,20 +295,20 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         // item captions.
                         if (!subtotalFound)
                         {
-                            string text4 = columnItems[0].Caption;
+                            string itemCaptions = columnItems[0].Caption;
                             for (int j = 1; j < columnItems.Count; j++)
                             {
-                                text4 = text4 + ":" + columnItems[j].Caption;
+                                itemCaptions = itemCaptions + ":" + columnItems[j].Caption;
                             }
                             string format2 = this.resources.GetString("lblDescriptionRow")!;
-                            lblDesciption.Text = string.Format(format2, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text, text4, caption);
+                            lblDesciption.Text = string.Format(format2, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText, itemCaptions, caption);
                         }
                         return;
                     }
                     if (isGrandTotal)
                     {
                         string format3 = this.resources.GetString("lblDescriptionSortTotalBy")!;
-                        lblDesciption.Text = string.Format(format3, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text);
+                        lblDesciption.Text = string.Format(format3, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText);
                         return;
                     }
                     IPivotField? dataPivotField = pivotTable.DataPivotField;
@@ -316,75 +316,75 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                     // data-field label.
                     if (dataPivotField != null && dataPivotField.Orientation == PivotFieldOrientation.RowField)
                     {
-                        IPivotItems? rowItems3 = pivotCell.RowItems;
+                        IPivotItems? rowItems = pivotCell.RowItems;
                         IPivotField? pivotField = pivotCell.PivotField;
-                        if (rowItems3 != null)
+                        if (rowItems != null)
                         {
-                            int count2 = rowItems3.Count;
+                            int rowItemCount = rowItems.Count;
                             // The row-items branch applies only when the innermost row item sits
                             // immediately before the values field and the clicked cell itself
                             // belongs to a data field.
-                            if (count2 > 0 && rowItems3[count2 - 1].Field.Position == dataPivotField.Position - 1 && pivotField != null && pivotField.Orientation == PivotFieldOrientation.DataField)
+                            if (rowItemCount > 0 && rowItems[rowItemCount - 1].Field.Position == dataPivotField.Position - 1 && pivotField != null && pivotField.Orientation == PivotFieldOrientation.DataField)
                             {
-                                string text5 = rowItems3[0].Caption;
-                                for (int k = 1; k < count2; k++)
+                                string itemCaptions = rowItems[0].Caption;
+                                for (int k = 1; k < rowItemCount; k++)
                                 {
-                                    text5 = text5 + ":" + rowItems3[k].Caption;
+                                    itemCaptions = itemCaptions + ":" + rowItems[k].Caption;
                                 }
                                 string format4 = this.resources.GetString("lblDescriptionSortFor")!;
-                                lblDesciption.Text = string.Format(format4, "Values", text5, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text);
+                                lblDesciption.Text = string.Format(format4, "Values", itemCaptions, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText);
                                 return;
                             }
                         }
                         string format5 = this.resources.GetString("lblDescriptionTopBottom")!;
-                        lblDesciption.Text = string.Format(format5, caption, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text);
+                        lblDesciption.Text = string.Format(format5, caption, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText);
                         return;
                     }
                     string format6 = this.resources.GetString("lblDescriptionTopBottom")!;
-                    lblDesciption.Text = string.Format(format6, caption, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text);
+                    lblDesciption.Text = string.Format(format6, caption, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText);
                     return;
                 }
                 else
                 {
-                    IPivotItems? rowItems2 = pivotCell.RowItems;
-                    if (rowItems2 != null && rowItems2.Count > 0)
+                    IPivotItems? rowItems = pivotCell.RowItems;
+                    if (rowItems != null && rowItems.Count > 0)
                     {
-                        string arg3 = "";
+                        string itemCaptions = "";
                         // Repeats the null and count checks already made above, so the captions
                         // are always joined here.
-                        if (rowItems2 != null)
+                        if (rowItems != null)
                         {
-                            int count3 = rowItems2.Count;
-                            if (count3 > 0)
+                            int rowItemCount = rowItems.Count;
+                            if (rowItemCount > 0)
                             {
-                                arg3 = rowItems2[0].Caption;
-                                for (int l = 1; l < count3; l++)
+                                itemCaptions = rowItems[0].Caption;
+                                for (int l = 1; l < rowItemCount; l++)
                                 {
-                                    arg3 = arg3 + ":" + rowItems2[l].Caption;
+                                    itemCaptions = itemCaptions + ":" + rowItems[l].Caption;
                                 }
                             }
                         }
                         string format7 = this.resources.GetString("lblDescriptionColumn")!;
-                        lblDesciption.Text = string.Format(format7, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text, arg3, caption);
+                        lblDesciption.Text = string.Format(format7, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText, itemCaptions, caption);
                         return;
                     }
                     if (isGrandTotal)
                     {
                         string format8 = this.resources.GetString("lblDescriptionSortTotalBy")!;
-                        lblDesciption.Text = string.Format(format8, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text);
+                        lblDesciption.Text = string.Format(format8, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText);
                         return;
                     }
                     // Checks the first-column cell on the clicked row. A grand-total row is named
                     // by that cell's displayed text.
-                    IPivotCell pivotCell4 = worksheet.Cells[pivotCell.Range.Row,this._pivotTable.TableRange1.Column].PivotCell;
-                    if (pivotCell4.PivotCellType == PivotCellType.GrandTotal)
+                    IPivotCell rowLabelCell = worksheet.Cells[pivotCell.Range.Row,this._pivotTable.TableRange1.Column].PivotCell;
+                    if (rowLabelCell.PivotCellType == PivotCellType.GrandTotal)
                     {
                         string format9 = this.resources.GetString("lblDescriptionColumn")!;
-                        lblDesciption.Text = string.Format(format9, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text, pivotCell4.Range.Text, caption);
+                        lblDesciption.Text = string.Format(format9, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText, rowLabelCell.Range.Text, caption);
                         return;
                     }
                     string format10 = this.resources.GetString("lblDescriptionTopBottom")!;
-                    lblDesciption.Text = string.Format(format10, caption, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, text);
+                    lblDesciption.Text = string.Format(format10, caption, pivotTable.DataFields[pivotFieldIndexByDataField].Caption, orderText);
                 }
 
             }
