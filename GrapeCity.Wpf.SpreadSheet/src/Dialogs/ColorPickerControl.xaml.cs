@@ -480,11 +480,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             this._contentDataType = contentDataType;
             // A Tuple<int, Color> is unwrapped so that comparisons match the Color. For other
             // sources ColorIndex stays 0.
-            Tuple<Int32, Color> obj = colorSource as Tuple<Int32, Color>;
-            if (obj != null)
+            Tuple<Int32, Color> indexedColor = colorSource as Tuple<Int32, Color>;
+            if (indexedColor != null)
             {
-                ColorIndex = obj.Item1;
-                ColorSource = obj.Item2;
+                ColorIndex = indexedColor.Item1;
+                ColorSource = indexedColor.Item2;
             }
             else
             {

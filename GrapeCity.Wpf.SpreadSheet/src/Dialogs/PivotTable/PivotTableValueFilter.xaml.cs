@@ -266,23 +266,23 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                 // casts SelectedValue directly.
                 operatorType = PivotFilterType.Equals;
             }
-            double val1;
-            if (!IsValid(query, out val1))
+            double criteria1;
+            if (!IsValid(query, out criteria1))
             {
                 MessageBox.Show(resourceManager.GetString("Dialog.NumberInvalidMessage"), ResourceManagers.Constants.DefaultDialogTitle);
                 txtValue1.Focus();
                 return false;
             }
-            _criteria1 = val1;
+            _criteria1 = criteria1;
             if (operatorType == PivotFilterType.Between || operatorType == PivotFilterType.NotBetween)
             {
                 var query2 = this.txtValue2.Text?.Trim();
-                double val2;
+                double criteria2;
                 // The two values are not checked for order, so a lower bound above the upper one
                 // is passed on as entered.
-                if (IsValid(query2, out val2))
+                if (IsValid(query2, out criteria2))
                 {
-                    _criteria2 = val2;
+                    _criteria2 = criteria2;
                 }
                 else
                 {
