@@ -208,18 +208,18 @@ namespace GrapeCity.Wpf.SpreadSheet
                     throw new ArgumentOutOfRangeException();
                 if (index < _list.Count)
                 {
-                    var obj = _list[index];
+                    var alternatingStyle = _list[index];
                     if (IsAttached)
                     {
-                        obj._sheet = _sheet;
-                        obj._style = AttachedAlternatingStyles[index];
+                        alternatingStyle._sheet = _sheet;
+                        alternatingStyle._style = AttachedAlternatingStyles[index];
                     }
                     else
                     {
-                        obj._sheet = null;
-                        obj._style = null;
+                        alternatingStyle._sheet = null;
+                        alternatingStyle._style = null;
                     }
-                    return obj;
+                    return alternatingStyle;
                 }
 
                 if (!IsAttached)

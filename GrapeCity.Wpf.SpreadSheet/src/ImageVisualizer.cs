@@ -77,7 +77,7 @@ namespace GrapeCity.Wpf.SpreadSheet
         {
             // Images coming from VisualizationData are loaded without clipping.
             bool clipEnabled = true;
-            var obj = celldata.Value;
+            var cellValue = celldata.Value;
             BitmapSource boundImage;
             CellImage image;
             // The clip starts at the whole image and is cut to the bitmap size further down.
@@ -88,18 +88,18 @@ namespace GrapeCity.Wpf.SpreadSheet
             var alignment = cfResult.Format.Alignment;
             var verticalAlign = alignment.VAlignment;
             var horizonalAlign = alignment.HAlignment;
-            WebImage webImage = obj as WebImage;
+            WebImage webImage = cellValue as WebImage;
             LocalImage locImage = null;
             if (webImage == null)
             {
-                if (obj is LocalImage)
+                if (cellValue is LocalImage)
                 {
-                    locImage = (LocalImage)obj;
+                    locImage = (LocalImage)cellValue;
                 }
-                else if (obj is VisualizationData)
+                else if (cellValue is VisualizationData)
                 {
                     clipEnabled = false;
-                    var vdata = (VisualizationData)obj;
+                    var vdata = (VisualizationData)cellValue;
                     if (vdata.Value.ValueType == GrapeCity.CalcEngine.ValueType.WebImage)
                     {
                         webImage = vdata.Value.GetObject(null, true) as WebImage;

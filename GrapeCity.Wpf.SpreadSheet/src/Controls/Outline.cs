@@ -724,8 +724,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
             var children = this.Children;
             for (int i = 0, count = children.Count; i < count; i++)
             {
-                var obj = children[i];
-                obj.IsEnabled = enable;
+                var child = children[i];
+                child.IsEnabled = enable;
             }
         }
 

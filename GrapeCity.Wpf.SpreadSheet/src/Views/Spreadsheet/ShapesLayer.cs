@@ -525,16 +525,16 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             int count = Children.Count;
             for (var i = 0; i < count; i++)
             {
-                var obj = Children[i];
+                var child = Children[i];
                 WpfRect arrangeRect;
-                if (obj is WpfVisualShape visualShape)
+                if (child is WpfVisualShape visualShape)
                 {
                     arrangeRect = visualShape.Bounds.ToWpfRect();
                     visualShape.Measure(arrangeRect.Size);
                 }
                 else
                 {
-                    if (obj is ShapeAdorner shapeAdorner)
+                    if (child is ShapeAdorner shapeAdorner)
                     {
                         arrangeRect = shapeAdorner.VisualShape.Bounds.ToWpfRect();
                         shapeAdorner.Measure(arrangeRect.Size);
@@ -550,16 +550,16 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             int count = Children.Count;
             for (int i = 0; i < count; i++)
             {
-                var obj = Children[i];
+                var child = Children[i];
                 WpfRect arrangeRect;
-                if (obj is WpfVisualShape visualShape)
+                if (child is WpfVisualShape visualShape)
                 {
                     arrangeRect = visualShape.Bounds.ToWpfRect();
                     Arrange(visualShape, arrangeRect);
                 }
                 else
                 {
-                    if (obj is ShapeAdorner shapeAdorner)
+                    if (child is ShapeAdorner shapeAdorner)
                     {
                         arrangeRect = shapeAdorner.VisualShape.Bounds.ToWpfRect();
                         Arrange(shapeAdorner, arrangeRect);
