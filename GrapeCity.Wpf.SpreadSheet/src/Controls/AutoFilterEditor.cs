@@ -255,8 +255,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
             item.UpdateLayout();
             if (item.Items.Count > 0)
             {
-                object obj = item.Items[index];
-                TreeViewItem container = (TreeViewItem)item.ItemContainerGenerator.ContainerFromItem(obj);
+                object dataItem = item.Items[index];
+                TreeViewItem container = (TreeViewItem)item.ItemContainerGenerator.ContainerFromItem(dataItem);
                 if (container != null)
                 {
                     container.IsSelected = true;

@@ -1624,12 +1624,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         /// <summary>
         /// Depth-first search that returns the first descendant of type T, or null.
         /// </summary>
-        private T FindVisualChild<T>(DependencyObject obj)
+        private T FindVisualChild<T>(DependencyObject parent)
             where T : DependencyObject
         {
-            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(obj); i++)
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
             {
-                var child = VisualTreeHelper.GetChild(obj, i);
+                var child = VisualTreeHelper.GetChild(parent, i);
                 if (child != null && child is T)
                 {
 

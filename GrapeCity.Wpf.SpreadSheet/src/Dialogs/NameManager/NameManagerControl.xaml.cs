@@ -1123,9 +1123,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.NameManager
 					item.IsSelected = true;
 				}
 
-				foreach (NameInfoPackage obj in this.listViewNames.Items)
+				foreach (NameInfoPackage nameInfo in this.listViewNames.Items)
 				{
-					item = this.listViewNames.ItemContainerGenerator.ContainerFromItem(obj) as ListViewItem;
+					item = this.listViewNames.ItemContainerGenerator.ContainerFromItem(nameInfo) as ListViewItem;
 					if (item != null)
 					{
 						// Removing before adding keeps exactly one handler per container, even

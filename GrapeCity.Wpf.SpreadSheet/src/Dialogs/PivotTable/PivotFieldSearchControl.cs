@@ -120,9 +120,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
             List<PivotFieldItem> lst = new List<PivotFieldItem>();
             for (int i = 0; i < ListFields.Items.Count; i++)
             {
-                PivotFieldItem obj = (PivotFieldItem)ListFields.Items[i];
-                obj.Visible = Visibility.Visible;
-                lst.Add(obj);
+                PivotFieldItem fieldItem = (PivotFieldItem)ListFields.Items[i];
+                fieldItem.Visible = Visibility.Visible;
+                lst.Add(fieldItem);
             }
 
             // The items are added back in the same order so the ListBox shows every field again
