@@ -340,7 +340,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                 sheet.Workbook.Styles.GetRenderStyle(sheet, row, col, 0, out var activeCellformat);
                 var format = activeCellformat.Format;
                 AutoFilterOperator op;
-                object val;
+                object criteria;
                 int field;
                 switch (type)
                 {
@@ -349,21 +349,21 @@ namespace GrapeCity.Wpf.SpreadSheet
                         string text = sheet.Cells[row, col].Text;
                         // The condition is "=" followed by the cell's shown text, an equality
                         // criterion.
-                        val = $"{"="}{text}";
+                        criteria = $"{"="}{text}";
                         break;
                     case 1:
                         op = AutoFilterOperator.Color;
-                        val = format.Fill;
+                        criteria = format.Fill;
                         break;
                     case 2:
                         op = AutoFilterOperator.FontColor;
                         // A font color equal to the Normal style's color is stored as automatic,
                         // so cells with default text color match.
-                        val = !format.Font.Color.Equals(sheet.Workbook.Styles.NormalStyle.Font.Color) ? format.Font.Color : Color.Auto;
+                        criteria = !format.Font.Color.Equals(sheet.Workbook.Styles.NormalStyle.Font.Color) ? format.Font.Color : Color.Auto;
                         break;
                     case 3:
                         op = AutoFilterOperator.Icon;
-                        val = activeCellformat.Icon;
+                        criteria = activeCellformat.Icon;
                         break;
                     default:
                         return;
@@ -376,7 +376,7 @@ namespace GrapeCity.Wpf.SpreadSheet
                     : col - range.Column;
                 command = new RangeFilterCommand(autoFilter, sheet, range,
                     field,
-                    criteria1: val,
+                    criteria1: criteria,
                     autoFilterOperator: op, criteria2: null);
             }
             else

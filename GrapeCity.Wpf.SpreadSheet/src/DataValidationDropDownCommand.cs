@@ -54,10 +54,10 @@ namespace GrapeCity.Wpf.SpreadSheet
         internal override int GetCurrentIndex()
         {
             var dvItem = (DataValidationSuggestionList)_viewport._dvFilterButton.Element.Tag;
-            var val = _viewport.Worksheet.GetValue(dvItem.Row, dvItem.Column);
+            var cellValue = _viewport.Worksheet.GetValue(dvItem.Row, dvItem.Column);
             // The index of the cell's current value in the suggestion list, so the drop-down can
             // preselect it.
-            return dvItem.Match(val);
+            return dvItem.Match(cellValue);
         }
 
         internal override void GetRowCol(Object source, out int row, out int column)

@@ -23,10 +23,10 @@ namespace GrapeCity.Wpf.SpreadSheet
                 // The tooltip is in its own popup window by now because base.OnOpened has run, so
                 // the source has a window handle.
                 var hwndSource = (HwndSource)PresentationSource.FromVisual(this);
-                var val = 3/*DWMWCP_ROUNDSMALL*/;
+                var cornerPreference = 3/*DWMWCP_ROUNDSMALL*/;
                 // The return code is ignored; on failure the tooltip keeps its default square
                 // corners.
-                DwmSetWindowAttribute(hwndSource.Handle, 33/*DWMWA_WINDOW_CORNER_PREFERENCE*/, ref val, Marshal.SizeOf<int>(val));
+                DwmSetWindowAttribute(hwndSource.Handle, 33/*DWMWA_WINDOW_CORNER_PREFERENCE*/, ref cornerPreference, Marshal.SizeOf<int>(cornerPreference));
             }
         }
     }

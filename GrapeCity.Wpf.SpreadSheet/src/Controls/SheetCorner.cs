@@ -69,10 +69,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                     // Points sit on half pixels so the aliased one-pixel edges land on whole
                     // pixels. With length 14 they are (13.5,0.5), (13.5,13.5) and (0.5,13.5), a
                     // right triangle whose right angle is at the bottom-right.
-                    double val = length - 0.5;
-                    points.Add(new Point(val, 0.5));
-                    points.Add(new Point(val, val));
-                    points.Add(new Point(0.5, val));
+                    double farEdge = length - 0.5;
+                    points.Add(new Point(farEdge, 0.5));
+                    points.Add(new Point(farEdge, farEdge));
+                    points.Add(new Point(0.5, farEdge));
                 }
 
                 // Anchors the marker to the bottom-right corner with PADDING on both sides.

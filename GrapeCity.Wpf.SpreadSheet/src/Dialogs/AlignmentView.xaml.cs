@@ -508,17 +508,17 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 
             if (textRotationControl.Value != null)
             {
-                int val = textRotationControl.Value ?? 0;
+                int textAngle = textRotationControl.Value ?? 0;
                 if (textRotationControl.IsHideHand)
                 {
                     //隐藏旋转刻度用MAX INT
-                    val = int.MaxValue;
+                    textAngle = int.MaxValue;
                 }
                 else if (textRotationControl.Value == 0 && textRotationControl.IsVIndent)
                 {
-                    val = 255;
+                    textAngle = 255;
                 }
-                this.CellStyleInfo.TextAngle = val;
+                this.CellStyleInfo.TextAngle = textAngle;
             }
 
             isUpdateProperty = false;
