@@ -212,27 +212,27 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                         // Angle change in degrees added to the starting angle, wrapped into 0..360
                         // and then clamped to the handle's range.
-                        double val = (Math.Atan2(x2, y2) - Math.Atan2(x1, y1)) * 180.0 / Math.PI + _shapeAdjustHandleSecondValue;
-                        if (val < 0.0)
+                        double angle = (Math.Atan2(x2, y2) - Math.Atan2(x1, y1)) * 180.0 / Math.PI + _shapeAdjustHandleSecondValue;
+                        if (angle < 0.0)
                         {
-                            val += 360.0;
+                            angle += 360.0;
                         }
 
-                        if (val > 0.0)
+                        if (angle > 0.0)
                         {
-                            val %= 360;
+                            angle %= 360;
                         }
 
-                        if (val < minimum)
+                        if (angle < minimum)
                         {
-                            val = minimum;
+                            angle = minimum;
                         }
 
-                        if (val > maximum)
+                        if (angle > maximum)
                         {
-                            val = maximum;
+                            angle = maximum;
                         }
-                        _shapeAdjustHandle.SetSecondValue(val);
+                        _shapeAdjustHandle.SetSecondValue(angle);
                     }
 
                     VisualShape.Refresh();
