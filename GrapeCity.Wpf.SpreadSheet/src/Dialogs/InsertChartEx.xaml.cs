@@ -212,7 +212,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                     return null;
                 var newWorkbook = (IWorkbook)result.CustomData;
                 preview.WorkbookInternal = (UI.WpfWorkbook)newWorkbook;
-                var sheet1 = newWorkbook.ActiveSheet;
+                var previewSheet = newWorkbook.ActiveSheet;
                 // The copy command is kept in Tag so that RemoveSpreadPreview can undo it when the
                 // preview is discarded.
                 preview.Tag = copyToNewBookCommand;
@@ -223,15 +223,15 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 preview.VerticalScrollable = false;
                 preview.ShowSheetTabs = false;
 
-                sheet1.ColumnFooter.Visible = false;
-                sheet1.ColumnHeader.Visible = false;
-                sheet1.RowHeader.Visible = false;
+                previewSheet.ColumnFooter.Visible = false;
+                previewSheet.ColumnHeader.Visible = false;
+                previewSheet.RowHeader.Visible = false;
 
                 preview.VerticalAlignment = VerticalAlignment.Stretch;
                 preview.HorizontalAlignment = HorizontalAlignment.Stretch;
                 preview.ViewMode = ViewMode.ViewOnly;
                 preview.SpreadSkin = new PreviewSpreadSkin();
-                var view = sheet1.View;
+                var view = previewSheet.View;
                 view.DisplayGridlines = false;
                 view.FreezePanes = false;
                 view.SplitRow = 0;
@@ -242,8 +242,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 // Otherwise a new chart is added from the main sheet's current selection.
                 if (_activeChart != null)
                     command = seriesOptions == null
-                        ? ChartCommand.ChangeChartType(sheet1.ChartObjects[0].Chart, chartType, plotBy)
-                        : ChartCommand.ChangeChartType(sheet1.ChartObjects[0].Chart, seriesOptions);
+                        ? ChartCommand.ChangeChartType(previewSheet.ChartObjects[0].Chart, chartType, plotBy)
+                        : ChartCommand.ChangeChartType(previewSheet.ChartObjects[0].Chart, seriesOptions);
                 else
                     command = seriesOptions == null ? ChartCommand.AddChart(-1, chartType, Rectangle.Invalid, plotBy, _spread.Workbook.ActiveSheet.Selection)
                         : ChartCommand.AddChart(seriesOptions, Rectangle.Invalid, _spread.Workbook.ActiveSheet.Selection);
@@ -252,7 +252,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 command.IsUIAction = false;
                 if (command.Execute((Workbook)preview.WorkbookInternal).Success)
                 {
-                    var shape = sheet1.Shapes[0];
+                    var shape = previewSheet.Shapes[0];
                     shape.Placement = Spreadsheet.Drawing.Placement.FreeFloating;
                     shape.Unselect();
                     shape.Top = shape.Left = 0;
@@ -267,7 +267,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                     ratio = zoom / 100.0;
                     // A visible chart-area border takes two more pixels, so the shape is shrunk by
                     // that much to keep the border inside the preview.
-                    var adjust = sheet1.ChartObjects[0].Chart.ChartArea.Format.Line.Visible ? 2 : 0;
+                    var adjust = previewSheet.ChartObjects[0].Chart.ChartArea.Format.Line.Visible ? 2 : 0;
                     // The shape is resized in sheet units so that at the rounded zoom it exactly
                     // fills the preview. For example, (196 - 2) / 0.44 ≈ 440.9 high and (220 - 2)
                     // / 0.44 ≈ 495.5 wide.
@@ -410,11 +410,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             ChartCommand.SeriesChartTypeData[] settings = new ChartCommand.SeriesChartTypeData[count];
             for (int i = 0; i < count; i++)
             {
-                var o = (SeriesOptions)lsbSeriesOption.Items[i];
+                var seriesOption = (SeriesOptions)lsbSeriesOption.Items[i];
                 ChartCommand.SeriesChartTypeData data = new ChartCommand.SeriesChartTypeData();
-                data.SeriesIndex = o.SeriesIndex;
-                data.Type = o.Type;
-                data.IsSecondaryAxis = o.IsSecondaryAxis;
+                data.SeriesIndex = seriesOption.SeriesIndex;
+                data.Type = seriesOption.Type;
+                data.IsSecondaryAxis = seriesOption.IsSecondaryAxis;
                 settings[i] = data;
             }
             return settings;
@@ -1167,18 +1167,18 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             _designerDialog.buttonOk_Click(null, null);
         }
 
-        private void ShowPreviewControl(BelnoRex belnoRex1)
+        private void ShowPreviewControl(BelnoRex preview)
         {
-            var cs1 = belnoRex1.Workbook.ActiveSheet.ChartObjects;
-            var b = lsbSeriesOption;
-            if (b.ItemsSource == null)
+            var chartObjects = preview.Workbook.ActiveSheet.ChartObjects;
+            var seriesOptionList = lsbSeriesOption;
+            if (seriesOptionList.ItemsSource == null)
             {
                 // Series options are built only once, from the first preview shown. Later previews
                 // reuse them until ItemsSource is cleared.
-                b.ItemsSource = CreateSeriesOptions(belnoRex1, cs1[0].Chart);
+                seriesOptionList.ItemsSource = CreateSeriesOptions(preview, chartObjects[0].Chart);
             }
 
-            SpreadPreview.Content = belnoRex1;
+            SpreadPreview.Content = preview;
 
             gridCombo.Visibility = Visibility.Visible;
         }
