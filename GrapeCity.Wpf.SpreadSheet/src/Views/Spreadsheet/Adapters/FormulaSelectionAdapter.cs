@@ -33,12 +33,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
             isMouseDragChoosing = false;
 
             var viewport = this.Viewport;
-            var g = _spread;
-            if (g.IsEditing)
+            var spread = _spread;
+            if (spread.IsEditing)
             {
                 var currentWorksheet = viewport.GetMajorWorksheet();
-                if (currentWorksheet == g.WorkingWorksheet && !currentWorksheet.View.FreezePanes)
-                    currentWorksheet.LayoutManager.SetActivePane(g.EditingPaneRow, g.EditingPaneColumn);
+                if (currentWorksheet == spread.WorkingWorksheet && !currentWorksheet.View.FreezePanes)
+                    currentWorksheet.LayoutManager.SetActivePane(spread.EditingPaneRow, spread.EditingPaneColumn);
             }
         }
 
@@ -145,8 +145,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
         /// </summary>
         internal void ContinueFormulaCellChoosing(int startCellSelectingRow, int startCellSelectingCol, int row, int column, int originalRow, int originalColumn, bool startCellSelecting)
         {
-            var g = _spread;
-            var d = g.ActiveSheet;
+            var spread = _spread;
+            var activeSheet = spread.ActiveSheet;
 
             
             RangeReference choosingRange = RangeReference.Empty;
@@ -165,7 +165,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
             }
 
             int startCellSelectingRow1 = startCellSelectingRow, startCellSelectingColumn1 = startCellSelectingCol, row1 = row, column1 = column;
-            bool asRelative = g.FormulaSelectionFeauture.FormulaEditorConnector.Editor.FormulaAsRelative;
+            bool asRelative = spread.FormulaSelectionFeauture.FormulaEditorConnector.Editor.FormulaAsRelative;
             // not response when is new row cell
             if (startCellSelectingRow1 == 2147483646)
                 return;
@@ -204,7 +204,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
                 // A range touching merged cells grows to cover them fully. If the grown range is
                 // exactly the one merged area at the start cell, it shrinks to that area's
                 // top-left cell so a single merged cell is referenced as one cell.
-                if (d.LayoutManager.FindMergedCell(startCellSelectingRow1, startCellSelectingColumn1, row1, column1, out mergedRange))
+                if (activeSheet.LayoutManager.FindMergedCell(startCellSelectingRow1, startCellSelectingColumn1, row1, column1, out mergedRange))
                 {
                     startCellSelectingRow1 = mergedRange.Row;
                     startCellSelectingColumn1 = mergedRange.Column;
@@ -212,7 +212,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
                     column1 = mergedRange.Column2;
 
                     Reference mergedRange1;
-                    if (d.LayoutManager.FindMergedCell(startCellSelectingRow1, startCellSelectingColumn1, out mergedRange1) && mergedRange1.Equals(mergedRange))
+                    if (activeSheet.LayoutManager.FindMergedCell(startCellSelectingRow1, startCellSelectingColumn1, out mergedRange1) && mergedRange1.Equals(mergedRange))
                     {
                         startCellSelectingRow1 = row1 = mergedRange1.Row;
                         startCellSelectingColumn1 = column1 = mergedRange1.Column;
@@ -221,7 +221,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
             }
             else
             {
-                SelectionAdapterBase.RefineContinueCellSelecting(g, d, originalRow, originalColumn, ref startCellSelectingRow1, ref startCellSelectingColumn1, ref row1, ref column1);
+                SelectionAdapterBase.RefineContinueCellSelecting(spread, activeSheet, originalRow, originalColumn, ref startCellSelectingRow1, ref startCellSelectingColumn1, ref row1, ref column1);
             }
 
             // With no start row the reference is to whole columns, or to whole rows when the
@@ -229,13 +229,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
             // reference is built when the sheet has no rows or columns.
             if (startCellSelectingRow1 == -1)
             {
-                if (column1 == -1 && d.RowCount > 0)
+                if (column1 == -1 && activeSheet.RowCount > 0)
                 {
-                    choosingRange = new RangeReference(0, -1, asRelative ? CellRelation.Row : CellRelation.None, row1 == -1 ? d.RowCount - 1 : row1, -1, asRelative ? CellRelation.Row : CellRelation.None);
+                    choosingRange = new RangeReference(0, -1, asRelative ? CellRelation.Row : CellRelation.None, row1 == -1 ? activeSheet.RowCount - 1 : row1, -1, asRelative ? CellRelation.Row : CellRelation.None);
                 }
-                else if (d.ColumnCount > 0)
+                else if (activeSheet.ColumnCount > 0)
                 {
-                    choosingRange = new RangeReference(-1, startCellSelectingColumn1 == -1 ? 0 : startCellSelectingColumn1, asRelative ? CellRelation.Column : CellRelation.None, -1, column1 == -1 ? d.ColumnCount - 1 : column1, asRelative ? CellRelation.Column : CellRelation.None);
+                    choosingRange = new RangeReference(-1, startCellSelectingColumn1 == -1 ? 0 : startCellSelectingColumn1, asRelative ? CellRelation.Column : CellRelation.None, -1, column1 == -1 ? activeSheet.ColumnCount - 1 : column1, asRelative ? CellRelation.Column : CellRelation.None);
                 }
             }
             else if (startCellSelectingColumn1 == -1)
@@ -250,14 +250,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
             // The active cell of the sheet being edited is the base that relative references are
             // written against; on the new row it is the row just past the data, or -1 when the new
             // row is placed before the data.
-            Worksheet currentSheet = g.WorkingWorksheet ?? d;
+            Worksheet currentSheet = spread.WorkingWorksheet ?? activeSheet;
             int currentRow, currentColumn;
-            if (currentSheet == g.ActiveSheet)
+            if (currentSheet == spread.ActiveSheet)
             {
-                if (g.IsNewRowSelected)
+                if (spread.IsNewRowSelected)
                 {
                     currentRow = currentSheet.DataManager.NewRowPosition == NewRowPosition.AfterData ? currentSheet.RowCount : -1;
-                    currentColumn = g._newRowAnchorColumn;
+                    currentColumn = spread._newRowAnchorColumn;
                 }
                 else
                 {
@@ -266,7 +266,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
             }
             else
             {
-                var currentUIData = WorksheetUIData.Get(g, currentSheet, true);
+                var currentUIData = WorksheetUIData.Get(spread, currentSheet, true);
                 if (currentUIData.IsNewRowSelected)
                 {
                     currentRow = currentSheet.DataManager.NewRowPosition == NewRowPosition.AfterData ? currentSheet.RowCount : -1;
@@ -281,13 +281,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
             IReferenceSource referenceSource;
             if (FormulaEditorConnector.IncludeReferenceSource)
             {
-                referenceSource = d;
+                referenceSource = activeSheet;
             }
             else
             {
                 // A sheet prefix is only written when choosing on a sheet other than the one
                 // holding the formula, unless the connector always asks for the source.
-                referenceSource = (d ==g.WorkingWorksheet ? null : d);
+                referenceSource = (activeSheet ==spread.WorkingWorksheet ? null : activeSheet);
             }
 
             bool isAppending = _isCtrlPress && !_isShiftPress;
@@ -314,34 +314,34 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
                 }
             }
 
-            if (referenceSource != null &&  referenceSource != g.ActiveSheet)
+            if (referenceSource != null &&  referenceSource != spread.ActiveSheet)
             {
-                referenceSource = g.ActiveSheet;
+                referenceSource = spread.ActiveSheet;
             }
 
-            var adjustRange = FormulaEditorConnector.RefineSelectingRange(d, ref choosingRange);
+            var adjustRange = FormulaEditorConnector.RefineSelectingRange(activeSheet, ref choosingRange);
 
-            FormulaSelectionItem item1 = null;
+            FormulaSelectionItem selectionItem = null;
 
             // anchor reference
-            item1 = FormulaEditorConnector.ChangeRangeReferenceToAnchorReference(ref choosingRange,CellRelation.Both);
+            selectionItem = FormulaEditorConnector.ChangeRangeReferenceToAnchorReference(ref choosingRange,CellRelation.Both);
 
             // Table references are tried only when no anchor reference was made; a -1 row or
             // column is probed as 0 to find the table.
-            if (item1 == null && FormulaEditorConnector.IncludeStructureObjectReference)
+            if (selectionItem == null && FormulaEditorConnector.IncludeStructureObjectReference)
             {
                 int row2 = choosingRange.Row == -1 ? 0 : choosingRange.Row;
                 int column2 = choosingRange.Column == -1 ? 0 : choosingRange.Column;
 
-                var table = d.Tables.Find(row2, column2);
+                var table = activeSheet.Tables.Find(row2, column2);
                 if (table != null)
-                    item1 = FormulaEditorConnector.GetTableFormulaSelectionItem(adjustRange, g, d, table, currentRow, currentColumn,g.IsModelessSelecting);
+                    selectionItem = FormulaEditorConnector.GetTableFormulaSelectionItem(adjustRange, spread, activeSheet, table, currentRow, currentColumn,spread.IsModelessSelecting);
             }
 
-            if (item1 == null)
+            if (selectionItem == null)
             {
-                string formula = g.FormulaSelectionFeauture.ParseRangeToFormula(adjustRange, referenceSource, null, currentRow, currentColumn);
-                item1 = new FormulaSelectionItem(d == g.WorkingWorksheet ? null : d, null, adjustRange, formula);
+                string formula = spread.FormulaSelectionFeauture.ParseRangeToFormula(adjustRange, referenceSource, null, currentRow, currentColumn);
+                selectionItem = new FormulaSelectionItem(activeSheet == spread.WorkingWorksheet ? null : activeSheet, null, adjustRange, formula);
             }
 
             List<Reference> formulaChoosingRanges = FormulaSelectionFeature.Spread.FormulaChoosingRanges;
@@ -354,18 +354,18 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
                 {
                     formulaChoosingRanges.Clear();
                 }
-                formulaChoosingRanges.Add(item1.Range);
-                FormulaEditorConnector.Input(item1, isAppending, true, _isModelessMode);
+                formulaChoosingRanges.Add(selectionItem.Range);
+                FormulaEditorConnector.Input(selectionItem, isAppending, true, _isModelessMode);
             }
             else
             {
-                FormulaEditorConnector.Input(item1, false, !startCellSelecting, _isModelessMode,true);
+                FormulaEditorConnector.Input(selectionItem, false, !startCellSelecting, _isModelessMode,true);
 
                 if (formulaChoosingRanges.Count > 0)
                 {
                     formulaChoosingRanges.RemoveAt(formulaChoosingRanges.Count - 1);
                 }
-                formulaChoosingRanges.Add(item1.Range);
+                formulaChoosingRanges.Add(selectionItem.Range);
             }
 
             // The anchor is saved only on the first input so a later Shift-click can extend from
@@ -373,10 +373,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Adapters
             // or the last one when nothing is laid out.
             if (!isMouseDragChoosing)
             {
-                LayoutModel row1LayoutModel = g.LayoutData.GetRowLayoutModel(ViewportType.Cell);
-                LayoutModel col1LayoutMode = g.LayoutData.GetColumnLayoutModel(ViewportType.Cell);
-                FormulaEditorConnector._appendingParamInfo.RowMain = (startCellSelectingRow == -1 ? (row1LayoutModel.Count == 0 ? d.RowCount - 1 : row1LayoutModel.GetModelIndex(0)) : startCellSelectingRow);
-                FormulaEditorConnector._appendingParamInfo.ColumnMain = (startCellSelectingCol == -1 ? (col1LayoutMode.Count == 0 ? d.ColumnCount - 1 : col1LayoutMode.GetModelIndex(0)) : startCellSelectingCol);
+                LayoutModel row1LayoutModel = spread.LayoutData.GetRowLayoutModel(ViewportType.Cell);
+                LayoutModel col1LayoutMode = spread.LayoutData.GetColumnLayoutModel(ViewportType.Cell);
+                FormulaEditorConnector._appendingParamInfo.RowMain = (startCellSelectingRow == -1 ? (row1LayoutModel.Count == 0 ? activeSheet.RowCount - 1 : row1LayoutModel.GetModelIndex(0)) : startCellSelectingRow);
+                FormulaEditorConnector._appendingParamInfo.ColumnMain = (startCellSelectingCol == -1 ? (col1LayoutMode.Count == 0 ? activeSheet.ColumnCount - 1 : col1LayoutMode.GetModelIndex(0)) : startCellSelectingCol);
             }
 
             // Choosing is stopped after each input and the drag flag is set, so the next move
