@@ -289,9 +289,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 		/// </summary>
 		private CustomAutoFilterType GetCurrentFilterType(CustomFilterCriteria c1, CustomFilterCriteria c2)
 		{
-			var o2 = c2.Operator;
+			var operator2 = c2.Operator;
 
-			switch (o2)
+			switch (operator2)
 			{
 				case CustomFilterOperator.None:
 					switch (c1.Operator)

@@ -4229,9 +4229,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             // With a negative width the wider of the min and the actual width is used. Leading and
             // trailing overhangs, rounded down, are removed, and the result is capped at
             // WPF_MAX_TEXT_WIDTH.
-            var result1 = Math.Min((widthLessThanZero ? Math.Max(ft.MinWidth, ft.Width) : ft.Width) - (overhangLeading + overhangTrailing), WPF_MAX_TEXT_WIDTH);
-            var result2 = ft.Height;
-            return new GrapeCity.Drawing.Size(result1, result2);
+            var width = Math.Min((widthLessThanZero ? Math.Max(ft.MinWidth, ft.Width) : ft.Width) - (overhangLeading + overhangTrailing), WPF_MAX_TEXT_WIDTH);
+            var height = ft.Height;
+            return new GrapeCity.Drawing.Size(width, height);
         }
 
         public bool ShouldPaintChildren(IVisualShape visualShape)
