@@ -557,13 +557,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellTypes
             date.Items.Add(item);
             item = new MenuItem() { Name = PivotFilterType.DateToday.ToString(), Tag = PivotFilterType.DateToday, Header = new AccessTextControl(FilterContextMenuResource.GetString("ContextMenu.Today")) };
             date.Items.Add(item);
-            var item2 = new MenuItem()
+            var yesterdayItem = new MenuItem()
             {
                 Header = new AccessTextControl(FilterContextMenuResource.GetString("ContextMenu.Yesterday")),
                 Tag = (PivotFilterType.DateYesterday),
                 Name = (PivotFilterType.DateYesterday).ToString()
             };
-            item = item2;
+            item = yesterdayItem;
             date.Items.Add(item);
 
             date.Items.Add(new Separator());

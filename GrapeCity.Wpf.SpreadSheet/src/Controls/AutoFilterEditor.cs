@@ -903,14 +903,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                             isChecked = true;
                         }
                         string displayText = text;
-                        AutoFilterItem item1 = new AutoFilterItem
+                        AutoFilterItem filterItem = new AutoFilterItem
                         {
                             IsChecked = isChecked,
                             DisplayText = displayText,
                             Criterion = text,
                             FilterDataIndex = i,
                         };
-                        list.Add(item1);
+                        list.Add(filterItem);
                         // unCheckedItemIndex records the list position of that first checked item
                         // so it can be selected once the tree is shown.
                         if (isChecked && !hadExceptedItems)

@@ -208,10 +208,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             txtPageOrder.Text = resourceManager.GetString("PageOrder");
 
             // Set value and image path into Page Order control.
-            var item1 = new PageOrderItem(resourceManager.GetString("DownThenOver"), "/GrapeCity.Wpf.SpreadSheet;component/Res/Dialogs/PageSetup/Images/DownOver.png");
-            var item2 = new PageOrderItem(resourceManager.GetString("OverThenDown"), "/GrapeCity.Wpf.SpreadSheet;component/Res/Dialogs/PageSetup/Images/OverDown.png");
-            PageOrders.Items.Add(item1);
-            PageOrders.Items.Add(item2);
+            var downThenOverItem = new PageOrderItem(resourceManager.GetString("DownThenOver"), "/GrapeCity.Wpf.SpreadSheet;component/Res/Dialogs/PageSetup/Images/DownOver.png");
+            var overThenDownItem = new PageOrderItem(resourceManager.GetString("OverThenDown"), "/GrapeCity.Wpf.SpreadSheet;component/Res/Dialogs/PageSetup/Images/OverDown.png");
+            PageOrders.Items.Add(downThenOverItem);
+            PageOrders.Items.Add(overThenDownItem);
 
             ((ComboBoxItem)cboCommentsAndNotes.Items[0]).Content = resourceManager.GetString("None2");
             ((ComboBoxItem)cboCommentsAndNotes.Items[1]).Content = resourceManager.GetString("AtEndOfSheet");

@@ -698,8 +698,8 @@ namespace GrapeCity.Wpf.SpreadSheet.PivotTable
                             if(!menuItem.IsVisible) { break; }
                             enabled = unprotectItem && !isSubtotalCell;
                             if (!enabled) { break; }
-                            var items1 = menuItem.Items;
-                            int count = items1.Count;
+                            var subItems = menuItem.Items;
+                            int count = subItems.Count;
                             // The first five children are the four fixed Expand/Collapse commands
                             // plus the separator after them. Anything from index 5 on is an
                             // ExpandTo/CollapseTo entry added on an earlier opening, so it is
@@ -707,9 +707,9 @@ namespace GrapeCity.Wpf.SpreadSheet.PivotTable
                             // means changing this bound.
                             for (int i = count - 1; i >= 5; i--)
                             {
-                                var item1 = (MenuItem)items1[i];
-                                item1.Click -= PivotFiledMenuItem_Click;
-                                items1.RemoveAt(i);
+                                var oldItem = (MenuItem)subItems[i];
+                                oldItem.Click -= PivotFiledMenuItem_Click;
+                                subItems.RemoveAt(i);
                             }
                             if (pivotField == null)
                             {
@@ -735,7 +735,7 @@ namespace GrapeCity.Wpf.SpreadSheet.PivotTable
                                     IsEnabled = count != 1 && worksheet.ProtectionMode == ProtectionMode.None,
                                 };
                                 menu.Click += PivotFiledMenuItem_Click;
-                                items1.Add(menu);
+                                subItems.Add(menu);
 
                             }
                             break;
@@ -755,9 +755,9 @@ namespace GrapeCity.Wpf.SpreadSheet.PivotTable
                                 function = ConsolidationFunction.Sum;
                             }
 
-                            foreach (var item1 in menuItem.Items)
+                            foreach (var child in menuItem.Items)
                             {
-                                var subMenu = item1 as MenuItem;
+                                var subMenu = child as MenuItem;
                                 if (subMenu != null)
                                 {
                                     object tag = subMenu.Tag;
