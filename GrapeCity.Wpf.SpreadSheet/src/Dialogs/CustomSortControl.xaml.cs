@@ -1645,11 +1645,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         [Obfuscation(Exclude = true)]
         private void listView1_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            var b = FindVisualChild<ScrollViewer>(this.listView1);
+            var scrollViewer = FindVisualChild<ScrollViewer>(this.listView1);
             // There is no event that fires when the visibility of the scroll bars changes, so it is checked here.
-            if (this._listviewScrollBar != b.ComputedVerticalScrollBarVisibility)
+            if (this._listviewScrollBar != scrollViewer.ComputedVerticalScrollBarVisibility)
             {
-                this._listviewScrollBar = b.ComputedVerticalScrollBarVisibility;
+                this._listviewScrollBar = scrollViewer.ComputedVerticalScrollBarVisibility;
                 // There is no event for a change in scrollbar visibility, so the widths are
                 // recomputed here with the same formula as UserControl_SizeChanged. Both places
                 // must stay in step.
