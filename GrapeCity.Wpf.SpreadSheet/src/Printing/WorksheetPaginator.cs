@@ -118,17 +118,17 @@ namespace GrapeCity.Wpf.SpreadSheet.Printing
         {
             // Header sections use bits 0x01..0x04 and footer sections use bits 0x08..0x20. Each of
             // the three flag arrays holds all six bits for one page kind.
-            int flag;
+            int sectionBit;
             switch (section)
             {
                 case HeaderFooterParser.Section.Left:
-                    flag = isHeader ? 0x01 : 0x08;
+                    sectionBit = isHeader ? 0x01 : 0x08;
                     break;
                 case HeaderFooterParser.Section.Center:
-                    flag = isHeader ? 0x02 : 0x10;
+                    sectionBit = isHeader ? 0x02 : 0x10;
                     break;
                 case HeaderFooterParser.Section.Right:
-                    flag = isHeader ? 0x04 : 0x20;
+                    sectionBit = isHeader ? 0x04 : 0x20;
                     break;
                 // Any section other than left, center or right has no picture.
                 default:
@@ -172,7 +172,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Printing
             // Each bit records that one header or footer section was already looked up for this
             // page kind. A picture is then decoded only once per sheet. A missing or undecodable
             // picture is remembered as null and not retried.
-            if ((flags & flag) == 0)
+            if ((flags & sectionBit) == 0)
             {
                 if (graphic != null)
                 {
@@ -291,15 +291,15 @@ namespace GrapeCity.Wpf.SpreadSheet.Printing
 
                 if (isFirst)
                 {
-                    _firstImageFlags[sheetIndex] = flags | flag;
+                    _firstImageFlags[sheetIndex] = flags | sectionBit;
                 }
                 else if (isEven)
                 {
-                    _evenImageFlags[sheetIndex] = flags | flag;
+                    _evenImageFlags[sheetIndex] = flags | sectionBit;
                 }
                 else
                 {
-                    _imageFlags[sheetIndex] = flags | flag;
+                    _imageFlags[sheetIndex] = flags | sectionBit;
                 }
             }
 
