@@ -179,13 +179,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Printing
             }
             // Uses finalSize here, where measure used availableSize, so the footer band follows
             // the size actually given.
-            Rect rect2 = new Rect(x, y, width, finalSize.Height - y - FooterMargin);
-            _leftHeader?.Arrange(rect2);
-            _centerHeader?.Arrange(rect2);
-            _rightHeader?.Arrange(rect2);
-            _leftFooter?.Arrange(rect2);
-            _centerFooter?.Arrange(rect2);
-            _rightFooter?.Arrange(rect2);
+            Rect headerFooterRect = new Rect(x, y, width, finalSize.Height - y - FooterMargin);
+            _leftHeader?.Arrange(headerFooterRect);
+            _centerHeader?.Arrange(headerFooterRect);
+            _rightHeader?.Arrange(headerFooterRect);
+            _leftFooter?.Arrange(headerFooterRect);
+            _centerFooter?.Arrange(headerFooterRect);
+            _rightFooter?.Arrange(headerFooterRect);
             _spread.Arrange(rect);
             return pageSize;
         }

@@ -1856,7 +1856,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 // Merges are skipped here, because the anchor column was already chosen above.
                 this.GetCellLayout(row, col, out double x, out double y, out rowWidth, out double rowHeight, false, !findMergedCell);
                 double height = rowLayoutModel.GetSize(row);
-                Rect rect1;
+                Rect clipBounds;
                 var pane = this.Pane;
                 actualP = this.TranslatePoint(new Point(), pane);
 
@@ -1878,23 +1878,23 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 x += actualP.X;
 
                 var clip = this.Clip;
-                rect1 = clip == null ? Rect.Empty : clip.Bounds;
-                if (!rect1.IsEmpty)
+                clipBounds = clip == null ? Rect.Empty : clip.Bounds;
+                if (!clipBounds.IsEmpty)
                 {
                     var geometry1 = new RectangleGeometry(new Rect(0, 0, buttonWidth, buttonWidth));
                     var geometry2 = new RectangleGeometry(new Rect(0, 0, buttonWidth, buttonWidth));
                     // Xor of two rectangles cuts the part of the button that lies above the
                     // clipped top, or left of the clipped left edge, of a partly scrolled first
                     // row or column.
-                    if (row == this.Row && rect1.Y > 0)
+                    if (row == this.Row && clipBounds.Y > 0)
                     {
-                        var decHeight = buttonWidth - (height - rect1.Y) + 1;
+                        var decHeight = buttonWidth - (height - clipBounds.Y) + 1;
                         geometry1 = new RectangleGeometry(new Rect(0, decHeight <= 0 ? 0 : decHeight, buttonWidth, buttonWidth));
                     }
 
-                    if (col + 1 == this.Column && rect1.X > 0)
+                    if (col + 1 == this.Column && clipBounds.X > 0)
                     {
-                        geometry2 = new RectangleGeometry(new Rect(rect1.X, 0, buttonWidth, buttonWidth));
+                        geometry2 = new RectangleGeometry(new Rect(clipBounds.X, 0, buttonWidth, buttonWidth));
                     }
                     element.Clip = new CombinedGeometry(GeometryCombineMode.Xor, geometry1, geometry2);
                 }

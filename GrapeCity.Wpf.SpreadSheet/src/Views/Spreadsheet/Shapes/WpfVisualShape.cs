@@ -775,9 +775,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
                     var x = childBounds.X;
                     var y = childBounds.Y;
                     childBounds.Location = default;
-                    var rect2 = child.GetRenderBounds(childBounds);
-                    rect2.Offset(x, y);
-                    renderBounds.Union(rect2);
+                    var childRenderBounds = child.GetRenderBounds(childBounds);
+                    childRenderBounds.Offset(x, y);
+                    renderBounds.Union(childRenderBounds);
                 }
             }
 
@@ -936,16 +936,16 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
             var workbook = (GrapeCity.Wpf.SpreadSheet.UI.WpfWorkbook)drawingContext.Workbook;
             var spread = workbook.Spread;
             var zoomFactor = drawingContext.ZoomScale;
-            var b = txDoc.BodyProperties;
+            var bodyProperties = txDoc.BodyProperties;
 
             // Insets shrink the text rectangle, but each edge is clamped so the rectangle never
             // inverts; oversized insets collapse it to zero size.
-            if (b != null)
+            if (bodyProperties != null)
             {
-                textRect.Left = Math.Min(textRect.X + b.InsetLeft, textRect.Right);
-                textRect.Right = Math.Max(textRect.Right - b.InsetRight, textRect.X);
-                textRect.Top = Math.Min(textRect.Y + b.InsetTop, textRect.Bottom);
-                textRect.Bottom = Math.Max(textRect.Bottom - b.InsetBottom, textRect.Y);
+                textRect.Left = Math.Min(textRect.X + bodyProperties.InsetLeft, textRect.Right);
+                textRect.Right = Math.Max(textRect.Right - bodyProperties.InsetRight, textRect.X);
+                textRect.Top = Math.Min(textRect.Y + bodyProperties.InsetTop, textRect.Bottom);
+                textRect.Bottom = Math.Max(textRect.Bottom - bodyProperties.InsetBottom, textRect.Y);
             }
   
             _textElement = ShapeTextElement.Create(spread, txDoc, Shape, textRect, zoomFactor, true);
