@@ -116,11 +116,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
 
                 // The pointer line runs from just past the end of the caption to 7.5 short of the
                 // radius, so it touches neither the text nor the marks.
-                var point =ComputeCartesianCoordinate(realAngle, formattedText.Width + tHeight / 6);
-                point.Offset(X, Y);
-                var point2 = ComputeCartesianCoordinate(realAngle, Radius - 7.5);
-                point2.Offset(X, Y);
-                drawingContext.DrawLine(new Pen(drawingBrush, 1), new Point(point.X, point.Y), new Point(point2.X, point2.Y));
+                var lineStart =ComputeCartesianCoordinate(realAngle, formattedText.Width + tHeight / 6);
+                lineStart.Offset(X, Y);
+                var lineEnd = ComputeCartesianCoordinate(realAngle, Radius - 7.5);
+                lineEnd.Offset(X, Y);
+                drawingContext.DrawLine(new Pen(drawingBrush, 1), new Point(lineStart.X, lineStart.Y), new Point(lineEnd.X, lineEnd.Y));
             }
         }
 

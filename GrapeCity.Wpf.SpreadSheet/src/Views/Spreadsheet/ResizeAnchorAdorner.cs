@@ -508,20 +508,20 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                         // The dragged end follows the mouse delta from its press position, while
                         // the other end stays at _unResizePoint.
-                        var point2 = new GcDrawing.Point(_resizePoint.X + _horizontal, _resizePoint.Y + _vertical);
+                        var draggedEndPoint = new GcDrawing.Point(_resizePoint.X + _horizontal, _resizePoint.Y + _vertical);
 
                        
                         SSDrawing.ConnectorDirection resizeAnchor;
                         if (_resizeAnchor == SSDrawing.ResizeAnchor.TopLeft)
                         {
                             
-                            connection.AutoLayout(point2, _unResizePoint);
+                            connection.AutoLayout(draggedEndPoint, _unResizePoint);
                             resizeAnchor = SSDrawing.ConnectorDirection.Begin;
                         }
                         else
                         {
 
-                            connection.AutoLayout( _unResizePoint, point2);
+                            connection.AutoLayout( _unResizePoint, draggedEndPoint);
                             resizeAnchor = SSDrawing.ConnectorDirection.End;
                         }
 
@@ -552,20 +552,20 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                         double angle = GcShape.Rotation;
 
-                        GcDrawing.Point point3 = new GcDrawing.Point(_lastMouseX, _lastMouseY);
-                        GcDrawing.Point point4 = new GcDrawing.Point(mousePoint.X, mousePoint.Y);
+                        GcDrawing.Point lastMousePoint = new GcDrawing.Point(_lastMouseX, _lastMouseY);
+                        GcDrawing.Point currentMousePoint = new GcDrawing.Point(mousePoint.X, mousePoint.Y);
 
                         // Both mouse points are rotated by -angle around the centre so the delta
                         // is expressed in the shape's unrotated axes. Example: at 90 degrees a
                         // screen drag straight down becomes a horizontal delta.
                         if (angle != 0.0)
                         {
-                            Rotate(-angle, ref point3, ref point);
-                            Rotate(-angle, ref point4, ref point);
+                            Rotate(-angle, ref lastMousePoint, ref point);
+                            Rotate(-angle, ref currentMousePoint, ref point);
                         }
 
-                        _horizontal = point4.X - point3.X;
-                        _vertical = point4.Y - point3.Y;
+                        _horizontal = currentMousePoint.X - lastMousePoint.X;
+                        _vertical = currentMousePoint.Y - lastMousePoint.Y;
 
                         ShapesLayer.ProcessResizing(GcShape, processingBounds, resizingAnchor, _horizontal, _vertical);
                     }
