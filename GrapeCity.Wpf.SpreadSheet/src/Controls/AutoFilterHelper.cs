@@ -1109,8 +1109,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                     var existMore = (fills.Length - (noFill ? 1 : 0)) > MAX_NUMBER_IN_POPUP;
                     {
                         var count = 0;
-                        var size2 = fills.Length;
-                        for (var i = 0; i < size2; i++)
+                        var entryCount = fills.Length;
+                        for (var i = 0; i < entryCount; i++)
                         {
                             // No-fill entries are skipped without counting, so up to five real
                             // swatches are shown even when a no-fill entry appears early in the
@@ -1188,8 +1188,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                         // so "More Font Colors" is added.
                         var existMore = (fontColors.Length - (noFont ? 1 : 0)) > MAX_NUMBER_IN_POPUP;
                         var count = 0;
-                        var size2 = fontColors.Length;
-                        for (var i = 0; i < size2; i++)
+                        var entryCount = fontColors.Length;
+                        for (var i = 0; i < entryCount; i++)
                         {
                             if (count == MAX_NUMBER_IN_POPUP) break;
                             var font = fontColors[i];
@@ -1265,8 +1265,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                     {
                         var exist = false;
                         var existCount = 0;
-                        var size2 = icons.Length;
-                        for (var i = 0; i < size2; i++)
+                        var entryCount = icons.Length;
+                        for (var i = 0; i < entryCount; i++)
                         {
                             // Unlike the fill and font loops, this counter also counts NoIcon
                             // entries. A NoIcon among the first five entries therefore takes one
@@ -1398,8 +1398,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                     var existMore = (fills.Length - (noFill ? 1 : 0)) > MAX_NUMBER_IN_POPUP;
                     {
                         var count = 0;
-                        var size2 = fills.Length;
-                        for (var i = 0; i < size2; i++)
+                        var entryCount = fills.Length;
+                        for (var i = 0; i < entryCount; i++)
                         {
                             if (count == MAX_NUMBER_IN_POPUP) break;
                             var fill = fills[i];
@@ -1497,8 +1497,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                         var count = 0;
                         // When the column has an automatic-colour entry, the last list entry is
                         // never visited here.
-                        var size2 = noFont ? fontColors.Length - 1 : fontColors.Length;
-                        for (var i = 0; i < size2; i++)
+                        var entryCount = noFont ? fontColors.Length - 1 : fontColors.Length;
+                        for (var i = 0; i < entryCount; i++)
                         {
                             if (count == MAX_NUMBER_IN_POPUP) break;
                             var font = fontColors[i];
@@ -1587,8 +1587,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                         // counts matches. As in the filter branch, NoIcon entries also take one of
                         // the five places.
                         var existCount2 = 0;
-                        var size2 = icons.Length;
-                        for (var i = 0; i < size2; i++)
+                        var entryCount = icons.Length;
+                        for (var i = 0; i < entryCount; i++)
                         {
                             if (existCount2 == MAX_NUMBER_IN_POPUP) break;
                             existCount2++;
