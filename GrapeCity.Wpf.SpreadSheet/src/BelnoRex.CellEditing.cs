@@ -105,9 +105,9 @@ namespace GrapeCity.Wpf.SpreadSheet
           case GrapeCity.Spreadsheet.Direction.Down:
             {
               int viewRow;
-              if (worksheet.LayoutManager.FindMergedCell(baseRow, baseCol, out var range2))
+              if (worksheet.LayoutManager.FindMergedCell(baseRow, baseCol, out var mergedCell))
               {
-                viewRow = rowModel.GetViewIndex(range2.Row2);
+                viewRow = rowModel.GetViewIndex(mergedCell.Row2);
               }
               else
               {
@@ -273,9 +273,9 @@ namespace GrapeCity.Wpf.SpreadSheet
               }
 
               int viewColumn;
-              if (worksheet.LayoutManager.FindMergedCell(baseRow, baseCol, out var range2))
+              if (worksheet.LayoutManager.FindMergedCell(baseRow, baseCol, out var mergedCell))
               {
-                viewColumn = columnModel.GetViewIndex(range2.Column2);
+                viewColumn = columnModel.GetViewIndex(mergedCell.Column2);
               }
               else
               {
