@@ -129,19 +129,19 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             IPrimitiveValue min = worksheet.Aggregate(AggregateFunction.Min, areas, option);
             if (min.ValueType == PrimitiveValueType.Error || min.ValueType == PrimitiveValueType.Blank) { return; }
 
-            double d1 = (double)min.GetValue(null, false);
-            double d2 = (double)max.GetValue(null, false);
+            double minValue = (double)min.GetValue(null, false);
+            double maxValue = (double)max.GetValue(null, false);
             if (RuleOperator == FormatConditionOperator.Between || RuleOperator == FormatConditionOperator.NotBetween)
             {
                 // Suggest the two bounds at the quarter points of the selection's numeric range.
                 // For example, min 10 and max 50 give 40 for the first box and 20 for the second,
                 // so the first box holds the larger value.
-                var dd1 = d1 / 4 + (3 * d2) / 4;
-                var dd2 = (3 * d1) / 4 + d2 / 4;
+                var firstBound = minValue / 4 + (3 * maxValue) / 4;
+                var secondBound = (3 * minValue) / 4 + maxValue / 4;
                 // The "#0" format rounds each suggestion to a whole number. Fractional minimum and
                 // maximum values therefore lose their decimals here.
-                textBoxCell1.Text = dd1.ToString("#0");
-                textBoxCell2.Text = dd2.ToString("#0");
+                textBoxCell1.Text = firstBound.ToString("#0");
+                textBoxCell2.Text = secondBound.ToString("#0");
             }
             else
             {
@@ -150,7 +150,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 // 30, shown in that cell's format.
                 NumberFormat format = worksheet.GetNumberFormat(areas[0].Row, areas[0].Column);
                 var formatter = format.GetFormatter(worksheet.Workbook, worksheet.Workbook.WorkbookSet.Culture);
-                double avg = (d1 + d2) / 2;
+                double avg = (minValue + maxValue) / 2;
                 textBoxCell1.Text = formatter.Format(avg, FormatOptions.None).Text;
             }
         }
