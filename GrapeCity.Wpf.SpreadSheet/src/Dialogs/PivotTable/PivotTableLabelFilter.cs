@@ -212,13 +212,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
         }
 
         /// <summary>
-        /// Parses text with the current culture and returns its spreadsheet serial in d; shows a
+        /// Parses text with the current culture and returns its spreadsheet serial in dateSerial; shows a
         /// message box and returns false when the text is empty, unparsable, not past the first
-        /// serial, or not greater than d1; d stays double.MinValue on every early failure.
+        /// serial, or not greater than lowerBound; dateSerial stays double.MinValue on every early failure.
         /// </summary>
-        private bool IsDateValid(string text, double d1, out double d)
+        private bool IsDateValid(string text, double lowerBound, out double dateSerial)
         {
-            d = double.MinValue;
+            dateSerial = double.MinValue;
 
             if (!string.IsNullOrEmpty(text) && DateTime.TryParse(text, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AllowTrailingWhite | System.Globalization.DateTimeStyles.AllowInnerWhite | System.Globalization.DateTimeStyles.NoCurrentDateDefault, out var datetime))
             {
@@ -229,18 +229,18 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                 {
                     var date = new DateTime(1899, 12, 30);
                     date = date.AddTicks(datetime.TimeOfDay.Ticks);
-                    d = date.ToOADate();
+                    dateSerial = date.ToOADate();
                 }
                 else
                 {
-                    d = datetime.ToOADate();
+                    dateSerial = datetime.ToOADate();
                     // A full date whose serial is 1 or less is rejected with the invalid-date
                     // message instead of being taken as a value.
-                    if (d > 1)
+                    if (dateSerial > 1)
                     {
                         //if 1/1/1900 ,return  1 turn into 1/1/1900, return 2.
-                        if (d < 61)
-                            d = d - 1;
+                        if (dateSerial < 61)
+                            dateSerial = dateSerial - 1;
                     }
                     else
                     {
@@ -248,10 +248,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         return false;
                     }
                 }
-                // The value must be strictly greater than d1, so an end date equal to the start
+                // The value must be strictly greater than lowerBound, so an end date equal to the start
                 // date is refused; the first value passes double.MinValue, which any real date
                 // exceeds.
-                if (d > d1)
+                if (dateSerial > lowerBound)
                     return true;
                 else
                 {
