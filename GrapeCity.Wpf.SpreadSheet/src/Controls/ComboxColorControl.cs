@@ -123,10 +123,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
             this._spread = spread;
             GrapeCity.Spreadsheet.IWorkbook workbook = spread.Workbook;
             GrapeCity.Core.ThemeColors[] colorValues = (GrapeCity.Core.ThemeColors[])Enum.GetValues(typeof(GrapeCity.Core.ThemeColors));
-            object[] array = new object[colorValues.Length - 2];
+            object[] themeColors = new object[colorValues.Length - 2];
             for (int i = 0; i < 10; i++)
             {
-                array[i] = GrapeCity.Spreadsheet.Color.FromThemeColor(colorValues[i], 0.0);
+                themeColors[i] = GrapeCity.Spreadsheet.Color.FromThemeColor(colorValues[i], 0.0);
             }
             this.themedColor.Initialize(spread, ColorSelector.ColorType.ThemeColor);
             this.detailThemedColor.Initialize(spread, ColorSelector.ColorType.ThemeColorWithTintEffect);

@@ -28,7 +28,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 
 		private static void ShowMessageBox()
 		{
-			object[] array = new object[6]
+			object[] formatArgs = new object[6]
 			{
 				string.Format(UI.ResourceManagers.ResourceStrings.GetString("About_ProductName"), "19.1"),
 				UI.ResourceManagers.ResourceStrings.GetString("About_ProductSeries"),
@@ -39,12 +39,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 			};
 			// Slot 5 holds the line break, which the format string reuses as {5} between every
 			// entry.
-			array[5] = Environment.NewLine;
+			formatArgs[5] = Environment.NewLine;
 
 			System.Windows.MessageBox.Show(
 				string.Format(
 					"{0}{5}{1}{5}{5}{2}{5}{3}{5}{5}--------------------------------------------------------------{5}{4}",
-					array
+					formatArgs
 				),
 				string.Format(
 					UI.ResourceManagers.ResourceStrings.GetString("About_DialogTitle"),

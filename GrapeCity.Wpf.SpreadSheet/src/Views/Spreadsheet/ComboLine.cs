@@ -521,14 +521,14 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         {
             if (sourceArray != null)
             {
-                double[] array = new double[sourceArray.Length];
+                double[] adjusted = new double[sourceArray.Length];
 
                 for (int i = 0; i < sourceArray.Length; i++)
                 {
-                    array[i] = sourceArray[i] + delta[i];
+                    adjusted[i] = sourceArray[i] + delta[i];
                 }
 
-                return array;
+                return adjusted;
             }
 
             return null;
