@@ -138,31 +138,31 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
       }
       else
       {
-        Color? selectedColor1 = this.SelectedColor;
+        Color? storedColor = this.SelectedColor;
         // Tests the stored SelectedColor, not the argument, so when "no colour" is selected only
         // the old highlight is cleared and no swatch is searched.
-        if ((selectedColor1.HasValue ? (selectedColor1.GetValueOrDefault().IsAutoColor() ? 1 : (selectedColor1.GetValueOrDefault().IsEmpty() ? 1 : 0)) : 0) != 0 && this.oldButtonActived != null)
+        if ((storedColor.HasValue ? (storedColor.GetValueOrDefault().IsAutoColor() ? 1 : (storedColor.GetValueOrDefault().IsEmpty() ? 1 : 0)) : 0) != 0 && this.oldButtonActived != null)
           this.oldButtonActived.IsActive = false;
         else
         {
           int colorColumnCount = ColorPickerDropdown.COLOR_COLUMN_COUNT;
           int colorRowCount = ColorPickerDropdown.COLOR_ROW_COUNT;
-          for (int index1 = 0; index1 < colorColumnCount; ++index1)
+          for (int column = 0; column < colorColumnCount; ++column)
           {
-            ColorButtonExtensions dependencyObject = (ColorButtonExtensions) null;
-            for (int index2 = 0; index2 < colorRowCount; ++index2)
+            ColorButtonExtensions colorButton = (ColorButtonExtensions) null;
+            for (int row = 0; row < colorRowCount; ++row)
             {
               // Rows are named LineColors0 to LineColors6 in the XAML; the index builds that name.
-              RangeItems rangeItems = (RangeItems) this.FindName("LineColors" + index2.ToString());
+              RangeItems rangeItems = (RangeItems) this.FindName("LineColors" + row.ToString());
               // Returns quietly if a row's template has not been applied yet.
               if (!(((Control) rangeItems).Template.FindName("RangeItems", (FrameworkElement) rangeItems) is StackPanel stackPanel))
                 return;
-              dependencyObject = (ColorButtonExtensions) stackPanel.Children[index1];
+              colorButton = (ColorButtonExtensions) stackPanel.Children[column];
               // Stops at the first swatch whose colour matches; later duplicates are never marked.
-              if (dependencyObject.Fill.Equals((object) selectedColor))
+              if (colorButton.Fill.Equals((object) selectedColor))
               {
-                dependencyObject.IsActive = isActive;
-                this.oldButtonActived = dependencyObject;
+                colorButton.IsActive = isActive;
+                this.oldButtonActived = colorButton;
                 return;
               }
             }
@@ -179,21 +179,21 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
       System.Windows.Media.Color[] standarColors = ColorPickerDropdown.standarColors;
       int colorColumnCount = ColorPickerDropdown.COLOR_COLUMN_COUNT;
       int colorRowCount = ColorPickerDropdown.COLOR_ROW_COUNT;
-      for (int index1 = 0; index1 < colorColumnCount; ++index1)
+      for (int column = 0; column < colorColumnCount; ++column)
       {
         Color[] colors = new Color[colorRowCount];
-        for (int index2 = 0; index2 < colorRowCount; ++index2)
+        for (int row = 0; row < colorRowCount; ++row)
         {
           // The last row holds the standard colours; every other row holds a shade of the column's
           // theme colour, using the column's adjustment for that row.
-          if (index2 == colorRowCount - 1)
-            colors[colorRowCount - 1] = Color.FromArgb((int) standarColors[index1].R, (int) standarColors[index1].G, (int) standarColors[index1].B);
+          if (row == colorRowCount - 1)
+            colors[colorRowCount - 1] = Color.FromArgb((int) standarColors[column].R, (int) standarColors[column].G, (int) standarColors[column].B);
           else
-            colors[index2] = Color.FromThemeColor((GrapeCity.Core.ThemeColors) index1, themeAdjustColors[index1][index2]);
-          RangeItems rangeItems = (RangeItems) this.FindName("LineColors" + index2.ToString());
+            colors[row] = Color.FromThemeColor((GrapeCity.Core.ThemeColors) column, themeAdjustColors[column][row]);
+          RangeItems rangeItems = (RangeItems) this.FindName("LineColors" + row.ToString());
           StackPanel stackPanel = (StackPanel) ((Control) rangeItems).Template.FindName("RangeItems", (FrameworkElement) rangeItems);
-          ColorButtonExtensions colorButton = (ColorButtonExtensions) stackPanel.Children[index1];
-          colorButton.Fill = colors[index2];
+          ColorButtonExtensions colorButton = (ColorButtonExtensions) stackPanel.Children[column];
+          colorButton.Fill = colors[row];
           // The background is resolved through the workbook so theme colours follow the workbook's
           // theme.
           colorButton.Background = (Brush) new SolidColorBrush(SpreadsheetHelper.ToPlatformColor(colorButton.Fill, workbook));
