@@ -1449,8 +1449,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                     }
                 }
 
-                int count1 = _filterItems.Count;
-                for (int i = 2, n = count1; i < n; i++)
+                int itemCount = _filterItems.Count;
+                for (int i = 2, n = itemCount; i < n; i++)
                 {
                     if (_filterItems[i].Parent == null && _filterItems[i].Children.Count == 0)
                     {
@@ -1513,18 +1513,18 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
             {
                 // Otherwise the result is the checked top-level leaves, plus an empty string for a
                 // checked blank item, which is always last in the list.
-                int count1 = _filterItems.Count;
-                if (_filterItems[count1 - 1].Criterion == BlankFilterItem.Blank)
+                int itemCount = _filterItems.Count;
+                if (_filterItems[itemCount - 1].Criterion == BlankFilterItem.Blank)
                 {
-                    if (_filterItems[count1 - 1].IsChecked.GetValueOrDefault())
+                    if (_filterItems[itemCount - 1].IsChecked.GetValueOrDefault())
                     {
                         s.Add(string.Empty);
                     }
-                    count1--;
+                    itemCount--;
                 }
 
                 int n = hasAddCurrentFilterItem ? 2 : 1;
-                for (int i = n, m = count1; i < m; i++)
+                for (int i = n, m = itemCount; i < m; i++)
                 {
                     if (_filterItems[i].Parent == null && _filterItems[i].Children.Count == 0)
                     {
@@ -1579,9 +1579,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                     }
                 }
 
-                int count1 = _filterItems.Count;
+                int itemCount = _filterItems.Count;
                 int n = 2;
-                for (int i = n, m = count1; i < m; i++)
+                for (int i = n, m = itemCount; i < m; i++)
                 {
                     if (_filterItems[i].Parent == null && _filterItems[i].Children.Count == 0)
                     {
@@ -1599,19 +1599,19 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
             }
             else
             {
-                int count1 = _filterItems.Count;
+                int itemCount = _filterItems.Count;
                 string[] texts = _filterData.Texts;
                 int n = hasAddCurrentFilterItem ? 2 : 1;
                 if (!string.IsNullOrEmpty(_lastText))
                 {
                     // When the search matched every text and all of them are checked, an empty
                     // bitmap is returned, and OnOKClick then skips the command.
-                    if (allItemIsChecked && texts.Length == count1 - n)//mean that all items are searched and these items are checked.
+                    if (allItemIsChecked && texts.Length == itemCount - n)//mean that all items are searched and these items are checked.
                     {
                         return new IndexBitmap();
                     }
                 }
-                for (int i = n, m = count1; i < m; i++)
+                for (int i = n, m = itemCount; i < m; i++)
                 {
                     if (_filterItems[i].Parent == null && _filterItems[i].Children.Count == 0)
                     {
@@ -1671,13 +1671,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                 }
                 result.Sort();
 
-                int count1 = _filterItems.Count;
-                if (_filterItems[count1 - 1].Criterion == BlankFilterItem.Blank)
+                int itemCount = _filterItems.Count;
+                if (_filterItems[itemCount - 1].Criterion == BlankFilterItem.Blank)
                 {
-                    count1--;
+                    itemCount--;
                 }
                 int n = 2;
-                for (int i = n, m = count1; i < m; i++)
+                for (int i = n, m = itemCount; i < m; i++)
                 {
                     if (_filterItems[i].Parent == null && _filterItems[i].Children.Count > 0)
                     {
@@ -1687,13 +1687,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
             }
             else
             {
-                int count1 = _filterItems.Count;
-                if (_filterItems[count1 - 1].Criterion == BlankFilterItem.Blank)
+                int itemCount = _filterItems.Count;
+                if (_filterItems[itemCount - 1].Criterion == BlankFilterItem.Blank)
                 {
-                    count1--;
+                    itemCount--;
                 }
                 int n = hasAddCurrentFilterItem ? 2 : 1;
-                for (int i = n, m = count1; i < m; i++)
+                for (int i = n, m = itemCount; i < m; i++)
                 {
                     if (_filterItems[i].Parent == null && _filterItems[i].Children.Count > 0)
                     {
