@@ -1960,23 +1960,23 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     {
                         if (source is WpfVisualShape wpfVisualShape)
                             visualShape = wpfVisualShape;
-                        else if (source is DependencyObject dependencyObject1)
+                        else if (source is DependencyObject ancestor)
                         {
-                            dependencyObject1 = VisualTreeHelper.GetParent(dependencyObject1);
+                            ancestor = VisualTreeHelper.GetParent(ancestor);
                             // An element with no visual parent is taken to be the event source
                             // itself.
-                            if (dependencyObject1 == null)
+                            if (ancestor == null)
                                 visualShape = (WpfVisualShape)e.Source;
 
-                            while (dependencyObject1 != null)
+                            while (ancestor != null)
                             {
-                                if (dependencyObject1 is WpfVisualShape visualShapeN)
+                                if (ancestor is WpfVisualShape visualShapeN)
                                 {
                                     visualShape = visualShapeN;
                                     break;
                                 }
 
-                                dependencyObject1 = VisualTreeHelper.GetParent(dependencyObject1);
+                                ancestor = VisualTreeHelper.GetParent(ancestor);
                             }
                         }
 
