@@ -386,7 +386,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 		/// </summary>
 		private protected CellData GetProcessedBordersCellData(int row, int column, bool skipBoundaries)
 		{
-			CellData cellData2;
+			CellData neighbourData;
 			Border border;
 			ViewportData viewData = _originalViewData;
 			CellData cellData = viewData[row, column];
@@ -411,8 +411,8 @@ namespace GrapeCity.Wpf.SpreadSheet
 				if ((row > this._minCompositeBorderRow) ||
 					(skipBoundaries && (row > 0)))
 				{
-					cellData2 = viewData[row - 1, column];
-					if (cellData2 != null)
+					neighbourData = viewData[row - 1, column];
+					if (neighbourData != null)
 					{
 						BorderLine line = engine.GetBorderLine(worksheet, layoutMan, layoutMan, row, column, BordersIndex.Top, false, BordersIndex.Left);
 						if (line.Style != BorderLineStyle.None && !line.Equals(border.Top))
@@ -425,8 +425,8 @@ namespace GrapeCity.Wpf.SpreadSheet
 			}
 			if ((column > this._minCompositeBorderColumn) || (skipBoundaries && (column > 0)))
 			{
-				cellData2 = viewData[row, column - 1];
-				if (cellData2 != null)
+				neighbourData = viewData[row, column - 1];
+				if (neighbourData != null)
 				{
 					BorderLine line = engine.GetBorderLine(worksheet, layoutMan, layoutMan, row, column, BordersIndex.Left, false, BordersIndex.Left);
 					if (line.Style != BorderLineStyle.None && !line.Equals(border.Left))
@@ -438,8 +438,8 @@ namespace GrapeCity.Wpf.SpreadSheet
 			}
 			if ((column < this._maxCompositeBorderColumn) || (skipBoundaries && ((column + 1) < columnLayoutModel.Count)))
 			{
-				cellData2 = viewData[row, column + 1];
-				if (cellData2 != null)
+				neighbourData = viewData[row, column + 1];
+				if (neighbourData != null)
 				{
 					BorderLine line = engine.GetBorderLine(worksheet, layoutMan, layoutMan, row, column, BordersIndex.Right, false, BordersIndex.Left);
 					if (line.Style != BorderLineStyle.None && !line.Equals(border.Right))
@@ -453,8 +453,8 @@ namespace GrapeCity.Wpf.SpreadSheet
 			{
 				if ((row < this._maxCompositeBorderRow) || (skipBoundaries && ((row + 1) < rowLayoutModel.Count)))
 				{
-					cellData2 = viewData[row + 1, column];
-					if (cellData2 != null)
+					neighbourData = viewData[row + 1, column];
+					if (neighbourData != null)
 					{
 						BorderLine line = engine.GetBorderLine(worksheet, layoutMan, layoutMan, row, column, BordersIndex.Bottom, false, BordersIndex.Left);
 						if (line.Style != BorderLineStyle.None && !line.Equals(border.Bottom))
@@ -469,21 +469,21 @@ namespace GrapeCity.Wpf.SpreadSheet
 			// The Fill.Empty set first is overwritten when the cell format is copied.
 			if (isChanged)
 			{
-				cellData2 = new CellData();
-				cellData2.CellFormatInternal.Format.Fill = Fill.Empty;
+				neighbourData = new CellData();
+				neighbourData.CellFormatInternal.Format.Fill = Fill.Empty;
 				if (cellData != null)
 				{
-					cellData2.Value = cellData.Value;
-					cellData2.Formula = cellData.Formula;
-					cellData2.CellFormatInternal = cellData.CellFormatInternal;
-					cellData2.OverrideBackground = cellData.OverrideBackground;
+					neighbourData.Value = cellData.Value;
+					neighbourData.Formula = cellData.Formula;
+					neighbourData.CellFormatInternal = cellData.CellFormatInternal;
+					neighbourData.OverrideBackground = cellData.OverrideBackground;
 				}
 				else
 				{
-					cellData2.CellFormatInternal.Format = this.Worksheet.Workbook.Styles.NormalStyle;
+					neighbourData.CellFormatInternal.Format = this.Worksheet.Workbook.Styles.NormalStyle;
 				}
-				cellData2.CellFormatInternal.Format.Border = border;
-				return cellData2;
+				neighbourData.CellFormatInternal.Format.Border = border;
+				return neighbourData;
 			}
 			if (cellData != null)
 			{
