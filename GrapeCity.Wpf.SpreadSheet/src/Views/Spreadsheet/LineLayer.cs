@@ -444,15 +444,15 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                 var cellPresenter = FindCellPresenter(mergeRange.Row, mergeRange.Column);
                 if (cellPresenter != null)
                 {
-                    var line2 = cellPresenter[BordersIndex.DiagonalUp];
-                    if (line2 != null)
+                    var diagonalUpLine = cellPresenter[BordersIndex.DiagonalUp];
+                    if (diagonalUpLine != null)
                     {
                         // Diagonals run from the anchor to the last row and column of the full
                         // merge, not the clipped part, so they are drawn across the whole merged
                         // area.
-                        line2.EndRow = mergeRange.Row2;
-                        line2.EndCol = mergeRange.Column2;
-                        cellPresenter[BordersIndex.DiagonalUp] = line2;
+                        diagonalUpLine.EndRow = mergeRange.Row2;
+                        diagonalUpLine.EndCol = mergeRange.Column2;
+                        cellPresenter[BordersIndex.DiagonalUp] = diagonalUpLine;
                     }
                     var line = cellPresenter[BordersIndex.DiagonalDown];
                     if (line != null)
@@ -1249,11 +1249,11 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                         // starts.
                         if (index != presenter.Children.Count - 1 && presenterIndex >= 0)
                         {
-                            var presenter0 = (CellBorderPresenter)presenter.Children[presenterIndex];
+                            var existingPresenter = (CellBorderPresenter)presenter.Children[presenterIndex];
                             //以start为起点的cell已经存在
-                            if (presenter0.Column == nextCombobLine.StartCol)
+                            if (existingPresenter.Column == nextCombobLine.StartCol)
                             {
-                                presenter0[bordersIndex] = nextCombobLine;
+                                existingPresenter[bordersIndex] = nextCombobLine;
                             }
                         }
                         //查找e =start处的位置（无法直接查找的原因：如果单独缺少这个presenter，需要添加）
@@ -1267,16 +1267,16 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                                 //注意查询时会下移一行，此处需补偿回原来的行
                                 index--;
                             }
-                            var presenter1 = new CellBorderPresenter();
-                            presenter1.Column = nextCombobLine.StartCol;
-                            presenter1[bordersIndex] = nextCombobLine;
+                            var newPresenter = new CellBorderPresenter();
+                            newPresenter.Column = nextCombobLine.StartCol;
+                            newPresenter[bordersIndex] = nextCombobLine;
 
                             double x2, y2, width2, height2;
                             viewport.GetLayoutInfo(row, nextCombobLine.StartCol, out x2, out y2, out width2, out height2, 0, 0);
 
-                            Canvas.SetTop(presenter1, y2 - top1);
-                            Canvas.SetLeft(presenter1, x2 - left1);
-                            presenter.Children.Insert(index + 1, presenter1);
+                            Canvas.SetTop(newPresenter, y2 - top1);
+                            Canvas.SetLeft(newPresenter, x2 - left1);
+                            presenter.Children.Insert(index + 1, newPresenter);
                         }
                     }
                     if (!cellPresenter.IsNotEmpty())

@@ -2294,21 +2294,21 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     case ViewportType.ColumnHeader:
                         if (shouldDrawNewColumnOnly)
                         {
-                            var this2 = this as ColumnHeaderViewport;
-                            this2.HeaderResizerLayer.Draw(context, row, column, row2, column, availableSize);
+                            var columnHeaderViewport = this as ColumnHeaderViewport;
+                            columnHeaderViewport.HeaderResizerLayer.Draw(context, row, column, row2, column, availableSize);
                         }
                         break;
                     case ViewportType.RowHeader:
                         if (shouldDrawNewRowOnly)
                         {
-                            var this2 = this as RowHeaderViewport;
+                            var rowHeaderViewport = this as RowHeaderViewport;
                             if (showNewRow && worksheet.DataManager.NewRowPosition == GrapeCity.Spreadsheet.NewRowPosition.Top)
                             {
                                 this.DrawNewRow(context);
                                 showNewRow = false;
                             }
 
-                            this2.HeaderResizerLayer.Draw(context, row, column, row, column2, availableSize);
+                            rowHeaderViewport.HeaderResizerLayer.Draw(context, row, column, row, column2, availableSize);
                             if (showNewRow)
                                 this.DrawNewRow(context);
                         }
@@ -3358,15 +3358,15 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                                 case ViewportType.ColumnHeader:
                                     if (shouldDrawNewColumnOnly)
                                     {
-                                        var this2 = this as ColumnHeaderViewport;
-                                        this2.HeaderResizerLayer.Draw(context, Row, this.Column, this.Row2, this.Column2, new Size(int.MaxValue, int.MaxValue));
+                                        var columnHeaderViewport = this as ColumnHeaderViewport;
+                                        columnHeaderViewport.HeaderResizerLayer.Draw(context, Row, this.Column, this.Row2, this.Column2, new Size(int.MaxValue, int.MaxValue));
                                     }
                                     break;
                                 case ViewportType.RowHeader:
                                     if (shouldDrawNewRowOnly)
                                     {
-                                        var this2 = this as RowHeaderViewport;
-                                        this2.HeaderResizerLayer.Draw(context, Row, this.Column, this.Row2, this.Column2, new Size(int.MaxValue, int.MaxValue));
+                                        var rowHeaderViewport = this as RowHeaderViewport;
+                                        rowHeaderViewport.HeaderResizerLayer.Draw(context, Row, this.Column, this.Row2, this.Column2, new Size(int.MaxValue, int.MaxValue));
                                     }
                                     break;
                             }
@@ -3549,10 +3549,10 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
                 if (e.OriginalSource is DependencyObject oriSource)
                 {
-                    var ref1 = TreeHelper.FindVisualParrent<IMouseSupport>(oriSource);
-                    if (ref1 != null)
+                    var mouseSupport = TreeHelper.FindVisualParrent<IMouseSupport>(oriSource);
+                    if (mouseSupport != null)
                     {
-                        if (ref1.OnDoubleClick(e))
+                        if (mouseSupport.OnDoubleClick(e))
                         {
                             e.Handled = true;
                             return;
