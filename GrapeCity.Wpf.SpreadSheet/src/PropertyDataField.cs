@@ -186,8 +186,8 @@ namespace GrapeCity.Wpf.SpreadSheet
                     // An int assigned to an int? needs no conversion.
                     if (TypeHelper.IsNullableType(type))
                     {
-                        var t2 = TypeHelper.GetNonNullableType(type);
-                        if (t2 == v.GetType())
+                        var nonNullableType = TypeHelper.GetNonNullableType(type);
+                        if (nonNullableType == v.GetType())
                         {
                             fSet = true;
                         }

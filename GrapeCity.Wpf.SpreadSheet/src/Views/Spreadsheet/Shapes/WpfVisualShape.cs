@@ -621,7 +621,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
                 var lineWidth =  pen == null ? 0 : pen.Thickness;
                 // create Stroke array
                 var drawStrokeArray = !isRenderAsBitmap && lineWidth > 0;
-                var pen2 = new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Transparent), lineWidth + 4);
+                var transparentPen = new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Transparent), lineWidth + 4);
                 if (fill is CombinedBrush comFill)
                 {
                     var brushes = ShapesLayer.GetBrush(spread, this, comFill);
@@ -646,7 +646,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
 
                             if (drawStrokeArray && geometry.Stroke)
                             {
-                                dc.DrawGeometry(null, pen2, geo);
+                                dc.DrawGeometry(null, transparentPen, geo);
                             }
 
                             dc.DrawGeometry(ShapesLayer.GetBrush(brushes[brushCount1], geoFillMode), geometry.Stroke ? pen : null, geo);
@@ -667,7 +667,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet.Shapes
 
                             if (drawStrokeArray && geometry.Stroke)
                             {
-                                dc.DrawGeometry(null, pen2, geo);
+                                dc.DrawGeometry(null, transparentPen, geo);
                             }
 
                             var geoBrush = ShapesLayer.GetBrush(brush, geometry.FillMode);
