@@ -910,9 +910,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
             PivotFieldOrientation oldOrientation = item.Orientation;
             PivotFieldOrientation newOrientation = GetOrientation(listBox);
             int newPosition = 0;
-            FrameworkElement e1 = (FrameworkElement)e.OriginalSource;
+            FrameworkElement dropTarget = (FrameworkElement)e.OriginalSource;
 
-            if (e1.DataContext is PivotFieldItem droppedItem)
+            if (dropTarget.DataContext is PivotFieldItem droppedItem)
             {
                 newPosition = listBox.Items.IndexOf(droppedItem);
             }
