@@ -1062,35 +1062,35 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                     // The menu name is the only link back to the owning list. GetListBox maps it
                     // back and returns null for any other name.
                     contextMenu.Name = listBox.Name;
-                    MenuItem menuItem1 = new MenuItem()
+                    MenuItem moveUpItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("MoveUp")),
                         Name = "MoveUp"
                     };
-                    menuItem1.Click += ListBoxItem_ContextMenu_Click;
+                    moveUpItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem2 = new MenuItem()
+                    MenuItem moveDownItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("MoveDown")),
                         Name = "MoveDown"
                     };
-                    menuItem2.Click += ListBoxItem_ContextMenu_Click;
+                    moveDownItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem3 = new MenuItem()
+                    MenuItem moveToBeginItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("MoveToBeginning")),
                         Name = "MoveToBegin"
                     };
-                    menuItem3.Click += ListBoxItem_ContextMenu_Click;
+                    moveToBeginItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem4 = new MenuItem()
+                    MenuItem moveToEndItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("MoveToEnd")),
                         Name = "MoveToEnd"
                     };
-                    menuItem4.Click += ListBoxItem_ContextMenu_Click;
+                    moveToEndItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem5 = new MenuItem()
+                    MenuItem moveToFilterItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("MoveToReportFilter")),
                         Icon = new Image()
@@ -1099,9 +1099,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "MoveToFilter"
                     };
-                    menuItem5.Click += ListBoxItem_ContextMenu_Click;
+                    moveToFilterItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem6 = new MenuItem()
+                    MenuItem moveToRowItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("MoveToRowLabels")),
                         Icon = new Image()
@@ -1110,9 +1110,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "MoveToRow"
                     };
-                    menuItem6.Click += ListBoxItem_ContextMenu_Click;
+                    moveToRowItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem7 = new MenuItem()
+                    MenuItem moveToColumnItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("MoveToColumnLabels")),
                         Icon = new Image()
@@ -1121,9 +1121,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "MoveToColumn"
                     };
-                    menuItem7.Click += ListBoxItem_ContextMenu_Click;
+                    moveToColumnItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem8 = new MenuItem()
+                    MenuItem moveToValueItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("MoveToValues")),
                         Icon = new Image()
@@ -1132,9 +1132,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "MoveToValue"
                     };
-                    menuItem8.Click += ListBoxItem_ContextMenu_Click;
+                    moveToValueItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem9 = new MenuItem()
+                    MenuItem removeFieldItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("RemoveField")),
                         Icon = new Image()
@@ -1143,9 +1143,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "RemoveField"
                     };
-                    menuItem9.Click += ListBoxItem_ContextMenu_Click;
+                    removeFieldItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem10 = new MenuItem()
+                    MenuItem fieldSettingItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("FieldSettings")),
                         Icon = new Image()
@@ -1154,21 +1154,21 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "FieldSetting"
                     };
-                    menuItem10.Click += ListBoxItem_ContextMenu_Click;
+                    fieldSettingItem.Click += ListBoxItem_ContextMenu_Click;
 
-                    contextMenu.Items.Add(menuItem1);
-                    contextMenu.Items.Add(menuItem2);
-                    contextMenu.Items.Add(menuItem3);
-                    contextMenu.Items.Add(menuItem4);
+                    contextMenu.Items.Add(moveUpItem);
+                    contextMenu.Items.Add(moveDownItem);
+                    contextMenu.Items.Add(moveToBeginItem);
+                    contextMenu.Items.Add(moveToEndItem);
                     contextMenu.Items.Add(new Separator());
-                    contextMenu.Items.Add(menuItem5);
-                    contextMenu.Items.Add(menuItem6);
-                    contextMenu.Items.Add(menuItem7);
-                    contextMenu.Items.Add(menuItem8);
+                    contextMenu.Items.Add(moveToFilterItem);
+                    contextMenu.Items.Add(moveToRowItem);
+                    contextMenu.Items.Add(moveToColumnItem);
+                    contextMenu.Items.Add(moveToValueItem);
                     contextMenu.Items.Add(new Separator());
-                    contextMenu.Items.Add(menuItem9);
+                    contextMenu.Items.Add(removeFieldItem);
                     contextMenu.Items.Add(new Separator());
-                    contextMenu.Items.Add(menuItem10);
+                    contextMenu.Items.Add(fieldSettingItem);
                     grid.ContextMenu = contextMenu;
                     grid.ContextMenu.Closed += ContextMenu_Closed1;
 
@@ -1412,7 +1412,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         new ResourceManager("GrapeCity.Wpf.SpreadSheet.Res.Dialogs.PivotTable.PivotTableFields",
                             typeof(PivotTableFields).Assembly);
                     ContextMenu contextMenu = new ContextMenu();
-                    MenuItem menuItem = new MenuItem()
+                    MenuItem addToFilterItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("ContextMenu.AddToReportFilter")),
                         Icon = new Image()
@@ -1421,8 +1421,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "AddToFilter"
                     };
-                    menuItem.Click += CheckedListBoxItem_ContextMenu_Click;
-                    MenuItem menuItem1 = new MenuItem()
+                    addToFilterItem.Click += CheckedListBoxItem_ContextMenu_Click;
+                    MenuItem addToRowItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("ContextMenu.AddToRowLabels")),
                         Icon = new Image()
@@ -1431,8 +1431,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "AddToRow"
                     };
-                    menuItem1.Click += CheckedListBoxItem_ContextMenu_Click;
-                    MenuItem menuItem2 = new MenuItem()
+                    addToRowItem.Click += CheckedListBoxItem_ContextMenu_Click;
+                    MenuItem addToColumnItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("ContextMenu.AddToColumnLabels")),
                         Icon = new Image()
@@ -1441,9 +1441,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "AddToColumn"
                     };
-                    menuItem2.Click += CheckedListBoxItem_ContextMenu_Click;
+                    addToColumnItem.Click += CheckedListBoxItem_ContextMenu_Click;
 
-                    MenuItem menuItem3 = new MenuItem()
+                    MenuItem addToValueItem = new MenuItem()
                     {
                         Header = new AccessTextControl(resourceManager.GetString("ContextMenu.AddToValues")),
                         Icon = new Image()
@@ -1452,12 +1452,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                         },
                         Name = "AddToValue"
                     };
-                    menuItem3.Click += CheckedListBoxItem_ContextMenu_Click;
+                    addToValueItem.Click += CheckedListBoxItem_ContextMenu_Click;
 
-                    contextMenu.Items.Add(menuItem);
-                    contextMenu.Items.Add(menuItem1);
-                    contextMenu.Items.Add(menuItem2);
-                    contextMenu.Items.Add(menuItem3);
+                    contextMenu.Items.Add(addToFilterItem);
+                    contextMenu.Items.Add(addToRowItem);
+                    contextMenu.Items.Add(addToColumnItem);
+                    contextMenu.Items.Add(addToValueItem);
                     _checkedListBoxContextMenu = contextMenu;
                 }
                 grid.ContextMenu = _checkedListBoxContextMenu;
