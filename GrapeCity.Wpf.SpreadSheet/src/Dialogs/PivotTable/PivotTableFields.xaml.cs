@@ -580,8 +580,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs.PivotTable
                             // field and may rebuild the list. The selection is therefore set again
                             // from the saved index afterwards.
                             item.IsChecked = !item.IsChecked;
-                            UIElement uIElement = (UIElement)Keyboard.FocusedElement;
-                            uIElement.Focus();
+                            UIElement focusedElement = (UIElement)Keyboard.FocusedElement;
+                            focusedElement.Focus();
                             this.listFields.UpdateLayout();
                             this.listFields.SelectedItem = item;
                             this.listFields.SelectedIndex = index;

@@ -514,12 +514,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                                     {
                                         if (child is AutoFilterControl auto && auto.AutoFilter == this._autoFilter)
                                         {
-                                            foreach (UIElement child1 in auto.Children)
+                                            foreach (UIElement autoFilterChild in auto.Children)
                                             {
-                                                if (child1 is FilterButton button1 && button1.Row == this.Row && button1.Column == this.Column)
+                                                if (autoFilterChild is FilterButton filterButton && filterButton.Row == this.Row && filterButton.Column == this.Column)
                                                 {
-                                                    button1.Pressed = true;
-                                                    button1.DropDown();
+                                                    filterButton.Pressed = true;
+                                                    filterButton.DropDown();
                                                 }
                                             }
 

@@ -225,13 +225,13 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             }
         }
 
-        void SetMouseOveringEvent(UIElement uIElement)
+        void SetMouseOveringEvent(UIElement element)
         {
-            if (uIElement != null)
+            if (element != null)
             {
-                uIElement.MouseEnter += UIElement_MouseEnter;
-                uIElement.MouseLeave += UIElement_MouseLeave;
-                uIElement.MouseDown += UIElement_MouseDown;
+                element.MouseEnter += UIElement_MouseEnter;
+                element.MouseLeave += UIElement_MouseLeave;
+                element.MouseDown += UIElement_MouseDown;
             }
         }
 

@@ -81,9 +81,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                                       new RectangleGeometry(new Rect(width2, height2, width2, height2)));
 
 
-            SolidColorBrush brush2 = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 72, 93, 177));
+            SolidColorBrush fillBrush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 72, 93, 177));
 
-            GeometryDrawing geoDrawing = new GeometryDrawing(brush2, new Pen(Brushes.Transparent, 0d), cg);
+            GeometryDrawing geoDrawing = new GeometryDrawing(fillBrush, new Pen(Brushes.Transparent, 0d), cg);
             dc.DrawDrawing(geoDrawing);
         }
     }

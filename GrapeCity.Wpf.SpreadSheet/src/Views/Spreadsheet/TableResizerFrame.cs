@@ -101,9 +101,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
         {
             if (!reference.Equals(GcReference.Empty))
             {
-                SolidColorBrush brush1 = new SolidColorBrush(System.Windows.Media.Color.FromArgb(100, 255, 255, 255));
+                SolidColorBrush blurBrush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(100, 255, 255, 255));
                 _blurringTableRect = new Rectangle() { IsHitTestVisible = false };
-                _blurringTableRect.Fill = brush1;
+                _blurringTableRect.Fill = blurBrush;
                 Children.Add(_blurringTableRect);
             }
         }
@@ -132,12 +132,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
 
         private void CreateSizingBorders(CalcEngine.RangeReference regRange)
         {
-            SolidColorBrush brush1 = Brushes.Green;
+            SolidColorBrush borderBrush = Brushes.Green;
 
             _rectangle = new Rectangle()
             {
                 StrokeThickness = BORDER_THICKNESS,
-                Stroke = brush1
+                Stroke = borderBrush
             };
 
             Children.Add(_rectangle);
