@@ -117,7 +117,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 									if (formatResult.Success)
 									{
 										cboFirstValue.Text = formatResult.Text;
-										return;// IDATA-2706,获取数据时，数字格式化方式取值不正确
+										return;// 获取数据时，数字格式化方式取值不正确
 									}
 								}
 							}
@@ -553,7 +553,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 			// In the filter bar an empty first value cancels without applying a filter.
 			if (string.IsNullOrEmpty(cboFirstValue.Text) && _isFilterBar)
 			{
-				return false;// IDATA-2710, 获取数据弹出右键菜单，第一个与或符为空时阻止操作
+				return false;// 获取数据弹出右键菜单，第一个与或符为空时阻止操作
 			}
 
 			AutoFilterOperator operatorType = (rbOr.IsChecked == true) ? AutoFilterOperator.Or : AutoFilterOperator.And; ;
@@ -719,7 +719,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 								if (content != null && content.Equals(ss))
 								{
 									cbb.SelectedIndex = i;
-									//IDATA-585：同字段下列表数据发生变化 ,用于解决选中条件快速切换，产生的索引与值不对应问题
+									//同字段下列表数据发生变化 ,用于解决选中条件快速切换，产生的索引与值不对应问题
 									return cbb.SelectedIndex != index;
 								}
 							}
@@ -740,7 +740,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 							if (content != null && content.StartsWith(ss))
 							{
 								cbb.SelectedIndex = i;
-								//IDATA-585：同字段下列表数据发生变化 ,用于解决选中条件快速切换，产生的索引与值不对应问题
+								//同字段下列表数据发生变化 ,用于解决选中条件快速切换，产生的索引与值不对应问题
 								return cbb.SelectedIndex != index;
 							}
 						}
@@ -760,7 +760,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 			{
 				text.CaretIndex = oldSelectionStart;
 			}
-			//IDATA-585：同字段下列表数据发生变化 ,用于解决选中条件快速切换，产生的索引与值不对应问题
+			//同字段下列表数据发生变化 ,用于解决选中条件快速切换，产生的索引与值不对应问题
 			return cbb.SelectedIndex != index;
 		}
 
@@ -795,7 +795,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
 			// TextChanged.
 			if (cbo != null && cbo.IsLoaded)// 添加数据接入筛选条件源 isLoaded :防止 load 重新初始化数据—>同时还会触发textchange 的bug
 			{
-				e.Handled |= CorrectComboboxSelectedIndex(cbo, true);//IDATA-585
+				e.Handled |= CorrectComboboxSelectedIndex(cbo, true);
 			}
 		}
 

@@ -77,7 +77,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
         }
 
         /// <summary>
-        /// Fix moving focus temporarily for GE-79787.
+        /// Fix moving focus temporarily.
         /// If element.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)) failed while element.Parent.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)) succeed.
         /// DesignerDialog can't loss focus
         /// </summary>

@@ -201,12 +201,12 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             this.lsbChartTypes.SelectedIndex = index;
         }
 
-        private BelnoRex CreateSpreadPreview(Spreadsheet.Charts.ChartType chartType = Spreadsheet.Charts.ChartType.ComboChart, RowCol plotBy = RowCol.Invalid, ChartCommand.SeriesChartTypeData[] seriesOptions = null, double width = 220, double height = 196) //DP:VS-10771
+        private BelnoRex CreateSpreadPreview(Spreadsheet.Charts.ChartType chartType = Spreadsheet.Charts.ChartType.ComboChart, RowCol plotBy = RowCol.Invalid, ChartCommand.SeriesChartTypeData[] seriesOptions = null, double width = 220, double height = 196)
         {
             try
             {
                 BelnoRex preview = new BelnoRex();
-                var copyToNewBookCommand = ChartCommand.CopyToNewWorkbook(_spread.Workbook.WorkbookSet, _activeChart); //DP:VS-40395
+                var copyToNewBookCommand = ChartCommand.CopyToNewWorkbook(_spread.Workbook.WorkbookSet, _activeChart);
                 var result = copyToNewBookCommand.Execute((Workbook)_spread.WorkbookInternal);
                 if (!result.Success)
                     return null;
@@ -271,8 +271,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                     // The shape is resized in sheet units so that at the rounded zoom it exactly
                     // fills the preview. For example, (196 - 2) / 0.44 ≈ 440.9 high and (220 - 2)
                     // / 0.44 ≈ 495.5 wide.
-                    shape.Height = (preview.Height - adjust) / ratio; //DP:VS-10771
-                    shape.Width = (preview.Width - adjust) / ratio; //DP:VS-10771
+                    shape.Height = (preview.Height - adjust) / ratio;
+                    shape.Width = (preview.Width - adjust) / ratio;
                     preview.ActiveSheet.View.SetZoomScale(zoom);
                     return preview;
                 }
@@ -924,7 +924,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 data.IsSecondaryAxis = i < columnCount ? false : isSecondaryAxis;
                 settings.Add(data);
             }
-            return CreateSpreadPreview(Spreadsheet.Charts.ChartType.ComboChart, RowCol.Invalid, settings.ToArray(), SpreadPreview.Width, SpreadPreview.Height); //DP:VS-10771
+            return CreateSpreadPreview(Spreadsheet.Charts.ChartType.ComboChart, RowCol.Invalid, settings.ToArray(), SpreadPreview.Width, SpreadPreview.Height);
         }
 
         private BelnoRex CreateSpreadPreviewAreaColumn()
@@ -946,7 +946,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
                 data.IsSecondaryAxis = false;
                 settings.Add(data);
             }
-            return CreateSpreadPreview(Spreadsheet.Charts.ChartType.ComboChart, RowCol.Invalid, settings.ToArray(), SpreadPreview.Width, SpreadPreview.Height); //DP:VS-10771
+            return CreateSpreadPreview(Spreadsheet.Charts.ChartType.ComboChart, RowCol.Invalid, settings.ToArray(), SpreadPreview.Width, SpreadPreview.Height);
         }
 
         private void ShowError(Spreadsheet.Charts.ChartType chartType, string selected)
@@ -982,7 +982,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Dialogs
             // The new preview is built before the old one is removed. If the command fails, the
             // previous preview and series options stay as they were and the caller can react to
             // false.
-            var spread = CreateSpreadPreview(Spreadsheet.Charts.ChartType.ComboChart, RowCol.Invalid, comboSettings, SpreadPreview.Width, SpreadPreview.Height); //DP:VS-10771
+            var spread = CreateSpreadPreview(Spreadsheet.Charts.ChartType.ComboChart, RowCol.Invalid, comboSettings, SpreadPreview.Width, SpreadPreview.Height);
             if (spread == null)
                 return false;
             RemoveSpreadPreview();

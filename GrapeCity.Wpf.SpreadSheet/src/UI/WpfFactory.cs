@@ -33,7 +33,7 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
         protected override Workbook GetWorkbook(WorkbookSet workbookSet, bool legacyMode)
         {
             var workbook = new WpfWorkbook(workbookSet);
-            workbook.CompatibleFeatures.AutoRowHeight = true; // OA-1695, compatible with old versions
+            workbook.CompatibleFeatures.AutoRowHeight = true; // compatible with old versions
             ((IWorkbook)workbook).Features.AutoFormatting = true;
             var culture = workbookSet.Culture;
             // 1041 is the Japanese (ja-JP) locale ID; only that culture gets the replacement theme

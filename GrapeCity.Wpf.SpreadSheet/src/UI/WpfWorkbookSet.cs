@@ -9,7 +9,7 @@ namespace GrapeCity.Wpf.SpreadSheet.UI
         { }
         protected override bool DefaultCompatibleCalcFeatures
         {
-            get { return false; } // OA-3603
+            get { return false; }
         }
 
         protected override void OnWorkbookRemoved(Workbook removedWorkbook, bool disposeAssociators)
