@@ -2204,13 +2204,13 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             {
                 if (!this._outsideClick)
                 {
-                    // overWriteValue holds the previous insert shift despite its name.
+                    // overWriteValue holds the previous insert flag despite its name.
                     bool overWriteValue = InsertMode;
                     SetInsertModeFlag(overWriteValue: true);
                     MouseDragCommand command2 = new MouseDragCommand(stateKeys, _mouseDownPoint);
                     command2.Execute(this);
                     // Restored through the property, so InsertMode change notification fires if
-                    // the drag command altered the shift.
+                    // the drag command altered the flag.
                     InsertMode = overWriteValue;
                 }
                 else
@@ -3889,7 +3889,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
                 target += offset;
                 // leftmostCaret is the leftmost caret boundary; firstCharStart below is the first text box. Positions
-                // left of these are clamped, and the edge atEdge records that the caret was already
+                // left of these are clamped, and atEdge records that the caret was already
                 // there.
                 int leftmostCaret = MoveCaretCommand.ToCaretIndex(editor, int.MinValue, global::_v._hw);
                 bool noText = true;
@@ -5266,7 +5266,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
 
             global::_v affinity = (editor.InputDirection == CharMaskInputDirection.RightToLeft) ? global::_v._hw : global::_v._hv;
-            // Right-to-left overwrite uses _hv once the caret is at or past the end of the oldValue,
+            // Right-to-left overwrite uses _hv once the caret is at or past the end of the value,
             // and _hw before it. This picks which neighbouring slot the position refers to.
             if (editor.InputDirection == CharMaskInputDirection.RightToLeft && !editor.InsertMode)
             {
@@ -5282,7 +5282,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
 
             int startIndex = MoveCaretCommand.ToDisplayIndex(editor, this._start, affinity);
             // In right-to-left input, a start at or before the first text box always means the
-            // head of the oldValue.
+            // head of the value.
             if (editor.InputDirection == CharMaskInputDirection.RightToLeft && this._start <= MoveCaretCommand.FindFirstCharStart(editor))
             {
                 startIndex = 0;
@@ -5371,7 +5371,7 @@ internal class MaskedTextEditor : GrapeCity.Windows.Views.TextEditorBase
             }
 
             int newCaret = MoveCaretCommand.ToCaretIndex(editor, insertEnd, caretAffinity);
-            // Undo, the Modified truncated and the change events fire only when Value actually changed.
+            // Undo, the Modified flag and the change events fire only when Value actually changed.
             // Clear does not set Modified.
             if (oldValue != editor.Value)
             {

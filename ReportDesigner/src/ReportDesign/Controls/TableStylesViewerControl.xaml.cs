@@ -352,7 +352,7 @@ namespace ReportDesign.Controls
         table.ShowTableStyleRowStripes = this._showBandedRows;
         table.ShowTableStyleFirstColumn = this._showFirstColumn;
         table.ShowTableStyleLastColumn = this._showLastColumn;
-        // Row heights are sheet-wide, so only table in the column of Tables[0] adjust them.
+        // Row heights are sheet-wide, so only tables in the column of Tables[0] adjust them.
         // Hiding either the header row or the first data row, and either the totals row or the
         // last data row, keeps every block at 50 px.
         if (table.Range.Column == firstTableColumn)
