@@ -33,7 +33,7 @@ namespace GrapeCity.Wpf.SpreadSheet
         private static readonly System.Windows.Size DefaultSize = new System.Windows.Size(500.0, 500.0);
 
         private const int SCROLLBAR_MARGIN = 3;
-        private const int DELAY_TOOLTIP = 100;
+        private const int DEFAULT_ZOOM_PERCENT = 100;
         private const int FOCUS_COLOR_INIT_VALUE = unchecked((int)0x80C7EED8);
 
         /// <summary>

@@ -439,10 +439,10 @@ namespace GrapeCity.Wpf.SpreadSheet
 			{
 				if (!IsProcessing)
 				{
-					// Zoom moves in steps of ZoomStepPercent measured from 100 percent. The
+					// Zoom moves in steps of ZoomStepPercent measured from DEFAULT_ZOOM_PERCENT. The
 					// current scale is converted to a fractional step count so that a scale
 					// between steps can snap to the nearest step in the wheel direction.
-					double currentZoomStep = (double)(sheet.View.ZoomScale - 100) / ZoomStepPercent;
+					double currentZoomStep = (double)(sheet.View.ZoomScale - DEFAULT_ZOOM_PERCENT) / ZoomStepPercent;
 
 					double roundedZoomStep = totalOffset < 0
 						? Math.Floor(currentZoomStep)
@@ -467,7 +467,7 @@ namespace GrapeCity.Wpf.SpreadSheet
 					// The result is clamped to 10..400 percent. Note that the zoom branch never
 					// resets _remainingMouseWheelDelta, so the accumulated remainder stays as it
 					// was.
-					int zoomScale = 100 + (int)(currentZoomStep * ZoomStepPercent);
+					int zoomScale = DEFAULT_ZOOM_PERCENT + (int)(currentZoomStep * ZoomStepPercent);
 					// Check min and max scale.
 					if (zoomScale < 10)
 						zoomScale = 10;
