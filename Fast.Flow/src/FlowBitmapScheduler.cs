@@ -237,7 +237,8 @@ internal static class FlowBitmapScheduler
       return exact;
     }
 
-    // Near-match reuse ignores padding and ContentStamp. A near-match return schedules no render.
+    // Near-match reuse needs the same padding and ContentStamp. A near-match return schedules no
+    // render.
     if (Cache.TryGetValue(item, out var entry))
     {
       var smallMatch = height < 40;
@@ -247,6 +248,9 @@ internal static class FlowBitmapScheduler
       var allFlagsMatch =
         entry.Key.ProviderStamp == _providerStamp &&
         rasterMatch &&
+        entry.Key.PadX == padXQ &&
+        entry.Key.PadY == padYQ &&
+        Equals(entry.Key.ContentStamp, contentStamp) &&
         SameDisplayOptions(entry.Key, o);
 
       // A small cell reuses its bitmap at any size. Larger cells reuse it within 8 px, or within
@@ -376,11 +380,13 @@ internal static class FlowBitmapScheduler
       return;
     }
 
-    // A small cell with a bitmap for the current provider, raster scale, zoom and display options
-    // is never re-rendered, whatever its size.
+    // A small cell with a bitmap for the current provider, raster scale, zoom, padding, content and
+    // display options is never re-rendered, whatever its size.
     if (height < 40 && Cache.TryGetValue(item, out var existing) &&
         existing.Key.SmallCell &&
         existing.Key.ProviderStamp == _providerStamp &&
+        existing.Key.PadX == Math.Round(padX, 2) && existing.Key.PadY == Math.Round(padY, 2) &&
+        Equals(existing.Key.ContentStamp, _contentStamp?.Invoke(item)) &&
         Math.Abs(existing.Key.RasterScale - Math.Round(rasterScale, 3)) < 1e-6 &&
         Math.Abs(existing.Key.UiZoom - Math.Round(o.UiZoom > 0 ? o.UiZoom : 1, 3)) < 0.000001 &&
         SameDisplayOptions(existing.Key, o))
