@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Fast.Model;
 
 namespace Fast.Grid;
@@ -20,6 +21,9 @@ namespace Fast.Grid;
 /// </summary>
 public static class GridFluent
 {
+    // The data key of each model's latest From call, so Col binds to the same entry.
+    private static readonly ConditionalWeakTable<GridModel, string> DataKeys = new();
+
     /// <summary>Binds a collection of domain objects as rows (named entry <paramref name="dataKey"/>).</summary>
     public static GridControl From<TItem>(this GridControl grid, IList<TItem> items, string dataKey = "Items")
     {
@@ -27,13 +31,17 @@ public static class GridFluent
         try
         {
             grid.Model.SetDataEntry(dataKey, items);
+            DataKeys.AddOrUpdate(grid.Model, dataKey);
             grid.Model.SetDimensions(items?.Count ?? 0, grid.Model.ColumnCount);
         }
         finally { grid.Model.EndUpdate(); }
         return grid;
     }
 
-    /// <summary>Adds a property column bound to <c>Items[row].&lt;Property&gt;</c>.</summary>
+    /// <summary>
+    /// Adds a property column bound to <c>&lt;dataKey&gt;[row].&lt;Property&gt;</c>, using the data key of
+    /// the latest From call (<c>Items</c> if none).
+    /// </summary>
     public static GridControl Col<TItem, TProp>(this GridControl grid,
         Expression<Func<TItem, TProp>> propertySelector,
         Action<ColumnBuilder>? configure = null)
@@ -42,12 +50,12 @@ public static class GridFluent
         // The new column goes at the current column count, so each call appends to the end.
         int col = grid.Model.ColumnCount;
         string title = Caption.Humanize(propName);
+        string dataKey = DataKeys.TryGetValue(grid.Model, out var key) ? key : "Items";
         grid.Column(col, c =>
         {
-            // The binding always targets the "Items" entry. A From call with a different dataKey
-            // leaves these columns without data.
+            // The binding targets the entry the rows were bound to by From.
             c.Key(propName).Caption(Caption.Complete(title, null))
-                .Bind("Items", propName)
+                .Bind(dataKey, propName)
                 .Type(typeof(TProp))
                 .Width(EstimateWidth(typeof(TProp)));
             // A property without a setter is shown read-only.
