@@ -10,7 +10,7 @@ namespace GrapeCity.Wpf.SpreadSheet.Xaml
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value",
             typeof(object), typeof(BindingValueObject),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.None | FrameworkPropertyMetadataOptions.Journal));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.Journal));
 
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text",
             typeof(string), typeof(BindingValueObject),
