@@ -59,9 +59,9 @@ namespace GrapeCity.Wpf.SpreadSheet
             }
             set
             {
-                // The setter reads _sheet.IsAttached, so it needs an owning sheet; a null value
-                // clears the live alternating columns.
-                if (_sheet.IsAttached)
+                // Without an attached owning sheet the value is only stored; when attached, a null
+                // value clears the live alternating columns.
+                if (_sheet != null && _sheet.IsAttached)
                 {
                     if (value == null)
                     {
@@ -92,7 +92,7 @@ namespace GrapeCity.Wpf.SpreadSheet
             }
             set
             {
-                if (_sheet.IsAttached)
+                if (_sheet != null && _sheet.IsAttached)
                 {
                     if (value == null)
                     {
