@@ -69,10 +69,14 @@ namespace GrapeCity.Wpf.SpreadSheet
                     }
                     else
                     {
+                        value.IsAlternatingColumns = true;
                         value.Attach(_sheet, _sheet.Worksheet);
                         value.Sheet = _sheet;
-                        value.IsAlternatingColumns = true;
                     }
+                }
+                else if (value != null)
+                {
+                    value.IsAlternatingColumns = true;
                 }
 
                 _alternatingColumns = value;
@@ -100,10 +104,14 @@ namespace GrapeCity.Wpf.SpreadSheet
                     }
                     else
                     {
+                        value.IsAlternatingColumns = false;
                         value.Attach(_sheet, _sheet.Worksheet);
                         value.Sheet = _sheet;
-                        value.IsAlternatingColumns = false;
                     }
+                }
+                else if (value != null)
+                {
+                    value.IsAlternatingColumns = false;
                 }
 
                 _alternatingRows = value;
