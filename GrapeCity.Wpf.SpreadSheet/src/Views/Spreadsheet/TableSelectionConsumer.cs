@@ -24,10 +24,8 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
                     // From here on, mouse processing uses the drag adapter built from the table
                     // adapter. With Shift or Ctrl held, the table adapter stays in place.
                     _adapter = new DragCellRangeAdapter(TableSelectionAdapter);
+                    _selectionLayer.Viewport.Spread.ProcessingAction = ProcessingAction.DragCellRange;
                 }
-
-                // This is set for every table selection, even when the adapter was not swapped.
-                _selectionLayer.Viewport.Spread.ProcessingAction = ProcessingAction.DragCellRange;
             }
         }
     }
