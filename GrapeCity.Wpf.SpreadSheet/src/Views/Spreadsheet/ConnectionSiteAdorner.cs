@@ -14,9 +14,9 @@ namespace GrapeCity.Wpf.SpreadSheet.Views.Spreadsheet
             : base(shapeAdorner)
         {
             _index = index;
-            // Location is computed once at construction; this rectangle is built from Bounds,
-            // which reads _location while it is still the default point.
-            GrapeCity.Drawing.Rectangle shapeRect = new Drawing.Rectangle(Bounds.X, Bounds.Y, Bounds.Right, Bounds.Bottom);
+            // Location is computed once at construction, from the shape's size with the origin at
+            // the shape's top-left corner, as the other adorners place their handles.
+            GrapeCity.Drawing.Rectangle shapeRect = new Drawing.Rectangle(0, 0, base.Bounds.Width, base.Bounds.Height);
             var connectPoint = GcShape.GetConnectionSiteLocation(index, shapeRect);
             _location = new Point(connectPoint.X, connectPoint.Y);
         }
