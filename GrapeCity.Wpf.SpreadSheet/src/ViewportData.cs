@@ -62,12 +62,14 @@ namespace GrapeCity.Wpf.SpreadSheet
 		/// </summary>
 		private protected ViewportData(Worksheet worksheet) : base(worksheet.RowCount)
 		{
+			_columns = new SparseArray<ColumnData>(worksheet.ColumnCount);
 			_isDisplayViewportData = true;
 		}
 
 		private ViewportData(Worksheet worksheet, LayoutData layoutData, BorderLayoutEngine borderEngine, bool isDisplayViewportData, Reference limitedBorderArea)
 			: base(worksheet.RowCount)
 		{
+			_columns = new SparseArray<ColumnData>(worksheet.ColumnCount);
 			WorksheetType workBookType = worksheet.Type;
 			// Header sub-sheets swap one axis to header layout models. A left header uses
 			// column-header rows, and a top header uses row-header columns.
