@@ -903,13 +903,13 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                             context.OperationResult |= GrapeCity.Windows.Text.OperationResult.Fail;
                         }
                     }
+                    context.OperationResult |= DateEditor.RaiseSegmentsMaxMinValidateEvnet(!p_gbr);
                     // Any failure, including one raised by the min/max validation, leaves the
                     // holder empty rather than partly updated.
                     if (context.OperationResult != OperationResult.Success)
                     {
                         this.ValueHolder.m_xg(CalendarHostBase._wz);
                     }
-                    context.OperationResult |= DateEditor.RaiseSegmentsMaxMinValidateEvnet(!p_gbr);
 
                     CharPosition start = context.OriginalSelectionStart;
                     CharPosition end = context.OriginalSelectionEnd;
