@@ -713,8 +713,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             IsTextInputProcessed = true;
 
             FrameworkTextComposition ftc = e.TextComposition as FrameworkTextComposition;
-            // For a composition that was started while a FieldsEditor was active, the selection is
-            // first restored to the range the composition began on. The composed text is then sent
+            // For a composition, a FieldsEditor first has its selection restored to the range the
+            // composition began on. The composed text is then sent to any editor
             // as pending text plus the latest composition text, falling back to the start text
             // when no update arrived.
             if (ftc != null && _lastStartComposition != null)
@@ -726,18 +726,18 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
                     {
                         fe.UpdateSelection(LastStartComposition.CompositionOffset, LastStartComposition.CompositionLength);
                     }
-
-                    if (_lastUpdateComposition != null)
-                    {
-                        Editor.ProcessTextInput((fe != null ? fe.PendingCompositionText : string.Empty) + _lastUpdateComposition.CompositionText);
-                    }
-                    else
-                    {
-                        Editor.ProcessTextInput((fe != null ? fe.PendingCompositionText : string.Empty) + _lastStartCompositionText);
-                    }
-
-                    return;
                 }
+
+                if (_lastUpdateComposition != null)
+                {
+                    Editor.ProcessTextInput((fe != null ? fe.PendingCompositionText : string.Empty) + _lastUpdateComposition.CompositionText);
+                }
+                else
+                {
+                    Editor.ProcessTextInput((fe != null ? fe.PendingCompositionText : string.Empty) + _lastStartCompositionText);
+                }
+
+                return;
        
             }
             else if (e.TextComposition != null)
