@@ -90,11 +90,11 @@ internal class MonthField : JapaneseEraCalendarAdapter
 			}
 		}
 
-		// Patterns other than Number take their bounds from EraSettings instead of the base
-		// calendar.
+		// Patterns other than Number take their bounds from the month's absolute range instead of
+		// the range for the validate mode.
 		if (this.Pattern != MonthPattern.Number)
 		{
-			return EraSettings.AbsoluteMaximum;
+			return Target.AbsoluteMaximum;
 		}
 
 		return base.GetMaximum(mode);
@@ -112,7 +112,7 @@ internal class MonthField : JapaneseEraCalendarAdapter
 
 		if (this.Pattern != MonthPattern.Number)
 		{
-			return EraSettings.AbsoluteMinimum;
+			return Target.AbsoluteMinimum;
 		}
 
 		return base.GetMinimum(mode);
