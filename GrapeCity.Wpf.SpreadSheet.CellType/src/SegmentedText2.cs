@@ -310,20 +310,20 @@ internal class SegmentedText2 : OperationTarget, ISnapable, IText, AlternateText
 	/// <summary>
 	/// copys segments' text
 	/// </summary>
-	/// <param name="includeLiteral">Whether return text including segments with Literal.Incldue input and leader property.</param>
+	/// <param name="excludeLiteral">Whether to leave the literal segments out of the returned text.</param>
 	/// <returns>The text of segments</returns>
-	public virtual string GetSelectedText(bool includeLiteral)
+	public virtual string GetSelectedText(bool excludeLiteral)
 	{
-		return GetSelectedText(includeLiteral, false);
+		return GetSelectedText(excludeLiteral, false);
 	}
 
 	/// <summary>
 	/// copys segments' text
 	/// </summary>
-	/// <param name="includeLiteral">Whether return text including segments with Literal.Incldue input and leader property.</param>
+	/// <param name="excludeLiteral">Whether to leave the literal segments out of the returned text.</param>
 	/// <param name="forCopy">Whether for copy.</param>
 	/// <returns>The text of segments</returns>
-	public virtual string GetSelectedText(bool includeLiteral, bool forCopy)
+	public virtual string GetSelectedText(bool excludeLiteral, bool forCopy)
 	{
 		if (SelectionStart == SelectionEnd)
 		{
@@ -352,13 +352,12 @@ internal class SegmentedText2 : OperationTarget, ISnapable, IText, AlternateText
 		StringBuilder sb = new StringBuilder();
 		foreach (ISegment segment in Segments)
 		{
-			// With includeLiteral the whole text of every editable segment is returned, not just
-			// the selected part, and literals are left out; without it, each segment's own
-			// selected text is joined.
-			if (includeLiteral)
+			// Each segment's own selected text is joined; with excludeLiteral the literal segments
+			// are left out.
+			if (excludeLiteral)
 			{
 				if (EditableSegmentFilter.Matches(segment))
-					sb.Append(segment.GetText());
+					sb.Append(segment.SelectedText);
 			}
 			else
 			{
