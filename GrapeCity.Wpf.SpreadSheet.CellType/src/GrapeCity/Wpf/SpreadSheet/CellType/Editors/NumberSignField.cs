@@ -389,9 +389,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.Editors
             {
                 base.UpdateDisplayText();
             }
-            // When the visual text did not change, the container's extra character widths are
-            // reset here.
-            if (this.VisualText == bakText && this.m_container != null)
+            // When the visual text changed, the container's extra character widths no longer fit it
+            // and are reset here.
+            if (this.VisualText != bakText && this.m_container != null)
             {
                 this.m_container.ResetExtraCharWidthArray();
             }
