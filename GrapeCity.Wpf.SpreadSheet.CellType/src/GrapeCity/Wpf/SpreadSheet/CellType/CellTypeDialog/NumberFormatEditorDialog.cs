@@ -412,8 +412,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
         {
             FormatSample sample = null;
             FormatSetting setting = this.FormatSettingEditor;
-            // Assumes a selected item. A SelectedIndex of -1, for example when the selection is
-            // cleared, would index out of range.
+            // A cleared selection gives a SelectedIndex of -1 and leaves the text boxes as they are.
+            if (this.patternListView.SelectedIndex < 0)
+            {
+                return;
+            }
             sample = setting.Samples[this.patternListView.SelectedIndex];
 
             for (int i = 0; i < sample.PatternNames.Count && i < sample.PatternValues.Count; i++)
