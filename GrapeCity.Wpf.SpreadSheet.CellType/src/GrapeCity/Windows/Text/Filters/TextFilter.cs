@@ -64,8 +64,7 @@ namespace GrapeCity.Windows.Text.Filters
 			set
 			{
 				// ParseFormat runs before the field is assigned, so a format that throws leaves
-				// Format unchanged; only an invalid character also restores the previous
-				// _allowTypes.
+				// Format unchanged, and ParseFormat restores the previous Include and _allowTypes.
 				if (this.Format != value)
 				{
 					this.ParseFormat(value);
@@ -122,7 +121,8 @@ namespace GrapeCity.Windows.Text.Filters
 		protected virtual void ParseFormat(string value)
 		{
 			// Include and _allowTypes are reset first, so nothing from the previous format carries
-			// over into this one.
+			// over into this one. Both are put back if the format turns out to be invalid.
+			bool oldInclude = this.Include;
 			this.Include = true;
 			CharType oldValue = this._allowTypes;
 			this._allowTypes = (CharType)0;
@@ -147,12 +147,16 @@ namespace GrapeCity.Windows.Text.Filters
 				switch (value[index])
 				{
 					case '^':
-						// A caret is legal only in the first position; anywhere else it throws and
-						// the partial bits stay set.
+						// A caret is legal only in the first position; anywhere else the old
+						// settings are restored before throwing.
 						if (index == 0)
 							this.Include = false;
 						else
+						{
+							this._allowTypes = oldValue;
+							this.Include = oldInclude;
 							throw new ArgumentException(SR.GetString( CultureInfo.CurrentUICulture , "Exception.TextFilter.Format.Invalid" ));
+						}
 
 						break;
 					case 'Ａ':
@@ -225,9 +229,9 @@ namespace GrapeCity.Windows.Text.Filters
 						this._allowTypes |= CharType.Surrogate;
 						break;
 					default:
-						// The old bits are restored before throwing, but Include may already have
-						// been changed by a leading caret.
+						// The old bits and Include are restored before throwing.
 						this._allowTypes = oldValue;
+						this.Include = oldInclude;
 						throw new ArgumentException(SR.GetString( CultureInfo.CurrentUICulture , "Exception.TextFilter.Format.Invalid" ));
 				}
 			}
