@@ -145,11 +145,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType {
         }
 
         /// <summary>
-        /// Returning the same instance means every cell that uses this type shares one set of
-        /// templates.
+        /// The copy holds its own settings, so changing a template on one copy leaves the other
+        /// unchanged.
         /// </summary>
         protected override GrapeCity.Spreadsheet.ICellType Clone() {
-            return this;
+            return new DataTemplateCellType(this);
         }
 
         /// <summary>
@@ -313,6 +313,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType {
         }
 
         public DataTemplateCellType() {
+        }
+
+        private DataTemplateCellType(DataTemplateCellType source) : base(source) {
         }
     }
 }
