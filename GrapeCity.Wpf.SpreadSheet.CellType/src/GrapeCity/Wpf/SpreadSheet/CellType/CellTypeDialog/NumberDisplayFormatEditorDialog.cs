@@ -415,7 +415,11 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             FormatSample sample = null;
             FormatSetting setting = FormatSettingEditor;
             // SelectedIndex is used directly as an index into Samples, so the list view items must
-            // match the sample order, and a cleared selection gives -1.
+            // match the sample order. A cleared selection gives -1 and leaves the text boxes as they are.
+            if (patternListView.SelectedIndex < 0)
+            {
+                return;
+            }
             sample = setting.Samples[patternListView.SelectedIndex];
             // Names and values are read in pairs up to the shorter list; unknown names are
             // skipped, and parts the sample does not name keep their current text.
