@@ -71,9 +71,9 @@ namespace DevComponents.WPF.Controls
             get { return (ICommand)GetValue(CommandProperty); }
             set { SetCurrentValue(CommandProperty, value); }
         }
-        public ICommand CommandParameter
+        public object CommandParameter
         {
-            get { return (ICommand)GetValue(CommandParameterProperty); }
+            get { return GetValue(CommandParameterProperty); }
             set { SetCurrentValue(CommandParameterProperty, value); }
         }
         public override void OnApplyTemplate()
