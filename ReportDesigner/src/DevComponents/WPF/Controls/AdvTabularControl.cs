@@ -2117,12 +2117,10 @@ namespace DevComponents.WPF.Controls
                 ClearSelection();
                 return;
             }
-            // Entering a multi-select mode moves the single selected item into SelectedItems.
-            // SelectedItem is then set to null; the collection handler has already made it the
-            // first entry, so the null becomes the last recorded change.
+            // Entering a multi-select mode copies the single selected item into SelectedItems.
+            // SelectedItem stays set, as the first entry of the list.
             if(SelectedItem == null) return;
             SelectedItems.Add(SelectedItem);
-            SelectedItem = null;
         }
 
         private void HandleColumnDefinitionsChanged(ColumnDefinitionCollection oldCollection, ColumnDefinitionCollection newCollection)
