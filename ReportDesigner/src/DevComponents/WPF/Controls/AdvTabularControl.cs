@@ -2118,8 +2118,9 @@ namespace DevComponents.WPF.Controls
                 return;
             }
             // Entering a multi-select mode copies the single selected item into SelectedItems.
-            // SelectedItem stays set, as the first entry of the list.
-            if(SelectedItem == null) return;
+            // SelectedItem stays set, as the first entry of the list. Between Multiple and
+            // Extended the item is in the list already and is not added twice.
+            if(SelectedItem == null || SelectedItems.Contains(SelectedItem)) return;
             SelectedItems.Add(SelectedItem);
         }
 
