@@ -49,9 +49,6 @@ namespace Valrebex.WPF.Views.Suite
             chart.ShowRtRecognitionWindow = opts.ShowRtWindow && hasExpectedRt && hasRtWindow;
             // Indicators show only when the chart already holds some.
             chart.ShowIndicators = chart.Indicators.Count > 0;
-            // Axes are applied before the font override, so compact strips are measured with the
-            // previous compact font size.
-            ApplyAxes(chart, opts);
             // Chart context menu "Font Size..." overrides both title and
             // tick/axis label sizes together when set.
             var ctxFont = FastChartFont.ResolveOptional();
@@ -66,6 +63,9 @@ namespace Valrebex.WPF.Views.Suite
                 // axis strips match the options Font Size.
                 chart.Compact.FontSize = s;
             }
+            // Axes are applied after the font override, so compact strips are measured with the
+            // current compact font size.
+            ApplyAxes(chart, opts);
         }
 
         /// <summary>
