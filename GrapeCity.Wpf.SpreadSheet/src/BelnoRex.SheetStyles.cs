@@ -59,6 +59,11 @@ namespace GrapeCity.Wpf.SpreadSheet
             }
             set
             {
+                // The flag is set before Attach, which picks the worksheet collection from it.
+                if (value != null)
+                {
+                    value.IsAlternatingColumns = true;
+                }
                 // Without an attached owning sheet the value is only stored; when attached, a null
                 // value clears the live alternating columns.
                 if (_sheet != null && _sheet.IsAttached)
@@ -69,14 +74,9 @@ namespace GrapeCity.Wpf.SpreadSheet
                     }
                     else
                     {
-                        value.IsAlternatingColumns = true;
                         value.Attach(_sheet, _sheet.Worksheet);
                         value.Sheet = _sheet;
                     }
-                }
-                else if (value != null)
-                {
-                    value.IsAlternatingColumns = true;
                 }
 
                 _alternatingColumns = value;
@@ -96,6 +96,10 @@ namespace GrapeCity.Wpf.SpreadSheet
             }
             set
             {
+                if (value != null)
+                {
+                    value.IsAlternatingColumns = false;
+                }
                 if (_sheet != null && _sheet.IsAttached)
                 {
                     if (value == null)
@@ -104,14 +108,9 @@ namespace GrapeCity.Wpf.SpreadSheet
                     }
                     else
                     {
-                        value.IsAlternatingColumns = false;
                         value.Attach(_sheet, _sheet.Worksheet);
                         value.Sheet = _sheet;
                     }
-                }
-                else if (value != null)
-                {
-                    value.IsAlternatingColumns = false;
                 }
 
                 _alternatingRows = value;
