@@ -354,12 +354,7 @@ internal class SegmentedText2 : OperationTarget, ISnapable, IText, AlternateText
 		{
 			// Each segment's own selected text is joined; with excludeLiteral the literal segments
 			// are left out.
-			if (excludeLiteral)
-			{
-				if (EditableSegmentFilter.Matches(segment))
-					sb.Append(segment.SelectedText);
-			}
-			else
+			if (!excludeLiteral || EditableSegmentFilter.Matches(segment))
 			{
 				sb.Append(segment.SelectedText);
 			}
