@@ -124,4 +124,13 @@ public sealed class QuantDatabaseTests : IDisposable
         QUANT_SINGLE_HIT hit = Assert.Single(loaded.alternateHits);
         Assert.Equal((99d, 61000u), (hit.response, hit.tgt_rt));
     }
+
+    [Fact]
+    public void A_result_file_too_short_to_load_is_not_left_open()
+    {
+        string path = Path.Combine(_root, "SHORT.res");
+        File.WriteAllBytes(path, new byte[16]);
+        new QUANT_RSLTFILE_MEMMAP(path).Load();
+        File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+    }
 }

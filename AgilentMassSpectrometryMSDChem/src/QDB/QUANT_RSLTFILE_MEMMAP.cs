@@ -283,7 +283,7 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
 
         public void Load()
         {
-            BinaryReader br;
+            BinaryReader br = null;
 
 
             bool bRead = false;
@@ -303,33 +303,43 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             }
             catch (IOException)
             {
+                if (br != null)
+                {
+                    br.Close();
+                }
                 Trace.WriteLine(String.Format("Cannot Open Quant Database File: {0}", fileName));
                 return;
             }
 
-            if (QDB.QUANT_DB_3_7_VERSION_CODE == internalVersionNumber)
+            try
             {
-                bRead = ReadFromPreD_00_00_File(br);
-            }
-            else if (QDB.QUANT_DB_3_75_VERSION_CODE == internalVersionNumber)
-            {
-                bRead = ReadFromD_00_00_File(br);
-            }
-            else if (QDB.QUANT_DB_4_VERSION_CODE == internalVersionNumber)
-            {
-                bRead = ReadFrom2002File(br);
-            }
-            else
-            {
-                // Any unrecognised version code is read as the current format.
-                bRead = ReadFrom2009File(br);
-            }
+                if (QDB.QUANT_DB_3_7_VERSION_CODE == internalVersionNumber)
+                {
+                    bRead = ReadFromPreD_00_00_File(br);
+                }
+                else if (QDB.QUANT_DB_3_75_VERSION_CODE == internalVersionNumber)
+                {
+                    bRead = ReadFromD_00_00_File(br);
+                }
+                else if (QDB.QUANT_DB_4_VERSION_CODE == internalVersionNumber)
+                {
+                    bRead = ReadFrom2002File(br);
+                }
+                else
+                {
+                    // Any unrecognised version code is read as the current format.
+                    bRead = ReadFrom2009File(br);
+                }
 
-            if (!bRead)
-            {
-                Trace.WriteLine(String.Format("Quant Database File Operation Failed in {0}", fileName));
+                if (!bRead)
+                {
+                    Trace.WriteLine(String.Format("Quant Database File Operation Failed in {0}", fileName));
+                }
             }
-            br.Close();
+            finally
+            {
+                br.Close();
+            }
         } // load
 
         /// <summary>
