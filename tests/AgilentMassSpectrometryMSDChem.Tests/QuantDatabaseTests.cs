@@ -133,4 +133,16 @@ public sealed class QuantDatabaseTests : IDisposable
         new QUANT_RSLTFILE_MEMMAP(path).Load();
         File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
     }
+
+    [Fact]
+    public void A_result_file_is_initialised_under_the_name_given()
+    {
+        WriteEmptyDatabase("DA.qdb", new QUANT_ENVIRONMENT { title = "Volatiles" });
+        string path = Path.Combine(_root, "DA2.res");
+        new QUANT_RSLTFILE_MEMMAP(Path.Combine(_root, "DA.res")).InitQuantResult(Load("DA.qdb"), 2, 0, 1, path, false);
+
+        var loaded = new QUANT_RSLTFILE_MEMMAP(path);
+        loaded.Load();
+        Assert.Equal(("Volatiles", 2), (loaded.header.env.title, loaded.header.NumberOfResults));
+    }
 }

@@ -345,7 +345,7 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
         /// <summary>
         /// When bSecondPassHack is true, the existing results and hits are kept and only the header
         /// is replaced. The environment object is shared with quantDatabase, and the file is saved
-        /// immediately.
+        /// immediately under rsltFileName, which later Save and Load calls use as well.
         /// </summary>
         public void InitQuantResult(QUANT_QDB_MEMMAP quantDatabase, short numEntries, short nTimeRefs, ushort nIstds, string rsltFileName, bool bSecondPassHack)
         {
@@ -359,6 +359,7 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             header.nTimeRefs = nTimeRefs;
             header.nIstds = nIstds;
             header.env = quantEnv;
+            this.fileName = rsltFileName;
             Save();
         } // QUANT_RSLTFILE_MEMMAP::initQuantResult()
     }// class
