@@ -80,6 +80,20 @@ public sealed class QuantDatabaseTests : IDisposable
     }
 
     [Fact]
+    public void Strings_whose_length_has_a_low_byte_of_255_survive_a_store()
+    {
+        WriteEmptyDatabase("A.qdb", new QUANT_ENVIRONMENT());
+        var handle = new QUANT_QDB_MEMHANDLE();
+        handle.LoadQuantDatabase(Dir, "A.qdb");
+        string[] names = [new string('C', 255), new string('H', 511), "Toluene"];
+        for (int i = 0; i < names.Length; i++)
+            handle.GetQuantDB.InsertEntry(Compound(handle.GetQuantDB, names[i]), (short)i);
+        handle.StoreQuantDatabase(Dir, "B.qdb");
+
+        Assert.Equal(names, Load("B.qdb").dbRec.Select(c => c.CompoundName));
+    }
+
+    [Fact]
     public void An_old_format_database_is_converted_and_stored_in_the_current_format()
     {
         // The older layout is a fixed image: the environment (format code 3 at byte 32), the

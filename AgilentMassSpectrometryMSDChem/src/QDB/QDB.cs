@@ -47,9 +47,9 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             // zero length byte are written.
             int length = string.IsNullOrEmpty(stringToWrite) ? 0 : stringToWrite.Length;
             bw.Write((byte)0xFF);
-            // Lengths under 256 fit in one byte after a single 0xFF. Longer ones get a second 0xFF
-            // and then a 16-bit length.
-            if (256 > length)
+            // Lengths under 255 fit in one byte after a single 0xFF. Longer ones get a second 0xFF
+            // and then a 16-bit length, as a length byte of 0xFF would read as that second marker.
+            if (255 > length)
             {
                 bw.Write((byte)length);
             }
@@ -71,13 +71,13 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             // The byte order mark is skipped without checking it.
             br.ReadUInt16();
             int i;
-            byte lengthByte;
+            byte lengthByte = 0;
             int length = 0;
             StringBuilder sb = new StringBuilder();
             short markerCount = 0;
-            // The number of 0xFF bytes before the first other byte decides the length form. The
-            // first byte that is not 0xFF is kept as the short length or the low byte.
-            while (0xFF == (lengthByte = br.ReadByte()))
+            // Up to two 0xFF bytes decide the length form. After a single 0xFF the next byte is the
+            // short length; after two, the 16-bit length follows, whatever its bytes are.
+            while (2 > markerCount && 0xFF == (lengthByte = br.ReadByte()))
             {
                 markerCount++;
             }
@@ -89,9 +89,9 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             {
                 // The 16-bit length follows little-endian, as WriteCStringW writes it: bytes 0x2C
                 // then 0x01 give 44 + 256 * 1 = 300.
-                length = lengthByte + 256 * br.ReadByte();
+                length = br.ReadUInt16();
             }
-            // Any other marker count leaves the length at zero, so an empty string is returned.
+            // A first byte other than 0xFF leaves the length at zero, so an empty string is returned.
             for (i = 0; i < length; i++)
             {
                 sb.Append(br.ReadChar());
