@@ -1268,18 +1268,18 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                         var entryCount = icons.Length;
                         for (var i = 0; i < entryCount; i++)
                         {
-                            // Unlike the fill and font loops, this counter also counts NoIcon
-                            // entries. A NoIcon among the first five entries therefore takes one
-                            // of the five places and leaves four swatches.
+                            // As in the fill and font loops, NoIcon entries are skipped without
+                            // counting, so up to five real icons are shown even when a NoIcon
+                            // entry appears early in the list.
                             if (existCount == MAX_NUMBER_IN_POPUP) break;
-
-                            existCount++;
 
                             var value = icons[i];
                             if (value == CfIcon.NoIcon)
                             {
                                 continue;
                             }
+
+                            existCount++;
                             var menuItem = new ColorMenuItem();
                             menuItem.Background = new ImageBrush(sharedObjects.GetCfIconImageSource(size, ref value));
                             // Marks the swatch as an icon rather than a colour.
