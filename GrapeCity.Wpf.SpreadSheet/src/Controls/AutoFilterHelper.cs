@@ -1584,19 +1584,19 @@ namespace GrapeCity.Wpf.SpreadSheet.Controls
                     var existMore = (icons.Length - (noIcon ? 1 : 0)) > MAX_NUMBER_IN_POPUP;
                     {
                         // Controls only the five-entry cap, separately from existCount, which
-                        // counts matches. As in the filter branch, NoIcon entries also take one of
-                        // the five places.
+                        // counts matches. As in the filter branch, NoIcon entries are skipped
+                        // without taking one of the five places.
                         var existCount2 = 0;
                         var entryCount = icons.Length;
                         for (var i = 0; i < entryCount; i++)
                         {
                             if (existCount2 == MAX_NUMBER_IN_POPUP) break;
-                            existCount2++;
                             var icon = icons[i];
                             if (icon == CfIcon.NoIcon)
                             {
                                 continue;
                             }
+                            existCount2++;
                             var menuItem = new ColorMenuItem();
                             menuItem.Background = new ImageBrush(sharedObjects.GetCfIconImageSource(size, ref icon));
                             menuItem.IsCfIcon = true;
