@@ -17,10 +17,11 @@ internal partial class CustomSortOptionControl : IDialogControl, INotifyProperty
     internal CustomSortOptionControl(bool isCaseSensitive, bool isSortLeftToRight, bool isAutoFilter = false)
     {
         InitializeComponent();
-        // The XAML bindings resolve against this control's own properties.
-        this.DataContext = this;
         _isCaseSensitive = isCaseSensitive;
         _isSortLeftToRight = isSortLeftToRight;
+        // The XAML bindings resolve against this control's own properties, which already hold
+        // the passed values when the DataContext is set.
+        this.DataContext = this;
         _sort =  null;
         this.orientation.Content = ResourceManagers.CustomSort.GetString("SortOption_Orientation");
         this.caseSensitveCheckBox.Content = ResourceManagers.CustomSort.GetString("CaseSensitive");
