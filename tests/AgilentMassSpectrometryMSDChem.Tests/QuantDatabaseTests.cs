@@ -159,4 +159,11 @@ public sealed class QuantDatabaseTests : IDisposable
         loaded.Load();
         Assert.Equal(("Volatiles", 2), (loaded.header.env.title, loaded.header.NumberOfResults));
     }
+
+    [Fact]
+    public void A_result_file_that_cannot_be_written_is_not_reported_as_saved()
+    {
+        var rslt = new QUANT_RSLTFILE_MEMMAP(Path.Combine(_root, "missing", "DA.res"));
+        Assert.Throws<DirectoryNotFoundException>(rslt.Save);
+    }
 }

@@ -268,8 +268,9 @@ namespace Agilent.MassSpectrometry.MSDChem.QDB
             }
             catch (IOException)
             {
-                // Only IOException is caught. The file is left as created, possibly truncated.
+                // The failure is traced and passed on, so callers do not take a truncated file as saved.
                 Trace.WriteLine(String.Format("Cannot Open Quant Database File: {0}", this.fileName));
+                throw;
             }
             finally
             {
