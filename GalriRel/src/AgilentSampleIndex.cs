@@ -540,7 +540,7 @@ namespace GalriRel
             }
         }
 
-        public bool Spectrum(int scan, Window time, bool average, out double[] mz, out float[] y)
+        public bool Spectrum(int scan, int polar, Window time, bool average, out double[] mz, out float[] y)
         {
             mz = Array.Empty<double>();
             y = Array.Empty<float>();
@@ -548,9 +548,9 @@ namespace GalriRel
             int n = 0;
             try
             {
-                foreach (ChromSeries s in Series)
+                foreach (ChromSeries s in Of(scan, polar))
                 {
-                    if ((s.ScanType & scan) == 0 || s.X == null || s.X.Length == 0)
+                    if (s.X == null || s.X.Length == 0)
                     {
                         continue;
                     }
@@ -826,7 +826,7 @@ namespace GalriRel
             int ms = Pick(request.ScanType);
             // A SIM segment may be rejected by the main index even though the
             // dataset contains SIM series, so the overlay is asked first.
-            if (_mrm != null && IsMrmSim(ms) && _mrm.Spectrum(ms, request.Time, request.Average, out mz, out intensity))
+            if (_mrm != null && IsMrmSim(ms) && _mrm.Spectrum(ms, request.Polarity, request.Time, request.Average, out mz, out intensity))
             {
                 return true;
             }

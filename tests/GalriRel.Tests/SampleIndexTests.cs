@@ -181,4 +181,17 @@ public sealed class SampleIndexTests : IDisposable
         Assert.Equal([150d, 160d], mz);
         Assert.Equal([25f, 5f], y);
     }
+
+    [Fact]
+    public void Sim_spectrum_of_one_polarity_leaves_out_the_other_polarity()
+    {
+        byte[] overlay = Index(2, [new Cat(0, 0, 0, 3, Rt)], [],
+            [new Sim(0, 88, new Peak(0, 0, 0, [1, 2, 3, 4])), new Sim(1, 99, new Peak(0, 0, 0, [5, 6, 7, 8]))]);
+        SampleIndex index = SampleIndex.Open(Sample(Tree(5, ScanArm), overlay));
+
+        var request = new SpectrumRequest { ScanType = ScanType.Sim, Polarity = Polarity.Negative, Time = Window.FromMinMax(0.95, 1.35) };
+        Assert.True(index.TryExtract(request, out double[] mz, out float[] y));
+        Assert.Equal([88d], mz);
+        Assert.Equal([10f], y);
+    }
 }
