@@ -74,8 +74,9 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
             {
                 // The first and last display fields are lifted out into the sign text boxes only
                 // when they are NumberSignDisplayField instances; a set whose ends are other field
-                // types leaves the sign boxes empty.
-                var displayFieldSet = PropertyValue.Value as NumberDisplayFieldSet;
+                // types leaves the sign boxes empty. The fields are read from a copy, so the
+                // current value keeps its sign fields when the dialog is closed without saving.
+                var displayFieldSet = NumberCellType.CloneDisplayFieldSet(PropertyValue.Value as NumberDisplayFieldSet);
                 var displayFields = displayFieldSet?.DisplayFields;
                 if (displayFields != null && displayFields.Count > 0)
                 {
@@ -84,9 +85,8 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
                     {
                         _formatSignPrefixTextBox.Text = prefixField.PositivePattern;
                         _formatSign2PrefixTextBox.Text = prefixField.NegativePattern;
-                        // RemoveAt changes the DisplayFields collection of the current value
-                        // itself, so after this block that collection holds only the fields
-                        // between the sign fields.
+                        // RemoveAt changes only the copy, so after this block the copy holds
+                        // only the fields between the sign fields.
                         displayFields.RemoveAt(0);
                     }
                 }
@@ -467,7 +467,7 @@ namespace GrapeCity.Wpf.SpreadSheet.CellType.CellTypeDialog
                         numberDisplayFieldsetInstance = cCtors[i].Invoke(new object[] { _formatTextBox.Text, _formatSignPrefixTextBox.Text, _formatSignSuffixTextBox.Text, _formatSign2PrefixTextBox.Text, _formatSign2SuffixTextBox.Text });
                 }
                 // The saved value is a new instance built from the text boxes; it replaces the
-                // original set, whose field collection was trimmed in OnLoaded.
+                // original set, which OnLoaded left untouched.
                 PropertyValue.Value = numberDisplayFieldsetInstance;
             }
         }
