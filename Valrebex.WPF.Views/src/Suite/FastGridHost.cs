@@ -779,12 +779,17 @@ public sealed class FastGridHost
             ? FastEssentials.ForView(_viewClassName, _viewUserName)
             : FastEssentials.ApplyPreset(_viewClassName, preset);
 
-        // Any visible set from before is discarded; the reset shows exactly the expanded preset.
+        // Any visible set from before is discarded; the reset shows exactly the expanded preset,
+        // or the whole catalog when the preset expands to nothing.
         _visibleKeys = FastGridBinder.ExpandEssentialKeys(
             resolved,
             _catalog,
             repeatingColumnGroupMode: ResolveRepeatingColumnGroupMode(),
             maxRepeatingColumns: ResolveMaxRepeatingColumns());
+        if (_visibleKeys.Count == 0)
+        {
+            _visibleKeys = _catalog.Select(c => c.Key).ToList();
+        }
 
         Rebind();
         // The preset name is passed through, so the saved document records which preset was
