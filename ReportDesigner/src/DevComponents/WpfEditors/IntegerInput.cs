@@ -8,6 +8,6 @@ namespace DevComponents.WpfEditors
         /// <summary>
         /// The nullable value allows an empty state.
         /// </summary>
-        internal byte? Value { get; set; }
+        internal int? Value { get; set; }
     }
 }
