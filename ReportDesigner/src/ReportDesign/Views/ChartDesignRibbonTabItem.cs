@@ -396,8 +396,9 @@ namespace ReportDesign.Views
                     if (!isCreate) return charttype;
                     return AddChartStyleGalleryItem(items, new int[] { 322, 323, 325, 326, 221, 328, 225, 352 });
                 // Chart types not listed return the list unchanged. With isCreate true that is an
-                // empty gallery.
+                // empty gallery; with isCreate false the chart type itself is returned.
                 default:
+                    if (!isCreate) return charttype;
                     return items;
             }
         }
