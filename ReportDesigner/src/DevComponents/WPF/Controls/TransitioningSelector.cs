@@ -36,9 +36,16 @@ namespace DevComponents.WPF.Controls
 			CommandBindings.Add(bindingSelect);
 			CommandBindings.Add(bindingUnselect);
 			// Class bindings on Window make the commands work from any window, so selectors in all
-			// open windows respond, as the command summaries warn.
-			CommandManager.RegisterClassCommandBinding(typeof(Window), bindingSelect);
-			CommandManager.RegisterClassCommandBinding(typeof(Window), bindingUnselect);
+			// open windows respond, as the command summaries warn. A class binding can never be
+			// removed, so it reaches the selector through a weak reference and does nothing once the
+			// selector is collected.
+			WeakReference<TransitioningSelector> weakSelector = new WeakReference<TransitioningSelector>(this);
+			CommandManager.RegisterClassCommandBinding(typeof(Window), new CommandBinding(SelectCommand,
+				(s, e) => { if (weakSelector.TryGetTarget(out var selector)) selector.SelectCommandExecuted(s, e); },
+				(s, e) => { if (weakSelector.TryGetTarget(out var selector)) selector.SelectCommandCanExecute(s, e); }));
+			CommandManager.RegisterClassCommandBinding(typeof(Window), new CommandBinding(UnselectCommand,
+				(s, e) => { if (weakSelector.TryGetTarget(out var selector)) selector.UnselectCommandExecuted(s, e); },
+				(s, e) => { if (weakSelector.TryGetTarget(out var selector)) selector.UnselectCommandCanExecute(s, e); }));
 		}
 
 		#endregion
