@@ -219,14 +219,16 @@ namespace DevComponents.WPF.Controls
         }
         /// <summary>
         /// The returned strings are visual state names; Pressed and Highlighted occur only when
-        /// header clicks do something, so with behaviour None hovering shows Normal.
+        /// header clicks do something, so with behaviour None hovering shows Normal. A header
+        /// without a ColumnPresenter has no behaviour setting, but its own Click and Command still
+        /// act, so it shows them too.
         /// </summary>
         private string GetCommonState()
         {
             string s = "Normal";
             if (!IsEnabled)
                 s = "Disabled";
-            else if (IsMouseOver && _ColumnPresenter.ParentColumns.HeaderClickBehavior != ColumnHeaderClickBehavior.Nothing)
+            else if (IsMouseOver && (_ColumnPresenter == null || _ColumnPresenter.ParentColumns.HeaderClickBehavior != ColumnHeaderClickBehavior.Nothing))
             {
                 // The global button state is read because a press may start outside this header
                 // before the pointer enters it.
@@ -243,7 +245,8 @@ namespace DevComponents.WPF.Controls
         {
             var state = GetCommonState();
             VisualStateManager.GoToState(this, state, true);
-            UpdateForeground(state, _ColumnPresenter.GetSelectionState());
+            if (_ColumnPresenter != null)
+                UpdateForeground(state, _ColumnPresenter.GetSelectionState());
         }
         private bool DoExtendedSelection(MouseEventArgs e)
         {
