@@ -365,10 +365,11 @@ namespace DevComponents.WPF.Controls
 
         /// <summary>
         /// Catches text that bypasses PreviewTextInput, such as paste or programmatic sets, and
-        /// clears it when it is not a number.
+        /// clears it when it is not a number. The NullValueDisplayString shown for a null Value is
+        /// kept.
         /// </summary>
         private void HandleTextBoxTextChanged(object sender, TextChangedEventArgs e) {
-            if(!RejectNonNumericCharacters || _TextBox.Text.IsNumber(ValueType))
+            if(!RejectNonNumericCharacters || _TextBox.Text.IsNumber(ValueType) || (Value == null && _TextBox.Text == NullValueDisplayString))
                 return;
 
             _TextBox.Text = string.Empty;
@@ -376,9 +377,12 @@ namespace DevComponents.WPF.Controls
 
         /// <summary>
         /// Unparseable text is stored as the string itself. Value's type then differs from
-        /// ValueType, so the display shows it unformatted.
+        /// ValueType, so the display shows it unformatted. The NullValueDisplayString left as shown
+        /// for a null Value keeps Value null.
         /// </summary>
         private void UpdateValueFromText(string text) {
+            if(Value == null && text == NullValueDisplayString)
+                return;
             object newValue = text.ToNumber(ValueType);
             if(newValue != null)
                 Value = newValue;
