@@ -72,6 +72,16 @@ public class FieldResolutionTests(ProcessedBatch processed) : IClassFixture<Proc
     }
 
     [Fact]
+    public void ASampleRelationWithNoEarlierSampleReadsNothingOfTheStartSample()
+    {
+        _ = Batch;
+        Compound calL1 = BatchAccess.FindCompound("Cal_L1.D", "Target")!;
+
+        Assert.Null(FieldResolver.GetCompoundValue(calL1, "Prev.Sample.Name"));
+        Assert.Null(FieldResolver.GetCompoundValue(calL1, "Blank.ISTD.Concentration"));
+    }
+
+    [Fact]
     public void BatchMethodSampleAndLevelFieldsUseTheirAliases()
     {
         Batch batch = Batch;
@@ -140,6 +150,19 @@ public class BatchSnapshotTests
         ApplicationContext.SetBatch(null);
         Assert.Null(BatchAccess.FindSample("Cal_L1.D"));
         Assert.Empty(BatchAccess.GetUniqueAnalyteNames());
+    }
+
+    [Fact]
+    public void ARelationAfterAHopToASampleWithoutTheAnalyteReadsNothing()
+    {
+        using var data = new DomainData();
+        Batch batch = data.BuildBatch();
+        Compound calL3 = BatchAccess.FindCompound("Cal_L3.D", "Target")!;
+        calL3.Delete();
+        batch.Data.SetDataChanged(calL3);
+
+        Assert.Null(FieldResolver.GetCompoundValue(BatchAccess.FindCompound("Unknown_1.D", "Target"), "Prev.ISTD.Sample.Name"));
+        ApplicationContext.SetBatch(null);
     }
 
     [Fact]

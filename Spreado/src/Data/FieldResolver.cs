@@ -550,10 +550,11 @@ internal static class FieldResolver
         }
 
         // Compound relations run only when a compound is in context or the segment is Sample; with
-        // no compound, Sample still resolves from the tracked sample.
-        if (SegmentEquals(segment, nameof(Compound.Sample)) || (compound ?? anchorCompound) != null)
+        // no compound, Sample still resolves from the tracked sample. anchorCompound is no fallback
+        // here, so after a sample hop that found no compound ISTD, Level or Qn read nothing.
+        if (SegmentEquals(segment, nameof(Compound.Sample)) || compound != null)
         {
-            var context = compound ?? anchorCompound;
+            var context = compound;
             if (TryNavigateCompoundRelation(segment, ref current, ref context, ref sample, snapshot))
             {
                 compound = context;
