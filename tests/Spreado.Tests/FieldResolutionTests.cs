@@ -166,6 +166,22 @@ public class BatchSnapshotTests
     }
 
     [Fact]
+    public void ALevelOfACompoundListedOnlyOnItsSampleIsFound()
+    {
+        using var data = new DomainData();
+        Batch batch = data.BuildBatch();
+        Compound target = BatchAccess.FindCompound("Unknown_1.D", "Target")!;
+        var listed = new Compound(new ItemList<Compound>()) { Sample = target.Sample, Analyte = target.Analyte };
+        target.Sample!.CompoundList.Add(listed);
+        batch.Data.SetDataChanged(listed);
+
+        Assert.Contains(listed, BatchAccess.GetCompoundsForSample("Unknown_1.D"));
+        Assert.NotNull(BatchAccess.FindLevelResponse(listed, "L2"));
+        Assert.Same(BatchAccess.FindLevelResponse(target, "L2"), BatchAccess.FindLevelResponse(listed, "L2"));
+        ApplicationContext.SetBatch(null);
+    }
+
+    [Fact]
     public void AReacquiredSampleStandsForItsPath()
     {
         using var data = new DomainData();

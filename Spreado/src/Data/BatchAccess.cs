@@ -588,10 +588,10 @@ internal static class BatchAccess
 		if (string.IsNullOrWhiteSpace(levelKey))
 			return null;
 
-		if (TryUseSnapshot(out BatchSnapshot? snapshot))
+		if (TryUseSnapshot(out BatchSnapshot? snapshot) && snapshot.LevelResponsesByCompound.ContainsKey(compound))
 		{
-			// With a snapshot present, a compound missing from it returns null; no uncached
-			// fallback is used.
+			// A compound missing from the snapshot, such as one reachable only through its
+			// sample's CompoundList, uses the uncached lookup below.
 			return snapshot.TryFindLevelResponse(compound, levelKey, out Response? cached)
 				? cached
 				: null;
